@@ -1,0 +1,1084 @@
+using Microsoft.Xna.Framework;
+using CalteRia;
+using CalteRia.Audio;
+using CalteRia.Data;
+using CalteRia.Effects;
+using CalteRia.Game.Data;
+using CalteRia.GameObject;
+using CalteRia.Graphics.Animations;
+using CalteRia.Menu.Control;
+using CalteRia.Messaging;
+using CalteRia.Scene;
+using CalteRia.System;
+using Paris.Game.Damage;
+using Paris.Game.Data;
+using Paris.Game.Effects;
+using Paris.Game.HUD;
+using Paris.Game.Triggers;
+using Paris.System.Input;
+
+namespace Paris.Game.Actor
+{
+    public partial class Player : Character, IPlayer
+    {
+        #region overrides
+        /// <summary>
+        /// Runs the base handling first, then the player-specific messages. Most network cases
+        /// check Role or RemoteRole first, so each side runs only its own half of a synced action.
+        /// </summary>
+        public override void ProcessMessage(ParisObject sender, int messageType, MessageExtraInfo param)
+        {
+            // The base class handles every message before the player-specific cases below.
+            base.ProcessMessage(sender, messageType, param);
+
+            switch (messageType)
+            {
+                case (int)GameMessageTypes.SCENE_INIT:
+                    {
+                        if (HasAuthority)
+                        {
+                            DetectCutsceneLock();
+                        }
+
+                        break;
+                    }
+                case (int)GameMessageTypes.CUTSCENE_STARTED:
+                    {
+                        _playerSpawnIDShowTimer = 0.0f;
+                        break;
+                    }
+                case (int)GameMessageTypes.CUTSCENE_ENDED:
+                    {
+                        _currentCutscene = null;
+                        break;
+                    }
+                case (int)MessageTypes.CHEAT_TRIGGER:
+                    {
+                        // The cheat applies only to players in the active scene.
+                        if (Scene != Scene2d.Active)
+                        {
+                            return;
+                        }
+
+                        CheatMessageExtraInfo extraInfo = param as CheatMessageExtraInfo;
+                        if (extraInfo == null)
+                        {
+                            break;
+                        }
+
+                        switch (extraInfo.ID)
+                        {
+                            case CheatIDs.PLAYER_INVINCIBLE:
+                                {
+                                    if (!HasAuthority)
+                                    {
+                                        break;
+                                    }
+
+                                    // A MinHP of 1 keeps the player from dropping below 1 HP while
+                                    // invincibility is on; 0 restores normal damage.
+                                    MinHP = CheatManager.Singleton.IsActive(CheatIDs.PLAYER_INVINCIBLE) ? 1 : 0;
+                                    break;
+                                }
+                            case CheatIDs.PLAYER_KO_by_me:
+                                {
+                                    if (!HasAuthority || IsDead)
+                                    {
+                                        break;
+                                    }
+
+                                    // HP is zeroed even while invincible, but Kill runs only when
+                                    // invincibility is off.
+                                    HP = 0;
+                                    if (!CheatManager.Singleton.IsActive(CheatIDs.PLAYER_INVINCIBLE))
+                                        Kill();
+                                    break;
+                                }
+                            case CheatIDs.TAKE_A_HIT:
+                                {
+                                    if (!HasAuthority || IsDead)
+                                    {
+                                        break;
+                                    }
+                                    
+                                    HurtDirect(1);
+                                    break;
+                                }
+                            case CheatIDs.PLAYER_TAKE_ALL_DAMAGE:
+                                {
+                                    // Only the local host player's character reacts, so one cheat
+                                    // press does not hit every local player.
+                                    if (!HasAuthority || IsDead || PlayerManager.Singleton.LocalHostPlayer != PInfo)
+                                    {
+                                        break;
+                                    }
+                                    
+                                    HP = 0;
+                                    if (!CheatManager.Singleton.IsActive(CheatIDs.PLAYER_INVINCIBLE))
+                                        Kill();
+                                    break;
+                                }
+                            case CheatIDs.PLAYER_TAKE_A_HIT:
+                                {
+                                    if (!HasAuthority || IsDead || PlayerManager.Singleton.LocalHostPlayer != PInfo)
+                                    {
+                                        break;
+                                    }
+                                    
+                                    HurtDirect(1);
+                                    break;
+                                }
+                            case CheatIDs.KO_by_me:
+                            case CheatIDs.ALL_ENEMIES_KILL_AWARD_PTS:
+                                {
+                                    foreach (GameObject2d gameObject in Scene.GetGameObjectsOfType<Enemy>())
+                                    {
+                                        Enemy enemy = gameObject as Enemy;
+                                        if (enemy == null || !enemy.Active || !enemy.CanBeCheatKilled || enemy.IsDead || enemy.HP <= 0)
+                                        {
+                                            continue;
+                                        }
+
+                                        if (enemy.MinHP == 0)
+                                        {
+                                            // While pause is held, the cheat leaves each enemy on
+                                            // 1 HP instead of killing it.
+                                            if (IsTriggered(Controller.MenuPause))
+                                            {
+                                                enemy.HP = 1;
+                                            }
+                                            else
+                                            {
+                                                enemy.Kill();
+                                            }
+                                        }
+                                        else
+                                        {
+                                            // Enemies with a nonzero MinHP cannot be killed this
+                                            // way; they are only brought down to their floor.
+                                            enemy.HP = enemy.MinHP;
+                                        }
+                                    }
+
+                                    foreach (GameObject2d gameObject in Scene.GetGameObjectsOfType<Turret>())
+                                    {
+                                        Turret turret = gameObject as Turret;
+
+                                        if (!turret.Active || turret.IsDead || turret.HP <= 0)
+                                        {
+                                            continue;
+                                        }
+
+                                        if (turret.MinHP == 0)
+                                        {
+                                            turret.Kill();
+                                        }
+                                        else
+                                        {
+                                            turret.HP = turret.MinHP;
+                                        }
+                                    }
+
+                                    break;
+                                }
+                            case CheatIDs.NEXT_ENEMY_KILL_AWARD_PTS:
+                                {
+                                    if (!HasAuthority)
+                                    {
+                                        break;
+                                    }
+
+                                    float closestDisSq = float.MaxValue;
+                                    ParisObject targetObject = null;
+
+                                    foreach (GameObject2d gameObject in Scene.GetGameObjectsOfType<Enemy>())
+                                    {
+                                        Enemy enemy = gameObject as Enemy;
+                                        if (enemy == null || !enemy.Active || !enemy.CanBeCheatKilled || enemy.IsDead || enemy.HP <= 0)
+                                        {
+                                            continue;
+                                        }
+
+                                        // Squared distances are enough to compare; enemies are
+                                        // scanned first and the comparison is strict, so on a tie
+                                        // the earlier candidate wins.
+                                        float disSq = Vector3.DistanceSquared(Position, enemy.Position);
+                                        if (disSq < closestDisSq)
+                                        {
+                                            closestDisSq = disSq;
+                                            targetObject = enemy;
+                                        }
+                                    }
+
+                                    foreach (GameObject2d gameObject in Scene.GetGameObjectsOfType<Turret>())
+                                    {
+                                        Turret turret = gameObject as Turret;
+                                        if (turret == null || !turret.Active || turret.IsDead || turret.HP <= 0)
+                                        {
+                                            continue;
+                                        }
+
+                                        float disSq = Vector3.DistanceSquared(Position, turret.Position);
+                                        if (disSq < closestDisSq)
+                                        {
+                                            closestDisSq = disSq;
+                                            targetObject = turret;
+                                        }
+                                    }
+
+                                    if (targetObject == null)
+                                    {
+                                        break;
+                                    }
+
+                                    Character targetCharacter = targetObject as Character;
+                                    if (targetCharacter.MinHP == 0)
+                                    {
+                                        targetCharacter.Kill();
+                                    }
+                                    else
+                                    {
+                                        targetCharacter.HP = targetCharacter.MinHP;
+                                    }
+                                    break;
+                                }
+                            case CheatIDs.TAKE_3_HITS:
+                                {
+                                    const int HITS_AMOUNT = 10;
+                                    foreach (GameObject2d gameObject in Scene.GetGameObjectsOfType<Enemy>())
+                                    {
+                                        Enemy enemy = gameObject as Enemy;
+                                        // Targets already at or below MinHP are skipped; without
+                                        // this the clamp could raise their HP back to MinHP + 1.
+                                        if (enemy == null || !enemy.Active || !enemy.CanBeCheatKilled || enemy.IsDead || enemy.HP <= enemy.MinHP)
+                                        {
+                                            continue;
+                                        }
+
+                                        // Takes 10 HP but never goes below MinHP + 1, so this
+                                        // cheat never kills. For example, HP 15 with MinHP 0
+                                        // becomes 5, and HP 8 becomes 1.
+                                        enemy.HP = ParisMath.Clamp(enemy.HP - HITS_AMOUNT, enemy.MinHP + 1, enemy.MaxHP);
+                                    }
+
+                                    foreach (GameObject2d gameObject in Scene.GetGameObjectsOfType<Turret>())
+                                    {
+                                        Turret turret = gameObject as Turret;
+
+                                        if (!turret.Active || turret.IsDead || turret.HP <= turret.MinHP)
+                                        {
+                                            continue;
+                                        }
+
+                                        turret.HP = ParisMath.Clamp(turret.HP - HITS_AMOUNT, turret.MinHP + 1, turret.MaxHP);
+                                    }
+
+                                    break;
+                                }
+                            case CheatIDs.FINISH_LEVEL:
+                                {
+                                    // Completion is broadcast to everyone first, then the
+                                    // completion HUD is shown.
+                                    SendMessageAll((int)MessageTypes.LEVEL_COMPLETED, GameInfo.Singleton.CreateLevelCompleteInfo(), true, true);
+
+                                    MainHUD mainHUD = Scene2d.Active.HUD as MainHUD;
+                                    mainHUD.ShowCompletionHUD();
+                                    break;
+                                }
+                            case CheatIDs.ADD_50_PTS:
+                                {
+                                    IncrementScore(50, true);
+                                    break;
+                                }
+                            case CheatIDs.ADD_1K_PTS:
+                                {
+                                    IncrementScore(1000, true);
+                                    break;
+                                }
+                            case CheatIDs.CHANGE_PALETTES:
+                                {
+                                    // The texture ID advances only when the animation has a
+                                    // palette texture; otherwise the current ID is stored
+                                    // unchanged.
+                                    if (Animator.AnimationData.PaletteTexture != null)
+                                    {
+                                        Animator.CurrentAnimationTextureID++;
+                                    }
+
+                                    // Stored as a byte, so the animation texture ID is narrowed to
+                                    // 0..255.
+                                    GamePInfo.SelectedPalette = (byte)Animator.CurrentAnimationTextureID;
+                                    break;
+                                }
+                            case CheatIDs.SWITCH_MUTATIONS:
+                            {
+                                // The selected mutation value is used directly as an index into
+                                // the mutation list.
+                                PlayerMutationInfo newMutationInfo = PlayerMutationList.Singleton.Items[CheatManager.Singleton.GetValue(CheatIDs.SELECTED_MUTATION)];
+                                LoadMutation(PlayerMutation.Create(newMutationInfo));
+                                ActivateMutation(false, false);
+
+                                break;
+                            }
+                        }
+                        break;
+                    }
+                case (int)MessageTypes.CUTSCENE_UNLOCK:
+                    {
+                        IntNetworkMessageExtraInfo unlockInfo = param as IntNetworkMessageExtraInfo;
+                        bool goodCutsceneBlendOut = unlockInfo.Value == 1;
+                        // A value of 1 selects the good blend out. The mutation is removed before
+                        // the Survival perks are reapplied, so the perks land on the restored
+                        // character.
+                        DeactivateMutation(goodCutsceneBlendOut);
+                        
+                        if (GameInfo.Singleton.GameMode == GameMode.Survival)
+                        {
+                            GameInfo.Singleton.SurvivalInfo.ReapplyPerksTo(this);
+                        }
+                        
+                        break;
+                    }
+                case (int)MessageTypes.ATTACK_RESULT:
+                    {
+                        AttackResultExtraInfo extraInfo = (AttackResultExtraInfo)param;
+                        // Reacts only when this player landed the killing blow on a Breakable that
+                        // shoots a projectile on death.
+                        if (param == null || CharacterInfo == null || !extraInfo.KillingBlow || extraInfo.Result.Instigator != this || !(extraInfo.Result.Victim is Breakable))
+                        {
+                            break;
+                        }
+
+                        Breakable breakable = extraInfo.Result.Victim as Breakable;
+                        if (!breakable.ShootsProjectileOnDeath)
+                        {
+                            break;
+                        }
+
+                        AudioManager.Singleton.PlaySound(CharacterCommonInfo.ActivateTrap);
+                        break;
+                    }
+                case (int)MessageTypes.SHOULDER_THROW:
+                    {
+                        // Throws, slams, tosses and suplexes are acted on only when RemoteRole is
+                        // Server; every other copy ignores them.
+                        if (RemoteRole != NetworkRole.Server)
+                        {
+                            break;
+                        }
+
+                        CharacterThrownExtraInfo extraInfo = (CharacterThrownExtraInfo)param;
+                        // Flipped when the throw goes left (X < 0), so the thrower faces along the
+                        // throw direction.
+                        HorizontalFlipped = extraInfo.ThrowDir.X < 0f;
+
+                        Character thrownCharacter = extraInfo.GameObject as Character;
+                        // The thrown character is launched only when an attack is attached, but
+                        // the thrower enters ShoulderThrow either way.
+                        if (thrownCharacter != null && extraInfo.Attack != null)
+                        {
+                            DamageInfoEx damageInfo = _shoulderThrowAttack.GenerateDamageInfo(thrownCharacter);
+                            damageInfo.Depth = thrownCharacter.Get3DVulnerabilityBoxDepth(0);
+                            thrownCharacter.StartThrown(this, extraInfo.ThrowStart, extraInfo.ThrowDir.X, extraInfo.Attack.KnockdownHorizontalImpulse, extraInfo.Attack.KnockdownVerticalImpulse, ImpulseFactors, new Impulse(0f, 0f), damageInfo);
+                        }
+
+                        _fsm.ChangeState((int)StateIds.ShoulderThrow);
+                        break;
+                    }
+                case (int)MessageTypes.FLING_SLAM:
+                    {
+                        if (RemoteRole != NetworkRole.Server)
+                        {
+                            break;
+                        }
+
+                        GameObjectNetworkMessageExtraInfo extraInfo = (GameObjectNetworkMessageExtraInfo)param;
+                        Character slammedCharacter = extraInfo.GameObject as Character;
+                        if (slammedCharacter == null)
+                        {
+                            break;
+                        }
+
+                        DamageInfoEx damageInfo = _flingSlamAttack.GenerateDamageInfo(slammedCharacter);
+                        damageInfo.Depth = slammedCharacter.Get3DVulnerabilityBoxDepth(0);
+
+                        bool slammed;
+                        if (HasCustomSlam)
+                        {
+                            slammed = slammedCharacter.StartCustomSlammed(damageInfo, IsCustomSlamThrowingEnemy);
+                        }
+                        else
+                        {
+                            slammed = slammedCharacter.StartSlammed(damageInfo);
+                        }
+
+                        // If the target refuses the slam, no grab target is kept and the FlingSlam
+                        // state is not entered.
+                        if (!slammed)
+                        {
+                            break;
+                        }
+
+                        _grabTarget = slammedCharacter;
+                        SyncedReactionTarget = _grabTarget;
+                        _fsm.ChangeState((int)StateIds.FlingSlam);
+                        break;
+                    }
+                case (int)MessageTypes.TOSS:
+                    {
+                        if (RemoteRole != NetworkRole.Server)
+                        {
+                            break;
+                        }
+
+                        GameObjectNetworkMessageExtraInfo extraInfo = (GameObjectNetworkMessageExtraInfo)param;
+                        Character tossedCharacter = extraInfo.GameObject as Character;
+                        if (tossedCharacter != null)
+                        {
+                            tossedCharacter.StartTossed(this);
+                        }
+
+                        _fsm.ChangeState((int)StateIds.Toss);
+                        break;
+                    }
+                case (int)MessageTypes.SUPLEX:
+                    {
+                        if (RemoteRole != NetworkRole.Server)
+                        {
+                            break;
+                        }
+
+                        CharacterThrownExtraInfo extraInfo = (CharacterThrownExtraInfo)param;
+                        // The suplex faces the opposite way from the shoulder throw: flipped when
+                        // the throw goes right (X > 0), so the player faces away from the throw.
+                        HorizontalFlipped = extraInfo.ThrowDir.X > 0f;
+
+                        Character suplexedCharacter = extraInfo.GameObject as Character;
+                        if (suplexedCharacter != null)
+                        {
+                            DamageInfoEx damageInfo = _suplexAttack.GenerateDamageInfo(suplexedCharacter);
+                            damageInfo.Depth = suplexedCharacter.Get3DVulnerabilityBoxDepth(0);
+                            suplexedCharacter.StartSuplexed(extraInfo.ThrowDir.X, damageInfo);
+                        }
+
+                        // _grabTarget is not assigned in this case, so the synced reaction target
+                        // is whatever grab target the player already holds.
+                        SyncedReactionTarget = _grabTarget;
+                        _fsm.ChangeState((int)StateIds.Suplex);
+                        break;
+                    }
+                case (int)MessageTypes.CHEERED_UP:
+                    {
+                        CheeredUpExtraInfo extraInfo = (CheeredUpExtraInfo)param;
+                        Player cheeringPlayer = extraInfo.GameObject as Player;
+                        // A cheer-up applies only between a cheering player whose RemoteRole is
+                        // Server and this player's server copy, and only when this player is ready
+                        // for it.
+                        if (cheeringPlayer == null || cheeringPlayer.RemoteRole != NetworkRole.Server || Role != NetworkRole.Server || !IsReadyForCheeredUp)
+                        {
+                            break;
+                        }
+
+                        // The target is stored on the cheering player before the HP is given, so
+                        // it is already set during OnCheeredUp.
+                        cheeringPlayer._cheerUpTarget = this;
+                        OnCheeredUp(cheeringPlayer, extraInfo.HPToGive);
+                        break;
+                    }
+                case (int)MessageTypes.REVIVED:
+                    {
+                        // A null payload means a normal revive through OnRevived; any payload at
+                        // all revives instantly.
+                        if (param == null)
+                        {
+                            OnRevived();
+                        }
+                        else
+                        {
+                            InstantRevive();
+                        }
+
+                        break;
+                    }
+                case (int)MessageTypes.SUPER_DIVE_KICK_IMPACT:
+                    {
+                        IntNetworkMessageExtraInfo extraInfo = (IntNetworkMessageExtraInfo)param;
+                        if (extraInfo == null)
+                        {
+                            break;
+                        }
+
+                        StartSuperDiveKickImpact();
+
+                        // Only a value of 1 also runs the landing recovery and camera shake; other
+                        // values stop after the impact itself.
+                        if (extraInfo.Value != 1)
+                        {
+                            break;
+                        }
+
+                        // Skipped if either recovery animation is already playing, so a repeated
+                        // message does not restart it. Otherwise motion is reset to a pure gravity
+                        // fall on Z.
+                        if (Animator.CurrentAnimationName != "SpecialdivekickRecovery" && Animator.CurrentAnimationName != "FlyingguillotineRecovery")
+                        {
+                            BodyComponent.Displacement.Speed = Vector3.Zero;
+                            BodyComponent.Displacement.Acceleration = new Vector3(0f, 0f, GravityAcceleration);
+                            BodyComponent.Displacement.MaxSpeed = new Vector3(0f, 0f, GravityMaxSpeed);
+
+                            // Prefers the dive kick recovery and falls back to the guillotine
+                            // recovery for characters without it.
+                            if (Animator.HasAnimationByName("SpecialdivekickRecovery"))
+                            {
+                                PlayAnimation("SpecialdivekickRecovery");
+                            }
+                            else
+                            {
+                                PlayAnimation("FlyingguillotineRecovery");
+                            }
+                        }
+
+                        Scene.ApplyGeneralCameraShake(GameSettings.Singleton.SuperDiveKickGroundImpactShakeIntensity, GameSettings.Singleton.SuperDiveKickGroundImpactShakeDuration, RumbleLevel.Low, ControllerType, ControllerHandle);
+                        break;
+                    }
+                case (int)MessageTypes.LEVEL_COMPLETED:
+                    {
+                        // In Survival, a KO'd player is revived before the completion is
+                        // processed, so no one finishes the level while down.
+                        if (GameInfo.Singleton.GameMode == GameMode.Survival && IsInStateKO_BNO)
+                        {
+                            InstantRevive();
+                        }
+                        
+                        OnLevelCompleted(param as LevelCompletedExtraInfo);
+                        break;
+                    }
+                case (int)GameMessageTypes.ACTIVATE_TRIGGER:
+                    {
+                        CanActivateTrigger.ToString();
+                        break;
+                    }
+                case (int)GameMessageTypes.CLIENT_CONNECT:
+                    {
+                        IsLeavingGame = false;
+
+                        break;
+                    }
+                case (int)GameMessageTypes.CLIENT_DISCONNECT:
+                    {
+                        JoinLeaveGameExtraInfo extraInfo = param as JoinLeaveGameExtraInfo;
+                        if (extraInfo.PlayerInfo != PInfo)
+                        {
+                            break;
+                        }
+
+                        // Only the host clears every grab kind on the leaving player and flags it
+                        // as leaving.
+                        if (Networking!.IsHost)
+                        {
+                            IsLeavingGame = true;
+
+                            InterruptLassoGrab();
+                            InterruptBigBiteGrab();
+                            InterruptPizzaMonsterBiteGrab();
+                            InterruptSmallBiteGrab();
+                            InterruptWhipGrab();
+                            InterruptRatKingGrab();
+                            InterruptMouserModel3Grab();
+                            InterruptSuperShredderGrab();
+                        }
+
+                        // && binds tighter than ||, so this skips forcing Idle when the state
+                        // already changed this frame, when this is the authority copy on the host,
+                        // or when no attack is in progress. Only a copy caught mid-attack is
+                        // dropped back to Idle.
+                        if (_fsm.HasChanged || base.HasAuthority && Networking!.IsHost || _currentAttackState == AttackState.NONE)
+                        {
+                            break;
+                        }
+
+                        _fsm.ChangeState((int)StateIds.Idle);
+                        break;
+                    }
+                case (int)MessageTypes.TUBULAR_SPIN_THROWN:
+                    {
+                        GameObjectNetworkMessageExtraInfo extraInfo = param as GameObjectNetworkMessageExtraInfo;
+                        Player targetPlayer = extraInfo.GameObject as Player;
+                        if (targetPlayer == null)
+                        {
+                            break;
+                        }
+
+                        DoTubularSpinThrown(targetPlayer);
+                        break;
+                    }
+                case (int)MessageTypes.TUBULAR_SPIN_RESUME_THROWER:
+                    {
+                        GameObjectNetworkMessageExtraInfo extraInfo = param as GameObjectNetworkMessageExtraInfo;
+                        Player targetPlayer = extraInfo.GameObject as Player;
+                        if (targetPlayer == null)
+                        {
+                            break;
+                        }
+
+                        DoTubularSpinThrower(targetPlayer);
+                        break;
+                    }
+                case (int)MessageTypes.TUBULAR_SPIN_CANCEL_THROWN:
+                    {
+                        GameObjectNetworkMessageExtraInfo extraInfo = param as GameObjectNetworkMessageExtraInfo;
+                        Player targetPlayer = extraInfo.GameObject as Player;
+                        // A cancel is honoured only when it comes from the current thrown partner.
+                        if (targetPlayer == null || targetPlayer != _tubularSpinThrownPartner)
+                        {
+                            break;
+                        }
+
+                        DoTubularSpinThrown(null);
+                        break;
+                    }
+                case (int)MessageTypes.TUBULAR_SPIN_CANCEL_THROWER:
+                    {
+                        GameObjectNetworkMessageExtraInfo extraInfo = param as GameObjectNetworkMessageExtraInfo;
+                        if (extraInfo == null)
+                        {
+                            break;
+                        }
+
+                        Player targetPlayer = extraInfo.GameObject as Player;
+                        if (targetPlayer == null)
+                        {
+                            break;
+                        }
+
+                        CancelTubularSpinThrower(targetPlayer);
+                        break;
+                    }
+                case (int)MessageTypes.REVIVE_REQUEST:
+                    {
+                        // Only the server copy accepts a revive request, only while becoming KO,
+                        // only from a player, and only from the first one; later requests are
+                        // dropped until the instigator is cleared.
+                        if (Role != NetworkRole.Server || !_fsm.IsInState((int)StateIds.BecomingKO) || !(sender is Player) || _myReviveInstigator != null)
+                        {
+                            break;
+                        }
+
+                        SetReviveInstigator(sender as Player);
+
+                        break;
+                    }
+                case (int)MessageTypes.REVIVE_ASK_CANCEL:
+                    {
+                        // Only the current instigator can cancel; a cancel from any other sender
+                        // is ignored.
+                        if (sender != _myReviveInstigator)
+                        {
+                            break;
+                        }
+                        
+                        _myReviveInstigator = null;
+
+                        break;
+                    }
+                case (int)MessageTypes.REVIVE_IN_PROGRESS_START:
+                    {
+                        if (!_fsm.IsInState((int)StateIds.PreRevive) || !(sender is Player))
+                        {
+                            break;
+                        }
+
+                        // When the sender is the player this one is reviving, both sides are
+                        // marked acknowledged so each knows the pairing is agreed.
+                        if (_reviveTarget == sender)
+                        {
+                            _isAcknowledgedReviveInstigator = true;
+                            _reviveTarget._isMyReviveInstigatorAcknowledged = true;
+                        }
+
+                        if (RemoteRole != NetworkRole.Server || PInfo.IsLocalPlayer)
+                        {
+                            break;
+                        }
+
+                        _reviveTarget = null;
+
+                        Player sendingPlayer = sender as Player;
+                        if (RemoteRole != NetworkRole.Server)
+                        {
+                            break;
+                        }
+
+                        sendingPlayer._myReviveInstigator = this;
+
+                        break;
+                    }
+                case (int)MessageTypes.REVIVE_ANIMATE:
+                    {
+                        if (!_fsm.IsInState((int)StateIds.BecomingKO))
+                        {
+                            break;
+                        }
+
+						IntNetworkMessageExtraInfo extraInfo = param as IntNetworkMessageExtraInfo;
+                        // A value of 0 pauses the revive animation; any other value resumes it.
+                        _reviveAnim.Paused = extraInfo.Value == 0;
+
+                        break;
+                    }
+                case (int)MessageTypes.REVIVE_ANIMATE_VISIBLE:
+                    {
+                        if (!_fsm.IsInState((int)StateIds.BecomingKO))
+                        {
+                            break;
+                        }
+
+						IntNetworkMessageExtraInfo extraInfo = param as IntNetworkMessageExtraInfo;
+                        // A value of 0 makes the revive animation visible; any other value hides
+                        // it.
+                        _reviveAnim.Visible = extraInfo.Value == 0;
+
+                        break;
+                    }
+                case (int)MessageTypes.PROJECTILE_SPAWNED:
+                    {
+                        // The authority copy already spawned this projectile locally; only
+                        // non-authority copies rebuild it from the network data.
+                        if (HasAuthority)
+                        {
+                            break;
+                        }
+
+                        ProjectileSpawnedExtraInfo extraInfo = (ProjectileSpawnedExtraInfo)param;
+                        Projectile newProjectile = Projectile.PlayerAuthoritativeSpawnFromNetwork(this, extraInfo);
+                        OnProjectileSpawnedFromNetwork(newProjectile);
+                        break;
+                    }
+                case (int)MessageTypes.PROJECTILE_EX_SPAWNED:
+                    {
+                        if (HasAuthority)
+                        {
+                            break;
+                        }
+                        
+                        ProjectileSpawnedExExtraInfo extraInfo = (ProjectileSpawnedExExtraInfo)param;
+                        Projectile newProjectile = Projectile.PlayerAuthoritativeSpawnFromNetwork(this, extraInfo);
+                        OnProjectileSpawnedFromNetwork(newProjectile);
+                        break;
+                    }
+
+                case (int)MessageTypes.RAT_KING_SWANG_MESSAGE:
+                {
+                    if (RemoteRole != NetworkRole.Server)
+                    {
+                        break;
+                    }
+
+                    IntNetworkMessageExtraInfo extraInfo = param as IntNetworkMessageExtraInfo;
+                    _ratKingSwingCount = extraInfo.Value;
+                    
+					if (CharacterInfo != null)
+                    {
+                        AudioManager.Singleton.PlaySound(CharacterInfo.SwangAroundSound);
+                    }
+
+                    break;
+                }
+                case (int)MessageTypes.BREAKABLE_HIT:
+                {
+                    // The host skips this; other copies count the breakable hit toward combo
+                    // points themselves.
+                    if (Networking!.IsHost)
+                    {
+                        break;
+                    }
+
+                    int comboPoints = ComboPoints;
+                    ComboPoints = comboPoints + 1;
+
+                    break;
+                }
+                case (int)MessageTypes.INCREMENT_SCORE:
+                {
+                    // Score is applied only on the server copy, which keeps the total counted in
+                    // one place.
+                    if (Role != NetworkRole.Server)
+                    {
+                        break;
+                    }
+
+                    ScoreIncreaseExtraInfo extraInfo = (ScoreIncreaseExtraInfo)param;
+                    IncrementScore(extraInfo.Value, extraInfo.ShowPopup);
+
+                    break;
+                }
+                case (int)MessageTypes.SPAWN_SCORE_POPUP:
+                {
+                    if (RemoteRole != NetworkRole.Server)
+                    {
+                        break;
+                    }
+
+                    IntNetworkMessageExtraInfo extraInfo = param as IntNetworkMessageExtraInfo;
+                    SpawnScorePopup(ScorePopupType.Score, string.Format(SCORE_POPUP_FORMAT.GetString(), extraInfo.Value));
+                    break;
+                }
+                case (int)MessageTypes.SOMERSAULT_ATTACK_CLIENT:
+                {
+                    // Only non-server copies replay the somersault attack, and only while still in
+                    // the Somersault state.
+                    if (Role == NetworkRole.Server || !_fsm.IsInState((int)StateIds.Somersault))
+                    {
+                        break;
+                    }
+
+                    DoSomersaultAttack();
+
+                    break;
+                }
+                case (int)MessageTypes.SUPER_JUMP_CLIENT:
+                {
+                    if (Role == NetworkRole.Server || !_fsm.IsInState((int)StateIds.Fall))
+                    {
+                        break;
+                    }
+
+                    // A double jump takes priority; the super jump is used only when a double jump
+                    // is not available.
+                    if (CanDoubleJump)
+                    {
+                        DoDoubleJump();
+                    }
+                    else
+                    {
+                        DoSuperJump();
+                    }
+                        
+                    break;
+                }
+                case (int)MessageTypes.POST_BOSS_INVINCIBILITY_DISABLE:
+                {
+                    Boss boss = (param as GameObjectNetworkMessageExtraInfo)?.GameObject as Boss;
+                    // Invincibility toggles only for a boss in this player's own scene.
+                    if (boss == null || boss.Scene != Scene)
+                    {
+                        break;
+                    }
+                        
+                    _postBossInvincibility = false;
+                    break;
+                }
+                case (int)MessageTypes.POST_BOSS_INVINCIBILITY_ENABLE:
+                {
+                    Boss boss = (param as GameObjectNetworkMessageExtraInfo)?.GameObject as Boss;
+                    if (boss == null || boss.Scene != Scene)
+                    {
+                        break;
+                    }
+                        
+                    _postBossInvincibility = true;
+                    break;
+                }
+                case (int)MessageTypes.STATUS_EFFECT_REMOVED:
+                {
+                    StatusEffectTypes effectType = (StatusEffectTypes)(param as IntNetworkMessageExtraInfo).Value;
+                    
+                    RemoveStatusEffect(effectType);
+                    switch (effectType)
+                    {
+                        case StatusEffectTypes.UltraRad:
+                        {
+                            _radicalModeTimer = 0.0001f;
+
+                            if (GameInfo.Singleton.GameMode == GameMode.Survival)
+                            {
+                                GameInfo.Singleton.SurvivalInfo.RemoveUltraRadFrom(GamePInfo);
+                            }
+
+                            break;
+                        }
+                    }
+                    
+                    break;
+                }
+                case (int)MessageTypes.PLAYER_SUCKED_IN_SURVIVAL_PORTAL:
+                {
+                    PlayerSuckedInSurvivalPortalExtraInfo extraInfo = (PlayerSuckedInSurvivalPortalExtraInfo)param;
+                    _portalSuckEnd = extraInfo.SuckDestination;
+                    _portalSucker = extraInfo.GameObject as SurvivalPortal;
+                    
+                    _fsm.ChangeState((int)StateIds.EnterSurvivalPortal);
+                    
+                    break;
+                }
+                case (int)MessageTypes.DIVE_BOUNCE:
+                {
+                    // With a mutation applied, the mutation handles the bounce and the JumpRoll
+                    // animation is not played.
+                    if (IsMutationApplied)
+                    {
+                        _mutation.OnDiveBounce();
+                        break;
+                    }
+
+                    PlayAnimation("JumpRoll");
+                    break;
+                }
+                case (int)MessageTypes.ROOM_EXIT:
+                {
+                    RoomExit roomExit = sender as RoomExit;
+                    if (roomExit == null)
+                    {
+                        break;
+                    }
+
+                    RoomExitExtraInfo extraInfo = (RoomExitExtraInfo)param;
+                    // Written as !(x > 0) so that zero, negative and NaN delays all skip the timed
+                    // exit.
+                    if (!(roomExit.RoomExitDelay > 0f))
+                    {
+                        break;
+                    }
+
+                    float startTimer = 0.5f;
+                    if (extraInfo.PlayerDelays != null)
+                    {
+                        // The modulo keeps the index inside the per-player delay table even for
+                        // high IDs, e.g. PlayerID 5 with 4 max players reads slot 1.
+                        float playerDelay = extraInfo.PlayerDelays[PInfo.PlayerID % EngineSettings.Singleton.MaxPlayers];
+                        // The delay is clamped to 0..1 and mapped onto 0.5..0.7 seconds, so
+                        // players leave in a staggered order. For example, a delay of 0.5 gives
+                        // 0.6s, and a delay of 2 is clamped to 0.7s.
+                        startTimer = (float)ParisMath.Lerp(0.5f, 0.7f, ParisMath.Clamp(playerDelay, 0f, 1f));
+                    }
+
+                    _roomExitStartTimer = startTimer;
+                    _currentRoomExit = roomExit;
+                    // The step index is reset before SetupRoomExitStep so setup starts from the
+                    // first step. X boundary collision is then turned off so the player can leave
+                    // the room bounds.
+                    _roomExitStep = 0;
+                    SetupRoomExitStep();
+                    BodyComponent.CollideWithBoundaryX = false;
+                    break;
+                }
+                case (int)MessageTypes.KO_AT_REST:
+                {
+                    IsKOAtRest = true;
+                    break;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Reacts to named events raised from animation frames: landing slowdown and dust, the
+        /// special-move flash, the special hold pause and the dive kick dunk.
+        /// </summary>
+        public override void AnimationMessageReceived(AnimatedObject2d animator, string messageName)
+        {
+            base.AnimationMessageReceived(animator, messageName);
+
+            switch (messageName)
+            {
+                case "Landed":
+                {
+                    // On landing, X speed is capped at zero and each move gets its own slowdown.
+                    if (OnGround)
+                    {
+                        BodyComponent.Displacement.MaxSpeed = BodyComponent.Displacement.MaxSpeed.WithX(0f);
+
+                        if (_fsm.CurrentState == (int)StateIds.Backflip)
+                        {
+                            BodyComponent.Displacement.Acceleration = BodyComponent.Displacement.Acceleration.WithX(GameSettings.Singleton.BackflipDeceleration);
+                            // Landing dust spawns only without a vehicle and faces the same way as
+                            // the player.
+                            switch (VehicleType)
+                            {
+                                case PlayerVehicleType.None:
+                                {
+                                    FX fx = (FX)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y - SCORE_POPUP_BLINK_DELAY, Position.Z), false);
+                                    fx.PlayAnimation("Backfliplandingdust");
+                                    fx.HorizontalFlipped = HorizontalFlipped;
+                                    break;
+                                }
+                            }
+                        }
+                        else if (_fsm.CurrentState == (int)StateIds.FrontRoll)
+                        {
+                            BodyComponent.Displacement.Acceleration = BodyComponent.Displacement.Acceleration.WithX(GameSettings.Singleton.RoundOffDeceleration);
+                            switch (VehicleType)
+                            {
+                                case PlayerVehicleType.None:
+                                {
+                                    FX fx = (FX)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y - SCORE_POPUP_BLINK_DELAY, Position.Z), false);
+                                    fx.PlayAnimation("Dustjumplanding");
+                                    fx.HorizontalFlipped = HorizontalFlipped;
+                                    break;
+                                }
+                            }
+                        }
+                        else if (_fsm.CurrentState == (int)StateIds.Roll)
+                        {
+                            BodyComponent.Displacement.Acceleration = BodyComponent.Displacement.Acceleration.WithX(GameSettings.Singleton.RollDeceleration);
+                        }
+                        else if (_fsm.CurrentState == (int)StateIds.SlidingKick)
+                        {
+                            BodyComponent.Displacement.Acceleration = BodyComponent.Displacement.Acceleration.WithX(GameSettings.Singleton.SlidingKickDeceleration);
+                        }
+                    }
+
+                    break;
+                }
+                case "SpecialFlash":
+                {
+                    // Skipped while the radical mode trail is running, so the special flash does
+                    // not replace that trail.
+                    if (_radicalModeTrailActive)
+                    {
+                        break;
+                    }
+
+                    CharacterInfo info = CharacterInfo;
+                    if (info == null)
+                    {
+                        break;
+                    }
+
+                    // The trail uses the full special color and a 60% copy of it.
+                    _trail.Start(new Color[]
+                                 {
+                                     info.SpecialTrailColor,
+                                     info.SpecialTrailColor * 0.6f
+                                 }, true);
+                    TintedFlashEffect.Start(TintedFlashMode.Trail, info.SpecialFlashColor, default, GameSettings.Singleton.SpecialFlashInterval, GameSettings.Singleton.SpecialFlashIntervalTimeVisible);
+
+                    if (!IsMutationApplied)
+                    {
+                        break;
+                    }
+
+                    // An applied mutation gets the same flash, so both visuals blink together.
+                    _mutation.TintedFlashEffect.Start(TintedFlashMode.Trail, info.SpecialFlashColor, default, GameSettings.Singleton.SpecialFlashInterval, GameSettings.Singleton.SpecialFlashIntervalTimeVisible);
+                    break;
+                }
+                case "SpecialHold":
+                {
+                    // Pauses on the hold frame only when the current special allows holding.
+                    if (!_specialActivationCanHoldFrame)
+                    {
+                        break;
+                    }
+
+                    Paused = true;
+                    break;
+                }
+                case "Dunk":
+                {
+                    HandleSuperDiveKickDunk();
+                    break;
+                }
+            }
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,840 @@
+using Microsoft.Xna.Framework;
+using CalteRia;
+using CalteRia.Audio;
+using CalteRia.Context;
+using CalteRia.Debug;
+using CalteRia.Experimental;
+using CalteRia.Graphics;
+using CalteRia.Messaging;
+using CalteRia.Particle;
+using CalteRia.Physic;
+using CalteRia.Scene;
+using CalteRia.System;
+using CalteRia.System.Input;
+using CalteRia.System.Networking;
+using CalteRia.Types;
+using CalteRia.Utilities.Extensions;
+using Paris.Game.Actor.Actions;
+using Paris.Game.Actor.Movement;
+using Paris.Game.Actor.Sensor;
+using Paris.Game.Data;
+using Paris.Game.Input;
+using Paris.Game.Input.Remote;
+using Paris.Game.Input.Touch;
+using Paris.Game.Managers;
+using Paris.Game.Managers.Language;
+using Paris.Game.Scene;
+using Paris.Game.Scene.GameMode;
+using Paris.Game.System;
+using Paris.Game.UI;
+using Paris.Game.UI.DigitalMenu;
+using Paris.Game.UI.FightHUD;
+using Paris.Game.Utilities;
+using Paris.System.FSM;
+using Paris.System.Utilities;
+using System;
+using System.ComponentModel;
+using Range = CalteRia.Types.Range;
+
+namespace Paris.Game.Actor;
+
+public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
+{
+	/// <summary>
+	/// These numbers are used as raw state ids in ChangeState and CanNetworkChangeToState below, so
+	/// renumbering breaks those calls.
+	/// </summary>
+	protected enum RoadkillRodneyState
+	{
+		AttackLoop = 40,
+		LassoAttack = 41,
+		LassoAttackRemote = 42,
+		LassoGrab = 43,
+		LassoGrabMiss = 44,
+		LassoAttackRecovery = 45,
+		PostAttackIdle = 46,
+		Turn = 47,
+		Custom = 48
+	}
+
+	protected const string CATEGORY_CLASS_ROADKILLRODNEY = "Class - Roadkill Rodney";
+
+	protected LassoObject _lasso = new LassoObject();
+
+	protected EnemyAttackStats _lassoGrabAttack;
+
+	protected Rectangle? _currentLassoGrabAttackBox;
+
+	protected float? _intendedLassoLength;
+
+	protected float _snapToPositionY;
+
+	protected float _snapToPositionDir;
+
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.PER_INSTANCE)]
+	[Category("Class - Roadkill Rodney")]
+	[Description("")]
+	public Range LassoGrabRange { get; set; } = new Range(120f, 160f);
+
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.PER_INSTANCE)]
+	[Category("Class - Roadkill Rodney")]
+	[Description("")]
+	public float LassoGrabHeight { get; set; } = 32f;
+
+	/// <summary>
+	/// With the defaults, the victim takes 4 damage ticks 1 s apart.
+	/// </summary>
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.PER_INSTANCE)]
+	[Category("Class - Roadkill Rodney")]
+	[Description("Time between doing damage to the victim of a lasso grab.")]
+	public float LassoGrabDamageDelay { get; set; } = 1f;
+
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.PER_INSTANCE)]
+	[Category("Class - Roadkill Rodney")]
+	[Description("How many times damage is done to the victim of a lasso grab.")]
+	public int LassoGrabDamageRepetitions { get; set; } = 4;
+
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.PER_INSTANCE)]
+	[Category("Class - Roadkill Rodney")]
+	[Description("")]
+	public float LassoGrabMissDuration { get; set; } = 1.5f;
+
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.PER_INSTANCE)]
+	[Category("Class - Roadkill Rodney")]
+	[Description("How many times the attack animation loop is played.")]
+	public int AttackAnimationLoopCount { get; set; } = 4;
+
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.PER_INSTANCE)]
+	[Category("Class - Roadkill Rodney")]
+	[Description("Time between the end of any attack and moving again.")]
+	public float PostAttackIdleDuration { get; set; } = 1f;
+
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.PER_INSTANCE)]
+	[Category("Class - Roadkill Rodney")]
+	[Description("")]
+	public float SnapToPositionSpeed { get; set; } = 250f;
+
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.PER_INSTANCE)]
+	[Category("Class - Roadkill Rodney")]
+	[Description("Speed applied vertically when pushed back (horizontally).")]
+	public float PushbackVerticalSpeed { get; set; } = 200f;
+
+	protected override bool CanWallSplat => false;
+
+	protected override bool CanFall => false;
+
+	protected override bool CanStepJump => false;
+
+	public RoadkillRodney()
+	{
+		CanBeGrabbed = false;
+		CanGrab = false;
+		Trigger = EnemySpawn.SpawnTrigger.PlayedAnimationInView;
+		HurtDurationFactor = 1.5f;
+	}
+
+	public override void Init()
+	{
+		base.Init();
+		// The lasso uses the owner's animation set. This must be set before _lasso.Init().
+		_lasso.Animator.AnimationSetPath = base.Animator.AnimationSetPath;
+		_lasso.Owner = this;
+		_lasso.Init();
+		// The editor only shows the idle pose, and the attacks stay unloaded there.
+		if (ContextManager.Singleton.EditorMode)
+		{
+			PlayAnimation(GetIdleAnim());
+			return;
+		}
+		_defaultAttack = (EnemyAttackStats)AttackList.Singleton.GetAttack("RoadkillRodneyMelee");
+		_lassoGrabAttack = (EnemyAttackStats)AttackList.Singleton.GetAttack("RoadkillRodneyLassoGrab");
+		if (SpawnAnimation.IsEmpty)
+		{
+			SpawnAnimation.ID = "Spawning";
+		}
+	}
+
+	public override void Tick(float deltaTime)
+	{
+		base.Tick(deltaTime);
+		_lasso.Tick(deltaTime);
+	}
+
+	public override void Render()
+	{
+		base.Render();
+		_lasso.Render();
+	}
+
+	public override void Reset()
+	{
+		base.Reset();
+		_lasso.Reset();
+		_currentAttackReach = GetAttackReach(_defaultAttack);
+		_currentLassoGrabAttackBox = null;
+	}
+
+	public override void Uninit()
+	{
+		base.Uninit();
+		_lasso.Uninit();
+	}
+
+	protected override void AddStates()
+	{
+		base.AddStates();
+		_fsm.AddState(new FSM.State(StateAttackLoop));
+		_fsm.AddState(new FSM.State(StateLassoAttack));
+		_fsm.AddState(new FSM.State(StateLassoAttackRemote));
+		_fsm.AddState(new FSM.State(StateLassoGrab));
+		_fsm.AddState(new FSM.State(StateLassoGrabMiss));
+		_fsm.AddState(new FSM.State(StateLassoAttackRecovery));
+		_fsm.AddState(new FSM.State(StatePostAttackIdle));
+		_fsm.AddState(new FSM.State(StateTurn));
+	}
+
+	public override bool Active
+	{
+		get
+		{
+			return base.Active;
+		}
+		set
+		{
+			base.Active = value;
+			// Keeps the lasso's activity in step with its owner.
+			_lasso.Active = value;
+		}
+	}
+
+	protected override void AddMessageLinks()
+	{
+		base.AddMessageLinks();
+		LinkMessage(55);
+		LinkMessage(68);
+	}
+
+	public override void ProcessMessage(ParisObject sender, int messageType, MessageExtraInfo param)
+	{
+		base.ProcessMessage(sender, messageType, param);
+		switch (messageType)
+		{
+		default:
+		{
+			// Message 68 means the lasso missed and leads to the miss state. Message 55 below
+			// leads to recovery.
+			if (messageType != 68)
+			{
+				break;
+			}
+			_fsm.ChangeState(44);
+			return;
+		}
+		case 55:
+		{
+			_fsm.ChangeState(45);
+			break;
+		}
+		}
+	}
+
+	public override void ApplyPushback(GameObject2d instigator)
+	{
+		base.ApplyPushback(instigator);
+		// The vertical kick plus gravity makes the pushback an arc.
+		if (instigator != null)
+		{
+			base.BodyComponent.Displacement.Speed = ParisMath.WithZ(base.BodyComponent.Displacement.Speed, PushbackVerticalSpeed);
+			base.BodyComponent.Displacement.MaxSpeed = ParisMath.WithZ(base.BodyComponent.Displacement.Speed, GravityMaxSpeed);
+			base.BodyComponent.Displacement.Acceleration = ParisMath.WithZ(base.BodyComponent.Displacement.Acceleration, GravityAcceleration);
+		}
+	}
+
+	protected override bool TryStartAttack(bool isPriorityRequest)
+	{
+		if (Target != null && IsReadyToAttack)
+		{
+			// An attack needs a token from the target player.
+			return RequestPlayerToken(Target, isPriorityRequest);
+		}
+		return false;
+	}
+
+	public virtual void ReplicateStartSpecialGrab(Character.GrabType type, Character victim)
+	{
+		if (type == Character.GrabType.RoadkillRodneyLassoGrab)
+		{
+			ReplicateStartLassoGrab(victim);
+		}
+	}
+
+	public virtual void OnSpecialGrabVictimInterrupt(Character victim)
+	{
+		Player player = victim as Player;
+		// Only the side that owns the victim acts, or any side when the victim is not a Player or
+		// is leaving. Clearing the flag stops EXIT from calling InterruptLassoGrab back on the
+		// victim that raised this.
+		if (victim != null && (((GameObject2d)victim).HasAuthority || player == null || player.IsLeavingGame))
+		{
+			if (_fsm.IsInState(43) && !IsKO)
+			{
+				_wasStateInterrupted = false;
+				StartLassoGrabRecovery();
+			}
+		}
+	}
+
+	protected void StartLassoGrabRecovery()
+	{
+		// When the target is owned here in a connected session, recovery goes through message 55
+		// rather than a direct change. Both paths end in state 45.
+		if (Target != null && ((GameObject2d)Target).HasAuthority && NetworkManagerBase.Singleton.IsConnected)
+		{
+			SendMessage(this, 55);
+		}
+		else
+		{
+			_fsm.ChangeState(45);
+		}
+	}
+
+	/// <summary>
+	/// Entered directly because the network refuses state 43.
+	/// </summary>
+	public void ReplicateStartLassoGrab(Character victim)
+	{
+		_grabTarget = victim;
+		_fsm.ChangeState(43);
+	}
+
+	protected override void OnAttackEnd()
+	{
+		// Every attack ends in the post-attack idle, not the base follow-up.
+		_fsm.ChangeState(46);
+	}
+
+	public override void RenderDebug()
+	{
+		base.RenderDebug();
+		if (_currentLassoGrabAttackBox.HasValue)
+		{
+			Renderer.Singleton.DrawRectangle(_currentLassoGrabAttackBox.Value, Color.CornflowerBlue);
+		}
+		if (_fsm.IsInState(43) && Target != null)
+		{
+			Renderer.Singleton.DrawLine(base.Position2D.Offset(0f, LassoGrabHeight / 2f), Target.Position2D.Offset(0f, LassoGrabHeight / 2f), Color.White);
+		}
+	}
+
+	/// <summary>
+	/// Turn, grab, miss and recovery are refused from the network. They are reached only locally,
+	/// through messages 55 and 68, ReplicateStartLassoGrab, or finished animations.
+	/// </summary>
+	public override bool CanNetworkChangeToState(byte newState)
+	{
+		if (newState == 47)
+		{
+			return false;
+		}
+		if (newState == 43)
+		{
+			return false;
+		}
+		if (newState == 44)
+		{
+			return false;
+		}
+		if (newState == 45)
+		{
+			return false;
+		}
+		return base.CanNetworkChangeToState(newState);
+	}
+
+	private bool TestLassoAttackGrab(Player target)
+	{
+		// Requires _currentLassoGrabAttackBox to be set; reading Value on null throws. Cheat 4
+		// disables the grab.
+		if (target != null && (target.IsMutationApplied || target.CanCurrentlyBeGrabbed) && !CheatManager.Singleton.IsActive(4))
+		{
+			for (int i = 0; i < ((GameObject2d)target).GetVulnerabilityBoxCount(); i++)
+			{
+				Rectangle vulnerabilityBox = ((GameObject2d)target).GetVulnerabilityBox(i, true);
+				Range depth = _lassoGrabAttack.Depth.Offset(((GameObject2d)this).Position.Y);
+				Range range = ((GameObject2d)target).Get3DVulnerabilityBoxDepth(i);
+				if (ParisMath.IntersectHitboxes(_currentLassoGrabAttackBox.Value, ((GameObject2d)this).Position.Y, depth, vulnerabilityBox, ((GameObject2d)target).Position.Y, range))
+				{
+					return true;
+				}
+			}
+		}
+		return false;
+	}
+
+	protected override void SpawnStateSpawning(FSM.StateStep stateStep, float deltaTime)
+	{
+		base.SpawnStateSpawning(stateStep, deltaTime);
+		switch (stateStep)
+		{
+		case FSM.StateStep.ENTER:
+			if (base.HasAuthority)
+			{
+				// After spawning, the owning side picks a wander spot on its next idle update.
+				_selectNewWanderSpot = true;
+			}
+			break;
+		}
+	}
+
+	protected override void StateIdle(FSM.StateStep stateStep, float deltaTime)
+	{
+		switch (stateStep)
+		{
+		case FSM.StateStep.ENTER:
+			PlayAnimation(IdleAnim.ID);
+			break;
+		case FSM.StateStep.UPDATE:
+			if (!base.HasAuthority)
+			{
+				break;
+			}
+			if (!_selectNewWanderSpot && _wanderSpotUser.IsValid)
+			{
+				_fsm.ChangeState(24);
+				break;
+			}
+			WanderSpotSide side;
+			if (_wanderSpotUser.IsValid)
+			{
+				// Alternates sides. It takes the side opposite the previous spot, or the facing
+				// side when there is none. It tries the previous height first, then any height,
+				// and if neither gives a token it retries next update.
+				side = ((_wanderSpotUser.Token.Side == WanderSpotSide.Right) ? WanderSpotSide.Left : WanderSpotSide.Right);
+			}
+			else
+			{
+				side = (((GameObject2d)this).HorizontalFlipped ? WanderSpotSide.Left : WanderSpotSide.Right);
+			}
+			_wanderSpotUser.Token = _wanderSpotManager.GetToken(side, _wanderSpotUser.Token?.Height);
+			if (!_wanderSpotUser.IsValid)
+			{
+				_wanderSpotUser.Token = _wanderSpotManager.GetToken(side);
+			}
+			if (_wanderSpotUser.IsValid)
+			{
+				_replicateWanderSpot = base.CanReplicate;
+				_selectNewWanderSpot = false;
+				_fsm.ChangeState(24);
+			}
+			break;
+		}
+	}
+
+	protected override void StateRoaming(FSM.StateStep stateStep, float deltaTime)
+	{
+		switch (stateStep)
+		{
+		case FSM.StateStep.ENTER:
+			if (_wanderSpotUser.IsValid)
+			{
+				_wanderSpotManager.Start(_wanderSpotUser);
+			}
+			break;
+		case FSM.StateStep.UPDATE:
+		{
+			if (!_wanderSpotUser.IsValid)
+			{
+				_fsm.ChangeState(0);
+				break;
+			}
+			Vector2 vector = _wanderSpotUser.GetWanderDir();
+			WalkInDirection(vector, WalkSpeed * CurrentMovementSpeedFactor, WalkAcceleration * CurrentMovementSpeedFactor);
+			if (base.BodyComponent.HasCollidedWithPlayfieldOnX)
+			{
+				// On a wall hit along X, the walk keeps only the Y sign. If Y is 0, the direction
+				// becomes zero and the walk stops.
+				vector = Vector2.UnitY * (float)Math.Sign(vector.Y);
+				WalkInDirection(vector, WalkSpeed * CurrentMovementSpeedFactor, WalkAcceleration * CurrentMovementSpeedFactor);
+			}
+			Player player = null;
+			if (base.HasAuthority)
+			{
+				// The melee check runs before the lasso check, so a player in melee reach takes
+				// priority.
+				Rectangle rectangle = GetAttackReach(_defaultAttack).OffsetExt(this);
+				foreach (IPlayer value in base.Scene.Players.Values)
+				{
+					Player player2 = (Player)value;
+					if (!player2.IsDead && !player2.IsInStateKO)
+					{
+						for (int k = 0; k < ((GameObject2d)player2).GetVulnerabilityBoxCount(); k++)
+						{
+							Rectangle vulnerabilityBox = ((GameObject2d)player2).GetVulnerabilityBox(k, true);
+							Range depth = _defaultAttack.Depth.Offset(((GameObject2d)this).Position.Y);
+							Range range = ((GameObject2d)player2).Get3DVulnerabilityBoxDepth(k);
+							if (ParisMath.IntersectHitboxes(rectangle, ((GameObject2d)this).Position.Y, depth, vulnerabilityBox, ((GameObject2d)player2).Position.Y, range))
+							{
+								player = player2;
+								// This leaves only the box loop, so the last overlapping player in
+								// enumeration order becomes the target.
+								break;
+							}
+						}
+					}
+				}
+				// Passing null clears the target when nobody is in reach.
+				SetTarget(player, isTriggered: false);
+				if (TryStartAttack(isPriorityRequest: false))
+				{
+					_fsm.ChangeState(40);
+					break;
+				}
+			}
+			if (!base.HasAuthority)
+			{
+				break;
+			}
+			player = null;
+			// The box starts LassoGrabRange.Min ahead and spans Spread wide and LassoGrabHeight
+			// tall above the origin. With the defaults it runs 120 to 160 along X and -32 to 0
+			// along Y.
+			_currentLassoGrabAttackBox = new Rectangle((int)LassoGrabRange.Min, (int)(0f - LassoGrabHeight), (int)LassoGrabRange.Spread, (int)LassoGrabHeight).OffsetExt(this);
+			foreach (IPlayer value2 in base.Scene.Players.Values)
+			{
+				Player player3 = (Player)value2;
+				if (TestLassoAttackGrab(player3))
+				{
+					player = player3;
+					break;
+				}
+			}
+			SetTarget(player, isTriggered: false);
+			// The lasso is thrown only at a target that is not mutated and holds no combat-ring
+			// tokens. The victim's ownership then picks which state runs the hit test.
+			if (Target != null && !Target.IsMutationApplied && Target.CombatRing.HeldTokenCount == 0 && TryStartAttack(isPriorityRequest: false))
+			{
+				ReplicateTarget();
+				if (((GameObject2d)Target).HasAuthority)
+				{
+					_fsm.ChangeState(41);
+				}
+				else if (Target != null && ((GameObject2d)Target).RemoteRole == NetworkRole.ROLE_AUTHORITY)
+				{
+					_fsm.ChangeState(42);
+				}
+				else
+				{
+					Fail.Throw("Unhandled Grab case.");
+				}
+			}
+			break;
+		}
+		case FSM.StateStep.LATE_UPDATE:
+			// This has no authority check, so every side turns on arrival.
+			if (_wanderSpotUser.IsValid && _wanderSpotUser.HasReachedDestination())
+			{
+				_fsm.ChangeState(47);
+			}
+			break;
+		}
+	}
+
+	protected void StateAttackLoop(FSM.StateStep stateStep, float deltaTime)
+	{
+		if (stateStep == FSM.StateStep.ENTER)
+		{
+			CurrentEnemyAttack = _defaultAttack;
+			// Example: a 0.5 s loop animation times the default 4 loops gives 2 s.
+			_attackLoopTimer = base.Animator.GetAnimationDuration(base.Animator.GetAnimationByName(CurrentAttack.AnimLoop)) * (float)AttackAnimationLoopCount;
+			// Enemy collision is added only when fully on screen. It is removed on exit in every
+			// mode except Survival.
+			if (base.IsFullyOnScreen)
+			{
+				base.BodyComponent.CollisionMask |= CollisionFlag.ENEMY;
+			}
+		}
+		else if (stateStep == FSM.StateStep.EXIT && GameInfo.Singleton.GameMode != GameMode.Survival)
+		{
+			base.BodyComponent.CollisionMask &= ~CollisionFlag.ENEMY;
+		}
+		BaseStateAttack(stateStep, deltaTime);
+	}
+
+	protected void StateLassoAttack(FSM.StateStep stateStep, float deltaTime)
+	{
+		switch (stateStep)
+		{
+		case FSM.StateStep.ENTER:
+			CurrentEnemyAttack = _lassoGrabAttack;
+			_intendedLassoLength = null;
+			if (Target != null)
+			{
+				// Signed X distance to the target when the throw starts. Example: target at 300
+				// and self at 150 gives 150. The miss state draws the lasso to this length, or
+				// picks a random one in range when it stays null.
+				_intendedLassoLength = Target.Position.X - ((GameObject2d)this).Position.X;
+				StartAttack(CurrentEnemyAttack);
+			}
+			_currentLassoGrabAttackBox = null;
+			break;
+		case FSM.StateStep.UPDATE:
+			// The box is built and tested once, after the throw animation finishes. A mutated
+			// target takes direct damage and goes to recovery instead of being held.
+			if (base.HasAuthority && base.Animator.CurrentAnimationName == CurrentAttack.Anim && base.Animator.Finished)
+			{
+				_currentLassoGrabAttackBox = new Rectangle((int)LassoGrabRange.Min, (int)(0f - LassoGrabHeight), (int)LassoGrabRange.Spread, (int)LassoGrabHeight).OffsetExt(this);
+				if (TestLassoAttackGrab(Target))
+				{
+					if (Target != null && Target.IsMutationApplied)
+					{
+						Target.ApplyAttackDirect(Target.Position, _currentAttackDamageInfo);
+						_fsm.ChangeState(45);
+					}
+					else
+					{
+						_fsm.ChangeState(43);
+					}
+				}
+				else
+				{
+					SendMessage(this, 68);
+				}
+			}
+			else
+			{
+				UpdateAttack(deltaTime);
+			}
+			break;
+		case FSM.StateStep.EXIT:
+			// Passes whether the next state is the grab.
+			StopAttack(_fsm.NextState == 43);
+			break;
+		}
+	}
+
+	protected void StateLassoAttackRemote(FSM.StateStep stateStep, float deltaTime)
+	{
+		switch (stateStep)
+		{
+		case FSM.StateStep.ENTER:
+			CurrentEnemyAttack = _lassoGrabAttack;
+			_intendedLassoLength = null;
+			if (Target != null)
+			{
+				_intendedLassoLength = Target.Position.X - ((GameObject2d)this).Position.X;
+				StartAttack(CurrentEnemyAttack);
+			}
+			_currentLassoGrabAttackBox = null;
+			break;
+		case FSM.StateStep.UPDATE:
+			// If the target was not known on entry, the throw starts on the first update that has
+			// one.
+			if (!base.HasAuthority && !_intendedLassoLength.HasValue && Target != null)
+			{
+				_intendedLassoLength = Target.Position.X - ((GameObject2d)this).Position.X;
+				StartAttack(CurrentEnemyAttack);
+			}
+			if (base.HasAuthority && Target == null)
+			{
+				SendMessage(this, 68);
+			}
+			else if (!base.HasAuthority && Target != null && ((GameObject2d)Target).HasAuthority && base.Animator.CurrentAnimationName == CurrentAttack.Anim && base.Animator.Finished)
+			{
+				_currentLassoGrabAttackBox = new Rectangle((int)LassoGrabRange.Min, (int)(0f - LassoGrabHeight), (int)LassoGrabRange.Spread, (int)LassoGrabHeight).OffsetExt(this);
+				if (TestLassoAttackGrab(Target))
+				{
+					if (Target != null && Target.IsMutationApplied)
+					{
+						Target.ApplyAttackDirect(Target.Position, _currentAttackDamageInfo);
+						_fsm.ChangeState(45);
+					}
+					else
+					{
+						_fsm.ChangeState(43);
+					}
+				}
+				else
+				{
+					SendMessage(this, 68);
+				}
+			}
+			else
+			{
+				UpdateAttack(deltaTime);
+			}
+			break;
+		case FSM.StateStep.EXIT:
+			StopAttack(_fsm.NextState == 43);
+			break;
+		}
+	}
+
+	protected void StateLassoGrab(FSM.StateStep stateStep, float deltaTime)
+	{
+		switch (stateStep)
+		{
+		case FSM.StateStep.ENTER:
+			CurrentEnemyAttack = _lassoGrabAttack;
+			base.Animator.CurrentAnimationName = CurrentAttack.AnimLoop;
+			if (Target != null)
+			{
+				_lasso.SetupHit(Target);
+				// Only the side owning the victim starts the grab on it.
+				if (((GameObject2d)Target).HasAuthority)
+				{
+					Target.StartLassoGrab(this, CurrentAttack, LassoGrabDamageDelay, LassoGrabDamageRepetitions);
+				}
+				// Slides vertically to the victim's Y. Example: victim at Y 200, self at 180 gives
+				// dir +1 and speed +250 until Y reaches 200, where LATE_UPDATE clamps it. With
+				// equal Y, dir is 0 and nothing moves.
+				_snapToPositionY = ((GameObject2d)Target).Position.Y;
+				_snapToPositionDir = Math.Sign(((GameObject2d)Target).Position.Y - ((GameObject2d)this).Position.Y);
+				base.BodyComponent.Displacement.Speed = ParisMath.WithY(base.BodyComponent.Displacement.Speed, SnapToPositionSpeed * _snapToPositionDir);
+				base.BodyComponent.Displacement.MaxSpeed = ParisMath.WithY(base.BodyComponent.Displacement.MaxSpeed, base.BodyComponent.Displacement.Speed.Y);
+			}
+			// Any exit other than the victim's own interrupt tells the victim to drop the grab.
+			_wasStateInterrupted = true;
+			break;
+		case FSM.StateStep.UPDATE:
+			if (base.HasAuthority && Target == null)
+			{
+				StartLassoGrabRecovery();
+			}
+			break;
+		case FSM.StateStep.LATE_UPDATE:
+			if (_snapToPositionDir > 0f && ((GameObject2d)this).Position.Y >= _snapToPositionY)
+			{
+				((GameObject2d)this).Position = ParisMath.WithY(((GameObject2d)this).Position, _snapToPositionY);
+				_snapToPositionDir = 0f;
+				base.BodyComponent.Displacement.Speed = ParisMath.WithY(base.BodyComponent.Displacement.Speed, 0f);
+				base.BodyComponent.Displacement.MaxSpeed = ParisMath.WithY(base.BodyComponent.Displacement.MaxSpeed, 0f);
+			}
+			else if (_snapToPositionDir < 0f && ((GameObject2d)this).Position.Y <= _snapToPositionY)
+			{
+				((GameObject2d)this).Position = ParisMath.WithY(((GameObject2d)this).Position, _snapToPositionY);
+				_snapToPositionDir = 0f;
+				base.BodyComponent.Displacement.Speed = ParisMath.WithY(base.BodyComponent.Displacement.Speed, 0f);
+				base.BodyComponent.Displacement.MaxSpeed = ParisMath.WithY(base.BodyComponent.Displacement.MaxSpeed, 0f);
+			}
+			break;
+		case FSM.StateStep.EXIT:
+			if (_wasStateInterrupted)
+			{
+				Target?.InterruptLassoGrab();
+			}
+			_lasso.Reset();
+			StopAttack(false);
+			break;
+		}
+	}
+
+	protected void StateLassoGrabMiss(FSM.StateStep stateStep, float deltaTime)
+	{
+		switch (stateStep)
+		{
+		case FSM.StateStep.ENTER:
+			base.Animator.CurrentAnimationName = _lassoGrabAttack.AnimLoop;
+			// Draws the missed lasso at the stored length, or at a random length in
+			// LassoGrabRange.
+			_lasso.SetupMiss(_intendedLassoLength.HasValue ? _intendedLassoLength.Value : LassoGrabRange.GetRandomFloat());
+			// The miss lasts 1.5 s by default before recovery.
+			_localTimer = LassoGrabMissDuration;
+			break;
+		case FSM.StateStep.UPDATE:
+			_localTimer -= deltaTime;
+			if (_localTimer <= 0f)
+			{
+				_fsm.ChangeState(45);
+			}
+			break;
+		case FSM.StateStep.EXIT:
+			_lasso.Reset();
+			break;
+		}
+	}
+
+	protected void StateLassoAttackRecovery(FSM.StateStep stateStep, float deltaTime)
+	{
+		switch (stateStep)
+		{
+		case FSM.StateStep.ENTER:
+			// Recovery plays once, then leads to the post-attack idle.
+			base.Animator.CurrentAnimationName = _lassoGrabAttack.AnimRecovery;
+			break;
+		case FSM.StateStep.UPDATE:
+			if (base.Animator.Finished)
+			{
+				_fsm.ChangeState(46);
+			}
+			break;
+		}
+	}
+
+	protected void StatePostAttackIdle(FSM.StateStep stateStep, float deltaTime)
+	{
+		switch (stateStep)
+		{
+		case FSM.StateStep.ENTER:
+			PlayAnimation(IdleAnim.ID);
+			_localTimer = PostAttackIdleDuration;
+			break;
+		case FSM.StateStep.UPDATE:
+			// Only the owning side counts down and resumes moving.
+			if (base.HasAuthority)
+			{
+				_localTimer -= deltaTime;
+				if (_localTimer <= 0f)
+				{
+					_fsm.ChangeState(24);
+				}
+			}
+			break;
+		}
+	}
+
+	protected override void StateHurt(FSM.StateStep stateStep, float deltaTime)
+	{
+		base.StateHurt(stateStep, deltaTime);
+		// On landing after a hit, X and Y max speeds are zeroed while gravity stays, which ends
+		// the pushback slide.
+		if (stateStep == FSM.StateStep.LATE_UPDATE && _hasStartedHitReaction && OnGround)
+		{
+			base.BodyComponent.Displacement.MaxSpeed = new Vector3(0f, 0f, GravityMaxSpeed);
+			base.BodyComponent.Displacement.Acceleration = new Vector3(0f, 0f, GravityAcceleration);
+		}
+	}
+
+	protected void StateTurn(FSM.StateStep stateStep, float deltaTime)
+	{
+		switch (stateStep)
+		{
+		case FSM.StateStep.ENTER:
+			base.BodyComponent.Displacement.Speed = Vector3.Zero;
+			base.BodyComponent.Displacement.MaxSpeed = new Vector3(0f, 0f, GravityMaxSpeed);
+			PlayAnimation("Turnaround");
+			if (base.HasAuthority)
+			{
+				// The spot token is released so the next idle update picks a fresh one.
+				_wanderSpotManager.ReleaseToken(_wanderSpotUser);
+				_selectNewWanderSpot = true;
+			}
+			_wasStateInterrupted = true;
+			break;
+		case FSM.StateStep.UPDATE:
+			if (base.Animator.Finished)
+			{
+				_wasStateInterrupted = false;
+				_fsm.ChangeState(0);
+			}
+			break;
+		case FSM.StateStep.EXIT:
+			// Facing flips only when the turn animation finished. An interrupted turn keeps the
+			// old facing.
+			if (!_wasStateInterrupted)
+			{
+				((GameObject2d)this).HorizontalFlipped = !((GameObject2d)this).HorizontalFlipped;
+			}
+			break;
+		}
+	}
+}

@@ -1,0 +1,98 @@
+using Microsoft.Xna.Framework;
+using CalteRia;
+using CalteRia.Audio;
+using CalteRia.Controller;
+using CalteRia.Framework;
+using CalteRia.Menu.Control;
+using CalteRia.System.Localisation;
+using Paris.Game.Data;
+using Paris.Game.Menu.Control;
+using Paris.Game.System;
+using Paris.System.Input;
+
+namespace Paris.Game.Menu;
+
+/// <summary>
+/// Builds one dipswitch row per custom-game rule and keeps clashing rules from being on at the same
+/// time.
+/// </summary>
+public class CustomGameConfigMenu
+{
+	private static readonly int DIPSWITCH_TEXT_OFFSET_X = 160;
+
+	private static readonly int DIPSWITCH_SWITCH_OFFSET_X = 184;
+
+	private SelectionMenuControl _selectionControl;
+
+	public bool HasChanged { get; set; }
+
+	public void Init(SelectionMenuControl selectionControl)
+	{
+		CustomGameDipswitchSelectionItem.PreloadAssets();
+		_selectionControl = selectionControl;
+	}
+
+	private CustomGameDipswitchSelectionItem AddOptionsItem(CustomGameSetting setting)
+	{
+		LocID locID = new LocID("customGame" + setting);
+		CustomGameDipswitchSelectionItem customGameDipswitchSelectionItem = (CustomGameDipswitchSelectionItem)_selectionControl.Add(new CustomGameDipswitchSelectionItem(locID, DIPSWITCH_SWITCH_OFFSET_X, GameColors.TextSelected, GameColors.TextDeselected, GameColors.TextDisabled)
+		{
+			TextOffset = (float)DIPSWITCH_TEXT_OFFSET_X * Vector2.UnitX,
+			Tag = setting,
+			OptionChangedCallback = OptionChanged
+		});
+		customGameDipswitchSelectionItem.Setup();
+		return customGameDipswitchSelectionItem;
+	}
+
+	public void SetupSettings()
+	{
+		_selectionControl.Clear();
+		// Rows are added in enum order from Freeplay up to, but not including, Shells. This makes
+		// a row's index in Items equal to (int) of its setting, and the Clear above keeps that
+		// true on repeat calls.
+		for (CustomGameSetting customGameSetting = CustomGameSetting.Freeplay; customGameSetting < CustomGameSetting.Shells; customGameSetting++)
+		{
+			AddOptionsItem(customGameSetting);
+		}
+	}
+
+	public void RefreshSettingValues(SelectionMenuControl selectionControl)
+	{
+		for (CustomGameSetting customGameSetting = CustomGameSetting.Freeplay; customGameSetting < CustomGameSetting.Shells; customGameSetting++)
+		{
+			// Relies on the row order built by SetupSettings, so it must run after it.
+			CustomGameDipswitchSelectionItem obj = (CustomGameDipswitchSelectionItem)selectionControl.Items[(int)customGameSetting];
+			obj.Value = CustomGameConfig.Singleton.LocalProfile.IsActive(customGameSetting);
+			// Switches snap to the stored value without animating.
+			obj.ApplySwitchAnimation(playAnimations: false);
+		}
+	}
+
+	private void OptionChanged(SelectionItem selection)
+	{
+		CustomGameDipswitchSelectionItem obj = (CustomGameDipswitchSelectionItem)selection;
+		CustomGameSetting setting = (CustomGameSetting)obj.Tag;
+		// Every rule that clashes with the changed one is cleared, whichever way the changed
+		// switch was toggled.
+		for (CustomGameSetting customGameSetting = CustomGameSetting.Freeplay; customGameSetting < CustomGameSetting.Shells; customGameSetting++)
+		{
+			if (CustomGameConfig.IsIncompatibleSetting(setting, customGameSetting))
+			{
+				CustomGameDipswitchSelectionItem obj2 = (CustomGameDipswitchSelectionItem)_selectionControl.Items[(int)customGameSetting];
+				bool value = obj2.Value;
+				obj2.Value = false;
+				// Only rows whose value actually flipped play the switch animation.
+				obj2.ApplySwitchAnimation(obj2.Value != value);
+			}
+		}
+		AudioManager.Singleton.PlaySound(MenuSounds.Select, -1);
+		// Set for callers to read; nothing here clears it.
+		HasChanged = true;
+	}
+
+	public void Show(MenuController controller, SelectionMenuControl selectionControl)
+	{
+		selectionControl.RefreshPositioning();
+	}
+}

@@ -1,0 +1,50 @@
+using Paris;
+using CalteRia;
+using Paris.IO;
+using CalteRia.Audio;
+using CalteRia.Graphics.Animations;
+using CalteRia.System;
+using System.IO;
+using Paris.Game.Actor.Camera;
+using Microsoft.Xna.Framework;
+
+namespace ParisSerializer {
+    /// <summary>
+    /// Adds no fields: the stream is exactly what GameCamera2dReadWriter writes, and only
+    /// LinkedClass and VERSION differ.
+    /// </summary>
+    public class BeatEmUpCameraReadWriter : GameCamera2dReadWriter {
+        
+        public override string LinkedClass() {
+            return "Paris.Game.Actor.Camera.BeatEmUpCamera";
+        }
+        
+        public override int VERSION {
+            get {
+                return 2101827782;
+            }
+        }
+        
+        public override void Read(System.IO.BinaryReader reader, ref object obj) {
+            // The concrete camera is built here so base.Read fills a BeatEmUpCamera. A non-null
+            // obj of another type makes the cast below throw InvalidCastException.
+            if (obj == null) {
+                obj = new Paris.Game.Actor.Camera.BeatEmUpCamera();
+            }
+            base.Read(reader, ref obj);
+            Paris.Game.Actor.Camera.BeatEmUpCamera beatEmUpCamera_TypedObject = ((Paris.Game.Actor.Camera.BeatEmUpCamera)(obj));
+        }
+        
+        public override void Write(System.IO.BinaryWriter writer, object obj, bool writeType) {
+            base.Write(writer, obj, writeType);
+            Paris.Game.Actor.Camera.BeatEmUpCamera beatEmUpCamera_TypedObject = ((Paris.Game.Actor.Camera.BeatEmUpCamera)(obj));
+        }
+        
+        public override System.Collections.Generic.List<string> GetDependencies(object obj) {
+            Paris.Game.Actor.Camera.BeatEmUpCamera beatEmUpCamera_TypedObject = ((Paris.Game.Actor.Camera.BeatEmUpCamera)(obj));
+            System.Collections.Generic.List<string> result = base.GetDependencies(obj);
+            result.Add(typeof(BeatEmUpCameraReadWriter).AssemblyQualifiedName);
+            return result;
+        }
+    }
+}

@@ -1,0 +1,142 @@
+namespace ParisSerializer
+{
+    using Microsoft.Xna.Framework;
+    using Paris;
+    using CalteRia;
+    using CalteRia.Game;
+    using CalteRia.Game.Data;
+    using CalteRia.Graphics;
+    using CalteRia.Graphics.Animations;
+    using CalteRia.Graphics.Actor;
+    using CalteRia.Graphics.Sprites;
+    using Paris.Game.Actor;
+    using Paris.Game.Behavior;
+    using Paris.Game.Camera;
+    using Paris.Game.Equipment;
+    using Paris.Game.HitData;
+    using Paris.Game.Screen;
+    using Paris.Game.Scrolling;
+    using Paris.Game.Servicables.EnvironmentInteractions;
+    using Paris.Game.Servicables.EnvironmentInteractions.GroundPropertyTileData;
+    using Paris.Game.Servicables.HitComponents;
+    using Paris.Game.Servicables.HorfixDoOnCriteria;
+    using Paris.Game.Servicables.RemoteConfigInformationProviders;
+    using Paris.Game.Servicables.Sleepyfix;
+    using Paris.Game.Servicables.StateInfo;
+    using Paris.Libraries;
+    using Paris.Libraries.Serialization;
+    using ParisPreprocessor.Clientside;
+    using System.Collections.Generic;
+    using System.IO;
+    using WitchCurse;
+
+
+    /// <summary>
+    /// Handler for Manhole. The hazard fields come first, then its own four values.
+    /// </summary>
+    public class ManholeReadWriter : HazardReadWriter
+    {
+        public override string LinkedClass()
+        {
+            return "Paris.Game.Actor.Manhole";
+        }
+
+        public override int VERSION => 1217276957;
+
+        /// <summary>
+        /// Creates the Manhole when obj is null, so the base read fills the right type.
+        /// </summary>
+        public override void Read(BinaryReader reader, ref object obj)
+        {
+            if (obj == null)
+            {
+                obj = new Manhole();
+            }
+
+            base.Read(reader, ref obj);
+            Manhole real = (Manhole)obj;
+
+            // Only the InGameSave and Both scopes carry these fields. This check must match the
+            // one in Write exactly, or every later read falls out of step.
+            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.InGameSave || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Both)
+            {
+
+
+                {
+                    // A Vector2 is two floats, X then Y, 8 bytes in all, matching the order in
+                    // Write.
+                    float temp_X = reader.ReadSingle();
+                    float temp_Y = reader.ReadSingle();
+                    real.Reach = new Vector2(temp_X, temp_Y);
+                }
+
+
+
+
+                {
+                    float temp_X = reader.ReadSingle();
+                    float temp_Y = reader.ReadSingle();
+                    real.ReachOffset = new Vector2(temp_X, temp_Y);
+                }
+
+
+
+
+                real.ShowBubble = reader.ReadBoolean();
+
+
+
+
+                // This is never null after load. Write stores null as "", so a missing prefix
+                // comes back as an empty string.
+                real.SpeechBubbleLocPrefix = reader.ReadString();
+
+
+
+
+            }
+        }
+
+        public override void Write(BinaryWriter writer, object obj, bool writeType)
+        {
+            base.Write(writer, obj, writeType);
+            Manhole real = (Manhole)obj;
+
+            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.InGameSave || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Both)
+            {
+
+
+
+                writer.Write(real.Reach.X);
+                writer.Write(real.Reach.Y);
+
+
+
+                writer.Write(real.ReachOffset.X);
+                writer.Write(real.ReachOffset.Y);
+
+
+
+                writer.Write(real.ShowBubble);
+
+
+
+                // BinaryWriter throws on a null string, hence the substitution.
+                writer.Write(real.SpeechBubbleLocPrefix == null ? "" : real.SpeechBubbleLocPrefix);
+
+
+
+            }
+        }
+
+        public override List<string> GetDependencies(object obj)
+        {
+            Manhole real = (Manhole)obj;
+
+            List<string> result = base.GetDependencies(obj);
+            result.Add(typeof(ManholeReadWriter).AssemblyQualifiedName);
+
+            return result;
+        }
+    }
+}

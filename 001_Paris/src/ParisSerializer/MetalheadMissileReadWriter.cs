@@ -1,0 +1,142 @@
+namespace ParisSerializer
+{
+    using Microsoft.Xna.Framework;
+    using Paris;
+    using CalteRia;
+    using CalteRia.Game;
+    using CalteRia.Game.Data;
+    using CalteRia.Graphics;
+    using CalteRia.Graphics.Animations;
+    using CalteRia.Graphics.Actor;
+    using CalteRia.Graphics.Sprites;
+    using Paris.Game.Actor;
+    using Paris.Game.Behavior;
+    using Paris.Game.Camera;
+    using Paris.Game.Equipment;
+    using Paris.Game.HitData;
+    using Paris.Game.Screen;
+    using Paris.Game.Scrolling;
+    using Paris.Game.Servicables.EnvironmentInteractions;
+    using Paris.Game.Servicables.EnvironmentInteractions.GroundPropertyTileData;
+    using Paris.Game.Servicables.HitComponents;
+    using Paris.Game.Servicables.HorfixDoOnCriteria;
+    using Paris.Game.Servicables.RemoteConfigInformationProviders;
+    using Paris.Game.Servicables.Sleepyfix;
+    using Paris.Game.Servicables.StateInfo;
+    using Paris.Libraries;
+    using Paris.Libraries.Serialization;
+    using ParisPreprocessor.Clientside;
+    using System.Collections.Generic;
+    using System.IO;
+    using WitchCurse;
+
+
+    /// <summary>
+    /// Handler for MetalheadMissile. It extends the projectile layout with five fields.
+    /// </summary>
+    public class MetalheadMissileReadWriter : ProjectileReadWriter
+    {
+        public override string LinkedClass()
+        {
+            return "Paris.Game.Actor.MetalheadMissile";
+        }
+
+        public override int VERSION => -115728530;
+
+        public override void Read(BinaryReader reader, ref object obj)
+        {
+            if (obj == null)
+            {
+                obj = new MetalheadMissile();
+            }
+
+            base.Read(reader, ref obj);
+            MetalheadMissile real = (MetalheadMissile)obj;
+
+            // The order is string, bool, then three floats. After the string that is 1 + 12 = 13
+            // bytes.
+            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.InGameSave || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Both)
+            {
+
+
+
+
+                // Empty rather than null after load when no path was saved.
+                real.GroundDudPath = reader.ReadString();
+
+
+
+
+                // Takes one byte in the stream.
+                real.IsDud = reader.ReadBoolean();
+
+
+
+
+                real.KnockbackSpeed = reader.ReadSingle();
+
+
+
+
+                real.TimeBeforeFalling = reader.ReadSingle();
+
+
+
+
+                real.TimeBeforeTargeting = reader.ReadSingle();
+
+
+
+
+            }
+        }
+
+        /// <summary>
+        /// Write mirrors Read field for field. A new field must go at the same position in both
+        /// methods.
+        /// </summary>
+        public override void Write(BinaryWriter writer, object obj, bool writeType)
+        {
+            base.Write(writer, obj, writeType);
+            MetalheadMissile real = (MetalheadMissile)obj;
+
+            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.InGameSave || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Both)
+            {
+
+
+
+                // Null becomes "" because BinaryWriter rejects null strings.
+                writer.Write(real.GroundDudPath == null ? "" : real.GroundDudPath);
+
+
+
+                writer.Write(real.IsDud);
+
+
+
+                writer.Write(real.KnockbackSpeed);
+
+
+
+                writer.Write(real.TimeBeforeFalling);
+
+
+
+                writer.Write(real.TimeBeforeTargeting);
+
+
+
+            }
+        }
+
+        public override List<string> GetDependencies(object obj)
+        {
+            MetalheadMissile real = (MetalheadMissile)obj;
+
+            List<string> result = base.GetDependencies(obj);
+            result.Add(typeof(MetalheadMissileReadWriter).AssemblyQualifiedName);
+
+            return result;
+        }
+    }
+}

@@ -1,0 +1,68 @@
+using System;
+
+using System.Collections.Generic;
+using System.IO;
+using Microsoft.Xna.Framework;
+using CalteRia;
+using CalteRia.Audio;
+using CalteRia.Cutscenes;
+using CalteRia.Events;
+using CalteRia.Game;
+using CalteRia.Graphics;
+using CalteRia.GUI;
+using CalteRia.GUI.Containers;
+using CalteRia.GUI.Widgets;
+using CalteRia.Input;
+using CalteRia.Movement;
+using CalteRia.Movement.Followers;
+using CalteRia.Script;
+
+namespace ParisSerializer
+{
+    /// <summary>
+    /// Stores only Duration, one float, after the base action fields.
+    /// </summary>
+    public class WaitCutsceneActionReadWriter : CutsceneActionReadWriter
+    {
+        public override string LinkedClass()
+        {
+            return "CalteRia.Cutscenes.WaitCutsceneAction";
+        }
+
+        public override int VERSION
+        {
+            get
+            {
+                return -1631777751;
+            }
+        }
+
+        public override void Read(System.IO.BinaryReader reader, ref System.Object obj)
+        {
+            if (obj == null)
+            {
+                // Created before base.Read so the base fields land on a WaitCutsceneAction.
+                obj = new CalteRia.Cutscenes.WaitCutsceneAction();
+            }
+            base.Read(reader, ref obj);
+            CalteRia.Cutscenes.WaitCutsceneAction act = (CalteRia.Cutscenes.WaitCutsceneAction)obj;
+            // A 4-byte IEEE single; a stream that ends early throws EndOfStreamException here.
+            act.Duration = reader.ReadSingle();
+        }
+
+        public override void Write(System.IO.BinaryWriter writer, System.Object obj, bool writeType)
+        {
+            base.Write(writer, obj, writeType);
+            CalteRia.Cutscenes.WaitCutsceneAction act = (CalteRia.Cutscenes.WaitCutsceneAction)obj;
+            writer.Write(act.Duration);
+        }
+
+        public override List<string> GetDependencies(object obj)
+        {
+            CalteRia.Cutscenes.WaitCutsceneAction act = (CalteRia.Cutscenes.WaitCutsceneAction)obj;
+            List <string> retval = base.GetDependencies(obj);
+            retval.Add(typeof(ParisSerializer.WaitCutsceneActionReadWriter).AssemblyQualifiedName);
+            return retval;
+        }
+    }
+}

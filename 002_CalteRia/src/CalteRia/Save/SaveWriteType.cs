@@ -1,0 +1,10 @@
+namespace CalteRia.Save;
+
+/// <summary>
+/// Binary is zero, so it is the default when unset.
+/// </summary>
+public enum SaveWriteType
+{
+	Binary,
+	Json
+}
