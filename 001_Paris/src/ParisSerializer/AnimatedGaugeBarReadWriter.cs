@@ -3,11 +3,9 @@ using Paris;
 using CalteRia;
 using CalteRia.Graphics;
 using CalteRia.Graphics.Animations;
-using CalteRia.Graphics.Batcher;
-using CalteRia.Graphics.Renderer;
+using static CalteRia.Graphics.Renderer;
 using CalteRia.Menu;
 using CalteRia.Menu.Control;
-using CalteRia.Resources.IO;
 using System.Collections.Generic;
 using System.IO;
 

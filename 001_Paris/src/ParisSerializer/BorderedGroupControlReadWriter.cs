@@ -2,11 +2,9 @@ using Microsoft.Xna.Framework;
 using Paris;
 using CalteRia;
 using CalteRia.Graphics;
-using CalteRia.Graphics.Batcher;
-using CalteRia.Graphics.Renderer;
+using static CalteRia.Graphics.Renderer;
 using CalteRia.Menu;
 using CalteRia.Menu.Control;
-using CalteRia.Resources.IO;
 using System.Collections.Generic;
 using System.IO;
 

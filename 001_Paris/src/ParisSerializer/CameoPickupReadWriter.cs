@@ -1,6 +1,5 @@
 using Paris;
 using CalteRia;
-using Paris.IO;
 using CalteRia.Audio;
 using CalteRia.Graphics.Animations;
 using CalteRia.System;

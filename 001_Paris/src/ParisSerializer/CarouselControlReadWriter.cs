@@ -6,7 +6,7 @@ using CalteRia;
 using CalteRia.Audio;
 using CalteRia.Graphics.Animations;
 using CalteRia.Graphics.Font;
-using CalteRia.Graphics.Renderer;
+using static CalteRia.Graphics.Renderer;
 using CalteRia.Menu;
 using CalteRia.Menu.Control;
 

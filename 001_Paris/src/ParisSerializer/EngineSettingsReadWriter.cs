@@ -1,5 +1,4 @@
 using CalteRia.Data;
-using CalteRia.GameState;
 using Microsoft.Xna.Framework;
 using CalteRia;
 using System.Collections.Generic;

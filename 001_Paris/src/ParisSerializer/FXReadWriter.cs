@@ -1,4 +1,3 @@
-using CalteRia.Game.NextActor;
 using CalteRia.Effects;
 using CalteRia;
 using CalteRia.Graphics.Animations;

@@ -4,7 +4,7 @@ using System.IO;
 using Paris;
 using CalteRia;
 using CalteRia.Graphics.Font;
-using CalteRia.Graphics.Renderer;
+using static CalteRia.Graphics.Renderer;
 using CalteRia.Menu;
 using CalteRia.Menu.Control;
 using CalteRia.System.Localisation;

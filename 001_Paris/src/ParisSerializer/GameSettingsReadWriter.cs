@@ -4,7 +4,6 @@ using CalteRia.Game.Data;
 using CalteRia.System.Networking;
 using CalteRia.Types;
 using Paris.Game.Actor;
-using Paris.SDK.Serializer;
 using Paris.System.Helper;
 using Microsoft.Xna.Framework;
 using System.Collections.Generic;

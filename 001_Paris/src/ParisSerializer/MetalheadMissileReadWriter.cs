@@ -7,28 +7,9 @@ namespace ParisSerializer
     using CalteRia.Game.Data;
     using CalteRia.Graphics;
     using CalteRia.Graphics.Animations;
-    using CalteRia.Graphics.Actor;
-    using CalteRia.Graphics.Sprites;
     using Paris.Game.Actor;
-    using Paris.Game.Behavior;
-    using Paris.Game.Camera;
-    using Paris.Game.Equipment;
-    using Paris.Game.HitData;
-    using Paris.Game.Screen;
-    using Paris.Game.Scrolling;
-    using Paris.Game.Servicables.EnvironmentInteractions;
-    using Paris.Game.Servicables.EnvironmentInteractions.GroundPropertyTileData;
-    using Paris.Game.Servicables.HitComponents;
-    using Paris.Game.Servicables.HorfixDoOnCriteria;
-    using Paris.Game.Servicables.RemoteConfigInformationProviders;
-    using Paris.Game.Servicables.Sleepyfix;
-    using Paris.Game.Servicables.StateInfo;
-    using Paris.Libraries;
-    using Paris.Libraries.Serialization;
-    using ParisPreprocessor.Clientside;
     using System.Collections.Generic;
     using System.IO;
-    using WitchCurse;
 
 
     /// <summary>

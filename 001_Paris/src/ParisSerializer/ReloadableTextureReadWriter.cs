@@ -3,9 +3,7 @@ using Paris;
 using CalteRia;
 using CalteRia.Graphics;
 using CalteRia.Graphics.Animations;
-using CalteRia.Graphics.Batcher;
-using CalteRia.Graphics.Renderer;
-using CalteRia.Resources.IO;
+using static CalteRia.Graphics.Renderer;
 using System.Collections.Generic;
 using System.IO;
 

@@ -6,16 +6,8 @@ using Microsoft.Xna.Framework;
 using CalteRia;
 using CalteRia.Audio;
 using CalteRia.Cutscenes;
-using CalteRia.Events;
 using CalteRia.Game;
 using CalteRia.Graphics;
-using CalteRia.GUI;
-using CalteRia.GUI.Containers;
-using CalteRia.GUI.Widgets;
-using CalteRia.Input;
-using CalteRia.Movement;
-using CalteRia.Movement.Followers;
-using CalteRia.Script;
 
 namespace ParisSerializer
 {

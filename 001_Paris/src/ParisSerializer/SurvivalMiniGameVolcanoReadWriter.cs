@@ -1,8 +1,7 @@
 using CalteRia;
 using CalteRia.GameObject;
-using CalteRia.GameObjectAttributes;
+using static CalteRia.GameObjectAttributes;
 using CalteRia.Graphics.Animations;
-using CalteRia.MandatoryProperties;
 using Paris.Game.Actor;
 using System.IO;
 using System.Collections.Generic;

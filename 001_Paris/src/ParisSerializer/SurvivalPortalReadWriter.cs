@@ -1,8 +1,7 @@
 using CalteRia;
 using CalteRia.Audio;
 using CalteRia.GameObject;
-using CalteRia.GameObjectAttributes;
-using CalteRia.MandatoryProperties;
+using static CalteRia.GameObjectAttributes;
 using Paris.Game.Actor;
 using Microsoft.Xna.Framework;
 using System.IO;

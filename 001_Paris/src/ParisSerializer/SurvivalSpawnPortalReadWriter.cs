@@ -1,7 +1,6 @@
 using CalteRia;
 using CalteRia.GameObject;
-using CalteRia.GameObjectAttributes;
-using CalteRia.MandatoryProperties;
+using static CalteRia.GameObjectAttributes;
 using Paris.Game.Actor;
 using System.IO;
 using System.Collections.Generic;

@@ -1,8 +1,6 @@
 using CalteRia;
 using CalteRia.GameObject;
-using CalteRia.GameObjectAttributes;
-using CalteRia.MandatoryProperties;
-using CalteRia.Original;
+using static CalteRia.GameObjectAttributes;
 using Paris.Game.Actor;
 using System;
 using System.IO;

@@ -7,16 +7,10 @@ namespace ParisSerializer
     using CalteRia.Game.Data;
     using CalteRia.Graphics;
     using CalteRia.Graphics.Animations;
-    using CalteRia.Graphics.Actor;
-    using CalteRia.Graphics.Sprites;
     using Paris.Game.Actor;
     using Paris.Game.Actor.Misc;
-    using Paris.Game.Scrolling;
-    using Paris.Libraries;
-    using Paris.Libraries.Serialization;
     using System.Collections.Generic;
     using System.IO;
-    using WitchCurse;
 
 
     /// <summary>

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Paris;
 using CalteRia;
 using CalteRia.System;
-using CalteRia.GameObjectAttributes;
+using static CalteRia.GameObjectAttributes;
 using Paris.Game;
 using Microsoft.Xna.Framework;
 

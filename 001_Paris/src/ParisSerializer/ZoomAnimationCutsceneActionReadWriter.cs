@@ -1,5 +1,4 @@
 using CalteRia.Cutscenes;
-using CalteRia.Game.NextActor;
 
 namespace ParisSerializer
 {

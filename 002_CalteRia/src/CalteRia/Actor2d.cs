@@ -5,7 +5,6 @@ using CalteRia.Data;
 using CalteRia.GameObject;
 using CalteRia.Physic;
 using CalteRia.Scene;
-using CalteRia.Sprite;
 using Paris.System.FSM;
 using Paris.System.Utilities;
 using System;

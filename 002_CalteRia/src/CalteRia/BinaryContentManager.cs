@@ -5,12 +5,10 @@ using System.Linq;
 
 using Paris;
 using CalteRia.Context;
-using CalteRia.Spawning;
 using CalteRia.Audio;
 using System.Xml.Serialization;
 using CalteRia.Scene;
 using CalteRia.GameObject;
-using CalteRia.MeshImport;
 using System.Diagnostics.SymbolStore;
 using System.Reflection;
 using CalteRia.System.Helper;

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 
 using Paris;
-using CalteRia.Spawning;
 using CalteRia.Audio;
 using CalteRia.GameObject;
 using CalteRia.Scene;

@@ -11,7 +11,6 @@ using Epic.OnlineServices.Reports;
 using Epic.OnlineServices.UserInfo;
 using CalteRia.System.Networking;
 using CalteRia.System.Achievements;
-using CalteRia.Networking;
 using CalteRia.Data;
 using CalteRia.Context;
 using Epic.OnlineServices.Achievements;

@@ -10,7 +10,6 @@ using System.IO;
 using Microsoft.Xna.Framework;
 
 using CalteRia.Data;
-using Paris.System.Serialization;
 using CalteRia.Graphics;
 using Paris.System;
 using Paris.System.Utilities;
@@ -23,13 +22,10 @@ using CalteRia.Physic;
 using CalteRia.Damage;
 using CalteRia.System.Networking;
 using CalteRia.Messaging;
-using CalteRia.Messaging.GameObjectMessages;
 using System.Net.NetworkInformation;
 using Newtonsoft.Json;
-using CalteRia.Message;
 using CalteRia.Graphics.Playfield;
 using CalteRia.GameObject;
-using CalteRia.FX;
 
 namespace CalteRia
 {

@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using CalteRia.Context;
 using CalteRia.Graphics;
-using CalteRia.Resource;
 using System.ComponentModel;
 
 namespace CalteRia

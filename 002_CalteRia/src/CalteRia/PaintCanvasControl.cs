@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework;
 using CalteRia.Audio;
 using CalteRia.Context;
 using CalteRia.Graphics;
-using CalteRia.Input;
 using System.ComponentModel;
 
 namespace CalteRia

@@ -1,16 +1,12 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using CalteRia.Assets;
 using CalteRia.Audio;
 using CalteRia.Context;
 using CalteRia.Graphics;
 using CalteRia.System.DLC;
 using CalteRia.System.Serializer;
-using CalteRia.Particles;
-using CalteRia.System.Exceptions;
 using Paris.System.Helper;
-using Paris.System.IO;
 using CalteRia.System.AssetPacks;
 using System;
 using System.Collections.Concurrent;
@@ -23,7 +19,6 @@ using System.IO;
 using System.Linq;
 using System.Collections.Generic;
 using System.Threading;
-using CalteRia.Audio.Cue;
 
 namespace CalteRia
 {

@@ -1,11 +1,8 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using CalteRia.Context;
-using CalteRia.Particles;
-using CalteRia.UI;
 using Paris.System;
 using Paris.System.Helper;
-using Paris.System.IO;
 using System;
 
 namespace CalteRia

@@ -1,8 +1,6 @@
 using CalteRia.Context;
 using CalteRia.System.Helper;
-using CalteRia.UI;
 using Paris.System.Helper;
-using Paris.System.IO;
 using Paris.System.Utilities;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

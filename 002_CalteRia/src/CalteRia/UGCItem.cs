@@ -5,13 +5,11 @@ using Epic.OnlineServices.UserGeneratedContent;
 using Newtonsoft.Json;
 
 using CalteRia.Context;
-using CalteRia.Logging;
 using CalteRia.Messaging;
 using CalteRia.Save;
 using CalteRia.System;
 using CalteRia.System.Helper;
 using CalteRia.System.UGC;
-using CalteRia.UI.Menu.Actions;
 
 
 using System;
@@ -19,7 +17,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 
-using Versioning.Helpers;
 
 
 namespace CalteRia

@@ -6,8 +6,6 @@ using System.Text;
 using CalteRia;
 using CalteRia.Physic;
 using CalteRia.Types;
-using Paris.Extended;
-using Paris.Extended.Extensions;
 using Paris.System;
 using Range = CalteRia.Types.Range;
 

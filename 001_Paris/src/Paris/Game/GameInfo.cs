@@ -1,16 +1,12 @@
-using FixedMathSharp;
  using Microsoft.Xna.Framework;
  using CalteRia;
- using CalteRia.Collision;
  using CalteRia.Context;
  using CalteRia.Cutscenes;
  using CalteRia.Data;
- using CalteRia.Entry;
  using CalteRia.Game.Data;
  using CalteRia.GameObject;
  using CalteRia.Graphics;
  using CalteRia.Messaging;
- using CalteRia.Physics;
  using CalteRia.Save;
  using CalteRia.Scene;
  using CalteRia.System;

@@ -14,7 +14,6 @@ namespace Paris.Game
     using CalteRia.Data;
     using CalteRia.System.Localisation;
     using CalteRia.System;
-    using Paris;
 
     public class NetworkMessageSystem : NetworkMessageSystemBase
     {

@@ -1,9 +1,7 @@
 using System.IO;
 
-using EpicTransport;
 
 using Paris;
-using DasBoot;
 
 namespace Paris.Game
 {

@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using CalteRia.Context;
 using CalteRia.Controller;
-using CalteRia.DependencyInjection;
 using CalteRia.Graphics;
 using CalteRia.Scene;
 using CalteRia.System;

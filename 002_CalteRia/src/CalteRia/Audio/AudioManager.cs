@@ -4,7 +4,6 @@ using CalteRia.System.AssetPacks;
 using CalteRia.Types;
 using CalteRia.Context;
 using CalteRia.Menu;
-using CalteRia.Multiplayer;
 using Paris.System.Helper;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using CalteRia.Utilities;
 using System;
 using System.Collections.Generic;
 

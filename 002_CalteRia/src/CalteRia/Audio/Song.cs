@@ -7,7 +7,6 @@ using ObjCRuntime;
 using Foundation;
 using AVFoundation;
 using Microsoft.Xna.Framework.Audio;
-using Syriren.System.Helper;
 
 namespace CalteRia.Audio
 {

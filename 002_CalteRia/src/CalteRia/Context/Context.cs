@@ -1,10 +1,7 @@
 using System;
 using System.IO;
 using CalteRia.System.Localisation;
-using CalteRia.System.Messaging;
 using CalteRia.System.Networking;
-using CalteRia.System.Trophy;
-using CalteRia.System.UI;
 using CalteRia.Controller;
 using CalteRia.System;
 using CalteRia.Graphics;

@@ -2,7 +2,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using CalteRia.Context;
 using CalteRia.System;
-using CalteRia.System.Popup;
+using static CalteRia.System.Popup;
 using CalteRia.System.Localisation;
 using Paris.System.Input;
 

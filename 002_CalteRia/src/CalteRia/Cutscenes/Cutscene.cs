@@ -14,12 +14,10 @@ using CalteRia.Messaging;
 using CalteRia.Game;
 
 using CalteRia.Audio;
-using CalteRia.Game.Fighter;
 using CalteRia.Scene;
 
 
 using CalteRia.System.Helper;
-using CalteRia.Maps;
 using Color = Microsoft.Xna.Framework.Color;
 
 namespace CalteRia.Cutscenes

@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using CalteRia.Context;
 using CalteRia.GameObject;
-using CalteRia.Mapping;
 using CalteRia.Scene;
 using CalteRia.System.Networking;
 using System.ComponentModel;
@@ -11,7 +10,6 @@ using Paris.System.FSM;
 using CalteRia.Data;
 using System.Linq.Expressions;
 using CalteRia.System.Helper;
-using Paris.System.Data;
 using CalteRia.Audio;
 
 namespace CalteRia.Cutscenes

@@ -6,8 +6,6 @@ using CalteRia.Data;
 using CalteRia.GameObject;
 using CalteRia.Graphics;
 using CalteRia.Graphics.Animations;
-using CalteRia.GUI;
-using CalteRia.Input;
 using CalteRia.Scene;
 
 namespace CalteRia.Cutscenes

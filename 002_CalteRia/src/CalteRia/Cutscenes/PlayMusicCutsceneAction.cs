@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.IO;
 using CalteRia.Audio;
-using CalteRia.Input;
 
 namespace CalteRia.Cutscenes
 {

@@ -2,7 +2,6 @@ using System.ComponentModel;
 using System.IO;
 using System.Xml.Serialization;
 using CalteRia.Graphics.Animations;
-using CalteRia.Input;
 
 namespace CalteRia.Cutscenes
 {

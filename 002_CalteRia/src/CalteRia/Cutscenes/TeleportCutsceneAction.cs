@@ -5,9 +5,6 @@ using System.IO;
 using System.Xml.Serialization;
 using CalteRia.Audio;
 using CalteRia.Graphics;
-using CalteRia.GUI;
-using CalteRia.Helpers;
-using CalteRia.Input;
 using CalteRia.Scene;
 
 namespace CalteRia.Cutscenes

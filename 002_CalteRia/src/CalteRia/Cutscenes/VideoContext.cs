@@ -11,7 +11,6 @@ using CalteRia.Context;
 using CalteRia.Graphics;
 using Paris.System.FSM;
 using Paris.System.Input;
-using Paris.System.Menu;
 using Paris.System;
 using System.Net.NetworkInformation;
 using UIKit;

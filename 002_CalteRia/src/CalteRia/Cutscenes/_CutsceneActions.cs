@@ -11,8 +11,6 @@ using CalteRia.Scene;
 using CalteRia.System;
 using CalteRia.System.Achievements;
 using CalteRia.System.Localisation;
-using CalteRia.UI.Widgets;
-using CalteRia.Video;
 using static CalteRia.Scene.Scene2d;
 
 namespace CalteRia.Cutscenes

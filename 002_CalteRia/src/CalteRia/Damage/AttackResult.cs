@@ -1,4 +1,3 @@
-using CalteRia.Scene.Components;
 using CalteRia.Game;
 using CalteRia.Game.Data;
 
@@ -6,7 +5,6 @@ using System;
 using System.IO;
 using CalteRia.Scene;
 using Microsoft.Xna.Framework;
-using DeveloperConsole;
 
 namespace CalteRia.Damage
 {

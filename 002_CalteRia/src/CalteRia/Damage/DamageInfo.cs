@@ -1,14 +1,10 @@
-using CalteRia.Scene.Components;
-using CalteRia.Game.Components;
 using CalteRia.Game.Data;
 
 using Microsoft.Xna.Framework;
 
 using System;
 using CalteRia.Game;
-using CalteRia.Game.Fighter;
 using CalteRia.Types;
-using CalteRia.Types.Helper;
 
 namespace CalteRia.Damage
 {

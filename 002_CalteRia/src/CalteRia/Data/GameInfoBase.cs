@@ -1,10 +1,7 @@
 using CalteRia;
 using CalteRia.Context;
 using CalteRia.Game.Data;
-using CalteRia.Input;
 using CalteRia.Messaging;
-using CalteRia.Scripting;
-using CalteRia.Utilities.Helpers;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,5 +1,4 @@
 using System;
-using CalteRia.Input;
 using Paris.System;
 using CalteRia;
 using CalteRia.Context;

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Paris.Data;
 using CalteRia.Context;
 using CalteRia.Data;
 using CalteRia.Graphics;

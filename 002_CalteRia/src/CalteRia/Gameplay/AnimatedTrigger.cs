@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using CalteRia.GameObject;
 using CalteRia.Graphics.Animations;
-using CalteRia.Level.Zones;
 using System.ComponentModel;
 using System.Xml.Serialization;
 

@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using CalteRia.Graphics.Animations;
-using CalteRia.Graphics.Animations.Core;
 using CalteRia.System.Utilities;
 using CalteRia.Types;
 using System;

@@ -8,7 +8,6 @@ using CalteRia.Data;
 using CalteRia.Graphics;
 using CalteRia.Messaging;
 using CalteRia.System;
-using CalteRia.Utility;
 
 namespace CalteRia.Menu
 {

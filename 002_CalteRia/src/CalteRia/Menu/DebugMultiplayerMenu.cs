@@ -8,7 +8,6 @@ using CalteRia.Graphics;
 using CalteRia.Messaging;
 using CalteRia.System;
 using CalteRia.System.Networking;
-using CalteRia.Utility;
 using Paris.System.Input;
 
 namespace CalteRia.Menu

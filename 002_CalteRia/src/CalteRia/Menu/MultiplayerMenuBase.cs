@@ -5,7 +5,6 @@ using Paris;
 using CalteRia.Menu;
 using CalteRia.Menu.Control;
 using CalteRia.System;
-using CalteRia.UserInteraction;
 using Paris.System.Input;
 using CalteRia.Controller;
 

@@ -1,10 +1,10 @@
 namespace CalteRia.Physic
 {
-    using System;
-    using System.Collections.Generic;
-    using System.IO;
-    using System.Linq;
-    using System.Runtime.CompilerServices;
+    using global::System;
+    using global::System.Collections.Generic;
+    using global::System.IO;
+    using global::System.Linq;
+    using global::System.Runtime.CompilerServices;
 
     using Microsoft.Xna.Framework;
 

@@ -2,15 +2,12 @@ using System;
 using System.IO;
 using System.Xml.Serialization;
 using Paris.System.Input;
-using Paris.System.Graphics;
 using Paris.System.Utilities;
-using CalteRia.Communication;
 using CalteRia.Controller;
 using CalteRia.Data;
 using CalteRia.System;
 using CalteRia.System.Localisation;
 using CalteRia.System.Networking;
-using Paris.System.Sound;
 
 
 namespace CalteRia.Save 

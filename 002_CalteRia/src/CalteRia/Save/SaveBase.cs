@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Xml.Serialization;
 
-using CalteRia.Communication;
 using CalteRia.System;
 using CalteRia.Messaging;
 

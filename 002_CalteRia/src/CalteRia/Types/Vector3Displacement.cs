@@ -1,4 +1,3 @@
-using CalteRia.Objects;
 using CalteRia.Scene;
 using Paris.System.Utilities;
 using System;

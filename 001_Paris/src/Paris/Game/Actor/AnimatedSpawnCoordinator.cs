@@ -3,7 +3,6 @@ using Paris;
 using CalteRia;
 using CalteRia.Graphics.Animations;
 using CalteRia.GameObject;
-using CalteRia.Scenery;
 using CalteRia.System.Networking;
 using CalteRia.Graphics.Playfield;
 using Paris.System.FSM;

@@ -10,25 +10,13 @@ using Paris.Game.Combat;
 using Paris.Game.Data;
 using Paris.Game.Damage;
 using CalteRia.Graphics.Animations;
-using CalteRia.Locale;
-using CalteRia.Locomotion;
 using CalteRia.Scene;
-using CalteRia.Scene.Data;
 using CalteRia.System;
-using Paris.System.DataInjection;
-using Paris.System.Diagnostics;
 using Paris.System.FSM;
 using Paris.System.Input;
-using Paris.System.Rendering;
-using Paris.System.Rendering.Sprites.Transformers;
-using SOLRALIO.Engine.System;
 using CalteRia.Game;
-using Paris.Game.Scene;
 using Paris.Game.System;
-using Paris.System.Diagnostics.Profiling;
-using Paris.System.Tools;
 using Paris.System.Utilities;
-using SOLRALIO.Engine.System.Networking;
 
 namespace Paris.Game.Actor
 {

@@ -2,7 +2,6 @@ namespace Paris.Game.Actor;
 
 using global::System;
 using Microsoft.Xna.Framework;
-using Engine.Graphics.Animations;
 using CalteRia.GameObject;
 
 /// <summary>

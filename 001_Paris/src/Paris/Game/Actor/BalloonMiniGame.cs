@@ -5,7 +5,6 @@ using CalteRia;
 using CalteRia.Damage;
 using CalteRia.Graphics.Animations;
 using CalteRia.GameObject;
-using CalteRia.Network;
 using CalteRia.System;
 using CalteRia.System.Attributes;
 using Paris.System.FSM;

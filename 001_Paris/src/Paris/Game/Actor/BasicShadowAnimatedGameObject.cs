@@ -5,7 +5,6 @@ namespace Paris.Game.Actor;
 using Microsoft.Xna.Framework;
 using CalteRia;
 using CalteRia.GameObject;
-using CalteRia.Graphics.Rendering;
 using CalteRia.Physic;
 using CalteRia.System.Attributes;
 using Paris.Game.Effects;

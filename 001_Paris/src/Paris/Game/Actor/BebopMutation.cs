@@ -1,10 +1,7 @@
 using Microsoft.Xna.Framework;
 using CalteRia;
 using CalteRia.Graphics.Animations;
-using Paris.System.Diagnostics;
 using Paris.System.FSM;
-using SOLRALIO.Engine.System;
-using Paris.Game.Factories;
 using Paris.Game.System;
 using Paris.System.Utilities;
 using Paris.Game.Data;

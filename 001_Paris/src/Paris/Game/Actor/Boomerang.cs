@@ -4,21 +4,16 @@ using System.Diagnostics.CodeAnalysis;
 using Microsoft.Xna.Framework;
 using CalteRia;
 using CalteRia.Audio;
-using CalteRia.Breakable;
 using CalteRia.Context;
 using CalteRia.Damage;
 using CalteRia.GameObject;
 using CalteRia.Messaging;
 using CalteRia.Physic;
-using CalteRia.Physic.Collision;
 using CalteRia.Scene;
-using CalteRia.Scene.Camera;
 using Paris.Game.Data;
 using Paris.Game.System;
-using Paris.Math;
 using Paris.System;
 using Paris.System.FSM;
-using Paris.UI;
 
 namespace Paris.Game.Actor;
 

@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using CalteRia;
-using CalteRia.Actor;
 using CalteRia.Audio;
 using CalteRia.Context;
 using CalteRia.Damage;

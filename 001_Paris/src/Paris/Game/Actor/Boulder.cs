@@ -6,7 +6,6 @@ using CalteRia.GameObject;
 using CalteRia.Messaging;
 using CalteRia.Physic;
 using CalteRia.Scene;
-using CalteRia.Settings;
 using Paris.Game.Data;
 using Paris.System;
 using Paris.System.FSM;

@@ -1,12 +1,7 @@
 using Microsoft.Xna.Framework;
 using CalteRia.Graphics.Animations;
-using CalteRia.Graphics.Animations.Pool;
 using CalteRia.GameObject;
 using CalteRia.Scene;
-using CalteRia.Event;
-using CalteRia.Graphics.Animations.FX;
-using CalteRia.Input;
-using CalteRia.Input.VirtualControls;
 using Paris.System.FSM;
 using System.ComponentModel;
 

@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using CalteRia;
-using CalteRia.Animation;
 using CalteRia.Audio;
 using CalteRia.Context;
 using CalteRia.Damage;
@@ -12,7 +11,6 @@ using CalteRia.Messaging;
 using CalteRia.Physic;
 using CalteRia.Save;
 using CalteRia.Scene;
-using CalteRia.StatisticsAndAchievements;
 using CalteRia.System;
 using CalteRia.Types;
 using Paris.Game.Actor.Camera;

@@ -2,26 +2,13 @@ using System;
 using Microsoft.Xna.Framework;
 using CalteRia;
 using CalteRia.Context;
-using CalteRia.Core;
-using CalteRia.Data.Interop;
-using CalteRia.Debug;
 using CalteRia.Effects;
-using CalteRia.Functors;
-using CalteRia.Functors.Actions;
-using CalteRia.Functors.Conditions;
-using CalteRia.Graphics.Sprites;
 using CalteRia.Messaging;
 using CalteRia.Scene;
 using CalteRia.System;
 using CalteRia.System.Networking;
-using CalteRia.Utilities;
-using Paris.Game.Actor.Interfaces;
 using Paris.Game.Combat;
-using Paris.Game.Combat.AttackAnim;
-using Paris.Game.Core;
 using Paris.Game.Data;
-using Paris.Game.FSM;
-using Paris.Game.Messaging;
 using Paris.System.FSM;
 
 namespace Paris.Game.Actor

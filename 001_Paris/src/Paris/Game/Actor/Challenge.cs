@@ -7,7 +7,6 @@ using CalteRia.Scene;
 using CalteRia.System;
 using CalteRia.System.Attributes;
 using CalteRia.System.Localisation;
-using CalteRia.System.Xml;
 using Paris.Game.Data;
 using Paris.Game.Damage;
 using System;

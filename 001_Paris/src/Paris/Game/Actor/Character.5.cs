@@ -1,26 +1,19 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using FMOD.Studio;
 using Paris.Combat;
 using CalteRia;
 using CalteRia.Damage;
-using CalteRia.Extensions;
 using CalteRia.Game.Data;
 using CalteRia.GameObject;
 using CalteRia.Graphics;
 using CalteRia.Graphics.Animations;
 using CalteRia.Scene;
 using CalteRia.System.Networking;
-using CalteRia.Tilemap;
 using CalteRia.Types;
-using CalteRia.UserInput;
 using Paris.Game.Combat;
 using Paris.Game.Damage;
-using Paris.Game.Scripting;
-using Paris.Game.Stage;
 using Paris.Game.System;
-using Paris.Sound;
 using Microsoft.Xna.Framework;
 
 namespace Paris.Game.Actor;

@@ -6,22 +6,17 @@ using CalteRia;
 using CalteRia.Audio;
 using CalteRia.Data;
 using CalteRia.Graphics;
-using CalteRia.Input;
 using CalteRia.Messaging;
 using CalteRia.Physic;
 using CalteRia.System.Networking;
-using CalteRia.Utils;
 using Paris.Game.Data;
 using Paris.System.Input;
 using Paris.Game.System;
 using Paris.Game.Damage;
 using CalteRia.Game.Data;
 using Paris.Game.Combat;
-using Paris.Game.System.Input;
 using Engine = CalteRia;
 using CalteRia.Scene;
-using CalteRia.Effect;
-using Paris.Game.Component;
 
 namespace Paris.Game.Actor
 {

@@ -6,36 +6,22 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 
 using Paris.Combat;
-using Paris.ECST;
-using Paris.Effects;
 using CalteRia;
-using CalteRia.Ai;
 using CalteRia.Audio;
 using CalteRia.Data;
 using CalteRia.Effects;
 using CalteRia.Game.Data;
 using CalteRia.Graphics;
 using CalteRia.Graphics.Animations;
-using CalteRia.Maths;
 using CalteRia.Scene;
-using CalteRia.Scene.Orientation;
 using CalteRia.System;
 using CalteRia.Types;
 using Paris.Game.Combat;
 using Paris.Game.Damage;
 using Paris.Game.Data;
-using Paris.Game.Data.Rank;
 using Paris.Game.Effects;
-using Paris.Game.Event;
-using Paris.Game.Gui.Hud;
-using Paris.Game.Input;
-using Paris.Game.State;
-using Paris.Game.StateMachine;
 using Paris.Game.System;
-using Paris.Game.Utility;
-using Paris.Game.Weapons;
 
-using SOLRALIO.Combat;
 
 namespace Paris.Game.Actor
 {

@@ -1,12 +1,6 @@
-using Paris.Game.Collisions;
 using CalteRia;
 using CalteRia.Effects;
 using CalteRia.Scene;
-using Paris.Game.Fx;
-using Paris.Game.Movement;
-using Paris.Game.Sounds;
-using Paris.Math;
-using Paris.Sound;
 using Paris.System.FSM;
 using Microsoft.Xna.Framework;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using CalteRia;
-using CalteRia.Actor;
 using CalteRia.Graphics;
 using Paris.Game.Data;
 using Paris.System.FSM;

@@ -4,7 +4,6 @@ using CalteRia.Context;
 using CalteRia.Damage;
 using CalteRia.Graphics;
 using CalteRia.Physic;
-using CalteRia.Systems.Logic;
 using Paris.Game.Combat;
 using Paris.Game.System;
 using Paris.System.FSM;

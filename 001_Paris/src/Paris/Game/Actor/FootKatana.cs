@@ -5,25 +5,18 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Paris.Game;
 using Paris.Game.Data;
-using Paris.Game.Scene;
 using CalteRia;
-using CalteRia.Character;
 using CalteRia.Context;
-using CalteRia.Device;
 using CalteRia.Effects;
 using CalteRia.GameObject;
 using CalteRia.Graphics;
 using CalteRia.Physic;
 using CalteRia.Scene;
 using CalteRia.Types;
-using CalteRia.Utility;
 using Paris.Game.Data;
 using Paris.Game.System;
-using Paris.Net;
 using Paris.System;
-using Paris.System.Particles;
 using Paris.System.FSM;
-using Paris.Widget;
 
 namespace Paris.Game.Actor
 {

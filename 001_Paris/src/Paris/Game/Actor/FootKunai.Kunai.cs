@@ -9,10 +9,7 @@ using CalteRia.Scene;
 using CalteRia.System;
 using CalteRia.Context;
 using Paris.Game.Data;
-using Paris.Game.Event;
-using Paris.Game.Input;
 using Paris.Game.System;
-using Paris.Game.Generic;
 using Paris.System.FSM;
 using System.ComponentModel;
 #endregion

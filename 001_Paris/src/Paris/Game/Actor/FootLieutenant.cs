@@ -8,11 +8,8 @@ using CalteRia.Physic;
 using CalteRia.Scene;
 using CalteRia.System;
 using CalteRia.Context;
-using Paris.Game.Character;
 using Paris.Game.Data;
-using Paris.Game.Input;
 using Paris.Game.System;
-using Paris.Game.Generic;
 using Paris.System.FSM;
 using Microsoft.Xna.Framework;
 #endregion

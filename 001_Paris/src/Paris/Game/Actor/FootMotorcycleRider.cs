@@ -8,19 +8,13 @@ using Microsoft.Xna.Framework;
 using CalteRia.Audio;
 using System.ComponentModel;
 using Paris.Game.Data;
-using Paris.Game.Logic;
 using CalteRia.Context;
-using CalteRia.AI.Core;
-using CalteRia.Utils.Extension;
-using CalteRia.Network;
 using Paris.Game.System;
 using CalteRia.System;
-using CalteRia.Utils;
 using CalteRia.Game.Data;
 using CalteRia.Damage;
 using CalteRia.Effects;
 using CalteRia.GameObject;
-using CalteRia.Attributes;
 
 namespace Paris.Game.Actor
 {

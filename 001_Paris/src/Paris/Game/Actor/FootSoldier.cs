@@ -2,15 +2,10 @@ using Paris.System.FSM;
 using static Paris.System.FSM.FSM;
 using CalteRia;
 using CalteRia.Context;
-using CalteRia.Network;
 using CalteRia.System;
-using CalteRia.Utils.Extension;
 using Microsoft.Xna.Framework;
 using Paris.Game.System;
-using CalteRia.AI.Core;
 using CalteRia.Damage;
-using Paris.Game.States;
-using CalteRia.Utils;
 
 namespace Paris.Game.Actor
 {

@@ -1,32 +1,21 @@
 using System.ComponentModel;
 using System.IO;
 using CalteRia.Audio;
-using CalteRia.Audio.SoundBanks;
 using CalteRia.Context;
 using CalteRia.Damage;
 using CalteRia.Effects;
 using CalteRia.Game.Data;
 using CalteRia.GameObject;
-using CalteRia.Network;
 using Paris.Game.System;
 using CalteRia.Scene;
 using CalteRia.System;
 using Paris.System.FSM;
 using Microsoft.Xna.Framework;
 using System;
-using Paris.Game.States;
-using Paris.Game.Logic;
-using CalteRia.AI.Core;
-using Paris.Game.Utils;
 using Paris.Game.Data;
 using CalteRia;
-using CalteRia.UI.Scripting;
-using CalteRia.UI;
-using CalteRia.Utils;
 using CalteRia.Physic;
-using CalteRia.Utils.Extension;
 using static Paris.System.FSM.FSM;
-using CalteRia.Attributes;
 
 namespace Paris.Game.Actor
 {

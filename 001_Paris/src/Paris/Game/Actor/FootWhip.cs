@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using Microsoft.Xna.Framework;
 using CalteRia;
-using CalteRia.Actor;
 using CalteRia.Context;
 using CalteRia.Damage;
 using CalteRia.System.Networking;

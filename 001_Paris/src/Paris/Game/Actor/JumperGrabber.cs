@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using Microsoft.Xna.Framework;
 using CalteRia;
-using CalteRia.DebugSystem;
 using CalteRia.Graphics;
 using CalteRia.Graphics.Animations;
 using CalteRia.Messaging;

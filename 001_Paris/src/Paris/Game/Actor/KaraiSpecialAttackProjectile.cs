@@ -6,7 +6,6 @@ using CalteRia.GameObject;
 using CalteRia.Messaging;
 using Paris.Game.Data;
 using Paris.Game.System;
-using Paris.Math;
 using Paris.System;
 using Paris.System.FSM;
 

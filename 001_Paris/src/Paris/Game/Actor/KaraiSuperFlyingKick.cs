@@ -5,10 +5,8 @@ using CalteRia.Damage;
 using CalteRia.GameObject;
 using CalteRia.Messaging;
 using CalteRia.Physic;
-using CalteRia.Physic.Collision;
 using Paris.Game.Data;
 using Paris.Game.System;
-using Paris.Math;
 using Paris.System;
 using Paris.System.FSM;
 

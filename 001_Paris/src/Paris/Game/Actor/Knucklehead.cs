@@ -3,14 +3,12 @@ using Microsoft.Xna.Framework;
 using CalteRia;
 using CalteRia.Context;
 using CalteRia.Graphics;
-using CalteRia.Pathfinding;
 using CalteRia.Scene;
 using CalteRia.System.Networking;
 using Paris.Game.Actor.Movement;
 using Paris.Game.Combat;
 using Paris.Game.System;
 using Paris.System.FSM;
-using Paris.System.FSM.Modules;
 using FSM = Paris.System.FSM;
 
 namespace Paris.Game.Actor;

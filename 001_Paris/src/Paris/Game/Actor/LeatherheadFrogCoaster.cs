@@ -5,7 +5,6 @@ using Paris;
 using CalteRia;
 using CalteRia.Audio;
 using CalteRia.Graphics.Animations;
-using CalteRia.Graphics.Base;
 using CalteRia.Scene;
 using CalteRia.System;
 using CalteRia.System.Networking;
@@ -13,7 +12,6 @@ using CalteRia.Types;
 using Paris.System.FSM;
 using Paris.Game.Data;
 using Microsoft.Xna.Framework;
-using CalteRia.Graphics.Nodes;
 using CalteRia.Physic;
 
 namespace Paris.Game.Actor

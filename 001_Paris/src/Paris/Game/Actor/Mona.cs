@@ -4,18 +4,12 @@ using Paris.Game.Data;
 using Paris.Game.System;
 using Paris.System.Utilities;
 using CalteRia;
-using CalteRia.ContentManager;
 using CalteRia.GameObject;
-using CalteRia.IA;
 using CalteRia.Messaging;
-using Paris.Game.Level;
-using Paris.System.Graphics;
 using Paris.System.FSM;
-using Paris.System.Localization;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using CalteRia.Context;
-using CalteRia.Maths;
 using Paris.System.Input;
 using CalteRia.Graphics;
 

@@ -6,7 +6,6 @@ using global::System.ComponentModel;
 using global::System.IO;
 using Microsoft.Xna.Framework;
 using Game.System;
-using Paris;
 using CalteRia;
 using CalteRia.Context;
 using CalteRia.Damage;

@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using CalteRia;
 using CalteRia.Graphics;
 using CalteRia.Physic;
-using Paris.System.Network;
 using Paris.System.FSM;
 using System.ComponentModel;
 

@@ -2,18 +2,10 @@ using Helpshift;
 using Microsoft.Xna.Framework;
 using CalteRia;
 using CalteRia.Audio;
-using CalteRia.Collections;
-using CalteRia.Database;
-using CalteRia.Debug;
 using CalteRia.Effects;
-using CalteRia.Effects.Postprocs;
 using CalteRia.GameObject;
 using CalteRia.Gameplay;
-using CalteRia.Input;
-using CalteRia.Localization;
 using CalteRia.Messaging;
-using CalteRia.Network;
-using CalteRia.Network.Messaging;
 using CalteRia.Physic;
 using CalteRia.Scene;
 using CalteRia.System;
@@ -22,14 +14,8 @@ using CalteRia.Types;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Paris.Game.Audio;
 using Paris.Game.Data;
-using Paris.Game.GameObject;
-using Paris.Game.Input;
 using Paris.Game.System;
-using Paris.Game.Types;
-using Paris.Game.VFX;
-using Paris.Game.FX;
 
 namespace Paris.Game.Actor
 {

@@ -1,32 +1,18 @@
-using CalteRia.MathHelper;
 using CalteRia.Messaging;
-using CalteRia.UI;
 using CalteRia.Graphics;
 using CalteRia.GameObject;
 using Paris.Game.Data;
-using Paris.Game.Gameplay;
 using Paris.Game.System;
-using Paris.Game.UI;
-using Paris.Game.Actions;
-using Paris.Game.Gameplay.Scoring;
 using CalteRia.Data;
 using CalteRia.Controller;
-using CalteRia.Controller.Binding;
 using Paris.Game.System.Network;
-using Paris.Game.System.Network.Triggers;
 using Paris.Game.System.Network.Packets;
-using Paris.Game.State;
-using CalteRia.State;
 using CalteRia.Physic;
-using CalteRia.Physic.Collision;
 using CalteRia.Effects;
 using CalteRia.Scene;
-using CalteRia.GameObject.Tween;
-using CalteRia.Gameplay.Audio;
 using CalteRia.System.Networking;
 using Microsoft.Xna.Framework;
 using CalteRia;
-using CalteRia.Scene.Action;
 using CalteRia.System;
 using System.Collections.Generic;
 using System;
@@ -35,10 +21,7 @@ using System.Text;
 using Paris.Game.Triggers;
 using CalteRia.Save;
 using CalteRia.Audio;
-using CalteRia.Scene.AI;
-using CalteRia.State.Helper;
 using Paris.System.Utilities;
-using CalteRia.GameObject.Prop;
 
 namespace Paris.Game.Actor
 {

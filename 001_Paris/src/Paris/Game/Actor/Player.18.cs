@@ -1,34 +1,24 @@
 using Microsoft.Xna.Framework;
 using Paris;
-using Paris.Bootstrap;
 using CalteRia;
 using CalteRia.Audio;
-using CalteRia.Diagnostics;
 using CalteRia.Effects;
 using CalteRia.GameObject;
 using CalteRia.Gameplay;
 using CalteRia.Graphics;
 using CalteRia.Graphics.Animations;
-using CalteRia.Graphics.Trails;
-using CalteRia.Network;
-using CalteRia.Network.ENet;
 using CalteRia.Physic;
 using CalteRia.Scene;
 using Paris.Game;
 using Paris.Game.Actor;
-using Paris.Game.Actor.Effect;
-using Paris.Game.Actor.Enemy;
+using static Paris.Game.Actor.Enemy;
 using Paris.Game.Data;
 using Paris.Game.GameMode.Online;
-using Paris.Game.Localization;
-using Paris.Game.Narrative;
-using Paris.Game.Platform.TGL;
 using Paris.Game.System;
 using Paris.System;
 using Paris.System.FSM;
 using Paris.System.Utilities;
 using System;
-using TMNT.Game.Platform.TGL;
 using Vector3 = Microsoft.Xna.Framework.Vector3;
 
 namespace Paris.Game.Actor

@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using CalteRia;
 using CalteRia.Audio;
-using CalteRia.Camera;
 using CalteRia.Controller;
 using CalteRia.Effects;
 using CalteRia.GameObject;

@@ -1,27 +1,15 @@
 using Microsoft.Xna.Framework;
-using Paris.Audio;
 using CalteRia;
 using CalteRia.Audio;
-using CalteRia.Debugging;
 using CalteRia.Effects;
 using CalteRia.GameObject;
 using CalteRia.Gameplay;
 using CalteRia.Graphics.Animations;
 using CalteRia.Physic;
 using CalteRia.Scene;
-using Paris.Game.Ai;
 using Paris.Game.Damage;
 using Paris.Game.Data;
-using Paris.Game.Gameplay;
-using Paris.Game.Localization;
-using Paris.Game.Live;
-using Paris.Game.Live.Leaderboards;
-using Paris.Game.ParticleSystem;
-using Paris.Game.Score;
-using Paris.Game.Singularity;
 using Paris.Game.System;
-using Paris.Game.UI;
-using Paris.Game.Utils;
 using Paris.System.FSM;
 using System;
 

@@ -6,44 +6,28 @@ using Microsoft.Xna.Framework.Input;
 
 using Paris.Combat;
 using CalteRia;
-using CalteRia.Content;
 using CalteRia.Context;
-using CalteRia.Context.State;
 using CalteRia.Controller;
 using CalteRia.Data;
 using CalteRia.Damage;
-using CalteRia.Debug;
 using CalteRia.GameObject;
 using CalteRia.Gameplay;
 using CalteRia.Messaging;
 using CalteRia.Physic;
-using CalteRia.Recarea;
-using CalteRia.Render;
-using CalteRia.Render.Shader;
 using CalteRia.Save;
 using CalteRia.System;
 using CalteRia.System.Achievements;
-using CalteRia.Utils;
 using CalteRia.Audio;
-using CalteRia.Gameplay.Cutscene;
 using CalteRia.Scene;
-using CalteRia.Menus;
-using CalteRia.UI.Common;
 
 using Paris.Game.Actor.Camera;
 using Paris.Game.Controller;
 using Paris.Game.Damage;
 using Paris.Game.Effects;
-using Paris.Game.Gameplay;
-using Paris.Game.Gameplay.BackgroundEvent;
 using Paris.Game.System;
-using Paris.Game.UI;
 using Paris.Game.Combat;
 using Paris.Game.System.Progression;
 using Paris.Game.Data;
-using Paris.Game.Common;
-using Paris.Game.Utils;
-using Paris.Game.Render;
 
 namespace Paris.Game.Actor
 {

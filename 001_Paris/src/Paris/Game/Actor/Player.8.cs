@@ -1,37 +1,25 @@
 using System;
 using System.Linq;
 using CalteRia;
-using CalteRia.Collision;
 using CalteRia.GameObject;
 using CalteRia.Graphics;
 using CalteRia.Physic;
-using CalteRia.Profiling;
-using CalteRia.Utility;
 using Paris.Game.Combat;
 using Paris.Game.Data;
-using Paris.Game.Gameplay;
-using Paris.Game.Hazard;
 using Paris.Game.HUD;
 using Paris.Game.System;
-using Paris.Game.Tile;
-using Paris.Game.Round;
-using CalteRia.Scenario;
 using Paris.Game.Controller;
-using Paris.Game.Achievement;
-using Paris.Game.Actor.Projectile;
+using static Paris.Game.Actor.Projectile;
 using CalteRia.Menu.Control;
 using Microsoft.Xna.Framework;
 using CalteRia.Data;
 using CalteRia.Menu;
 using CalteRia.Graphics.Animations;
 using Paris.Game.Effects;
-using Paris.Game.Actor.Attachment;
 using CalteRia.Context;
 using CalteRia.Graphics.Font;
 using IPlayer = CalteRia.GameObject.IPlayer;
 using CalteRia.Controller;
-using Paris.Game.Completion;
-using BehaviorTree;
 
 namespace Paris.Game.Actor;
 

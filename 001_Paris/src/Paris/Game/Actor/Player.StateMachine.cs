@@ -11,16 +11,12 @@ using CalteRia.Physic;
 using CalteRia.Scene;
 using CalteRia.System.Attributes;
 using CalteRia.System.Networking;
-using Paris.Game.Cutscene;
 using Paris.Game.Data;
-using Paris.Game.GameInfo;
+using static Paris.Game.GameInfo;
 using Paris.Game.System;
 using Paris.System;
 using Paris.System.FSM;
 using Paris.System.Input;
-using Paris.System.Localization;
-using Paris.System.Timeline;
-using Paris.Utils;
 
 namespace Paris.Game.Actor
 {

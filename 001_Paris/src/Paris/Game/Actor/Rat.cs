@@ -4,7 +4,6 @@ using CalteRia.Damage;
 using CalteRia.Graphics;
 using CalteRia.Physic;
 using CalteRia.Scene;
-using Paris.Game.UI;
 using Paris.System.FSM;
 using System.ComponentModel;
 

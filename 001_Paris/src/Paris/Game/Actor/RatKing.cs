@@ -10,14 +10,12 @@ using CalteRia.Graphics;
 using CalteRia.Graphics.Animations;
 using CalteRia.Messaging;
 using CalteRia.Physic;
-using CalteRia.Resource;
 using CalteRia.Scene;
 using CalteRia.Save;
 using CalteRia.System;
 using CalteRia.System.Achievements;
 using CalteRia.System.Networking;
 using Paris.Game.Damage;
-using Paris.Game.Message;
 using Paris.Game.System;
 using Paris.System.FSM;
 using Paris.System.Utilities;
@@ -27,7 +25,6 @@ using System.ComponentModel;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using CalteRia.System.Input;
-using Paris.System.Data;
 
 namespace Paris.Game.Actor;
 

@@ -5,10 +5,8 @@ using CalteRia.Context;
 using CalteRia.GameObject;
 using CalteRia.Physic;
 using CalteRia.Types;
-using CalteRia.Input;
 using Paris.System.FSM;
 using Paris.Game.System;
-using Paris.Game.Types;
 
 namespace Paris.Game.Actor
 {

@@ -4,16 +4,13 @@ using Microsoft.Xna.Framework;
 
 using CalteRia;
 using CalteRia.Context;
-using CalteRia.Core;
 using CalteRia.Damage;
 using CalteRia.Graphics;
 using CalteRia.Graphics.Animations;
 using CalteRia.Messaging;
-using CalteRia.Physics;
 using CalteRia.Scene;
 using CalteRia.System;
 using CalteRia.Types;
-using Paris.Game.Actor.Hen;
 using Paris.Game.System;
 using Paris.System.FSM;
 

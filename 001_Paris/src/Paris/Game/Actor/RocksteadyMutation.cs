@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework;
 using CalteRia;
 using Paris.Game.Data;
 using Paris.Game.System;
-using Paris.Math;
 
 namespace Paris.Game.Actor;
 

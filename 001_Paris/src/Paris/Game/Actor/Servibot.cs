@@ -4,15 +4,11 @@ using CalteRia;
 using CalteRia.Context;
 using CalteRia.Damage;
 using CalteRia.GameObject;
-using CalteRia.Input;
-using CalteRia.Media;
 using CalteRia.Physic;
 using CalteRia.Types;
-using Paris.Game.Attributes;
 using Paris.Game.Combat;
 using Paris.Game.Damage;
 using Paris.Game.System;
-using Paris.Game.Types;
 using Paris.System.FSM;
 
 namespace Paris.Game.Actor

@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using CalteRia;
-using CalteRia.Assets;
 using CalteRia.Cutscenes;
 using CalteRia.Damage;
 using CalteRia.Graphics;

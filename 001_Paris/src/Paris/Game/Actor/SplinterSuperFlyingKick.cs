@@ -6,14 +6,12 @@ using CalteRia;
 using CalteRia.Audio;
 using CalteRia.Context;
 using CalteRia.Messaging;
-using CalteRia.Network;
 using CalteRia.Physic;
 using CalteRia.Scene;
 using Paris.Game.Actor;
 using Paris.Game.Effects;
 using Paris.Game.System;
 using Paris.System.FSM;
-using Paris.Utilities;
 
 namespace Paris.Game.Actor;
 

@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -12,29 +11,15 @@ using CalteRia.Effects;
 using CalteRia.Graphics;
 using CalteRia.Graphics.Animations;
 using CalteRia.Graphics.Font;
-using CalteRia.Graphics.Particles;
-using CalteRia.Graphics.Primitives;
-using CalteRia.Graphics.Util;
-using CalteRia.Input;
 using CalteRia.Messaging;
 using CalteRia.System;
-using CalteRia.System.Collectable;
-using CalteRia.System.Data;
 using CalteRia.System.Localisation;
-using CalteRia.Touch;
-using CalteRia.Utils;
 using Paris.System.FSM;
-using CalteRia.Actor;
 using Paris.System.FSM;
 using System.ComponentModel;
 using Paris.Game.Data;
 using Paris.Game.Actor;
-using Paris.Utils;
 using Paris;
-using Paris.System.Localisation;
-using Paris.Game.Data.DWS;
-using Paris.System.Data;
-using Paris.Game.Map.Events;
 
 namespace Paris.Game.Actor
 {

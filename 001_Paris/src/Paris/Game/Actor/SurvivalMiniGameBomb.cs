@@ -1,19 +1,15 @@
 using System;
 using System.ComponentModel;
-using JetBrains.Annotations;
 using Microsoft.Xna.Framework;
 using Paris;
-using Paris.Critter;
 using CalteRia;
 using CalteRia.Audio;
 using CalteRia.Context;
 using CalteRia.Messaging;
-using CalteRia.Network;
 using CalteRia.Physic;
 using CalteRia.Scene;
 using Paris.Game.Actor;
 using Paris.System.Utilities;
-using Paris.Utilities;
 using static Paris.Game.Effects.ShadowRenderer;
 
 namespace Paris.Game.Actor;

@@ -7,19 +7,12 @@ using CalteRia.Effects;
 using CalteRia.Graphics;
 using CalteRia.Messaging;
 using CalteRia.Physic;
-using CalteRia.StateMachine;
-using CalteRia.Template;
 using CalteRia.System;
 using CalteRia.Scene;
-using Paris.System.Kernel;
-using Paris.System.Ext;
-using Paris.System.Network;
 using Paris.System.FSM;
 using CalteRia.Graphics.Animations;
 using Paris.Game.System;
 using Paris.System.Utilities;
-using CalteRia.Sound;
-using Paris.Game.Sound;
 using System.ComponentModel;
 
 namespace Paris.Game.Actor

@@ -9,17 +9,10 @@ using CalteRia.Graphics.Animations;
 using CalteRia.Messaging;
 using CalteRia.Physic;
 using CalteRia.Scene;
-using CalteRia.Template;
 using Paris.Game.Effects;
-using Paris.System.Kernel;
-using Paris.System.Network;
 using Paris.System.FSM;
-using CalteRia.StateMachine;
-using Paris.Game.Core.Effects;
 using CalteRia.System;
 using Paris.Game.System;
-using CalteRia.Sound;
-using Paris.Game.Sound;
 using Paris.Game.Data;
 using System.ComponentModel;
 

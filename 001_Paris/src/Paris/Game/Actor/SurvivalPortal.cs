@@ -13,31 +13,21 @@ using CalteRia.System.Networking;
 using Paris.System.FSM;
 using Paris.Game.Data;
 using Paris.Game.System;
-using CalteRia.Utilities;
 using Paris.System.Utilities;
 using System.Collections.Generic;
 using System;
 using CalteRia.Messaging;
-using Paris.Game.Context;
-using Paris.Game.Screen;
-using Paris.Game.Screen.Screens;
 using Paris.Game.System.Network;
 using System.Linq;
-using Paris.Service.LivePlaformService;
 using CalteRia.Context;
-using Paris.Service.Input;
 
 using Vector2 = Microsoft.Xna.Framework.Vector2;
 using Vector3 = Microsoft.Xna.Framework.Vector3;
 
 using ParisMath = Paris.System.Math;
 using Renderer = CalteRia.Graphics.Renderer;
-using Paris.Service.TouchInput;
-using Paris.Service.PlatformService;
 using CalteRia.Graphics;
 using Microsoft.Xna.Framework.Audio;
-using CalteRia.Scene.Cameras;
-using Paris.Service.renderContextService;
 
 
 namespace Paris.Game.Actor

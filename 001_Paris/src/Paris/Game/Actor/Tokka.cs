@@ -1,27 +1,14 @@
 namespace Paris.Game.Actor
 {
-    using Engine;
-    using Engine.Audio;
-    using Engine.Components;
-    using Engine.Context;
-    using Engine.Damage;
-    using Engine.Messaging;
-    using Engine.System;
-    using Engine.System.Networking;
-    using Engine.Physic;
     using Damage;
     using Microsoft.Xna.Framework;
     using Paris.AI;
     using CalteRia.Data;
     using CalteRia.Graphics;
-    using CalteRia.GUI;
-    using CalteRia.System.Networking.Replication;
-    using CalteRia.System.Networking.Replication.Serialization;
     using Paris.Game.Network;
     using Paris.System;
     using Paris.System.FSM;
     using global::System.ComponentModel;
-    using Utility;
 
     public class Tokka : BossHenchman
     {

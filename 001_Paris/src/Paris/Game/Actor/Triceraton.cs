@@ -8,7 +8,6 @@ using CalteRia.Graphics;
 using CalteRia.Graphics.Animations;
 using CalteRia.Physic;
 using CalteRia.Scene;
-using CalteRia.Timer;
 using CalteRia.Types;
 using Paris.Game.Actor.Movement;
 using Paris.Game.System;

@@ -6,14 +6,10 @@ using CalteRia.Damage;
 using CalteRia.GameObject;
 using CalteRia.Messaging;
 using CalteRia.Physic;
-using CalteRia.Physic.Collision;
 using Paris.Game.Data;
 using Paris.Game.System;
-using Paris.Game.UI;
-using Paris.Math;
 using Paris.System;
 using Paris.System.FSM;
-using Paris.UI;
 using System.ComponentModel;
 using static CalteRia.Results.EngineResults;
 

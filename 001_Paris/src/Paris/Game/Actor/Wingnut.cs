@@ -18,7 +18,6 @@ using Paris.System;
 using Paris.System.FSM;
 using Paris.System.Input;
 using Paris.System.Utilities;
-using Paris.Game.GameObject;
 using Range = CalteRia.Types.Range;
 
 namespace Paris.Game.Actor;

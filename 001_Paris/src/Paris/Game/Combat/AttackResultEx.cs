@@ -3,7 +3,6 @@ using CalteRia.Damage;
 using CalteRia.Effects;
 using CalteRia.GameObject;
 using CalteRia.Scene;
-using CalteRia.Utilities;
 using Paris.Game.Data;
 using Paris.Game.Damage;
 using Paris.Game.Actor;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 
 using CalteRia;
-using CalteRia.Extensions;
 using CalteRia.Physic;
 using CalteRia.Scene;
 using CalteRia.System;
@@ -12,7 +11,6 @@ using CalteRia.Types;
 
 using Paris.Game.Actor;
 using Paris.Game.Data;
-using Paris.Game.Shared;
 using Paris.Game.System;
 using CalteRia.Graphics;
 using Paris.System.Utilities;

@@ -7,12 +7,9 @@ using CalteRia.GameObject;
 using CalteRia.System;
 using CalteRia.Scene;
 using Paris.System.Input;
-using Paris.System.Collections;
 using CalteRia.Controller;
 
 using Paris.Game.Actor;
-using Paris.Game.Events;
-using Paris.Game.Weapons;
 using Paris.Game.Data;
 
 namespace Paris.Game.Controller

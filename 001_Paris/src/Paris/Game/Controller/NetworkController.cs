@@ -1,16 +1,12 @@
 using CalteRia.Controller;
 using CalteRia.System;
-using CalteRia.Utilities;
 using Paris.System.Input;
-using Paris.System.Logging;
 using Paris.System.Utilities;
 using System.IO;
 using Microsoft.Xna.Framework;
 
 using Paris.Game.System;
 using CalteRia.GameObject;
-using Paris.Game.Engine;
-using Paris.Game.Network;
 
 namespace Paris.Game.Controller
 {

@@ -1,12 +1,8 @@
 using CalteRia;
 using System.ComponentModel;
-using CalteRia.Animations;
 using CalteRia.Audio;
-using CalteRia.Entities;
 using CalteRia.System;
 using CalteRia.Graphics.Animations;
-using Paris.Game.Characters.Attacks;
-using Paris.Game.Characters.Entities;
 
 namespace Paris.Game.Data
 {

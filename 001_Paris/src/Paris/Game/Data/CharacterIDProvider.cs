@@ -1,4 +1,3 @@
-using CalteRia.Animations;
 using CalteRia.Graphics;
 using CalteRia.Graphics.Animations;
 using CalteRia.System;

@@ -1,5 +1,4 @@
 using CalteRia.Graphics.Shaders;
-using CalteRia.Graphics.Textures;
 using Microsoft.Xna.Framework;
 
 namespace Paris.Game.Effects;

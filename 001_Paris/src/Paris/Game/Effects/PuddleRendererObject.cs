@@ -4,7 +4,6 @@ using CalteRia;
 using CalteRia.Data;
 using CalteRia.Graphics.Animations;
 using CalteRia.Graphics.Shaders;
-using CalteRia.Graphics.Textures;
 using CalteRia.Scene;
 using CalteRia.System.Attributes;
 using CalteRia.Context;

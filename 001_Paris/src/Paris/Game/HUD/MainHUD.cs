@@ -13,7 +13,6 @@ using CalteRia.System.Input;
 using CalteRia.Controller;
 using CalteRia.Scene;
 using CalteRia.Context;
-using CalteRia.Context.Popup;
 using CalteRia.Cutscenes;
 using CalteRia.Menu;
 using CalteRia.Menu.Control;
@@ -22,7 +21,7 @@ using CalteRia.Scene.HUD;
 using CalteRia.System.AssetPacks;
 using CalteRia.System.Localisation;
 using CalteRia.System.Networking;
-using CalteRia.System.Popup;
+using static CalteRia.System.Popup;
 using CalteRia.Save;
 using CalteRia.Game.Data;
 using CalteRia.Graphics;
@@ -40,7 +39,6 @@ using Paris.System.FSM;
 using Paris.System;
 using Paris.System.Helper;
 using Paris.System.Input;
-using Paris.System.ObjectModel;
 using Paris.System.Utilities;
 
 namespace Paris.Game.HUD

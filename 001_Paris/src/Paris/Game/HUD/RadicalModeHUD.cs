@@ -2,7 +2,6 @@ using System;
 using CalteRia;
 using CalteRia.GameObject;
 using CalteRia.Menu.Control;
-using CalteRia.Renderer;
 using CalteRia.Scene;
 using Paris.System.FSM;
 using Paris.System.Utilities;

@@ -9,7 +9,6 @@ using Paris.Game.Actor.Camera;
 using CalteRia;
 using CalteRia.Data;
 using CalteRia.Context;
-using CalteRia.Editor;
 using CalteRia.Save;
 using CalteRia.Controller;
 using CalteRia.Menu;
@@ -24,7 +23,6 @@ using CalteRia.System.Localisation;
 using CalteRia.System.Helper;
 using CalteRia.Gameplay;
 using Paris.System.Utilities;
-using Paris.System.Drawing;
 using CalteRia.System.Networking;
 using CalteRia.Graphics;
 using CalteRia.System;
@@ -35,9 +33,8 @@ using Paris.Game.Data;
 using Paris.Game.System;
 using Paris.Game.Menu.Control;
 using Paris.Game.Menu;
-using Paris.Game.System.CrossPlayServices;
-using CalteRia.System.Popup;
-using Paris.Game.Actor.CameoPickup;
+using static CalteRia.System.Popup;
+using static Paris.Game.Actor.CameoPickup;
 
 namespace Paris.Game.HUD
 {

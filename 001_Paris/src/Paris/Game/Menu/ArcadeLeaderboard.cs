@@ -3,11 +3,9 @@ using CalteRia;
 using CalteRia.Audio;
 using CalteRia.Graphics.Font;
 using CalteRia.Menu.Control;
-using CalteRia.System.Data;
 using CalteRia.System.Leaderboards;
 using CalteRia.System.Localisation;
 using Paris.Game;
-using Paris.Game.States;
 using Paris.Game.System;
 
 namespace Paris.Game.Menu

@@ -6,7 +6,7 @@ using CalteRia;
 using CalteRia.Context;
 using CalteRia.Menu.Control;
 using CalteRia.System.Localisation;
-using CalteRia.System.Popup;
+using static CalteRia.System.Popup;
 using Paris.System.FSM;
 using CalteRia.Menu;
 

@@ -4,7 +4,6 @@ using CalteRia.Graphics.Animations;
 using CalteRia.Graphics.Font;
 using CalteRia.Menu.Control;
 using CalteRia.System;
-using CalteRia.System.Data;
 using CalteRia.System.Networking;
 using Paris.Game.Data;
 using Paris.Game.System;

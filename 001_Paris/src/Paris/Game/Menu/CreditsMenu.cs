@@ -2,7 +2,7 @@ using CalteRia.Menu;
 using CalteRia.Menu.Control;
 using Microsoft.Xna.Framework;
 using Paris.Game.Data;
-using CalteRia.Graphics.Renderer;
+using static CalteRia.Graphics.Renderer;
 using CalteRia;
 using CalteRia.Context;
 using CalteRia.Data;

@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework;
 using CalteRia;
 using CalteRia.Audio;
 using CalteRia.Controller;
-using CalteRia.Framework;
 using CalteRia.Menu.Control;
 using CalteRia.System.Localisation;
 using Paris.Game.Data;

@@ -9,8 +9,6 @@ using CalteRia.System.Leaderboards;
 using CalteRia.System.Localisation;
 using CalteRia.System.Networking;
 using Paris.Game.Data;
-using Paris.Game.Data.PC_BackEnd;
-using Paris.Game.Objects;
 using Paris.Game.System;
 using Paris.System.FSM;
 using Paris.System.Input;

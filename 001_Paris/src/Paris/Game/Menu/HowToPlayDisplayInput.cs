@@ -1,7 +1,5 @@
 using Paris.Game.HUD;
 using Paris.Game.System;
-using Paris.Game.Data.PC_BackEnd;
-using CalteRia.Camera;
 using CalteRia.Context;
 using CalteRia.Graphics.Font;
 using CalteRia.Menu;
@@ -10,7 +8,6 @@ using CalteRia.System;
 using CalteRia.System.Localisation;
 using CalteRia.System.Networking;
 using Paris.Game.Data;
-using Paris.Game.TiledLevels;
 using Paris.System.FSM;
 using Paris.System.Input;
 using Microsoft.Xna.Framework;

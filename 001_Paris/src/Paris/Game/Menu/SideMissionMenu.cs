@@ -11,7 +11,6 @@ using CalteRia.Menu.Control;
 using Paris.Game.Data;
 using Paris.Game.Menu.Control;
 using Paris.Game.System;
-using Paris.Game.System.Save;
 using Paris.System.FSM;
 using Paris.System.Input;
 

@@ -3,10 +3,8 @@ using Microsoft.Xna.Framework;
 using CalteRia;
 using CalteRia.Graphics;
 using CalteRia.Menu.Control;
-using CalteRia.Menu.Control.Actions;
 using CalteRia.System.Leaderboards;
 using Paris.Game.System;
-using Paris.System.Flash.Action;
 using Paris.System.FSM;
 using Paris.System.Input;
 

@@ -4,7 +4,6 @@ using CalteRia.Audio;
 using CalteRia.Context;
 using CalteRia.Menu;
 using CalteRia.Menu.Control;
-using CalteRia.Settings;
 using Paris.Game.Data;
 using Paris.Game.Menu;
 

@@ -1,16 +1,11 @@
 using Microsoft.Xna.Framework;
 using Paris;
 using CalteRia;
-using CalteRia.Components;
 using CalteRia.Context;
 using CalteRia.Graphics;
 using CalteRia.System.Attributes;
-using CalteRia.Tools;
-using CalteRia.XNA;
 using Paris.Game.HUD;
 using Paris.Game.System;
-using Paris.Game.Weapons.Sets;
-using Paris.System.Tools;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -5,7 +5,6 @@ using CalteRia.Context;
 using CalteRia.Graphics;
 using CalteRia.System;
 using CalteRia.System.Attributes;
-using CalteRia.XNA;
 using Paris.Game.HUD;
 using Paris.Game.System;
 using System;

@@ -4,7 +4,6 @@ using CalteRia;
 using CalteRia.Context;
 using CalteRia.Graphics;
 using CalteRia.System.Attributes;
-using CalteRia.XNA;
 using Paris.Game.HUD;
 using System;
 using System.ComponentModel;

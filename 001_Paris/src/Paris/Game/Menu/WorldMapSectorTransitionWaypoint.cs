@@ -1,7 +1,6 @@
 using CalteRia;
 using CalteRia.Graphics;
 using CalteRia.System.Attributes;
-using CalteRia.XNA;
 using Paris.Game.HUD;
 using Paris.System.Utilities;
 using System.ComponentModel;

@@ -9,10 +9,8 @@ using CalteRia.Graphics.Animations;
 using CalteRia.System;
 using CalteRia.System.Attributes;
 using CalteRia.System.Localisation;
-using CalteRia.Utilities;
 using Paris.Game.Actor;
 using Paris.Game.Data;
-using Paris.Game.Graphics;
 using Paris.Game.HUD;
 using Paris.Game.System;
 

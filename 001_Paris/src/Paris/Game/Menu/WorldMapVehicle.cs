@@ -6,15 +6,12 @@ using System.Linq;
 using System.Text;
 using Microsoft.Xna.Framework;
 using CalteRia;
-using CalteRia.EditorInterop;
 using CalteRia.GameObject;
 using CalteRia.System.Attributes;
 using CalteRia.Scene;
 using Paris.Game.HUD;
 using Paris.System.Utilities;
-using CalteRia.Resource;
 using System.IO;
-using CalteRia.Animation;
 
 namespace Paris.Game.Menu
 {

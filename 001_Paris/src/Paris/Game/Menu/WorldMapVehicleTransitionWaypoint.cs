@@ -1,14 +1,8 @@
 using Microsoft.Xna.Framework;
 using CalteRia;
-using CalteRia.Serialization;
 using CalteRia.GameObject;
-using CalteRia.Sprite;
 using CalteRia.Context;
-using CalteRia.AssetManager;
-using CalteRia.Animation;
-using CalteRia.Graphics.Particle2D.Override;
 using Paris.Game.HUD;
-using Paris.System.Services;
 
 namespace Paris.Game.Menu
 {

@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework;
 using System;
 using System.Threading;
 using CalteRia.System;
-using CalteRia.System.Platform;
 
 namespace Paris.Game.System
 {

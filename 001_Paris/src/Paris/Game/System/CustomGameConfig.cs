@@ -2,20 +2,14 @@ using System;
 using System.IO;
 using System.Xml.Serialization;
 using CalteRia.System;
-using CalteRia.System.Graphics;
 using CalteRia.System.Input;
-using CalteRia.System.Platform;
 using CalteRia.System.Localisation;
-using Paris.Graphics;
-using Paris.Graphics.Animation;
 using CalteRia.Graphics;
 using CalteRia.Controller;
-using CalteRia.Actor;
 using CalteRia.Scene;
 using Paris.Game.Controller;
 using Paris.Game.Data;
 using Paris.Game.Actor;
-using Paris.Game.Scene;
 
 namespace Paris.Game.System
 {

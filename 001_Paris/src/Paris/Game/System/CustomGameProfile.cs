@@ -4,10 +4,8 @@ using CalteRia.Save;
 using CalteRia.System;
 using CalteRia.System.Localisation;
 using CalteRia.System.Input;
-using CalteRia.System.Platform;
 using Microsoft.Xna.Framework;
 using CalteRia.Context;
-using CalteRia.Mathematics;
 
 namespace Paris.Game.System
 {

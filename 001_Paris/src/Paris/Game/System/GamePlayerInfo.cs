@@ -3,19 +3,15 @@ using System.IO;
 using System.Linq;
 using Paris.System.Input;
 using CalteRia.System;
-using CalteRia.System.Replay;
-using CalteRia.System.Platform;
 using CalteRia.System.Input;
 using CalteRia.Controller;
 using CalteRia.Graphics;
-using CalteRia.Actor;
 using CalteRia.Scene;
 using CalteRia.Save;
 using CalteRia.Context;
 using CalteRia.System.Networking;
 using Paris.Game.Data;
 using Paris.Game.Actor;
-using Paris.Game.Scene;
 using Paris.Game.System.Progression;
 
 namespace Paris.Game.System

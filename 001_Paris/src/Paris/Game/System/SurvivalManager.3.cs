@@ -18,7 +18,7 @@ using CalteRia.System;
 using CalteRia.System.Helper;
 using CalteRia.System.Localisation;
 using CalteRia.System.Networking;
-using CalteRia.System.Popup;
+using static CalteRia.System.Popup;
 using Paris.Game.Actor;
 using Paris.Game.Data;
 using Paris.Game.Triggers;

@@ -13,7 +13,6 @@ using CalteRia.System.Networking;
 using Paris.Game.Actor;
 using Paris.Game.Data;
 using Paris.Game.HUD;
-using Paris.Game.Tracking;
 using Paris.Game.Triggers;
 using Paris.System.FSM;
 using Paris.System.Utilities;

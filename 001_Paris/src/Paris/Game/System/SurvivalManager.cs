@@ -12,22 +12,12 @@ using CalteRia.Audio;
 using CalteRia.Context;
 using CalteRia.Cutscenes;
 using CalteRia.Messaging;
-using CalteRia.Messaging.MessageExtraInfos;
 using CalteRia.Menu.Control;
 using CalteRia.Graphics;
 using CalteRia.Graphics.Playfield;
-using CalteRia.Graphics.Sprites;
-using CalteRia.GUI;
 using CalteRia.System.Networking;
-using Paris.Game.Actor.Triggers;
-using SOLRALIO.Game.Local;
-using CalteRia.Debug;
 using Paris.Game.Data;
-using Paris.Game.Data.Containers;
 using Paris.Game.HUD;
-using Paris.Game.HUD.GUI;
-using Paris.Game.Stats;
-using Route5.TimeAttack;
 
 namespace Paris.Game.System
 {

@@ -1,7 +1,6 @@
 using CalteRia.Effects;
 using CalteRia.Graphics;
 using Syriren.Game.Data;
-using Syriren.Game.Effects;
 
 namespace Syriren.Game.Actor
 {

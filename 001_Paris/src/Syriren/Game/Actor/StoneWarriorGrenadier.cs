@@ -2,10 +2,7 @@ using Microsoft.Xna.Framework;
 using CalteRia;
 using CalteRia.Context;
 using CalteRia.Graphics.Animations;
-using CalteRia.Math;
-using Syriren.Game.Combat;
 using Syriren.Game.System;
-using Syriren.System.FSM;
 using System.ComponentModel;
 
 namespace Syriren.Game.Actor;

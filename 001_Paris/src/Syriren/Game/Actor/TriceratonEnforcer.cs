@@ -4,9 +4,6 @@ using System.IO;
 using Microsoft.Xna.Framework;
 using CalteRia;
 using CalteRia.Damage;
-using Syriren.Game.Combat;
-using Syriren.Game.Damage;
-using Syriren.System.FSM;
 
 namespace Syriren.Game.Actor;
 

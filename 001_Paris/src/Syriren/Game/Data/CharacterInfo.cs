@@ -8,12 +8,8 @@ using CalteRia.Graphics.Animations;
 using CalteRia.Scene;
 using CalteRia.System;
 using CalteRia.System.Localisation;
-using CalteRia.System.Profile;
 using Syriren.Game.Actor;
-using Syriren.Game.Effects;
 using Syriren.Game.System;
-using Syriren.Game.System.Progression;
-using Syriren.System.Utilities;
 using System.Xml.Serialization;
 
 namespace Syriren.Game.Data;

@@ -1,7 +1,5 @@
 using Syriren;
-using Syriren.Data;
 using CalteRia;
-using Syriren.Stats;
 using Microsoft.Xna.Framework;
 
 namespace Syriren.Game.System

@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Serialization;
-using Syriren.Data;
 using CalteRia;
 using CalteRia.Data;
 using CalteRia.Context;
 using Syriren.Game;
-using Syriren.Stats;
 
 namespace Syriren.Game.System
 {

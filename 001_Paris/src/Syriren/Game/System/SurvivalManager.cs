@@ -1,26 +1,11 @@
 using Microsoft.Xna.Framework;
 using CalteRia;
-using CalteRia.Animations;
 using CalteRia.Messaging;
 using CalteRia.Scene;
-using CalteRia.Sounds;
 using CalteRia.System;
 using CalteRia.System.Networking;
 using Syriren.Game.Actor;
-using Syriren.Game.Animations;
-using Syriren.Game.Characters;
 using Syriren.Game.Data;
-using Syriren.Game.HUD;
-using Syriren.Game.Items;
-using Syriren.Game.Score;
-using Syriren.Game.Sounds;
-using Syriren.Game.Triggers;
-using Syriren.System;
-using Syriren.System.FSM;
-using Syriren.System.Helper;
-using Syriren.System.Input;
-using Syriren.System.Resources;
-using Syriren.System.Utilities;
 using System;
 using System.Linq;
 

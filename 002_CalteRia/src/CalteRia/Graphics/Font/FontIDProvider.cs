@@ -1,6 +1,5 @@
 using CalteRia.System;
 using Paris.System.Helper;
-using Paris.System.Resource;
 using Paris.System.Utilities;
 using System;
 using System.Collections.Generic;

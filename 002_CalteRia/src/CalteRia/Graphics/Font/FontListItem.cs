@@ -1,10 +1,8 @@
 using Microsoft.Xna.Framework.Graphics;
 using CalteRia.Context;
 using CalteRia.Data;
-using CalteRia.File;
 using Paris.System.Helper;
 using Paris.System.Input;
-using Paris.System.Resource;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

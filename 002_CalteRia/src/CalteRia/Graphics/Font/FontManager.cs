@@ -1,9 +1,7 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using CalteRia.Context;
-using CalteRia.File;
 using Paris.System.Helper;
-using Paris.System.Resource;
 using Paris.System.Utilities;
 using System;
 using System.Collections.Generic;

@@ -6,7 +6,6 @@ using CalteRia.System;
 using Paris.System;
 using Paris.System.Helper;
 using Paris.System.Input;
-using Paris.System.Resource;
 using Paris.System.Utilities;
 using System;
 using System.Collections.Generic;

@@ -10,10 +10,8 @@ using CalteRia.Physic;
 using CalteRia.Game.Data;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using CalteRia.Paris.Code.Data;
 using CalteRia.Data;
 using CalteRia.System.Networking;
-using CalteRia.System.Networking.Messages;
 
 namespace CalteRia.Graphics.Playfield
 {

@@ -1,5 +1,4 @@
 using Microsoft.Xna.Framework;
-using CalteRia.File;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Serialization;

@@ -10,7 +10,6 @@ namespace CalteRia.Menu.Control
     using Paris.System.Utilities;
     using CalteRia.Graphics;
     using CalteRia.Graphics.Animations;
-    using Paris.Physics.Generic;
     using global::System.ComponentModel;
     using CalteRia.Context;
     using CalteRia.Menu.Editor;

@@ -2,11 +2,8 @@ using CalteRia.Graphics;
 using CalteRia.Graphics.Animations;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using CalteRia.Animations;
 using System.ComponentModel;
-using Paris.System.Collections;
 using CalteRia.System.Localisation;
-using CalteRia.Graphics.Sprite;
 
 namespace CalteRia.Menu.Control
 {

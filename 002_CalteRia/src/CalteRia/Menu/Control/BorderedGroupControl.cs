@@ -2,7 +2,6 @@ using CalteRia.Data;
 using Microsoft.Xna.Framework;
 using System.ComponentModel;
 using CalteRia.Graphics;
-using Paris.System.Collections;
 
 namespace CalteRia.Menu.Control
 {

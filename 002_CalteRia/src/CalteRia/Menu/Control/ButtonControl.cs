@@ -9,7 +9,6 @@ using CalteRia.Data;
 using CalteRia.System.Localisation;
 using CalteRia.System;
 using CalteRia.Controller;
-using Paris.System.Collections;
 using Paris.System.Utilities;
 
 namespace CalteRia.Menu.Control

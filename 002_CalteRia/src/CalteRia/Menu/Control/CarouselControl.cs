@@ -2,7 +2,7 @@ using Microsoft.Xna.Framework;
 using CalteRia.Audio;
 using CalteRia.Context;
 using CalteRia.Graphics.Animations;
-using CalteRia.Graphics.Renderer;
+using static CalteRia.Graphics.Renderer;
 using CalteRia.System.Localisation;
 using System;
 using System.Collections.Generic;

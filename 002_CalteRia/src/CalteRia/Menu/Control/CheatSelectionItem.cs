@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework.Input;
 using CalteRia.Data;
 using CalteRia.Graphics;
 using CalteRia.Messaging;
-using CalteRia.Util;
 using Paris.System.Input;
 
 namespace CalteRia.Menu.Control

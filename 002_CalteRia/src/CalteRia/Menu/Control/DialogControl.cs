@@ -7,7 +7,6 @@ using CalteRia.Audio;
 using CalteRia.System;
 using CalteRia.Graphics.Font;
 using CalteRia.System.Localisation;
-using CalteRia.Util;
 using Paris.System.Input;
 using Microsoft.Xna.Framework.Input;
 using CalteRia.Context;

@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework.Graphics;
 using CalteRia.Context;
 using CalteRia.Graphics;
 using CalteRia.Graphics.Font;
-using CalteRia.Graphics.GameDrawnObject.Sprite;
 using CalteRia.Menu;
 using System;
 using System.ComponentModel;

@@ -9,7 +9,6 @@ using System.ComponentModel;
 using CalteRia.System.Localisation;
 using CalteRia.Graphics.Font;
 using System.Xml.Serialization;
-using CalteRia.System.Editor;
 
 namespace CalteRia.Menu.Control
 {

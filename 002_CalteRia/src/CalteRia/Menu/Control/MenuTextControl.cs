@@ -6,7 +6,6 @@ using System.ComponentModel;
 using CalteRia.System.Localisation;
 using CalteRia.Graphics.Font;
 using System.Xml.Serialization;
-using CalteRia.System.Editor;
 using System;
 
 namespace CalteRia.Menu.Control

@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using CalteRia.Context;
 using CalteRia.Graphics;
-using CalteRia.System.Editor;
 using Paris.System.Utilities;
 using System.ComponentModel;
 using System.Xml.Serialization;

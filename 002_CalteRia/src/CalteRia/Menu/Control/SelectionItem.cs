@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using CalteRia.Audio;
 using CalteRia.Data;
-using Paris.Text;
 using Paris.System.Input;
 using System;
 using System.ComponentModel;

@@ -8,7 +8,6 @@ using CalteRia.Graphics;
 using CalteRia.Graphics.Animations;
 using CalteRia.Menu;
 using CalteRia.System;
-using CalteRia.Utils;
 using CalteRia.Context;
 using CalteRia.Scene;
 using Paris.System.Input;

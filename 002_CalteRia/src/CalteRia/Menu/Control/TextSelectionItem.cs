@@ -3,7 +3,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using CalteRia.Context;
 using CalteRia.Graphics.Font;
-using CalteRia.Graphics.Renderer;
+using static CalteRia.Graphics.Renderer;
 using CalteRia.System.Localisation;
 using Paris.System.Utilities;
 using System;

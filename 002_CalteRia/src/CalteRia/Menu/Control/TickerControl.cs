@@ -1,11 +1,10 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using CalteRia.Graphics.Font;
-using Paris.System.Scene2d;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using CalteRia.Graphics.Renderer;
+using static CalteRia.Graphics.Renderer;
 using CalteRia.Scene;
 using CalteRia.System.Localisation;
 using Paris.System.Utilities;

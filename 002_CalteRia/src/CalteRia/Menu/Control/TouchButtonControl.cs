@@ -7,7 +7,7 @@ using System;
 using System.ComponentModel;
 using CalteRia.Audio;
 using CalteRia.System.Localisation;
-using CalteRia.Graphics.Renderer;
+using static CalteRia.Graphics.Renderer;
 
 namespace CalteRia.Menu.Control
 {

@@ -1,4 +1,4 @@
-using CalteRia.Graphics.Renderer;
+using static CalteRia.Graphics.Renderer;
 using Paris.System.Input;
 
 namespace CalteRia.Menu.Control

@@ -10,11 +10,9 @@ using CalteRia.Menu.Control;
 using CalteRia.Messaging;
 using CalteRia.System;
 using CalteRia.System.Localisation;
-using CalteRia.Time;
 using Paris.System.FSM;
 using Paris.System.Input;
 using Paris.System.Utilities;
-using Paris.System.Graphics;
 
 
 namespace CalteRia.Scene.HUD {

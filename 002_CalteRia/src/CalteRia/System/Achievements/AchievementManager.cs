@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using CalteRia.Context;
 using Microsoft.Xna.Framework;
 using CalteRia.Data;
-using CalteRia.Graphics.Renderables;
 using CalteRia.Save;
 using CalteRia.System.Achievements;
 using CalteRia.System.Helper;

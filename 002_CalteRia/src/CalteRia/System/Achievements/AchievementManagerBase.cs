@@ -5,7 +5,6 @@ using System.Threading;
 using CalteRia.Context;
 using Microsoft.Xna.Framework;
 using CalteRia.Data;
-using CalteRia.Graphics.Renderables;
 using CalteRia.Save;
 using CalteRia.System.Achievements;
 using CalteRia.System.Helper;

@@ -1,11 +1,6 @@
 using CalteRia.System.Helper;
 using CalteRia.System.Localisation;
-using CalteRia.System.Network.PSN;
-using CalteRia.System.Network.XBLive;
-using Paris.System.DLC;
 using Paris.System.Input;
-using Paris.System.Localisation;
-using Paris.System.Network.PSN;
 
 namespace CalteRia.System.DLC
 {

@@ -3,7 +3,6 @@ using System.IO;
 using System.Collections.Generic;
 using Ionic.Zlib;
 using CalteRia.Controller;
-using CalteRia.Utilities;
 
 namespace CalteRia.System.DLC
 {

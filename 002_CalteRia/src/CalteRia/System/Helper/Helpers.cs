@@ -6,11 +6,9 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
-using CalteRia.Entity;
 using CalteRia.System.Utilities;
 using Paris.System;
 using Paris.System.Input;
-using Paris.System.Localisation;
 using Paris.System.Utilities;
 
 namespace CalteRia.System.Helper

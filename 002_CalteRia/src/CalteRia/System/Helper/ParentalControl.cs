@@ -1,13 +1,10 @@
-using Paris.System.Net;
 using Paris.System;
 using Paris.System.Input;
 using Microsoft.Xna.Framework;
 using CalteRia;
-using CalteRia.Misc;
 using Paris.System.Helper;
 using CalteRia.System.Networking;
 using CalteRia.System.DLC;
-using Paris.System.Graphics;
 
 namespace CalteRia.System.Helper
 {

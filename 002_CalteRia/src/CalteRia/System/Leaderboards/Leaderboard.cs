@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using CalteRia.G.Leaderboards.iOSLeaderboardServices;
 using CalteRia.System.Localisation;
 namespace CalteRia.System.Leaderboards
 {

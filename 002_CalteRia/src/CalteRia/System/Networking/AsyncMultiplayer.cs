@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using CalteRia.System.Helper;
 using Newtonsoft.Json;
-using CalteRia.ContentManager;
 
 namespace CalteRia.System.Networking
 {

@@ -1,5 +1,4 @@
 using System;
-using Paris.Graphics.Text;
 
 namespace CalteRia.System.Networking;
 

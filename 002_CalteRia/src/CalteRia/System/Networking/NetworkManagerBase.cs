@@ -9,7 +9,6 @@ using CalteRia;
 using Paris.System.Input;
 using CalteRia.Context;
 using CalteRia.Messaging;
-using CalteRia.Savedata;
 using CalteRia.Data;
 using Newtonsoft.Json;
 using Microsoft.Xna.Framework;

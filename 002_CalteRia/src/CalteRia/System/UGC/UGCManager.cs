@@ -1,8 +1,6 @@
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Storage;
 using CalteRia.Context;
 using CalteRia.Data;
-using CalteRia.Graphics.Renderables;
 using CalteRia.Save;
 using CalteRia.System.Helper;
 using System;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using Newtonsoft.Json.Linq;
 using CalteRia.System.Helper;
-using CalteRia.System.Platform;
 using Color = Microsoft.Xna.Framework.Color;
 
 namespace CalteRia.System.UGC

@@ -6,7 +6,7 @@ using CalteRia;
 using CalteRia.Graphics;
 using CalteRia.Graphics.Playfield;
 using CalteRia.Scene;
-using CalteRia.Scene.Scene2d;
+using static CalteRia.Scene.Scene2d;
 
 namespace Paris.Game.Actor.Camera;
 

@@ -11,7 +11,7 @@ using CalteRia.Data;
 using CalteRia.Graphics.Playfield;
 using CalteRia.Messaging;
 using CalteRia.Scene;
-using CalteRia.Scene.Scene2d;
+using static CalteRia.Scene.Scene2d;
 using CalteRia.System.Networking;
 using CalteRia.Types;
 using Paris.Game.Triggers;

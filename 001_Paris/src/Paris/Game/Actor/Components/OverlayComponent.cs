@@ -1,9 +1,7 @@
-using Paris.Data;
 using CalteRia;
 using CalteRia.Context;
 using CalteRia.GameObject;
 using CalteRia.Graphics.Animations;
-using CalteRia.Utils;
 using Paris.Game.Effects;
 
 namespace Paris.Game.Actor.Components

@@ -6,7 +6,7 @@ using CalteRia.System.Achievements;
 using CalteRia.System.Attributes;
 using CalteRia.System.Networking;
 using Paris.Game.Actor;
-using Paris.Game.Actor.Player;
+using static Paris.Game.Actor.Player;
 using Paris.Game.Data;
 using Paris.System.FSM;
 using Microsoft.Xna.Framework;

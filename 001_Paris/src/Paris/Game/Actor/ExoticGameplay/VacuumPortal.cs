@@ -4,7 +4,6 @@ using CalteRia.GameObject;
 using CalteRia.Scene;
 using CalteRia.Graphics;
 using CalteRia.Messaging;
-using CalteRia.Content;
 using Paris.Game.Actor.Camera;
 using System.ComponentModel;
 

@@ -1,4 +1,4 @@
-using Paris.Game.Actor.Player;
+using static Paris.Game.Actor.Player;
 using System.Collections.Generic;
 
 namespace Paris.Game.Actor.Movement

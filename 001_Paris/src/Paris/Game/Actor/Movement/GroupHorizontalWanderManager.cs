@@ -2,8 +2,6 @@ using Microsoft.Xna.Framework;
 using CalteRia.Scene;
 using System.IO;
 using CalteRia.Physic;
-using CalteRia.FX;
-using CalteRia.Actor;
 using Paris.Game.Data;
 using CalteRia;
 

@@ -9,10 +9,7 @@ using CalteRia.Scene;
 using CalteRia.System;
 using Paris.Game.Combat;
 using Paris.Game.Effects;
-using Paris.Game.Settings;
-using Paris.Game.Themes;
 using Paris.System.FSM;
-using Paris.Systems.Messages;
 
 namespace Paris.Game.Actor.Movement
 {

@@ -8,12 +8,8 @@ using CalteRia.Menu.Control;
 using CalteRia.System;
 using CalteRia.System.Localisation;
 using Paris.Game.System;
-using Paris.Game.System.Input;
-using Paris.Helper;
 using Paris.System;
-using Paris.System.Commands;
 using Paris.System.Input;
-using Paris.System.Interface.Menu;
 using System.Linq;
 
 namespace Paris.Game.Menu.Control

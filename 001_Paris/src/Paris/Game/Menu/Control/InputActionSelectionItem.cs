@@ -4,8 +4,6 @@ using CalteRia.Controller;
 using CalteRia.Graphics;
 using CalteRia.Graphics.Animations;
 using CalteRia.Graphics.Font;
-using CalteRia.Graphics.Primitive;
-using CalteRia.Graphics.Viewport;
 using CalteRia.Menu;
 using CalteRia.Menu.Control;
 using CalteRia.System.Localisation;

@@ -1,7 +1,5 @@
 using Microsoft.Xna.Framework;
 using CalteRia.Menu.Control;
-using CalteRia.System.Conversion;
-using Paris.System.Animation;
 using Paris.System.Helper;
 using System.Collections.Generic;
 

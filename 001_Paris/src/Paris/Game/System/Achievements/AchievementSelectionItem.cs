@@ -4,7 +4,6 @@ using CalteRia.DialogSystem;
 using CalteRia.Graphics;
 using CalteRia.Graphics.Animations;
 using CalteRia.Graphics.Font;
-using CalteRia.Helpers;
 using CalteRia.Menu.Control;
 using CalteRia.Save;
 using CalteRia.System.Achievements;

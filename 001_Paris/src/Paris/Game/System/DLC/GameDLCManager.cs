@@ -1,9 +1,7 @@
 using CalteRia;
 using CalteRia.Controller;
 using CalteRia.Data;
-using CalteRia.Helpers;
 using CalteRia.Menu.Control;
-using CalteRia.Sound;
 using CalteRia.System.DLC;
 using Paris.System.FSM;
 using System.Linq;
