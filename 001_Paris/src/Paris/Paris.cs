@@ -38,7 +38,7 @@ using UIKit;
 
 namespace Paris
 {
-  public class Paris : CalteRia
+  public class Paris : CalteRia.CalteRia
   {
     private ParisContentManager _content;
     private GameContextManager _contextManager;
@@ -56,7 +56,7 @@ namespace Paris
 
     public Paris()
     {
-      CalteRia.Instance = this;
+      CalteRia.CalteRia.Instance = this;
       Helpers.PROJECT_NAME = "TMNT";
       CultureInfo culture = new CultureInfo("en-US", true);
       // Only the current thread gets en-US formatting and parsing; the thread started in StartInit
@@ -294,7 +294,7 @@ namespace Paris
         foreach (var assetPackPath in GameInfoBase.DebugAssetPackPaths)
         {
           // Debug packs given on the command path are enabled for menus, audio and video alike.
-          AssetPackManager.Singleton.EnablePack(AssetPackManager.Singleton.FindPack(assetPackPath), AssetPackEnableFlags.Menu | AssetPackEnableFlags.Audio | AssetPackEnableFlags.Video);
+          AssetPackManager.Singleton.EnablePack(AssetPackManager.Singleton.FindPack(assetPackPath), AssetPackEnableFlags.Content | AssetPackEnableFlags.Voice | AssetPackEnableFlags.Sound);
         }
       }
 
@@ -306,8 +306,8 @@ namespace Paris
 
         // Text and menu packs follow the UI language, and audio follows the voice-over language,
         // so the two can differ.
-        AssetPackManager.Singleton.EnablePack(AssetPackManager.Singleton.FindPackByLanguage(LocManager.Singleton.LanguageCodeName), AssetPackEnableFlags.Menu | AssetPackEnableFlags.Video);
-        AssetPackManager.Singleton.EnablePack(AssetPackManager.Singleton.FindPackByLanguage(LocManager.Singleton.VoiceOverLanguageName), AssetPackEnableFlags.Audio);
+        AssetPackManager.Singleton.EnablePack(AssetPackManager.Singleton.FindPackByLanguage(LocManager.Singleton.LanguageCodeName), AssetPackEnableFlags.Content | AssetPackEnableFlags.Sound);
+        AssetPackManager.Singleton.EnablePack(AssetPackManager.Singleton.FindPackByLanguage(LocManager.Singleton.VoiceOverLanguageName), AssetPackEnableFlags.Voice);
       }
 
       DebugLevelSelect.Create<GameDebugLevelSelect>();
@@ -386,7 +386,7 @@ namespace Paris
     private void FinishInit()
     {
       // Until every global asset is preloaded this does nothing, and Tick keeps calling it.
-      if (_contextManager.PreloadState == ContextManager.PreloadingState.All)
+      if (_contextManager.PreloadState == ContextManager.PreloadingState.Finished)
       {
         Stopwatch _Watch = Stopwatch.StartNew();
 
@@ -604,7 +604,7 @@ namespace Paris
 
       if (AudioManager.Singleton.MusicDebugTraceEnabled)
       {
-        if (InputManager.Singleton.IsButtonJustPressed(ParisInputType.KeyboardMouse, ParisButton.KeyF8))
+        if (InputManager.Singleton.IsButtonJustPressed(ParisInputType.Keyboard, ParisButton.Custom))
         {
           AudioManager.Singleton.MusicDebugTraceLogs.Clear();
         }

@@ -33,7 +33,7 @@ namespace Paris
                 return false;
             }
             // Standard mode
-            if (global::Paris.Game.GameInfo.Singleton.GameMode != GameMode.Standard)
+            if (global::Paris.Game.GameInfo.Singleton.GameMode != GameMode.Story)
             {
                 return false;
             }

@@ -35,8 +35,8 @@ namespace ParisSerializer
             CalteRia.Actor2d serObj = ((CalteRia.Actor2d)(obj));
             // Read and Write test the same static scope, so both must run under the same scope. If
             // they don't, one side skips the six integers and every later field is misread.
-            if (((CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Global) 
-                        || (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Scene)))
+            if (((CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All) 
+                        || (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Class)))
             {
                 // Six 32-bit integers, 24 bytes: box X, Y, Width and Height, then the horizontal
                 // and vertical camera bounds offsets. Example: a box at (10, 20) sized 32 by 48 is
@@ -54,8 +54,8 @@ namespace ParisSerializer
         { //WriteCodeWriteMethod
             base.Write(writer, obj, writeType);
             CalteRia.Actor2d serObj = ((CalteRia.Actor2d)(obj));
-            if (((CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Global) 
-                        || (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Scene)))
+            if (((CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All) 
+                        || (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Class)))
             {
                 writer.Write(serObj.CollisionBox.X);
                 writer.Write(serObj.CollisionBox.Y);

@@ -22,7 +22,7 @@ namespace ParisSerializer
 
             base.Read(reader, ref obj);
             CalteRia.GameObject.AddTileObject target = (CalteRia.GameObject.AddTileObject)obj;
-            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.GameAndEditor || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Game)
+            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
             {
                 // The enum is stored as its Int32 value, so renumbering TileIds changes how
                 // existing files load.
@@ -39,7 +39,7 @@ namespace ParisSerializer
         {
             base.Write(writer, obj, writeType);
             CalteRia.GameObject.AddTileObject target = (CalteRia.GameObject.AddTileObject)obj;
-            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.GameAndEditor || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Game)
+            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
             {
                 // Layout is TileType, then Zone X, Y, Width and Height, all Int32, for 20 bytes in
                 // total. Read must consume them in this same order.

@@ -23,7 +23,7 @@ namespace ParisSerializer
 
             base.Read(reader, ref obj);
             CalteRia.GameObject.AnimatedGameObject target = (CalteRia.GameObject.AnimatedGameObject)obj;
-            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.GameAndEditor || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Game)
+            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
             {
                 target.FaceRightOnStart = reader.ReadBoolean();
             }
@@ -31,7 +31,7 @@ namespace ParisSerializer
             // Stream order is colour as four bytes R, G, B, A, then the animation set as a
             // length-prefixed string, orientation as Int32, the zone as four Int32, and two
             // booleans.
-            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.GameAndEditor || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Editor)
+            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Class)
             {
                 byte AnimationColor_R = reader.ReadByte();
                 byte AnimationColor_G = reader.ReadByte();
@@ -55,12 +55,12 @@ namespace ParisSerializer
         {
             base.Write(writer, obj, writeType);
             CalteRia.GameObject.AnimatedGameObject target = (CalteRia.GameObject.AnimatedGameObject)obj;
-            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.GameAndEditor || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Game)
+            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
             {
                 writer.Write(target.FaceRightOnStart);
             }
 
-            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.GameAndEditor || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Editor)
+            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Class)
             {
                 writer.Write(target.AnimationColor.R); writer.Write(target.AnimationColor.G); writer.Write(target.AnimationColor.B); writer.Write(target.AnimationColor.A);
                 // A null AnimationSet is written as an empty string, so it reads back as "" rather

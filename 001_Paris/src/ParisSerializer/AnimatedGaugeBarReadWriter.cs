@@ -40,8 +40,8 @@ namespace ParisSerializer
             // These fields exist in the stream only when the scope is SaveAndReplication or
             // EditorOnly. The scope when reading must match the scope when writing, or the reader
             // loses its place and takes the next data as these fields.
-            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.SaveAndReplication
-            || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.EditorOnly)
+            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All
+            || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Instance)
             {
                 casted.AnimationPath = reader.ReadString();
                 // Animation IDs go through the content manager's Read and Save rather than a
@@ -82,8 +82,8 @@ namespace ParisSerializer
 
             AnimatedGaugeBar casted = (AnimatedGaugeBar)obj;
             // This condition must stay identical to the one in Read.
-            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.SaveAndReplication
-            || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.EditorOnly)
+            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All
+            || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Instance)
             {
                 // A null AnimationPath is written as an empty string and reads back as "".
                 writer.Write(casted.AnimationPath == null ? "" : casted.AnimationPath);

@@ -36,8 +36,8 @@ namespace ParisSerializer
             base.Read(reader, ref obj);
 
             AnimatedObjectControl casted = (AnimatedObjectControl)obj;
-            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.SaveAndReplication
-            || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.EditorOnly)
+            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All
+            || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Instance)
             {
                 casted.AnimationPath = reader.ReadString();
                 casted.LeftRight = reader.ReadBoolean();
@@ -63,8 +63,8 @@ namespace ParisSerializer
             base.Write(writer, obj, writeType);
 
             AnimatedObjectControl casted = (AnimatedObjectControl)obj;
-            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.SaveAndReplication
-            || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.EditorOnly)
+            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All
+            || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Instance)
             {
                 // A null path is written as "" and is read back as "", not null.
                 writer.Write(casted.AnimationPath == null ? "" : casted.AnimationPath);

@@ -22,7 +22,7 @@ namespace ParisSerializer
 
             base.Read(reader, ref obj);
             CalteRia.Gameplay.AnimatedTrigger target = (CalteRia.Gameplay.AnimatedTrigger)obj;
-            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.GameAndEditor || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Editor)
+            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Class)
             {
                 target.AnimationSet = reader.ReadString();
             }
@@ -32,7 +32,7 @@ namespace ParisSerializer
         {
             base.Write(writer, obj, writeType);
             CalteRia.Gameplay.AnimatedTrigger target = (CalteRia.Gameplay.AnimatedTrigger)obj;
-            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.GameAndEditor || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Editor)
+            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Class)
             {
                 // A null AnimationSet is saved as "" and reads back as an empty string.
                 writer.Write(target.AnimationSet == null ? "" : target.AnimationSet);

@@ -33,8 +33,8 @@ namespace ParisSerializer {
             // Fields appear in alphabetical order of property name. Before the count come
             // Acceleration 8 bytes, fade colour 4, bool 1, three durations 12, alpha 4, blend 4,
             // bool 1, end colour 4, start colour 4, total duration 4, for 46 bytes.
-            if ((CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Complete) || 
-                    (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Prototype)) {
+            if ((CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All) || 
+                    (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)) {
                 float cameo_temp_1 = reader.ReadSingle();
                 float cameo_temp_2 = reader.ReadSingle();
                 autoScrollArrangement_TypedObject.Acceleration = new Microsoft.Xna.Framework.Vector2(cameo_temp_1, cameo_temp_2);
@@ -92,8 +92,8 @@ namespace ParisSerializer {
         public override void Write(System.IO.BinaryWriter writer, object obj, bool writeType) {
             base.Write(writer, obj, writeType);
             Paris.Game.Actor.Camera.AutoScrollArrangement autoScrollArrangement_TypedObject = ((Paris.Game.Actor.Camera.AutoScrollArrangement)(obj));
-            if ((CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Complete) || 
-                    (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Prototype)) {
+            if ((CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All) || 
+                    (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)) {
                 writer.Write((float)(autoScrollArrangement_TypedObject.Acceleration.X));
                 writer.Write((float)(autoScrollArrangement_TypedObject.Acceleration.Y));
                 writer.Write((byte)(autoScrollArrangement_TypedObject.CameraFadeColor.R));

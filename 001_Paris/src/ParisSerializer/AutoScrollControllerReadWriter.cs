@@ -29,8 +29,8 @@ namespace ParisSerializer {
             }
             base.Read(reader, ref obj);
             Paris.Game.Actor.Camera.AutoScrollController autoScrollController_TypedObject = ((Paris.Game.Actor.Camera.AutoScrollController)(obj));
-            if ((CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Complete) || 
-                    (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Prototype)) {
+            if ((CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All) || 
+                    (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)) {
                 // Layout: one bool byte, then three Vector3 values as X, Y, Z floats (36 bytes),
                 // so 37 bytes precede the layer count.
                 autoScrollController_TypedObject.CanApplyPassiveSpeed = reader.ReadBoolean();
@@ -68,8 +68,8 @@ namespace ParisSerializer {
         public override void Write(System.IO.BinaryWriter writer, object obj, bool writeType) {
             base.Write(writer, obj, writeType);
             Paris.Game.Actor.Camera.AutoScrollController autoScrollController_TypedObject = ((Paris.Game.Actor.Camera.AutoScrollController)(obj));
-            if ((CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Complete) || 
-                    (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Prototype)) {
+            if ((CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All) || 
+                    (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)) {
                 writer.Write((bool)(autoScrollController_TypedObject.CanApplyPassiveSpeed));
                 writer.Write((float)(autoScrollController_TypedObject.InitialAcceleration.X));
                 writer.Write((float)(autoScrollController_TypedObject.InitialAcceleration.Y));

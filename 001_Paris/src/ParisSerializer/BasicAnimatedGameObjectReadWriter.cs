@@ -22,7 +22,7 @@ namespace ParisSerializer
 
             base.Read(reader, ref obj);
             CalteRia.GameObject.BasicAnimatedGameObject target = (CalteRia.GameObject.BasicAnimatedGameObject)obj;
-            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.GameAndEditor || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Game)
+            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
             {
                 byte AnimationColor_R = reader.ReadByte();
                 byte AnimationColor_G = reader.ReadByte();
@@ -60,7 +60,7 @@ namespace ParisSerializer
         {
             base.Write(writer, obj, writeType);
             CalteRia.GameObject.BasicAnimatedGameObject target = (CalteRia.GameObject.BasicAnimatedGameObject)obj;
-            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.GameAndEditor || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Game)
+            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
             {
                 // Field order must match Read exactly. Colours are written as R, G, B, A bytes,
                 // strings are length-prefixed, enums are Int32, and vectors go component by

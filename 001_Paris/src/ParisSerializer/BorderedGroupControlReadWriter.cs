@@ -37,8 +37,8 @@ namespace ParisSerializer
             BorderedGroupControl casted = (BorderedGroupControl)obj;
             // Border fields are present only when the scope is SaveAndReplication or EditorOnly.
             // Write applies the same check, and the two must stay in step.
-            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.SaveAndReplication
-            || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.EditorOnly)
+            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All
+            || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Instance)
             {
                 casted.BorderBottom = reader.ReadInt32();
                 // The border color is four bytes (R, G, B, A) placed between BorderBottom and
@@ -60,8 +60,8 @@ namespace ParisSerializer
             base.Write(writer, obj, writeType);
 
             BorderedGroupControl casted = (BorderedGroupControl)obj;
-            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.SaveAndReplication
-            || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.EditorOnly)
+            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All
+            || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Instance)
             {
                 writer.Write(casted.BorderBottom);
                 writer.Write(casted.BorderColor.R);

@@ -36,8 +36,8 @@ namespace ParisSerializer
             ButtonControl casted = (ButtonControl)obj;
             // Button fields exist only in the SaveAndReplication and EditorOnly scopes. This check
             // must match the one in Write.
-            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.SaveAndReplication
-            || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.EditorOnly)
+            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All
+            || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Instance)
             {
                 // Enums are stored as 32-bit integers. Renumbering MenuAction, Alignment or
                 // TextCase members changes what existing files decode to. No range check is made,
@@ -86,8 +86,8 @@ namespace ParisSerializer
             base.Write(writer, obj, writeType);
 
             ButtonControl casted = (ButtonControl)obj;
-            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.SaveAndReplication
-            || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.EditorOnly)
+            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All
+            || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Instance)
             {
                 writer.Write((Int32)casted.Action);
                 writer.Write((Int32)casted.Alignement);

@@ -33,8 +33,8 @@ namespace ParisSerializer {
             Paris.Game.Actor.BuzzerDynamite buzzerDynamite_TypedObject = ((Paris.Game.Actor.BuzzerDynamite)(obj));
             // Read and Write must run under the same SerializingScope. Under any scope other than
             // Complete or File, this 4-byte range is absent and must not be read.
-            if ((CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Complete) || 
-                    (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.File)) {
+            if ((CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All) || 
+                    (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Class)) {
                 buzzerDynamite_TypedObject.AttackTriggerRange = reader.ReadSingle();
             }
         }
@@ -42,8 +42,8 @@ namespace ParisSerializer {
         public override void Write(System.IO.BinaryWriter writer, object obj, bool writeType) {
             base.Write(writer, obj, writeType);
             Paris.Game.Actor.BuzzerDynamite buzzerDynamite_TypedObject = ((Paris.Game.Actor.BuzzerDynamite)(obj));
-            if ((CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Complete) || 
-                    (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.File)) {
+            if ((CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All) || 
+                    (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Class)) {
                 writer.Write((float)(buzzerDynamite_TypedObject.AttackTriggerRange));
             }
         }

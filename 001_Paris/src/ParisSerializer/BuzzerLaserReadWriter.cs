@@ -31,8 +31,8 @@ namespace ParisSerializer {
             }
             base.Read(reader, ref obj);
             Paris.Game.Actor.BuzzerLaser buzzerLaser_TypedObject = ((Paris.Game.Actor.BuzzerLaser)(obj));
-            if ((CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Complete) || 
-                    (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.File)) {
+            if ((CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All) || 
+                    (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Class)) {
                 // Under Complete or File this block is a 4-byte int, a 4-byte float, then a
                 // SoundID in whatever form BinaryContentManager writes. Its byte length is
                 // therefore not fixed.
@@ -45,8 +45,8 @@ namespace ParisSerializer {
         public override void Write(System.IO.BinaryWriter writer, object obj, bool writeType) {
             base.Write(writer, obj, writeType);
             Paris.Game.Actor.BuzzerLaser buzzerLaser_TypedObject = ((Paris.Game.Actor.BuzzerLaser)(obj));
-            if ((CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Complete) || 
-                    (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.File)) {
+            if ((CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All) || 
+                    (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Class)) {
                 writer.Write((int)(buzzerLaser_TypedObject.ProjectileCount));
                 writer.Write((float)(buzzerLaser_TypedObject.ProjectileDelay));
                 // Must pair with the BinaryContentManager.Read call in Read; writing the SoundID

@@ -35,14 +35,14 @@ namespace ParisSerializer {
             Paris.Game.Actor.Buzzer buzzer_TypedObject = ((Paris.Game.Actor.Buzzer)(obj));
             // UTurnMovementType is stored as a raw Int32 under Complete or Prototype, ahead of the
             // File block. Renumbering the enum members changes what saved values mean.
-            if ((CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Complete) || 
-                    (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Prototype)) {
+            if ((CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All) || 
+                    (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)) {
                 buzzer_TypedObject.UTurnMovementType = ((Paris.Game.Actor.Buzzer.UTurnMovementTypes)(reader.ReadInt32()));
             }
             // Sixteen floats (64 bytes) under Complete or File. Under Complete both blocks appear,
             // giving 68 bytes after the base data; under Prototype only the 4-byte int appears.
-            if ((CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Complete) || 
-                    (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.File)) {
+            if ((CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All) || 
+                    (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Class)) {
                 buzzer_TypedObject.FlyHeight = reader.ReadSingle();
                 buzzer_TypedObject.MotionRange = reader.ReadSingle();
                 buzzer_TypedObject.MotionSpeed = reader.ReadSingle();
@@ -69,12 +69,12 @@ namespace ParisSerializer {
         public override void Write(System.IO.BinaryWriter writer, object obj, bool writeType) {
             base.Write(writer, obj, writeType);
             Paris.Game.Actor.Buzzer buzzer_TypedObject = ((Paris.Game.Actor.Buzzer)(obj));
-            if ((CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Complete) || 
-                    (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Prototype)) {
+            if ((CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All) || 
+                    (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)) {
                 writer.Write((int)(buzzer_TypedObject.UTurnMovementType));
             }
-            if ((CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Complete) || 
-                    (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.File)) {
+            if ((CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All) || 
+                    (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Class)) {
                 writer.Write((float)(buzzer_TypedObject.FlyHeight));
                 writer.Write((float)(buzzer_TypedObject.MotionRange));
                 writer.Write((float)(buzzer_TypedObject.MotionSpeed));

@@ -29,8 +29,8 @@ namespace ParisSerializer {
             }
             base.Read(reader, ref obj);
             Paris.Game.Actor.CameoPickup cameoPickup_TypedObject = ((Paris.Game.Actor.CameoPickup)(obj));
-            if ((CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Complete) || 
-                    (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.File)) {
+            if ((CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All) || 
+                    (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Class)) {
                 // Order: type as Int32, shadow flag as one byte, three AnimationIDs, two
                 // localisation keys as length-prefixed strings, then the voice-over SoundID.
                 cameoPickup_TypedObject.CameoPickupType = ((Paris.Game.Actor.CameoPickup.CameoType)(reader.ReadInt32()));
@@ -49,8 +49,8 @@ namespace ParisSerializer {
         public override void Write(System.IO.BinaryWriter writer, object obj, bool writeType) {
             base.Write(writer, obj, writeType);
             Paris.Game.Actor.CameoPickup cameoPickup_TypedObject = ((Paris.Game.Actor.CameoPickup)(obj));
-            if ((CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Complete) || 
-                    (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.File)) {
+            if ((CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All) || 
+                    (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Class)) {
                 writer.Write((int)(cameoPickup_TypedObject.CameoPickupType));
                 writer.Write((bool)(cameoPickup_TypedObject.HasShadow));
                 CalteRia.BinaryContentManager.Singleton.Save(writer, cameoPickup_TypedObject.IdleAnim, null);

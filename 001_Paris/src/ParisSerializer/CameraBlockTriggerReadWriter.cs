@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Xml.Linq;
 using Microsoft.Xna.Framework;
-using static Paris.System.PathHelper;
+using static Paris.System.Helper.PathManager;
 
 namespace ParisSerializer
 {
@@ -36,7 +36,7 @@ namespace ParisSerializer
 			// This block exists in the stream only if the scope was EditorSpecific or Both when it
 			// was written. Reading under a different scope than the writer used shifts every later
 			// field.
-			if(ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.EditorSpecific || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Both)
+			if(ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Instance || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All)
 			{
 				// The handle is stored as its Guid's string form. The Guid constructor throws if
 				// that string is malformed.
@@ -76,7 +76,7 @@ namespace ParisSerializer
 				}
 			}
 			// Under Both, this block comes after the whole editor block.
-			if(ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.BotSpecific || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Both)
+			if(ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Class || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All)
 			{
 				var classRectX = reader.ReadInt32();
 				var classRectY = reader.ReadInt32();
@@ -92,7 +92,7 @@ namespace ParisSerializer
 			
 			Paris.Game.Triggers.CameraBlockTrigger objWeKnow = (Paris.Game.Triggers.CameraBlockTrigger)obj;
 			
-			if(ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.EditorSpecific || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Both)
+			if(ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Instance || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All)
 			{
 				writer.Write(objWeKnow.CameoToFreeHandle.Id.ToString());
 				writer.Write(objWeKnow.DelayStart);
@@ -116,7 +116,7 @@ namespace ParisSerializer
 					BinaryContentManager.Singleton.Save(writer, objWeKnow.Waves[i0]);
 				}
 			}
-			if(ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.BotSpecific || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Both)
+			if(ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Class || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All)
 			{
 				writer.Write(objWeKnow.ClassZone.X);
 				writer.Write(objWeKnow.ClassZone.Y);

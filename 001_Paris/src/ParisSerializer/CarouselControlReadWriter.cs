@@ -44,7 +44,7 @@ namespace ParisSerializer
 			// Control fields are present only in ALL or CONTENT scope. Other scopes stop after the
 			// base fields, so reader and writer must run under the same scope or the stream goes
 			// out of step.
-			if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.ALL || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.CONTENT )
+			if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Instance )
 			{
 				// Write stores a null path as "", so a null here reads back as an empty string,
 				// never null.
@@ -175,7 +175,7 @@ byte OverlayTextUnselectedColor2_A = reader.ReadByte();
 
 			// Uses the same scope test as Read. Outside ALL and CONTENT, none of this control's
 			// fields are written.
-			if ( ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.ALL || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.CONTENT )
+			if ( ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Instance )
 			{
 				// BinaryWriter throws on a null string, so "" is written instead.
 				writer.Write(o.BackgroundAnimPath == null ? "" : o.BackgroundAnimPath);

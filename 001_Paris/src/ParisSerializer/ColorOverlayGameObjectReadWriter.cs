@@ -22,7 +22,7 @@ namespace ParisSerializer
 
             base.Read(reader, ref obj);
             CalteRia.GameObject.ColorOverlayGameObject target = (CalteRia.GameObject.ColorOverlayGameObject)obj;
-            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.GameAndEditor || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Game)
+            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
             {
                 // Stored as four bytes in R, G, B, A order; opaque red, for example, is stored as
                 // 255, 0, 0, 255. Changing the order would swap channels in existing files.
@@ -38,7 +38,7 @@ namespace ParisSerializer
         {
             base.Write(writer, obj, writeType);
             CalteRia.GameObject.ColorOverlayGameObject target = (CalteRia.GameObject.ColorOverlayGameObject)obj;
-            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.GameAndEditor || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Game)
+            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
             {
                 // Keep the same channel order as Read.
                 writer.Write(target.InitialAmbientColor.R); writer.Write(target.InitialAmbientColor.G); writer.Write(target.InitialAmbientColor.B); writer.Write(target.InitialAmbientColor.A);

@@ -32,7 +32,7 @@ namespace ParisSerializer
 
 			ColoredBoxControl o = (ColoredBoxControl)obj;
 
-			if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.ALL || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.CONTENT )
+			if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Instance )
 			{
 // The byte order R, G, B, A must match Write.
 byte Color_R = reader.ReadByte();
@@ -56,7 +56,7 @@ byte Color_A = reader.ReadByte();
 
 			ColoredBoxControl o = (ColoredBoxControl) obj;
 
-			if ( ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.ALL || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.CONTENT )
+			if ( ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Instance )
 			{
 				writer.Write(o.Color.R);
 				writer.Write(o.Color.G);

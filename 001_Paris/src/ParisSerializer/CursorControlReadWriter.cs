@@ -33,7 +33,7 @@ namespace ParisSerializer
 
 			CursorControl o = (CursorControl)obj;
 
-			if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.ALL || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.CONTENT )
+			if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Instance )
 			{
 				// BlinkTimeOff precedes BlinkTimeOn in both directions.
 				o.BlinkTimeOff = (float)(reader.ReadSingle());
@@ -53,7 +53,7 @@ namespace ParisSerializer
 
 			CursorControl o = (CursorControl) obj;
 
-			if ( ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.ALL || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.CONTENT )
+			if ( ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Instance )
 			{
 				writer.Write(o.BlinkTimeOff);
 				writer.Write(o.BlinkTimeOn);

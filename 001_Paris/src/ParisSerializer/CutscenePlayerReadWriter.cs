@@ -30,7 +30,7 @@ public class CutscenePlayerReadWriter : GameObject2dReadWriter
         CutscenePlayer myObj = (CutscenePlayer)obj;
 		// These fields are in the stream only when SerializingScope is SubLevel or All. In any
 		// other scope, nothing follows the base data.
-		if((CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.SubLevel || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All))
+		if((CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All))
 		{
 			myObj.CanSendCutsceneLock = reader.ReadBoolean();
 			myObj.CutscenePath = reader.ReadString();
@@ -49,7 +49,7 @@ public class CutscenePlayerReadWriter : GameObject2dReadWriter
         CutscenePlayer myObj = (CutscenePlayer)obj;
 		// Write must test the same scope as Read. A file written under one scope and read under
 		// another leaves the reader out of step.
-		if((CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.SubLevel || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All))
+		if((CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All))
 		{
 			// This field order must match the reads line for line: one bool per flag and
 			// CutscenePath as a length-prefixed string. A null path is written as "".

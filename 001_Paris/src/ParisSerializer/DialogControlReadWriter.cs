@@ -34,7 +34,7 @@ namespace ParisSerializer
 
 			DialogControl o = (DialogControl)obj;
 
-			if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.ALL || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.CONTENT )
+			if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Instance )
 			{
 				o.AutoAdvanceTimer = (float)(reader.ReadSingle());
 
@@ -128,7 +128,7 @@ byte TextColor_A = reader.ReadByte();
 
 			DialogControl o = (DialogControl) obj;
 
-			if ( ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.ALL || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.CONTENT )
+			if ( ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Instance )
 			{
 				writer.Write(o.AutoAdvanceTimer);
 				writer.Write(o.AutoPadButtonLinesEnable);

@@ -3,7 +3,7 @@ using Paris.Game.Triggers;
 using System.Collections.Generic;
 using System.IO;
 using CalteRia.Scene;
-using static Paris.System.PathHelper;
+using static Paris.System.Helper.PathManager;
 
 namespace ParisSerializer
 {

@@ -23,7 +23,7 @@ namespace ParisSerializer
 			// The scope must be the same when a file is written and when it is read. Otherwise one
 			// side expects this block and the other does not, and every later value is read from
 			// the wrong position.
-			if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.EditorLastSave || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.EditorOriginal)
+			if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Class)
 			{
 				fx.DieOnAnimationFinish = reader.ReadBoolean();
 				fx.DieOnTimeLimit = reader.ReadBoolean();
@@ -43,7 +43,7 @@ namespace ParisSerializer
 		{
 			base.Write(writer, obj, writeType);
 			FX fx = obj as FX;
-			if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.EditorLastSave || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.EditorOriginal)
+			if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Class)
 			{
 				writer.Write(fx.DieOnAnimationFinish);
 				writer.Write(fx.DieOnTimeLimit);

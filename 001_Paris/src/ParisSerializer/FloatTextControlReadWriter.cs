@@ -35,7 +35,7 @@ namespace ParisSerializer
 
 			FloatTextControl o = (FloatTextControl)obj;
 
-			if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.ALL || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.CONTENT )
+			if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Instance )
 			{
 				// Case is stored as the Int32 value of TextCase.
 				o.Case = (CalteRia.Menu.TextCase)(int)(reader.ReadInt32());
@@ -88,7 +88,7 @@ byte TextColor_A = reader.ReadByte();
 
 			FloatTextControl o = (FloatTextControl) obj;
 
-			if ( ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.ALL || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.CONTENT )
+			if ( ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Instance )
 			{
 				writer.Write((int)o.Case);
 				writer.Write(o.DropShadowColor.R);

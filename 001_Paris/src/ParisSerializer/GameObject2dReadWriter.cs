@@ -24,7 +24,7 @@ namespace ParisSerializer
             CalteRia.GameObject2d target = (CalteRia.GameObject2d)obj;
             // Children are read back one by one through the content manager and appended to
             // Children without clearing it. A count of zero or less adds none.
-            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.GameAndEditor || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Game)
+            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
             {
                 { int sequenceSize__Children = reader.ReadInt32(); for (int i = 0; i < sequenceSize__Children; ++i) { CalteRia.GameObject2d asproperty = (CalteRia.GameObject2d)CalteRia.BinaryContentManager.Singleton.Read(reader); target.Children.Add(asproperty); } }
                 // The Id is stored in string form and parsed back by the Guid constructor, which
@@ -40,7 +40,7 @@ namespace ParisSerializer
                 target.StartActive = reader.ReadBoolean();
             }
 
-            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.GameAndEditor || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Editor)
+            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Class)
             {
                 target.ClassRenderPriority = (CalteRia.Data.RenderPriorityID)CalteRia.BinaryContentManager.Singleton.Read(reader);
             }
@@ -50,7 +50,7 @@ namespace ParisSerializer
         {
             base.Write(writer, obj, writeType);
             CalteRia.GameObject2d target = (CalteRia.GameObject2d)obj;
-            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.GameAndEditor || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Game)
+            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
             {
                 // Children are counted first, then each one is saved through the content manager
                 // rather than inline.
@@ -64,7 +64,7 @@ namespace ParisSerializer
                 writer.Write(target.StartActive);
             }
 
-            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.GameAndEditor || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Editor)
+            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Class)
             {
                 CalteRia.BinaryContentManager.Singleton.Save(writer, target.ClassRenderPriority, null);
             }

@@ -31,7 +31,7 @@ namespace ParisSerializer
 
 			GaugeBar o = (GaugeBar)obj;
 
-			if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.ALL || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.CONTENT )
+			if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Instance )
 			{
 				// Both paths are written as "" when null, so they never read back as null.
 				o.BackgroundPath = (string)(reader.ReadString());
@@ -60,7 +60,7 @@ byte BarColor_A = reader.ReadByte();
 
 			GaugeBar o = (GaugeBar) obj;
 
-			if ( ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.ALL || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.CONTENT )
+			if ( ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Instance )
 			{
 				writer.Write(o.BackgroundPath == null ? "" : o.BackgroundPath);
 				writer.Write(o.BarColor.R);

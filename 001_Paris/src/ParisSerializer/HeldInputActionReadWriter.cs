@@ -2,7 +2,7 @@ using CalteRia;
 using Paris.System.Input;
 using System.Collections.Generic;
 using System.IO;
-using static Paris.System.PathHelper;
+using static Paris.System.Helper.PathManager;
 
 namespace ParisSerializer
 {

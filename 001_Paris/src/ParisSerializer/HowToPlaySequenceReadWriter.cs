@@ -32,7 +32,7 @@ namespace ParisSerializer
             Paris.Game.Menu.HowToPlaySequence howToPlaySequence = (Paris.Game.Menu.HowToPlaySequence)obj;
             // The fields below exist only in the Game or Any scope. For any other scope nothing
             // more is read. Write must apply the same test, or the stream falls out of step.
-            if (ParisObject.SerializingScope == PropertyScope.Game || ParisObject.SerializingScope == PropertyScope.Any)
+            if (ParisObject.SerializingScope == PropertyScope.Instance || ParisObject.SerializingScope == PropertyScope.All)
             {
                 howToPlaySequence.ConsumedHP = reader.ReadInt32();
                 howToPlaySequence.ConsumesNinjaPower = reader.ReadBoolean();
@@ -101,7 +101,7 @@ namespace ParisSerializer
         {
             base.Write(writer, obj, writeType);
             Paris.Game.Menu.HowToPlaySequence howToPlaySequence = (Paris.Game.Menu.HowToPlaySequence)obj;
-            if (ParisObject.SerializingScope == PropertyScope.Game || ParisObject.SerializingScope == PropertyScope.Any)
+            if (ParisObject.SerializingScope == PropertyScope.Instance || ParisObject.SerializingScope == PropertyScope.All)
             {
                 writer.Write(howToPlaySequence.ConsumedHP);
                 writer.Write(howToPlaySequence.ConsumesNinjaPower);

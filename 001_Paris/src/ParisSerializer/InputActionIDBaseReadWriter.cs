@@ -2,7 +2,7 @@ using Paris.System.Input;
 using CalteRia.System;
 using System.Collections.Generic;
 using System.IO;
-using static Paris.System.PathHelper;
+using static Paris.System.Helper.PathManager;
 
 namespace ParisSerializer
 {

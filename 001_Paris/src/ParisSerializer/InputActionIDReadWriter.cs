@@ -1,7 +1,7 @@
 using Paris.System.Input;
 using System.Collections.Generic;
 using System.IO;
-using static Paris.System.PathHelper;
+using static Paris.System.Helper.PathManager;
 
 namespace ParisSerializer
 {

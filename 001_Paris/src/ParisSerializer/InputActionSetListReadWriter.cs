@@ -3,7 +3,7 @@ using Paris.System.Input;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using static Paris.System.PathHelper;
+using static Paris.System.Helper.PathManager;
 
 namespace ParisSerializer
 {

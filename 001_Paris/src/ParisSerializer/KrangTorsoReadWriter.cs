@@ -26,11 +26,11 @@ public class KrangTorsoReadWriter : EnemySpawnReadWriter
 		Paris.Game.Actor.KrangTorso target = (Paris.Game.Actor.KrangTorso)obj;
 		// Each block is present only under its own scope or Both. Reader and writer must run under
 		// the same SerializingScope, or every later read is misaligned.
-		if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Both || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Static)
+		if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
 		{
 			target.OwnerObjectName = reader.ReadString();
 		}
-		if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Both || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Data)
+		if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Class)
 		{
 			target.ArmoredWhenGrudgeAvailable = reader.ReadBoolean();
 			target.BeamAttackDuration = reader.ReadInt32();
@@ -67,13 +67,13 @@ public class KrangTorsoReadWriter : EnemySpawnReadWriter
 	{
 		base.Write(writer, obj, writeType);
 		Paris.Game.Actor.KrangTorso target = (Paris.Game.Actor.KrangTorso)obj;
-		if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Both || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Static)
+		if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
 		{
 			// A null name is written as "", a single zero length byte, so it reads back as an
 			// empty string rather than null.
 			writer.Write((target.OwnerObjectName == null) ? "" : target.OwnerObjectName);
 		}
-		if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Both || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Data)
+		if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Class)
 		{
 			writer.Write(target.ArmoredWhenGrudgeAvailable);
 			writer.Write(target.BeamAttackDuration);

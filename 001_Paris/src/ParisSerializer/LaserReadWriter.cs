@@ -21,7 +21,7 @@ public class LaserReadWriter : StaticHazardReadWriter
 		Paris.Game.Actor.Laser target = (Paris.Game.Actor.Laser)obj;
 		// Data or Both scope adds two floats, 8 bytes in all. Static scope adds nothing at this
 		// level.
-		if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Both || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Data)
+		if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Class)
 		{
 			target.BeamAngle = reader.ReadSingle();
 			target.BeamRadius = reader.ReadSingle();
@@ -32,7 +32,7 @@ public class LaserReadWriter : StaticHazardReadWriter
 	{
 		base.Write(writer, obj, writeType);
 		Paris.Game.Actor.Laser target = (Paris.Game.Actor.Laser)obj;
-		if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Both || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Data)
+		if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Class)
 		{
 			writer.Write(target.BeamAngle);
 			writer.Write(target.BeamRadius);

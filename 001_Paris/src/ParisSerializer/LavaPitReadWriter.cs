@@ -20,11 +20,11 @@ public class LavaPitReadWriter : ManholeReadWriter
 		}
 		base.Read(reader, ref obj);
 		Paris.Game.Actor.LavaPit target = (Paris.Game.Actor.LavaPit)obj;
-		if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Both || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Static)
+		if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
 		{
 			target.StartOpen = reader.ReadBoolean();
 		}
-		if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Both || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Data)
+		if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Class)
 		{
 			target.EmbersOverlayAnimationSet = reader.ReadString();
 			// Animation IDs go through BinaryContentManager in its own encoding. The cast assumes
@@ -43,11 +43,11 @@ public class LavaPitReadWriter : ManholeReadWriter
 	{
 		base.Write(writer, obj, writeType);
 		Paris.Game.Actor.LavaPit target = (Paris.Game.Actor.LavaPit)obj;
-		if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Both || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Static)
+		if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
 		{
 			writer.Write(target.StartOpen);
 		}
-		if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Both || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Data)
+		if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Class)
 		{
 			// Null strings are stored as "", and ReadString returns a string, so after a load
 			// these three names are never null.

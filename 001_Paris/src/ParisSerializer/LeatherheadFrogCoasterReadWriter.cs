@@ -20,11 +20,11 @@ public class LeatherheadFrogCoasterReadWriter : Actor2dReadWriter
 		}
 		base.Read(reader, ref obj);
 		Paris.Game.Actor.LeatherheadFrogCoaster target = (Paris.Game.Actor.LeatherheadFrogCoaster)obj;
-		if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Both || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Static)
+		if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
 		{
 			target.ThrowHeightOffset = reader.ReadInt32();
 		}
-		if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Both || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Data)
+		if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Class)
 		{
 			{
 				// Drops is a 32-bit count followed by that many entries. Items are added to
@@ -67,11 +67,11 @@ public class LeatherheadFrogCoasterReadWriter : Actor2dReadWriter
 	{
 		base.Write(writer, obj, writeType);
 		Paris.Game.Actor.LeatherheadFrogCoaster target = (Paris.Game.Actor.LeatherheadFrogCoaster)obj;
-		if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Both || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Static)
+		if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
 		{
 			writer.Write(target.ThrowHeightOffset);
 		}
-		if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Both || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Data)
+		if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Class)
 		{
 			// The count goes before the items so Read knows how many entries to consume. The loop
 			// must write exactly Drops.Count entries.

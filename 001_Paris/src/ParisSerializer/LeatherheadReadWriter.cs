@@ -19,7 +19,7 @@ public class LeatherheadReadWriter : BossReadWriter
 		}
 		base.Read(reader, ref obj);
 		Paris.Game.Actor.Leatherhead target = (Paris.Game.Actor.Leatherhead)obj;
-		if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Both || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Data)
+		if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Class)
 		{
 			// DifficultyFloat is three floats in Easy, Normal, Hard order, matching Write.
 			float ActionInterruptCooldownEasy = reader.ReadSingle();
@@ -102,7 +102,7 @@ public class LeatherheadReadWriter : BossReadWriter
 	{
 		base.Write(writer, obj, writeType);
 		Paris.Game.Actor.Leatherhead target = (Paris.Game.Actor.Leatherhead)obj;
-		if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Both || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Data)
+		if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Class)
 		{
 			writer.Write(target.ActionInterruptCooldown.Easy);
 			writer.Write(target.ActionInterruptCooldown.Normal);

@@ -22,11 +22,11 @@ public class LeatherheadTrapReadWriter : AnimatedGameObjectReadWriter
 		Paris.Game.Actor.LeatherheadTrap target = (Paris.Game.Actor.LeatherheadTrap)obj;
 		// StartOpen is one byte, present only under Static or Both scope. The four animations
 		// follow only under Data or Both.
-		if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Both || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Static)
+		if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
 		{
 			target.StartOpen = reader.ReadBoolean();
 		}
-		if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Both || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Data)
+		if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Class)
 		{
 			target.ClosedAnimation = (CalteRia.Graphics.Animations.AnimationID)CalteRia.BinaryContentManager.Singleton.Read(reader);
 			target.ClosingAnimation = (CalteRia.Graphics.Animations.AnimationID)CalteRia.BinaryContentManager.Singleton.Read(reader);
@@ -39,11 +39,11 @@ public class LeatherheadTrapReadWriter : AnimatedGameObjectReadWriter
 	{
 		base.Write(writer, obj, writeType);
 		Paris.Game.Actor.LeatherheadTrap target = (Paris.Game.Actor.LeatherheadTrap)obj;
-		if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Both || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Static)
+		if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
 		{
 			writer.Write(target.StartOpen);
 		}
-		if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Both || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Data)
+		if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Class)
 		{
 			// Animations are saved as Closed, Closing, Open, Opening. Read assigns them purely by
 			// position, so both orders must match.

@@ -39,7 +39,7 @@ namespace ParisSerializer
 
             // Only the InGameSave and Both scopes carry these fields. This check must match the
             // one in Write exactly, or every later read falls out of step.
-            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.InGameSave || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Both)
+            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Class)
             {
 
 
@@ -83,7 +83,7 @@ namespace ParisSerializer
             base.Write(writer, obj, writeType);
             Manhole real = (Manhole)obj;
 
-            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.InGameSave || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Both)
+            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Class)
             {
 
 

@@ -48,7 +48,7 @@ public class MenuDoubleTextControlReadWriter : MenuObjectReadWriter
         // must run under the same scope as writing. Otherwise the reader either skips bytes that
         // were written or takes this whole block from the next record. Fields are ordered by name,
         // not grouped by text, so KeepInSafeFrame sits between the First and Second groups.
-        if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Editor || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Game)
+        if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
         {
             //FIELD: CalteRia.Menu.TextCase CalteRia.Menu.Control.MenuDoubleTextControl.FirstCase
             myObj.FirstCase = (CalteRia.Menu.TextCase)reader.ReadInt32();
@@ -142,7 +142,7 @@ public class MenuDoubleTextControlReadWriter : MenuObjectReadWriter
         CalteRia.Menu.Control.MenuDoubleTextControl myObj = (CalteRia.Menu.Control.MenuDoubleTextControl)obj;
         // Under any other scope only the base fields are written, and Read must see that same
         // scope.
-        if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Editor || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Game)
+        if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
         {
             //FIELD: CalteRia.Menu.TextCase CalteRia.Menu.Control.MenuDoubleTextControl.FirstCase
             writer.Write((int)myObj.FirstCase);

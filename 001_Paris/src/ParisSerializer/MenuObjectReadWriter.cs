@@ -42,7 +42,7 @@ namespace ParisSerializer
             // The four anchor flags are in the stream only under Editor or Default scope. Reader
             // and writer must run under the same SerializingScope, or every later field is
             // misread.
-            if (global::CalteRia.ParisObject.SerializingScope == global::CalteRia.GameObjectAttributes.PropertyScope.Editor || global::CalteRia.ParisObject.SerializingScope == global::CalteRia.GameObjectAttributes.PropertyScope.Default)
+            if (global::CalteRia.ParisObject.SerializingScope == global::CalteRia.GameObjectAttributes.PropertyScope.All || global::CalteRia.ParisObject.SerializingScope == global::CalteRia.GameObjectAttributes.PropertyScope.Instance)
             {
                 myObj.AnchorBottom = reader.ReadBoolean();
                 myObj.AnchorCenterHorizontal = reader.ReadBoolean();
@@ -62,7 +62,7 @@ namespace ParisSerializer
             base.Write(writer, obj, writeType);
             global::CalteRia.MenuObject myObj = (global::CalteRia.MenuObject)obj;
             // This is the same scope test as in Read, and the flag order must match it exactly.
-            if (global::CalteRia.ParisObject.SerializingScope == global::CalteRia.GameObjectAttributes.PropertyScope.Editor || global::CalteRia.ParisObject.SerializingScope == global::CalteRia.GameObjectAttributes.PropertyScope.Default)
+            if (global::CalteRia.ParisObject.SerializingScope == global::CalteRia.GameObjectAttributes.PropertyScope.All || global::CalteRia.ParisObject.SerializingScope == global::CalteRia.GameObjectAttributes.PropertyScope.Instance)
             {
                 writer.Write(myObj.AnchorBottom);
                 writer.Write(myObj.AnchorCenterHorizontal);

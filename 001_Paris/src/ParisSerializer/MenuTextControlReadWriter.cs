@@ -45,7 +45,7 @@ public class MenuTextControlReadWriter : MenuObjectReadWriter
         // Present only under the Editor and Game scopes, and the read and write scopes must match.
         // The order is by field name, so TextAlignement comes before TextColor here. This layout
         // is not the one MenuDoubleTextControl uses.
-        if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Editor || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Game)
+        if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
         {
             //FIELD: CalteRia.Menu.TextCase CalteRia.Menu.Control.MenuTextControl.Case
             myObj.Case = (CalteRia.Menu.TextCase)reader.ReadInt32();
@@ -106,7 +106,7 @@ public class MenuTextControlReadWriter : MenuObjectReadWriter
 
         CalteRia.Menu.Control.MenuTextControl myObj = (CalteRia.Menu.Control.MenuTextControl)obj;
         // For other scopes nothing past the base fields is written.
-        if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Editor || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Game)
+        if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
         {
             //FIELD: CalteRia.Menu.TextCase CalteRia.Menu.Control.MenuTextControl.Case
             writer.Write((int)myObj.Case);

@@ -43,7 +43,7 @@ public class MenuTextureControlReadWriter : MenuObjectReadWriter
         CalteRia.Menu.Control.MenuTextureControl myObj = (CalteRia.Menu.Control.MenuTextureControl)obj;
         // Skipped outside the Editor and Game scopes, and Write has to have run under the same
         // scope.
-        if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Editor || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Game)
+        if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
         {
             //FIELD: Microsoft.Xna.Framework.Color CalteRia.Menu.Control.MenuTextureControl.Color
         	byte Color_R = reader.ReadByte();
@@ -72,7 +72,7 @@ public class MenuTextureControlReadWriter : MenuObjectReadWriter
         base.Write(writer, obj, writeType);
 
         CalteRia.Menu.Control.MenuTextureControl myObj = (CalteRia.Menu.Control.MenuTextureControl)obj;
-        if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Editor || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Game)
+        if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
         {
             //FIELD: Microsoft.Xna.Framework.Color CalteRia.Menu.Control.MenuTextureControl.Color
 			writer.Write(myObj.Color.R);

@@ -33,7 +33,7 @@ namespace ParisSerializer
 			Paris.Game.Menu.Control.MenuTitleHeader t = (Paris.Game.Menu.Control.MenuTitleHeader)obj;
 		// Read and Write test the same two scopes. If the tests differed, the whole block would be
 		// skipped on one side only and the stream would fall out of step.
-		if(ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Local || ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Templates)
+		if(ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance || ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All)
 		{
 		// Alignment is stored as its Int32 value, so renumbering the enum changes what saved
 		// numbers mean.
@@ -76,7 +76,7 @@ namespace ParisSerializer
 		{
 			base.Write(writer, obj, writeType);
 			Paris.Game.Menu.Control.MenuTitleHeader t = (Paris.Game.Menu.Control.MenuTitleHeader)obj;
-		if(ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Local || ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Templates)
+		if(ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance || ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All)
 		{
 		// The fixed-size part before Title is 24 bytes: 4 for Alignment, 4 for each of the four
 		// colors, and 4 for Scale.

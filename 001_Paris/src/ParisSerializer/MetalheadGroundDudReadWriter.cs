@@ -35,7 +35,7 @@ namespace ParisSerializer
             MetalheadGroundDud real = (MetalheadGroundDud)obj;
 
             // Fields are read in the write order: two strings, the animation, then the timer.
-            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.InGameSave || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Both)
+            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Class)
             {
 
 
@@ -75,7 +75,7 @@ namespace ParisSerializer
             base.Write(writer, obj, writeType);
             MetalheadGroundDud real = (MetalheadGroundDud)obj;
 
-            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.InGameSave || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Both)
+            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Class)
             {
 
 

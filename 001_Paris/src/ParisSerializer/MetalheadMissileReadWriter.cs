@@ -36,7 +36,7 @@ namespace ParisSerializer
 
             // The order is string, bool, then three floats. After the string that is 1 + 12 = 13
             // bytes.
-            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.InGameSave || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Both)
+            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Class)
             {
 
 
@@ -81,7 +81,7 @@ namespace ParisSerializer
             base.Write(writer, obj, writeType);
             MetalheadMissile real = (MetalheadMissile)obj;
 
-            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.InGameSave || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Both)
+            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Class)
             {
 
 

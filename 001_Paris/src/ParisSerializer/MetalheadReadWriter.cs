@@ -37,7 +37,7 @@ namespace ParisSerializer
 
             // First group: the three positions are stored for InGameSave and Transient, not for
             // Both. That is 3 Vector2 = 24 bytes.
-            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.InGameSave || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Transient)
+            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Instance)
             {
 
 
@@ -72,7 +72,7 @@ namespace ParisSerializer
             // Second group: InGameSave and Both. Under InGameSave both groups are present, the
             // first before the second. Transient carries only the first group and Both only the
             // second.
-            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.InGameSave || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Both)
+            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Class)
             {
 
 
@@ -142,7 +142,7 @@ namespace ParisSerializer
 
             // Same scope test as the first read group. Changing one test without the other shifts
             // every later field.
-            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.InGameSave || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Transient)
+            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Instance)
             {
 
 
@@ -163,7 +163,7 @@ namespace ParisSerializer
 
 
             }
-            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.InGameSave || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Both)
+            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Class)
             {
 
 

@@ -36,7 +36,7 @@ namespace ParisSerializer
 
             // Ten fields, read in this order: three floats, a Vector2, two floats, a Vector2, two
             // floats, a Vector2. That is 7 × 4 + 3 × 8 = 52 bytes.
-            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.InGameSave || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Both)
+            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Class)
             {
 
 
@@ -116,7 +116,7 @@ namespace ParisSerializer
 
             // The order must stay identical to Read. Swapping two float fields raises no error but
             // silently exchanges their values on load.
-            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.InGameSave || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Both)
+            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Class)
             {
 
 

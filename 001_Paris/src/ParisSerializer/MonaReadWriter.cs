@@ -35,7 +35,7 @@ namespace ParisSerializer
             Mona real = (Mona)obj;
 
             // The order is int, three floats, bool: 16 bytes then 1, 17 bytes in all.
-            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.InGameSave || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Both)
+            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Class)
             {
 
 
@@ -77,7 +77,7 @@ namespace ParisSerializer
             Mona real = (Mona)obj;
 
             // Must test the same scopes as Read, or a load reads fields that were never written.
-            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.InGameSave || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Both)
+            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Class)
             {
 
 

@@ -36,7 +36,7 @@ namespace ParisSerializer
 
             // The layout is an Impulse record, five floats, two Vector2, then seven floats. Past
             // the Impulse that is 12 × 4 + 2 × 8 = 64 bytes.
-            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.InGameSave || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Both)
+            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Class)
             {
 
 
@@ -134,7 +134,7 @@ namespace ParisSerializer
             base.Write(writer, obj, writeType);
             Mondo real = (Mondo)obj;
 
-            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.InGameSave || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Both)
+            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Class)
             {
 
 

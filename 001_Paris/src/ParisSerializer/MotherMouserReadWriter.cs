@@ -36,7 +36,7 @@ namespace ParisSerializer
             base.Read(reader, ref obj);
             MotherMouser real = (MotherMouser)obj;
 
-            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.InGameSave || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Both)
+            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Class)
             {
 
 
@@ -44,7 +44,7 @@ namespace ParisSerializer
                     // The Range is stored Min then Max as two floats. No ordering check is made.
                     float temp_Min = reader.ReadSingle();
                     float temp_Max = reader.ReadSingle();
-                    real.MouserSpawnDelay = new CalteRia.Types.Range(temp_Min, temp_Max);
+                    real.MouserSpawnDelay = new global::CalteRia.Types.Range(temp_Min, temp_Max);
                 }
 
 
@@ -98,7 +98,7 @@ namespace ParisSerializer
             base.Write(writer, obj, writeType);
             MotherMouser real = (MotherMouser)obj;
 
-            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.InGameSave || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Both)
+            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Class)
             {
 
 

@@ -44,7 +44,7 @@ public class NinePatchControlReadWriter : MenuObjectReadWriter
         // The margins are unsigned 4-byte values read in name order: Bottom, Left, Right, Top, not
         // clockwise. All four share a type, so swapping two would load them onto the wrong sides
         // without any error.
-        if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Editor || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Game)
+        if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
         {
             //FIELD: System.UInt32 CalteRia.Menu.Control.NinePatchControl.MarginBottom
             myObj.MarginBottom = reader.ReadUInt32();
@@ -78,7 +78,7 @@ public class NinePatchControlReadWriter : MenuObjectReadWriter
         base.Write(writer, obj, writeType);
 
         CalteRia.Menu.Control.NinePatchControl myObj = (CalteRia.Menu.Control.NinePatchControl)obj;
-        if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Editor || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Game)
+        if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
         {
             //FIELD: System.UInt32 CalteRia.Menu.Control.NinePatchControl.MarginBottom
             writer.Write(myObj.MarginBottom);

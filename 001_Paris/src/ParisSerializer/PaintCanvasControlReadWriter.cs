@@ -44,7 +44,7 @@ public class PaintCanvasControlReadWriter : MenuObjectReadWriter
         // The order follows field names: CanvasHeight, then CanvasPixelScale, then CanvasWidth.
         // All three are Int32, so swapping height and width would load transposed sizes with no
         // error. With the two colors that follow, 20 fixed bytes come before EraseSound.
-        if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Editor || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Game)
+        if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
         {
             //FIELD: System.Int32 CalteRia.Menu.Control.PaintCanvasControl.CanvasHeight
             myObj.CanvasHeight = reader.ReadInt32();
@@ -98,7 +98,7 @@ public class PaintCanvasControlReadWriter : MenuObjectReadWriter
         CalteRia.Menu.Control.PaintCanvasControl myObj = (CalteRia.Menu.Control.PaintCanvasControl)obj;
         // Under other scopes only the base fields are written, and Read must run under the same
         // scope.
-        if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Editor || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Game)
+        if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
         {
             //FIELD: System.Int32 CalteRia.Menu.Control.PaintCanvasControl.CanvasHeight
             writer.Write(myObj.CanvasHeight);

@@ -35,7 +35,7 @@ namespace ParisSerializer
 			// Both blocks here and in Write depend on SerializingScope being All or Cooking. The
 			// scope at read time must match the one used at write time, or the stream falls out of
 			// step.
-			if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Cooking)
+			if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Class)
 			{
 				int count = reader.ReadInt32();
 				for (int i = 0; i < count; i++)
@@ -46,7 +46,7 @@ namespace ParisSerializer
 			}
 			// This check mirrors the one in Write. Changing the test on one side only would shift
 			// every later field.
-			if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Cooking)
+			if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Class)
 			{
 				tobj.StartWithAutoScroll = reader.ReadBoolean();
 				tobj.TimeLimit = reader.ReadSingle();
@@ -57,7 +57,7 @@ namespace ParisSerializer
 		{
 			base.Write (writer, obj, writeType);
 			var tobj = (ParticleFX)obj;
-			if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Cooking)
+			if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Class)
 			{
 				writer.Write(tobj.Definitions .Count );
 				for(int i = 0; i < tobj.Definitions .Count; i++)
@@ -65,7 +65,7 @@ namespace ParisSerializer
 					BinaryContentManager.Singleton.Save(writer, tobj.Definitions [i]);
 				}
 			}
-			if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Cooking)
+			if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Class)
 			{
 				writer.Write(tobj.StartWithAutoScroll);
 				writer.Write(tobj.TimeLimit);

@@ -44,7 +44,7 @@ public class PointMenuControlReadWriter : MenuObjectReadWriter
         // Three AnimationIDs are read through BinaryContentManager, with AnimationPath between the
         // first and second. Their sizes depend on that manager, so only the tail has fixed sizes:
         // ArrowOffset 4 and DrawArrow 1 before GrayedAnimation, then MaxValue 4 and PointOffset 4.
-        if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Editor || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Game)
+        if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
         {
             //FIELD: CalteRia.Graphics.Animations.AnimationID CalteRia.Menu.Control.PointMenuControl.ActiveAnimation
         	//...Reading type 'CalteRia.Graphics.Animations.AnimationID' using BinaryContentManager.
@@ -79,7 +79,7 @@ public class PointMenuControlReadWriter : MenuObjectReadWriter
         CalteRia.Menu.Control.PointMenuControl myObj = (CalteRia.Menu.Control.PointMenuControl)obj;
         // For other scopes nothing past the base fields is written, and Read must use the same
         // scope.
-        if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Editor || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Game)
+        if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
         {
             //FIELD: CalteRia.Graphics.Animations.AnimationID CalteRia.Menu.Control.PointMenuControl.ActiveAnimation
             //...Writing type 'CalteRia.Graphics.Animations.AnimationID' using BinaryContentManager.

@@ -33,7 +33,7 @@ namespace ParisSerializer
 			Paris.Game.Effects.PuddleRendererObject t = (Paris.Game.Effects.PuddleRendererObject)obj;
 		// PuddleMap is in the stream only when the scope is Local or Templates. In any other scope
 		// it is neither read nor changed.
-		if(ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Local || ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Templates)
+		if(ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance || ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All)
 		{
 		t.PuddleMap = reader.ReadString();
 		}
@@ -45,7 +45,7 @@ namespace ParisSerializer
 			Paris.Game.Effects.PuddleRendererObject t = (Paris.Game.Effects.PuddleRendererObject)obj;
 		// This test must match the one in Read exactly, or the two sides disagree about whether
 		// the string is present.
-		if(ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Local || ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Templates)
+		if(ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance || ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All)
 		{
 		writer.Write(t.PuddleMap ?? "");
 		}

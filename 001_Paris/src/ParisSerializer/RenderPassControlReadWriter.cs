@@ -42,7 +42,7 @@ public class RenderPassControlReadWriter : MenuObjectReadWriter
         CalteRia.Menu.Control.RenderPassControl myObj = (CalteRia.Menu.Control.RenderPassControl)obj;
         // RenderOffset is this control's only field, 8 bytes as X then Y floats, and it is present
         // only under the Editor and Game scopes.
-        if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Editor || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Game)
+        if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
         {
             //FIELD: Microsoft.Xna.Framework.Vector2 CalteRia.Menu.Control.RenderPassControl.RenderOffset
         	float RenderOffset_X = reader.ReadSingle();
@@ -58,7 +58,7 @@ public class RenderPassControlReadWriter : MenuObjectReadWriter
         base.Write(writer, obj, writeType);
 
         CalteRia.Menu.Control.RenderPassControl myObj = (CalteRia.Menu.Control.RenderPassControl)obj;
-        if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Editor || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Game)
+        if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
         {
             //FIELD: Microsoft.Xna.Framework.Vector2 CalteRia.Menu.Control.RenderPassControl.RenderOffset
             writer.Write(myObj.RenderOffset.X);

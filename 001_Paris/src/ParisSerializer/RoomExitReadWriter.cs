@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Xml.Linq;
 using static Paris.Game.Triggers.RoomExit;
-using static Paris.System.PathHelper;
+using static Paris.System.Helper.PathManager;
 
 namespace ParisSerializer
 {
@@ -30,7 +30,7 @@ namespace ParisSerializer
 			
 			Paris.Game.Triggers.RoomExit objWeKnow = (Paris.Game.Triggers.RoomExit)obj;
 			
-			if(ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.EditorSpecific || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Both)
+			if(ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Instance || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All)
 			{
 				objWeKnow.DecelerateAutoScroll = reader.ReadSingle();
 				objWeKnow.RoomExitDelay = reader.ReadSingle();
@@ -65,7 +65,7 @@ namespace ParisSerializer
 			
 			Paris.Game.Triggers.RoomExit objWeKnow = (Paris.Game.Triggers.RoomExit)obj;
 			
-			if(ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.EditorSpecific || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Both)
+			if(ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Instance || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All)
 			{
 				writer.Write(objWeKnow.DecelerateAutoScroll);
 				writer.Write(objWeKnow.RoomExitDelay);

@@ -40,7 +40,7 @@ namespace ParisSerializer
 
             // These fields exist in the stream only under the All or Design scope. The scope at
             // load must match the one used at save, or the reader falls out of step.
-            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Design)
+            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
             {
                 paris_selectionMenuControl.@AllowSelectingDisabled = reader.ReadBoolean();
                 // Arguments are evaluated left to right, so the first float is X and the second Y,
@@ -87,7 +87,7 @@ namespace ParisSerializer
             CalteRia.Menu.Control.SelectionMenuControl paris_selectionMenuControl = ((CalteRia.Menu.Control.SelectionMenuControl)obj);
 
 
-            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Design)
+            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
             {
                 writer.Write(paris_selectionMenuControl.@AllowSelectingDisabled);
                 writer.Write(paris_selectionMenuControl.@ArrowOffset.X);

@@ -33,7 +33,7 @@ namespace ParisSerializer
 
             // Save and load must run under the same scope. Otherwise these fields are present on
             // one side only, and later reads shift.
-            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Design)
+            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
             {
                 // Animation IDs go through BinaryContentManager and pair with its Save call in
                 // Write.
@@ -53,7 +53,7 @@ namespace ParisSerializer
             CalteRia.Menu.Control.SelectionTextArrowsControl paris_selectionTextArrowsControl = ((CalteRia.Menu.Control.SelectionTextArrowsControl)obj);
 
 
-            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Design)
+            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
             {
                 CalteRia.BinaryContentManager.Singleton.Save(writer, paris_selectionTextArrowsControl.@ArrowLeftUpAnim, null);
                 writer.Write(paris_selectionTextArrowsControl.@ArrowLeftUpOffset.X);

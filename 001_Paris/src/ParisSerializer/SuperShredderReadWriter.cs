@@ -53,7 +53,7 @@ namespace ParisSerializer
       // These settings are present only under Instance or Template scope. Under any other scope
       // nothing is read here. Write uses the same test, so both sides skip together.
       if (ParisObject.SerializingScope == PropertyScope.Instance ||
-        ParisObject.SerializingScope == PropertyScope.Template)
+        ParisObject.SerializingScope == PropertyScope.All)
       {
         // Fields are listed alphabetically by property name, and Write follows the same order. A
         // null AfterImageFX was written as "", so it reads back empty, never null.
@@ -143,7 +143,7 @@ namespace ParisSerializer
       base.Write(writer, obj, writeType);
       SuperShredder SuperShredderInstance = (SuperShredder)obj;
       if (ParisObject.SerializingScope == PropertyScope.Instance ||
-        ParisObject.SerializingScope == PropertyScope.Template)
+        ParisObject.SerializingScope == PropertyScope.All)
       {
         // A null string is replaced by "" because BinaryWriter.Write(string) throws on null.
         writer.Write((SuperShredderInstance.AfterImageFX == null ? "" : SuperShredderInstance.AfterImageFX));

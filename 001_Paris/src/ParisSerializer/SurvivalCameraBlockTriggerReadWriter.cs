@@ -2,7 +2,7 @@ using CalteRia;
 using Paris.Game.Triggers;
 using System.Collections.Generic;
 using System.IO;
-using static Paris.System.PathHelper;
+using static Paris.System.Helper.PathManager;
 
 namespace ParisSerializer
 {
@@ -29,7 +29,7 @@ namespace ParisSerializer
 			
 			Paris.Game.Triggers.SurvivalCameraBlockTrigger objWeKnow = (Paris.Game.Triggers.SurvivalCameraBlockTrigger)obj;
 			
-			if(ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.EditorSpecific || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Both)
+			if(ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Instance || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All)
 			{
 				objWeKnow.CameraBounceFactor = reader.ReadSingle();
 			}
@@ -41,7 +41,7 @@ namespace ParisSerializer
 			
 			Paris.Game.Triggers.SurvivalCameraBlockTrigger objWeKnow = (Paris.Game.Triggers.SurvivalCameraBlockTrigger)obj;
 			
-			if(ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.EditorSpecific || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Both)
+			if(ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Instance || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All)
 			{
 				writer.Write(objWeKnow.CameraBounceFactor);
 			}

@@ -42,7 +42,7 @@ namespace ParisSerializer
       base.Read(reader, ref obj);
       SurvivalMiniGameBalloon SurvivalMiniGameBalloonInstance = (SurvivalMiniGameBalloon)obj;
       if (ParisObject.SerializingScope == PropertyScope.Instance ||
-        ParisObject.SerializingScope == PropertyScope.Template)
+        ParisObject.SerializingScope == PropertyScope.All)
       {
         SurvivalMiniGameBalloonInstance.HPLossRate = reader.ReadSingle();
       }
@@ -53,7 +53,7 @@ namespace ParisSerializer
       base.Write(writer, obj, writeType);
       SurvivalMiniGameBalloon SurvivalMiniGameBalloonInstance = (SurvivalMiniGameBalloon)obj;
       if (ParisObject.SerializingScope == PropertyScope.Instance ||
-        ParisObject.SerializingScope == PropertyScope.Template)
+        ParisObject.SerializingScope == PropertyScope.All)
       {
         // Four bytes. This must remain the only value of this block unless Read gains the matching
         // field in the same place.

@@ -38,7 +38,7 @@ namespace ParisSerializer
       base.Read(reader, ref obj);
       SurvivalMiniGameBomb SurvivalMiniGameBombInstance = (SurvivalMiniGameBomb)obj;
       if (ParisObject.SerializingScope == PropertyScope.Instance ||
-        ParisObject.SerializingScope == PropertyScope.Template)
+        ParisObject.SerializingScope == PropertyScope.All)
       {
         // The order is alphabetical by property name, not grouped by axis. Write must list the
         // same eleven fields in the same order.
@@ -62,7 +62,7 @@ namespace ParisSerializer
       base.Write(writer, obj, writeType);
       SurvivalMiniGameBomb SurvivalMiniGameBombInstance = (SurvivalMiniGameBomb)obj;
       if (ParisObject.SerializingScope == PropertyScope.Instance ||
-        ParisObject.SerializingScope == PropertyScope.Template)
+        ParisObject.SerializingScope == PropertyScope.All)
       {
         writer.Write(SurvivalMiniGameBombInstance.GravityAcceleration);
         writer.Write(SurvivalMiniGameBombInstance.GravityMaxSpeed);

@@ -39,7 +39,7 @@ namespace ParisSerializer
       // This block is gated on Instance or World scope, not Template. Under Template scope the
       // thresholds are neither read nor written, so a template never carries them.
       if (ParisObject.SerializingScope == PropertyScope.Instance ||
-        ParisObject.SerializingScope == PropertyScope.World)
+        ParisObject.SerializingScope == PropertyScope.All)
       {
         // Read order must match Write field for field. All four are plain Int32 values with no
         // range check.
@@ -55,7 +55,7 @@ namespace ParisSerializer
       base.Write(writer, obj, writeType);
       SurvivalMiniGameBreakable SurvivalMiniGameBreakableInstance = (SurvivalMiniGameBreakable)obj;
       if (ParisObject.SerializingScope == PropertyScope.Instance ||
-        ParisObject.SerializingScope == PropertyScope.World)
+        ParisObject.SerializingScope == PropertyScope.All)
       {
         writer.Write(SurvivalMiniGameBreakableInstance.HPThresholdCrystalShardToGain);
         writer.Write(SurvivalMiniGameBreakableInstance.HPThresholdInitial);

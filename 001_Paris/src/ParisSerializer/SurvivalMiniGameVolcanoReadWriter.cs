@@ -40,7 +40,7 @@ namespace ParisSerializer
       base.Read(reader, ref obj);
       SurvivalMiniGameVolcano SurvivalMiniGameVolcanoInstance = (SurvivalMiniGameVolcano)obj;
       if (ParisObject.SerializingScope == PropertyScope.Instance ||
-        ParisObject.SerializingScope == PropertyScope.Template)
+        ParisObject.SerializingScope == PropertyScope.All)
       {
         SurvivalMiniGameVolcanoInstance.PreShakeAmplitude = reader.ReadSingle();
         SurvivalMiniGameVolcanoInstance.PreShakeDuration = reader.ReadSingle();
@@ -58,7 +58,7 @@ namespace ParisSerializer
       base.Write(writer, obj, writeType);
       SurvivalMiniGameVolcano SurvivalMiniGameVolcanoInstance = (SurvivalMiniGameVolcano)obj;
       if (ParisObject.SerializingScope == PropertyScope.Instance ||
-        ParisObject.SerializingScope == PropertyScope.Template)
+        ParisObject.SerializingScope == PropertyScope.All)
       {
         writer.Write(SurvivalMiniGameVolcanoInstance.PreShakeAmplitude);
         writer.Write(SurvivalMiniGameVolcanoInstance.PreShakeDuration);

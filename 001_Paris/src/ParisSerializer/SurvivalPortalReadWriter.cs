@@ -42,7 +42,7 @@ namespace ParisSerializer
       base.Read(reader, ref obj);
       SurvivalPortal SurvivalPortalInstance = (SurvivalPortal)obj;
       if (ParisObject.SerializingScope == PropertyScope.Instance ||
-        ParisObject.SerializingScope == PropertyScope.Template)
+        ParisObject.SerializingScope == PropertyScope.All)
       {
         SurvivalPortalInstance.OpenedSound = (SoundID)CalteRia.BinaryContentManager.Singleton.Read(reader);
         // PortalReach is two singles, X then Y. For example, (48, 16) takes 8 bytes.
@@ -58,7 +58,7 @@ namespace ParisSerializer
       base.Write(writer, obj, writeType);
       SurvivalPortal SurvivalPortalInstance = (SurvivalPortal)obj;
       if (ParisObject.SerializingScope == PropertyScope.Instance ||
-        ParisObject.SerializingScope == PropertyScope.Template)
+        ParisObject.SerializingScope == PropertyScope.All)
       {
         // The sound is saved ahead of PortalReach to match the read order.
         BinaryContentManager.Singleton.Save(writer, SurvivalPortalInstance.OpenedSound);

@@ -40,7 +40,7 @@ namespace ParisSerializer
       // Handles are read under Instance or World scope. Under Instance scope both blocks are
       // present, handles first, so this block must stay ahead of the Template one on both sides.
       if (ParisObject.SerializingScope == PropertyScope.Instance ||
-        ParisObject.SerializingScope == PropertyScope.World)
+        ParisObject.SerializingScope == PropertyScope.All)
       {
         // Each handle is a GUID string. Guid.Parse throws FormatException on any string that is
         // not a GUID, which aborts the read.
@@ -48,7 +48,7 @@ namespace ParisSerializer
         TempestraInstance.TokkaInstanceHandle = new GameObjectHandle(Guid.Parse(reader.ReadString()));
       }
       if (ParisObject.SerializingScope == PropertyScope.Instance ||
-        ParisObject.SerializingScope == PropertyScope.Template)
+        ParisObject.SerializingScope == PropertyScope.All)
       {
         TempestraInstance.GoonsHPRatioThreshold1 = reader.ReadSingle();
         TempestraInstance.GoonsHPRatioThreshold2 = reader.ReadSingle();
@@ -65,7 +65,7 @@ namespace ParisSerializer
       Tempestra TempestraInstance = (Tempestra)obj;
       // Guid.ToString() gives the hyphenated form, which Guid.Parse accepts on read.
       if (ParisObject.SerializingScope == PropertyScope.Instance ||
-        ParisObject.SerializingScope == PropertyScope.World)
+        ParisObject.SerializingScope == PropertyScope.All)
       {
         { writer.Write(TempestraInstance.RahzarInstanceHandle.Id.ToString()); }
 
@@ -73,7 +73,7 @@ namespace ParisSerializer
 
       }
       if (ParisObject.SerializingScope == PropertyScope.Instance ||
-        ParisObject.SerializingScope == PropertyScope.Template)
+        ParisObject.SerializingScope == PropertyScope.All)
       {
         writer.Write(TempestraInstance.GoonsHPRatioThreshold1);
         writer.Write(TempestraInstance.GoonsHPRatioThreshold2);

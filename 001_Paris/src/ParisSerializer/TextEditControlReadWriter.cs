@@ -33,7 +33,7 @@ namespace ParisSerializer
 
             // A scope mismatch between save and load leaves these fields on one side only and
             // misaligns every read after them.
-            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Design)
+            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
             {
                 paris_textEditControl.@AddSound = (CalteRia.Audio.SoundID)CalteRia.BinaryContentManager.Singleton.Read(reader);
                 paris_textEditControl.@AllowCancelToRemoveCharacter = reader.ReadBoolean();
@@ -69,7 +69,7 @@ namespace ParisSerializer
             CalteRia.Menu.Control.TextEditControl paris_textEditControl = ((CalteRia.Menu.Control.TextEditControl)obj);
 
 
-            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Design)
+            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
             {
                 CalteRia.BinaryContentManager.Singleton.Save(writer, paris_textEditControl.@AddSound, null);
                 writer.Write(paris_textEditControl.@AllowCancelToRemoveCharacter);

@@ -22,7 +22,7 @@ namespace ParisSerializer
 
             base.Read(reader, ref obj);
             CalteRia.GameObject.TextureGameObject target = (CalteRia.GameObject.TextureGameObject)obj;
-            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.GameAndEditor || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Game)
+            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
             {
                 // Vectors are stored as two singles, X then Y, so crop position and crop size take
                 // 16 bytes together.
@@ -66,7 +66,7 @@ namespace ParisSerializer
             // Order is crop position, crop size, horizontal flip, origin, parallax, rotation,
             // texture colour, path, translucent, triggered colour, vertical flip. Read follows the
             // same sequence, so any new field must go in at the same spot in both.
-            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.GameAndEditor || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Game)
+            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
             {
                 writer.Write(target.CropPos.X); writer.Write(target.CropPos.Y);
                 writer.Write(target.CropSize.X); writer.Write(target.CropSize.Y);

@@ -30,7 +30,7 @@ namespace ParisSerializer
             CalteRia.Menu.Control.TickerControl paris_tickerControl = ((CalteRia.Menu.Control.TickerControl)obj);
 
 
-            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Design)
+            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
             {
                 // OffsetBetweenMessages comes before Speed, and both are 4-byte floats. Swapping
                 // them on one side alone exchanges the values silently.
@@ -53,7 +53,7 @@ namespace ParisSerializer
             CalteRia.Menu.Control.TickerControl paris_tickerControl = ((CalteRia.Menu.Control.TickerControl)obj);
 
 
-            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Design)
+            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
             {
                 writer.Write(paris_tickerControl.@OffsetBetweenMessages);
                 writer.Write(paris_tickerControl.@Speed);

@@ -33,7 +33,7 @@ namespace ParisSerializer
 
             // These fields are present only under All or Design scope, and save and load must
             // agree on it.
-            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Design)
+            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
             {
                 // Three Vector2 values, 24 bytes in all: Repeat, ScrollSpeed, then TileOffset,
                 // each X before Y.
@@ -52,7 +52,7 @@ namespace ParisSerializer
             CalteRia.Menu.Control.TiledAnimatedObjectControl paris_tiledControl = ((CalteRia.Menu.Control.TiledAnimatedObjectControl)obj);
 
 
-            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Design)
+            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
             {
                 writer.Write(paris_tiledControl.@Repeat.X);
                 writer.Write(paris_tiledControl.@Repeat.Y);

@@ -33,7 +33,7 @@ namespace ParisSerializer
 
             // A scope mismatch between save and load leaves these fields on one side only and
             // shifts every later read.
-            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Design)
+            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
             {
                 // The pressed texture path comes before the normal one. Both are empty, never
                 // null, after a null was saved.
@@ -74,7 +74,7 @@ namespace ParisSerializer
             CalteRia.Menu.Control.TouchButtonControl paris_touchButtonControl = ((CalteRia.Menu.Control.TouchButtonControl)obj);
 
 
-            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Design)
+            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
             {
                 // BinaryWriter throws on a null string, so null paths are written as empty.
                 writer.Write(paris_touchButtonControl.@BackgroundPressedTexturePath != null ? paris_touchButtonControl.@BackgroundPressedTexturePath : "");

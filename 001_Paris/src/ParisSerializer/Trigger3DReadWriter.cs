@@ -23,7 +23,7 @@ namespace ParisSerializer
 
             base.Read(reader, ref obj);
             CalteRia.Gameplay.Trigger3D target = (CalteRia.Gameplay.Trigger3D)obj;
-            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.GameAndEditor || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Game)
+            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
             {
                 int InstanceZone_X = reader.ReadInt32();
                 int InstanceZone_Y = reader.ReadInt32();
@@ -40,7 +40,7 @@ namespace ParisSerializer
                 { int sequenceSize__Targets = reader.ReadInt32(); for (int i = 0; i < sequenceSize__Targets; ++i) { CalteRia.GameObject.GameObjectHandle asproperty = new CalteRia.GameObject.GameObjectHandle(); asproperty = new CalteRia.GameObject.GameObjectHandle(new System.Guid(reader.ReadString())); target.Targets.Add(asproperty); } }
             }
 
-            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.GameAndEditor || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Editor)
+            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Class)
             {
                 int ClassZone_X = reader.ReadInt32();
                 int ClassZone_Y = reader.ReadInt32();
@@ -57,7 +57,7 @@ namespace ParisSerializer
         {
             base.Write(writer, obj, writeType);
             CalteRia.Gameplay.Trigger3D target = (CalteRia.Gameplay.Trigger3D)obj;
-            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.GameAndEditor || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Game)
+            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance)
             {
                 // The rectangle is four Int32 (16 bytes), followed by Min and Max as singles (8
                 // bytes).
@@ -69,7 +69,7 @@ namespace ParisSerializer
                 writer.Write(target.Targets.Count); for (int i = 0; i < target.Targets.Count; ++i) { writer.Write(target.Targets[i].Id.ToString()); }
             }
 
-            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.GameAndEditor || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Editor)
+            if (CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All || CalteRia.ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Class)
             {
                 // The class zone uses the same 24-byte layout as the instance zone.
                 writer.Write(target.ClassZone.X); writer.Write(target.ClassZone.Y); writer.Write(target.ClassZone.Width); writer.Write(target.ClassZone.Height);

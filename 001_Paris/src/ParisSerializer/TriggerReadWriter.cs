@@ -29,7 +29,7 @@ namespace ParisSerializer
             Trigger data = (Trigger)obj;
             // World and All carry the instance zone and targets, and Class and All carry the class
             // zone. In All scope the order is instance zone, targets, class zone.
-            if(ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.World || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All)
+            if(ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Instance || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All)
             {
                 int _x = reader.ReadInt32();
                 int _y = reader.ReadInt32();
@@ -39,10 +39,10 @@ namespace ParisSerializer
                 int count1_ = reader.ReadInt32();
                 for(int i1_ = 0; i1_ < count1_; i1_++)
                 {
-                    GameObject.GameObjectHandle value1_ = new GameObject.GameObjectHandle();
+                    CalteRia.GameObject.GameObjectHandle value1_ = new CalteRia.GameObject.GameObjectHandle();
                     // Each target is a Guid stored in its string form, so a string that does not
                     // parse as a Guid throws here.
-                    value1_ = new GameObject.GameObjectHandle(new System.Guid(reader.ReadString()));
+                    value1_ = new CalteRia.GameObject.GameObjectHandle(new System.Guid(reader.ReadString()));
                     data.Targets.Add(value1_);
                 }
             }
@@ -62,7 +62,7 @@ namespace ParisSerializer
             base.Write(writer, obj, writeType);
 
             Trigger data = (Trigger)obj;
-            if(ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.World || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All)
+            if(ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Instance || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All)
             {
                 writer.Write(data.InstanceZone.X);
                 writer.Write(data.InstanceZone.Y);

@@ -37,7 +37,7 @@ namespace ParisSerializer
 
             // Unlike most handlers in this set, these fields are carried under InGameSave and
             // Transient, not under Both.
-            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.InGameSave || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Transient)
+            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Instance)
             {
 
 
@@ -64,7 +64,7 @@ namespace ParisSerializer
             base.Write(writer, obj, writeType);
             TriggerableWarningMarker real = (TriggerableWarningMarker)obj;
 
-            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.InGameSave || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Transient)
+            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Instance)
             {
 
 

@@ -25,7 +25,7 @@ namespace ParisSerializer
             base.Read(reader, ref obj);
 
             WaypointContainer data = (WaypointContainer)obj;
-            if(ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.World || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All)
+            if(ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Instance || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All)
             {
                 // The count comes first. A zero or negative count reads no waypoints.
                 int count3_ = reader.ReadInt32();
@@ -45,7 +45,7 @@ namespace ParisSerializer
             base.Write(writer, obj, writeType);
 
             WaypointContainer data = (WaypointContainer)obj;
-            if(ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.World || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All)
+            if(ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Instance || ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All)
             {
                 writer.Write(data.Waypoints.Count);
                 for(int i12_ = 0; i12_ < data.Waypoints.Count; i12_++)

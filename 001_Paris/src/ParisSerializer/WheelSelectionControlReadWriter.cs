@@ -33,7 +33,7 @@ namespace ParisSerializer
 			Paris.Game.Menu.Control.WheelSelectionControl t = (Paris.Game.Menu.Control.WheelSelectionControl)obj;
 		// This test must match the one in Write, or the nested object and the following fields
 		// would be read from the wrong place.
-		if(ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Local || ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Templates)
+		if(ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance || ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All)
 		{
 		// InvalidSelection is a nested object read through the content manager, so its bytes are
 		// whatever its own handler wrote.
@@ -48,7 +48,7 @@ namespace ParisSerializer
 		{
 			base.Write(writer, obj, writeType);
 			Paris.Game.Menu.Control.WheelSelectionControl t = (Paris.Game.Menu.Control.WheelSelectionControl)obj;
-		if(ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Local || ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Templates)
+		if(ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.Instance || ParisObject.SerializingScope == CalteRia.GameObjectAttributes.PropertyScope.All)
 		{
 		BinaryContentManager.Singleton.Save(writer, t.InvalidSelection, null);
 		writer.Write(t.OptionsAnim ?? "");

@@ -31,7 +31,7 @@ namespace ParisSerializer
             base.Read(reader, ref obj);
             Paris.Game.Menu.WorldMapBlimpZone worldMapBlimpZone = (Paris.Game.Menu.WorldMapBlimpZone)obj;
             // Same scope rule as the other handlers: Game or Any only, and it must match Write.
-            if (ParisObject.SerializingScope == PropertyScope.Game || ParisObject.SerializingScope == PropertyScope.Any)
+            if (ParisObject.SerializingScope == PropertyScope.Instance || ParisObject.SerializingScope == PropertyScope.All)
             {
                 worldMapBlimpZone.IsOnDimensionX = reader.ReadBoolean();
                 {
@@ -59,7 +59,7 @@ namespace ParisSerializer
         {
             base.Write(writer, obj, writeType);
             Paris.Game.Menu.WorldMapBlimpZone worldMapBlimpZone = (Paris.Game.Menu.WorldMapBlimpZone)obj;
-            if (ParisObject.SerializingScope == PropertyScope.Game || ParisObject.SerializingScope == PropertyScope.Any)
+            if (ParisObject.SerializingScope == PropertyScope.Instance || ParisObject.SerializingScope == PropertyScope.All)
             {
                 writer.Write(worldMapBlimpZone.IsOnDimensionX);
                 // The count goes first, then one Guid string per handle, in list order.

@@ -33,7 +33,7 @@ namespace ParisSerializer
             base.Read(reader, ref obj);
             Paris.Game.Menu.WorldMapLevelWaypoint worldMapLevelWaypoint = (Paris.Game.Menu.WorldMapLevelWaypoint)obj;
             // StageName is present only in the Game or Any scope. Write uses the same test.
-            if (ParisObject.SerializingScope == PropertyScope.Game || ParisObject.SerializingScope == PropertyScope.Any)
+            if (ParisObject.SerializingScope == PropertyScope.Instance || ParisObject.SerializingScope == PropertyScope.All)
             {
                 worldMapLevelWaypoint.StageName = reader.ReadString();
             }
@@ -43,7 +43,7 @@ namespace ParisSerializer
         {
             base.Write(writer, obj, writeType);
             Paris.Game.Menu.WorldMapLevelWaypoint worldMapLevelWaypoint = (Paris.Game.Menu.WorldMapLevelWaypoint)obj;
-            if (ParisObject.SerializingScope == PropertyScope.Game || ParisObject.SerializingScope == PropertyScope.Any)
+            if (ParisObject.SerializingScope == PropertyScope.Instance || ParisObject.SerializingScope == PropertyScope.All)
             {
                 // A null StageName is saved as "" and loads back as "", so null does not
                 // round-trip.

@@ -29,7 +29,7 @@ namespace ParisSerializer
             }
             base.Read(reader, ref obj);
             Paris.Game.Menu.WorldMapPathPiece worldMapPathPiece = (Paris.Game.Menu.WorldMapPathPiece)obj;
-            if (ParisObject.SerializingScope == PropertyScope.Game || ParisObject.SerializingScope == PropertyScope.Any)
+            if (ParisObject.SerializingScope == PropertyScope.Instance || ParisObject.SerializingScope == PropertyScope.All)
             {
                 // FreeFormEndPosition is two floats, X then Y, 8 bytes.
                 float pX = reader.ReadSingle();
@@ -48,7 +48,7 @@ namespace ParisSerializer
         {
             base.Write(writer, obj, writeType);
             Paris.Game.Menu.WorldMapPathPiece worldMapPathPiece = (Paris.Game.Menu.WorldMapPathPiece)obj;
-            if (ParisObject.SerializingScope == PropertyScope.Game || ParisObject.SerializingScope == PropertyScope.Any)
+            if (ParisObject.SerializingScope == PropertyScope.Instance || ParisObject.SerializingScope == PropertyScope.All)
             {
                 writer.Write(worldMapPathPiece.FreeFormEndPosition.X);
                 writer.Write(worldMapPathPiece.FreeFormEndPosition.Y);

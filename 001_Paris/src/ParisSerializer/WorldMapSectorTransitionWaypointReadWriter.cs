@@ -30,7 +30,7 @@ namespace ParisSerializer
             }
             base.Read(reader, ref obj);
             Paris.Game.Menu.WorldMapSectorTransitionWaypoint worldMapSectorTransitionWaypoint = (Paris.Game.Menu.WorldMapSectorTransitionWaypoint)obj;
-            if (ParisObject.SerializingScope == PropertyScope.Game || ParisObject.SerializingScope == PropertyScope.Any)
+            if (ParisObject.SerializingScope == PropertyScope.Instance || ParisObject.SerializingScope == PropertyScope.All)
             {
                 // Only the Guid is stored. Loading builds a new handle from that Id.
                 worldMapSectorTransitionWaypoint.DestinationWaypoint = new CalteRia.GameObject.GameObjectHandle(new Guid(reader.ReadString()));
@@ -41,7 +41,7 @@ namespace ParisSerializer
         {
             base.Write(writer, obj, writeType);
             Paris.Game.Menu.WorldMapSectorTransitionWaypoint worldMapSectorTransitionWaypoint = (Paris.Game.Menu.WorldMapSectorTransitionWaypoint)obj;
-            if (ParisObject.SerializingScope == PropertyScope.Game || ParisObject.SerializingScope == PropertyScope.Any)
+            if (ParisObject.SerializingScope == PropertyScope.Instance || ParisObject.SerializingScope == PropertyScope.All)
             {
                 // Written in Guid.ToString() default form, the form new Guid(string) reads in
                 // Read.

@@ -30,7 +30,7 @@ namespace ParisSerializer
             }
             base.Read(reader, ref obj);
             Paris.Game.Menu.WorldMapSideMissionWaypoint worldMapSideMissionWaypoint = (Paris.Game.Menu.WorldMapSideMissionWaypoint)obj;
-            if (ParisObject.SerializingScope == PropertyScope.Game || ParisObject.SerializingScope == PropertyScope.Any)
+            if (ParisObject.SerializingScope == PropertyScope.Instance || ParisObject.SerializingScope == PropertyScope.All)
             {
                 // The enum is stored as its Int32 value. Renumbering SideMissionCollectibleType
                 // changes saved meaning.
@@ -57,7 +57,7 @@ namespace ParisSerializer
         {
             base.Write(writer, obj, writeType);
             Paris.Game.Menu.WorldMapSideMissionWaypoint worldMapSideMissionWaypoint = (Paris.Game.Menu.WorldMapSideMissionWaypoint)obj;
-            if (ParisObject.SerializingScope == PropertyScope.Game || ParisObject.SerializingScope == PropertyScope.Any)
+            if (ParisObject.SerializingScope == PropertyScope.Instance || ParisObject.SerializingScope == PropertyScope.All)
             {
                 writer.Write((int)worldMapSideMissionWaypoint.CollectiblesTypeNeeded);
                 // Null strings are written as "" because BinaryWriter cannot write null. They load

@@ -34,7 +34,7 @@ namespace ParisSerializer
             base.Read(reader, ref obj);
             Paris.Game.Menu.WorldMapVehicle worldMapVehicle = (Paris.Game.Menu.WorldMapVehicle)obj;
             // Must match the scope test in Write, or the two fields are read from the wrong place.
-            if (ParisObject.SerializingScope == PropertyScope.Game || ParisObject.SerializingScope == PropertyScope.Any)
+            if (ParisObject.SerializingScope == PropertyScope.Instance || ParisObject.SerializingScope == PropertyScope.All)
             {
                 worldMapVehicle.AutoDrive = reader.ReadBoolean();
                 worldMapVehicle.Speed = reader.ReadSingle();
@@ -45,7 +45,7 @@ namespace ParisSerializer
         {
             base.Write(writer, obj, writeType);
             Paris.Game.Menu.WorldMapVehicle worldMapVehicle = (Paris.Game.Menu.WorldMapVehicle)obj;
-            if (ParisObject.SerializingScope == PropertyScope.Game || ParisObject.SerializingScope == PropertyScope.Any)
+            if (ParisObject.SerializingScope == PropertyScope.Instance || ParisObject.SerializingScope == PropertyScope.All)
             {
                 writer.Write(worldMapVehicle.AutoDrive);
                 writer.Write(worldMapVehicle.Speed);

@@ -28,8 +28,8 @@ namespace ParisSerializer
             var newObj = (WorldMapWaypoint)obj;
             // Read and Write test the same two scopes, so the stream stays aligned. Any other
             // scope adds no bytes here and leaves these fields untouched.
-            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Shared ||
-                ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.SharedWithState1)
+            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All ||
+                ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Instance)
             {
                 // The order must match Write exactly: flag, then four pairs of animation set and
                 // offset, the editor flag, then the four unlock values.
@@ -56,8 +56,8 @@ namespace ParisSerializer
         {
             base.Write(writer, obj, writeType);
             var newObj = (WorldMapWaypoint)obj;
-            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Shared ||
-                ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.SharedWithState1)
+            if (ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.All ||
+                ParisObject.SerializingScope == GameObjectAttributes.PropertyScope.Instance)
             {
                 writer.Write(newObj.IsOnDimensionX);
                 // A null animation set is written as an empty string, so it loads back as ""

@@ -122,7 +122,7 @@ namespace CalteRia
 
                 using (BinaryReader reader = new BinaryReader(ms))
                 {
-                    CalteRia.GameObject.GameObjectAttributes.PropertyScope oldScope = CalteRia.GameObject.ParisObject.SerializingScope;
+                    GameObjectAttributes.PropertyScope oldScope = ParisObject.SerializingScope;
                     // Properties are read at Class scope during the load, and the caller's scope
                     // is put back afterwards.
                     ParisObject.SerializingScope = GameObjectAttributes.PropertyScope.Class;
@@ -221,7 +221,7 @@ namespace CalteRia
 
             if (readWriter != null)
             {
-                CalteRia.GameObject.GameObjectAttributes.PropertyScope oldScope = CalteRia.GameObject.ParisObject.SerializingScope;
+                GameObjectAttributes.PropertyScope oldScope = ParisObject.SerializingScope;
                 ParisObject.SerializingScope = GameObjectAttributes.PropertyScope.Class;
                 using (BinaryWriter writer = new BinaryWriter(File.OpenWrite(resultFileName)))
                 {
@@ -247,7 +247,7 @@ namespace CalteRia
         /// Same as the file Save, except that no read-writer means nothing is written and no error
         /// is raised.
         /// </summary>
-        public void Save(BinaryWriter writer, object obj, Type binaryWriterType)
+        public void Save(BinaryWriter writer, object obj, Type binaryWriterType = null)
         {
             BinaryReadWriter readWriter = null;
             if (binaryWriterType == null)

@@ -1,4 +1,5 @@
 using System.IO;
+using Engine = CalteRia;
 using System;
 using System.Collections.Generic;
 

@@ -26,6 +26,7 @@ using System.Net.NetworkInformation;
 using Newtonsoft.Json;
 using CalteRia.Graphics.Playfield;
 using CalteRia.GameObject;
+using Paris;
 
 namespace CalteRia
 {

@@ -2,6 +2,7 @@ using Microsoft.Xna.Framework;
 using CalteRia.Context;
 using CalteRia.Graphics;
 using System.ComponentModel;
+using Paris;
 
 namespace CalteRia
 {

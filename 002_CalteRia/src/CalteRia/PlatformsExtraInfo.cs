@@ -20,10 +20,10 @@ namespace CalteRia
 
         public const Platforms Devices = PCPlatforms |
                                               PlatformsExtraInfo.MobilePlatforms |
-                                              Platforms.PlayerDevice |
+                                              Platforms.NintendoSwitch |
                                               Platforms.PS4 | Platforms.PS5 | Platforms.XboxOne;
 
-        public const Platforms CrossPlatformSupport = PlatformsExtraInfo.PCPlatforms | Platforms.PlayerDevice;
+        public const Platforms CrossPlatformSupport = PlatformsExtraInfo.PCPlatforms | Platforms.NintendoSwitch;
 
         public static Platforms CurrentDevice = Platforms.iOS;
         public static readonly Platforms[] NormalCrossPlay = { PCPlatforms, Platforms.PS4 | Platforms.PS5, MobilePlatforms };

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using CalteRia;
 using Newtonsoft.Json;
 using CalteRia.Audio;
+using Paris;
 
 namespace CalteRia
 {

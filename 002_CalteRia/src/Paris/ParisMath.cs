@@ -7,6 +7,7 @@ using CalteRia;
 using CalteRia.Physic;
 using CalteRia.Types;
 using Paris.System;
+using Helper = Paris.System.Helper;
 using Range = CalteRia.Types.Range;
 
 

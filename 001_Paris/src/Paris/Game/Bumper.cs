@@ -160,13 +160,13 @@ namespace Paris.Game
 				BodyComponent.Enabled = true;
 
 				// Collider, Terrain, Decoration, Bumper
-				BodyComponent.CollisionType = CollisionFlag.Collider;
+				BodyComponent.CollisionType = CollisionFlag.PLAYFIELD;
 				// Nothing collides with Bumpers (Bumpers will instead push-back objects only when the bumper is overlapping or the forbidden direction is being used)
 				BodyComponent.CollisionMask = (CollisionFlag)0;
 				BodyComponent.CollideWithTiles = (PlayfieldFlag)0;
 
 				// Collider, Main, Bumper bits
-				BodyComponent.PlayfieldType = PlayfieldFlag.Collider | PlayfieldFlag.Main | PlayfieldFlag.Bumper;
+				BodyComponent.PlayfieldType = PlayfieldFlag.WALL | PlayfieldFlag.PHYSICALS | PlayfieldFlag.MODIFY_SPEED;
 
 				// From here on, the Position setter keeps the body in sync.
 				BodyComponent.Position = Position;

@@ -117,22 +117,22 @@ namespace Paris.Game
 		private VCRShader _vcrShader = null;
 		private VCRShaderData _vcrShaderData = null;
 
-		private Paris.Game.Menu.MultiplayerDash _multiDash = null;
+		private global::Paris.Game.Menu.MultiplayerDash _multiDash = null;
 		public MultiplayerDash MultiDash => _multiDash;
 
-		private Paris.Game.Menu.BuyIAP _buyIAPMenu = null;
+		private global::Paris.Game.Menu.BuyIAP _buyIAPMenu = null;
 		public BuyIAP BuyIAPMenu => _buyIAPMenu;
 
 		/// <summary>
 		/// Holds the end of loading while the title card is showing, until its fade has fully
 		/// finished, so the stage never appears under a half-faded card.
 		/// </summary>
-		protected override bool DelayLoadingEnd => base.DelayLoadingEnd || (_showTitleCardDuringLoading && (_titleCardFade.Fadestate != FadeState.Done));
+		protected override bool DelayLoadingEnd => base.DelayLoadingEnd || (_showTitleCardDuringLoading && (_titleCardFade.Fadestate != FadeState.FadedOut));
 		/// <summary>
 		/// Holds game sync under the same rule as loading end, so peers wait until the title card
 		/// has faded out.
 		/// </summary>
-		protected override bool DelayGameSync => base.DelayGameSync || (_showTitleCardDuringLoading && (_titleCardFade.Fadestate != FadeState.Done));
+		protected override bool DelayGameSync => base.DelayGameSync || (_showTitleCardDuringLoading && (_titleCardFade.Fadestate != FadeState.FadedOut));
         #endregion
 
         public GameContextManager(Microsoft.Xna.Framework.Game game) : base(game)
@@ -207,9 +207,9 @@ namespace Paris.Game
                 {
                     _popup.SetButtonDisplayFont(new FontID("NutshellNewsOutline"));
                     _popup.SetButtonDisplayIconAnimationPath("2d\\Animations\\Menu\\Common\\Icons\\Icons");
-                    _popup.SetButtonDisplayIcon(MenuButtons.Ok, "OkWhite");
+                    _popup.SetButtonDisplayIcon(MenuButtons.Accept, "OkWhite");
                     _popup.SetButtonDisplayIcon(MenuButtons.Back, "BackWhite");
-                    _popup.SetupButtonDisplayText(Color.White, GameColors.ButtonDisplayOutlineColor, CalteRia.Menu.TextCase.Upper);
+                    _popup.SetupButtonDisplayText(Color.White, GameColors.ButtonDisplayOutlineColor, CalteRia.Menu.TextCase.Uppercase);
                 }
             }
 
@@ -237,8 +237,8 @@ namespace Paris.Game
 					{
 						// reload language packs to ensure locdata is loaded properly
 						AssetPackManager.Singleton.DisableActiveLanguagePacks();
-						AssetPackManager.Singleton.EnablePack(AssetPackManager.Singleton.FindPackByLanguage(LocManager.Singleton.LanguageCodeName), AssetPackEnableFlags.EnableFromMenu | AssetPackEnableFlags.EnableAsDependency);
-						AssetPackManager.Singleton.EnablePack(AssetPackManager.Singleton.FindPackByLanguage(LocManager.Singleton.VoiceOverLanguageName), AssetPackEnableFlags.EnableAsVO);
+						AssetPackManager.Singleton.EnablePack(AssetPackManager.Singleton.FindPackByLanguage(LocManager.Singleton.LanguageCodeName), AssetPackEnableFlags.Content | AssetPackEnableFlags.Sound);
+						AssetPackManager.Singleton.EnablePack(AssetPackManager.Singleton.FindPackByLanguage(LocManager.Singleton.VoiceOverLanguageName), AssetPackEnableFlags.Voice);
 						GameInfo.Singleton.ReloadAssetPacksOnReturnToTitle = false;
 					}
 					else if (contextType == typeof(Stage))
@@ -337,7 +337,7 @@ namespace Paris.Game
 					}
 					else if (GameInfo.Singleton.GameMode == GameMode.Survival &&
 						GameInfo.Singleton.SurvivalInfo.CurrentDimension != null &&
-						contextType == typeof(Paris.Game.System.SurvivalContext))
+						contextType == typeof(global::Paris.Game.System.SurvivalContext))
 					{
 						foreach (var m in _titleCard.ObjectList)
 						{
@@ -392,8 +392,8 @@ namespace Paris.Game
 				_titleCardFade.Tick(deltaTime);
 				// The fade out needs three things at once: the load is done, the card is fully
 				// shown, and the minimum display time has passed.
-				if (_loadingState == LoadingState.Done &&
-					_titleCardFade.Fadestate == FadeState.Ready &&
+				if (_loadingState == LoadingState.DelayEnd &&
+					_titleCardFade.Fadestate == FadeState.FadedIn &&
 					_songPlayingTimer <= 0)
 				{
 					_titleCardFade.StartFade(0.5f);
@@ -401,7 +401,7 @@ namespace Paris.Game
 
 				_titleCard.Tick(deltaTime);
 
-				if (_titleCardFade.Fadestate == FadeState.Ready)
+				if (_titleCardFade.Fadestate == FadeState.FadedIn)
 				{
 					// The jingle plays once per switch, the first time the fade reaches Ready.
 					if (!_playedJingle)
@@ -445,7 +445,7 @@ namespace Paris.Game
 
 		public override Scene2d GetSceneByID(byte id)
 		{
-			var ctx = CurrentContext as Paris.Game.System.Stage;
+			var ctx = CurrentContext as global::Paris.Game.System.Stage;
 
 			// Note: This needs to be able to access scenes on both active or unloaded stages.
 			if (ctx != null && id < ctx.Scenes.Count)
@@ -492,7 +492,7 @@ namespace Paris.Game
 
 			// Shows "waiting for players" only after the local load is done, while some player is
 			// not yet ready, and once the title card no longer holds sync.
-			_waitingForPlayers.Visible = State == LoadingState.Done &&
+			_waitingForPlayers.Visible = State == LoadingState.DelayEnd &&
 				NetworkManager.Singleton.EveryoneReadyToPlay == false &&
 				DelayGameSync == false;
 

@@ -433,7 +433,7 @@
                          }
                      }
                      break;
-                 case (int)MessageType.PlayerJoin:
+                 case (int)MessageType.JoinGame:
                      var pJoinInfo = (JoinLeaveGameExtraInfo)param;
                      var pJoinGamePInfo = pJoinInfo.PlayerInfo as GamePlayerInfo;
                      if (pJoinGamePInfo != null &&
@@ -454,7 +454,7 @@
                          }
                      }
                      break;
-                 case (int)MessageType.PlayerLeave:
+                 case (int)MessageType.LeaveGame:
                      var pLeaveInfo = (JoinLeaveGameExtraInfo)param;
                      var pLeaveGamePInfo = pLeaveInfo.PlayerInfo as GamePlayerInfo;
                      if (pLeaveGamePInfo != null &&
@@ -532,7 +532,7 @@
                              if (NetworkManager.Singleton.IsHost)
                              {
                                  MessageSystem.Singleton.SendMessage(null, 
-                                     (int)GameNetworkMessageType.PastPlayerSync, 
+                                     (int)GameNetworkMessageType.PastPlayerScoreSync, 
                                      new PastPlayerSyncExtraInfo(GameMode == GameMode.Arcade 
                                              ? ArcadePastScoreTotal 
                                              : SurvivalPastScoreTotal,
@@ -541,7 +541,7 @@
                          }
                      }
                      break;
-                 case (int)GameNetworkMessageType.PastPlayerSync:
+                 case (int)GameNetworkMessageType.PastPlayerScoreSync:
                      if (GameMode == GameMode.Arcade || GameMode == GameMode.Survival)
                      {
                          // The host already updated its own total before sending this message, so
@@ -582,14 +582,14 @@
              // The network message range is checked before the game message range, and values in
              // neither go to the base. Output looks like "GameNetworkMessageType.PastPlayerSync
              // (n)" with the numeric value in brackets.
-             if (messageType >= (int)GameNetworkMessageType.Start &&
-                 messageType < (int)GameNetworkMessageType.Max)
+             if (messageType >= (int)GameNetworkMessageType.EnemyTargetChanged &&
+                 messageType < (int)GameNetworkMessageType.Count)
              {
                  return $"{nameof(GameNetworkMessageType)}.{((GameNetworkMessageType)messageType).ToString()} ({messageType})";
              }
  
-             if (messageType >= (int)GameMessageType.Start &&
-                 messageType < (int)GameMessageType.Max)
+             if (messageType >= (int)GameMessageType.CombatRingSlotReleased &&
+                 messageType < (int)GameMessageType.Custom)
              {
                  return $"{nameof(GameMessageType)}.{((GameMessageType)messageType).ToString()} ({messageType})";
              }
@@ -1340,7 +1340,7 @@
              // Only the host writes the LevelDoneSync message id into the outgoing packet.
              if (NetworkManager.Singleton.IsHost)
              {
-                 NetworkManager.Singleton.PacketMan.Write((byte)GameNetworkMessageType.LevelDoneSync);
+                 NetworkManager.Singleton.PacketMan.Write((byte)GameNetworkMessageType.LevelCompleted);
              }
          }
          
@@ -1387,7 +1387,7 @@
  
              if (NetworkManager.Singleton.IsHost)
              {
-                 NetworkManager.Singleton.PacketMan.Write((byte)GameNetworkMessageType.LevelDoneSync);
+                 NetworkManager.Singleton.PacketMan.Write((byte)GameNetworkMessageType.LevelCompleted);
              }
          }
  

@@ -1,14 +1,14 @@
 namespace Paris.Game
 {
     using global::System;
-    using Paris.Game.Actor;
-    using Paris.Game.Combat;
+    using global::Paris.Game.Actor;
+    using global::Paris.Game.Combat;
     using CalteRia;
     using CalteRia.Messaging;
-    using Paris.Game;
-    using Paris.Game.System;
+    using global::Paris.Game;
+    using global::Paris.Game.System;
     using global::System.IO;
-    using Paris.Game.Actor;
+    using global::Paris.Game.Actor;
     using Microsoft.Xna.Framework;
     using CalteRia.Damage;
     using CalteRia.Data;
@@ -110,7 +110,7 @@ namespace Paris.Game
         public CharacterThrownExtraInfo()
         { }
 
-        public CharacterThrownExtraInfo(GameObject2d gameObject, Vector2 throwDir, Vector3 throwStart, Paris.Game.System.AttackStats attack) : base(gameObject)
+        public CharacterThrownExtraInfo(GameObject2d gameObject, Vector2 throwDir, Vector3 throwStart, global::Paris.Game.System.AttackStats attack) : base(gameObject)
         {
             ThrowDir = throwDir;
             ThrowStart = throwStart;
@@ -119,7 +119,7 @@ namespace Paris.Game
 
         public Vector2 ThrowDir = new Vector2();
         public Vector3 ThrowStart = new Vector3();
-        public Paris.Game.System.AttackStats Attack;
+        public global::Paris.Game.System.AttackStats Attack;
 
         public override void WritePacket(BinaryWriter packetWriter)
         {
@@ -144,7 +144,7 @@ namespace Paris.Game
             var attackHash = packetReader.ReadInt32();
             // An explicit cast on a non-null result throws if the hash names an attack that is not
             // AttackStats.
-            Attack = (Paris.Game.System.AttackStats)AttackList.Singleton.GetAttack(attackHash);
+            Attack = (global::Paris.Game.System.AttackStats)AttackList.Singleton.GetAttack(attackHash);
         }
     }
 
@@ -743,7 +743,7 @@ namespace Paris.Game
             base.WritePacket(packetWriter);
 			// HP travels as a single byte. The assert rejects anything outside 0 to 254 before
 			// narrowing, because an unchecked cast would wrap 300 to 44.
-			Paris.System.Utilities.Assert.Throw(HPToGive >= 0 && HPToGive < 255, $"HPToGive is bad: {HPToGive}");
+			global::Paris.System.Utilities.Assert.Throw(HPToGive >= 0 && HPToGive < 255, $"HPToGive is bad: {HPToGive}");
 			packetWriter.Write((byte)HPToGive);
         }
 

@@ -683,7 +683,7 @@ namespace Paris.Game
             return ids.Contains(Id);
         }
 
-        public void OnSideMissionCollectiblePickUp(string stageName, Paris.Game.Actor.SideMissionCollectible pickup, bool save = true)
+        public void OnSideMissionCollectiblePickUp(string stageName, global::Paris.Game.Actor.SideMissionCollectible pickup, bool save = true)
         {
             OnSideMissionCollectiblePickUp(stageName, pickup.CollectibleType, pickup.Id, save);
         }

@@ -25,7 +25,7 @@ namespace Paris.Game
 			var stageInfo = StageList.Singleton.GetStageDataByName(StageName);
 			if (stageInfo != null)
 			{
-				List<Paris.Game.Actor.ChallengeInfo> challenges = stageInfo.GetChallenges(difficulty);
+				List<global::Paris.Game.Actor.ChallengeInfo> challenges = stageInfo.GetChallenges(difficulty);
 				foreach (var challenge in challenges)
 				{
 					if (ChallengesCompleted.Contains(challenge.Id))
@@ -115,10 +115,10 @@ namespace Paris.Game
 			{
 				if (forNetwork)
 				{
-					Paris.Game.Actor.CameoPickup.CameoType cameoType = (Paris.Game.Actor.CameoPickup.CameoType)reader.ReadByte();
+					global::Paris.Game.Actor.CameoPickup.CameoType cameoType = (global::Paris.Game.Actor.CameoPickup.CameoType)reader.ReadByte();
 					// Invalid or unlisted cameo types are dropped, so CameosPickedUp can end up
 					// with fewer entries than cameoCount.
-					if (cameoType != Paris.Game.Actor.CameoPickup.CameoType.Invalid)
+					if (cameoType != global::Paris.Game.Actor.CameoPickup.CameoType.Invalid)
 					{
 						if (StageList.Singleton.CameoList.ContainsKey(cameoType))
 							CameosPickedUp.Add(StageList.Singleton.CameoList[cameoType].IDs[0]); // not all cameo levels were placed, but we write the first guid so the totals work, if we can.

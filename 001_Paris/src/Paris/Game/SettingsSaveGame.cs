@@ -32,7 +32,7 @@ namespace Paris.Game
 		/// Reported by DisplayMode until a Renderer exists, and overwritten by its setter so a
 		/// later Renderer can start in the saved mode.
 		/// </summary>
-		public static WindowDisplayMode StartDisplayMode = Constants.FULLSCREEN ? WindowDisplayMode.Fullscreen : WindowDisplayMode.Windowed;
+		public static WindowDisplayMode StartDisplayMode = Constants.FULLSCREEN ? WindowDisplayMode.BorderlessFullscreen : WindowDisplayMode.Windowed;
 		public static float StartRendererScale = Renderer.DefaultScale;
 
 		public static bool StaticVSync { get; set; } = true;
@@ -386,7 +386,7 @@ namespace Paris.Game
 
 		public override SaveWriteType WriteType
 		{
-			get { return SaveWriteType.FILE; }
+			get { return SaveWriteType.Binary; }
 		}
 
 		public override string Filename 

@@ -30,9 +30,9 @@ namespace Paris.Game
             { ParisVirtualButton.JumpAttack, @"HUD\Mobile\Action36\JumpAttack" },
             { ParisVirtualButton.Jump, @"HUD\Mobile\Action36\Jump" },
             { ParisVirtualButton.Attack, @"HUD\Mobile\Action50\Attack"},
-            { ParisVirtualButton.Special, @"HUD\Mobile\Action36\Special" },
+            { ParisVirtualButton.SpecialAttack, @"HUD\Mobile\Action36\Special" },
             { ParisVirtualButton.Backflip, @"HUD\Mobile\Action36\Backflip" },
-            { ParisVirtualButton.Cheer, @"HUD\Mobile\Action36\Cheer" },
+            { ParisVirtualButton.CheerUpRevive, @"HUD\Mobile\Action36\Cheer" },
             { ParisVirtualButton.Taunt, @"HUD\Mobile\Action36\Taunt" }
         };
         /// <summary>
@@ -41,15 +41,15 @@ namespace Paris.Game
         /// </summary>
         private static readonly Dictionary<VirtualStick.StickState, string> STICK_PATHS = new()
         {
-            { VirtualStick.StickState.None, @"HUD\Mobile\Dpad\DP1" },
+            { VirtualStick.StickState.Idle, @"HUD\Mobile\Dpad\DP1" },
             { VirtualStick.StickState.Left, @"HUD\Mobile\Dpad\DP6" },
-            { VirtualStick.StickState.UpLeft, @"HUD\Mobile\Dpad\DP7" },
-            { VirtualStick.StickState.Up, @"HUD\Mobile\Dpad\DP8" },
-            { VirtualStick.StickState.UpRight, @"HUD\Mobile\Dpad\DP9" },
+            { VirtualStick.StickState.LeftTop, @"HUD\Mobile\Dpad\DP7" },
+            { VirtualStick.StickState.Top, @"HUD\Mobile\Dpad\DP8" },
+            { VirtualStick.StickState.TopRight, @"HUD\Mobile\Dpad\DP9" },
             { VirtualStick.StickState.Right, @"HUD\Mobile\Dpad\DP2" },
-            { VirtualStick.StickState.DownRight, @"HUD\Mobile\Dpad\DP3" },
-            { VirtualStick.StickState.Down, @"HUD\Mobile\Dpad\DP4" },
-            { VirtualStick.StickState.DownLeft, @"HUD\Mobile\Dpad\DP5" }
+            { VirtualStick.StickState.RightBottom, @"HUD\Mobile\Dpad\DP3" },
+            { VirtualStick.StickState.Bottom, @"HUD\Mobile\Dpad\DP4" },
+            { VirtualStick.StickState.BottomLeft, @"HUD\Mobile\Dpad\DP5" }
         };
 
         public RenderTarget2D Target { get; private set; }
@@ -148,7 +148,7 @@ namespace Paris.Game
         public void TickInput(float deltaTime, InputData input)
         {
             ParisVirtualButton identifier = (ParisVirtualButton)input.InputID;
-            if (identifier == ParisVirtualButton.Special)
+            if (identifier == ParisVirtualButton.SpecialAttack)
             {
                 Player player = (Player)Scene2d.Active.GetPlayer(PlayerManager.Singleton.LocalHostPlayer);
                 bool isSpecialAvailable = player != null && player.CanUseNinjaPower();
@@ -194,7 +194,7 @@ namespace Paris.Game
                 _isJumpAttackAvailable = isJumpAttackAvailable;
                 _isBackflipAvailable = isBackflipAvailable;
             }
-            else if (identifier == ParisVirtualButton.Cheer && ShouldDisplayCheerUpReviveButton)
+            else if (identifier == ParisVirtualButton.CheerUpRevive && ShouldDisplayCheerUpReviveButton)
             {
                 PlayerInfo player = PlayerManager.Singleton.LocalHostPlayer;
                 if (player != null)
@@ -223,7 +223,7 @@ namespace Paris.Game
             var controller = renderer.ButtonRender.CurrentController;
             // Nothing is drawn while a non-touch controller is current. A null controller still
             // draws.
-            if (controller != null && controller.GetControllerType() != ParisInputType.TouchScreen)
+            if (controller != null && controller.GetControllerType() != ParisInputType.Touch)
                 return;
 
             if (ContextManager.Singleton.IsCurrentScenePaused || ContextManager.Singleton.CompletionHUDRendered)
@@ -232,23 +232,23 @@ namespace Paris.Game
             ParisVirtualButton identifier =  (ParisVirtualButton)inputData.InputID;
 
             //Do not render digital input hud elements
-            if (identifier == ParisVirtualButton.P1 || 
-                identifier == ParisVirtualButton.P2 ||
-                identifier == ParisVirtualButton.P3 ||
-                identifier == ParisVirtualButton.P4 ||
-                identifier == ParisVirtualButton.P5 ||
-                identifier == ParisVirtualButton.P6 ||
-                identifier == ParisVirtualButton.P7 ||
-                identifier == ParisVirtualButton.P8)
+            if (identifier == ParisVirtualButton.DPadUp || 
+                identifier == ParisVirtualButton.DPadDown ||
+                identifier == ParisVirtualButton.DPadLeft ||
+                identifier == ParisVirtualButton.DPadRight ||
+                identifier == ParisVirtualButton.StickUp ||
+                identifier == ParisVirtualButton.StickDown ||
+                identifier == ParisVirtualButton.StickLeft ||
+                identifier == ParisVirtualButton.StickRight)
                 return;
 
             // The affector shares the stick's drawing, so the D-pad is drawn for either input.
-            if (identifier == ParisVirtualButton.VirtualStickAffector)
-                identifier = ParisVirtualButton.VirtualStick;
+            if (identifier == ParisVirtualButton.DPad)
+                identifier = ParisVirtualButton.Stick;
 
             // Colors are multiplied by this, so alpha and RGB scale together during the fade.
             float fadeInValue = _fadeInCurrentTime / FADE_IN_TIME;
-            if (identifier == ParisVirtualButton.VirtualStick)
+            if (identifier == ParisVirtualButton.Stick)
             {
                 var virtualStick = InputManagerBase.Singleton.VirtualStick;
                 Texture2D texture = _sticks[virtualStick.State];
@@ -260,7 +260,7 @@ namespace Paris.Game
             }
 
             // Checked before the texture lookup so that a hidden cheer button skips it.
-            if (identifier == ParisVirtualButton.Cheer && !ShouldDisplayCheerUpReviveButton)
+            if (identifier == ParisVirtualButton.CheerUpRevive && !ShouldDisplayCheerUpReviveButton)
             {
                 return;
             }
@@ -271,9 +271,9 @@ namespace Paris.Game
             Texture2D texture2 = isPressed ? textures.BackgroundPressed : textures.Background;
             Color colour = new Color(1, 1, 1, 0.75f);
             // Unavailable moves keep their shape but draw at half grey.
-            if ((identifier == ParisVirtualButton.Special && !_isSpecialAvailable) ||
+            if ((identifier == ParisVirtualButton.SpecialAttack && !_isSpecialAvailable) ||
                 (identifier == ParisVirtualButton.Taunt && !_isTauntAvailable) ||
-                (identifier == ParisVirtualButton.Cheer && !_canCheerUpRevive) ||
+                (identifier == ParisVirtualButton.CheerUpRevive && !_canCheerUpRevive) ||
                 (identifier == ParisVirtualButton.Backflip && !_isBackflipAvailable) ||
                 (identifier == ParisVirtualButton.JumpAttack && !_isJumpAttackAvailable))
             {
@@ -283,7 +283,7 @@ namespace Paris.Game
 
             // Drawn before the button, at the same priority and scale, so it sits on the same
             // rectangle.
-            if (identifier == ParisVirtualButton.Special && _animateGlow && _isSpecialAvailable)
+            if (identifier == ParisVirtualButton.SpecialAttack && _animateGlow && _isSpecialAvailable)
             {
                 // |cos(t·π/2)| peaks at t = 0 s and 2 s and is 0 at 1 s and 3 s. Over the 3 s glow
                 // it pulses twice and ends faded out.

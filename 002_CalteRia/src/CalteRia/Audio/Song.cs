@@ -7,6 +7,7 @@ using ObjCRuntime;
 using Foundation;
 using AVFoundation;
 using Microsoft.Xna.Framework.Audio;
+using Paris;
 
 namespace CalteRia.Audio
 {
@@ -329,7 +330,7 @@ namespace CalteRia.Audio
                     fadeTimer += deltaTime;
                     // Linear fade-out. With a 2 s duration and fadeTimer at 0.5, the scale is 1 -
                     // 0.25 = 0.75.
-                    FadeVolumeScale = fadeOutDuration > 0 ? 1.0f - SyrirenMath.Clamp(fadeTimer / (float) fadeOutDuration, 0.0f, 1.0f) : 0.0f;
+                    FadeVolumeScale = fadeOutDuration > 0 ? 1.0f - ParisMath.Clamp(fadeTimer / (float) fadeOutDuration, 0.0f, 1.0f) : 0.0f;
                     if (this.fadeTimer >= this.fadeOutDuration)
                     {
                         if (songState == State.FadingToStop)
@@ -345,7 +346,7 @@ namespace CalteRia.Audio
                 else if (songState == State.FadingToPlay)
                 {
                     fadeTimer += deltaTime;
-                    FadeVolumeScale = fadeInDuration > 0 ? SyrirenMath.Clamp(fadeTimer / (float)fadeInDuration, 0.0f, 1.0f) : 1.0f;
+                    FadeVolumeScale = fadeInDuration > 0 ? ParisMath.Clamp(fadeTimer / (float)fadeInDuration, 0.0f, 1.0f) : 1.0f;
                     if (this.fadeTimer >= this.fadeInDuration)
                     {
                         this.songState = State.Playing;
@@ -373,7 +374,7 @@ namespace CalteRia.Audio
 
             // dimDuration stays 0 until the first dim change, which makes the level equal
             // startDimVolume (1).
-            float dimScale = dimDuration != 0 ? SyrirenMath.Clamp(this.dimTimer / this.dimDuration, 0.0f, 1.0f) : 0;
+            float dimScale = dimDuration != 0 ? ParisMath.Clamp(this.dimTimer / this.dimDuration, 0.0f, 1.0f) : 0;
             float dimVolume = dimScale * targetDimVolume + (1.0f - dimScale) * startDimVolume;
 
 			// For example, Volume 0.8, fade 0.5 and dim 0.75 give 0.3.

@@ -232,7 +232,7 @@ namespace CalteRia.Cutscenes
                     scene.RequestSpawnerDisabled(go);
                 }
 
-                MessageSystem.Singleton.SendMessage(sender, (int)MessageType.LockSpawner);
+                MessageSystem.Singleton.SendMessage(sender, (int)MessageType.CutsceneStart);
             }
 
             startNextActions();
@@ -259,7 +259,7 @@ namespace CalteRia.Cutscenes
                     scene.RequestSpawnerDisabled(go);
                 }
 
-                MessageSystem.Singleton.SendMessage(sender, (int)MessageType.LockSpawner);
+                MessageSystem.Singleton.SendMessage(sender, (int)MessageType.CutsceneStart);
             }
         }
 
@@ -283,7 +283,7 @@ namespace CalteRia.Cutscenes
                 }
 
                 if( CanSendCutsceneUnlockIfLocked )
-                    MessageSystem.Singleton.SendMessage(null, (int)MessageType.UnlockSpawner);
+                    MessageSystem.Singleton.SendMessage(null, (int)MessageType.CutsceneStop);
             }
         }
 

@@ -139,7 +139,7 @@ namespace CalteRia.Cutscenes
             get
             {
                 // The host always owns cutscene progress, and every other peer is a proxy.
-                return CalteRia.System.Networking.NetworkManagerBase.Singleton.IsHost ? NetworkRole.Authority : NetworkRole.Proxy;
+                return CalteRia.System.Networking.NetworkManagerBase.Singleton.IsHost ? NetworkRole.Authority : NetworkRole.SimulatedProxy;
             }
         }
 
@@ -149,7 +149,7 @@ namespace CalteRia.Cutscenes
             {
                 // When not connected, the base remote role is used.
                 if (CalteRia.System.Networking.NetworkManagerBase.Singleton.IsConnected)
-                    return CalteRia.System.Networking.NetworkManagerBase.Singleton.IsHost ? NetworkRole.Proxy : NetworkRole.Authority;
+                    return CalteRia.System.Networking.NetworkManagerBase.Singleton.IsHost ? NetworkRole.SimulatedProxy : NetworkRole.Authority;
                 return base.RemoteRole;
             }
         }

@@ -3,6 +3,7 @@ using System.IO;
 using Microsoft.Xna.Framework;
 using CalteRia.Context;
 using CalteRia.Scene;
+using Paris;
 
 namespace CalteRia.Cutscenes;
 

@@ -6,6 +6,7 @@ using Microsoft.Xna.Framework;
 using CalteRia.Data;
 using CalteRia.Graphics;
 using CalteRia.Graphics.Animations;
+using Paris;
 
 namespace CalteRia.Cutscenes;
 

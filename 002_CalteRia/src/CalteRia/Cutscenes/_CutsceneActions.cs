@@ -12,6 +12,7 @@ using CalteRia.System;
 using CalteRia.System.Achievements;
 using CalteRia.System.Localisation;
 using static CalteRia.Scene.Scene2d;
+using Paris;
 
 namespace CalteRia.Cutscenes
 {

@@ -50,7 +50,7 @@ namespace CalteRia.Damage
 
         public virtual bool DidDamage
         {
-            get { return Result == (int)AttackResultType.OK; }
+            get { return Result == (int)AttackResultType.Hit; }
         }
         
 
@@ -153,7 +153,7 @@ namespace CalteRia.Damage
         {
             // Values at or above UserDefinedStart are game-specific results. A subclass can
             // override this method to name them.
-            if( result < (int)AttackResultType.UserDefinedStart )
+            if( result < (int)AttackResultType.Custom )
                 return Enum.GetName(typeof(AttackResultType), (AttackResultType) result);
             else
                 return "UNDEFINED";

@@ -93,7 +93,7 @@ namespace CalteRia.Data
         /// </summary>
         public virtual String GetMessageTypeString(int messageType)
         {
-            if (messageType >= 0 && messageType < (Int32)MessageType.COUNT)
+            if (messageType >= 0 && messageType < (Int32)MessageType.Count)
             {
                 return "MessageType." + ((MessageType)messageType).ToString() + " (" + messageType.ToString() + ")";
             }

@@ -1,5 +1,6 @@
 using CalteRia.Context;
 using Paris.System;
+using Helper = Paris.System.Helper;
 using System;
 using System.ComponentModel;
 

@@ -5,6 +5,7 @@ using Paris.System;
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
+using Paris;
 
 namespace CalteRia.Data
 {

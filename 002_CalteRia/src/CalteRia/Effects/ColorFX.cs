@@ -1,6 +1,7 @@
 using Microsoft.Xna.Framework;
 using CalteRia.Graphics.Animations;
 using Paris.System.Helper;
+using Paris;
 
 namespace CalteRia.Effects 
 {

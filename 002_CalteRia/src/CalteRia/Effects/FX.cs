@@ -8,6 +8,7 @@ using CalteRia.Scene;
 using CalteRia.Context;
 using CalteRia.System.Attributes;
 using CalteRia.System.Networking;
+using Paris;
 
 namespace CalteRia.Effects
 {

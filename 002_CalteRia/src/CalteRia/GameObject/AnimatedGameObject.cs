@@ -7,6 +7,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System.ComponentModel;
 using System.Xml.Serialization;
+using Paris;
 
 namespace CalteRia.GameObject;
 

@@ -8,6 +8,7 @@ using CalteRia.Data;
 using CalteRia.Scene;
 using CalteRia.Graphics.Playfield;
 using CalteRia.Messaging;
+using Paris;
 
 namespace CalteRia.GameObject
 {

@@ -4,6 +4,7 @@ using CalteRia.Graphics;
 using CalteRia.Scene;
 using CalteRia.System.Attributes;
 using System.ComponentModel;
+using Paris;
 
 namespace CalteRia.GameObject
 {

@@ -3,6 +3,7 @@ using CalteRia.Scene;
 using CalteRia.System.TypeConverters;
 using System;
 using System.ComponentModel;
+using Paris;
 
 namespace CalteRia.GameObject
 {

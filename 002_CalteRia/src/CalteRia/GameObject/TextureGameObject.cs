@@ -6,6 +6,7 @@ using CalteRia.Data;
 using CalteRia.Graphics;
 using CalteRia.Messaging;
 using CalteRia.System.Attributes;
+using Paris;
 
 namespace CalteRia.GameObject
 {

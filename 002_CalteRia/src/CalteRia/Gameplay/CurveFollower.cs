@@ -2,6 +2,7 @@ using Microsoft.Xna.Framework;
 using static CalteRia.Types.ParisCurve;
 using System;
 using CalteRia.Types;
+using Paris;
 
 namespace CalteRia.Gameplay {
     /// <summary>

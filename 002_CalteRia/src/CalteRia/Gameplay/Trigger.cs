@@ -7,6 +7,7 @@ using CalteRia.Graphics;
 using CalteRia.Graphics.Playfield;
 using CalteRia.Messaging;
 using CalteRia.Scene;
+using Paris;
 
 namespace CalteRia.Gameplay;
 

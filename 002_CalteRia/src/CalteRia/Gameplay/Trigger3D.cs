@@ -8,6 +8,7 @@ using CalteRia.Scene;
 using CalteRia.System.Attributes;
 using CalteRia.Types;
 using Range = CalteRia.Types.Range;
+using Paris;
 
 namespace CalteRia.Gameplay;
 

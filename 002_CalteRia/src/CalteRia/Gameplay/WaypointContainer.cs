@@ -4,6 +4,7 @@ using Microsoft.Xna.Framework;
 using CalteRia.Graphics;
 using CalteRia.GameObject;
 using CalteRia.System.Attributes;
+using Paris;
 
 namespace CalteRia.Gameplay;
 

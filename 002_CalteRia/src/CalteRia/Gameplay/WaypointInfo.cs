@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using System.Xml.Serialization;
 using Microsoft.Xna.Framework;
+using Paris;
 
 namespace CalteRia.Gameplay;
 

@@ -16,6 +16,7 @@ using CalteRia.System;
 using CalteRia.Controller;
 using CalteRia.Menu;
 using Paris.System.Input;
+using Paris;
 
 
 

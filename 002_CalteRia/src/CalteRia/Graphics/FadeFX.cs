@@ -2,6 +2,7 @@ using Microsoft.Xna.Framework;
 using CalteRia.Context;
 using CalteRia.Graphics.Shaders;
 using System;
+using Paris;
 
 namespace CalteRia.Graphics
 {

@@ -3,6 +3,7 @@ using CalteRia.Graphics.Animations;
 using CalteRia.Scene;
 using CalteRia.System.Utilities;
 using CalteRia.Types;
+using Paris;
 
 namespace CalteRia.Graphics
 {

@@ -4,6 +4,7 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using CalteRia.System.Utilities;
 using CalteRia.Types;
+using Paris;
 
 namespace CalteRia.Graphics {
 	/// <summary>

@@ -8,6 +8,7 @@ using CalteRia.Data;
 using CalteRia.Game.Data;
 using CalteRia.Scene;
 using CalteRia.Types;
+using Paris;
 
 namespace CalteRia.Graphics {
 	/// <summary>

@@ -4,6 +4,7 @@ using CalteRia.System.Utilities;
 using CalteRia.Types;
 using System;
 using System.Collections.Generic;
+using Paris;
 
 namespace CalteRia.Graphics
 {

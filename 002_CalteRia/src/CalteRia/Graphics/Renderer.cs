@@ -12,6 +12,7 @@ using System.Collections.Generic;
 using System;
 using Microsoft.Xna.Framework.Content;
 using System.Linq;
+using Paris;
 
 namespace CalteRia.Graphics
 {

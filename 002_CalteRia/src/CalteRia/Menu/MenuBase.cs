@@ -176,7 +176,7 @@ namespace CalteRia.Menu
                 {
                     // With no controller on the button renderer, its type counts as
                     // GamePadButtonType.B.
-                    GamePadButtonType currController = (GamePadButtonType)(Renderer.Singleton.ButtonRender.CurrentController != null ? (int)Renderer.Singleton.ButtonRender.CurrentController.GetButtonType() : (int)GamePadButtonType.B);
+                    GamePadButtonType currController = (GamePadButtonType)(Renderer.Singleton.ButtonRender.CurrentController != null ? (int)Renderer.Singleton.ButtonRender.CurrentController.GetButtonType() : (int)GamePadButtonType.XBOX);
                     GamePadButtonType currInputController = InputManagerBase.Singleton.GetButtonType(currInput);
                     // Reassigning and re-laying out the prompts happens only when the new input
                     // needs a different button type, not on every press.
@@ -290,7 +290,7 @@ namespace CalteRia.Menu
             bool lastWasController = true;
             if (Controller != null)
             {
-                GamePadButtonType currController = (GamePadButtonType)(renderer.ButtonRender.CurrentController != null ? (int)renderer.ButtonRender.CurrentController.GetButtonType() : (int)GamePadButtonType.B);
+                GamePadButtonType currController = (GamePadButtonType)(renderer.ButtonRender.CurrentController != null ? (int)renderer.ButtonRender.CurrentController.GetButtonType() : (int)GamePadButtonType.XBOX);
                 if (PlayerManager.Singleton.LocalHostPlayer != null && PlayerManager.Singleton.LocalHostPlayer.Controller != null)
                 {
                     // Prompt icons follow the local host's controller. The layout is rebuilt only
@@ -300,7 +300,7 @@ namespace CalteRia.Menu
                 if (_buttonDisplay != null)
                 {
                     _buttonDisplay.CurrentController = renderer.ButtonRender.CurrentController;
-                    GamePadButtonType newController = (GamePadButtonType)(renderer.ButtonRender.CurrentController != null ? (int)renderer.ButtonRender.CurrentController.GetButtonType() : (int)GamePadButtonType.B);
+                    GamePadButtonType newController = (GamePadButtonType)(renderer.ButtonRender.CurrentController != null ? (int)renderer.ButtonRender.CurrentController.GetButtonType() : (int)GamePadButtonType.XBOX);
                     if (currController != newController) _buttonDisplay.RefreshLayout();
                 }
             }

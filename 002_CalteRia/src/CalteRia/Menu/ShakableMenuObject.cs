@@ -1,5 +1,6 @@
 using Microsoft.Xna.Framework;
 using Paris.Combat;
+using Paris;
 
 namespace CalteRia.Menu;
 

@@ -31,5 +31,19 @@ public enum MessageType
 	/// start there.
 	/// </summary>
 	Count,
-	Custom = Count // First index for custom enum entries.
+	Custom = Count, // First index for custom enum entries.
+	/// <summary>
+	/// Messages the game sends and handles under these names. They are numbered from 155, past
+	/// GameMessageType (24-48) and GameNetworkMessageType (49-154) that start at Custom, so no id is
+	/// shared, and below 256 because PacketMessage sends the type as one byte.
+	/// </summary>
+	Activate = 155,
+	Deactivate,
+	END_PIZZAMONSTER_TAUNT,
+	PLAYER_SWITCHED_VEHICLE_TYPE,
+	CHARACTER_MOVEUP,
+	CHARACTER_BLOCK,
+	CHARACTER_DIVEKICK_FALL,
+	HUDRefreshWorldMap,
+	GameObject_TryAttack,
 }

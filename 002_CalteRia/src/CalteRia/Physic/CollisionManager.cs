@@ -15,6 +15,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using Range = CalteRia.Types.Range;
+using Paris;
 
 namespace CalteRia.Physic
 {

@@ -97,7 +97,7 @@ namespace CalteRia.Physic
             }
             if (ch.Y != 0)
             {
-                TestMask |= (ch.Y < 0) ? DirectionTests.Up : DirectionTests.Down;
+                TestMask |= (ch.Y < 0) ? DirectionTests.Ceiling : DirectionTests.Floor;
             }
         }
     }

@@ -17,6 +17,7 @@ namespace CalteRia.Physic
     using CalteRia.Scene;
     using CalteRia.Types;
     using Paris.System.Utilities;
+    using Paris;
 
     /// <summary>
     /// Physics body attached to a GameObject2d. Each frame it moves by its Displacement. It then
@@ -965,7 +966,7 @@ namespace CalteRia.Physic
 
                 // Which pit flag is tested depends on the scene's AllowSpawningOverPits.
                 PlayfieldFlag flag = Scene2d.Active.AllowSpawningOverPits
-                    ? PlayfieldFlag.PITFALL
+                    ? PlayfieldFlag.PIT
                     : PlayfieldFlag.PIT;
 
                 if ((info.Flag & flag) != 0)

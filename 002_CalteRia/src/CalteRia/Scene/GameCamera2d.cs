@@ -10,6 +10,7 @@ using CalteRia.Scene;
 using CalteRia.Scene.HUD;
 using System;
 using System.Collections.Generic;
+using Paris;
 
 namespace CalteRia.Scene
 {
@@ -430,8 +431,8 @@ namespace CalteRia.Scene
 					Vector2 clampSize = new Vector2();
 					clampSize.X = Math.Max(0, totalLevelSize.X - worldSize.X);
 					clampSize.Y = Math.Max(0, totalLevelSize.Y - worldSize.Y);
-					position.X = SyrirenMath.Clamp(position.X, 0, clampSize.X);
-					position.Y = SyrirenMath.Clamp(position.Y, 0, clampSize.Y);
+					position.X = ParisMath.Clamp(position.X, 0, clampSize.X);
+					position.Y = ParisMath.Clamp(position.Y, 0, clampSize.Y);
 					position.Z = 0;
 				}
 			}
@@ -572,7 +573,7 @@ namespace CalteRia.Scene
                 if (_shakeTimer > 0f)
                 {
                     _shake -= _shakeOffsetPerTick * deltaTime;
-                    ShakeOffset = SyrirenMath.GetRandom(new Rectangle((int)-_shake.X, (int)-_shake.Y, (int)(_shake.X * 2), (int)(_shake.Y * 2)));
+                    ShakeOffset = ParisMath.GetRandom(new Rectangle((int)-_shake.X, (int)-_shake.Y, (int)(_shake.X * 2), (int)(_shake.Y * 2)));
                 }
             }
             else
@@ -679,7 +680,7 @@ namespace CalteRia.Scene
 				if (targetPhy != null) targetPos += targetPhy.CollisionRect.Center.ToVector3();
 				Vector2 targetPlanarPos = targetPos.ToVector2();
 				if (Scene2d.Active.Is3D && targetPhy != null) targetPlanarPos.Y -= targetPhy.FloorHeight;
-                targetPlanarPos = SyrirenMath.GetRound(targetPlanarPos);
+                targetPlanarPos = ParisMath.GetRound(targetPlanarPos);
 
                 TargetDirectionFlags farPlacement = TargetDirectionFlags.None;
                 TargetDirectionFlags nearPlacement = TargetDirectionFlags.None;
@@ -834,7 +835,7 @@ namespace CalteRia.Scene
                     // zone. The target is then held on the dead zone edge. With a dead zone of 32,
                     // previous.X 100 and dist.X 150, the gap of 50 exceeds 32, so dest.X becomes
                     // 118.
-                    Vector3 dist = (SyrirenMath.GetRound(_groupTargetPosition) - halfScreenSize).ToVector3();
+                    Vector3 dist = (ParisMath.GetRound(_groupTargetPosition) - halfScreenSize).ToVector3();
 
 					Vector2 deadZoneSize = (CameraType == CameraStyle.Horizontal ? EngineSettings.Singleton.CameraDeadzoneHorizontal : EngineSettings.Singleton.CameraDeadzoneVertical);
                     if (CustomDeadZone.HasValue) deadZoneSize = CustomDeadZone.Value;
@@ -980,7 +981,7 @@ namespace CalteRia.Scene
 					// With Accel 400 and a 1/60 step, the speed grows by about 6.67 per update and
 					// reaches MaxSpeed 280 from rest in 0.7.
 					_speed.SetItem(i, _speed.GetItem(i) + moveDirection * deltaTime * Accel);
-					_speed.SetItem(i, SyrirenMath.Clamp(_speed.GetItem(i), -MaxSpeed, MaxSpeed));
+					_speed.SetItem(i, ParisMath.Clamp(_speed.GetItem(i), -MaxSpeed, MaxSpeed));
 
 					if (i == 0 && CheatManager.Singleton.GetValue(8) == 3)
 					{
@@ -1032,7 +1033,7 @@ namespace CalteRia.Scene
 						{
 							_followOffsetSpeed.SetItem(i, FollowMaxSpeed);
 						}
-						_followOffsetSpeed.SetItem(i, SyrirenMath.Clamp(_followOffsetSpeed.GetItem(i), -FollowMaxSpeed, FollowMaxSpeed));
+						_followOffsetSpeed.SetItem(i, ParisMath.Clamp(_followOffsetSpeed.GetItem(i), -FollowMaxSpeed, FollowMaxSpeed));
 						_currentFollowOffset.SetItem(i, _currentFollowOffset.GetItem(i) + _followOffsetSpeed.GetItem(i) * deltaTime);
 						if (Math.Sign(_destFollowOffset.GetItem(i) - _currentFollowOffset.GetItem(i)) != moveDirection)
 						{

@@ -29,6 +29,7 @@ using CalteRia.Messaging;
 using CalteRia.Types;
 using Paris.System.Utilities;
 using CalteRia.Damage;
+using Paris;
 
 namespace CalteRia.Scene
 {

@@ -272,7 +272,7 @@ namespace CalteRia.System
 						return;
 					if (EngineSettings.Singleton.HasOnlineMultiplayer)
 					{
-						NetworkManager.Singleton.PacketMan.Write((byte)PacketType.SavePaksSerialized, playerInfo, true);
+						NetworkManager.Singleton.PacketMan.Write((byte)PacketType.Savegame, playerInfo, true);
 						NetworkManager.Singleton.PacketMan.Write(9, playerInfo, true);
 					}
 				}
@@ -283,7 +283,7 @@ namespace CalteRia.System
 				{
 					if (EngineSettings.Singleton.HasOnlineMultiplayer)
 					{
-                    NetworkManager.Singleton.PacketMan.Write((byte)PacketType.SavePaksSerialized, playerInfo, true);
+                    NetworkManager.Singleton.PacketMan.Write((byte)PacketType.Savegame, playerInfo, true);
                     NetworkManager.Singleton.PacketMan.Write(9, playerInfo, true);
 					}
 				}
@@ -306,7 +306,7 @@ namespace CalteRia.System
 					if ( !net.IsHost  )  
 					{
 						if ( EngineSettings.Singleton.HasOnlineMultiplayer && PacketRequestGuestJoin.CanRequestJoin() )
-							net.PacketMan.Write( (byte)PacketType.GuestJoinRequest, new PacketRequestGuestJoin.RequestJoinInfo( inputType, handle, PacketRequestGuestJoin.GuestRequestType.Join ), true, net.Host );
+							net.PacketMan.Write( (byte)PacketType.RequestGuestJoin, new PacketRequestGuestJoin.RequestJoinInfo( inputType, handle, PacketRequestGuestJoin.GuestRequestType.Join ), true, net.Host );
 						return null;
 					}
 				}
@@ -356,7 +356,7 @@ namespace CalteRia.System
 				if ( !requestedSave )
 				{
 					if (EngineSettings.Singleton.HasOnlineMultiplayer)
-						NetworkManager.Singleton.PacketMan.Write( (byte)PacketType.RequestSaves, new PacketMessageInfo( null, null, (int)RequestSaveFlags.AllSaves, null ), true, null );
+						NetworkManager.Singleton.PacketMan.Write( (byte)PacketType.Message, new PacketMessageInfo( null, null, (int)RequestSaveFlags.AllSaves, null ), true, null );
 					requestedSave = true;
 				}
 			}
@@ -516,7 +516,7 @@ namespace CalteRia.System
 					PlayerInfo player = Players[i];
 					if ( player.PlayerID == playerID )
 					{
-						MessageSystem.Singleton.SendMessage( null, (int)MessageType.PlayerLeaveGame, new JoinLeaveGameExtraInfo( player ), false, false );
+						MessageSystem.Singleton.SendMessage( null, (int)MessageType.LeaveGame, new JoinLeaveGameExtraInfo( player ), false, false );
 						if ( player.IsLocalPlayer && player.Save != null )
 						{
 							player.Save.RequestSave = true;
@@ -680,7 +680,7 @@ namespace CalteRia.System
 				if ( needToSendNewSync )
 				{
 					if (EngineSettings.Singleton.HasOnlineMultiplayer)
-						NetworkManager.Singleton.PacketMan.Write( (byte)PacketType.RequestGuestPlayerSync, null, true );
+						NetworkManager.Singleton.PacketMan.Write( (byte)PacketType.SynchPlayerManager, null, true );
 					needToSendNewSync = false;
 					sendPlayerSync = true;
 				}
@@ -694,10 +694,10 @@ namespace CalteRia.System
 						{
 							if ( !player.NetInfo.IsGuest )
 							{
-								NetworkManager.Singleton.PacketMan.Write( (byte)PacketType.SetPlayerSync, player.NetInfo, true, player.NetInfo );
+								NetworkManager.Singleton.PacketMan.Write( (byte)PacketType.PlayerInfo, player.NetInfo, true, player.NetInfo );
 								// Host notifies Clients that they have new sync and not to start the game yet
 								if ( !sendPlayerSync )
-									NetworkManager.Singleton.PacketMan.Write( (byte)PacketType.RequestGuestPlayerSync, null, true, player.NetInfo );
+									NetworkManager.Singleton.PacketMan.Write( (byte)PacketType.SynchPlayerManager, null, true, player.NetInfo );
 							}
 							player.NetInfo.NeedsSync = false;
 						}
@@ -776,7 +776,7 @@ namespace CalteRia.System
 				if ( delayRequestSave <= 0 )
 				{
 					if (EngineSettings.Singleton.HasOnlineMultiplayer)
-						NetworkManager.Singleton.PacketMan.Write( (byte)PacketType.RequestSaves, new PacketMessageInfo( null, null, (int)RequestSaveFlags.AllSaves ), false, null );
+						NetworkManager.Singleton.PacketMan.Write( (byte)PacketType.Message, new PacketMessageInfo( null, null, (int)RequestSaveFlags.AllSaves ), false, null );
 					delayRequestSave = msDelayRequestSave;
 				}
 			}

@@ -12,6 +12,7 @@ using CalteRia.System.Networking;
 using Paris.System.Input;
 using System;
 using System.Collections.Generic;
+using Paris;
 
 
 namespace CalteRia.System

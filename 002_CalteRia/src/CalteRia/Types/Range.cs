@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Xml.Serialization;
 using CalteRia.System.TypeConverters;
 using Paris.System.Utilities;
+using Paris;
 
 namespace CalteRia.Types
 {

@@ -35,47 +35,47 @@ namespace Paris.Game.Actor
             PostSpawning,
         }
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Public)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Animated Spawn Coordinator")]
         [Description("")]
         public AnimationID IdleAnim { get; set; } = new AnimationID("");
         
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Public)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Animated Spawn Coordinator")]
         [Description("(Optional) Fixed time duration for the Pre Spawn phase. If left to 0, will use the PreSpawn animation as duration.")]
         public float PreSpawnDuration { get; set; }
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Public)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Animated Spawn Coordinator")]
         [Description("")]
         public AnimationID PreSpawnAnim { get; set; } = new AnimationID("");
         
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Public)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Animated Spawn Coordinator")]
         [Description("")]
         public AnimationID PostSpawnAnim { get; set; } = new AnimationID("");
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Public)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Animated Spawn Coordinator")]
         [Description("")]
         public AnimationID PostSpawnOverlayAnim { get; set; } = new AnimationID("");
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Public)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Animated Spawn Coordinator")]
         [Description("")]
         public Vector2 ShakeIntensity { get; set; } = new Vector2(3f, 3f);
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Public)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Animated Spawn Coordinator")]
         [Description("")]
         public float ShakeDuration { get; set; } = 0.25f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Public)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Animated Spawn Coordinator")]
         [Description("")]
         public float FreezeDuration { get; set; } = 0.17f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Public)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Animated Spawn Coordinator")]
         [Description("")]
         public Vector3 Offset
@@ -120,7 +120,7 @@ namespace Paris.Game.Actor
         {
             // If spawner, always the host.
             get => NetworkManagerBase.Singleton.IsHost
-                ? NetworkRole.Host
+                ? NetworkRole.Authority
                 : base.Role;
         }
 
@@ -287,7 +287,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     if (IdleAnim.IsValid)
                         PlayAnimation(IdleAnim.ID, false);
                     break;
@@ -298,7 +298,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     // This is repeated here because a peer can enter the state from a packet
                     // without InitializeSpawning having run.
                     _owner.BodyComponent.Enabled = false;
@@ -345,7 +345,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     _owner.Active = true;
                     // From this point the spawner may be removed by the pool like any other
                     // object.
@@ -364,7 +364,7 @@ namespace Paris.Game.Actor
                     }
 
                     // Screen Shake!
-                    Scene.ApplyGeneralCameraShake(ShakeIntensity, ShakeDuration, Input.RumbleLevel.Max, Input.ParisInputType.LastGamepad);
+                    Scene.ApplyGeneralCameraShake(ShakeIntensity, ShakeDuration, Input.RumbleLevel.Big, Input.ParisInputType.All);
 
                     // With a FreezeDuration of 0, the timer stays 0 and the Tick step never
                     // touches the paused flags.

@@ -1,3 +1,4 @@
+using Engine = CalteRia;
 using System;
 using System.ComponentModel;
 using System.IO;
@@ -200,17 +201,17 @@ public class AnimatedSpawner : BasicShadowAnimatedGameObject, ICameraBlockWaveOb
 				{
 					if (!NetworkManagerBase.Singleton.IsHost)
 					{
-						return NetworkRole.COSMETIC;
+						return NetworkRole.SimulatedProxy;
 					}
-					return NetworkRole.AUTHORITATIVE;
+					return NetworkRole.Authority;
 				}
 				else
 				{
 					if (!NetworkManagerBase.Singleton.IsHost)
 					{
-						return NetworkRole.IMMUTABLE;
+						return NetworkRole.SimulatedProxy;
 					}
-					return NetworkRole.AUTHORITATIVE;
+					return NetworkRole.Authority;
 				}
 			}
 			return base.Role;
@@ -227,17 +228,17 @@ public class AnimatedSpawner : BasicShadowAnimatedGameObject, ICameraBlockWaveOb
 				{
 					if (!NetworkManagerBase.Singleton.IsHost)
 					{
-						return NetworkRole.AUTHORITATIVE;
+						return NetworkRole.Authority;
 					}
-					return NetworkRole.COSMETIC;
+					return NetworkRole.SimulatedProxy;
 				}
 				else
 				{
 					if (!NetworkManagerBase.Singleton.IsHost)
 					{
-						return NetworkRole.AUTHORITATIVE;
+						return NetworkRole.Authority;
 					}
-					return NetworkRole.IMMUTABLE;
+					return NetworkRole.SimulatedProxy;
 				}
 			}
 			return base.RemoteRole;
@@ -426,7 +427,7 @@ public class AnimatedSpawner : BasicShadowAnimatedGameObject, ICameraBlockWaveOb
 				// This peer is not the authority here. It mirrors the remote spawn at the same
 				// position with the same ID, then resumes the animations paused at the "Spawn"
 				// marker.
-				if (messageType == (int)MessageSystem.Message.ActorSpawned && RemoteRole == Engine.NetworkRole.AUTHORITATIVE)
+				if (messageType == (int)MessageSystem.Message.ActorSpawned && RemoteRole == Engine.NetworkRole.Authority)
 				{
 					ActorSpawnedExtraInfo activeSpawnInfo = (ActorSpawnedExtraInfo)param;
 					Spawn(activeSpawnInfo.Position, activeSpawnInfo.ID);
@@ -530,7 +531,7 @@ public class AnimatedSpawner : BasicShadowAnimatedGameObject, ICameraBlockWaveOb
 	{
 		switch (stateStep)
 		{
-			case FSM.StateStep.Update:
+			case FSM.StateStep.Tick:
 				// Before GameSyncFinished, being on screen starts the spawner. After it, only a
 				// Start message does.
 				if (!_isPartOfCamBlock && IsVisibleOnScreen)
@@ -538,10 +539,10 @@ public class AnimatedSpawner : BasicShadowAnimatedGameObject, ICameraBlockWaveOb
 					_fsm.ChangeState((byte)States.Started);
 				}
 				break;
-			case FSM.StateStep.Init:
-			case FSM.StateStep.Uninit:
+			case FSM.StateStep.Constructor:
+			case FSM.StateStep.Destructor:
 			case FSM.StateStep.Render:
-			case FSM.StateStep.PostUpdate:
+			case FSM.StateStep.PostTick:
 				{
 					break;
 				}
@@ -552,7 +553,7 @@ public class AnimatedSpawner : BasicShadowAnimatedGameObject, ICameraBlockWaveOb
 	{
 		switch (stateStep)
 		{
-			case FSM.StateStep.Init:
+			case FSM.StateStep.Constructor:
 				if (SpawnAnim.TryGetAnimID(out var outSpawnAnim))
 				{
 					Animator.CurrentAnimationID = outSpawnAnim;
@@ -574,15 +575,15 @@ public class AnimatedSpawner : BasicShadowAnimatedGameObject, ICameraBlockWaveOb
 					}
 				}
 				break;
-			case FSM.StateStep.Update:
+			case FSM.StateStep.Tick:
 				if (Animator.Finished && _hasSpawned)
 				{
 					Active = false;
 				}
 				break;
-			case FSM.StateStep.Uninit:
+			case FSM.StateStep.Destructor:
 			case FSM.StateStep.Render:
-			case FSM.StateStep.PostUpdate:
+			case FSM.StateStep.PostTick:
 				{
 					break;
 				}

@@ -26,42 +26,42 @@ namespace Paris.Game.Actor
     /// </summary>
     public class April : Player
     {
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.asset)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_APRIL)]
         [Description("")]
         public float SuperFlyingKickStartupVerticalSpeed { get; set; } = 120f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.asset)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_APRIL)]
         [Description("")]
         public float SuperFlyingKickComboMovementSpeed { get; set; } = 50f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.asset)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_APRIL)]
         [Description("")]
         public Impulse SuperFlyingKickDizzyImpactImpulse { get; set; } = new Impulse(200f, 1600f);
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.asset)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_APRIL)]
         [Description("")]
         public float SuperFlyingKickFinisherFreezeDuration { get; set; } = 0.2f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.asset)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_APRIL)]
         [Description("")]
         public Vector2 SuperFlyingKickFinisherShakeIntensity { get; set; } = new Vector2(4, 4);
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.asset)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_APRIL)]
         [Description("")]
         public float SuperFlyingKickFinisherShakeDuration { get; set; } = 0.4f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.asset)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_APRIL)]
         [Description("")]
         public Vector2 SuperFlyingKickSmallHitShakeIntensity { get; set; } = new Vector2(2, 2);
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.asset)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_APRIL)]
         [Description("")]
         public float SuperFlyingKickSmallHitShakeDuration { get; set; } = 0.2f;
@@ -235,7 +235,7 @@ namespace Paris.Game.Actor
                     victim.CanBeHurt = true;
                 }
 
-                Scene.ApplyGeneralCameraShake(SuperFlyingKickFinisherShakeIntensity, SuperFlyingKickFinisherShakeDuration, RumbleLevel.Medium, ControllerType, ControllerHandle);
+                Scene.ApplyGeneralCameraShake(SuperFlyingKickFinisherShakeIntensity, SuperFlyingKickFinisherShakeDuration, RumbleLevel.Mid, ControllerType, ControllerHandle);
 
                 // spawn the big impact fx
                 Rectangle overlapBox = Rectangle.Intersect(GetAttackBox(), victim.GetVulnerabilityBox());
@@ -271,7 +271,7 @@ namespace Paris.Game.Actor
                 // Unlike "BigImpact", the victim is frozen here even when KO.
                 victim.StartFreeze(SuperFlyingKickFinisherFreezeDuration, false);
 
-                Scene.ApplyGeneralCameraShake(SuperFlyingKickFinisherShakeIntensity, SuperFlyingKickFinisherShakeDuration, RumbleLevel.Medium, ControllerType, ControllerHandle);
+                Scene.ApplyGeneralCameraShake(SuperFlyingKickFinisherShakeIntensity, SuperFlyingKickFinisherShakeDuration, RumbleLevel.Mid, ControllerType, ControllerHandle);
 
                 // spawn the big impact fx
                 Rectangle overlapBox = Rectangle.Intersect(GetAttackBox(), victim.GetVulnerabilityBox());
@@ -326,7 +326,7 @@ namespace Paris.Game.Actor
                         false, false, true);
 
                     // shake
-                    Scene.ApplyGeneralCameraShake(SuperFlyingKickSmallHitShakeIntensity, SuperFlyingKickSmallHitShakeDuration, RumbleLevel.Medium, ControllerType, ControllerHandle);
+                    Scene.ApplyGeneralCameraShake(SuperFlyingKickSmallHitShakeIntensity, SuperFlyingKickSmallHitShakeDuration, RumbleLevel.Mid, ControllerType, ControllerHandle);
 
                     // freeze time for both victim and the player
                     StartFreeze(CurrentAttack.FreezeDuration, false);
@@ -355,7 +355,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Constructor:
                     {
                         {
                             Vector2 direction = GetDirection();
@@ -403,12 +403,12 @@ namespace Paris.Game.Actor
                         _isWaitingForCollisionUpdate = false;
 
                         // Spawn vehicle spark fx
-                        SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.BackLeft : VehicleSparkType.BackRight,
+                        SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint,
                              Character.VehicleSparkPhase.Start);
                     }
 
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     {
                         // _isWaitingForCollisionUpdate is set at the launch below, after this
                         // check has run. It is cleared here on the next Update, so the landing
@@ -538,20 +538,20 @@ namespace Paris.Game.Actor
                         if (!_fsm.HasChanged)
                         {
                             // Update vehicle spark fx
-                            SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.BackLeft : VehicleSparkType.BackRight,
+                            SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint,
                                 Character.VehicleSparkPhase.Loop);
                         }
                     }
 
                     break;
-                case FSM.StateStep.End:
+                case FSM.StateStep.Destructor:
                     {
                         StopAttack(IsNextStateAnAttackState);
 
                         _trail.Stop();
 
                         // Stop vehicle spark fx
-                        SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.BackLeft : VehicleSparkType.BackRight,
+                        SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint,
                              Character.VehicleSparkPhase.End);
 
                         // Leaving the state while a victim is still held, for example by a cancel,

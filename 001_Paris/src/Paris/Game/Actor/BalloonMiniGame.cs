@@ -125,17 +125,17 @@ public class BalloonMiniGame : Breakable
 		base.StateIdle(stateStep, deltaTime);
 		switch (stateStep)
 		{
-			case FSM.StateStep.Update:
+			case FSM.StateStep.Tick:
 				// After a hit animation ends, the state returns to idle.
 				if (Animator.CurrentAnimationID != IdleAnim.GetAnimID() && Animator.Finished)
 				{
 					Animator.CurrentAnimationID = IdleAnim.GetAnimID();
 				}
 				break;
-			case FSM.StateStep.Init:
-			case FSM.StateStep.Uninit:
+			case FSM.StateStep.Constructor:
+			case FSM.StateStep.Destructor:
 			case FSM.StateStep.Render:
-			case FSM.StateStep.PostUpdate:
+			case FSM.StateStep.PostTick:
 				{
 					break;
 				}
@@ -147,13 +147,13 @@ public class BalloonMiniGame : Breakable
 		base.StateDeath(stateStep, deltaTime);
 		switch (stateStep)
 		{
-			case FSM.StateStep.Init:
+			case FSM.StateStep.Constructor:
 				_balloon.CurrentAnimationName = BALLOON_DEATH + BalloonIndex.ToString();
 				break;
-			case FSM.StateStep.Update:
-			case FSM.StateStep.Uninit:
+			case FSM.StateStep.Tick:
+			case FSM.StateStep.Destructor:
 			case FSM.StateStep.Render:
-			case FSM.StateStep.PostUpdate:
+			case FSM.StateStep.PostTick:
 				{
 					break;
 				}

@@ -7,7 +7,7 @@ using CalteRia;
 using CalteRia.GameObject;
 using CalteRia.Physic;
 using CalteRia.System.Attributes;
-using Paris.Game.Effects;
+using global::Paris.Game.Effects;
 
 /// <summary>
 /// An animated object that draws a floor shadow taken from its animator's frames.

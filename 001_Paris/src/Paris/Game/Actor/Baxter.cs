@@ -37,54 +37,54 @@ namespace Paris.Game.Actor
         #region Editor properties
 
         [GameObjectAttributes(
-           GameObjectAttributes.PropertyScope.Shared)]
+           GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BAXTER)]
         [Description("Height to fly from the ground.")]
         public int FlyHeight { get; set; } = 80;
 
         [GameObjectAttributes(
-           GameObjectAttributes.PropertyScope.Shared)]
+           GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BAXTER)]
         [Description("")]
         public int PunchGunFlyHeight { get; set; } = 16;
      
         [GameObjectAttributes(
-           GameObjectAttributes.PropertyScope.Shared)]
+           GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BAXTER)]
         [Description("")]
         public int LaserShootCountNormal { get; set; } = 5;
 
         [GameObjectAttributes(
-           GameObjectAttributes.PropertyScope.Shared)]
+           GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BAXTER)]
         [Description("")]
         public int LaserShootCountEnraged { get; set; } = 10;
 
         [GameObjectAttributes(
-           GameObjectAttributes.PropertyScope.Shared)]
+           GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BAXTER)]
         [Description("After how many shots will the laser all fire at once? (Enraged mode)")]
         public int LaserShootAllFrequency { get; set; } = 5;
      
         [GameObjectAttributes(
-           GameObjectAttributes.PropertyScope.Shared)]
+           GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BAXTER)]
         [Description("")]
         public Range MouserSpawnAmountNormal { get; set; } = new Range(4, 6);
         [GameObjectAttributes(
-           GameObjectAttributes.PropertyScope.Shared)]
+           GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BAXTER)]
         [Description("")]
         public Range MouserSpawnAmountEnraged { get; set; } = new Range(6, 10);
 
         [GameObjectAttributes(
-           GameObjectAttributes.PropertyScope.Shared)]
+           GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BAXTER)]
         [Description("")]
         public float MouserSpawnDelayNormal { get; set; } = 0.5f;
 
         [GameObjectAttributes(
-            GameObjectAttributes.PropertyScope.Shared)]
+            GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BAXTER)]
         [Description("")]
         public float MouserSpawnDelayEnraged { get; set; } = 0.25f;
@@ -93,52 +93,52 @@ namespace Paris.Game.Actor
             "Enemy",
             typeof(Mouser))]
         [GameObjectAttributes(
-           GameObjectAttributes.PropertyScope.Shared)]
+           GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BAXTER)]
         [Description("")]
         public string MouserTemplatePath { get; set; } = "Enemy\\Mouser";
 
         [GameObjectAttributes(
-           GameObjectAttributes.PropertyScope.Shared)]
+           GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BAXTER)]
         [Description("")]
         public float ShootMovementSpeedNormal { get; set; } = 150;
         [GameObjectAttributes(
-           GameObjectAttributes.PropertyScope.Shared)]
+           GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BAXTER)]
         [Description("")]
         public float ShootMovementSpeedEnraged { get; set; } = 200;
 
         [GameObjectAttributes(
-           GameObjectAttributes.PropertyScope.Shared)]
+           GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BAXTER)]
         [Description("")]
         public float ShootMovementAccelerationNormal { get; set; } = 1000;
         [GameObjectAttributes(
-           GameObjectAttributes.PropertyScope.Shared)]
+           GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BAXTER)]
         [Description("")]
         public float ShootMovementAccelerationEnraged { get; set; } = 1400;
 
         [GameObjectAttributes(
-           GameObjectAttributes.PropertyScope.Shared)]
+           GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BAXTER)]
         [Description("Number of shots to shoot during quick shot")]
         public int ShootAmount { get; set; } = 5;
 
         [GameObjectAttributes(
-           GameObjectAttributes.PropertyScope.Shared)]
+           GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BAXTER)]
         [Description("")]
         public int ShootWaveRepeatNormal { get; set; } = 2;
         [GameObjectAttributes(
-           GameObjectAttributes.PropertyScope.Shared)]
+           GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BAXTER)]
         [Description("")]
         public int ShootWaveRepeatEnraged { get; set; } = 4;
 
         [GameObjectAttributes(
-           GameObjectAttributes.PropertyScope.Shared)]
+           GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BAXTER)]
         [Description("Time between each quick shot.")]
         public float ShootDelayNormal { get; set; } = 0.25f;
@@ -148,13 +148,13 @@ namespace Paris.Game.Actor
         /// tick of each ShootMove.
         /// </summary>
         [GameObjectAttributes(
-           GameObjectAttributes.PropertyScope.Shared)]
+           GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BAXTER)]
         [Description("Time between each quick shot.")]
         public float ShootDelayEnraged { get; set; }  
 
         [GameObjectAttributes(
-           GameObjectAttributes.PropertyScope.Shared)]
+           GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BAXTER)]
         [Description("")]
         public SoundID PlayerKOSound { get; set; } = new SoundID("VO\\Baxter\\Science");
@@ -383,12 +383,12 @@ namespace Paris.Game.Actor
         {
             base.Tick(deltaTime);
 
-            if (IsKO || !_bossDeathFSM.IsInState((byte)BossDeathState.None))
+            if (IsKO || !_bossDeathFSM.IsInState((byte)BossDeathState.NotDead))
                 return;
 
             // Hops and capsule states clear the collision mask, which also stops the hover bob
             // there. Capsule states zero the offset as well.
-            if (!IsInStateKnockdown && CurrentAttack == null && (BodyComponent.CollisionMask & CollisionFlag.All) != 0)
+            if (!IsInStateKnockdown && CurrentAttack == null && (BodyComponent.CollisionMask & CollisionFlag.ALL) != 0)
             {
                 // The bob is a sine of amplitude 8 with an angular speed of 5 rad/s, so one cycle
                 // lasts about 1.26 s.
@@ -707,7 +707,7 @@ namespace Paris.Game.Actor
                 case (int)ActorMessages.ActorSpawned:
                     // Only when RemoteRole is Client is the host's spawn re-created here, without
                     // replicating it back.
-                    if (RemoteRole != NetworkRole.Client)
+                    if (RemoteRole != NetworkRole.Authority)
                         break;
 
                     ActorSpawnedExtraInfo messageData = (ActorSpawnedExtraInfo)param;
@@ -764,15 +764,15 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case StateStep.Starting:
+                case StateStep.Constructor:
                     // Staggering at death restores normal gravity so the flying boss falls.
                     BodyComponent.Displacement.Acceleration = Vector3.UnitZ * GameSettings.Singleton.GravityAcceleration;
                     BodyComponent.Displacement.MaxSpeed = Vector3.UnitZ * GameSettings.Singleton.GravityMaxSpeed;
                     break;
-                case StateStep.Running:
-                case StateStep.Ended:
-                case StateStep.Interrupting:
-                case StateStep.OnInterrupt:
+                case StateStep.Tick:
+                case StateStep.Destructor:
+                case StateStep.PostTick:
+                case StateStep.Render:
                     break;
             }
         }
@@ -782,14 +782,14 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case StateStep.Starting:
+                case StateStep.Constructor:
                     SetNewDesiredHeight(FlyHeight);
                     _stateToReturnToOnHurtEnd = null;
                     break;
-                case StateStep.Running:
-                case StateStep.Ended:
-                case StateStep.Interrupting:
-                case StateStep.OnInterrupt:
+                case StateStep.Tick:
+                case StateStep.Destructor:
+                case StateStep.PostTick:
+                case StateStep.Render:
                     break;
             }
         }
@@ -800,18 +800,18 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case StateStep.Starting:
+                case StateStep.Constructor:
                     SetNewDesiredHeight(FlyHeight);
                     break;
-                case StateStep.Running:
+                case StateStep.Tick:
                     // Without a seek destination the roamer is given a new target so the boss
                     // keeps moving.
                     if(!SeekDestination.HasValue)
                         _roamer.ResetRoamingTargetPosition();
                     break;
-                case StateStep.Ended:
-                case StateStep.Interrupting:
-                case StateStep.OnInterrupt:
+                case StateStep.Destructor:
+                case StateStep.PostTick:
+                case StateStep.Render:
                     break;
             }
         }
@@ -822,17 +822,17 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case StateStep.Starting:
+                case StateStep.Constructor:
                     // The punch gun is used lower down, and the boss returns to FlyHeight when the
                     // attack ends.
                     SetNewDesiredHeight(PunchGunFlyHeight);
                     _stateToReturnToOnHurtEnd = null;
                     break;
-                case StateStep.Running:
-                case StateStep.Interrupting:
-                case StateStep.OnInterrupt:
+                case StateStep.Tick:
+                case StateStep.PostTick:
+                case StateStep.Render:
                     break;
-                case StateStep.Ended:
+                case StateStep.Destructor:
                     SetNewDesiredHeight(FlyHeight);
                     break;
             }
@@ -844,20 +844,20 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case StateStep.Starting:
+                case StateStep.Constructor:
                     // The height ease is stopped and collision is disabled for the hop. Collision
                     // comes back in Ended.
                     _desiredHeightEaseDuration = 0;
                     BodyComponent.Displacement.ResetSpeed();
-                    BodyComponent.CollisionMask &= (CollisionFlag)~(int)CollisionFlag.All;
+                    BodyComponent.CollisionMask &= (CollisionFlag)~(int)CollisionFlag.ALL;
                     _stateToReturnToOnHurtEnd = null;
                     break;
-                case StateStep.Running:
-                case StateStep.Interrupting:
-                case StateStep.OnInterrupt:
+                case StateStep.Tick:
+                case StateStep.PostTick:
+                case StateStep.Render:
                     break;
-                case StateStep.Ended:
-                    BodyComponent.CollisionMask |= CollisionFlag.All;
+                case StateStep.Destructor:
+                    BodyComponent.CollisionMask |= CollisionFlag.ALL;
                     break;
             }
         }
@@ -867,7 +867,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case StateStep.Starting:
+                case StateStep.Constructor:
                     CanBeMovedByClientAttack = false;
                     SetNewDesiredHeight(FlyHeight);
                     if (HasAuthority)
@@ -877,7 +877,7 @@ namespace Paris.Game.Actor
 
                     _stateToReturnToOnHurtEnd = (byte)BaxterState.ShootMoveToStart;
                     break;
-                case StateStep.Running:
+                case StateStep.Tick:
                     if (SeekDestination != null)
                     {
                         Vector2 dir = ParisMath.NormalizedOrZero(SeekDestination.Value - Position2D);
@@ -907,10 +907,10 @@ namespace Paris.Game.Actor
                     }
 
                     break;
-                case StateStep.Interrupting:
-                case StateStep.OnInterrupt:
+                case StateStep.PostTick:
+                case StateStep.Render:
                     break;
-                case StateStep.Ended:
+                case StateStep.Destructor:
                     CanBeMovedByClientAttack = true;
                     break;
             }
@@ -920,7 +920,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case StateStep.Starting:
+                case StateStep.Constructor:
                     CanBeMovedByClientAttack = false;
                     SetNewDesiredHeight(FlyHeight);
                     StartIdleMovement();
@@ -931,7 +931,7 @@ namespace Paris.Game.Actor
 
                     _stateToReturnToOnHurtEnd = (byte)BaxterState.ShootMove;
                     break;
-                case StateStep.Running:
+                case StateStep.Tick:
                     if (Animator.Finished)
                         PlayAnimation(GetIdleAnim());
 
@@ -941,10 +941,10 @@ namespace Paris.Game.Actor
                         _fsm.ChangeState((byte)BaxterState.ShootMove);
                     }
                     break;
-                case StateStep.Interrupting:
-                case StateStep.OnInterrupt:
+                case StateStep.PostTick:
+                case StateStep.Render:
                     break;
-                case StateStep.Ended:
+                case StateStep.Destructor:
                     CanBeMovedByClientAttack = true;
                     break;
             }
@@ -954,7 +954,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case StateStep.Starting:
+                case StateStep.Constructor:
                     CanBeMovedByClientAttack = false;
                     SetNewDesiredHeight(FlyHeight);
 
@@ -972,7 +972,7 @@ namespace Paris.Game.Actor
 
                     _stateToReturnToOnHurtEnd = (byte)BaxterState.ShootMove;
                     break;
-                case StateStep.Running:
+                case StateStep.Tick:
                     if (Animator.Finished)
                         if (Animator.CurrentAnimationName == "Quickfirestart")
                             PlayAnimation("Quickfireloop");
@@ -1016,10 +1016,10 @@ namespace Paris.Game.Actor
                     }
 
                     break;
-                case StateStep.Interrupting:
-                case StateStep.OnInterrupt:
+                case StateStep.PostTick:
+                case StateStep.Render:
                     break;
-                case StateStep.Ended:
+                case StateStep.Destructor:
                     CanBeMovedByClientAttack = true;
                     // Leaving the move clears the attack so the hover bob and the normal walk
                     // animation come back.
@@ -1032,7 +1032,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case StateStep.Starting:
+                case StateStep.Constructor:
                     CanBeMovedByClientAttack = false;
                     SetNewDesiredHeight(FlyHeight);
                     if (HasAuthority)
@@ -1044,14 +1044,14 @@ namespace Paris.Game.Actor
 
                     _stateToReturnToOnHurtEnd = (byte)BaxterState.ShootMove;
                     break;
-                case StateStep.Running:
+                case StateStep.Tick:
                     Vector2 dir = ParisMath.NormalizedOrZero(SeekDestination.Value - Position2D);
                     MoveInDirection(dir, ShootMovementSpeed, ShootMovementAcceleration, TurnAnim.IsEmpty);
                     break;
-                case StateStep.Interrupting:
-                case StateStep.OnInterrupt:
+                case StateStep.PostTick:
+                case StateStep.Render:
                     break;
-                case StateStep.Ended:
+                case StateStep.Destructor:
                     CanBeMovedByClientAttack = true;
                     break;
             }
@@ -1062,7 +1062,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case StateStep.Starting:
+                case StateStep.Constructor:
                     CanBeMovedByClientAttack = false;
                     SetNewDesiredHeight(FlyHeight);
                     // In the SpecialAttack pattern StopAction clears _shootPositionDiagonal, so
@@ -1077,7 +1077,7 @@ namespace Paris.Game.Actor
 
                     _stateToReturnToOnHurtEnd = (byte)BaxterState.ShootMove;
                     break;
-                case StateStep.Running:
+                case StateStep.Tick:
                     if (Animator.Finished)
                         PlayAnimation(GetIdleAnim());
 
@@ -1099,10 +1099,10 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case StateStep.Interrupting:
-                case StateStep.OnInterrupt:
+                case StateStep.PostTick:
+                case StateStep.Render:
                     break;
-                case StateStep.Ended:
+                case StateStep.Destructor:
                     CanBeMovedByClientAttack = true;
                     break;
             }
@@ -1112,7 +1112,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case StateStep.Starting:
+                case StateStep.Constructor:
                     SetNewDesiredHeight(FlyHeight);
                     _spawnMouserAtPositionA = ParisMath.GetRandom() < 0.5;
                     _spawnedMouserCount = 0;
@@ -1136,7 +1136,7 @@ namespace Paris.Game.Actor
                     // Armor holds only while summoning and is dropped when the state ends.
                     HasArmor = true;
                     break;
-                case StateStep.Running:
+                case StateStep.Tick:
                     if (_spawnMouserDesiredAmount <= 0 && HasAuthority)
                     {
                         StartHop((byte)BaxterAction.EnterCapsule, CapsulePosition);
@@ -1163,10 +1163,10 @@ namespace Paris.Game.Actor
                     }
 
                     break;
-                case StateStep.Interrupting:
-                case StateStep.OnInterrupt:
+                case StateStep.PostTick:
+                case StateStep.Render:
                     break;
-                case StateStep.Ended:
+                case StateStep.Destructor:
                     HasArmor = false;
                     break;
             }
@@ -1176,12 +1176,12 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case StateStep.Starting:
+                case StateStep.Constructor:
                     _desiredHeightEaseDuration = 0;
                     // The boss is placed in the capsule and made untouchable and non-colliding
                     // until the capsule sequence is left.
                     Position = CapsulePosition;
-                    BodyComponent.CollisionMask &= (CollisionFlag)~(int)CollisionFlag.All;
+                    BodyComponent.CollisionMask &= (CollisionFlag)~(int)CollisionFlag.ALL;
                     AnimationOffset = Vector3.Zero;
                     PlayAnimation("Cabinin");
                     _overlayAnimator.Replay(false);
@@ -1190,7 +1190,7 @@ namespace Paris.Game.Actor
 
                     _localTimer = 1.0f;
                     break;
-                case StateStep.Running:
+                case StateStep.Tick:
                     _localTimer -= deltaTime;
                     if (_localTimer <= 0.0f && HasAuthority)
                     {
@@ -1202,11 +1202,11 @@ namespace Paris.Game.Actor
                             _fsm.ChangeState((byte)BaxterState.LazerMoveIn);
                     }
                     break;
-                case StateStep.Interrupting:
-                case StateStep.OnInterrupt:
+                case StateStep.PostTick:
+                case StateStep.Render:
                     break;
-                case StateStep.Ended:
-                    BodyComponent.CollisionMask |= CollisionFlag.All;
+                case StateStep.Destructor:
+                    BodyComponent.CollisionMask |= CollisionFlag.ALL;
                     CanBeHurt = true;
                     CanBeMovedByClientAttack = true;
                     break;
@@ -1216,9 +1216,9 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case StateStep.Starting:
+                case StateStep.Constructor:
                     Position = CapsulePosition;
-                    BodyComponent.CollisionMask &= (CollisionFlag)~(int)CollisionFlag.All;
+                    BodyComponent.CollisionMask &= (CollisionFlag)~(int)CollisionFlag.ALL;
                     AnimationOffset = Vector3.Zero;
                     // The shield is only replayed when it is not already showing, so moving
                     // between capsule states does not restart it.
@@ -1239,18 +1239,18 @@ namespace Paris.Game.Actor
 
                     _localTimer = 1f;
                     break;
-                case StateStep.Running:
+                case StateStep.Tick:
                     _localTimer -= deltaTime;
                     if (_localTimer <= 0.0f && HasAuthority)
                     {
                         _fsm.ChangeState((byte)BaxterState.LazerFire);
                     }
                     break;
-                case StateStep.Interrupting:
-                case StateStep.OnInterrupt:
+                case StateStep.PostTick:
+                case StateStep.Render:
                     break;
-                case StateStep.Ended:
-                    BodyComponent.CollisionMask |= CollisionFlag.All;
+                case StateStep.Destructor:
+                    BodyComponent.CollisionMask |= CollisionFlag.ALL;
                     CanBeHurt = true;
                     break;
             }
@@ -1260,9 +1260,9 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case StateStep.Starting:
+                case StateStep.Constructor:
                     Position = CapsulePosition;
-                    BodyComponent.CollisionMask &= (CollisionFlag)~(int)CollisionFlag.All;
+                    BodyComponent.CollisionMask &= (CollisionFlag)~(int)CollisionFlag.ALL;
                     AnimationOffset = Vector3.Zero;
                     if (!_overlayAnimator.Visible)
                         _overlayAnimator.Replay(false);
@@ -1274,7 +1274,7 @@ namespace Paris.Game.Actor
                     CanBeHurt = false;
                     _currentLaser = null;
                     break;
-                case StateStep.Running:
+                case StateStep.Tick:
                     if (HasAuthority)
                     {
                         if (_currentLaser == null)
@@ -1297,11 +1297,11 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case StateStep.Interrupting:
-                case StateStep.OnInterrupt:
+                case StateStep.PostTick:
+                case StateStep.Render:
                     break;
-                case StateStep.Ended:
-                    BodyComponent.CollisionMask |= CollisionFlag.All;
+                case StateStep.Destructor:
+                    BodyComponent.CollisionMask |= CollisionFlag.ALL;
                     CanBeHurt = true;
                     break;
             }
@@ -1311,9 +1311,9 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case StateStep.Starting:
+                case StateStep.Constructor:
                     Position = CapsulePosition;
-                    BodyComponent.CollisionMask &= (CollisionFlag)~(int)CollisionFlag.All;
+                    BodyComponent.CollisionMask &= (CollisionFlag)~(int)CollisionFlag.ALL;
                     AnimationOffset = Vector3.Zero;
                     if (!_overlayAnimator.Visible)
                         _overlayAnimator.Replay(false);
@@ -1324,7 +1324,7 @@ namespace Paris.Game.Actor
 
                     _localTimer = 1f;
                     break;
-                case StateStep.Running:
+                case StateStep.Tick:
                     // The shield overlay is stopped once its animation finishes and again in
                     // Ended, in case it had not finished.
                     if (_overlayAnimator.Finished)
@@ -1336,11 +1336,11 @@ namespace Paris.Game.Actor
                         _fsm.ChangeState((byte)BaxterState.CapsuleExit);
                     }
                     break;
-                case StateStep.Interrupting:
-                case StateStep.OnInterrupt:
+                case StateStep.PostTick:
+                case StateStep.Render:
                     break;
-                case StateStep.Ended:
-                    BodyComponent.CollisionMask |= CollisionFlag.All;
+                case StateStep.Destructor:
+                    BodyComponent.CollisionMask |= CollisionFlag.ALL;
                     CanBeHurt = true;
                     StopOverlayAnimation();
                     break;
@@ -1351,9 +1351,9 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case StateStep.Starting:
+                case StateStep.Constructor:
                     Position = CapsulePosition;
-                    BodyComponent.CollisionMask &= (CollisionFlag)~(int)CollisionFlag.All;
+                    BodyComponent.CollisionMask &= (CollisionFlag)~(int)CollisionFlag.ALL;
                     AnimationOffset = Vector3.Zero;
                     if (!_overlayAnimator.Visible)
                         _overlayAnimator.Replay(false);
@@ -1370,18 +1370,18 @@ namespace Paris.Game.Actor
 
                     _localTimer = 1f;
                     break;
-                case StateStep.Running:
+                case StateStep.Tick:
                     _localTimer -= deltaTime;
                     if (_localTimer <= 0.0f && HasAuthority)
                     {
                         _fsm.ChangeState((byte)BaxterState.LazerFrenzyFire);
                     }
                     break;
-                case StateStep.Interrupting:
-                case StateStep.OnInterrupt:
+                case StateStep.PostTick:
+                case StateStep.Render:
                     break;
-                case StateStep.Ended:
-                    BodyComponent.CollisionMask |= CollisionFlag.All;
+                case StateStep.Destructor:
+                    BodyComponent.CollisionMask |= CollisionFlag.ALL;
                     CanBeHurt = true;
                     break;
             }
@@ -1391,9 +1391,9 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case StateStep.Starting:
+                case StateStep.Constructor:
                     Position = CapsulePosition;
-                    BodyComponent.CollisionMask &= (CollisionFlag)~(int)CollisionFlag.All;
+                    BodyComponent.CollisionMask &= (CollisionFlag)~(int)CollisionFlag.ALL;
                     AnimationOffset = Vector3.Zero;
                     if (!_overlayAnimator.Visible)
                         _overlayAnimator.Replay(false);
@@ -1405,7 +1405,7 @@ namespace Paris.Game.Actor
                     CanBeHurt = false;
                     _currentLaser = null;
                     break;
-                case StateStep.Running:
+                case StateStep.Tick:
                     if (HasAuthority)
                     {
                         if (_currentLaser == null)
@@ -1429,11 +1429,11 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case StateStep.Interrupting:
-                case StateStep.OnInterrupt:
+                case StateStep.PostTick:
+                case StateStep.Render:
                     break;
-                case StateStep.Ended:
-                    BodyComponent.CollisionMask |= CollisionFlag.All;
+                case StateStep.Destructor:
+                    BodyComponent.CollisionMask |= CollisionFlag.ALL;
                     CanBeHurt = true;
                     break;
             }
@@ -1443,9 +1443,9 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case StateStep.Starting:
+                case StateStep.Constructor:
                     Position = CapsulePosition;
-                    BodyComponent.CollisionMask &= (CollisionFlag)~(int)CollisionFlag.All;
+                    BodyComponent.CollisionMask &= (CollisionFlag)~(int)CollisionFlag.ALL;
                     AnimationOffset = Vector3.Zero;
                     if (!_overlayAnimator.Visible)
                         _overlayAnimator.Replay(false);
@@ -1456,7 +1456,7 @@ namespace Paris.Game.Actor
 
                     _localTimer = 1f;
                     break;
-                case StateStep.Running:
+                case StateStep.Tick:
                     if (_overlayAnimator.Finished)
                         StopOverlayAnimation();
 
@@ -1466,13 +1466,13 @@ namespace Paris.Game.Actor
                         _fsm.ChangeState((byte)BaxterState.CapsuleExit);
                     }
                     break;
-                case StateStep.Interrupting:
-                case StateStep.OnInterrupt:
+                case StateStep.PostTick:
+                case StateStep.Render:
                     break;
-                case StateStep.Ended:
+                case StateStep.Destructor:
                     StopOverlayAnimation();
                     CanBeHurt = true;
-                    BodyComponent.CollisionMask |= CollisionFlag.All;
+                    BodyComponent.CollisionMask |= CollisionFlag.ALL;
                     break;
             }
         }
@@ -1481,10 +1481,10 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case StateStep.Starting:
+                case StateStep.Constructor:
                     // Max speed is limited to 100 along Y only while climbing out of the capsule.
                     BodyComponent.Displacement.MaxSpeed = Vector3.UnitY * 100;
-                    BodyComponent.CollisionMask &= (CollisionFlag)~(int)CollisionFlag.All;
+                    BodyComponent.CollisionMask &= (CollisionFlag)~(int)CollisionFlag.ALL;
                     PlayAnimation("Cabinout");
 
                     var go = Scene.GetGameObject2dByName("BaxterControls") as BasicAnimatedGameObject;
@@ -1496,7 +1496,7 @@ namespace Paris.Game.Actor
 
                     _localTimer = 0.5f;
                     break;
-                case StateStep.Running:
+                case StateStep.Tick:
                     _localTimer -= deltaTime;
                     if (_localTimer <= 0.0f)
                     {
@@ -1506,13 +1506,13 @@ namespace Paris.Game.Actor
                         _fsm.ChangeState(STATE_IDLE);
                     }
                     break;
-                case StateStep.Interrupting:
-                case StateStep.OnInterrupt:
+                case StateStep.PostTick:
+                case StateStep.Render:
                     break;
-                case StateStep.Ended:
+                case StateStep.Destructor:
                     CanBeHurt = true;
                     CanBeMovedByClientAttack = true;
-                    BodyComponent.CollisionMask |= CollisionFlag.All;
+                    BodyComponent.CollisionMask |= CollisionFlag.ALL;
                     SetNewDesiredHeight(FlyHeight);
                     break;
             }

@@ -132,9 +132,9 @@ public class BaxterLaser : StaticHazard, IObjectWithBodyComponent, IGameObject
             BodyComponent.Enabled = true;
             // All collision flags are cleared, so the body follows the laser without colliding
             // with objects or tiles.
-            BodyComponent.CollisionType = CollisionFlag.None;
-            BodyComponent.CollisionMask = CollisionFlag.None;
-            BodyComponent.CollideWithTiles = PlayfieldFlag.None;
+            BodyComponent.CollisionType = CollisionFlag.NONE;
+            BodyComponent.CollisionMask = CollisionFlag.NONE;
+            BodyComponent.CollideWithTiles = PlayfieldFlag.NONE;
             BodyComponent.Position = Position;
             // Displacement is off, so the body moves only through the Position setter.
             BodyComponent.Displacement.Enabled = false;
@@ -259,22 +259,22 @@ public class BaxterLaser : StaticHazard, IObjectWithBodyComponent, IGameObject
         {
             // The base idle update is held back until Fire sets _canFire. Start and End still
             // reach the base.
-            case FSM.StateStep.Execute when !_canFire:
+            case FSM.StateStep.Tick when !_canFire:
                 break;
             default:
                 base.StateIdle(stateStep, deltaTime);
                 switch (stateStep) {
-                    case FSM.StateStep.Start:
+                    case FSM.StateStep.Constructor:
                         // StopAnimation also stops the overlay. Resuming and then pausing keeps
                         // the overlay out of the stopped state but not advancing.
                         StopAnimation();
                         _overlayAnimator.Resume();
                         _overlayAnimator.Paused = true;
                         break;
-                    case FSM.StateStep.Execute:
-                    case FSM.StateStep.End:
-                    case FSM.StateStep.HideStarted:
-                    case FSM.StateStep.HideFinished:
+                    case FSM.StateStep.Tick:
+                    case FSM.StateStep.Destructor:
+                    case FSM.StateStep.PostTick:
+                    case FSM.StateStep.Render:
                         break;
                 }
 
@@ -286,17 +286,17 @@ public class BaxterLaser : StaticHazard, IObjectWithBodyComponent, IGameObject
     {
         switch (stateStep)
         {
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 // Cleared on leaving Attack so the next cycle waits for another Fire.
                 _canFire = false;
                 break;
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 break;
-            case FSM.StateStep.Execute:
+            case FSM.StateStep.Tick:
                 break;
-            case FSM.StateStep.HideStarted:
+            case FSM.StateStep.PostTick:
                 break;
-            case FSM.StateStep.HideFinished:
+            case FSM.StateStep.Render:
                 break;
         }
 
@@ -307,7 +307,7 @@ public class BaxterLaser : StaticHazard, IObjectWithBodyComponent, IGameObject
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 StopAnimation();
                 Position = InitialPosition.WithX(_hiddenPositionX);
                 // Cached collision data is refreshed after the jump to the hidden spot.
@@ -320,7 +320,7 @@ public class BaxterLaser : StaticHazard, IObjectWithBodyComponent, IGameObject
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 _moveToShowAccumulatedTime = 0f;
                 // Sets the idle animation but holds it still while sliding.
                 PlayAnimation(IdleAnimation.ID, false);
@@ -328,7 +328,7 @@ public class BaxterLaser : StaticHazard, IObjectWithBodyComponent, IGameObject
                 _overlayAnimator.Visible = true;
                 Scene.CollisionManager.InvalidateGameObject(this);
                 break;
-            case FSM.StateStep.Execute:
+            case FSM.StateStep.Tick:
                 // Progress runs from 0 to 1 over MoveToShowDuration. With a duration of 1 and a
                 // 0.25 s step, the slide takes 4 ticks. Progress is clamped when eased but not
                 // when compared.
@@ -345,11 +345,11 @@ public class BaxterLaser : StaticHazard, IObjectWithBodyComponent, IGameObject
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 // Shares the accumulator with the show slide, so it is reset here.
                 _moveToShowAccumulatedTime = 0f;
                 break;
-            case FSM.StateStep.Execute:
+            case FSM.StateStep.Tick:
                 var time = _moveToShowAccumulatedTime += deltaTime / MoveToShowDuration;
                 // Eases from InitialPosition.X no matter where a show slide stopped.
                 Position = Position.WithX(Easing.EaseIn(InitialPosition.X, _hiddenPositionX, ParisMath.Clamp(time, 0f, 1f), EasingType.Quadratic));

@@ -481,7 +481,7 @@ public class Bebop : BossHenchman
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 CurrentEnemyAttack = _blastAttack;
                 // The blast loops for one loop duration. The frenzy below multiplies its loop by
                 // the wave count, so a 0.8 s loop with 3 waves gives 2.4 s.
@@ -494,7 +494,7 @@ public class Bebop : BossHenchman
                 _blastFXAnim.Stop();
                 _stateTimeElapsed = 0;
                 break;
-            case FSM.StateStep.Execute:
+            case FSM.StateStep.Tick:
                 _stateTimeElapsed += deltaTime;
 
                 if (_blastFXAnim.Finished)
@@ -502,7 +502,7 @@ public class Bebop : BossHenchman
                     _blastFXAnim.Stop();
                 }
                 break;
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 SetAnimationSpeed(1f);
                 StopAction();
                 _blastFXAnim.Stop();
@@ -516,7 +516,7 @@ public class Bebop : BossHenchman
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 CurrentEnemyAttack = _laserFrenzyAttack;
                 _attackLoopTimer = Animator.GetAnimationDuration(Animator.GetAnimationByName(_laserFrenzyAttack.AnimLoop)) * LaserFrenzyWaveCountCurrent;
                 UpdateTarget();
@@ -526,11 +526,11 @@ public class Bebop : BossHenchman
                 SetAnimationSpeed(IsEnraged ? EnragedMovementSpeedFactor : 1f);
                 _stateTimeElapsed = 0;
                 break;
-            case FSM.StateStep.Execute:
+            case FSM.StateStep.Tick:
                 _stateTimeElapsed += deltaTime;
                 SetAnimationSpeed(IsEnraged ? EnragedMovementSpeedFactor : 1f);
                 break;
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 SetAnimationSpeed(1f);
                 StopAction();
                 break;

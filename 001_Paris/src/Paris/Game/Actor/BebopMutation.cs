@@ -130,7 +130,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Constructor:
                     {
                         // The fx is only stopped on entry when the current attack is
                         // HeavySwingAttack.
@@ -140,7 +140,7 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     {
                         // Switch to charging state
                         if (_blastFXAnim.Finished && _blastFXAnim.CurrentAnimationName != "Active")
@@ -149,7 +149,7 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case FSM.StateStep.End:
+                case FSM.StateStep.Destructor:
                     {
                         _blastFXAnim.Stop();
                     }

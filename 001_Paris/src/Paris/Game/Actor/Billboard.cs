@@ -45,8 +45,8 @@ namespace Paris.Game.Actor
             // A reset billboard collides with nothing and starts at rest.
             if (BodyComponent != null)
             {
-                BodyComponent.CollisionMask = CollisionFlag.None;
-                BodyComponent.CollideWithTiles = PlayfieldFlag.None;
+                BodyComponent.CollisionMask = CollisionFlag.NONE;
+                BodyComponent.CollideWithTiles = PlayfieldFlag.NONE;
                 BodyComponent.Displacement.ResetSpeed();
             }
             // Forced after base.Reset, so the billboard always restarts Idle whatever the base
@@ -59,7 +59,7 @@ namespace Paris.Game.Actor
             _fsm.ChangeState((byte)BillboardState.Falling);
         }
 
-        protected override void StateIdle(Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
+        protected override void StateIdle(global::Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
         {
             base.StateIdle(stateStep, deltaTime);
             switch (stateStep)

@@ -37,7 +37,7 @@ public class Boomerang : Projectile
 
         if (BodyComponent != null)
         {
-            BodyComponent.CollisionMask |= CollisionFlag.Editor;
+            BodyComponent.CollisionMask |= CollisionFlag.PROJECTILE;
         }
 
         _wasDestroyed = false;
@@ -85,7 +85,7 @@ public class Boomerang : Projectile
         base.ProcessMessage(sender, messageType, param);
 
         // Remote copies repeat the authority's turn from its message.
-        if (messageType == NetworkMessageTypes.BoomerangChangeDirectionMessage && RemoteRole == NetworkRole.Authoritative)
+        if (messageType == NetworkMessageTypes.BoomerangChangeDirectionMessage && RemoteRole == NetworkRole.Authority)
         {
             ChangeDirection();
         }
@@ -168,7 +168,7 @@ public class Boomerang : Projectile
 
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
             {
                 // The owner learns whether it ended destroyed at an edge or by coming back.
                 if (Owner is FootBoomerang footBoomerang)

@@ -72,72 +72,72 @@ namespace Paris.Game.Actor
 
 		protected FSM _bossDeathFSM = new FSM();
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.General)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
 		[Category(CATEGORY_INSTANCE_BOSS)]
 		[Description("")]
 		public bool MidBoss { get; set; }
 
 		// Intro
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.General)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
 		[Category(CATEGORY_INSTANCE_BOSS)]
 		[Description("Name of the animated object to hide when the boss fight starts.")]
 		public string IntroCutsceneObjectName { get; set; } = "";
 
 		// Outro
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.General)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
 		[Category(CATEGORY_INSTANCE_BOSS)]
 		[Description("Name of the CutscenePlayer to launch after KO.")]
 		public string OutroCutsceneObjectName { get; set; } = "";
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.General)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
 		[Category(CATEGORY_INSTANCE_BOSS)]
 		[Description("Name of the CutscenePlayer to launch after the level completion HUD is accepted.")]
 		public string PostCreditCutsceneObjectName { get; set; } = "";
 
 		// Game Settings
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.General)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
 		[Category(CATEGORY_INSTANCE_BOSS)]
 		[Description("Number of HP added for each additional player present when the fight starts.")]
 		public int MaxHPGainPerAdditionalPlayer { get; set; } = 24;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.General)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
 		[Category(CATEGORY_INSTANCE_BOSS)]
 		[Description("")]
 		public int MaxHPGainRank2PerAdditionalPlayer { get; set; }
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.General)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
 		[Category(CATEGORY_INSTANCE_BOSS)]
 		[Description("")]
 		public int MaxHPGainRank3PerAdditionalPlayer { get; set; }
 
 		// Music
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.General)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
 		[Category(CATEGORY_INSTANCE_BOSS)]
 		[Description("Music to play during the boss fight")]
 		public string Music { get; set; } = "BOSS_Main_Loop_A";
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.General)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
 		[Category(CATEGORY_INSTANCE_BOSS)]
 		[Description("Music to play during the boss fight")]
 		public string MusicIntro { get; set; } = "BOSS_Main_Intro";
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.General)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
 		[Category(CATEGORY_INSTANCE_BOSS)]
 		[Description("Music to play when the boss is low on health.")]
 		public string MusicLow { get; set; } = "BOSS_Main_Loop_B";
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.General)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
 		[Category(CATEGORY_INSTANCE_BOSS)]
 		[Description("Music to play when the boss is low on health.")]
 		public string MusicLowIntro { get; set; } = "BOSS_Main_Transition_to_Loop_B";
 
 		// Enraged Mode
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Standard)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_BOSS_ENRAGED)]
 		[Description("HP Ratio before the boss enters Enraged Mode.")]
 		public float EnragedHPRatio {
@@ -145,7 +145,7 @@ namespace Paris.Game.Actor
 			set;
 		} = 0.5f;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Standard)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_BOSS_ENRAGED)]
 		[Description("Movement speed multiplier in Enraged Mode.")]
 		public float EnragedMovementSpeedFactor {
@@ -155,7 +155,7 @@ namespace Paris.Game.Actor
 
 		// Summons
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.General)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
 		[Category(CATEGORY_INSTANCE_BOSS_SUMMONS)]
 		[Description("The possible summons the boss has available.")]
 		public List<BossSummonInfo> Summons {
@@ -163,7 +163,7 @@ namespace Paris.Game.Actor
 			set;
 		} = new List<BossSummonInfo>();
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.General)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
 		[Category(CATEGORY_INSTANCE_BOSS_SUMMONS)]
 		[Description("Maximum number of summons the boss can spawn at once.")]
 		public int SummonMaxCount {
@@ -171,7 +171,7 @@ namespace Paris.Game.Actor
 			set;
 		} = 8;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.General)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
 		[Category(CATEGORY_INSTANCE_BOSS_SUMMONS)]
 		[Description("Initial cooldown before the boss starts summoning enemies, when possible")]
 		public Range InitialSummonCooldown {
@@ -189,7 +189,7 @@ namespace Paris.Game.Actor
 
 		// Boss Death
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Standard)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_BOSS_DEATH)]
 		[Description("Duration in seconds to shake during death")]
 		public float BossDeathShakeDuration {
@@ -197,7 +197,7 @@ namespace Paris.Game.Actor
 			set;
 		} = 0.7f;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Standard)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_BOSS_DEATH)]
 		[Description("Amplitude in pixels to shake during death")]
 		public float BossDeathShakeAmplitude {
@@ -205,7 +205,7 @@ namespace Paris.Game.Actor
 			set;
 		} = 1.5f;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Standard)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_BOSS_DEATH)]
 		[Description("How fast to cycle the shake effect.")]
 		public float BossDeathShakeFrequency {
@@ -213,7 +213,7 @@ namespace Paris.Game.Actor
 			set;
 		} = 12.0f;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Standard)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_BOSS_DEATH)]
 		[Description("Number of times the boss death can bounce")]
 		public int BossDeathBounceCount {
@@ -221,7 +221,7 @@ namespace Paris.Game.Actor
 			set;
 		} = 3;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Standard)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_BOSS_DEATH)]
 		[Description("Minimum X speed to give if a vertical bounce occurs")]
 		public float BossDeathBounceVerticalReboundMinSpeedX {
@@ -229,7 +229,7 @@ namespace Paris.Game.Actor
 			set;
 		} = 30;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Standard)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_BOSS_DEATH)]
 		[Description("Initial X impulse of the bounce")]
 		public float BossDeathFallImpulseX {
@@ -237,7 +237,7 @@ namespace Paris.Game.Actor
 			set;
 		} = 100;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Standard)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_BOSS_DEATH)]
 		[Description("Initial Y impulse of the bounce when a normal attack initiates the bounce")]
 		public float BossDeathFallImpulseZ {
@@ -245,7 +245,7 @@ namespace Paris.Game.Actor
 			set;
 		} = 300;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Standard)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_BOSS_DEATH)]
 		[Description("Deceleration of the bounce in X")]
 		public float BossDeathBounceDecelX {
@@ -253,7 +253,7 @@ namespace Paris.Game.Actor
 			set;
 		} = 60.0f;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Standard)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_BOSS_DEATH)]
 		[Description("Rebound scale vector when bouncing horizontally")]
 		public Vector3 BossDeathBounceHorizontalReboundMultiplier {
@@ -262,7 +262,7 @@ namespace Paris.Game.Actor
 		}
 		 = new Vector3(1.2f, 0, 1.1f);
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Standard)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_BOSS_DEATH)]
 		[Description("Rebound scale in X when bouncing vertically")]
 		public float BossDeathBounceVerticalReboundMultiplierX {
@@ -270,7 +270,7 @@ namespace Paris.Game.Actor
 			set;
 		} = 1.2f;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Standard)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_BOSS_DEATH)]
 		[Description("Rebound speed in Z when bouncing vertically")]
 		public float BossDeathBounceVerticalReboundZ {
@@ -278,7 +278,7 @@ namespace Paris.Game.Actor
 			set;
 		} = 220;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Standard)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_BOSS_DEATH)]
 		[Description("Rebound speed in Z when bouncing vertically")]
 		public float BossDeathBounceVerticalReboundExtraFactor {
@@ -286,7 +286,7 @@ namespace Paris.Game.Actor
 			set;
 		} = 0.9f;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Standard)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_BOSS_DEATH)]
 		[Description("")]
 		public int BossDeathCameraBoundsOffsetHorizontal {
@@ -296,7 +296,7 @@ namespace Paris.Game.Actor
 
 		// Animation
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Standard)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Animation")]
 		[Description("The animation to play when this boss is KO and is falling down.")]
 		public AnimationID KOFallAnim {
@@ -306,7 +306,7 @@ namespace Paris.Game.Actor
 
 		// Sound
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Standard)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Sound")]
 		[Description("")]
 		public SoundID BossDeathStaggerStartSound {
@@ -314,7 +314,7 @@ namespace Paris.Game.Actor
 			set;
 		} = new SoundID("Boss_Down");
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Standard)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Sound")]
 		[Description("The sound to play after this boss is KO and bounces for the last time on the ground.")]
 		public SoundID KOSound {
@@ -322,7 +322,7 @@ namespace Paris.Game.Actor
 			set;
 		} = new SoundID();
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Standard)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Sound")]
 		[Description("The voice over to play after this boss is KO and bounces for the last time on the ground.")]
 		public SoundID KOVOSound {
@@ -332,7 +332,7 @@ namespace Paris.Game.Actor
 
 		// HUD
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Standard)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - HUD")]
 		[Description("")]
 		public LocID HUDName {
@@ -445,7 +445,7 @@ namespace Paris.Game.Actor
 
 			if (BodyComponent != null) {
 				// Remove collision with other enemies
-				BodyComponent.CollisionMask |= CollisionFlag.Character;
+				BodyComponent.CollisionMask |= CollisionFlag.ENEMY;
 			}
 
 			// Death state returns to NotDead locally on every reset.
@@ -561,7 +561,7 @@ namespace Paris.Game.Actor
 
 			if (Rank > 1) {
 				// Bosses above rank 1 show their rank above the sprite.
-				Renderer.Singleton.DrawTextAligned(0, Position2D, "Rank " + Rank, Color.Orange, Color.Black, Renderer.Alignment.Bottom);
+				Renderer.Singleton.DrawTextAligned(0, Position2D, "Rank " + Rank, Color.Orange, Color.Black, Renderer.Alignment.Centered);
 			}
 		}
 
@@ -960,7 +960,7 @@ namespace Paris.Game.Actor
 		protected virtual void StateIntro(FSM.StateStep stateStep, float deltaTime)
 		{
 			switch (stateStep) {
-				case FSM.StateStep.Enter:
+				case FSM.StateStep.Constructor:
 					// In Survival, the boss idles and cannot be hurt until the host sees the
 					// players in the arena. Only the host ends the intro in this branch.
 					if (GameInfo.Singleton.GameMode == GameMode.Survival) {
@@ -970,7 +970,7 @@ namespace Paris.Game.Actor
 						StopAnimation();
 					}
 					break;
-				case FSM.StateStep.Idle:
+				case FSM.StateStep.Tick:
 					if (GameInfo.Singleton.GameMode == GameMode.Survival) {
 						if (NetworkManagerBase.Singleton.IsHost) {
 							var ctx = ContextManager.Singleton.CurrentContext as SurvivalContext;
@@ -984,7 +984,7 @@ namespace Paris.Game.Actor
 						OnIntroDone();
 					}
 					break;
-				case FSM.StateStep.Exit:
+				case FSM.StateStep.Destructor:
 					// Leaving the intro sets up HP and the HUD through StopIntro, then allows
 					// damage again.
 					StopIntro();
@@ -996,7 +996,7 @@ namespace Paris.Game.Actor
 		protected virtual void StateOutro(FSM.StateStep stateStep, float deltaTime)
 		{
 			switch (stateStep) {
-				case FSM.StateStep.Enter:
+				case FSM.StateStep.Constructor:
 					CanBeHurt = false;
 					CanDoDamage = false;
 
@@ -1010,7 +1010,7 @@ namespace Paris.Game.Actor
 						cutscene.Active = true;
 					}
 					break;
-				case FSM.StateStep.Idle:
+				case FSM.StateStep.Tick:
 					// Wait for cutscene to end
 					if (!_sentCompletionScreenRequest) {
 						CutscenePlayer player = Scene2d.Active.GetGameObject2dByName(OutroCutsceneObjectName) as CutscenePlayer;
@@ -1034,7 +1034,7 @@ namespace Paris.Game.Actor
 			base.StateIdle(stateStep, deltaTime);
 
 			switch (stateStep) {
-				case FSM.StateStep.Idle:
+				case FSM.StateStep.Tick:
 					if (IsTurningAround == false) {
 						// Update target every frame. Can be expensive.
 						UpdateTarget();
@@ -1056,11 +1056,11 @@ namespace Paris.Game.Actor
 			base.StateGetUp(stateStep, deltaTime);
 
 			switch (stateStep) {
-				case FSM.StateStep.Enter:
+				case FSM.StateStep.Constructor:
 					// Armor applies only while getting up.
 					HasArmor = true;
 					break;
-				case FSM.StateStep.Exit:
+				case FSM.StateStep.Destructor:
 					HasArmor = false;
 					break;
 			}
@@ -1071,12 +1071,12 @@ namespace Paris.Game.Actor
 			// The base KO logic runs first only on Enter, so its setup is in place before the boss
 			// death FSM is switched to Staggering; on every other step the base runs after the
 			// boss code (see below).
-			if (stateStep == FSM.StateStep.Enter) {
+			if (stateStep == FSM.StateStep.Constructor) {
 				base.StateKO(stateStep, deltaTime);
 			}
 
 			switch (stateStep) {
-				case FSM.StateStep.Enter:
+				case FSM.StateStep.Constructor:
 					_bossDeathWaitTimer = 0;
 					_bossCleanupApplied = false;
 					_bossPostDeathApplied = false;
@@ -1085,7 +1085,7 @@ namespace Paris.Game.Actor
 
 					_bossDeathFSM.ChangeState((byte)BossDeathState.Staggering);
 					break;
-				case FSM.StateStep.Idle:
+				case FSM.StateStep.Tick:
 					_bossDeathFSM.Tick(deltaTime);
 
 					// Cleanup spawned objects and update music once all death anims are complete
@@ -1139,13 +1139,13 @@ namespace Paris.Game.Actor
 				case FSM.StateStep.PostTick:
 					_bossDeathFSM.PostTick(deltaTime);
 					break;
-				case FSM.StateStep.Exit:
+				case FSM.StateStep.Destructor:
 					// Restores the camera bounds offset set during cleanup.
 					CollisionCameraBoundsOffsetHorizontal = 0;
 					break;
 			}
 
-			if (stateStep != FSM.StateStep.Enter) {
+			if (stateStep != FSM.StateStep.Constructor) {
 				// KO State only runs custom code on enter, run default logic
 				// on the other states. Otherwise the KO state would never exit
 				// since we skip running default logic in StateBase::StateKO
@@ -1255,13 +1255,13 @@ namespace Paris.Game.Actor
 		protected virtual void BossDeathStateNotDead(FSM.StateStep stateStep, float deltaTime)
 		{
 			switch (stateStep) {
-				case FSM.StateStep.Enter:
+				case FSM.StateStep.Constructor:
 					break;
-				case FSM.StateStep.Idle:
+				case FSM.StateStep.Tick:
 					break;
                 case FSM.StateStep.PostTick:
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
 					break;
 			}
 		}
@@ -1269,7 +1269,7 @@ namespace Paris.Game.Actor
 		protected virtual void BossDeathStateStaggering(FSM.StateStep stateStep, float deltaTime)
 		{
 			switch (stateStep) {
-				case FSM.StateStep.Enter:
+				case FSM.StateStep.Constructor:
 					// Clears horizontal motion and keeps vertical speed within 0..GravityMaxSpeed,
 					// so the boss drops straight down to stagger.
 					BodyComponent.Displacement.Acceleration = new(0, 0, JumpGravityAcceleration);
@@ -1277,7 +1277,7 @@ namespace Paris.Game.Actor
 					BodyComponent.Displacement.MaxSpeed = new(0, 0, GravityMaxSpeed);
 
 					// Remove collision with other enemies
-					BodyComponent.CollisionMask |= CollisionFlag.Character;
+					BodyComponent.CollisionMask |= CollisionFlag.ENEMY;
 
 					_bossDeathLanded = false;
 
@@ -1291,7 +1291,7 @@ namespace Paris.Game.Actor
 					}
 					_bossDeathShakeTimer = 0;
 					break;
-				case FSM.StateStep.Idle:
+				case FSM.StateStep.Tick:
 					// Landing is handled once: the sound (skipped in Survival), hitstun and shake
 					// start here.
 					if (IsOnGround && !_bossDeathLanded) {
@@ -1325,7 +1325,7 @@ namespace Paris.Game.Actor
 						}
 					}
 					break;
-				case FSM.StateStep.Exit:
+				case FSM.StateStep.Destructor:
 					// Stops the shake even when the state is left early, for example by a network
 					// state change.
 					StopShake();
@@ -1336,7 +1336,7 @@ namespace Paris.Game.Actor
 		protected virtual void BossDeathStateFalling(FSM.StateStep stateStep, float deltaTime)
 		{
 			switch (stateStep) {
-				case FSM.StateStep.Enter:
+				case FSM.StateStep.Constructor:
 					BodyComponent.Displacement.Acceleration = new(BossDeathBounceDecelX, 0, GravityAcceleration);
 					// The X impulse takes its sign from the negated HorizontalValue. With the
 					// defaults, the start speed is (±100, 0, 300), with X decelerating at 60.
@@ -1363,7 +1363,7 @@ namespace Paris.Game.Actor
 						}
 
 						// Shake screen
-						Scene2d.Active.ApplyGeneralCameraShake(new(3, 3), 0.5f, RumbleLevel.LOW, ParisInputType.StandardController);
+						Scene2d.Active.ApplyGeneralCameraShake(new(3, 3), 0.5f, RumbleLevel.Light, ParisInputType.All);
 
 						_bossDeathBounceCounter++;
 						if (_bossDeathBounceCounter >= BossDeathBounceCount) {
@@ -1400,13 +1400,13 @@ namespace Paris.Game.Actor
 		protected virtual void BossDeathStatePostWait(FSM.StateStep stateStep, float deltaTime)
 		{
 			switch (stateStep) {
-				case FSM.StateStep.Enter:
+				case FSM.StateStep.Constructor:
 					break;
-				case FSM.StateStep.Idle:
+				case FSM.StateStep.Tick:
 					break;
 				case FSM.StateStep.PostTick:
 					break;
-				case FSM.StateStep.Exit:
+				case FSM.StateStep.Destructor:
 					break;
 			}
 		}

@@ -90,74 +90,74 @@ namespace Paris.Game.Actor
         }
 
         // properties
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Combat")]
         [Description("Delay (in sec) before the boss can request another special action.")]
         public DifficultyFloat SpecialActionRepeatCooldown { get; set; } = new(1f, 0.5f, .3f);
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Combat")]
         [Description("Reduced delay (in sec) before the boss can request another action, if they get interrupted.")]
         public DifficultyFloat ActionInterruptCooldown { get; set; } = new(.5f, .3f, .15f);
 
         // Hops
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Boss")]
         [Description("Intensity of the hop.")]
         public float HopIntensity { get; set; } = 300;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Boss")]
         [Description("Duration for hops to take.")]
         public float HopDuration { get; set; } = .5f;
 
         // counters
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Boss")]
         [Description("Duration for boss to remember to taunt. If too long, skip taunting.")]
         public float TauntRememberDuration { get; set; } = 2;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Boss")]
         [Description("Duration before another taunt can be performed, after a taunt is finished/interrupted.")]
         public float TauntCooldown { get; set; } = 3f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Boss")]
         [Description("Duration to be invulnerable to friendly fire projectile damage after it hits.")]
         public float FriendlyDamageInvulnerabilityDuration { get; set; } = 3;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Boss")]
         [Description("Duration to be reduce down roam duration when hit by friendly fire.")]
         public float FriendlyDamageRoamTimeReduction { get; set; } = 0.5f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_ROAM)]
         [Description("Max duration to roam before doing a special")]
         public float RoamMaxDurationNormal { get; set; } = 10f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_ROAM)]
         [Description("Max duration to roam before doing a special")]
         public float RoamMaxDurationEnraged { get; set; } = 5f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_ROAM)]
         [Description("Delay before retargetting roaming for another player.")]
         public float RoamRetargetPlayerDelay { get; set; } = 2f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_ROAM)]
         [Description("Delay before retargetting roaming wait slot on the same player.")]
         public float RoamRetargetSlotDelay { get; set; } = 5f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_ROAM)]
         [Description("Delay before retargetting the position to move (always gets the position of the wait slot at the time it retargets).")]
         public float RoamRetargetPositionDelay { get; set; } = 2f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_ROAM)]
         [Description("Should the boss always face the target player when it is roaming")]
         public bool ShouldFacePlayerWhileRoaming { get; set; } = false;
@@ -165,7 +165,7 @@ namespace Paris.Game.Actor
         /// <summary>
         /// 0 disables specials from roaming.
         /// </summary>
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_ROAM)]
         [Description("0 = no special")]
         public int RoamAttackCountBeforeSpecial { get; set; } = 1;
@@ -174,7 +174,7 @@ namespace Paris.Game.Actor
         /// Offset by AttackPositionCenter in Init. The default covers 180×180 around a point 60
         /// units up and left of the centre.
         /// </summary>
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_ROAM)]
         [Description("Random area wander when no target is found")]
         public Rectangle RoamPacingArea { get; set; } = new Rectangle(-60, -60, 180, 180);
@@ -197,82 +197,82 @@ namespace Paris.Game.Actor
         [Description("Position to attack from.")]
         public Vector2 AttackPositionBottomRight { get; set; }
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_GRUDGE_REACTION)]
         [Description("Number of received hits to hold a grudge and do grenade or kick reaction (non-enraged)")]
         public MultiplayerInt GrudgeHitCountNormal { get; set; } = new MultiplayerInt([ 4, 3, 3, 2, 2, 2 ]);
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_GRUDGE_REACTION)]
         [Description("Number of received hits to hold a grudge and do grenade or kick reaction (enraged)")]
         public MultiplayerInt GrudgeHitCountEnraged { get; set; } = new MultiplayerInt([ 2, 2, 2, 1, 1, 1 ]);
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_GRUDGE_REACTION)]
         [Description("Minimum number of players required to do SuperSpecial Attack as the grudge reaction. Otherwise, Standard Attack.")]
         public int GrudgeReactionSuperSpecialMinPlayers { get; set; } = 2;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_GRUDGE_REACTION)]
         [Description("How long to hold a grudge and remember to do the hurt reaction (non-enraged)")]
         public MultiplayerFloat GrudgeRememberDurationNormal { get; set; } = new MultiplayerFloat([ 5, 5, 5, 4, 4, 4 ]);
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_GRUDGE_REACTION)]
         [Description("How long to hold a grudge and remember to do the hurt reaction (enraged)")]
         public MultiplayerFloat GrudgeRememberDurationEnraged { get; set; } = new MultiplayerFloat([ 4, 4, 4, 3, 3, 3 ]);
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_PROXIMITY_REACTION)]
         [Description("Zone where the player is consisdered in proximity of the boss.")]
         public Rectangle ProximityReactionZone { get; set; } = new Rectangle(-64, -64, 2 * 64, 2 * 64);
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_PROXIMITY_REACTION)]
         [Description("Delay before the proximity reaction activates")]
         public float ProximityReactionActivateDelay { get; set; } = .24f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_PROXIMITY_REACTION)]
         [Description("Delay before the proximity reaction clears")]
         public float ProximityClearDelay { get; set; } = 1f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_PROXIMITY_REACTION)]
         [Description("Cooldown for reactions (Grudge and Proximity)")]
         public float ReactionCooldown { get; set; } = 3f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_CHARGE)]
         [Description("Recovery time after the charge is ended.")]
         public float ChargeRecoveryLoopDuration { get; set; } = 1.5f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_CHARGE)]
         [Description("Maximum diagonal charge angle from straight-ahead, in degrees.")]
         public float ChargeMaxAngle { get; set; } = 45;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_CHARGE)]
         [Description("Duration to be stunned when a charge mis-fires and hits a teammate.")]
         public float ChargeBackfireStunDuration { get; set; } = 2;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Boss")]
         [Description("Weight of choosing Blast relative to the others special choices.")]
         public int SpecialBlastRandomWeight { get; set; } = 1;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Boss")]
         [Description("Weight of choosing Charge relative to the others special choices.")]
         public int SpecialChargeRandomWeight { get; set; } = 1;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Boss")]
         [Description("Maximum number of times getting the same special")]
         public int SpecialMaxRandomDuplicates { get; set; } = 1;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Boss")]
         [Description("Number of repeats for special attacks when a random special is performed (the special attack counter only increments by 1 for the full set of repetition)")]
         public int SpecialAttackRepeatCountNormal { get; set; } = 1;
@@ -282,7 +282,7 @@ namespace Paris.Game.Actor
                 ? SpecialAttackRepeatCountEnraged
                 : SpecialAttackRepeatCountNormal;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Boss")]
         [Description("Number of repeats for special attacks when a random special is performed (the special attack counter only increments by 1 for the full set of repetition)")]
         public int SpecialAttackRepeatCountEnraged { get; set; } = 2;
@@ -291,57 +291,57 @@ namespace Paris.Game.Actor
         /// Min must be at least 1 and the range must hold at least two values. Otherwise
         /// RollSuperSpecialAttackRequirementRandom fails.
         /// </summary>
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Boss")]
         [Description("Range-based. Number of special attacks required to trigger the the super special move. Will use all values to create a random sequence. Empty (0,0) = system inactive.")]
         public Range SuperSpecialAttackRequirementRandom { get; set; }
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Boss")]
         [Description("Number of special attacks required to trigger the the super special move. 0 = no super special")]
         public int SuperSpecialAttackRequirement { get; set; } = 2;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Boss")]
         [Description("Number of normal attacks required to trigger the the super special move. 0 = no super special")]
         public int SuperSpecialAttackNormalRequirement { get; set; } = 0;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Boss")]
         [Description("")]
         public bool CanDoSuperSpecialAttackAsGrudgeReaction { get; set; } = true;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Boss")]
         [Description("")]
         public bool CanDoSuperSpecialAttackAsPostGrudgeReaction { get; set; } = false;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Boss")]
         [Description("")]
         public bool CanPostGrudgeSpecialOverrideSuperSpecial { get; set; } = true;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Boss")]
         [Description("Duration to wait for partner when team attacks are initiated. Will also compare this to the time estimate for the partner to finish their action, to see if it could be possible before deciding.")]
         public float TeamUpWaitForPartnerDuration { get; set; } = 0.6f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Animation")]
         [Description("")]
         public AnimationID TauntAnim { get; set; } = new AnimationID("Taunt");
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Animation")]
         [Description("")]
         public AnimationID ChargeRecoveryAnim { get; set; } = new AnimationID("ChargeRecovery");
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Animation")]
         [Description("")]
         public AnimationID ChargeImpactAnim { get; set; } = new AnimationID("ChargeImpact");
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Subclass)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Sound")]
         [Description("")]
         public SoundID ChargeImpactSound { get; set; } = new();
@@ -545,8 +545,8 @@ namespace Paris.Game.Actor
         {
             base.AddMessageLinks();
             LinkMessage(MessageType.GameObject_TryAttack);
-            LinkMessage(MessageType.BossHenchman_ReplicateChargeMove);
-            LinkMessage(MessageType.BossHenchman_ReplicateIsGrudgeReactionAvailable);
+            LinkMessage(global::Paris.Game.GameNetworkMessageType.BossHenchmanCharge);
+            LinkMessage(global::Paris.Game.GameNetworkMessageType.BossGrudgeReactionAvailable);
         }
 
         public override void ProcessMessage(ParisObject sender, int messageType, MessageExtraInfo param)
@@ -556,7 +556,7 @@ namespace Paris.Game.Actor
             {
                 // Charge velocity and grudge availability are accepted only when the remote side
                 // holds authority, so a proxy never overrides the authority's own values.
-                case MessageType.BossHenchman_ReplicateChargeMove:
+                case global::Paris.Game.GameNetworkMessageType.BossHenchmanCharge:
                     if (RemoteRole == NetworkRole.Authority)
                     {
                         Vector2NetworkMessageExtraInfo p = (Vector2NetworkMessageExtraInfo) param;
@@ -564,7 +564,7 @@ namespace Paris.Game.Actor
                         BodyComponent.Displacement.MaxSpeed = BodyComponent.Displacement.Speed;
                     }
                     break;
-                case MessageType.BossHenchman_ReplicateIsGrudgeReactionAvailable:
+                case global::Paris.Game.GameNetworkMessageType.BossGrudgeReactionAvailable:
                     if (RemoteRole == NetworkRole.Authority)
                     {
                         IntNetworkMessageExtraInfo p = (IntNetworkMessageExtraInfo) param;
@@ -704,7 +704,7 @@ namespace Paris.Game.Actor
         {
             // A charge also hits active players and other players.
             if (IsInChargeAttack)
-                return CollisionFlag.Attack | CollisionFlag.PlayerActive | CollisionFlag.OtherPlayer;
+                return CollisionFlag.PLAYER | CollisionFlag.PLAYER | CollisionFlag.PLAYER;
 
             return base.GetAttackBoxDefaultType();
         }
@@ -741,7 +741,7 @@ namespace Paris.Game.Actor
 
             string missing = GetEditorMissingSetup();
             if (missing != null)
-                Renderer.Singleton.DrawTextAligned(0, Position2D, "Missing setup for " + missing, Color.Yellow, Color.Black, Renderer.Alignment.Center);
+                Renderer.Singleton.DrawTextAligned(0, Position2D, "Missing setup for " + missing, Color.Yellow, Color.Black, Renderer.Alignment.Centered);
 
             if (Selected)
             {
@@ -807,7 +807,7 @@ namespace Paris.Game.Actor
                 // IsGrudgeReactionAvailable, IsCurrentlyArmored and CanBeFrozen on their side.
                 if (_lastIsGrudgeReactionAvailable != IsGrudgeReactionAvailable && Role == NetworkRole.Authority)
                 {
-                    SendMessage(this, MessageType.BossHenchman_ReplicateIsGrudgeReactionAvailable, new IntNetworkMessageExtraInfo(IsGrudgeReactionAvailable ? 0 : 1));
+                    SendMessage(this, global::Paris.Game.GameNetworkMessageType.BossGrudgeReactionAvailable, new IntNetworkMessageExtraInfo(IsGrudgeReactionAvailable ? 0 : 1));
                 }
                 _lastIsGrudgeReactionAvailable = IsGrudgeReactionAvailable;
             }
@@ -1096,7 +1096,7 @@ namespace Paris.Game.Actor
                     // which apply it in ProcessMessage.
                     BodyComponent.Displacement.Speed = (CurrentEnemyAttack.Displacement.Speed * (IsEnraged ? EnragedMovementSpeedFactor : 1)) * chargeDirection.ToVector3();
                     BodyComponent.Displacement.MaxSpeed = BodyComponent.Displacement.Speed;
-                    SendMessage(this, MessageType.BossHenchman_ReplicateChargeMove, new Vector2NetworkMessageExtraInfo(BodyComponent.Displacement.Speed.ToVector2()));
+                    SendMessage(this, global::Paris.Game.GameNetworkMessageType.BossHenchmanCharge, new Vector2NetworkMessageExtraInfo(BodyComponent.Displacement.Speed.ToVector2()));
                 }
             }
             base.OnAttackAnticEnd();
@@ -1532,7 +1532,7 @@ namespace Paris.Game.Actor
                 _pushback.CanBePushedBack = true;
                 _pushback.CanPushbackBeMirrored = true;
 
-                BodyComponent.CollisionMask |= CollisionFlag.Playfield;
+                BodyComponent.CollisionMask |= CollisionFlag.PLAYFIELD;
 
                 BodyComponent.Displacement.Enabled = true;
                 BodyComponent.Displacement.Speed = BodyComponent.Displacement.Speed.WithX(0);
@@ -1813,7 +1813,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Running:
+                case FSM.StateStep.Tick:
                     if (!IsTurningAround)
                     {
                         // The idle animation is restarted when the enraged speed no longer
@@ -1843,7 +1843,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     SetAnimationSpeed(1);
                     break;
 
@@ -1858,12 +1858,12 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Constructor:
                     _roamer.StartRoaming();
                     SetAnimationSpeed(IsEnraged ? EnragedMovementSpeedFactor : 1);
                     break;
 
-                case FSM.StateStep.Running:
+                case FSM.StateStep.Tick:
                     if (HasAuthority)
                     {
                         // The timeout switches the pattern to SpecialAttack. TryStartAttack below
@@ -1933,7 +1933,7 @@ namespace Paris.Game.Actor
                     break;
 
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     // Clearing _slotChoices also happens in GetRandomSlot, so a stale list is
                     // never reused.
                     _roamer.StopRoaming();
@@ -1946,7 +1946,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Constructor:
                     // Taunting cancels horizontal motion and leaves only gravity.
                     BodyComponent.Displacement.Acceleration = new Vector3(0, 0, GravityAcceleration);
                     BodyComponent.Displacement.Speed = new Vector3(0, 0, GravityMaxSpeed);
@@ -1956,7 +1956,7 @@ namespace Paris.Game.Actor
                     _stateTimeElapsed = 0;
                     break;
 
-                case FSM.StateStep.Running:
+                case FSM.StateStep.Tick:
 
                     _stateTimeElapsed += deltaTime;
 
@@ -1976,7 +1976,7 @@ namespace Paris.Game.Actor
 
                 // Runs both on a finished taunt and on one interrupted by a grudge, so the
                 // cooldown and the cleared ready flag apply either way.
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     StopAction();
 
                     _tauntCooldownTimer = TauntCooldown;
@@ -1989,7 +1989,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Constructor:
                     CanBeMovedByClientAttack = false;
 
                     _pushback.CanBePushedBack = false;
@@ -2027,7 +2027,7 @@ namespace Paris.Game.Actor
                     HasArmor = true;
                     break;
 
-                case FSM.StateStep.Running:
+                case FSM.StateStep.Tick:
                     if (_hopTween.Finished)
                     {
                         // On the first finished frame the land animation starts and StopHop runs.
@@ -2095,7 +2095,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     // StopHop here covers hops that are left before landing. After a normal
                     // landing it does nothing.
                     HasArmor = false;
@@ -2109,7 +2109,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Constructor:
                     // A grudge attack is armored so it cannot be interrupted by further hits.
                     if (_grudgeReactionActive)
                     {
@@ -2120,11 +2120,11 @@ namespace Paris.Game.Actor
                     _roamer.AttackReady = false;
                     break;
 
-                case FSM.StateStep.Running:
+                case FSM.StateStep.Tick:
                     _stateTimeElapsed += deltaTime;
                     break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     StopAction();
                     HasArmor = false;
                     break;
@@ -2139,7 +2139,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Constructor:
                     CanBeMovedByClientAttack = false;
                     BodyComponent.IsAffectedByPlayfieldPassiveSpeed = false;
 
@@ -2162,14 +2162,14 @@ namespace Paris.Game.Actor
                     BodyComponent.Displacement.Speed *= Vector3.UnitZ;
                     BodyComponent.Displacement.MaxSpeed *= Vector3.UnitZ;
                     // Adds holes to the collision mask for the duration of the charge.
-                    BodyComponent.CollisionMask |= CollisionFlag.Hole;
+                    BodyComponent.CollisionMask |= CollisionFlag.PLAYFIELD;
 
                     _stateTimeElapsed = 0;
 
                     SetAnimationSpeed(IsEnraged ? EnragedMovementSpeedFactor : 1);
                     break;
 
-                case FSM.StateStep.Running:
+                case FSM.StateStep.Tick:
 
                     _stateTimeElapsed += deltaTime;
 
@@ -2190,7 +2190,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     BodyComponent.IsAffectedByPlayfieldPassiveSpeed = CanBeAffectedByPlayfieldPassiveSpeed;
                     CanBeMovedByClientAttack = true;
                     CanFriendlyFire = false;
@@ -2214,7 +2214,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Constructor:
                     // Faces the arena centre, then bounces opposite to the facing, away from that
                     // centre. Gravity and GroundHorizontalBounce deceleration bring the boss down.
                     HorizontalFlipped = Position.X < AttackPositionCenter.X;
@@ -2237,7 +2237,7 @@ namespace Paris.Game.Actor
                     _localTimer = 0;
                     break;
 
-                case FSM.StateStep.Running:
+                case FSM.StateStep.Tick:
 
                     _stateTimeElapsed += deltaTime;
 
@@ -2259,7 +2259,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     StopAction();
                     break;
             }
@@ -2269,7 +2269,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Constructor:
                     // Horizontal motion stops at once. The boss stays stunned for
                     // ChargeBackfireStunDuration regardless of animation.
                     BodyComponent.Displacement.Speed *= Vector3.UnitZ;
@@ -2282,7 +2282,7 @@ namespace Paris.Game.Actor
                     PlayAnimation(ChargeRecoveryAnim.ID);
                     break;
 
-                case FSM.StateStep.Running:
+                case FSM.StateStep.Tick:
 
                     _stateTimeElapsed += deltaTime;
 
@@ -2298,12 +2298,12 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Running:
+                case FSM.StateStep.Tick:
                     if (Animator.Finished)
                         _fsm.ChangeState((byte) States.Idle);
                     break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     StopAction();
                     break;
             }

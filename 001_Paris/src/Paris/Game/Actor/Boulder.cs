@@ -104,8 +104,8 @@ namespace Paris.Game.Actor
             // When this is false, the collision settings from base.Reset are kept.
             if (BodyComponent != null && IgnorePlayfieldCollisions)
             {
-                BodyComponent.CollisionMask = CollisionFlag.None;
-                BodyComponent.CollideWithTiles = PlayfieldFlag.None;
+                BodyComponent.CollisionMask = CollisionFlag.NONE;
+                BodyComponent.CollideWithTiles = PlayfieldFlag.NONE;
             }
         }
 
@@ -124,13 +124,13 @@ namespace Paris.Game.Actor
 
             switch ((MessageType)messageType)
             {
-                case MessageType.SetInactive:
+                case MessageType.Deactivate:
                     StartActive = false;
                     break;
-                case MessageType.SetActive:
+                case MessageType.Activate:
                     Active = true;
                     break;
-                case MessageType.WaveComplete:
+                case MessageType.Trigger:
                     // Only latched while waiting. The next WaitingToSpawn tick consumes it. Later
                     // waves do nothing.
                     if (HasAuthority && _fsm.IsInState((byte)BoulderState.WaitingToSpawn))
@@ -153,7 +153,7 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     if (BodyComponent != null)
                     {
                         BodyComponent.Displacement.Speed = Vector3.Zero;
@@ -178,7 +178,7 @@ namespace Paris.Game.Actor
                     if (HasAuthority && !IsVisibleOnScreen && BodyComponent.Displacement.Speed.X != 0 && BodyComponent.Displacement.Speed.X < 0 != Position.X < Scene2d.Active.CurrentCamera.CenterPos.X)
                         Despawn();
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     // Stops any rolling carried over into the next state.
                     BodyComponent.Displacement.ResetSpeed();
                     break;
@@ -190,7 +190,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     
                     // Force wait animation
                     if (WaitingAnimation != null && !WaitingAnimation.IsEmpty)

@@ -167,7 +167,7 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.StateEnter:
+                case FSM.StateStep.Constructor:
                     if (UnopenedIdleAnim.IsValid)
                         Animator.CurrentAnimationID = UnopenedIdleAnim.GetAnimID();
 
@@ -178,7 +178,7 @@ namespace Paris.Game.Actor
 
                     break;
 
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     // One-way progression: closed, then opening, then opened. Only re-entering the
                     // idle state closes the box again.
                     if (_isOpened)
@@ -234,7 +234,7 @@ namespace Paris.Game.Actor
 
                     break;
 
-                case FSM.StateStep.StateExit:
+                case FSM.StateStep.Destructor:
                     // Leaving idle always hides the steam.
                     _steamAnim.Visible = false;
                     break;

@@ -619,9 +619,9 @@ public class Breakable : NonPlayerCharacter, ICameraBlockWaveObject, IHeldItem
         {
             if (IsPlayfield)
             {
-                BodyComponent.CollisionType = CollisionFlag.NonPlayfieldCollider | CollisionFlag.PlayfieldCollider;
-                BodyComponent.PlayfieldType = PlayfieldFlag.EnemyHocs | PlayfieldFlag.PlayerHocs | PlayfieldFlag.Instance;
-                BodyComponent.CollisionMask = CollisionFlag.Default;
+                BodyComponent.CollisionType = CollisionFlag.BREAKABLE | CollisionFlag.PLAYFIELD;
+                BodyComponent.PlayfieldType = PlayfieldFlag.AI | PlayfieldFlag.PLAYER | PlayfieldFlag.WALL;
+                BodyComponent.CollisionMask = CollisionFlag.ALL;
 
                 BodyComponent.IsAffectedByPlayfieldPassiveSpeed = false;
 
@@ -630,8 +630,8 @@ public class Breakable : NonPlayerCharacter, ICameraBlockWaveObject, IHeldItem
             }
             else
             {
-                BodyComponent.CollisionType = CollisionFlag.NonPlayfieldCollider;
-                BodyComponent.CollisionMask = CollisionFlag.PlayfieldCollider;
+                BodyComponent.CollisionType = CollisionFlag.BREAKABLE;
+                BodyComponent.CollisionMask = CollisionFlag.PLAYFIELD;
             }
 
             // Without gravity, both acceleration and max speed are zero, so the breakable stays
@@ -727,11 +727,11 @@ public class Breakable : NonPlayerCharacter, ICameraBlockWaveObject, IHeldItem
         switch (AttackTargets)
         {
             case AttackTargetType.PlayersAndEnemies:
-                return CollisionFlag.Enemy | CollisionFlag.Player;
+                return CollisionFlag.ENEMY | CollisionFlag.PLAYER;
             case AttackTargetType.Players:
-                return CollisionFlag.Player;
+                return CollisionFlag.PLAYER;
             case AttackTargetType.Enemies:
-                return CollisionFlag.Enemy;
+                return CollisionFlag.ENEMY;
         }
 
         // Any AttackTargets value other than these three throws.
@@ -740,7 +740,7 @@ public class Breakable : NonPlayerCharacter, ICameraBlockWaveObject, IHeldItem
 
     public override CollisionFlag GetVulnerabilityBoxDefaultType()
     {
-        return CollisionFlag.NonPlayfieldCollider;
+        return CollisionFlag.BREAKABLE;
     }
 
     protected void RenderBumpZone()
@@ -864,7 +864,7 @@ public class Breakable : NonPlayerCharacter, ICameraBlockWaveObject, IHeldItem
 
         this.HP = MinHP;
 
-        _pendingHitReceivedResult = new Paris.Game.Combat.AttackResultEx(this, new DamageInfoEx(null));
+        _pendingHitReceivedResult = new global::Paris.Game.Combat.AttackResultEx(this, new DamageInfoEx(null));
         _fsm.ChangeState((int)BreakableState.PreDeath);
     }
 
@@ -1062,7 +1062,7 @@ public class Breakable : NonPlayerCharacter, ICameraBlockWaveObject, IHeldItem
     {
         switch (stateStep)
         {
-            case FSM.StateStep.INIT:
+            case FSM.StateStep.Constructor:
 
                 string newAnim = IdleAnim.ID + "flip";
                 if (HorizontalFlipped && Animator.HasAnimationByName(newAnim))
@@ -1082,7 +1082,7 @@ public class Breakable : NonPlayerCharacter, ICameraBlockWaveObject, IHeldItem
                 }
                 break;
 
-            case FSM.StateStep.UPDATE:
+            case FSM.StateStep.Tick:
 
                 // The cooldown counts down only in Idle. Bumps are checked once it reaches zero.
                 _bumpCooldown -= deltaTime;
@@ -1113,7 +1113,7 @@ public class Breakable : NonPlayerCharacter, ICameraBlockWaveObject, IHeldItem
                 }
                 break;
 
-            case FSM.StateStep.EXIT:
+            case FSM.StateStep.Destructor:
                 CanBeHurt = true;
                 break;
         }
@@ -1123,7 +1123,7 @@ public class Breakable : NonPlayerCharacter, ICameraBlockWaveObject, IHeldItem
     {
         switch (stateStep)
         {
-            case FSM.StateStep.INIT:
+            case FSM.StateStep.Constructor:
                 CanBeHurt = false;
 
                 if (!PreDeathAnimation.IsEmpty)
@@ -1182,7 +1182,7 @@ public class Breakable : NonPlayerCharacter, ICameraBlockWaveObject, IHeldItem
                 _localTimer = 0;
                 break;
 
-            case FSM.StateStep.UPDATE:
+            case FSM.StateStep.Tick:
 
                 UpdateNormalHit(deltaTime);
 
@@ -1213,7 +1213,7 @@ public class Breakable : NonPlayerCharacter, ICameraBlockWaveObject, IHeldItem
                 }
                 break;
 
-            case FSM.StateStep.EXIT:
+            case FSM.StateStep.Destructor:
 
                 StopNormalHit(false);
                 EndPreDeath();
@@ -1227,7 +1227,7 @@ public class Breakable : NonPlayerCharacter, ICameraBlockWaveObject, IHeldItem
     {
         switch (stateStep)
         {
-            case FSM.StateStep.INIT:
+            case FSM.StateStep.Constructor:
 
                 ProcessPickup(BreakableDeathState.Death);
                 ProcessAttackOnDeath(BreakableDeathState.Death);
@@ -1291,7 +1291,7 @@ public class Breakable : NonPlayerCharacter, ICameraBlockWaveObject, IHeldItem
 
                 break;
 
-            case FSM.StateStep.UPDATE:
+            case FSM.StateStep.Tick:
 
                 if (_colorFlashTimer != null)
                 {
@@ -1361,7 +1361,7 @@ public class Breakable : NonPlayerCharacter, ICameraBlockWaveObject, IHeldItem
                 }
                 break;
 
-            case FSM.StateStep.EXIT:
+            case FSM.StateStep.Destructor:
 
                 EndDeath();
 
@@ -1379,7 +1379,7 @@ public class Breakable : NonPlayerCharacter, ICameraBlockWaveObject, IHeldItem
     {
         switch (stateStep)
         {
-            case FSM.StateStep.INIT:
+            case FSM.StateStep.Constructor:
                 CanBeHurt = false;
 
                 ProcessPickup(BreakableDeathState.PostDeath);
@@ -1414,7 +1414,7 @@ public class Breakable : NonPlayerCharacter, ICameraBlockWaveObject, IHeldItem
                 _localTimer = 0;
                 break;
 
-            case FSM.StateStep.UPDATE:
+            case FSM.StateStep.Tick:
 
                 if (DespawnEvent == BreakableDeathState.PostDeath)
                 {
@@ -1470,7 +1470,7 @@ public class Breakable : NonPlayerCharacter, ICameraBlockWaveObject, IHeldItem
                 }
                 break;
 
-            case FSM.StateStep.EXIT:
+            case FSM.StateStep.Destructor:
                 // Clears any death impulse or launch speed left from the breaking sequence.
                 BodyComponent.Displacement.ResetSpeed();
 
@@ -1483,7 +1483,7 @@ public class Breakable : NonPlayerCharacter, ICameraBlockWaveObject, IHeldItem
     {
         switch (stateStep)
         {
-            case FSM.StateStep.INIT:
+            case FSM.StateStep.Constructor:
                 // Angle 0 faces right and pi faces left, tilted by the random offset chosen in
                 // DetectBump.
                 _bumpDirection = ParisMath.Vector2FromAngle((IsFacingRight ? 0 : MathHelper.Pi) + _bumpBounceAngleOffset);
@@ -1510,7 +1510,7 @@ public class Breakable : NonPlayerCharacter, ICameraBlockWaveObject, IHeldItem
                 }
                 break;
 
-            case FSM.StateStep.UPDATE:
+            case FSM.StateStep.Tick:
                 // After the last bounce it waits the blink delay, blinks for
                 // BumpDisappearDuration, then despawns. A delay of 0.6 with 0.24 blinks from 0.6 s
                 // to 0.84 s.
@@ -1564,7 +1564,7 @@ public class Breakable : NonPlayerCharacter, ICameraBlockWaveObject, IHeldItem
     {
         switch (stateStep)
         {
-            case FSM.StateStep.INIT:
+            case FSM.StateStep.Constructor:
                 PlayAnimation(IdleAnim.ID, false);
                 break;
         }

@@ -109,12 +109,12 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     ProcessDeactivation(BreakableDeathState.PreDeath);
                     break;
-                case FSM.StateStep.Update:
-                case FSM.StateStep.Exit:
-                case FSM.StateStep.FixedUpdate:
+                case FSM.StateStep.Tick:
+                case FSM.StateStep.Destructor:
+                case FSM.StateStep.PostTick:
                     break;
             }
         }
@@ -125,12 +125,12 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     ProcessDeactivation(BreakableDeathState.Death);
                     break;
-                case FSM.StateStep.Update:
-                case FSM.StateStep.Exit:
-                case FSM.StateStep.FixedUpdate:
+                case FSM.StateStep.Tick:
+                case FSM.StateStep.Destructor:
+                case FSM.StateStep.PostTick:
                     break;
             }
         }
@@ -141,12 +141,12 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     ProcessDeactivation(BreakableDeathState.PostDeath);
                     break;
-                case FSM.StateStep.Update:
-                case FSM.StateStep.Exit:
-                case FSM.StateStep.FixedUpdate:
+                case FSM.StateStep.Tick:
+                case FSM.StateStep.Destructor:
+                case FSM.StateStep.PostTick:
                     break;
             }
         }

@@ -369,7 +369,7 @@ namespace Paris.Game.Actor
 			base.SpawnStateSpawning(stateStep,deltaTime);
 			switch(stateStep)
 			{
-				case FSM.StateStep.Load:
+				case FSM.StateStep.Constructor:
 					if(HasAuthority){
 						_selectNewWanderSpot=true;
 					}
@@ -380,10 +380,10 @@ namespace Paris.Game.Actor
 		{
 			switch(stateStep)
 			{
-				case FSM.StateStep.Load:
+				case FSM.StateStep.Constructor:
 					PlayAnimation(IdleAnim.ID,false,1);
 				break;
-				case FSM.StateStep.Update:
+				case FSM.StateStep.Tick:
 					// Resume the recorded U-turn stage, or start a new pass if none has begun.
 					if(HasAuthority && UTurnMovementType!=UTurnMovementTypes.None)
 					{
@@ -434,7 +434,7 @@ namespace Paris.Game.Actor
 			base.StatePending(stateStep,deltaTime);
 			switch(stateStep)
 			{
-				case FSM.StateStep.Load:
+				case FSM.StateStep.Constructor:
 					// U-turn buzzers stay hidden, with animation stopped and no shadow, until Exit
 					// restores them.
 					if(UTurnMovementType!=UTurnMovementTypes.None)
@@ -443,7 +443,7 @@ namespace Paris.Game.Actor
 						ToggleShadow(false);
 					}
 				break;
-				case FSM.StateStep.Update:
+				case FSM.StateStep.Tick:
 					if(HasAuthority && UTurnMovementType!=UTurnMovementTypes.None)
 					{
 						if(_uturnState!=byte.MaxValue)
@@ -454,7 +454,7 @@ namespace Paris.Game.Actor
 						}
 					}
 				break;
-				case FSM.StateStep.Exit:
+				case FSM.StateStep.Destructor:
 					if(UTurnMovementType!=UTurnMovementTypes.None)
 					{
 						Animator.Resume();
@@ -467,7 +467,7 @@ namespace Paris.Game.Actor
 		{
 			switch(stateStep)
 			{
-				case FSM.StateStep.Load:
+				case FSM.StateStep.Constructor:
 					if(_wanderSpotUser.IsValid)
 					{
 						_wanderSpotManager.Start(_wanderSpotUser);
@@ -478,7 +478,7 @@ namespace Paris.Game.Actor
 						ToggleShadow(false);
 					}
 				break;
-				case FSM.StateStep.Update:
+				case FSM.StateStep.Tick:
 					if(HasAuthority && UTurnMovementType!=UTurnMovementTypes.None)
 					{
 						if(_uturnState!=byte.MaxValue)
@@ -517,7 +517,7 @@ namespace Paris.Game.Actor
 						}
 					}
 				break;
-				case FSM.StateStep.PostUpdate:
+				case FSM.StateStep.PostTick:
 					// Turn on reaching the wander spot, on hitting the playfield in X, or on a
 					// camera collision whose sign differs from the facing.
 					if(_wanderSpotUser.IsValid && _wanderSpotUser.HasReachedDestination()){
@@ -528,7 +528,7 @@ namespace Paris.Game.Actor
 						_fsm.ChangeState((byte)BuzzerState.Turn);
 					}
 				break;
-				case FSM.StateStep.Exit:
+				case FSM.StateStep.Destructor:
 					if(UTurnMovementType!=UTurnMovementTypes.None)
 					{
 						Animator.Resume();
@@ -543,7 +543,7 @@ namespace Paris.Game.Actor
 			base.StateAttackDefault(stateStep,deltaTime);
 			switch(stateStep)
 			{
-				case FSM.StateStep.Load:
+				case FSM.StateStep.Constructor:
 					//stop attack movement
 					BodyComponent.Displacement.MaxSpeed=Vector3.Zero;
 				break;
@@ -554,7 +554,7 @@ namespace Paris.Game.Actor
 		{
 			switch(stateStep)
 			{
-				case FSM.StateStep.Load:
+				case FSM.StateStep.Constructor:
 					//set turn transition
 					BodyComponent.Displacement.Speed=Vector3.UnitZ*BodyComponent.Displacement.Speed.Z;
 					BodyComponent.Displacement.MaxSpeed=Vector3.UnitZ*BodyComponent.Displacement.MaxSpeed.Z;
@@ -568,7 +568,7 @@ namespace Paris.Game.Actor
 					// facing.
 					_wasStateInterrupted=true;
 				break;
-				case FSM.StateStep.Update:
+				case FSM.StateStep.Tick:
 					_accumulatedTime+=deltaTime*MotionSpeed*MathHelper.TwoPi;
 					float f=(float)Math.Sin(_accumulatedTime);
 					BodyComponent.Displacement.MaxSpeed=ParisMath.WithZ(BodyComponent.Displacement.MaxSpeed,(f*MotionRange));
@@ -577,7 +577,7 @@ namespace Paris.Game.Actor
 						_fsm.ChangeState((byte)State.Idle);
 					}
 				break;
-				case FSM.StateStep.Exit:
+				case FSM.StateStep.Destructor:
 					if(!_wasStateInterrupted){
 						HorizontalFlipped=!HorizontalFlipped;
 					}
@@ -588,7 +588,7 @@ namespace Paris.Game.Actor
 		{
 			switch(stateStep)
 			{
-				case FSM.StateStep.Load:
+				case FSM.StateStep.Constructor:
 					_uturnStateTimer=0;
 					// Move forward
 					if(HasAuthority){
@@ -599,7 +599,7 @@ namespace Paris.Game.Actor
 						BodyComponent.Displacement.MaxSpeed=ParisMath.WithZ(BodyComponent.Displacement.MaxSpeed,0);
 					}
 				break;
-				case FSM.StateStep.Update:
+				case FSM.StateStep.Tick:
 					_uturnStateTimer+=deltaTime;
 					if(HasAuthority && !CheckBuzzerAttackInRange(deltaTime))
 					{
@@ -615,7 +615,7 @@ namespace Paris.Game.Actor
 		{
 			switch(stateStep)
 			{
-				case FSM.StateStep.Load:
+				case FSM.StateStep.Constructor:
 					_uturnStateTimer=0;
 					// Move diagonal
 					if(HasAuthority){
@@ -626,7 +626,7 @@ namespace Paris.Game.Actor
 						BodyComponent.Displacement.MaxSpeed=ParisMath.WithZ(BodyComponent.Displacement.MaxSpeed,0);
 					}
 				break;
-				case FSM.StateStep.Update:
+				case FSM.StateStep.Tick:
 					_uturnStateTimer+=deltaTime;
 					if(HasAuthority && !CheckBuzzerAttackInRange(deltaTime))
 					{
@@ -642,7 +642,7 @@ namespace Paris.Game.Actor
 		{
 			switch(stateStep)
 			{
-				case FSM.StateStep.Load:
+				case FSM.StateStep.Constructor:
 					_uturnStateTimer=0;
 					_uturnReverseStartPosition=Position;
 					_uturnReverseResumePosition=Position;
@@ -655,7 +655,7 @@ namespace Paris.Game.Actor
 					// is switched off here and back on in Exit.
 					BodyComponent.Displacement.Enabled=false;
 				break;
-				case FSM.StateStep.Update:
+				case FSM.StateStep.Tick:
 					// Timer before this frame's increment, needed for the crossing test below.
 					float progression_previous=_uturnStateTimer;
 					_uturnStateTimer+=deltaTime;
@@ -704,7 +704,7 @@ namespace Paris.Game.Actor
 						Animator.PlaySpeed=UTURN_REVERSE_TURN_ANIMATION_SPEED;
 					}
 				break;
-				case FSM.StateStep.Exit:
+				case FSM.StateStep.Destructor:
 					Animator.PlaySpeed=1;
 					BodyComponent.Displacement.Enabled=true;
 				break;
@@ -714,7 +714,7 @@ namespace Paris.Game.Actor
 		{
 			switch(stateStep)
 			{
-				case FSM.StateStep.Load:
+				case FSM.StateStep.Constructor:
 					_uturnStateTimer=0;
 					// The turn starts at 65% and plays slowly, so it can still be running when the
 					// reverse ends; keep it slow so the flip lands during the escape.
@@ -731,7 +731,7 @@ namespace Paris.Game.Actor
 					BodyComponent.Displacement.Speed=ParisMath.WithZ(ParisMath.ToVector3(BodyComponent.Displacement.Speed.Length()*dir),BodyComponent.Displacement.Speed.Z);
 					BodyComponent.Displacement.MaxSpeed=ParisMath.WithZ(BodyComponent.Displacement.MaxSpeed,0);
 				break;
-				case FSM.StateStep.Update:
+				case FSM.StateStep.Tick:
 					// Turn?
 					if(Animator.Finished && Animator.CurrentAnimationName=="Turn"){
 						HorizontalFlipped=!HorizontalFlipped;
@@ -749,7 +749,7 @@ namespace Paris.Game.Actor
 						}
 					}
 				break;
-				case FSM.StateStep.Exit:
+				case FSM.StateStep.Destructor:
 					Animator.PlaySpeed=1;
 				break;
 			}

@@ -1,3 +1,4 @@
+using Engine = CalteRia;
 using CalteRia.Context;
 using Paris.Game.System;
 using Microsoft.Xna.Framework;

@@ -1,3 +1,4 @@
+using Engine = CalteRia;
 using CalteRia.Context;
 using CalteRia.Audio;
 using Paris.Game.System;
@@ -94,12 +95,12 @@ public class BuzzerLaser : Buzzer
 
         switch(stateStep)
         {
-            case FSM.StateStep.Begin:
+            case FSM.StateStep.Constructor:
                 _projectileCounter = 0;
                 break;
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 break;
-            case FSM.StateStep.HitReaction:
+            case FSM.StateStep.Destructor:
                 // Being hit cancels the rest of the burst.
                 _projectileTimer = null;
                 break;

@@ -63,28 +63,28 @@ public class CameoPickup : Pickup
 		Invalid
 	}
 
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 	[Category("Class - General")]
 	[Description("Type of Cameo")]
 	public CameoType CameoPickupType { get; set; }
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 	[Category("Animation")]
 	[Description("Idle Animation")]
 	public AnimationID IdleAnim { get; set; } = new AnimationID("Idle");
 
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 	[Category("Animation")]
 	[Description("Pickup animation")]
 	public AnimationID PickupAnim { get; set; } = new AnimationID("Pickup");
 
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 	[Category("Animation")]
 	[Description("Post-pickup animation")]
 	public AnimationID PostPickupAnim { get; set; } = new AnimationID("PostPickup");
 
 	private bool _hasShadow = true;
 	
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 	[Category("Class")]
 	[Description("")]
 	public bool HasShadow
@@ -97,17 +97,17 @@ public class CameoPickup : Pickup
 		} 
 	}
 
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 	[Category("Class - UI")]
 	[Description("UI celebration name")]
 	public LocID UICelebrationMessage { get; set; } = new LocID();
 
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 	[Category("Class - UI")]
 	[Description("UI celebration name")]
 	public LocID UICelebrationName { get; set; } = new LocID();
 
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 	[Category("Class - Sound")]
 	[Description("Voice-over to play when picked up")]
 	public SoundID VoiceOverOnPickup { get; set; } = new SoundID();
@@ -292,7 +292,7 @@ public class CameoPickup : Pickup
 	{
 		switch (stateStep)
 		{
-			case FSM.StateStep.Enter:
+			case FSM.StateStep.Constructor:
 				Animator.CurrentAnimationID = PickupAnim.GetAnimID();
 
 				_postPickupStarted = false;
@@ -367,7 +367,7 @@ public class CameoPickup : Pickup
 					Vector3 currentCameraPos = Scene.CurrentCamera.Position;
 					celebrationMessagePos = celebrationMessagePos.Clamp(new Vector2(celebrationMessageSize.X / 2.0f + 8.0f + currentCameraPos.X, celebrationMessageSize.Y + 8.0f + currentCameraPos.Y), new Vector2(EngineSettings.Singleton.GameResolution.X + celebrationMessageSize.X / 2.0f + 8.0f + currentCameraPos.X, EngineSettings.Singleton.GameResolution.Y - 8.0f + currentCameraPos.Y));
 					
-					Renderer.Singleton.DrawTextAligned(CELEBRATION_FONT_ID.GetFontIndex(), celebrationMessagePos, _celebrationMessage, CELEBRATION_FONT_COLOR.WithAlpha(slideAlpha), CELEBRATION_OUTLINE_COLOR.WithAlpha(slideAlpha), Renderer.Alignment.CenterTop);
+					Renderer.Singleton.DrawTextAligned(CELEBRATION_FONT_ID.GetFontIndex(), celebrationMessagePos, _celebrationMessage, CELEBRATION_FONT_COLOR.WithAlpha(slideAlpha), CELEBRATION_OUTLINE_COLOR.WithAlpha(slideAlpha), Renderer.Alignment.Centered);
 				}
 				break;
 		}

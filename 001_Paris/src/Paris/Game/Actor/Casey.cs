@@ -54,7 +54,7 @@ namespace Paris.Game.Actor
                 {
                     // Leaving KickSonic turns the player around first. A horizontal input below
                     // then overrides that, so the stick wins over the flip.
-                    if (_fsm.PreviousState == (byte)PlayerStates.KickSonic)
+                    if (_fsm.PreviousState == (byte)PlayerStates.FlyingKick)
                     {
                         HorizontalFlipped = !HorizontalFlipped;
                     }
@@ -87,7 +87,7 @@ namespace Paris.Game.Actor
                     }
                     
                     // The spark side follows the facing settled above.
-                    SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.LAV_R : VehicleSparkType.LAV_L, VehicleSparkPhase.Start);
+                    SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint, VehicleSparkPhase.Start);
                     break;
                 }
                 case FSM.FSM.StateStep.Tick:
@@ -141,7 +141,7 @@ namespace Paris.Game.Actor
                                 if (TryStartAttack(isStationaryAnimation ? _stationaryAttack : _movingAttack))
                                 {
                                     CheckChangeDirection();
-                                    _fsm.ChangeState((byte)(isStationaryAnimation ? PlayerStates.AttackStationary : PlayerStates.AttackMoving));
+                                    _fsm.ChangeState((byte)(isStationaryAnimation ? PlayerStates.StationaryAttack : PlayerStates.MovingAttack));
                                 }
                                 // Returns even when TryStartAttack fails, so this tick's dash, VFX
                                 // and spark updates are skipped.
@@ -208,7 +208,7 @@ namespace Paris.Game.Actor
                             }
                             else
                             {
-                                _fsm.ChangeState((byte)PlayerStates.GroundAttackEx);
+                                _fsm.ChangeState((byte)PlayerStates.Sprint);
                             }
                         }
                     }
@@ -217,7 +217,7 @@ namespace Paris.Game.Actor
                         // Loop sparks stop as soon as the state has changed this tick.
                         if (!_fsm.HasChanged)
                         {
-                            SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.LAV_R : VehicleSparkType.LAV_L, VehicleSparkPhase.Loop);
+                            SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint, VehicleSparkPhase.Loop);
                         }
                     }
                     break;
@@ -227,7 +227,7 @@ namespace Paris.Game.Actor
                     // Leave always ends the sparks, the VFX layer and the trail, whatever state
                     // follows.
                     StopAttack(IsNextStateAnAttackState);
-                    SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.LAV_R : VehicleSparkType.LAV_L, VehicleSparkPhase.End);
+                    SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint, VehicleSparkPhase.End);
                     _vfxLayerAnimator.Stop();
                     _trail.Stop();
                     break;

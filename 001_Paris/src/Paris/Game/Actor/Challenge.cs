@@ -26,9 +26,9 @@ namespace Paris.Game.Actor
 	public class ChallengeAttackMessageExtraInfo : MessageExtraInfo
 	{
 		public GameObject2d Victim;
-		public Paris.Game.System.AttackStats Attack;
+		public global::Paris.Game.System.AttackStats Attack;
 
-		public ChallengeAttackMessageExtraInfo(GameObject2d victim, Paris.Game.System.AttackStats attack)
+		public ChallengeAttackMessageExtraInfo(GameObject2d victim, global::Paris.Game.System.AttackStats attack)
 		{
 			Victim = victim;
 			Attack = attack;
@@ -113,7 +113,7 @@ namespace Paris.Game.Actor
 		/// Saves look up completion by this value, so changing it makes a completed challenge count
 		/// as not done.
 		/// </summary>
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance, GameObjectAttributes.CopyPastePolicies.New)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance, GameObjectAttributes.CopyPastePolicies.Excluded)]
 		[Category("Instance")]
 		[Description("Unique Id of this instance, DO NOT MODIFY")]
 		[ReadOnly(true)]
@@ -193,7 +193,7 @@ namespace Paris.Game.Actor
 
 			switch (messageType)
 			{
-                case (int)CalteRia.Messaging.MessageType.CheatActivated:
+                case (int)CalteRia.Messaging.MessageType.Cheat:
                     if (param is CheatMessageExtraInfo cheatInfo)
                     {
                         switch (cheatInfo.ID)
@@ -240,7 +240,7 @@ namespace Paris.Game.Actor
 					}
 					break;
 
-				case (int)CalteRia.Messaging.MessageType.KnockOutCharacter:
+				case (int)global::Paris.GameMessageType.PlayerGrabbed:
 					// RemainingCount is the number of knockouts allowed; the one that brings it to
 					// zero fails the challenge.
 					if (Type == ChallengeType.PlayerGrabbed)
@@ -253,7 +253,7 @@ namespace Paris.Game.Actor
 					}
 					break;
 
-                case (int)CalteRia.Messaging.MessageType.VictimKnockedOut:
+                case (int)global::Paris.GameMessageType.TossedInPit:
                     // VictimKnockedOut is counted as a toss into a pit for this type.
                     if (Type == ChallengeType.TossEnemiesInPit)
 					{
@@ -261,7 +261,7 @@ namespace Paris.Game.Actor
 					}
 					break;
 
-				case (int)CalteRia.Messaging.MessageType.VictimTakeDamage:
+				case (int)global::Paris.GameMessageType.PlayerHurt:
 					var hurtAttackInfo = ((AttackResultExtraInfo)param);
 					var hurtVictimCharacter = hurtAttackInfo.Result.Victim as Character;
 					var hurtDamageInfo = hurtAttackInfo.Result == null ? null : hurtAttackInfo.Result.DamageInfo as DamageInfoEx;
@@ -307,8 +307,8 @@ namespace Paris.Game.Actor
 					}
 					break;
 
-				case (int)CalteRia.Messaging.MessageType.CharacterThrown:
-					var thrownExtraInfo = (Paris.Game.CharacterThrownExtraInfo)param;
+				case (int)global::Paris.GameMessageType.CharacterThrown:
+					var thrownExtraInfo = (global::Paris.Game.CharacterThrownExtraInfo)param;
 					// Perform throw check
 					if (Type == ChallengeType.PerformActions)
 					{
@@ -320,7 +320,7 @@ namespace Paris.Game.Actor
 					}
 					break;
 
-                case (int)CalteRia.Messaging.MessageType.DestroyableDestroyed:
+                case (int)global::Paris.GameMessageType.TossBreak:
                     if (Type == ChallengeType.TossBreak && sender is Breakable breakable)
 					{
 						var name = breakable.Name;
@@ -337,7 +337,7 @@ namespace Paris.Game.Actor
 					}
                     break;
 
-                case (int)CalteRia.Messaging.MessageType.AttackSequenceEnded:
+                case (int)global::Paris.GameMessageType.CharacterAttacked:
 					ChallengeAttackMessageExtraInfo attackExtraInfo = (ChallengeAttackMessageExtraInfo)param;
 					var victim = attackExtraInfo.Victim as Character;
 					var attack = attackExtraInfo.Attack;
@@ -374,7 +374,7 @@ namespace Paris.Game.Actor
 					}
 					break;
 
-				case (int)CalteRia.Messaging.MessageType.BossDefeated:
+				case (int)global::Paris.GameMessageType.CharacterDead:
 					// Level-long challenges and the two fail-on-zero counters complete only here,
 					// when the boss falls without a failure.
 					if (!Failed)
@@ -395,7 +395,7 @@ namespace Paris.Game.Actor
 					}
 					break;
 				case (int)Paris.Game.MessageType.PlayerAction:
-					var actionExraInfo = (Paris.Game.PlayerActionMessageExtraInfo)param;
+					var actionExraInfo = (global::Paris.Game.PlayerActionMessageExtraInfo)param;
 
 					if (Type == ChallengeType.LevelNoSpecial)
 					{

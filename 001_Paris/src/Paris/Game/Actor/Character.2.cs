@@ -759,11 +759,11 @@ namespace Paris.Game.Actor
 			var forceImmediateDamageCheck = dmgEx.CanForceImmediateDamage( this );
 			if ( forceImmediateDamageCheck )
 			{
-				dmg.DamageProperties &= ~DamageFlag.ImmediateDamage;
+				dmg.DamageProperties &= ~DamageFlag.NoImmediateDamage;
 			}
 
 			// Without forcing, an ImmediateDamage hit still goes through Hurt, but with 0 damage.
-			if ( !forceImmediateDamageCheck && ( ( dmg.DamageProperties & DamageFlag.ImmediateDamage ) != 0 ) )
+			if ( !forceImmediateDamageCheck && ( ( dmg.DamageProperties & DamageFlag.NoImmediateDamage ) != 0 ) )
 			{
 				damageAmount = 0;
 			}

@@ -12,6 +12,7 @@ using CalteRia.Scene;
 using CalteRia.System.Networking;
 using Paris.Game.Actor.Components;
 using Paris.Game.Combat;
+using Paris.Game.Damage;
 using Paris.Game.Data;
 using Paris.Game.Effects;
 using Paris.System.Utilities;
@@ -123,9 +124,9 @@ namespace Paris.Game.Actor
                     AttackResultEx trueAttackResult = (AttackResultEx)attExtraInfoParam.Result;
 
                     // If the attack is being blocked (usually happens when it has been sent to the host before the other client had the chance to start their block)
-                    if (trueAttackResult is { Result: AttackResult.ResultType.Blocked })
+                    if (trueAttackResult is { Result: (int)AttackResultTypeEx.Blocked })
                     {
-                        OnAttackBlock(trueAttackResult.DamageInfo, trueAttackResult);
+                        OnAttackBlock((DamageInfoEx)trueAttackResult.DamageInfo, trueAttackResult);
                         trueAttackResult.SpawnHitFX();
                         break;
                     }

@@ -137,7 +137,7 @@ namespace Paris.Game.Actor
                     this.Scene.ApplyGeneralCameraShake(
                         GameSettings.Singleton.SlamShakeIntensity,
                         GameSettings.Singleton.SlamShakeDuration,
-                        RumbleLevel.Hard, ParisInputType.Gameplay, 0);
+                        RumbleLevel.Big, ParisInputType.All, 0);
 
                     // Freeze for a bit
                     this.StartFreeze(GameSettings.Singleton.SlamFreezeDuration, true);
@@ -160,7 +160,7 @@ namespace Paris.Game.Actor
                     this.Scene.ApplyGeneralCameraShake(
                         GameSettings.Singleton.SlamShakeIntensity,
                         GameSettings.Singleton.SlamShakeDuration,
-                        RumbleLevel.Hard, ParisInputType.Gameplay, 0);
+                        RumbleLevel.Big, ParisInputType.All, 0);
 
                     // Freeze for a bit
                     this.StartFreeze(GameSettings.Singleton.SlamFreezeDuration, true);
@@ -178,7 +178,7 @@ namespace Paris.Game.Actor
                     this.Scene.ApplyGeneralCameraShake(
                         GameSettings.Singleton.SuplexShakeIntensity,
                         GameSettings.Singleton.SuplexShakeDuration,
-                        RumbleLevel.Hard, ParisInputType.Gameplay, 0);
+                        RumbleLevel.Big, ParisInputType.All, 0);
 
                     // Freeze for a bit
                     this.StartFreeze(GameSettings.Singleton.SuplexFreezeDuration, true);
@@ -194,7 +194,7 @@ namespace Paris.Game.Actor
                         this.Scene.ApplyGeneralCameraShake(
                             GameSettings.Singleton.SuplexShakeIntensity,
                             GameSettings.Singleton.SuplexShakeDuration,
-                            RumbleLevel.Hard, ParisInputType.Gameplay, 0);
+                            RumbleLevel.Big, ParisInputType.All, 0);
 
                         // Freeze for a bit
                         this.StartFreeze(GameSettings.Singleton.SuplexFreezeDuration, true);
@@ -254,7 +254,7 @@ namespace Paris.Game.Actor
             Assert.Throw(NetworkManagerBase.Singleton.IsHost, "Non-hosted projectile being replicated.");
 
             this.SendMessage(this,
-                             (int)CharacterMessages.ProjectileSpawned,
+                             (int)GameNetworkMessageType.ProjectileSpawned,
                              new ProjectileSpawnedExtraInfo(
                                  projectile.Id,
                                  attack,
@@ -284,7 +284,7 @@ namespace Paris.Game.Actor
             Assert.Throw(NetworkManagerBase.Singleton.IsHost, "Non-hosted projectile being replicated.");
 
             this.SendMessage(this,
-                             (int)CharacterMessages.ProjectileSpawnedEx,
+                             (int)GameNetworkMessageType.ProjectileSpawnedEx,
                              new ProjectileSpawnedExExtraInfo(
                                  projectile.Id,
                                  attack,
@@ -309,10 +309,10 @@ namespace Paris.Game.Actor
             if (this.Role == NetworkRole.Authority)
             {
                 this.SendMessage(this,
-                                 (int)CharacterMessages.CharacterKill,
+                                 (int)GameNetworkMessageType.CharacterKill,
                                  new CharacterKillExtraInfo(this, this.CanBeExplodingEnemy),
-                                 isFullySynced: true,
-                                 applyLocally: true);
+                                 true,
+                                 true);
             }
         }
 
@@ -670,7 +670,7 @@ namespace Paris.Game.Actor
             // and a block on X or Y. Otherwise it returns false with the current Z.
             if (this.BodyComponent            != null
                 && this.BodyComponent.Displacement.Speed.Z <= 0
-                && this.BodyComponent.PlayfieldCollisionType != PlayfieldFlag.None)
+                && this.BodyComponent.PlayfieldCollisionType != PlayfieldFlag.NONE)
             {
                 if (this.BodyComponent.PlayfieldCollision.X != 0 || this.BodyComponent.PlayfieldCollision.Y != 0)
                 {

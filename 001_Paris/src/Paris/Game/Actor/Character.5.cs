@@ -1,4 +1,5 @@
 using System;
+using Range = CalteRia.Types.Range;
 using System.Collections.Generic;
 using System.Linq;
 using Paris.Combat;
@@ -261,8 +262,8 @@ public abstract partial class Character : Actor2d, CalteRia.Scene.IAutoScrollObj
 			// radius 15 at Y=50, it covers X 101..141 and Y 35..65.
 			Rectangle t = new Rectangle((int)(base.HorizontalFlipped ? (base.Position.X - meleeAttackStats.HomingLength - 1f) : (base.Position.X + 1f)), (int)(base.Position.Y - meleeAttackStats.HomingRadius), (int)meleeAttackStats.HomingLength, (int)meleeAttackStats.HomingRadius * 2);
 			float num = float.MaxValue;
-			Paris.Game.Actor.Character character = null;
-			List<Paris.Game.Actor.Character> list = new List<Paris.Game.Actor.Character>();
+			global::Paris.Game.Actor.Character character = null;
+			List<global::Paris.Game.Actor.Character> list = new List<global::Paris.Game.Actor.Character>();
 			if (this is Player)
 			{
 				foreach (Enemy item in base.Scene.GetGameObjectsOfType<Enemy>())
@@ -278,7 +279,7 @@ public abstract partial class Character : Actor2d, CalteRia.Scene.IAutoScrollObj
 					list.Add(player);
 				}
 			}
-			foreach (Paris.Game.Actor.Character target2 in list)
+			foreach (global::Paris.Game.Actor.Character target2 in list)
 			{
 				if (!t.Contains(target2.Position2D))
 				{
@@ -568,7 +569,7 @@ public abstract partial class Character : Actor2d, CalteRia.Scene.IAutoScrollObj
 		AddHitToProcessed(dmg);
 		LastAttacker = dmg?.Owner;
 		// Damage is truncated to int, so damage below 1 hurts only when the hit is PoseOnly.
-		bool flag = (int)damageInfoEx?.GetDamage(this) > 0 || (dmg.DamageProperties & DamageProperties.PoseOnly) != 0;
+		bool flag = (int)damageInfoEx?.GetDamage(this) > 0 || (dmg.DamageProperties & DamageFlag.PoseOnly) != 0;
 		bool flag2 = CurrentAttack?.IsInvincible != true;
 		if (dmg?.Owner is Projectile projectile && projectile.CurrentAttack != null)
 		{
@@ -602,7 +603,7 @@ public abstract partial class Character : Actor2d, CalteRia.Scene.IAutoScrollObj
 					return (x < 0f) == IsFacingRight;
 				}
 			}
-			if (animatedAttacker is Paris.Game.Actor.Character character && !character.IsOnGround)
+			if (animatedAttacker is global::Paris.Game.Actor.Character character && !character.IsOnGround)
 			{
 				float x2 = character.BodyComponent.Displacement.Speed.X;
 				if (x2 != 0f)
@@ -752,7 +753,7 @@ public abstract partial class Character : Actor2d, CalteRia.Scene.IAutoScrollObj
 		AddHitToProcessed(dmg);
 		// NoHurt suppresses the hurt unless the hit is PoseOnly. Damage is truncated to int here,
 		// so 0.9 counts as no damage.
-		bool flag = ((int)damageInfoEx?.GetDamage(this) > 0 && (dmg.DamageProperties & DamageProperties.NoHurt) == 0) || (dmg.DamageProperties & DamageProperties.PoseOnly) != 0;
+		bool flag = ((int)damageInfoEx?.GetDamage(this) > 0 && (dmg.DamageProperties & DamageFlag.NoHurt) == 0) || (dmg.DamageProperties & DamageFlag.PoseOnly) != 0;
 		bool flag2 = CurrentAttack?.IsInvincible != true;
 		if (flag && flag2)
 		{
@@ -764,12 +765,12 @@ public abstract partial class Character : Actor2d, CalteRia.Scene.IAutoScrollObj
 		}
 		else if (damageInfoEx.DamageType == DamageType.Slip)
 		{
-			attackResultEx.Result = AttackResultValue.Slip;
+			attackResultEx.Result = (int)AttackResultTypeEx.Slipped;
 			InternalProcessAttackResult(attackResultEx, HP);
 		}
 		else if (damageInfoEx.DamageType == DamageType.PokeTrigger)
 		{
-			attackResultEx.Result = AttackResultValue.PokeTrigger;
+			attackResultEx.Result = (int)AttackResultTypeEx.PokeTriggered;
 			InternalProcessAttackResult(attackResultEx, HP);
 		}
 		return attackResultEx;

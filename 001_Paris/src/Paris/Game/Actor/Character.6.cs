@@ -4,6 +4,7 @@ using Microsoft.Xna.Framework;
 using Paris.Combat;
 using CalteRia;
 using CalteRia.Audio;
+using CalteRia.Damage;
 using CalteRia.Data;
 using CalteRia.Graphics;
 using CalteRia.Messaging;
@@ -42,7 +43,7 @@ namespace Paris.Game.Actor
             OnAttackBlock(damageInfo, attackResult);
             // Set after OnAttackBlock, so the blocked result wins over anything an override
             // writes.
-            attackResult.Result = AttackResultEx.AttackResult_HitBlock;
+            attackResult.Result = (int)AttackResultTypeEx.Blocked;
 
             _pendingHitReceivedResult = attackResult;
 
@@ -50,7 +51,7 @@ namespace Paris.Game.Actor
             if (!HasAuthority && NetworkManagerBase.Singleton.IsConnected)
             {
                 // A blocked hit reports 0 HP lost.
-                SendMessage(this, MessageChannel.HitOutcome, new AttackResultExtraInfo(attackResult, 0, IsDead, Position, HorizontalFlipped));
+                SendMessage(this, (int)GameNetworkMessageType.CharacterAttacked, new AttackResultExtraInfo(attackResult, 0, IsDead, Position, HorizontalFlipped));
             }
 
             // Blocks are processed locally after the message is sent, and are not broadcast on
@@ -104,65 +105,65 @@ namespace Paris.Game.Actor
                 // IF the character was not KO'ed by the hit but still armored (armor buff or just recovering from a hit), he won't react at all.
                 if (!IsKO && IsCurrentlyArmored && dmg.DamageType != DamageType.Hole && dmg.DamageType != DamageType.Squished)
                 {
-                    attackResult.Result = AttackResultEx.AttackResult_HitArmored;
+                    attackResult.Result = (int)AttackResultTypeEx.Armored;
                 }
 
                 // ##############
                 // Process specifc damage types that lead to specific character reaction
                 else if (dmg.DamageType == DamageType.Dizzy)
                 {
-                    attackResult.Result = AttackResultEx.AttackResult_HitDizzy;
+                    attackResult.Result = (int)AttackResultTypeEx.Dizzy;
                 }
                 else if (!IsKO && (dmg.DamageType == DamageType.Freeze || dmg.DamageType == DamageType.ParadoxCrystalFreeze) && CanGetFreezeDamage)
                 {
-                    attackResult.Result = dmg.DamageType == DamageType.ParadoxCrystalFreeze ? AttackResultEx.AttackResult_HitFreezeParadoxCrystal : AttackResultEx.AttackResult_HitFreeze;
+                    attackResult.Result = dmg.DamageType == DamageType.ParadoxCrystalFreeze ? (int)AttackResultTypeEx.ParadoxCrystalFrozen : (int)AttackResultTypeEx.Frozen;
                 }
                 else if (dmg.DamageType == DamageType.Burn && CanGetBurnDamage)
                 {
-                    attackResult.Result = AttackResultEx.AttackResult_HitBurn;
+                    attackResult.Result = (int)AttackResultTypeEx.Burnt;
                 }
                 else if (dmg.DamageType == DamageType.Electric && CanGetElectricDamage)
                 {
-                    attackResult.Result = AttackResultEx.AttackResult_HitElectric;
+                    attackResult.Result = (int)AttackResultTypeEx.Electrocuted;
                 }
                 else if (!IsKO && dmg.DamageType == DamageType.Squished && IsOnGround && CanGetSquishedDamage)
                 {
-                    attackResult.Result = AttackResultEx.AttackResult_HitSquished;
+                    attackResult.Result = (int)AttackResultTypeEx.Squished;
                 }
                 else if (dmg.DamageType == DamageType.Hole)
                 {
-                    attackResult.Result = AttackResultEx.AttackResult_HitHole;
+                    attackResult.Result = (int)AttackResultTypeEx.FallInHole;
                 }
                 else if (!(dmg.DamageType == DamageType.Normal || dmg.DamageType == DamageType.PokeDamage || dmg.DamageType == DamageType.Stomach || dmg.DamageType == DamageType.NoKO || dmg.DamageType == DamageType.NoKOGrabAntic))
                 {
-                    attackResult.Result = AttackResultEx.AttackResult_HitKnockdown;
+                    attackResult.Result = (int)AttackResultTypeEx.Knockdown;
                 }
                 // Yet another hit while still recovering from a knockdown hit will force another reaction punching through
                 else if (IsInStateKnockdown && (JuggleHitLimit < 0 || _juggleHitCount < JuggleHitLimit))
                 {
                     _juggleHitCount++;
-                    attackResult.Result = AttackResultEx.AttackResult_HitJuggle;
+                    attackResult.Result = (int)AttackResultTypeEx.Juggle;
                 }
                 // If attack is a normal hit on a character hit by another hit and it can't be grabbed.
                 else if (IsKO && dmg.DamageType == DamageType.NoKOGrabAntic && !CanBeGrabbed)
                 {
-                    attackResult.Result = AttackResultEx.AttackResult_HitKnockdown;
+                    attackResult.Result = (int)AttackResultTypeEx.Knockdown;
                 }
                 else if (IsKO && !(dmg.DamageType == DamageType.NoKO || dmg.DamageType == DamageType.NoKOGrabAntic))
                 {
-                    attackResult.Result = AttackResultEx.AttackResult_HitKnockdown;
+                    attackResult.Result = (int)AttackResultTypeEx.Knockdown;
                 }
                 // Poking from an object always give the 'poke' reaction
                 else if (dmg.DamageType == DamageType.PokeDamage)
                 {
-                    attackResult.Result = AttackResultEx.AttackResult_HitPoke;
+                    attackResult.Result = (int)AttackResultTypeEx.PokeHurt;
                 }
                 // If an attack cannot become KD, it can't ever KD
                 // If attack is a no-knockdown / no-KO attack, with timer
                 // If damage stacks reached the threshold or it's a KD attack
                 else if (CanKnockdown && dmg.DamageType != DamageType.NoKO && dmg.DamageType != DamageType.NoKOGrabAntic && _knockdownPostRecoveryIgnoreTimer <= 0f && (dmg.IsKnockdown || (KnockdownThreshold >= 0 && _hitsTowardKnockdown >= KnockdownThreshold)))
                 {
-                    attackResult.Result = AttackResultEx.AttackResult_HitKnockdown;
+                    attackResult.Result = (int)AttackResultTypeEx.Knockdown;
                 }
                 // No other case -> just normal hit
                 else
@@ -171,11 +172,11 @@ namespace Paris.Game.Actor
                     // normal one.
                     if (!IsInStateKO)
                     {
-                        attackResult.Result = AttackResultEx.AttackResult_HitNormal;
+                        attackResult.Result = (int)CalteRia.Damage.AttackResultType.Hit;
                     }
                     else
                     {
-                        attackResult.Result = AttackResultEx.AttackResult_HitLight;
+                        attackResult.Result = (int)AttackResultTypeEx.HitLight;
                     }
                 }
 
@@ -214,16 +215,16 @@ namespace Paris.Game.Actor
                 // A normal hit on a victim still in the knockdown state is rewritten as a
                 // knockdown. The rewrite stays on attackResult, so the SendMessageAll below also
                 // carries it.
-                if (attackResult.Result == AttackResultEx.AttackResult_HitNormal && 
+                if (attackResult.Result == (int)CalteRia.Damage.AttackResultType.Hit && 
                     attackResult.Victim is Character && ((Character)attackResult.Victim).IsInStateKnockdown)
                 {
-                    attackResult.Result = AttackResultEx.AttackResult_HitKnockdown;
+                    attackResult.Result = (int)AttackResultTypeEx.Knockdown;
                 }
-                SendMessage(this, MessageChannel.HitOutcome, new AttackResultExtraInfo(attackResult, hpLost, IsDead, Position, HorizontalFlipped));
+                SendMessage(this, (int)GameNetworkMessageType.CharacterAttacked, new AttackResultExtraInfo(attackResult, hpLost, IsDead, Position, HorizontalFlipped));
             }
 
             // Notify remotes
-            SendMessageAll(MessageChannel.AttackResultOutcome, new AttackResultExtraInfo(attackResult, hpLost, IsDead, Position, HorizontalFlipped), false, false);
+            SendMessageAll((int)GameMessageType.CharacterAttacked, new AttackResultExtraInfo(attackResult, hpLost, IsDead, Position, HorizontalFlipped), false, false);
         }
 
         #endregion
@@ -327,7 +328,7 @@ namespace Paris.Game.Actor
         {
             switch (attackResult.Result)
             {
-                case AttackResultEx.AttackResult_HitKnockdown:
+                case (int)AttackResultTypeEx.Knockdown:
                     DamageInfoEx damInfo = (DamageInfoEx)attackResult.DamageInfo;
                     // Knockdown results require DamageInfo to be a DamageInfoEx; the explicit cast
                     // throws otherwise.
@@ -365,13 +366,13 @@ namespace Paris.Game.Actor
             {
                 switch (attackResult.Result)
                 {
-                    case AttackResultEx.AttackResult_HitNormal:
-                    case AttackResultEx.AttackResult_HitJuggle:
-                    case AttackResultEx.AttackResult_HitArmored:
+                    case (int)CalteRia.Damage.AttackResultType.Hit:
+                    case (int)AttackResultTypeEx.Juggle:
+                    case (int)AttackResultTypeEx.Armored:
                         AudioManager.Singleton.PlaySound(HurtSound, -1);
                         break;
 
-                    case AttackResultEx.AttackResult_HitKnockdown:
+                    case (int)AttackResultTypeEx.Knockdown:
                         AudioManager.Singleton.PlaySound(KnockdownSound, -1);
                         break;
                 }
@@ -400,7 +401,7 @@ namespace Paris.Game.Actor
         public override void OnAttackOutcome(AttackResult attackResult, int attackBoxIndex, int vulnerabilityBoxIndex)
         {
             // If result was invincibility frame.
-            if (attackResult.Result == AttackResultEx.AttackResult_Miss)
+            if (attackResult.Result == (int)CalteRia.Damage.AttackResultType.Unaffected)
             {
                 return;
             }
@@ -413,7 +414,7 @@ namespace Paris.Game.Actor
             if (attackResult != null && attackResult.Victim != null)
             {
                 // Caution: A 'blocked' attack is considered as a damaging attack as it applied hit freeze and knockback
-                if (attackResult.DidDamage || attackResult.Result == AttackResultEx.AttackResult_HitBlock)
+                if (attackResult.DidDamage || attackResult.Result == (int)AttackResultTypeEx.Blocked)
                 {
                     // Blocked hits also mark the current attack as having hit.
                     if (_currentAttackDamageInfo != null)
@@ -560,7 +561,7 @@ namespace Paris.Game.Actor
             // first hit is the one restored. Instantaneous hits neither save nor restore it.
             if (!isInstantaneous && _cameraCollisionsEnabledBeforeHit == null)
             {
-                _cameraCollisionsEnabledBeforeHit = (BodyComponent.CollisionMask & CollisionFlag.Camera) != 0;
+                _cameraCollisionsEnabledBeforeHit = (BodyComponent.CollisionMask & CollisionFlag.CAMERA) != 0;
             }
         }
 
@@ -597,7 +598,7 @@ namespace Paris.Game.Actor
                 // Camera collision stays on for the reaction and is undone in StopNormalHit.
                 if (IsVisibleOnScreen && CanCollideWithCamera)
                 {
-                    BodyComponent.CollisionMask |= CollisionFlag.Camera;
+                    BodyComponent.CollisionMask |= CollisionFlag.CAMERA;
                 }
 
                 _hasStartedHitReaction = true;
@@ -628,10 +629,10 @@ namespace Paris.Game.Actor
             {
                 // The camera bit is cleared first, then the state saved when the hit started is
                 // restored. With nothing saved, it stays cleared.
-                BodyComponent.CollisionMask = BodyComponent.CollisionMask & ~CollisionFlag.Camera;
+                BodyComponent.CollisionMask = BodyComponent.CollisionMask & ~CollisionFlag.CAMERA;
                 if (_cameraCollisionsEnabledBeforeHit != null)
                 {
-                    BodyComponent.CollisionMask |= (bool)_cameraCollisionsEnabledBeforeHit ? CollisionFlag.Camera : CollisionFlag.Nothing;
+                    BodyComponent.CollisionMask |= (bool)_cameraCollisionsEnabledBeforeHit ? CollisionFlag.CAMERA : CollisionFlag.NONE;
                     _cameraCollisionsEnabledBeforeHit = null;
                 }
             }
@@ -671,7 +672,7 @@ namespace Paris.Game.Actor
                 {
                     // The victim faces away from the instigator's facing rather than toward its
                     // position. This path requires Attack to be non-null.
-                    if (damageInfoExKD != null && damageInfoExKD.Attack.HitDirectionType == HitAnimationDirectionType.ProportionalFromAttackDirection && _currentHitReceivedResult.Instigator != null)
+                    if (damageInfoExKD != null && damageInfoExKD.Attack.HitDirectionType == HitDirectionReaction.ProportionalFromAttackDirection && _currentHitReceivedResult.Instigator != null)
                     {
                         // Victim is flipped in direction opposite to the attack direction.
                         HorizontalFlipped = !_currentHitReceivedResult.Instigator.HorizontalFlipped;
@@ -711,7 +712,7 @@ namespace Paris.Game.Actor
 
             if (_cameraCollisionsEnabledBeforeHit == null)
             {
-                _cameraCollisionsEnabledBeforeHit = (BodyComponent.CollisionMask & CollisionFlag.Camera) != 0;
+                _cameraCollisionsEnabledBeforeHit = (BodyComponent.CollisionMask & CollisionFlag.CAMERA) != 0;
             }
         }
 
@@ -781,7 +782,7 @@ namespace Paris.Game.Actor
 
                 if (IsVisibleOnScreen && CanCollideWithCamera)
                 {
-                    BodyComponent.CollisionMask |= CollisionFlag.Camera;
+                    BodyComponent.CollisionMask |= CollisionFlag.CAMERA;
                 }
 
                 _hasStartedHitReaction = true;
@@ -846,10 +847,10 @@ namespace Paris.Game.Actor
             {
                 CanBeHurt = true;
             }
-            BodyComponent.CollisionMask = BodyComponent.CollisionMask & ~CollisionFlag.Camera;
+            BodyComponent.CollisionMask = BodyComponent.CollisionMask & ~CollisionFlag.CAMERA;
             if (_cameraCollisionsEnabledBeforeHit != null)
             {
-                BodyComponent.CollisionMask |= (bool)_cameraCollisionsEnabledBeforeHit ? CollisionFlag.Camera : CollisionFlag.Nothing;
+                BodyComponent.CollisionMask |= (bool)_cameraCollisionsEnabledBeforeHit ? CollisionFlag.CAMERA : CollisionFlag.NONE;
                 _cameraCollisionsEnabledBeforeHit = null;
             }
             _juggleHitCount = 0;
@@ -1014,11 +1015,11 @@ namespace Paris.Game.Actor
 
             if (_cameraCollisionsEnabledBeforeHit == null)
             {
-                _cameraCollisionsEnabledBeforeHit = (BodyComponent.CollisionMask & CollisionFlag.Camera) != 0;
+                _cameraCollisionsEnabledBeforeHit = (BodyComponent.CollisionMask & CollisionFlag.CAMERA) != 0;
             }
             if (CanCollideWithCamera)
             {
-                BodyComponent.CollisionMask |= CollisionFlag.Camera;
+                BodyComponent.CollisionMask |= CollisionFlag.CAMERA;
             }
         }
 

@@ -37,7 +37,7 @@ namespace Paris.Game.Actor
 
             BodyComponent.Displacement.Acceleration = new Vector3(ThrownBounceHorizontalBounce.Deceleration, 0, GravityAcceleration);
 
-            Scene.ApplyGeneralCameraShake(GameSettings.Singleton.ThrownBounceShakeIntensity, GameSettings.Singleton.ThrownBounceShakeDuration, RumbleLevel.HARD, ParisInputType.THROW, 0);
+            Scene.ApplyGeneralCameraShake(GameSettings.Singleton.ThrownBounceShakeIntensity, GameSettings.Singleton.ThrownBounceShakeDuration, RumbleLevel.Big, ParisInputType.All, 0);
 
             if (HasAuthority)
             {
@@ -63,10 +63,10 @@ namespace Paris.Game.Actor
         {
             // CAMERAWALL is always cleared and is put back only if it was set before the hit. A
             // null saved state leaves it cleared.
-            BodyComponent.CollisionMask &= ~CollisionFlag.CAMERAWALL;
+            BodyComponent.CollisionMask &= ~CollisionFlag.CAMERA;
             if (_cameraCollisionsEnabledBeforeHit != null)
             {
-                BodyComponent.CollisionMask |= _cameraCollisionsEnabledBeforeHit == true ? CollisionFlag.CAMERAWALL : 0;
+                BodyComponent.CollisionMask |= _cameraCollisionsEnabledBeforeHit == true ? CollisionFlag.CAMERA : 0;
                 // Clearing the saved state stops a later call from restoring the flag again.
                 _cameraCollisionsEnabledBeforeHit = null;
             }
@@ -551,7 +551,7 @@ namespace Paris.Game.Actor
                 return null;
 
             List<Character> characters = new List<Character>();
-            if (targetType == AttackTargetType.ALL || targetType == AttackTargetType.Players)
+            if (targetType == AttackTargetType.PlayersAndEnemies || targetType == AttackTargetType.Players)
             {
                 foreach (var player in instigator.Scene.Players.Values)
                 {
@@ -565,7 +565,7 @@ namespace Paris.Game.Actor
                 }
             }
 
-            if (targetType == AttackTargetType.ALL || targetType == AttackTargetType.Enemies)
+            if (targetType == AttackTargetType.PlayersAndEnemies || targetType == AttackTargetType.Enemies)
             {
                 if (instigator.Scene.CurrentCamera is Camera.BeatEmUpCamera cam && cam.CameraBlock != null)
                 {

@@ -169,7 +169,7 @@ namespace Paris.Game.Actor
                 _vehicleSparkFXFront.PlayAnimation(frontAnim, false);
                 _vehicleSparkFXFront.DieOnAnimationFinish = dieOnAnimationFinish;
                 _vehicleSparkFXFront.HorizontalFlipped = false;
-                _vehicleSparkFXFront.AnimatorOrientation = animInfo.RenderFrontVFXFlat ? RenderOrientation3D.Flat : RenderOrientation3D.Vertical;
+                _vehicleSparkFXFront.AnimatorOrientation = animInfo.RenderFrontVFXFlat ? RenderOrientation3D.Flat : RenderOrientation3D.Upright;
                 _vehicleSparkFXFront.Visible = true;
             }
 

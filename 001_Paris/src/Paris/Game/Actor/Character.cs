@@ -1,3 +1,4 @@
+using Engine = CalteRia;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -567,12 +568,12 @@ namespace Paris.Game.Actor
 		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
 		[Category(CATEGORY_INSTANCE_REWARD)]
 		[Description("Instanciated Pickup to drop when this Object dies/breaks")]
-		public GameObject.GameObjectHandle PickupToDropHandle { get; set; } = new GameObject.GameObjectHandle();
+		public CalteRia.GameObject.GameObjectHandle PickupToDropHandle { get; set; } = new CalteRia.GameObject.GameObjectHandle();
 
 		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
 		[Category(CATEGORY_INSTANCE_REWARD)]
 		[Description("Instanciated object to trigger when this Object dies/breaks")]
-		public GameObject.GameObjectHandle DeathTriggerHandle { get; set; } = new GameObject.GameObjectHandle();
+		public CalteRia.GameObject.GameObjectHandle DeathTriggerHandle { get; set; } = new CalteRia.GameObject.GameObjectHandle();
 
 		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
 		[Category(CATEGORY_INSTANCE_REWARD)]

@@ -186,7 +186,7 @@ namespace Paris.Game.Actor
                 return _fsm.IsInState((byte)ChromeDomeState.FirstPersonAttackOutro)
                      || _fsm.IsInState((byte)ChromeDomeState.FirstPersonAttackRecovery)
                      || _fsm.IsInState((byte)ChromeDomeState.FirstPersonAttackVulnerable)
-                     || _fsm.IsInState((byte)BossState.Recovery) && IsVulnerable;
+                     || _fsm.IsInState((byte)EnemyState.GetUp) && IsVulnerable;
             }
         }
 
@@ -447,7 +447,7 @@ namespace Paris.Game.Actor
                 case (byte)GameObjectMessages.EndFirstPersonAttack:
                     // Every first-person ending (timeout, vulnerable expiry, hurt expiry)
                     // converges here.
-                    _fsm.ChangeState((byte)BossState.Roaming);
+                    _fsm.ChangeState((byte)BossHenchmanState.Roaming);
                     break;
             }
         }
@@ -547,7 +547,7 @@ namespace Paris.Game.Actor
 
             // Going from None to SpecialAttack skips the base and only records the pattern.
             // StateIdle starts the special on its next Execute; other changes go through the base.
-            if (_currentPattern == BossHenchmanPattern.None && pattern == BossHenchmanPattern.SpecialAttack)
+            if (_currentPattern == BossHenchmanPattern.Roam && pattern == BossHenchmanPattern.SpecialAttack)
             {
                 // in case of special attack, we must wait for the action to be done
                 // before changing the pattern, so we set in advance
@@ -569,7 +569,7 @@ namespace Paris.Game.Actor
             Assert.Throw(HasAuthority, "Non-authoritative behavior change.");
 
             OnStartedGrudgeReaction();
-            StartAction((byte)BossHenchmanAction.GrudgeReaction);
+            StartAction((byte)BossHenchmanAction.Charge);
         }
 
         protected override void SelectSpecial()
@@ -623,7 +623,7 @@ namespace Paris.Game.Actor
 
             switch (_currentPattern)
             {
-                case BossHenchmanPattern.None:
+                case BossHenchmanPattern.Roam:
                     // Any positive value makes the roaming countdown expire on its next Execute,
                     // so a stop with no pattern launches a missile as soon as the boss roams.
                     _missileLaunchDelayTimer = 0.0001f;
@@ -784,12 +784,12 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Tick:
                     // Schedule special attack as close as possible as when it was scheduled
                     // We assume all other states potentially come back in this one before
                     // the special attack execution
                     if (HasAuthority && _currentPattern == BossHenchmanPattern.SpecialAttack)
-                    { _fsm.ChangeState((byte)BossState.Special); }
+                    { _fsm.ChangeState((byte)BossHenchmanState.Charge); }
                     else
                     { base.StateIdle(stateStep, deltaTime); }
                     break;
@@ -805,7 +805,7 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Tick:
                     // HasChanged skips the countdown on a tick where base.StateRoaming already
                     // changed state, so no missile is fired while leaving the state.
                     if (!_fsm.HasChanged
@@ -875,11 +875,11 @@ namespace Paris.Game.Actor
             {
                 // Each first-person state turns hurt and collisions off on Enter and back on in
                 // Leave, so the next state's Enter must switch them off again.
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     CanBeHurt = false;
                     BodyComponent.Displacement.ResetSpeed();
-                    BodyComponent.CollisionMask = CollisionFlag.None;
-                    BodyComponent.CollisionType = CollisionFlag.None;
+                    BodyComponent.CollisionMask = CollisionFlag.NONE;
+                    BodyComponent.CollisionType = CollisionFlag.NONE;
                     PlayAnimation("Fpjumpin", false, 1f);
                     HasShadow = false;
 
@@ -889,13 +889,13 @@ namespace Paris.Game.Actor
                     // The barrel wave count restarts with each first-person attack.
                     _summonedWavesForBarrel = 0;
                     break;
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Tick:
                     // UpdateTossed drives the jump into the screen; the fade starts once it
                     // reports done, and only while visible.
                     if (Visible && UpdateTossed(deltaTime))
                     { _fsm.ChangeState((byte)ChromeDomeState.FirstPersonAttackIntroFadeOut); }
                     break;
-                case FSM.StateStep.Leave:
+                case FSM.StateStep.Destructor:
                     CanBeHurt = true;
                     break;
             }
@@ -905,23 +905,23 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     CanBeHurt = false;
                     BodyComponent.Displacement.ResetSpeed();
-                    BodyComponent.CollisionMask = CollisionFlag.None;
-                    BodyComponent.CollisionType = CollisionFlag.None;
+                    BodyComponent.CollisionMask = CollisionFlag.NONE;
+                    BodyComponent.CollisionType = CollisionFlag.NONE;
                     HasShadow = false;
                     Visible = false;
 
                     // Start fade out and request for fadeout state black color.
                     ContextManager.Singleton.RequestFadeOut(FadeOutDuration, Color.Black, false);
                     break;
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Tick:
                     // Not authority-gated: each peer advances when its own fade reaches black.
-                    if (ContextManager.Singleton.Fadestate == FadeState.IsBlack)
+                    if (ContextManager.Singleton.Fadestate == FadeState.FadedOut)
                     { _fsm.ChangeState((byte)ChromeDomeState.FirstPersonAttackFadeIn); }
                     break;
-                case FSM.StateStep.Leave:
+                case FSM.StateStep.Destructor:
                     CanBeHurt = true;
                     break;
             }
@@ -931,11 +931,11 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     CanBeHurt = false;
                     BodyComponent.Displacement.ResetSpeed();
-                    BodyComponent.CollisionMask = CollisionFlag.None;
-                    BodyComponent.CollisionType = CollisionFlag.None;
+                    BodyComponent.CollisionMask = CollisionFlag.NONE;
+                    BodyComponent.CollisionType = CollisionFlag.NONE;
                     HasShadow = false;
                     Visible = false;
 
@@ -954,11 +954,11 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Tick:
                     if (ContextManager.Singleton.Fadestate == FadeState.FadedIn)
                     { _fsm.ChangeState((byte)ChromeDomeState.FirstPersonAttack); }
                     break;
-                case FSM.StateStep.Leave:
+                case FSM.StateStep.Destructor:
                     CanBeHurt = true;
                     break;
             }
@@ -968,11 +968,11 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     CanBeHurt = false;
                     BodyComponent.Displacement.ResetSpeed();
-                    BodyComponent.CollisionMask = CollisionFlag.None;
-                    BodyComponent.CollisionType = CollisionFlag.None;
+                    BodyComponent.CollisionMask = CollisionFlag.NONE;
+                    BodyComponent.CollisionType = CollisionFlag.NONE;
                     HasShadow = false;
                     Visible = false;
 
@@ -989,7 +989,7 @@ namespace Paris.Game.Actor
                     _wasTimeOut = false;
                     _localTimer = FirstPersonAttackMaxDuration;
                     break;
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Tick:
                     Vector2 camPos = Scene.CurrentCamera.GetGroupTargetPosition();
 
                     Rectangle pacingArea = ParisMath.OffsetExt(RoamPacingArea, AttackPositionCenter);
@@ -1207,7 +1207,7 @@ namespace Paris.Game.Actor
                     break;
                 // Stops any punch still in flight and forgets tossed summons, so the next
                 // first-person attack starts with an empty list.
-                case FSM.StateStep.Leave:
+                case FSM.StateStep.Destructor:
                     StopAttack();
 
                     _tossedEnemies.Clear();
@@ -1220,11 +1220,11 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     CanBeHurt = false;
                     BodyComponent.Displacement.ResetSpeed();
-                    BodyComponent.CollisionMask = CollisionFlag.None;
-                    BodyComponent.CollisionType = CollisionFlag.None;
+                    BodyComponent.CollisionMask = CollisionFlag.NONE;
+                    BodyComponent.CollisionType = CollisionFlag.NONE;
                     HasShadow = false;
                     Visible = false;
 
@@ -1239,13 +1239,13 @@ namespace Paris.Game.Actor
 
                     AudioManager.Singleton.PlaySound(FirstPersonHurtSound);
                     StartTintedFlashEffect(TintedFlashAnimation.HURT, TintedFlashFX.LoopType.PlayOnce);
-                    Scene.ApplyGeneralCameraShake(FirstPersonHurtShakeIntensity, FirstPersonHurtShakeDuration, level: RumbleLevel.Hard, _shakeInputType: ParisInputType.Any);
+                    Scene.ApplyGeneralCameraShake(FirstPersonHurtShakeIntensity, FirstPersonHurtShakeDuration, level: RumbleLevel.Big, _shakeInputType: ParisInputType.All);
 
                     // Fixed one-second hold on the hurt feedback before fading out. Sound, flash
                     // and shake play on every peer; only the authority advances.
                     _localTimer = 1f;
                     break;
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Tick:
                     if (HasAuthority)
                     {
                         _localTimer -= deltaTime;
@@ -1254,7 +1254,7 @@ namespace Paris.Game.Actor
                         { _fsm.ChangeState((byte)ChromeDomeState.FirstPersonAttackFadeOut); }
                     }
                     break;
-                case FSM.StateStep.Leave:
+                case FSM.StateStep.Destructor:
                     CanBeHurt = true;
                     break;
             }
@@ -1264,11 +1264,11 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     CanBeHurt = false;
                     BodyComponent.Displacement.ResetSpeed();
-                    BodyComponent.CollisionMask = CollisionFlag.None;
-                    BodyComponent.CollisionType = CollisionFlag.None;
+                    BodyComponent.CollisionMask = CollisionFlag.NONE;
+                    BodyComponent.CollisionType = CollisionFlag.NONE;
                     HasShadow = false;
                     Visible = false;
 
@@ -1282,11 +1282,11 @@ namespace Paris.Game.Actor
 
                     ContextManager.Singleton.RequestFadeOut(FadeOutDuration, Color.Black, false);
                     break;
-                case FSM.StateStep.Execute:
-                    if (ContextManager.Singleton.Fadestate == FadeState.IsBlack)
+                case FSM.StateStep.Tick:
+                    if (ContextManager.Singleton.Fadestate == FadeState.FadedOut)
                     { _fsm.ChangeState((byte)ChromeDomeState.FirstPersonAttackOutroFadeIn); }
                     break;
-                case FSM.StateStep.Leave:
+                case FSM.StateStep.Destructor:
                     CanBeHurt = true;
                     break;
             }
@@ -1296,11 +1296,11 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     CanBeHurt = false;
                     BodyComponent.Displacement.ResetSpeed();
-                    BodyComponent.CollisionMask = CollisionFlag.None;
-                    BodyComponent.CollisionType = CollisionFlag.None;
+                    BodyComponent.CollisionMask = CollisionFlag.NONE;
+                    BodyComponent.CollisionType = CollisionFlag.NONE;
                     HasShadow = false;
                     Visible = false;
 
@@ -1316,11 +1316,11 @@ namespace Paris.Game.Actor
                     // This flag is what makes Recovery skip the vulnerable window.
                     _wasTimeOut = true;
                     break;
-                case FSM.StateStep.Execute:
-                    if (ContextManager.Singleton.Fadestate == FadeState.IsBlack)
+                case FSM.StateStep.Tick:
+                    if (ContextManager.Singleton.Fadestate == FadeState.FadedOut)
                     { _fsm.ChangeState((byte)ChromeDomeState.FirstPersonAttackOutroFadeIn); }
                     break;
-                case FSM.StateStep.Leave:
+                case FSM.StateStep.Destructor:
                     CanBeHurt = true;
                     break;
             }
@@ -1330,11 +1330,11 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     CanBeHurt = false;
                     BodyComponent.Displacement.ResetSpeed();
-                    BodyComponent.CollisionMask = CollisionFlag.None;
-                    BodyComponent.CollisionType = CollisionFlag.None;
+                    BodyComponent.CollisionMask = CollisionFlag.NONE;
+                    BodyComponent.CollisionType = CollisionFlag.NONE;
                     HasShadow = false;
                     Visible = false;
 
@@ -1349,11 +1349,11 @@ namespace Paris.Game.Actor
                     // black, so their removal is never seen.
                     CleanupSpawnedObjects(true);
                     break;
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Tick:
                     if (ContextManager.Singleton.Fadestate == FadeState.FadedIn)
                     { _fsm.ChangeState((byte)ChromeDomeState.FirstPersonAttackOutro); }
                     break;
-                case FSM.StateStep.Leave:
+                case FSM.StateStep.Destructor:
                     CanBeHurt = true;
                     break;
             }
@@ -1363,11 +1363,11 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     CanBeHurt = false;
                     BodyComponent.Displacement.ResetSpeed();
-                    BodyComponent.CollisionMask = CollisionFlag.None;
-                    BodyComponent.CollisionType = CollisionFlag.None;
+                    BodyComponent.CollisionMask = CollisionFlag.NONE;
+                    BodyComponent.CollisionType = CollisionFlag.NONE;
                     HasShadow = false;
 
                     // prepare position to fall down
@@ -1381,17 +1381,17 @@ namespace Paris.Game.Actor
                     // Forces a sync so replicas pick up the teleport and the new state.
                     ForceNetworkSync = CanReplicate;
                     break;
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Tick:
                     if (ReverseTossed(deltaTime))
                     {
                         _fsm.ChangeState((byte)ChromeDomeState.FirstPersonAttackRecovery);
                     }
                     break;
-                case FSM.StateStep.Leave:
+                case FSM.StateStep.Destructor:
                     // Restores the collisions that every first-person state cleared on Enter,
                     // along with scale, offset and render priority.
-                    BodyComponent.CollisionMask = CollisionFlag.Player;
-                    BodyComponent.CollisionType = CollisionFlag.Enemy;
+                    BodyComponent.CollisionMask = CollisionFlag.PLAYER;
+                    BodyComponent.CollisionType = CollisionFlag.ENEMY;
                     Scale = 1f;
                     AnimationOffset = Vector3.Zero;
                     OverrideRenderPriority.Clear();
@@ -1404,7 +1404,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     CanBeHurt = false;
                     // Weak spots open only if the attack ended by a summon or barrel hit, not by
                     // timeout.
@@ -1417,7 +1417,7 @@ namespace Paris.Game.Actor
 
                     ForceNetworkSync = CanReplicate;
                     break;
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Tick:
                     if (HasAuthority)
                     {
                         // Execute runs on the first authority tick, so Recovery lasts about one
@@ -1435,7 +1435,7 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case FSM.StateStep.Leave:
+                case FSM.StateStep.Destructor:
                     CanBeHurt = true;
                     IsEquipmentVulnerable = false;
 
@@ -1448,7 +1448,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     // Gravity is re-applied so the boss stays grounded in the exposed pose; the
                     // fall animation is not restarted when returning from a hit.
                     BodyComponent.Displacement.Speed = Vector3.Zero;
@@ -1458,7 +1458,7 @@ namespace Paris.Game.Actor
                     { PlayAnimation("Fall", false, 1f); }
                     IsEquipmentVulnerable = true;
                     break;
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Tick:
                     if (HasAuthority)
                     {
                         // Only the authority counts down; replicas leave on the network state
@@ -1472,7 +1472,7 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case FSM.StateStep.Leave:
+                case FSM.StateStep.Destructor:
                     IsEquipmentVulnerable = false;
                     break;
             }
@@ -1482,7 +1482,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     BodyComponent.Displacement.Speed = Vector3.Zero;
                     BodyComponent.Displacement.Acceleration = new Vector3(0f, 0f, GravityAcceleration);
                     BodyComponent.Displacement.MaxSpeed = new Vector3(0f, 0f, GravityMaxSpeed);
@@ -1490,10 +1490,10 @@ namespace Paris.Game.Actor
                     // After getting up the boss goes to Idle, where a pending special is started.
                     PlayAnimation(GetUpAnim.ID, false);
                     break;
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Tick:
                     if (Animator.Finished)
                     {
-                        _fsm.ChangeState((byte)BossState.Idle);
+                        _fsm.ChangeState((byte)EnemyState.Idle);
                     }
                     break;
             }
@@ -1508,7 +1508,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     BodyComponent.Displacement.Speed = Vector3.Zero;
                     BodyComponent.Displacement.Acceleration = new Vector3(0f, 0f, GravityAcceleration);
                     BodyComponent.Displacement.MaxSpeed = new Vector3(0f, 0f, GravityMaxSpeed);
@@ -1525,7 +1525,7 @@ namespace Paris.Game.Actor
                     StartNormalHit();
                     _localTimer = _hurtDuration;
                     break;
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Tick:
                     if (HasAuthority && IsVulnerable)
                     {
                         _vulnerableTimer -= deltaTime;
@@ -1539,12 +1539,12 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case FSM.StateStep.Leave:
+                case FSM.StateStep.Destructor:
                     IsEquipmentVulnerable = false;
                     break;
             }
 
-            if (stateStep != FSM.StateStep.Enter) base.StateHurt(stateStep, deltaTime);
+            if (stateStep != FSM.StateStep.Constructor) base.StateHurt(stateStep, deltaTime);
         }
     }
 }

@@ -20,11 +20,11 @@ namespace Paris.Game.Actor
 		private FX? _targetFX = null;
 		private bool _hasPositionChanged = false;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Level)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("ChromeDomeMissile")]
 		[Description("Time between being offscreen and showing the target")]
 		public float TimeBeforeTargeting { get; set; } = 0.5f;
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Level)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("ChromeDomeMissile")]
 		[Description("Time between showing the target and falling on the player")]
 		public float TimeBeforeFalling { get; set; } = 1f;
@@ -165,7 +165,7 @@ namespace Paris.Game.Actor
 
 			switch (stateStep)
 			{
-				case FSM.StateStep.OnUpdate:
+				case FSM.StateStep.Tick:
 				{
 					// Update Animation
 					if (Animator.CurrentAnimationName == ActiveAnimation.ID && BodyComponent.Displacement.Speed.Z < 0)
@@ -188,7 +188,7 @@ namespace Paris.Game.Actor
 
 			switch (stateStep)
 			{
-				case FSM.StateStep.OnStart:
+				case FSM.StateStep.Constructor:
 				{
 					_targetFX?.Despawn();
 					// Cleared so a later death start does not despawn the marker twice.

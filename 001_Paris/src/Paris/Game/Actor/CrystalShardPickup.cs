@@ -23,17 +23,17 @@ public class CrystalShardPickup : Pickup
 	[Description("")]
 	public float InitialUpwardSpeed { get; set; } = 250.0f;
 	
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 	[Category("Class")]
 	[Description("")]
 	public float BounceCountMax { get; set; } = 2.0f;
     
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 	[Category("Class")]
 	[Description("")]
 	public SoundID SpawnSound { get; set; } = new SoundID("");
 
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 	[Category("Class")]
 	[Description("")]
 	[ActorPath("FX", typeof(FX))]
@@ -41,7 +41,7 @@ public class CrystalShardPickup : Pickup
 
 	private bool _hasShadow = true;
 
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 	[Category("Class")]
 	[Description("")]
 	public bool HasShadow
@@ -114,7 +114,7 @@ public class CrystalShardPickup : Pickup
 		if (BodyComponent != null)
 		{
 			// Ensures the body collides with the pickup collision flag after every reset.
-			BodyComponent.CollisionMask |= CollisionFlag.Pickup;
+			BodyComponent.CollisionMask |= CollisionFlag.PICKUP;
 		}
 		
 		_shadow.Reset();
@@ -188,7 +188,7 @@ public class CrystalShardPickup : Pickup
 
 		switch (stateStep)
 		{
-			case FSM.StateStep.Enter:
+			case FSM.StateStep.Constructor:
 				// Low gravity swaps in the survival low-gravity acceleration and speed cap for the
 				// launch.
 				float gravityAcceleration = GameInfo.Singleton.IsLowGravity ? GameSettings.Singleton.SurvivalLowGravityAcceleration: GameSettings.Singleton.GravityAcceleration;
@@ -245,7 +245,7 @@ public class CrystalShardPickup : Pickup
 
 		switch (stateStep)
 		{
-			case FSM.StateStep.Enter:
+			case FSM.StateStep.Constructor:
 				AnimationOffset = Vector3.UnitY * -8.0f;
 				break;
 			case FSM.StateStep.Tick:

@@ -15,7 +15,7 @@ using global::CalteRia.Types;
 using global::Paris.System;
 using global::Paris.System.FSM;
 using global::Paris.System.Utilities;
-using Paris.Game.System;
+using global::Paris.Game.System;
 using Range = global::CalteRia.Types.Range;
 
 public class Dirtbag : BossHenchman
@@ -62,41 +62,41 @@ public class Dirtbag : BossHenchman
     protected const string CATEGORY_CLASS_BOSS_DIG_N_POKE = "Class - Boss - Din N Poke";
     protected const string CATEGORY_CLASS_BOSS_BLINDING_FLASH = "Class - Boss - Blinding Flash";
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared), Category(CATEGORY_CLASS_ANIMATION)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_ANIMATION)]
     public AnimationID DigStartAnim { get; set; } = new AnimationID();
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared), Category(CATEGORY_CLASS_ANIMATION)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_ANIMATION)]
     public AnimationID DigBurrowedAnim { get; set; } = new AnimationID();
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared), Category(CATEGORY_CLASS_ANIMATION)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_ANIMATION)]
     public AnimationID DigEndAnim { get; set; } = new AnimationID();
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared), Category(CATEGORY_CLASS_BOSS_DIG_N_POKE)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_BOSS_DIG_N_POKE)]
     public Range DigNPokeBurrowRetargetDelay { get; set; } = new(2f, 3f);
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared), Category(CATEGORY_CLASS_BOSS_DIG_N_POKE)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_BOSS_DIG_N_POKE)]
     public float DigNPokeDuration { get; set; } = 5.0F;
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared), Category(CATEGORY_CLASS_BOSS_DIG_N_POKE)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_BOSS_DIG_N_POKE)]
     public float DigNPokeBurrowMoveSpeed { get; set; } = 120.0F;
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared), Category(CATEGORY_CLASS_BOSS_DIG_N_POKE)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_BOSS_DIG_N_POKE)]
     public float DigNPokeBurrowTurnSpeed { get; set; } = 3.5f;
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared), Category(CATEGORY_CLASS_BOSS_DIG_N_POKE), Description("Number of times to repeat the atttack during the dig-n-poke attack.")]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_BOSS_DIG_N_POKE), Description("Number of times to repeat the atttack during the dig-n-poke attack.")]
     public int DigNPokeRepeatCount { get; set; } = 3;
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared), Category(CATEGORY_CLASS_BOSS_DIG_N_POKE)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_BOSS_DIG_N_POKE)]
     public float DigNPokeAttackRadius { get; set; } = 16.0F;
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared), Category(CATEGORY_CLASS_BOSS_DIG_N_POKE)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_BOSS_DIG_N_POKE)]
     public string DigNPokeHoleTrapPath { get; set; }
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared), Category(CATEGORY_CLASS_BOSS_DIG_N_POKE)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_BOSS_DIG_N_POKE)]
     public string DigNPokeHoleTrapSmallPath { get; set; }
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared), Category(CATEGORY_CLASS_BOSS_DIG_N_POKE)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_BOSS_DIG_N_POKE)]
     public Vector2 DigNPokeHoleTrapSpawnOffset { get; set; } = new Vector2(0, 8);
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared), Category(CATEGORY_CLASS_BOSS_BLINDING_FLASH), Description("Duration of the blinding flash (normal)")]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_BOSS_BLINDING_FLASH), Description("Duration of the blinding flash (normal)")]
     public int BlindingFlashDurationNormal { get; set; } = 2;
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared), Category(CATEGORY_CLASS_BOSS_BLINDING_FLASH), Description("Duration of the blinding flash (enraged)")]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_BOSS_BLINDING_FLASH), Description("Duration of the blinding flash (enraged)")]
     public int BlindingFlashDurationEnraged { get; set; } = 3;
     /// <summary>
     /// The whole-number duration feeds the loop count in StateBlindingFlash.
     /// </summary>
     public int BlindingFlashDurationCurrent => IsEnraged ? BlindingFlashDurationEnraged : BlindingFlashDurationNormal;
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared), Category(CATEGORY_CLASS_BOSS_BLINDING_FLASH), Description("Chance of blinding flash for grudge reaction when multiplayer")]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_BOSS_BLINDING_FLASH), Description("Chance of blinding flash for grudge reaction when multiplayer")]
     public float BlindingFlashMultiplayerGrudgeChance { get; set; } = 0.5F;
 
     public Dirtbag()
@@ -154,7 +154,7 @@ public class Dirtbag : BossHenchman
         }
         else
         {
-            StartAction((byte)BossHenchmanAction.ShovelHurl);
+            StartAction((byte)DirtbagAction.DigNPoke);
         }
     }
 
@@ -225,7 +225,7 @@ public class Dirtbag : BossHenchman
                     if (_groundchuck != null &&
                         _groundchuck.GetCurrentActionTimeEstimate() < TeamUpWaitForPartnerDuration)
                     {
-                        StartTeamUpRequest((byte)DirtbagState.BlindingFlash, _groundchuck, (byte)BossHenchmanAction.Sentinel, TeamUpWaitForPartnerDuration, (byte)DirtbagState.BlindingFlash);
+                        StartTeamUpRequest((byte)DirtbagState.BlindingFlash, _groundchuck, (byte)Groundchuck.GroundchuckAction.RocketHorn, TeamUpWaitForPartnerDuration, (byte)DirtbagState.BlindingFlash);
                     }
                     else
                     {
@@ -353,7 +353,7 @@ public class Dirtbag : BossHenchman
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 // The shadow stays hidden through the whole dig chain. Only an exit path brings it
                 // back.
                 _shadow.Visible = false;
@@ -365,13 +365,13 @@ public class Dirtbag : BossHenchman
                 BodyComponent.Displacement.ResetSpeed();
                 SetAnimationSpeed(IsEnraged ? EnragedMovementSpeedFactor : 1.0F);
                 break;
-            case FSM.StateStep.Run:
+            case FSM.StateStep.Tick:
                 SetAnimationSpeed(IsEnraged ? EnragedMovementSpeedFactor : 1.0F);
 
                 if (HasAuthority && Animator.Finished)
                     _fsm.ChangeState((byte)DirtbagState.DigBurrowing);
                 break;
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 SetAnimationSpeed(1.0F);
 
                 // When transitioning to burrowing, don't turn visibility or action back on yet.
@@ -390,7 +390,7 @@ public class Dirtbag : BossHenchman
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 HasArmor = true;
                 // Dirtbag can't be hurt while underground. Both armor and hurtability are restored
                 // in End.
@@ -419,7 +419,7 @@ public class Dirtbag : BossHenchman
                 }
 
                 break;
-            case FSM.StateStep.Run:
+            case FSM.StateStep.Tick:
                 SetAnimationSpeed(IsEnraged ? EnragedMovementSpeedFactor : 1.0F);
 
                 if (HasAuthority)
@@ -478,7 +478,7 @@ public class Dirtbag : BossHenchman
                     }
                 }
                 break;
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 HasArmor = false;
                 CanBeHurt = true;
                 BodyComponent.Displacement.ResetSpeed();
@@ -500,7 +500,7 @@ public class Dirtbag : BossHenchman
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 {
                     HasArmor = true;
                     CanBeHurt = false;
@@ -510,12 +510,12 @@ public class Dirtbag : BossHenchman
                     SetAnimationSpeed(IsEnraged ? EnragedMovementSpeedFactor : 1.0F);
                     break;
                 }
-            case FSM.StateStep.Run:
+            case FSM.StateStep.Tick:
                 {
                     SetAnimationSpeed(IsEnraged ? EnragedMovementSpeedFactor : 1.0F);
                     break;
                 }
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 {
                     SetAnimationSpeed(1.0F);
 
@@ -539,7 +539,7 @@ public class Dirtbag : BossHenchman
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 HasArmor = false;
 
                 PlayAnimation(DigEndAnim.ID);
@@ -549,14 +549,14 @@ public class Dirtbag : BossHenchman
                 // Reset here because the DigEnd time estimate subtracts it.
                 _stateTimeElapsed = 0;
                 break;
-            case FSM.StateStep.Run:
+            case FSM.StateStep.Tick:
                 SetAnimationSpeed(IsEnraged || IsGrudgeReactionAvailable || IsProximityReactionAvailable ? EnragedMovementSpeedFactor : 1.0F);
                 _stateTimeElapsed += deltaTime;
 
                 if (Animator.Finished)
                     _fsm.ChangeState((byte)FSM.StateType.Begin);
                 break;
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 SetAnimationSpeed(1.0F);
                 _shadow.Visible = true;
                 StopAction();
@@ -568,7 +568,7 @@ public class Dirtbag : BossHenchman
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 {
                     // Mark armor if grudge reaction occurred to block blinding flash attack effects
                     if (_grudgeReactionActive)
@@ -593,7 +593,7 @@ public class Dirtbag : BossHenchman
                     SetAnimationSpeed(IsEnraged ? EnragedMovementSpeedFactor : 1.0F);
                     break;
                 }
-            case FSM.StateStep.Run:
+            case FSM.StateStep.Tick:
                 {
                     SetAnimationSpeed(IsEnraged ? EnragedMovementSpeedFactor : 1.0F);
 
@@ -605,7 +605,7 @@ public class Dirtbag : BossHenchman
                     _stateTimeElapsed += deltaTime;
                     break;
                 }
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 {
                     HasArmor = false;
                     SetAnimationSpeed(1.0F);

@@ -1,3 +1,4 @@
+using Engine = CalteRia;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
@@ -25,22 +26,22 @@ namespace Paris.Game.Actor
     {
         private const string CATEGORY_CLASS_DON = "Class - Donatello";
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Common)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_DON)]
         [Description("Don's speed while enemies float & shake.")]
         public float SuperFlyingKickFloatSpeed { get; set; } = 40.0f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Common)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_DON)]
         [Description("Amount of time enemies hit float & shake before getting hits.")]
         public float SuperFlyingKickEnemyFloatTime { get; set; } = 0.8f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Common)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_DON)]
         [Description("Amount of time between hits applied to enemies.")]
         public float SuperFlyingKickEnemyHitDelay { get; set; } = 0.15f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Common)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_DON)]
         [Description("Amount of hits applied to the enemies")]
         public int SuperFlyingKickEnemyHitCount { get; set; } = 4;
@@ -49,7 +50,7 @@ namespace Paris.Game.Actor
         /// A victim whose Z is less than this above Don's is raised to exactly this height. Higher
         /// victims stay put.
         /// </summary>
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Common)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_DON)]
         [Description("Enemies hit are reposition this amount higher.")]
         public float SuperFlyingKickEnemyVerticalOffset { get; set; } = 16.0f;
@@ -58,12 +59,12 @@ namespace Paris.Game.Actor
         /// This and the frequency below go to StartShake, which runs for
         /// SuperFlyingKickEnemyFloatTime.
         /// </summary>
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Common)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_DON)]
         [Description("")]
         public float SuperFlyingKickEnemyShakeAmplitude { get; set; } = 0.75f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Common)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_DON)]
         [Description("")]
         public float SuperFlyingKickEnemyShakeFrequency { get; set; } = 6.0f;
@@ -187,7 +188,7 @@ namespace Paris.Game.Actor
         protected override void AddMessageLinks()
         {
             base.AddMessageLinks();
-            LinkMessage((int)MessageType.Character_SuperFlyingKickHit);
+            LinkMessage((int)global::Paris.Game.GameNetworkMessageType.SuperFlyingKickHit);
         }
 
         public override void ProcessMessage(ParisObject sender, int messageType, MessageExtraInfo param)
@@ -196,7 +197,7 @@ namespace Paris.Game.Actor
             // Runs only on copies whose remote side holds authority, replaying the impact there.
             // OnSuperFlyingKickImpact sends only when Role is Authority, so the replay is not sent
             // back.
-            if (messageType == (int)MessageType.Character_SuperFlyingKickHit && RemoteRole == NetworkRole.Authority)
+            if (messageType == (int)global::Paris.Game.GameNetworkMessageType.SuperFlyingKickHit && RemoteRole == NetworkRole.Authority)
             {
                 SuperFlyingKickHitExtraInfo info = param as SuperFlyingKickHitExtraInfo;
                 Enemy enemy = info.GameObject as Enemy;
@@ -270,7 +271,7 @@ namespace Paris.Game.Actor
             // Handle Networking
             if (NetworkManagerBase.Singleton.IsConnected && Role == NetworkRole.Authority)
             {
-                SendMessage(this, (int)MessageType.Character_SuperFlyingKickHit, new SuperFlyingKickHitExtraInfo(enemy, attackResult), true, true);
+                SendMessage(this, (int)global::Paris.Game.GameNetworkMessageType.SuperFlyingKickHit, new SuperFlyingKickHitExtraInfo(enemy, attackResult), true, true);
             }
         }
 
@@ -281,7 +282,7 @@ namespace Paris.Game.Actor
                 case FSM.FSM.StateStep.Entry:
                 {
                     // Target correct way
-                    if (_fsm.PreviousState == (byte)PlayerStates.KickSonic)
+                    if (_fsm.PreviousState == (byte)PlayerStates.FlyingKick)
                     {
                         HorizontalFlipped = !HorizontalFlipped;
                     }
@@ -316,7 +317,7 @@ namespace Paris.Game.Actor
                     _superFlyingKickHasHit = false;
                     _superFlyingKickHitCount = 0;
                     
-                    SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.LAV_R : VehicleSparkType.LAV_L, VehicleSparkPhase.Start);
+                    SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint, VehicleSparkPhase.Start);
                     break;
                 }
                 case FSM.FSM.StateStep.Tick:
@@ -368,7 +369,7 @@ namespace Paris.Game.Actor
                                 if (TryStartAttack(isStationaryAnimation ? _stationaryAttack : _movingAttack))
                                 {
                                     CheckChangeDirection();
-                                    _fsm.ChangeState((byte)(isStationaryAnimation ? PlayerStates.AttackStationary : PlayerStates.AttackMoving));
+                                    _fsm.ChangeState((byte)(isStationaryAnimation ? PlayerStates.StationaryAttack : PlayerStates.MovingAttack));
                                 }
                                 return;
                             }
@@ -494,7 +495,7 @@ namespace Paris.Game.Actor
                             }
                             else
                             {
-                                _fsm.ChangeState((byte)PlayerStates.GroundAttackEx);
+                                _fsm.ChangeState((byte)PlayerStates.Sprint);
                             }
                         }
                     }
@@ -502,7 +503,7 @@ namespace Paris.Game.Actor
                     {
                         if (!_fsm.HasChanged)
                         {
-                            SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.LAV_R : VehicleSparkType.LAV_L, VehicleSparkPhase.Loop);
+                            SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint, VehicleSparkPhase.Loop);
                         }
                     }
                     break;
@@ -510,7 +511,7 @@ namespace Paris.Game.Actor
                 case FSM.FSM.StateStep.Leave:
                 {
                     StopAttack(IsNextStateAnAttackState);
-                    SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.LAV_R : VehicleSparkType.LAV_L, VehicleSparkPhase.End);
+                    SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint, VehicleSparkPhase.End);
                     _trail.Stop();
                     break;
                 }

@@ -48,266 +48,266 @@ namespace Paris.Game.Actor
         protected const string ANIMATION_MESSAGE_DEATH_EXPLODE = "DeathExplode";
         protected const string ANIMATION_MESSAGE_SPAWN_DROP = "SpawnDrop";
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Combat")]
         [Description("This enemy's reach (taken from attack animation) is increased, horizontally, by this value.")]
         public float AttackReachExtensionX
         { get; set; } = 0.0f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Combat")]
         [Description("Allow knock down to bounce more than once before getting up.")]
         public bool CanKnockdownBounce
         { get; set; } = true;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Combat")]
         [Description("Distance from target under which we always face it; -1 for always face target.")]
         public float AlwaysFaceTargetDist
         { get; set; } = 96.0f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Combat")]
         [Description("Set the first time an enemy enters combat (ex.: reaches combat ring slot). Delay (in sec) before " +
                      "the enemy can request an attack token.")]
         public DifficultyFloat AttackCooldownInitial
         { get; set; } = new(2.0f, 1.0f, 0.0f);
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Combat")]
         [Description("Delay (in sec) before the enemy can request another attack token.")]
         public DifficultyFloat AttackCooldown
         { get; set; } = new(3.0f, 2.0f, 1.0f);
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Combat")]
         [Description("Upward Z impulse to apply when juggled.")]
         public float JuggleImpulseZ
         { get; set; } = 150.0f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Combat")]
         [Description("Displacement to apply when shoulder-thrown.")]
         public Vector3 ShoulderThrownDisplacement
         { get; set; } = new(-68.0f, 1.0f, 38.0f);
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Combat")]
         [Description("Displacement to apply when fling-slammed.")]
         public Vector3 FlingSlammedDisplacement
         { get; set; } = new(72.0f, 1.0f, 0.0f);
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Combat")]
         [Description("Displacement to apply when suplexed.")]
         public Vector3 SuplexedDisplacement
         { get; set; } = new(77.0f, 1.0f, 0.0f);
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Combat")]
         [Description("Time between the end of knockdown/thrown/slammed/slip/wallsplat and getting up," +
                      " during which Down is played.")]
         public float GetUpDelay
         { get; set; } = 0.4f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Combat")]
         [Description("If enemy's HP is equal or below this value, it can be grabbed.")]
         public int GrabWeaknessHPThreshold
         { get; set; } = 4;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Combat")]
         [Description("Speed factor of movement when faster enemies custom mode is enabled.")]
         public float CustomModeFasterEnemiesSpeedFactor
         { get; set; } = GameSettings.Singleton.CustomGameFasterEnemiesDefaultMoveSpeedFactor;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Combat")]
         [Description("Cooldown factor of movement when aggressive enemies custom mode is enabled.")]
         public float CustomModeAggressiveEnemiesAttackCooldownFactor
         { get; set; } = GameSettings.Singleton.CustomGameAggressiveEnemiesDefaultAttackCooldownFactor;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - AI")]
         [Description("")]
         public float JumpVerticalSpeed { get; set; } = 400.0f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - AI")]
         [Description("")]
         public Impulse JumpHorizontalImpulse { get; set; } = new(150.0f, 0.0f);
         protected Vector2 JumpDir { get; set; } = Vector2.Zero;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - AI")]
         [Description("")]
         public Range AvoidCounterNoticeDelayRange { get; set; } = new(0.8f, 1.5f);
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - AI")]
         [Description("")]
         public Range AvoidCounterIgnoreDelayRange { get; set; } = new(2.5f, 3.5f);
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - AI")]
         [Description("")]
         public float AvoidCounterVsArmoredIgnoreDamageThreshold { get; set; } = 1.0f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - AI")]
         [Description("")]
         public float AvoidCounterIgnoreRangeMinDistanceX { get; set; } = 56.0f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Animation")]
         [Description("")]
         public AnimationID WalkAnim { get; set; } = new("Walk");
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Animation")]
         [Description("")]
         public AnimationID JumpAnticAnim { get; set; } = new("JumpAntic");
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Animation")]
         [Description("")]
         public AnimationID JumpUpAnim { get; set; } = new("JumpUp");
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Animation")]
         [Description("")]
         public AnimationID JumpPeakAnim { get; set; } = new("JumpPeak");
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Animation")]
         [Description("")]
         public AnimationID JumpFallAnim { get; set; } = new("JumpFall");
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Animation")]
         [Description("")]
         public AnimationID LandAnim { get; set; } = new("Land");
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Animation")]
         [Description("")]
         public AnimationID ShoulderThrownAnim { get; set; } = new("ShoulderThrown");
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Animation")]
         [Description("")]
         public AnimationID KnockdownAscendingAnim { get; set; } = new("KnockdownAscending");
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Animation")]
         [Description("")]
         public AnimationID KnockdownDescendingAnim { get; set; } = new("KnockdownDescending");
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Animation")]
         [Description("")]
         public AnimationID KnockdownBounceAnim { get; set; } = new("KnockdownBounce");
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Animation")]
         [Description("")]
         public AnimationID FlingSlammedAnim { get; set; } = new("FlingSlammed");
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Animation")]
         [Description("")]
         public AnimationID FlingTossedAnim { get; set; } = new("FlingTossed");
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Animation")]
         [Description("")]
         public AnimationID SuplexedAnim { get; set; } = new("Supplexed");
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Animation")]
         [Description("")]
         public AnimationID HeldAnim { get; set; } = new("Held");
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Animation")]
         [Description("")]
         public AnimationID HitstunAnim { get; set; } = new("Hitstun");
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Animation")]
         [Description("")]
         public AnimationID WallSplatAnim { get; set; } = new("Wallsplat");
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Animation")]
         [Description("")]
         public AnimationID GetUpAnim { get; set; } = new("Getup");
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Animation")]
         [Description("")]
         public AnimationID DownAnim { get; set; } = new("Down");
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Animation")]
         [Description("")]
         public AnimationID KOAnim { get; set; } = new("Down");
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Animation")]
         [Description("")]
         public AnimationID SlipAnim { get; set; } = new("Slipcomplete");
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Animation")]
         [Description("")]
         public bool HasBigDust
         { get; set; } = false;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Reward")]
         [Description("Score given to the player(s) as reward when KO'ed.")]
         public int ScoreReward
         { get; set; } = 1;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Reward")]
         [Description("")]
         public RewardType ScoreRewardType
         { get; set; }
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Sound")]
         [Description("")]
         public SoundID WallSplatSound
         { get; set; } = new("");
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Sound")]
         [Description("")]
         public SoundID DownSound
         { get; set; } = new("");
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Sound")]
         [Description("")]
         public SoundID LandSound
         { get; set; } = new();
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Animation")]
         [Description("")]
         public AnimationID SuckInPortalAnim { get; set; } = new();
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Animation")]
         [Description("")]
         public AnimationID GrabReactionPushAwayAnim { get; set; } = new("Pushback");
 
         protected int _animatorShaderPaletteIndex = 1;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Animation")]
         [Description("")]
         public int ShaderPaletteIndex
@@ -331,93 +331,93 @@ namespace Paris.Game.Actor
         public int Rank
         { get; set; }
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Rank")]
         [Description("Survival")]
         public bool Rank2IsAggressive
         { get; set; }
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Rank")]
         [Description("Survival")]
         public bool Rank3IsAggressive
         { get; set; } = true;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Rank")]
         [Description("Survival; 0 means use default.")]
         public int Rank2MaxHP
         { get; set; }
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Rank")]
         [Description("Survival; 0 means use default.")]
         public int Rank3MaxHP
         { get; set; }
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Rank")]
         [Description("Survival")]
         public float Rank2DamageMulti
         { get; set; } = 2.0f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Rank")]
         [Description("Survival")]
         public float Rank3DamageMulti
         { get; set; } = 3.0f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Rank")]
         [Description("Survival")]
         public float Rank2SpeedFactor
         { get; set; } = 1.25f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Rank")]
         [Description("Survival")]
         public float Rank3SpeedFactor
         { get; set; } = 1.5f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Rank")]
         [Description("Survival")]
         public float Rank2CooldownFactor
         { get; set; } = 0.75f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Rank")]
         [Description("Survival")]
         public float Rank3CooldownFactor
         { get; set; } = 0.5f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Rank")]
         [Description("")]
         public int Rank2ShaderPaletteIndex { get; set; } = 1;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Rank")]
         [Description("")]
         public int Rank3ShaderPaletteIndex { get; set; } = 1;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Rank")]
         [Description("")]
         public int Rank2OverlayShaderPaletteIndex { get; set; } = 1;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Rank")]
         [Description("")]
         public int Rank3OverlayShaderPaletteIndex { get; set; } = 1;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Rank")]
         [Description("Rank 2 Overlay Animation Set")]
         [AnimationPath]
         public string Rank2OverlayAnimationSet { get; set; } = "";
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editable)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Rank")]
         [Description("Rank 3 Overlay Animation Set")]
         [AnimationPath]
@@ -1031,8 +1031,8 @@ namespace Paris.Game.Actor
 
             if (BodyComponent != null)
             {
-                BodyComponent.CollisionType = CollisionFlag.Enemy;
-                BodyComponent.CollisionMask = CollisionFlag.Player;
+                BodyComponent.CollisionType = CollisionFlag.ENEMY;
+                BodyComponent.CollisionMask = CollisionFlag.PLAYER;
                 BodyComponent.IsAffectedByPlayfieldPassiveSpeed = CanBeAffectedByPlayfieldPassiveSpeed;
             }
 
@@ -1104,7 +1104,7 @@ namespace Paris.Game.Actor
                 && IsFullyOnScreen
                 && CanCollideWithCamera)
             {
-                BodyComponent.CollisionMask |= CollisionFlag.Camera;
+                BodyComponent.CollisionMask |= CollisionFlag.CAMERA;
             }
 
             if (HasAuthority)
@@ -1119,7 +1119,7 @@ namespace Paris.Game.Actor
                 // Authority only: an enemy with camera collision that ends up off screen
                 // horizontally while not KO is killed. Example: with Left 0 and Right 480,
                 // Position.X 500 kills it.
-                if (BodyComponent.Enabled && (BodyComponent.CollisionMask & CollisionFlag.Camera) != 0 && !IsVisibleOnScreen && !IsInStateKO && Scene != null && Scene.CurrentCamera != null)
+                if (BodyComponent.Enabled && (BodyComponent.CollisionMask & CollisionFlag.CAMERA) != 0 && !IsVisibleOnScreen && !IsInStateKO && Scene != null && Scene.CurrentCamera != null)
                 {
                     Rectangle screenZone = Scene.CurrentCamera.GetScreenZone();
                     if (Position.X > screenZone.Right || Position.X < screenZone.Left)
@@ -1583,14 +1583,14 @@ namespace Paris.Game.Actor
             // hit breakables.
             if(IsThrownByOpponent)
             {
-                return CollisionFlag.ThrownItem | CollisionFlag.Breakable;
+                return CollisionFlag.ENEMY | CollisionFlag.BREAKABLE;
             }
-            return CollisionFlag.Attack;
+            return CollisionFlag.PLAYER;
         }
 
         public override CollisionFlag GetVulnerabilityBoxDefaultType()
         {
-            return CollisionFlag.Enemy;
+            return CollisionFlag.ENEMY;
         }
 
         public void SuckInPortal(VacuumPortal portal)
@@ -1862,7 +1862,7 @@ namespace Paris.Game.Actor
                     // Without a slip animation the hit has no reaction.
                     if (SlipAnim.IsValid)
                     {
-                        _reactionDamage = attackResult.DamageInfo as Paris.Game.Damage.DamageInfoEx;
+                        _reactionDamage = attackResult.DamageInfo as global::Paris.Game.Damage.DamageInfoEx;
                         _fsm.ChangeState((int)EnemyState.Slip);
                     }
                     break;
@@ -2087,7 +2087,7 @@ namespace Paris.Game.Actor
             var slotRect = CollisionBox.OffsetExt(slotPosition);
 
             Vector2 intersectionDepth;
-            var isInPlayfield = !Scene.CollisionManager.IsRectCollidingWithPlayfield(slotRect, PlayfieldFlag.Static, false, true, out intersectionDepth);
+            var isInPlayfield = !Scene.CollisionManager.IsRectCollidingWithPlayfield(slotRect, PlayfieldFlag.WALL, false, true, out intersectionDepth);
 
             var isInLayerRect = Scene.Playfield.CollisionLayer.GetLayerRect().Contains(slotRect);
 
@@ -2186,7 +2186,7 @@ namespace Paris.Game.Actor
             {
                 _koInstigator.EnemiesDefeated++;
                 // The defeat count is sent to peers in a player-info packet.
-                NetworkManagerBase.Singleton.PacketMan.Write((byte)Paris.Game.System.Network.PacketType.UpdatePlayerInfo, new Paris.Game.System.Network.Packets.PacketUpdatePlayerInfo.UpdatePlayerInfo(_koInstigator.GamePInfo, Paris.Game.System.Network.Packets.PlayerInfoToUpdate.EnemiesDefeated), false, null);
+                NetworkManagerBase.Singleton.PacketMan.Write((byte)Paris.Game.System.Network.PacketType.UpdatePlayerInfo, new global::Paris.Game.System.Network.Packets.PacketUpdatePlayerInfo.UpdatePlayerInfo(_koInstigator.GamePInfo, Paris.Game.System.Network.Packets.PlayerInfoToUpdate.EnemiesDefeated), false, null);
             }
 
             if(instigator != null && instigator.HasStatusEffect(Player.StatusEffectTypes.Vampire))
@@ -2512,7 +2512,7 @@ namespace Paris.Game.Actor
             _fsm.ChangeState((byte)EnemyState.Thrown);
         }
 
-        public override bool StartSlammed(Paris.Game.Damage.DamageInfoEx slamDamage)
+        public override bool StartSlammed(global::Paris.Game.Damage.DamageInfoEx slamDamage)
         {
             if (base.StartSlammed(slamDamage))
             {
@@ -2544,7 +2544,7 @@ namespace Paris.Game.Actor
             return false;
         }
 
-        public override void StartSuplexed(float dir, Paris.Game.Damage.DamageInfoEx suplexDamage)
+        public override void StartSuplexed(float dir, global::Paris.Game.Damage.DamageInfoEx suplexDamage)
         {
             base.StartSuplexed(dir, suplexDamage);
 
@@ -2637,7 +2637,7 @@ namespace Paris.Game.Actor
         {
             base.StartKnockdownHit();
 
-            var damageInfo = _currentHitReceivedResult?.DamageInfo as Paris.Game.Damage.DamageInfoEx;
+            var damageInfo = _currentHitReceivedResult?.DamageInfo as global::Paris.Game.Damage.DamageInfoEx;
             // A downward vertical impulse starts on the descending animation; missing damage info
             // counts as ascending.
             if (damageInfo == null || damageInfo.KnockdownVerticalImpulse.Speed >= 0.0f)
@@ -2763,7 +2763,7 @@ namespace Paris.Game.Actor
 
         protected virtual void StateIdle(FSM.StateStep stateStep, float deltaTime)
         {
-            if (stateStep == FSM.StateStep.Init)
+            if (stateStep == FSM.StateStep.Constructor)
             {
                 StartIdleMovement();
 
@@ -2772,10 +2772,10 @@ namespace Paris.Game.Actor
                 // Survival enemies collide with the camera once idle; StateKO removes the flag.
                 if (GameInfo.Singleton.GameMode == GameMode.Survival)
                 {
-                    BodyComponent.CollisionMask |= CollisionFlag.Camera;
+                    BodyComponent.CollisionMask |= CollisionFlag.CAMERA;
                 }
             }
-            if (stateStep == FSM.StateStep.Update)
+            if (stateStep == FSM.StateStep.Tick)
             {
                 if (UpdateHandleRunToIdle())
                 {
@@ -2793,7 +2793,7 @@ namespace Paris.Game.Actor
         }
         protected void BaseStateAttack(FSM.StateStep stateStep, float deltaTime)
         {
-            if (stateStep == FSM.StateStep.Init)
+            if (stateStep == FSM.StateStep.Constructor)
             {
                 var enemyAttack = CurrentEnemyAttack;
                 if (enemyAttack != null)
@@ -2816,7 +2816,7 @@ namespace Paris.Game.Actor
                 // Stays true unless the attack runs to completion.
                 _wasStateInterrupted = true;
             }
-            else if (stateStep == FSM.StateStep.Update)
+            else if (stateStep == FSM.StateStep.Tick)
             {
                 // !HasChanged keeps OnAttackEnd from firing when the FSM has already changed this
                 // frame.
@@ -2836,7 +2836,7 @@ namespace Paris.Game.Actor
 
         protected virtual void StateLand(FSM.StateStep stateStep, float deltaTime)
         {
-            if (stateStep == FSM.StateStep.Init)
+            if (stateStep == FSM.StateStep.Constructor)
             {
                 BodyComponent.Displacement.Speed = Vector3.Zero;
                 BodyComponent.Displacement.Acceleration = new Vector3(0.0f, 0.0f, GravityAcceleration);
@@ -2851,7 +2851,7 @@ namespace Paris.Game.Actor
                     PlayAnimation(GetLandAnim());
                 }
             }
-            else if (stateStep == FSM.StateStep.Update)
+            else if (stateStep == FSM.StateStep.Tick)
             {
                 // Without a land animation the enemy returns to Idle on the first update.
                 if (!Animator.HasAnimationByName(GetLandAnim()) || Animator.Finished)
@@ -2866,11 +2866,11 @@ namespace Paris.Game.Actor
 
         protected virtual void StateFall(FSM.StateStep stateStep, float deltaTime)
         {
-            if (stateStep == FSM.StateStep.Init)
+            if (stateStep == FSM.StateStep.Constructor)
             {
                 PlayAnimation(Animator.HasAnimationByName(GetJumpFallAnim()) ? GetJumpFallAnim() : GetJumpUpAnim());
             }
-            else if (stateStep == FSM.StateStep.Update)
+            else if (stateStep == FSM.StateStep.Tick)
             {
                 if (OnGround)
                 {
@@ -2884,7 +2884,7 @@ namespace Paris.Game.Actor
 
         protected virtual void StateThrown(FSM.StateStep stateStep, float deltaTime)
         {
-            if (stateStep == FSM.StateStep.Init)
+            if (stateStep == FSM.StateStep.Constructor)
             {
                 PlayAnimation(ShoulderThrownAnim.ID);
 
@@ -2899,7 +2899,7 @@ namespace Paris.Game.Actor
 
                 EnableFallOffBottomIfKO();
             }
-            else if (stateStep == FSM.StateStep.Update)
+            else if (stateStep == FSM.StateStep.Tick)
             {
                 UpdateSyncedReactionInstigatorAnimSync(SyncedReactionInstigator, deltaTime);
 
@@ -2922,7 +2922,7 @@ namespace Paris.Game.Actor
                             if (IsKO)
                             {
                                 StartEnemyDeathFlash();
-                                Scene2d.Active.ApplyGeneralCameraShake(ENEMY_KO_LANDING_SHAKE_INTENSITY, ENEMY_KO_LANDING_SHAKE_DURATION, RumbleLevel.STRONG);
+                                Scene2d.Active.ApplyGeneralCameraShake(ENEMY_KO_LANDING_SHAKE_INTENSITY, ENEMY_KO_LANDING_SHAKE_DURATION, RumbleLevel.Big);
                             }
                         }
 
@@ -2989,7 +2989,7 @@ namespace Paris.Game.Actor
 
         protected void StateSlammed(FSM.StateStep stateStep, float deltaTime)
         {
-            if (stateStep == FSM.StateStep.Init)
+            if (stateStep == FSM.StateStep.Constructor)
             {
                 PlayAnimation(FlingSlammedAnim.ID);
 
@@ -3010,7 +3010,7 @@ namespace Paris.Game.Actor
 
                 _localTimer = 5.0f; // Failsafe
             }
-            else if (stateStep == FSM.StateStep.Update)
+            else if (stateStep == FSM.StateStep.Tick)
             {
                 UpdateSyncedReactionInstigatorAnimSync(SyncedReactionInstigator, deltaTime);
 
@@ -3065,7 +3065,7 @@ namespace Paris.Game.Actor
         }
         protected void StateCustomSlammed(FSM.StateStep stateStep, float deltaTime)
         {
-            if (stateStep == FSM.StateStep.Init)
+            if (stateStep == FSM.StateStep.Constructor)
             {
                 // Body and collision stay off while the slam runs. This class only resets
                 // IsCustomSlammedDone and ShouldCustomSlammedDoKnockdown to false; they are set
@@ -3089,7 +3089,7 @@ namespace Paris.Game.Actor
 
                 _localTimer = 5.0f; // Failsafe
             }
-            else if (stateStep == FSM.StateStep.Update)
+            else if (stateStep == FSM.StateStep.Tick)
             {
                 _localTimer -= deltaTime;
                 if (_localTimer <= 0.0f)
@@ -3154,7 +3154,7 @@ namespace Paris.Game.Actor
 
         protected void StateTossed(FSM.StateStep stateStep, float deltaTime)
         {
-            if (stateStep == FSM.StateStep.Init)
+            if (stateStep == FSM.StateStep.Constructor)
             {
                 // Passive playfield speed is off while tossed and restored in Finalize.
                 BodyComponent.IsAffectedByPlayfieldPassiveSpeed = false;
@@ -3175,7 +3175,7 @@ namespace Paris.Game.Actor
                         (int)StatsAchievementsSave.Stat.EnemiesTossed, 1f);
                 }
             }
-            else if (stateStep == FSM.StateStep.Update)
+            else if (stateStep == FSM.StateStep.Tick)
             {
                 UpdateSyncedReactionInstigatorAnimSync(SyncedReactionInstigator, deltaTime);
 
@@ -3216,7 +3216,7 @@ namespace Paris.Game.Actor
 
             if (IsVisibleOnScreen)
             {
-                BodyComponent.CollisionMask |= CollisionFlag.Camera;
+                BodyComponent.CollisionMask |= CollisionFlag.CAMERA;
             }
 
             _checkKnockdownPushbackMirror = true;
@@ -3235,7 +3235,7 @@ namespace Paris.Game.Actor
 
         protected void StateSuplexed(FSM.StateStep stateStep, float deltaTime)
         {
-            if (stateStep == FSM.StateStep.Init)
+            if (stateStep == FSM.StateStep.Constructor)
             {
                 PlayAnimation(SuplexedAnim.ID);
 
@@ -3248,7 +3248,7 @@ namespace Paris.Game.Actor
 
                 _wasStateInterrupted = true;
             }
-            else if (stateStep == FSM.StateStep.Update)
+            else if (stateStep == FSM.StateStep.Tick)
             {
                 UpdateSyncedReactionInstigatorAnimSync(SyncedReactionInstigator, deltaTime);
 
@@ -3301,7 +3301,7 @@ namespace Paris.Game.Actor
 
         protected void StateGrabReaction(FSM.StateStep stateStep, float deltaTime)
         {
-            if (stateStep == FSM.StateStep.Init)
+            if (stateStep == FSM.StateStep.Constructor)
             {
                 BodyComponent.Displacement.ResetSpeed();
 
@@ -3316,7 +3316,7 @@ namespace Paris.Game.Actor
                 _wasStateInterrupted = true;
                 CanBeHurt = false;
             }
-            else if (stateStep == FSM.StateStep.Update)
+            else if (stateStep == FSM.StateStep.Tick)
             {
                 UpdateGrabReaction(deltaTime, false);
 
@@ -3374,11 +3374,11 @@ namespace Paris.Game.Actor
 
         protected void StateGrabReactionPushAway(FSM.StateStep stateStep, float deltaTime)
         {
-            if (stateStep == FSM.StateStep.Init)
+            if (stateStep == FSM.StateStep.Constructor)
             {
                 PlayAnimation(GrabReactionPushAwayAnim.ID);
             }
-            else if (stateStep == FSM.StateStep.Update)
+            else if (stateStep == FSM.StateStep.Tick)
             {
                 if (Animator.Finished)
                 {
@@ -3389,7 +3389,7 @@ namespace Paris.Game.Actor
 
         protected virtual void StateHurt(FSM.StateStep stateStep, float deltaTime)
         {
-            if (stateStep == FSM.StateStep.Init)
+            if (stateStep == FSM.StateStep.Constructor)
             {
                 BodyComponent.Displacement.Speed = Vector3.Zero;
                 BodyComponent.Displacement.MaxSpeed = new Vector3(0.0f, 0.0f, GravityMaxSpeed);
@@ -3405,7 +3405,7 @@ namespace Paris.Game.Actor
 
                 _localTimer = _hurtDuration;
             }
-            else if (stateStep == FSM.StateStep.Update)
+            else if (stateStep == FSM.StateStep.Tick)
             {
                 UpdateNormalHit(deltaTime);
 
@@ -3427,7 +3427,7 @@ namespace Paris.Game.Actor
 
         protected virtual void StateWallSplat(FSM.StateStep stateStep, float deltaTime)
         {
-            if (stateStep == FSM.StateStep.Init)
+            if (stateStep == FSM.StateStep.Constructor)
             {
                 PlayAnimation(WallSplatAnim.ID);
 
@@ -3439,7 +3439,7 @@ namespace Paris.Game.Actor
 
                 EnableFallOffBottomIfKO();
             }
-            else if (stateStep == FSM.StateStep.Update)
+            else if (stateStep == FSM.StateStep.Tick)
             {
                 if (UpdateWallSplat(deltaTime))
                 {
@@ -3458,7 +3458,7 @@ namespace Paris.Game.Actor
                         if (IsKO)
                         {
                             StartEnemyDeathFlash();
-                            Scene2d.Active.ApplyGeneralCameraShake(ENEMY_KO_LANDING_SHAKE_INTENSITY, ENEMY_KO_LANDING_SHAKE_DURATION, RumbleLevel.STRONG);
+                            Scene2d.Active.ApplyGeneralCameraShake(ENEMY_KO_LANDING_SHAKE_INTENSITY, ENEMY_KO_LANDING_SHAKE_DURATION, RumbleLevel.Big);
                         }
                     }
 
@@ -3488,7 +3488,7 @@ namespace Paris.Game.Actor
 
         protected void StateSlip(FSM.StateStep stateStep, float deltaTime)
         {
-            if (stateStep == FSM.StateStep.Init)
+            if (stateStep == FSM.StateStep.Constructor)
             {
                 BodyComponent.Displacement.Speed = Vector3.Zero;
                 BodyComponent.Displacement.MaxSpeed = new Vector3(0.0f, 0.0f, GravityMaxSpeed);
@@ -3497,7 +3497,7 @@ namespace Paris.Game.Actor
 
                 EnableFallOffBottomIfKO();
             }
-            else if (stateStep == FSM.StateStep.Update)
+            else if (stateStep == FSM.StateStep.Tick)
             {
                 if (Animator.Finished)
                 {
@@ -3518,7 +3518,7 @@ namespace Paris.Game.Actor
 
         protected virtual void StateKnockdownFall(FSM.StateStep stateStep, float deltaTime)
         {
-            if (stateStep == FSM.StateStep.Init)
+            if (stateStep == FSM.StateStep.Constructor)
             {
                 StartKnockdownHit();
 
@@ -3538,7 +3538,7 @@ namespace Paris.Game.Actor
 
                 _localTimer = 5.0f; // Failsafe
             }
-            else if (stateStep == FSM.StateStep.Update)
+            else if (stateStep == FSM.StateStep.Tick)
             {
                 UpdatePreDeath(deltaTime);
 
@@ -3573,14 +3573,14 @@ namespace Paris.Game.Actor
 
                             if (IsKO)
                             {
-                                Scene2d.Active.ApplyGeneralCameraShake(ENEMY_KO_LANDING_SHAKE_INTENSITY, ENEMY_KO_LANDING_SHAKE_DURATION, RumbleLevel.STRONG);
+                                Scene2d.Active.ApplyGeneralCameraShake(ENEMY_KO_LANDING_SHAKE_INTENSITY, ENEMY_KO_LANDING_SHAKE_DURATION, RumbleLevel.Big);
                             }
                         }
 
                         // Pending reaction damage lands on the first ground contact, once.
                         if (ApplyRactionDamageOnKnockdownBounce)
                         {
-                            Scene.ApplyGeneralCameraShake(GameSettings.Singleton.ThrownBounceShakeIntensity, GameSettings.Singleton.ThrownBounceShakeDuration, RumbleLevel.STRONG);
+                            Scene.ApplyGeneralCameraShake(GameSettings.Singleton.ThrownBounceShakeIntensity, GameSettings.Singleton.ThrownBounceShakeDuration, RumbleLevel.Big);
                             if (HasAuthority)
                             {
                                 Hurt(_reactionDamage);
@@ -3673,7 +3673,7 @@ namespace Paris.Game.Actor
                     }
                 }
             }
-            else if (stateStep == FSM.StateStep.PostUpdate)
+            else if (stateStep == FSM.StateStep.PostTick)
             {
                 PostUpdateKnockdownHit(deltaTime);
             }
@@ -3706,7 +3706,7 @@ namespace Paris.Game.Actor
 
         protected virtual void StateGetUp(FSM.StateStep stateStep, float deltaTime)
         {
-            if (stateStep == FSM.StateStep.Init)
+            if (stateStep == FSM.StateStep.Constructor)
             {
                 BodyComponent.Displacement.Speed = Vector3.Zero;
                 BodyComponent.Displacement.Acceleration = new Vector3(0.0f, 0.0f, GravityAcceleration);
@@ -3718,7 +3718,7 @@ namespace Paris.Game.Actor
 
                 _localTimer = GetUpDelay;
             }
-            else if (stateStep == FSM.StateStep.Update)
+            else if (stateStep == FSM.StateStep.Tick)
             {
                 // Down plays for GetUpDelay, then GetUp; without a GetUp animation the enemy goes
                 // straight to OnHurtEnd.
@@ -3752,7 +3752,7 @@ namespace Paris.Game.Actor
 
         protected void StateJump(FSM.StateStep stateStep, float deltaTime)
         {
-            if (stateStep == FSM.StateStep.Init)
+            if (stateStep == FSM.StateStep.Constructor)
             {
                 // Launches along JumpDir at JumpHorizontalImpulse speed and up at
                 // JumpVerticalSpeed. Example: speed 150 and JumpDir (1, 0) give (150, 0, 400).
@@ -3765,7 +3765,7 @@ namespace Paris.Game.Actor
 
                 _isWaitingForCollisionUpdate = true;
             }
-            else if (stateStep == FSM.StateStep.Update)
+            else if (stateStep == FSM.StateStep.Tick)
             {
                 // Up turns into Peak, or into Fall when there is no Peak, once rising speed drops
                 // below JumpPeakRequiredSpeed.
@@ -3806,7 +3806,7 @@ namespace Paris.Game.Actor
 
         protected virtual void StateKO(FSM.StateStep stateStep, float deltaTime)
         {
-            if (stateStep == FSM.StateStep.Init)
+            if (stateStep == FSM.StateStep.Constructor)
             {
                 // Order: release request, KO broadcast from the owner, Die, wave flag, death,
                 // pickup drop, then the flash winds down.
@@ -3833,7 +3833,7 @@ namespace Paris.Game.Actor
 
                 EndEnemyDeathFlash(false);
 
-                BodyComponent.CollisionMask &= ~CollisionFlag.Camera;
+                BodyComponent.CollisionMask &= ~CollisionFlag.CAMERA;
                 BodyComponent.Displacement.Acceleration = new Vector3(0.0f, 0.0f, BodyComponent.Displacement.Acceleration.Z);
                 // Keeps only downward Z motion, so a KO enemy can fall but not rise or slide.
                 BodyComponent.Displacement.Speed = new Vector3(0.0f, 0.0f, Math.Min(BodyComponent.Displacement.Speed.Z, 0.0f));
@@ -3858,7 +3858,7 @@ namespace Paris.Game.Actor
 
         public void StateSuckInPortal(FSM.StateStep stateStep, float deltaTime)
         {
-            if (stateStep == FSM.StateStep.Init)
+            if (stateStep == FSM.StateStep.Constructor)
             {
                 // 0.5 s of drift before the pull starts.
                 _localTimer = 0.5f;
@@ -3873,7 +3873,7 @@ namespace Paris.Game.Actor
 
                 BodyComponent.IsAffectedByPlayfieldPassiveSpeed = false;
             }
-            else if (stateStep == FSM.StateStep.Update)
+            else if (stateStep == FSM.StateStep.Tick)
             {
                 if (BodyComponent.Enabled)
                 {

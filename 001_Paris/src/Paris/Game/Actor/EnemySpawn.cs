@@ -522,7 +522,7 @@ public abstract class EnemySpawn : Enemy
     public override bool CanBeVacuumTarget => base.CanBeVacuumTarget && !_fsm.IsInState((byte)EnemySpawnCombatState.Inactive) && !InSpawnProcess;
     public override bool CanBeGroundHitByDiveKick => base.CanBeGroundHitByDiveKick && !_fsm.IsInState((byte)EnemySpawnCombatState.Inactive) && !InSpawnProcess;
 
-    protected virtual bool CanBeHurtInactive => (BodyComponent.CollisionMask & CollisionFlag.Playfield) != 0 && Strategy != SpawnStrategy.WaitAndWalkInDownwards && Strategy != SpawnStrategy.WaitAndWalkInDownwardsAndAttack;
+    protected virtual bool CanBeHurtInactive => (BodyComponent.CollisionMask & CollisionFlag.PLAYFIELD) != 0 && Strategy != SpawnStrategy.WaitAndWalkInDownwards && Strategy != SpawnStrategy.WaitAndWalkInDownwardsAndAttack;
     /// <summary>
     /// The token is requested last, so it is taken only when every other condition already holds. A
     /// caller that then decides not to attack must release it.
@@ -1428,7 +1428,7 @@ public abstract class EnemySpawn : Enemy
     {
         if (_fsm.IsInState((byte)EnemySpawnCombatState.GroundPound))
         {
-            return base.GetAttackBoxDefaultType() | CollisionFlag.Unblockable;
+            return base.GetAttackBoxDefaultType() | CollisionFlag.PROJECTILE;
         }
         return base.GetAttackBoxDefaultType();
     }
@@ -1517,7 +1517,7 @@ public abstract class EnemySpawn : Enemy
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 {
                     OverrideRenderPriority.ID = SpawnInstanceRenderPriority.ID;
                     if (!SpawnAnimation.IsEmpty)
@@ -1534,7 +1534,7 @@ public abstract class EnemySpawn : Enemy
                     }
                 }
                 break;
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 {
                     OverrideRenderPriority.Clear();
                 }
@@ -1546,7 +1546,7 @@ public abstract class EnemySpawn : Enemy
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 {
                     if (HasAuthority)
                     {
@@ -1566,7 +1566,7 @@ public abstract class EnemySpawn : Enemy
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 {
                     if (!GameContextManager.Singleton.EditorMode)
                     {
@@ -1740,7 +1740,7 @@ public abstract class EnemySpawn : Enemy
                     }
                 }
                 break;
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 {
                     switch (Trigger)
                     {
@@ -1864,7 +1864,7 @@ public abstract class EnemySpawn : Enemy
                     }
                 }
                 break;
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 {
                     OverrideRenderPriority.Clear();
                 }
@@ -1876,7 +1876,7 @@ public abstract class EnemySpawn : Enemy
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 {
                     switch (Strategy)
                     {
@@ -1903,7 +1903,7 @@ public abstract class EnemySpawn : Enemy
                     }
                 }
                 break;
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 {
                     // Most strategies reach Combat on their first Spawning update.
                     // WaitAndWalkInDownwards, Billboard and KiteIn wait until paused, finished or
@@ -1992,7 +1992,7 @@ public abstract class EnemySpawn : Enemy
                                 // Billboard enemies walk in without playfield collision.
                                 // StateWalkInDownwards restores it in End.
                                 BodyComponent.Enabled = true;
-                                BodyComponent.CollisionMask &= ~CollisionFlag.Playfield;
+                                BodyComponent.CollisionMask &= ~CollisionFlag.PLAYFIELD;
                                 BodyComponent.Displacement.ResetSpeed();
                                 _fsm.ChangeState((byte)EnemySpawnCombatState.WalkInDownwards);
                             }
@@ -2053,7 +2053,7 @@ public abstract class EnemySpawn : Enemy
                     }
                 }
                 break;
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 {
                     // The shadow is restored whichever strategy hid it.
                     ToggleShadow(HasShadow);
@@ -2066,7 +2066,7 @@ public abstract class EnemySpawn : Enemy
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 {
                     EnterCombat();
                     // Wait and WaitAndAttack choose their first combat state here. Other
@@ -2091,7 +2091,7 @@ public abstract class EnemySpawn : Enemy
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 _localTimer = 0.0f;
                 switch (CurrentDespawnStrategy)
                 {
@@ -2106,7 +2106,7 @@ public abstract class EnemySpawn : Enemy
                         break;
                 }
                 break;
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 _localTimer += deltaTime;
                 switch (CurrentDespawnStrategy)
                 {
@@ -2130,7 +2130,7 @@ public abstract class EnemySpawn : Enemy
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 {
                     float total = WeightAttack + WeightGrab;
                     // Grab preference is WeightGrab / (WeightAttack + WeightGrab), computed as a
@@ -2143,7 +2143,7 @@ public abstract class EnemySpawn : Enemy
                     }
                 }
                 break;
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 {
                     // Every return in Update skips base.StateIdle. A break falls through to it.
                     if (UpdateHandleRunToIdle())
@@ -2299,7 +2299,7 @@ public abstract class EnemySpawn : Enemy
                 }
                 break;
 
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 {
                     _strictlyWaitToSeekAgain = false;
                 }
@@ -2343,7 +2343,7 @@ public abstract class EnemySpawn : Enemy
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 {
                     if (!BlockStartAnim.IsEmpty)
                     {
@@ -2363,7 +2363,7 @@ public abstract class EnemySpawn : Enemy
                     _localTimer = 0f;
                     break;
                 }
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 {
                     TickIdleMovement(deltaTime);
                     if (CanFaceTarget)
@@ -2430,7 +2430,7 @@ public abstract class EnemySpawn : Enemy
                     }
                     break;
                 }
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 {
                     StopIdleMovement();
                     break;
@@ -2449,11 +2449,11 @@ public abstract class EnemySpawn : Enemy
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 CanBeHurt = CanBeHurtInactive;
                 BodyComponent.IsAffectedByPlayfieldPassiveSpeed = GameInfo.Singleton.GameMode != GameMode.Survival;
                 break;
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 CanBeHurt = true;
                 BodyComponent.IsAffectedByPlayfieldPassiveSpeed = CanBeAffectedByPlayfieldPassiveSpeed;
                 break;
@@ -2464,7 +2464,7 @@ public abstract class EnemySpawn : Enemy
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 StartRunning();
                 ToggleShadow(HasShadow);
                 GameCamera2d cam = Scene2d.Active.CurrentCamera;
@@ -2520,7 +2520,7 @@ public abstract class EnemySpawn : Enemy
                     _localTimer = RunInWaitTime;
                 }
                 break;
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 {
                     UpdateRunning();
                     if (!_seekDestination.HasValue)
@@ -2603,13 +2603,13 @@ public abstract class EnemySpawn : Enemy
                     }
                 }
                 break;
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 BodyComponent.CollideWithBoundaryX = true;
                 BodyComponent.IsAffectedByPlayfieldPassiveSpeed = CanBeAffectedByPlayfieldPassiveSpeed;
                 // In Survival the enemy is held by enemy barriers once inside.
                 if (GameInfo.Singleton.GameMode == GameMode.Survival)
                 {
-                    BodyComponent.CollisionMask |= CollisionFlag.EnemyBarrier;
+                    BodyComponent.CollisionMask |= CollisionFlag.CAMERA;
                 }
                 if (Strategy == SpawnStrategy.RunInUpward)
                 {
@@ -2624,11 +2624,11 @@ public abstract class EnemySpawn : Enemy
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 BodyComponent.Enabled = true;
                 PlayAnimation(AppearAnimation.ID, false, 1f);
                 break;
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 // Clients hold the idle pose until the authority's Pending arrives.
                 if (Animator.Finished)
                 {
@@ -2650,7 +2650,7 @@ public abstract class EnemySpawn : Enemy
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 {
                     BodyComponent.IsAffectedByPlayfieldPassiveSpeed = false;
                     // The goal is WaitAndWalkInDownwardsDistance further along +Y from where the
@@ -2661,7 +2661,7 @@ public abstract class EnemySpawn : Enemy
                     _wasStateInterrupted = true;
                 }
                 break;
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 {
                     if (!HasReachedSeekDestination)
                     {
@@ -2708,12 +2708,12 @@ public abstract class EnemySpawn : Enemy
                     }
                 }
                 break;
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 {
                     BodyComponent.IsAffectedByPlayfieldPassiveSpeed = CanBeAffectedByPlayfieldPassiveSpeed;
                     if (Strategy == SpawnStrategy.Billboard)
                     {
-                        BodyComponent.CollisionMask |= CollisionFlag.Playfield;
+                        BodyComponent.CollisionMask |= CollisionFlag.PLAYFIELD;
                     }
                     // The walk may end inside a wall, so the enemy is pushed clear.
                     RepositionOutsideWalls(null);
@@ -2726,7 +2726,7 @@ public abstract class EnemySpawn : Enemy
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 {
                     CurrentAttack = _jumpKickAttack;
                     StartAttack(CurrentAttack);
@@ -2743,13 +2743,13 @@ public abstract class EnemySpawn : Enemy
                     }
                 }
                 break;
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 {
                     // The barrier is added only once fully on screen, so a kick launched from
                     // outside can still enter.
-                    if ((BodyComponent.CollisionMask & CollisionFlag.EnemyBarrier) == 0 && IsFullyOnScreen)
+                    if ((BodyComponent.CollisionMask & CollisionFlag.CAMERA) == 0 && IsFullyOnScreen)
                     {
-                        BodyComponent.CollisionMask |= CollisionFlag.EnemyBarrier;
+                        BodyComponent.CollisionMask |= CollisionFlag.CAMERA;
                     }
                     AttackStates prevAttackState = _currentAttackState;
                     UpdateAttack(deltaTime);
@@ -2815,12 +2815,12 @@ public abstract class EnemySpawn : Enemy
                     }
                     return;
                 }
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 StopAttack(false);
                 // Survival keeps the barrier. Other modes remove it.
                 if (GameInfo.Singleton.GameMode != GameMode.Survival)
                 {
-                    BodyComponent.CollisionMask &= ~CollisionFlag.EnemyBarrier;
+                    BodyComponent.CollisionMask &= ~CollisionFlag.CAMERA;
                 }
                 if (Strategy == SpawnStrategy.RunInJumpKick)
                 {
@@ -2835,7 +2835,7 @@ public abstract class EnemySpawn : Enemy
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 {
                     CurrentAttack = _groundPoundAttack;
                     StartAttack(CurrentAttack);
@@ -2861,7 +2861,7 @@ public abstract class EnemySpawn : Enemy
                     CanBeHurt = false;
                 }
                 break;
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 {
                     UpdateAttack(deltaTime);
                     // The fall starts once in Delivery: -500 initial speed, 2000 acceleration,
@@ -2881,7 +2881,7 @@ public abstract class EnemySpawn : Enemy
                         OnAttackRecoveryStart();
                         PlayAttackAnimation(CurrentAttack, CurrentAttack.AnimRecovery);
                         CanBeHurt = true;
-                        Scene.ApplyGeneralCameraShake(Vector2.UnitY * 2f, 0.2f, RumbleLevel.RUMBLE2, ParisInputType.Playstation, 0ul);
+                        Scene.ApplyGeneralCameraShake(Vector2.UnitY * 2f, 0.2f, RumbleLevel.Mid, ParisInputType.All, 0ul);
                         FX impactfx = (FX)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.HitVFXPath, new Vector3(Position.X, Position.Y + 0.1f, Position.Z));
                         impactfx.PlayAnimation("Hitsparkoverhead", false, 1f);
                         impactfx.HorizontalFlipped = BodyComponent.Displacement.Speed.X < 0f;
@@ -2905,7 +2905,7 @@ public abstract class EnemySpawn : Enemy
                     }
                 }
                 break;
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 {
                     CanBeHurt = true;
                     SetTarget(null, false);
@@ -2919,14 +2919,14 @@ public abstract class EnemySpawn : Enemy
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 {
                     StartHandleRunToIdle();
                     SetTarget(null);
                     StartIdleMovement();
                 }
                 break;
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 {
                     if (UpdateHandleRunToIdle())
                     {
@@ -2957,7 +2957,7 @@ public abstract class EnemySpawn : Enemy
                     }
                 }
                 break;
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 {
                     StopIdleMovement();
                     EndHandleRunToIdle();
@@ -2970,14 +2970,14 @@ public abstract class EnemySpawn : Enemy
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 {
                     TurnToFace(Target);
                     StartIdleMovement();
                     PlayAnimation(GetIdleAnim(), false, 1f);
                 }
                 break;
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 {
                     TickIdleMovement(deltaTime);
                     if (HasAuthority)
@@ -3003,7 +3003,7 @@ public abstract class EnemySpawn : Enemy
                     }
                 }
                 break;
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 {
                     StopIdleMovement();
                 }
@@ -3015,7 +3015,7 @@ public abstract class EnemySpawn : Enemy
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 StartWalking();
                 _seekDestination = null;
                 _lastMovementDir = null;
@@ -3023,7 +3023,7 @@ public abstract class EnemySpawn : Enemy
                 _localTimer = SEEK_ANGLE_THRESHOLD_PERIOD;
                 _hasReachedBuzzPosition = false;
                 break;
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 {
                     UpdateWalking();
                     if (HasAuthority)
@@ -3354,7 +3354,7 @@ public abstract class EnemySpawn : Enemy
                     }
                 }
                 break;
-            case FSM.StateStep.PostUpdate:
+            case FSM.StateStep.PostTick:
                 {
                     // When the walk is blocked by the playfield, the enemy jumps toward its
                     // destination if the step is taller than a hop and within EnemyReachableHeight
@@ -3371,7 +3371,7 @@ public abstract class EnemySpawn : Enemy
                     }
                 }
                 break;
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 StopWalk();
                 EndWalking();
                 _isSeekingBuzzPosition = false;
@@ -3387,7 +3387,7 @@ public abstract class EnemySpawn : Enemy
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 CurrentEnemyAttack = _counterPunchAttack;
                 if (Target != null)
                 {
@@ -3397,7 +3397,7 @@ public abstract class EnemySpawn : Enemy
                     AddHitToProcessed(dmgInfo);
                 }
                 break;
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 _hasTriedToJumpKick = false;
                 break;
         }
@@ -3408,13 +3408,13 @@ public abstract class EnemySpawn : Enemy
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 CurrentEnemyAttack = _defaultAttack;
                 // Only this state and QuickMeleeAttack add to the consecutive count. Attack2 and
                 // AttackFinisher do not.
                 _consecutiveAttackCount++;
                 break;
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 _hasTriedToJumpKick = false;
                 _hasTriedToCounterAttack = false;
                 break;
@@ -3426,7 +3426,7 @@ public abstract class EnemySpawn : Enemy
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 CurrentEnemyAttack = _attack2;
                 break;
         }
@@ -3437,7 +3437,7 @@ public abstract class EnemySpawn : Enemy
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 CurrentEnemyAttack = _attackFinisher;
                 break;
         }
@@ -3449,7 +3449,7 @@ public abstract class EnemySpawn : Enemy
         base.StateKnockdownFall(stateStep, deltaTime);
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 {
                     if (HasAuthority)
                     {
@@ -3457,7 +3457,7 @@ public abstract class EnemySpawn : Enemy
                     }
                     break;
                 }
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 {
                     // Once the pre-death timer expires, the authority despawns. Clients drop
                     // horizontal motion and keep only Z, waiting for the replicated despawn.
@@ -3483,7 +3483,7 @@ public abstract class EnemySpawn : Enemy
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 if (HasAuthority)
                 {
                     _wantsToReleaseCurrentSlot = true;
@@ -3496,7 +3496,7 @@ public abstract class EnemySpawn : Enemy
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 {
                     if (StartGrab())
                     {
@@ -3506,7 +3506,7 @@ public abstract class EnemySpawn : Enemy
                     }
                     break;
                 }
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 {
                     if (_grabTarget == null || !_grabTarget.Active)
                     {
@@ -3514,7 +3514,7 @@ public abstract class EnemySpawn : Enemy
                     }
                     break;
                 }
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 {
                     // The authority stops the grab when it has no slot or still holds the token.
                     // The reaction authority stops it when it owns the victim. Other clients stop
@@ -3541,7 +3541,7 @@ public abstract class EnemySpawn : Enemy
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 {
                     BodyComponent.Displacement.Speed = Vector3.Zero;
                     BodyComponent.Displacement.MaxSpeed = new Vector3(0f, 0f, GravityMaxSpeed);
@@ -3554,7 +3554,7 @@ public abstract class EnemySpawn : Enemy
                     }
                     break;
                 }
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 {
                     if (HasAuthority)
                     {
@@ -3574,7 +3574,7 @@ public abstract class EnemySpawn : Enemy
                     }
                     break;
                 }
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 {
                     // Moving on into Grab keeps the token. Any other exit returns it through
                     // StopGrab.
@@ -3592,7 +3592,7 @@ public abstract class EnemySpawn : Enemy
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 CurrentAttack = _meleeAttack;
                 _consecutiveAttackCount++;
                 break;
@@ -3604,14 +3604,14 @@ public abstract class EnemySpawn : Enemy
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 {
                     PlayAnimation(KnockdownAscendingAnim.ID, false, 1f);
                     _isWaitingForCollisionUpdate = true;
                     EnableFallOffBottomIfKO();
                     break;
                 }
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 {
                     // The first update after launch is skipped so IsOnGround reads fresh
                     // collision.
@@ -3648,7 +3648,7 @@ public abstract class EnemySpawn : Enemy
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 if (CombatRingSlot != null)
                 {
                     _wantsToReleaseCurrentSlot = true;
@@ -3663,9 +3663,9 @@ public abstract class EnemySpawn : Enemy
                 dustFX.PlayAnimation("DustSliding", false, 1f);
                 dustFX.HorizontalFlipped = BodyComponent.Displacement.Speed.X < 0f;
                 _isWaitingForCollisionUpdate = true; // wait to raycast, because midair raycast can delay a frame and result in wrong immediate anims played
-                BodyComponent.CollisionMask |= CollisionFlag.EnemyBarrier;
+                BodyComponent.CollisionMask |= CollisionFlag.CAMERA;
                 break;
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 if (Animator.Finished && Animator.CurrentAnimationName == "RetreatStart")
                 {
                     PlayAnimation("RetreatMidair", false, 1f);
@@ -3699,10 +3699,10 @@ public abstract class EnemySpawn : Enemy
                     }
                 }
                 break;
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 if (GameInfo.Singleton.GameMode != GameMode.Survival)
                 {
-                    BodyComponent.CollisionMask &= ~CollisionFlag.EnemyBarrier;
+                    BodyComponent.CollisionMask &= ~CollisionFlag.CAMERA;
                 }
                 break;
         }
@@ -3717,7 +3717,7 @@ public abstract class EnemySpawn : Enemy
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 {
                     if (Scene == null)
                     {
@@ -3740,7 +3740,7 @@ public abstract class EnemySpawn : Enemy
                     CanBeMovedByClientAttack = false;
                     break;
                 }
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 {
                     // While displacement is disabled, for example before ForceSpawn, the jump does
                     // not advance.
@@ -3813,12 +3813,12 @@ public abstract class EnemySpawn : Enemy
                     }
                     break;
                 }
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 BodyComponent.IsAffectedByPlayfieldPassiveSpeed = CanBeAffectedByPlayfieldPassiveSpeed;
                 CanBeMovedByClientAttack = true;
                 if (GameInfo.Singleton.GameMode == GameMode.Survival)
                 {
-                    BodyComponent.CollisionMask |= CollisionFlag.EnemyBarrier;
+                    BodyComponent.CollisionMask |= CollisionFlag.CAMERA;
                 }
                 break;
         }
@@ -3828,7 +3828,7 @@ public abstract class EnemySpawn : Enemy
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 {
                     PlayAnimation(JumpFallAnim.ID, false, 1f);
                     _vehicleAnimator.Resume();
@@ -3837,7 +3837,7 @@ public abstract class EnemySpawn : Enemy
                     _vehicleOffset = Vector2.UnitY * -100f;
                     break;
                 }
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 {
                     float answer = Math.Min(_vehicleOffset.Y + deltaTime * 300f, 0f);
                     _vehicleOffset = _vehicleOffset.WithY(answer);
@@ -3847,7 +3847,7 @@ public abstract class EnemySpawn : Enemy
                     }
                     break;
                 }
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 _vehicleOffset = _vehicleOffset.WithY(0f);
                 // This re-enables the displacement that SetupFromBlimp disabled.
                 BodyComponent.Displacement.Enabled = true;
@@ -3860,7 +3860,7 @@ public abstract class EnemySpawn : Enemy
         base.StateKO(stateStep, deltaTime);
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 {
                     _localTimer = 0f;
                     _isWaitingToBlink = false;
@@ -3876,14 +3876,14 @@ public abstract class EnemySpawn : Enemy
                     }
                     break;
                 }
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 {
                     _localTimer -= deltaTime;
                     if (_localTimer <= 0)
                     {
                         if (_isWaitingToBlink)
                         {
-                            Animator.BlinkType = AnimatedObject2d.BlinkTypes.OverlayAlways;
+                            Animator.BlinkType = AnimatedObject2d.BlinkTypes.ColorSwap;
                             Animator.BlinkTime = 0.1f;
                             _localTimer = GameSettings.Singleton.EnemyDeathBlinkDuration;
                             _isWaitingToBlink = false;
@@ -3907,7 +3907,7 @@ public abstract class EnemySpawn : Enemy
                     }
                     break;
                 }
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 Animator.BlinkType = AnimatedObject2d.BlinkTypes.None;
                 break;
         }

@@ -17,24 +17,24 @@ namespace Paris.Game.Actor;
 /// </summary>
 public class FlyingPizza : Pickup
 {
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 	[Category("Animation")]
 	[Description("Opened loop animation.")]
 	public AnimationID UnopenedIdleAnim { get; set; } = new AnimationID("Idle");
 
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 	[Category("Class")]
 	[Description("Amount of HP to heal; -1 for full HP.")]
 	public int HealAmount { get; set; } = -1;
 
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 	[Category("Class")]
 	[Description("")]
 	public float FlyHeight { get; set; } = 100.0f;
 
 	private bool _hasShadow = true;
 
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 	[Category("Class")]
 	[Description("")]
 	public bool HasShadow
@@ -150,7 +150,7 @@ public class FlyingPizza : Pickup
 
 		switch (stateStep)
 		{
-			case FSM.StateStep.Enter:
+			case FSM.StateStep.Constructor:
 				Animator.CurrentAnimationID = UnopenedIdleAnim.GetAnimID();
 				break;
 			case FSM.StateStep.Tick:

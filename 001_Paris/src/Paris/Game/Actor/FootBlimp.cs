@@ -209,9 +209,9 @@ namespace Paris.Game.Actor
             if (BodyComponent != null)
             {
                 // SUPER IMPORTANT: We need to turn off body collisions so we don't trigger overlaps on everything in the world when the actor is potentially in a quite far away place (read: static scene story framework)
-                BodyComponent.CollisionType = CollisionFlag.None;
-                BodyComponent.CollisionMask = CollisionFlag.None;
-                BodyComponent.CollideWithTiles = PlayfieldFlag.None;
+                BodyComponent.CollisionType = CollisionFlag.NONE;
+                BodyComponent.CollisionMask = CollisionFlag.NONE;
+                BodyComponent.CollideWithTiles = PlayfieldFlag.NONE;
 
                 // Flight writes Position directly from the curves.
                 BodyComponent.Displacement.Enabled = false;
@@ -249,7 +249,7 @@ namespace Paris.Game.Actor
                         // Only a peer whose remote is the server rebuilds the spawn from this
                         // message. It passes the server's ID so later packets about the enemy
                         // resolve to the same object.
-                        if (RemoteRole == NetworkRole.Server)
+                        if (RemoteRole == NetworkRole.Authority)
                         {
                             var spawnedExtraInfo = (ActorSpawnedExtraInfo)param;
                             SpawnEnemy(spawnedExtraInfo.Userdata, spawnedExtraInfo.Position, spawnedExtraInfo.Direction.X < 0f, spawnedExtraInfo.ID);
@@ -311,7 +311,7 @@ namespace Paris.Game.Actor
             base.StateIdle(stateStep, deltaTime);
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     {
                         BodyComponent.Displacement.ResetSpeed();
 
@@ -329,7 +329,7 @@ namespace Paris.Game.Actor
                         _localTimer = 0f;
                     }
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     {
                         // Only the authority counts down, releases enemies and starts Outgoing.
                         if (HasAuthority)
@@ -378,7 +378,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     {
                         PlayAnimation(GetIdleAnim(), false);
 
@@ -391,7 +391,7 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     {
                         // Leaves after one update. Incoming turns the body, visibility and shadow
                         // back on.
@@ -405,7 +405,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     {
                         BodyComponent.Enabled = true;
                         BodyComponent.Displacement.ResetSpeed();
@@ -442,7 +442,7 @@ namespace Paris.Game.Actor
                         _stateProgress = 0f;
                         break;
                     }
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     {
                         Assert.Throw(IncomingDuration > 0f, "Invalid IncomingDuration");
                         // Progress runs 0 to 1 over IncomingDuration seconds. The clamp keeps the
@@ -485,7 +485,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     {
                         int frameWidth = Animator.GetCurrentFrameRect(false).Width;
                         // Flies to one frame width beyond InitialPosition on X and rises by
@@ -498,7 +498,7 @@ namespace Paris.Game.Actor
                         _stateProgress = 0f;
                         break;
                     }
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     {
                         Assert.Throw(IncomingDuration > 0f, "Invalid IncomingDuration");
                         _stateProgress += deltaTime / IncomingDuration;
@@ -527,7 +527,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     {
                         // Drifts against its facing, so with HorizontalValue 1 the X cap is -150
                         // at the defaults. The Z cap and gravity both default to 0, so the ship
@@ -540,7 +540,7 @@ namespace Paris.Game.Actor
 
                         break;
                     }
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     {
                         UpdatePreDeath(deltaTime);
 
@@ -567,13 +567,13 @@ namespace Paris.Game.Actor
                         {
                             if (HasAuthority)
                             {
-                                _fsm.ChangeState((byte)EnemyState.Flying);
+                                _fsm.ChangeState((byte)FootBlimpState.Outgoing);
                             }
                         }
 
                         break;
                     }
-                case FSM.StateStep.PostUpdate:
+                case FSM.StateStep.PostTick:
                     {
                         // Ends pre-death and takes the dead blimp out of the wave.
                         if (IsDead)

@@ -37,27 +37,27 @@ namespace Paris.Game.Actor
 		/// </summary>
 		protected float? _teleportTimer = null;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.AllActors)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_ELITE)]
 		[Description("Time between the start of the jump and playing the kunai throw attack animation.")]
 		public float KunaiThrowAttackDelayAfterJump { get; set; } = 0.15f;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.AllActors)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_ELITE)]
 		[Description("Chance of teleporting away after the jump attack.")]
 		public float TeleportChance { get; set; } = 0.5f;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.AllActors)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_ELITE)]
 		[Description("")]
 		public float TeleportOutDelay { get; set; } = 0.25f;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.AllActors)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_ELITE)]
 		[Description("")]
 		public float TeleportInDelay { get; set; } = 1.0f;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.AllActors)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_ELITE)]
 		[Description("The prefix of the animation to look for in the projectile. Example: Kunai -> Kunai01, Kunai02, Kunai03")]
 		public string ProjectileAnimPrefix { get; set; } = "Kunai";
@@ -121,7 +121,7 @@ namespace Paris.Game.Actor
 		{
 			switch (stateStep)
 			{
-				case FSM.StateStep.Update:
+				case FSM.StateStep.Tick:
 					if (HasAuthority && _teleportTimer.HasValue)
 					{
 						_teleportTimer -= deltaTime;
@@ -138,7 +138,7 @@ namespace Paris.Game.Actor
 					}
 					break;
 
-				case FSM.StateStep.OnExit:
+				case FSM.StateStep.Destructor:
 					// Leaving Idle for any reason cancels a pending teleport.
 					_teleportTimer = null;
 					break;
@@ -153,7 +153,7 @@ namespace Paris.Game.Actor
 
 			switch (stateStep)
 			{
-				case FSM.StateStep.Update:
+				case FSM.StateStep.Tick:
 					if (HasAuthority && _teleportTimer.HasValue)
 					{
 						// The countdown also runs while landing, but only Idle acts on an expired
@@ -168,7 +168,7 @@ namespace Paris.Game.Actor
 		{
 			switch (stateStep)
 			{
-				case FSM.StateStep.Update:
+				case FSM.StateStep.Tick:
 					// Unless frozen, already reacting or KO, a hit is answered with the jump
 					// attack instead of the base hurt reaction.
 					if (IsFrozen || _hasStartedHitReaction || IsKO)
@@ -187,12 +187,12 @@ namespace Paris.Game.Actor
 		{
 			switch (stateStep)
 			{
-				case FSM.StateStep.OnEnter:
+				case FSM.StateStep.Constructor:
 					BodyComponent.Displacement.ResetSpeed();
 					PlayAnimation("Elitevanish", false, 1.0f);
 					break;
 
-				case FSM.StateStep.Update:
+				case FSM.StateStep.Tick:
 					if (Animator.Finished)
 					{
 						_fsm.ChangeState((byte)FootEliteState.TeleportIn);
@@ -205,7 +205,7 @@ namespace Paris.Game.Actor
 		{
 			switch (stateStep)
 			{
-				case FSM.StateStep.OnEnter:
+				case FSM.StateStep.Constructor:
 					// While vanished the foe can't be hurt, grabbed or deal damage.
 					CanBeHurt = false;
 					CanBeGrabbed = false;
@@ -214,7 +214,7 @@ namespace Paris.Game.Actor
 					_localTimer = TeleportInDelay;
 					break;
 
-				case FSM.StateStep.Update:
+				case FSM.StateStep.Tick:
 					// With a TeleportInDelay of zero or less this branch never runs.
 					if (_localTimer > 0)
 					{
@@ -272,7 +272,7 @@ namespace Paris.Game.Actor
 		{
 			switch (stateStep)
 			{
-				case FSM.StateStep.OnEnter:
+				case FSM.StateStep.Constructor:
 					CurrentEnemyAttack = _kunaiThrowAttack;
 
 					// Init jump impulse (override procedure)
@@ -294,11 +294,11 @@ namespace Paris.Game.Actor
 					_isWaitingForCollisionUpdate = true;
 
 					// In Survival mode this flag stays set after the state ends.
-					BodyComponent.CollisionMask |= CollisionFlag.ActorAttack;
+					BodyComponent.CollisionMask |= CollisionFlag.CAMERA;
 
 					break;
 
-				case FSM.StateStep.Update:
+				case FSM.StateStep.Tick:
 					_localTimer -= deltaTime;
 
 					if (_localTimer <= 0)
@@ -344,13 +344,13 @@ namespace Paris.Game.Actor
 					}
 					break;
 
-				case FSM.StateStep.OnExit:
+				case FSM.StateStep.Destructor:
 					// Restores hurtability if the state ends before the throw starts.
 					CanBeHurt = true;
 
 					if (GameInfo.Singleton.GameMode != GameMode.Survival)
 					{
-						BodyComponent.CollisionMask &= ~CollisionFlag.ActorAttack;
+						BodyComponent.CollisionMask &= ~CollisionFlag.CAMERA;
 					}
 					break;
 			}

@@ -8,7 +8,7 @@ using System.ComponentModel;
 
 namespace Paris.Game.Actor
 {
-	using static Paris.Game.Actor.Character;
+	using static global::Paris.Game.Actor.Character;
 
 	/// <summary>
 	/// Polearm foe. It deals contact damage while idle, roaming or seeking, blocks incoming hits,
@@ -54,17 +54,17 @@ namespace Paris.Game.Actor
 		protected virtual bool CanAlwaysHurt => true;
 		protected virtual bool CanBlock => true;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.AllActors)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_GUANDAO)]
 		[Description("")]
 		public float StuckDuration { get; set; } = 2f;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.AllActors)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_GUANDAO)]
 		[Description("")]
 		public AnimationID StuckLoop { get; set; } = new AnimationID("Guandaostuck");
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.AllActors)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_GUANDAO)]
 		[Description("")]
 		public AnimationID StuckRecover { get; set; } = new AnimationID("Guandaorecover");
@@ -157,11 +157,11 @@ namespace Paris.Game.Actor
 		{
 			switch (stateStep)
 			{
-				case FSM.StateStep.OnEnter:
+				case FSM.StateStep.Constructor:
 					SetupGuandaoAlwaysHurt();
 					break;
 
-				case FSM.StateStep.Update:
+				case FSM.StateStep.Tick:
 					// The return skips the base idle update on the frame the block starts.
 					if (CanBlock && HasAuthority && IsAboutToGetHit())
 					{
@@ -170,7 +170,7 @@ namespace Paris.Game.Actor
 					}
 					break;
 
-				case FSM.StateStep.OnExit:
+				case FSM.StateStep.Destructor:
 					_currentAttackDamageInfo = null;
 					break;
 			}
@@ -182,11 +182,11 @@ namespace Paris.Game.Actor
 		{
 			switch (stateStep)
 			{
-				case FSM.StateStep.OnEnter:
+				case FSM.StateStep.Constructor:
 					SetupGuandaoAlwaysHurt();
 					break;
 
-				case FSM.StateStep.OnExit:
+				case FSM.StateStep.Destructor:
 					_currentAttackDamageInfo = null;
 					break;
 			}
@@ -198,11 +198,11 @@ namespace Paris.Game.Actor
 		{
 			switch (stateStep)
 			{
-				case FSM.StateStep.OnEnter:
+				case FSM.StateStep.Constructor:
 					SetupGuandaoAlwaysHurt();
 					break;
 
-				case FSM.StateStep.Update:
+				case FSM.StateStep.Tick:
 					if (CanBlock && HasAuthority && IsAboutToGetHit())
 					{
 						_fsm.ChangeState((byte)FootBasicState.Block);
@@ -210,7 +210,7 @@ namespace Paris.Game.Actor
 					}
 					break;
 
-				case FSM.StateStep.OnExit:
+				case FSM.StateStep.Destructor:
 					_currentAttackDamageInfo = null;
 					break;
 			}
@@ -222,12 +222,12 @@ namespace Paris.Game.Actor
 		{
 			switch (stateStep)
 			{
-				case FSM.StateStep.OnEnter:
+				case FSM.StateStep.Constructor:
 					PlayAnimation(StuckLoop.ID);
 					_localTimer = StuckDuration;
 					break;
 
-				case FSM.StateStep.Update:
+				case FSM.StateStep.Tick:
 					if (_localTimer > 0)
 					{
 						_localTimer -= deltaTime;
@@ -247,7 +247,7 @@ namespace Paris.Game.Actor
 					}
 					break;
 
-				case FSM.StateStep.OnExit:
+				case FSM.StateStep.Destructor:
 					_hasAttackMissed = false;
 					_currentAttackDamageInfo = null;
 					break;

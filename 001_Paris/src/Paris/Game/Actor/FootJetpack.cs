@@ -38,66 +38,66 @@ public class FootJetpack : EnemySpawn
 	protected const float HOVER_INTENSITY_FACTOR = 8;
 	protected const float HOVER_SPEED_FACTOR = 5;
 
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Editor)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 	[Category(CATEGORY_CLASS_FOOT_JETPACK)]
 	[Description("Height to fly from the ground.")]
 	public int FlyHeight { get; set; } = 88;
 
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Editor)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 	[Category(CATEGORY_CLASS_FOOT_JETPACK)]
 	[Description("Height to fly from the ground.")]
 	public int AttackFlyHeight { get; set; } = 64;
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Editor)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 	[Category(CATEGORY_CLASS_FOOT_JETPACK)]
 	[Description("Speed during the attack")]
 	public float AttackSpeedX { get; set; } = 150f;
 
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Editor)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 	[Category(CATEGORY_CLASS_FOOT_JETPACK)]
 	[Description("Deceleration rate during the attack")]
 	public float AttackDecelerationX { get; set; } = 10f;
 
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Editor)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 	[Category(CATEGORY_CLASS_FOOT_JETPACK)]
 	[Description("Speed to dive down in Z.")]
 	public int AttackStartSpeedZ { get; set; } = -120;
 
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Editor)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 	[Category(CATEGORY_CLASS_FOOT_JETPACK)]
 	[Description("Speed to rise up in Z.")]
 	public int AttackMaxSpeedZ { get; set; } = 300;
 
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Editor)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 	[Category(CATEGORY_CLASS_FOOT_JETPACK)]
 	[Description("Acceleration in Z from start speed to max speed.")]
 	public int AttackAccelerationZ { get; set; } = 200;
 
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Editor)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 	[Category(CATEGORY_CLASS_FOOT_JETPACK)]
 	[Description("Range from the foot jetpack for the attack to trigger")]
 	public int AttackTriggerRange { get; set; } = 172;
 
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Editor)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 	[Category(CATEGORY_CLASS_FOOT_JETPACK)]
 	[Description("Number of attacks to perform.")]
 	public int AttackShotCount { get; set; } = 5;
 
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Editor)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 	[Category(CATEGORY_CLASS_FOOT_JETPACK)]
 	[Description("Randomness to apply to the movement seeking angle")]
 	public Range SeekMovementAngleSpread { get; set; } = new Range(0f, 15f);
 
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Editor)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 	[Category(CATEGORY_CLASS_FOOT_JETPACK)]
 	[Description("")]
 	public float IdleOrbitAngularSpeed { get; set; } = 150;
 
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Editor)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 	[Category(CATEGORY_CLASS_FOOT_JETPACK)]
 	[Description("")]
 	public float IdleOrbitMaxRadius { get; set; } = 20;
 
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Editor)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 	[Category(CATEGORY_CLASS_FOOT_JETPACK)]
 	[Description("")]
 	public float IdleOrbitRadiusGrowthSpeed { get; set; } = 50;
@@ -388,10 +388,10 @@ public class FootJetpack : EnemySpawn
 	{
 		switch (stateStep)
 		{
-			case StateStep.Enter:
+			case StateStep.Constructor:
 				// Terrain collision is on only during the attack and while seeking. Leave removes
 				// it again.
-				BodyComponent.CollisionMask |= CollisionFlag.Terrain;
+				BodyComponent.CollisionMask |= CollisionFlag.PLAYFIELD;
 				break;
 			case StateStep.Tick:
 				// Touching the camera edge on X ends the run early. The return skips the base tick
@@ -402,8 +402,8 @@ public class FootJetpack : EnemySpawn
 					return;
 				}
 				break;
-			case StateStep.Leave:
-				BodyComponent.CollisionMask &= ~CollisionFlag.Terrain;
+			case StateStep.Destructor:
+				BodyComponent.CollisionMask &= ~CollisionFlag.PLAYFIELD;
 				break;
 		}
 		base.StateAttackDefault(stateStep, deltaTime);
@@ -413,7 +413,7 @@ public class FootJetpack : EnemySpawn
 	{
 		switch (stateStep)
 		{
-			case StateStep.Enter:
+			case StateStep.Constructor:
 				TurnToFace(Target);
 				break;
 			case StateStep.Tick:
@@ -430,7 +430,7 @@ public class FootJetpack : EnemySpawn
 		base.StateSeeking(stateStep, deltaTime);
 		switch (stateStep)
 		{
-			case StateStep.Enter:
+			case StateStep.Constructor:
 				float offsetRad = ParisMath.DegreeToRadian(SeekMovementAngleSpread.GetRandomFloat());
 				int sign = ParisMath.GetRandom() < 0.5 ? -1 : 1;
 				_seekAngleOffset = offsetRad * sign;
@@ -439,13 +439,13 @@ public class FootJetpack : EnemySpawn
 				{
 					PlayAnimation(GetIdleAnim());
 				}
-				BodyComponent.CollisionMask |= CollisionFlag.Terrain;
+				BodyComponent.CollisionMask |= CollisionFlag.PLAYFIELD;
 				break;
-			case StateStep.Leave:
+			case StateStep.Destructor:
 				BodyComponent.Displacement.ResetSpeed();
 				// After seeking, idle orbits around the new spot.
 				_shouldResetIdleOrbit = true;
-				BodyComponent.CollisionMask &= ~CollisionFlag.Terrain;
+				BodyComponent.CollisionMask &= ~CollisionFlag.PLAYFIELD;
 				break;
 		}
 	}
@@ -455,7 +455,7 @@ public class FootJetpack : EnemySpawn
 		base.StateKnockdownFall(stateStep, deltaTime);
 		switch (stateStep)
 		{
-			case StateStep.Enter:
+			case StateStep.Constructor:
 				// Cleared on entry so that only a fall during this knockdown ends it.
 				_isKnockdownFallDone = false;
 				if (IsDead)
@@ -469,7 +469,7 @@ public class FootJetpack : EnemySpawn
 					OnHurtEnd();
 				}
 				break;
-			case StateStep.Leave:
+			case StateStep.Destructor:
 				_shouldResetIdleOrbit = true;
 				break;
 		}
@@ -480,7 +480,7 @@ public class FootJetpack : EnemySpawn
 		base.StateFall(stateStep, deltaTime);
 		switch (stateStep)
 		{
-			case StateStep.Enter:
+			case StateStep.Constructor:
 				// Normal gravity is written into the displacement so the fall does not keep the
 				// hover settings.
 				BodyComponent.Displacement.Acceleration = BodyComponent.Displacement.Acceleration.WithZ(GameSettings.Singleton.GravityAcceleration);
@@ -498,7 +498,7 @@ public class FootJetpack : EnemySpawn
 		}
 		switch (stateStep)
 		{
-			case StateStep.Enter:
+			case StateStep.Constructor:
 				// Normal gravity is restored so the KO body drops to the ground.
 				BodyComponent.Displacement.Acceleration = BodyComponent.Displacement.Acceleration.WithZ(GameSettings.Singleton.GravityAcceleration);
 				BodyComponent.Displacement.MaxSpeed = BodyComponent.Displacement.MaxSpeed.WithZ(GameSettings.Singleton.GravityMaxSpeed);

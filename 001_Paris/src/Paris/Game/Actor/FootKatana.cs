@@ -37,37 +37,37 @@ namespace Paris.Game.Actor
 
         protected bool _isDoingJumpStabForSpawnStrategy;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.CLASS)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_KATANA)]
         [Description("Distance between which the downward stab jump attack can occur.")]
         public Range JumpStabDistance { get; set; } = new Range(160f, 256f);
 
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.CLASS)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_KATANA)]
         [Description("Horizontal & Vertical distance-to-time ratio for downward stab attack's jump.")]
         public Vector2 JumpStabDistanceToTimeRatio { get; set; } = new Vector2(200f, 450f);
 
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.CLASS)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_KATANA)]
         [Description("The distance at which we play the actual downward stab attack animation.")]
         public float JumpStabAttackDistance { get; set; } = 128f;
 
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.CLASS)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_KATANA)]
         [Description("Time the Foot Katana will stay in the attack pose after landing.")]
         public float JumpStabLandingDuration { get; set; } = 1f;
 
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.INSTANCE)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
         [Category(CATEGORY_INSTANCE_KATANA)]
         [Description("Instance-specific value for RunInDownStabDistance.")]
         public float RunInDownStabDistanceInstance { get; set; }
 
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.CLASS)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_KATANA)]
         [Description("When using the Down Stab spawn strategy, the distance from the edge of the screen the enemy will land inside the screen. See also RunInDownStabDistanceInstance.")]
         public float RunInDownStabDistance { get; set; } = 285f;
@@ -155,7 +155,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Tick:
 
                     // In Idle, CanDoBlockReaction lets subclasses turn off blocking.
                     if (HasAuthority && CanDoBlockReaction && IsAboutToGetHit())
@@ -192,7 +192,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Tick:
                     if (HasAuthority && IsAboutToGetHit())
                     {
                         _fsm.ChangeState((byte)FootBasicState.BlockReaction);
@@ -229,7 +229,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.ENTER:
+                case FSM.StateStep.Constructor:
 
                     CurrentEnemyAttack = _jumpStabAttack;
 
@@ -239,7 +239,7 @@ namespace Paris.Game.Actor
 
                     break;
 
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Tick:
 
                     // A missing target ends the attack everywhere. Death, KO or a lost attack is
                     // only acted on with authority.
@@ -281,7 +281,7 @@ namespace Paris.Game.Actor
 
                     break;
 
-                case FSM.StateStep.EXIT:
+                case FSM.StateStep.Destructor:
 
                     if (_wasStateInterrupted)
                         StopAttack();
@@ -293,7 +293,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.ENTER:
+                case FSM.StateStep.Constructor:
                     CurrentEnemyAttack = _isDoingJumpStabForSpawnStrategy ? _jumpStabAttackStrategy : _jumpStabAttack;
 
                     // Clears leftover walking speed so only gravity acts until the launch speed is
@@ -410,14 +410,14 @@ namespace Paris.Game.Actor
 
                     break;
 
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Tick:
 
                     // The playfield blocker is added only once the enemy is fully on screen, so an
                     // enemy that starts off screen is not held outside it.
-                    if ((BodyComponent.CollisionMask & CollisionFlag.FULL_PLAYFIELD_BLOCKER) == CollisionFlag.NONE &&
+                    if ((BodyComponent.CollisionMask & CollisionFlag.CAMERA) == CollisionFlag.NONE &&
                         IsFullyOnScreen)
                     {
-                        BodyComponent.CollisionMask |= CollisionFlag.FULL_PLAYFIELD_BLOCKER;
+                        BodyComponent.CollisionMask |= CollisionFlag.CAMERA;
                     }
 
                     UpdateAttack(deltaTime);
@@ -457,14 +457,14 @@ namespace Paris.Game.Actor
 
                     break;
 
-                case FSM.StateStep.EXIT:
+                case FSM.StateStep.Destructor:
 
                     if (_wasStateInterrupted)
                         StopAttack();
 
                     // Outside Survival mode the blocker added during the jump is removed again.
                     if (GameInfo.Singleton.GameMode != GameMode.Survival)
-                        BodyComponent.CollisionMask &= ~CollisionFlag.FULL_PLAYFIELD_BLOCKER;
+                        BodyComponent.CollisionMask &= ~CollisionFlag.CAMERA;
 
                     // Cleared so the next jump aims at the target rather than the screen edge.
                     _isDoingJumpStabForSpawnStrategy = false;
@@ -477,7 +477,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.ENTER:
+                case FSM.StateStep.Constructor:
                     BodyComponent.Displacement.Speed = Vector3.Zero;
                     BodyComponent.Displacement.Acceleration = new Vector3(0f, 0f, GravityAcceleration);
                     BodyComponent.Displacement.MaxSpeed = new Vector3(0f, 0f, GravityMaxSpeed);
@@ -490,7 +490,7 @@ namespace Paris.Game.Actor
 
                     break;
 
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Tick:
                     if (Animator.Finished)
                     {
                         if (Animator.CurrentAnimationName == "KatanaDownstabland1")
@@ -510,7 +510,7 @@ namespace Paris.Game.Actor
                         PlayAnimation("KatanaDownstabland3");
                     break;
 
-                case FSM.StateStep.EXIT:
+                case FSM.StateStep.Destructor:
 
                     // Always stops the attack, whether the landing finished or was cut short.
                     StopAttack();

@@ -236,7 +236,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     CurrentEnemyAttack = _kunaiThrowAttack;
 
                     BodyComponent.Displacement.Speed = new Vector3(JumpHorizontalImpulse.Speed * -HorizontalValue, 0F, JumpVerticalSpeed);
@@ -251,9 +251,9 @@ namespace Paris.Game.Actor
                     _isWaitingForCollisionUpdate = true;
                     // Adds the attack layer for the duration of the jump. End removes it again
                     // outside Survival mode.
-                    BodyComponent.CollisionMask |= (CollisionFlag)CollisionFlag.LayerAttack;
+                    BodyComponent.CollisionMask |= (CollisionFlag)CollisionFlag.CAMERA;
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     _localTimer -= deltaTime;
                     if (_localTimer <= 0F)
                     {
@@ -285,11 +285,11 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case FSM.StateStep.End:
+                case FSM.StateStep.Destructor:
 					// In Survival mode LayerAttack is left on after the jump.
 					if (GameInfo.Singleton.GameMode != GameMode.Survival)
 					{
-						BodyComponent.CollisionMask &= ~(CollisionFlag)CollisionFlag.LayerAttack;
+						BodyComponent.CollisionMask &= ~(CollisionFlag)CollisionFlag.CAMERA;
 					}
                     break;
             }
@@ -306,7 +306,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     CurrentEnemyAttack = _kunaiThrowAttack;
 
                     BodyComponent.Displacement.Speed = Vector3.Zero;
@@ -381,17 +381,17 @@ namespace Paris.Game.Actor
                         _isWaitingForCollisionUpdate = true;
                         // LayerAttack is only added once the enemy is fully on screen. Update
                         // keeps checking until that happens.
-                        if ((BodyComponent.CollisionMask & CollisionFlag.LayerAttack) == 0 && IsFullyOnScreen)
+                        if ((BodyComponent.CollisionMask & CollisionFlag.CAMERA) == 0 && IsFullyOnScreen)
                         {
-                            BodyComponent.CollisionMask |= (CollisionFlag)CollisionFlag.LayerAttack;
+                            BodyComponent.CollisionMask |= (CollisionFlag)CollisionFlag.CAMERA;
                         }
                     }
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     // Also covers enemies that started this state off screen.
-                    if ((BodyComponent.CollisionMask & CollisionFlag.LayerAttack) == 0 && IsFullyOnScreen)
+                    if ((BodyComponent.CollisionMask & CollisionFlag.CAMERA) == 0 && IsFullyOnScreen)
                     {
-                        BodyComponent.CollisionMask |= (CollisionFlag)CollisionFlag.LayerAttack;
+                        BodyComponent.CollisionMask |= (CollisionFlag)CollisionFlag.CAMERA;
                     }
                     _localTimer -= deltaTime;
                     if (_localTimer <= 0F)
@@ -424,18 +424,18 @@ namespace Paris.Game.Actor
 						}
 					}
                     break;
-                case FSM.StateStep.End:
+                case FSM.StateStep.Destructor:
                     // With authority, StopAttack also rolls the next default attack.
                     StopAttack(IsNextStateAnAttackState);
                     // In Survival mode the attack layer stays on after the state ends. In other
                     // modes it is cleared.
                     if(GameInfo.Singleton.GameMode != GameMode.Survival)
                     {
-                        BodyComponent.CollisionMask &= ~(CollisionFlag)CollisionFlag.LayerAttack;
+                        BodyComponent.CollisionMask &= ~(CollisionFlag)CollisionFlag.CAMERA;
                     }
 					else if(GameInfo.Singleton.GameMode == GameMode.Survival)
 					{
-						BodyComponent.CollisionMask |= (CollisionFlag)CollisionFlag.LayerAttack;
+						BodyComponent.CollisionMask |= (CollisionFlag)CollisionFlag.CAMERA;
 					}
 					break;
             }
@@ -448,14 +448,14 @@ namespace Paris.Game.Actor
             base.StateJumpToPosition(stateStep, deltaTime);
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     if (Strategy == EnemySpawn.SpawnStrategy.KunaiJumpToPositionThrow)
                     {
                         CurrentEnemyAttack = _kunaiThrowAttack;
                         _localTimer = KunaiThrowAttackDelayAfterJumpToPosition;
                     }
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     if (Strategy == EnemySpawn.SpawnStrategy.KunaiJumpToPositionThrow)
                     {
                         _localTimer -= deltaTime;
@@ -477,7 +477,7 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case FSM.StateStep.End:
+                case FSM.StateStep.Destructor:
                     if (Strategy == EnemySpawn.SpawnStrategy.KunaiJumpToPositionThrow)
                     {
                         // Passing false means no attack follows this one directly.

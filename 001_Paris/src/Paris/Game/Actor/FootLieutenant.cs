@@ -73,13 +73,13 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     // Cleared on entry, so only a hit taken while blocking can trigger the
                     // counter.
                     LastAttacker = null;
                     base.StateBlocking(stateStep, deltaTime);
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     // Only a Player the lieutenant is facing is countered, and only while it is
                     // not frozen.
                     if (HasAuthority &&

@@ -274,7 +274,7 @@ public class FootMotorcycle : EnemySpawn
         }
 
         // Default Trigger for former Enemies.
-        if (Trigger == SpawnTrigger.None)
+        if (Trigger == SpawnTrigger.CameraView)
         {
             Trigger = SpawnTrigger.CamBlockTrigger;
         }
@@ -409,7 +409,7 @@ public class FootMotorcycle : EnemySpawn
         // Zeroing the delay here ends the delayed spawn loop in the sliding tick after one spawn.
         _spawnDelayedRider = 0f;
         // From here on this body no longer collides with objects flagged Motorcycle.
-        BodyComponent.CollisionMask &= ~CollisionFlag.Motorcycle;
+        BodyComponent.CollisionMask &= ~CollisionFlag.ENEMY;
     }
 
     // Targeting + Attack start
@@ -520,7 +520,7 @@ public class FootMotorcycle : EnemySpawn
         switch (stateStep)
         {
             // Enter is swallowed to hold the spawn. Other steps still go to the base.
-            case FSM.StateStep.Enter:
+            case FSM.StateStep.Constructor:
                 // Do nothing. Hold on the spawn.
                 break;
             default:
@@ -533,7 +533,7 @@ public class FootMotorcycle : EnemySpawn
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Enter:
+            case FSM.StateStep.Constructor:
                 // Do nothing. Hold on the spawn.
                 break;
             default:
@@ -550,12 +550,12 @@ public class FootMotorcycle : EnemySpawn
         {
             // While pending the bike is frozen, shadowless and unhurtable. Exit restores all
             // three.
-            case FSM.StateStep.Enter:
+            case FSM.StateStep.Constructor:
                 StopAnimation();
                 ToggleShadow(false);
                 CanBeHurt = false;
                 break;
-            case FSM.StateStep.Exit:
+            case FSM.StateStep.Destructor:
                 ResumeAnimation();
                 ToggleShadow(HasShadow);
                 CanBeHurt = true;
@@ -569,12 +569,12 @@ public class FootMotorcycle : EnemySpawn
 
         switch (stateStep)
         {
-            case FSM.StateStep.Enter:
+            case FSM.StateStep.Constructor:
                 StopAnimation();
                 ToggleShadow(false);
                 CanBeHurt = false;
                 break;
-            case FSM.StateStep.Exit:
+            case FSM.StateStep.Destructor:
                 ResumeAnimation();
                 ToggleShadow(HasShadow);
                 CanBeHurt = true;
@@ -588,7 +588,7 @@ public class FootMotorcycle : EnemySpawn
         // state.
         switch (stateStep)
         {
-            case FSM.StateStep.Enter:
+            case FSM.StateStep.Constructor:
                 StopAnimation();
                 ToggleShadow(false);
                 CanBeHurt = false;
@@ -612,7 +612,7 @@ public class FootMotorcycle : EnemySpawn
                     }
                 }
                 break;
-            case FSM.StateStep.Exit:
+            case FSM.StateStep.Destructor:
                 ResumeAnimation();
                 ToggleShadow(HasShadow);
                 // The body is first enabled when leaving seeking.
@@ -628,7 +628,7 @@ public class FootMotorcycle : EnemySpawn
         {
             // Between charges the bike is frozen, hidden, bodiless and unhurtable. The attack is
             // also cleared so nothing lingers while it waits off screen.
-            case FSM.StateStep.Enter:
+            case FSM.StateStep.Constructor:
                 BodyComponent.Displacement.Speed = Vector3.Zero;
                 BodyComponent.Displacement.Acceleration = Vector3.Zero;
                 BodyComponent.Displacement.MaxSpeed = Vector3.Zero;
@@ -651,7 +651,7 @@ public class FootMotorcycle : EnemySpawn
                     _fsm.ChangeState((byte)FootMotorcycleState.AttackWarning);
                 }
                 break;
-            case FSM.StateStep.Exit:
+            case FSM.StateStep.Destructor:
                 CanBeHurt = true;
                 BodyComponent.Enabled = true;
                 ResumeAnimation();
@@ -664,7 +664,7 @@ public class FootMotorcycle : EnemySpawn
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Enter:
+            case FSM.StateStep.Constructor:
                 if (HasAuthority)
                 {
                     // Rotate, reposition
@@ -745,7 +745,7 @@ public class FootMotorcycle : EnemySpawn
                     _fsm.ChangeState((byte)FootMotorcycleState.PreAttack);
                 }
                 break;
-            case FSM.StateStep.Exit:
+            case FSM.StateStep.Destructor:
                 _warning.Visible = false;
                 CanBeHurt = true;
                 break;
@@ -756,7 +756,7 @@ public class FootMotorcycle : EnemySpawn
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Enter:
+            case FSM.StateStep.Constructor:
                 float extra = Math.Max(_currentExtraAttackSpeed, 0f);
                 // Extra speed also scales acceleration by the same ratio. With WalkSpeed 250 and
                 // extra 100, the ratio is 0.4, the top speed 350 and the acceleration 1.4 times
@@ -792,7 +792,7 @@ public class FootMotorcycle : EnemySpawn
 
         switch (stateStep)
         {
-            case FSM.StateStep.Enter:
+            case FSM.StateStep.Constructor:
                 float extra = Math.Max(_currentExtraAttackSpeed, 0f);
                 float ratio = WalkSpeed > 0f ? extra / WalkSpeed : WalkSpeed;
                 MoveInDirection(Vector2.UnitX * HorizontalValue, WalkSpeed + extra, WalkAcceleration * (1f + ratio), true);
@@ -848,7 +848,7 @@ public class FootMotorcycle : EnemySpawn
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Enter:
+            case FSM.StateStep.Constructor:
                 // Slide backwards
                 IgnoreReplicatedSpeed = true;
                 float extra = Math.Max(_currentExtraAttackSpeed, 0f);
@@ -923,7 +923,7 @@ public class FootMotorcycle : EnemySpawn
                     Active = false;
                 }
                 break;
-            case FSM.StateStep.Exit:
+            case FSM.StateStep.Destructor:
                 _spawnDelayedRider = 0f;
                 StopNormalHit(false);
                 IgnoreReplicatedSpeed = false;

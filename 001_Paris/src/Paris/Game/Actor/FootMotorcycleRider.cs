@@ -30,12 +30,12 @@ namespace Paris.Game.Actor
         /// </summary>
         protected const string CATEGORY_CLASS_MOTORIDER = "Class - Motorcycle Rider";
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.World)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_MOTORIDER)]
         [Description("")]
         public float RiderSpawnHorizontalSpeed { get; set; } = 150f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.World)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_MOTORIDER)]
         [Description("")]
         public float RiderSpawnVerticalSpeed { get; set; } = 150f;
@@ -59,7 +59,7 @@ namespace Paris.Game.Actor
                 Die();
             }
             HorizontalFlipped = horizontalFlipped;
-            this.BodyComponent.CollisionMask |= CollisionFlag.ARIDamageableBox;
+            this.BodyComponent.CollisionMask |= CollisionFlag.CAMERA;
             // X runs against HorizontalValue: with the default 150 and HorizontalValue 1, X starts
             // at -150 while Z starts at 150.
             this.BodyComponent.Displacement.Speed = new Vector3(RiderSpawnHorizontalSpeed*-HorizontalValue, 0, RiderSpawnVerticalSpeed);
@@ -75,19 +75,19 @@ namespace Paris.Game.Actor
             base.SpawnStateSpawning(stateStep, deltaTime);
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     break;
 
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Tick:
                     break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     break;
 
-                case FSM.StateStep.ExitCompleted:
+                case FSM.StateStep.PostTick:
                     break;
 
-                case FSM.StateStep.Init:
+                case FSM.StateStep.Render:
                     break;
             }
 

@@ -47,22 +47,22 @@ namespace Paris.Game.Actor
 
         protected const string CATEGORY_CLASS_SPEAR = "Class - Spear";
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.World)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_SPEAR)]
         [Description("")]
         public float ChargeMinimumDistance { get; set; } = 150f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.World)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_SPEAR)]
         [Description("")]
         public SoundID ChargeBounceSound { get; set; } = new SoundID();
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.World)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_SPEAR)]
         [Description("")]
         public Impulse ChargeBounceDisplacement { get; set; } = new Impulse(200f, 600f);
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.World)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_SPEAR)]
         [Description("")]
         public float ChargeBounceDizzyDuration { get; set; } = 2f;
@@ -240,7 +240,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case StateStep.Execute:
+                case StateStep.Tick:
 
                     // From idle the spear charges straight away without lining up in Y. The token
                     // request is last so it is only made when every other check passes.
@@ -255,11 +255,11 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case StateStep.Enter:
+                case StateStep.Constructor:
                     SetupSpearAlwaysHurt();
                     break;
 
-                case StateStep.Exit:
+                case StateStep.Destructor:
                     // Leaving the state ends the contact damage set up on Enter.
                     _currentAttackDamageInfo = null;
                     break;
@@ -274,11 +274,11 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case StateStep.Enter:
+                case StateStep.Constructor:
                     SetupSpearAlwaysHurt();
                     break;
 
-                case StateStep.Exit:
+                case StateStep.Destructor:
                     _currentAttackDamageInfo = null;
                     break;
             }
@@ -289,7 +289,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case StateStep.Execute:
+                case StateStep.Tick:
                     // Unlike idle, seeking first lines up in Y via MoveToCharge before charging.
                     if (!_fsm.HasChanged
                         && IsReadyToAttack
@@ -304,11 +304,11 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case StateStep.Enter:
+                case StateStep.Constructor:
                     SetupSpearAlwaysHurt();
                     break;
 
-                case StateStep.Exit:
+                case StateStep.Destructor:
                     _currentAttackDamageInfo = null;
                     break;
             }
@@ -320,7 +320,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case StateStep.Enter:
+                case StateStep.Constructor:
                     CurrentEnemyAttack = _chargeAttack;
                     SetupSpearAlwaysHurt();
                     // Assumed interrupted until it reaches Charge; Exit uses this to either stop
@@ -329,7 +329,7 @@ namespace Paris.Game.Actor
 
                     break;
 
-                case StateStep.Execute:
+                case StateStep.Tick:
 
                     // A lost, dead or knocked-out target ends the attack instead of lining up.
                     if (Target == null || Target.IsDead || Target.IsInStateKO)
@@ -365,7 +365,7 @@ namespace Paris.Game.Actor
 
                     break;
 
-                case StateStep.Exit:
+                case StateStep.Destructor:
                     if (_wasStateInterrupted)
                     {
                         StopAttack(false);
@@ -383,7 +383,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case StateStep.Enter:
+                case StateStep.Constructor:
                     // Custom charge volume
                     CurrentEnemyAttack = _chargeAttack;
                     BodyComponent.Displacement.MaxSpeed = Vector3.UnitZ * GravityMaxSpeed;
@@ -395,7 +395,7 @@ namespace Paris.Game.Actor
                     {
                         // A run-in charge starts without its damageable box; Execute restores it
                         // once fully on screen.
-                        BodyComponent.CollisionMask &= ~CollisionFlag.ARIDamageableBox;
+                        BodyComponent.CollisionMask &= ~CollisionFlag.CAMERA;
                     }
                     if (!_isRunInCharge)
                     {
@@ -425,7 +425,7 @@ namespace Paris.Game.Actor
                     _attackLoopTimer = null;
                     break;
 
-                case StateStep.Execute:
+                case StateStep.Tick:
 
                     if (_delayRunInGravity)
                     {
@@ -450,13 +450,13 @@ namespace Paris.Game.Actor
                     if (HasAuthority)
                     {
                         // Check is back on screen
-                        if (!((int)BodyComponent.CollisionMask).HasFlag((int)CollisionFlag.ARIDamageableBox))
+                        if (!((int)BodyComponent.CollisionMask).HasFlag((int)CollisionFlag.CAMERA))
                         {
                             // Still off screen from a run-in: stay undamageable and skip the
                             // bounce checks until fully visible.
                             if (IsFullyOnScreen)
                             {
-                                BodyComponent.CollisionMask |= CollisionFlag.ARIDamageableBox;
+                                BodyComponent.CollisionMask |= CollisionFlag.CAMERA;
                             }
                         }
                         else if (BodyComponent.HasCollidedWithPlayfieldOnX
@@ -468,17 +468,17 @@ namespace Paris.Game.Actor
 
                     break;
 
-                case StateStep.Exit:
+                case StateStep.Destructor:
                     // Outside Survival the authority leaves the charge undamageable; in Survival
                     // the box is always restored. Non-authority peers outside Survival leave the
                     // mask unchanged.
                     if (HasAuthority && GameInfo.Singleton.GameMode != GameMode.Survival)
                     {
-                        BodyComponent.CollisionMask &= ~CollisionFlag.ARIDamageableBox;
+                        BodyComponent.CollisionMask &= ~CollisionFlag.CAMERA;
                     }
                     else if (GameInfo.Singleton.GameMode == GameMode.Survival)
                     {
-                        BodyComponent.CollisionMask |= CollisionFlag.ARIDamageableBox;
+                        BodyComponent.CollisionMask |= CollisionFlag.CAMERA;
                     }
                     BodyComponent.CollideWithBoundaryX = true;
                     BodyComponent.IsAffectedByPlayfieldPassiveSpeed = CanBeAffectedByPlayfieldPassiveSpeed;
@@ -493,7 +493,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case StateStep.Enter:
+                case StateStep.Constructor:
                     AudioManager.Singleton.PlaySound(ChargeBounceSound);
                     PlayAnimation("SpearBounce");
                     // Knocked back opposite to facing: with HorizontalValue 1 and the default
@@ -506,7 +506,7 @@ namespace Paris.Game.Actor
 
                     break;
 
-                case StateStep.Execute:
+                case StateStep.Tick:
 
                     // Checking the animation name starts the dizzy phase only once, not on every
                     // slow frame.
@@ -539,28 +539,28 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     // The poke must be selected before BaseStateAttack runs its Enter step.
                     CurrentEnemyAttack = _pokeAttack;
                     break;
 
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Tick:
                     break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     break;
 
-                case FSM.StateStep.ExitCompleted:
+                case FSM.StateStep.PostTick:
                     break;
 
-                case FSM.StateStep.Init:
+                case FSM.StateStep.Render:
                     break;
             }
 
             BaseStateAttack(stateStep, deltaTime);
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
 
                     // Anchor 0 of the equipment animator, mirrored by facing, places the hit
                     // effect.

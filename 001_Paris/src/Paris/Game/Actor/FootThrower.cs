@@ -34,35 +34,35 @@ namespace Paris.Game.Actor
         protected Throwable _editorThrowable;
 
         protected string _throwablePath = "Throwable\\PCmonitor";
-        [GameObjectAttribute(GameObjectAttributes.PropertyScope.Editor), Category("Instance - Spawn"), Description("")]
+        [GameObjectAttribute(GameObjectAttributes.PropertyScope.Instance), Category("Instance - Spawn"), Description("")]
         [ActorPath("Throwable", typeof(Throwable))]
         public string ThrowablePath { get => _throwablePath; set => _throwablePath = value; }
 
-        [GameObjectAttribute(GameObjectAttributes.PropertyScope.Script), Category(CATEGORY_CLASS_THROWER), Description("")]
+        [GameObjectAttribute(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_THROWER), Description("")]
         public int ThrowRange { get; set; } = 120;
 
-        [GameObjectAttribute(GameObjectAttributes.PropertyScope.Script), Category(CATEGORY_CLASS_THROWER), Description("")]
+        [GameObjectAttribute(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_THROWER), Description("")]
         public float ThrowHorizontalSpeed { get; set; } = 250;
 
-        [GameObjectAttribute(GameObjectAttributes.PropertyScope.Script), Category(CATEGORY_CLASS_THROWER), Description("")]
+        [GameObjectAttribute(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_THROWER), Description("")]
         public float ThrowVerticalSpeed { get; set; } = 50;
 
-        [GameObjectAttribute(GameObjectAttributes.PropertyScope.Editor), Category("Instance - Spawn"), Description("")]
+        [GameObjectAttribute(GameObjectAttributes.PropertyScope.Instance), Category("Instance - Spawn"), Description("")]
         public Vector3 ThrowableSpawnOffset { get; set; } = Vector3.Zero;
 
-        [GameObjectAttribute(GameObjectAttributes.PropertyScope.Editor), Category("Instance - Spawn"), Description("")]
+        [GameObjectAttribute(GameObjectAttributes.PropertyScope.Instance), Category("Instance - Spawn"), Description("")]
         public bool ThrowableUseGravity { get; set; } = true;
 
-        [GameObjectAttribute(GameObjectAttributes.PropertyScope.Editor), Category("Instance - Spawn"), Description("")]
+        [GameObjectAttribute(GameObjectAttributes.PropertyScope.Instance), Category("Instance - Spawn"), Description("")]
         public string ThrowAttackName { get; set; } = "FootThrowerThrow";
 
-        [GameObjectAttribute(GameObjectAttributes.PropertyScope.Script), Category("Class - Animation"), Description("")]
+        [GameObjectAttribute(GameObjectAttributes.PropertyScope.Class), Category("Class - Animation"), Description("")]
         public AnimationID IdleHoldAnim { get; set; } = new AnimationID("AboveholdIdle");
 
-        [GameObjectAttribute(GameObjectAttributes.PropertyScope.Script), Category("Class - Animation"), Description("")]
+        [GameObjectAttribute(GameObjectAttributes.PropertyScope.Class), Category("Class - Animation"), Description("")]
         public AnimationID WalkHoldAnim { get; set; } = new AnimationID("AboveholdWalk");
 
-        [GameObjectAttribute(GameObjectAttributes.PropertyScope.Script), Category("Class - Animation"), Description("")]
+        [GameObjectAttribute(GameObjectAttributes.PropertyScope.Class), Category("Class - Animation"), Description("")]
         public AnimationID RunHoldAnim { get; set; } = new AnimationID("Aboveholdrun");
 
         /// <summary>
@@ -232,7 +232,7 @@ namespace Paris.Game.Actor
                         // Only client-side copies spawn from this message. The authority has
                         // already spawned the object and sends its Id so both sides share one
                         // pooled identity.
-                        if (RemoteRole == NetworkRole.ClientSide)
+                        if (RemoteRole == NetworkRole.Authority)
                         {
                             ActorSpawnedExtraInfo extra = (ActorSpawnedExtraInfo)param;
                             SpawnThrowable(extra.Position, extra.ID);
@@ -419,7 +419,7 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Constructor:
                     // The WaitAndAttack strategy picks up its object while it is still waiting to
                     // spawn.
                     if (!ContextManager.Singleton.EditorMode && HasAuthority && Strategy == EnemySpawn.SpawnStrategy.WaitAndAttack)
@@ -436,7 +436,7 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Constructor:
                     // The null check avoids a second pickup after the waiting state already gave
                     // one. WalkInDownwards strategies pick up at the end of the walk-in instead.
                     if (HasAuthority && _throwable == null && Strategy != EnemySpawn.SpawnStrategy.WaitAndWalkInDownwards && Strategy != EnemySpawn.SpawnStrategy.WaitAndWalkInDownwardsAndAttack)
@@ -451,7 +451,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Constructor:
                     // The attack is chosen at Begin, before the base state runs: throw while
                     // holding, otherwise melee. The enemy faces its target before throwing.
                     if (this._throwable != null)
@@ -465,7 +465,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.End:
+                case FSM.StateStep.Destructor:
                     // Once the object is gone, the reach shrinks to melee reach for later
                     // approaches.
                     if (_throwable == null)
@@ -484,7 +484,7 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.End:
+                case FSM.StateStep.Destructor:
                     // No pickup happens if the walk-in was interrupted.
                     if (HasAuthority && !_wasStateInterrupted)
                     {
@@ -500,7 +500,7 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Constructor:
                     // A knocked-out enemy drops its object, sent only from the authority.
                     if (HasAuthority)
                     {

@@ -88,7 +88,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Constructor:
                     // The poke stats are set before BaseStateAttack handles Begin.
                     CurrentEnemyAttack = _pokeAttack;
                     break;

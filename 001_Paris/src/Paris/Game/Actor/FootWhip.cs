@@ -1,3 +1,4 @@
+using Engine = CalteRia;
 using System;
 using System.ComponentModel;
 using Microsoft.Xna.Framework;
@@ -42,7 +43,7 @@ public class FootWhip : FootBasic, ISpecialGrabInstigator {
 		/// </summary>
 		protected override bool NeedsTokenToAttack { get { return base.NeedsTokenToAttack && !_isDoingRunInAttack; } }
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_WHIP)]
 		[Description("Time between doing damage to the victim of a Whip grab.")]
 		public float WhipGrabDamageDelay {
@@ -50,7 +51,7 @@ public class FootWhip : FootBasic, ISpecialGrabInstigator {
 			set;
 		} = 1.0f;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_WHIP)]
 		[Description("How many times damage is done to the victim of a Whip grab.")]
 		public int WhipGrabDamageRepetitions {
@@ -58,7 +59,7 @@ public class FootWhip : FootBasic, ISpecialGrabInstigator {
 			set;
 		} = 4;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_WHIP)]
 		[Description("")]
 		public float WhipGrabMissDuration {
@@ -66,7 +67,7 @@ public class FootWhip : FootBasic, ISpecialGrabInstigator {
 			set;
 		} = 0.2f;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_WHIP)]
 		[Description("")]
 		public float SnapToPositionSpeed {
@@ -240,7 +241,7 @@ public class FootWhip : FootBasic, ISpecialGrabInstigator {
 
 		protected override void StateIdle(FSM.StateStep stateStep, float deltaTime) {
 			switch (stateStep) {
-				case FSM.StateStep.UPDATE:
+				case FSM.StateStep.Tick:
 					if (TryQuickMeleeAttack(Target)) {
 						_fsm.ChangeState((byte)FootBasicState.Attack);
 					} else {
@@ -255,7 +256,7 @@ public class FootWhip : FootBasic, ISpecialGrabInstigator {
 
 		protected override void StateSeeking(FSM.StateStep stateStep, float deltaTime) {
 			switch (stateStep) {
-				case FSM.StateStep.UPDATE:
+				case FSM.StateStep.Tick:
 					if (TryQuickMeleeAttack(Target)) {
 						_fsm.ChangeState((byte)FootBasicState.Attack);
 					} else {
@@ -270,7 +271,7 @@ public class FootWhip : FootBasic, ISpecialGrabInstigator {
 
 		protected void StateWhipAttack(FSM.StateStep stateStep, float deltaTime) {
 			switch (stateStep) {
-				case FSM.StateStep.ENTER:
+				case FSM.StateStep.Constructor:
 					CurrentEnemyAttack = _whipGrabAttack;
 					Face(Target);
 					StartAttack(CurrentEnemyAttack, HomingDataType.Normal, true);
@@ -282,7 +283,7 @@ public class FootWhip : FootBasic, ISpecialGrabInstigator {
 
 					_isDoingRunInAttack = _isRunInAttack;
 					break;
-				case FSM.StateStep.UPDATE:
+				case FSM.StateStep.Tick:
 					// Only the authority tests the grab here. A miss is broadcast so that remote
 					// copies also leave the attack.
 					if (HasAuthority && Animator.CurrentAnimationName == CurrentAttack.Anim && Animator.Finished) {
@@ -308,7 +309,7 @@ public class FootWhip : FootBasic, ISpecialGrabInstigator {
 						UpdateAttack(deltaTime, HomingDataType.Normal);
 					}
 					break;
-				case FSM.StateStep.LEAVE:
+				case FSM.StateStep.Destructor:
 					StopAttack(_fsm.NextState == (byte)FootWhipState.WhipGrab);
 					_isDoingRunInAttack = false;
 					break;
@@ -317,7 +318,7 @@ public class FootWhip : FootBasic, ISpecialGrabInstigator {
 
 		protected void StateWhipAttackRemote(FSM.StateStep stateStep, float deltaTime) {
 			switch (stateStep) {
-				case FSM.StateStep.ENTER:
+				case FSM.StateStep.Constructor:
 					CurrentEnemyAttack = _whipGrabAttack;
 					_hasRemoteAttackStarted = false;
 
@@ -328,7 +329,7 @@ public class FootWhip : FootBasic, ISpecialGrabInstigator {
 
 					_currentWhipGrabAttackBox = null;
 					break;
-				case FSM.StateStep.UPDATE:
+				case FSM.StateStep.Tick:
 					// If the target was unknown on ENTER, the attack starts here on the first
 					// update where it is set.
 					if (!HasAuthority && !_hasRemoteAttackStarted && Target != null) {
@@ -361,7 +362,7 @@ public class FootWhip : FootBasic, ISpecialGrabInstigator {
 						UpdateAttack(deltaTime, HomingDataType.Normal);
 					}
 					break;
-				case FSM.StateStep.LEAVE:
+				case FSM.StateStep.Destructor:
 					StopAttack(_fsm.NextState == (byte)FootWhipState.WhipGrab);
 					break;
 			}
@@ -369,7 +370,7 @@ public class FootWhip : FootBasic, ISpecialGrabInstigator {
 
 		protected void StateWhipGrab(FSM.StateStep stateStep, float deltaTime) {
 			switch (stateStep) {
-				case FSM.StateStep.ENTER:
+				case FSM.StateStep.Constructor:
 					CurrentEnemyAttack = _whipGrabAttack;
 					PlayAnimation(CurrentAttack.AnimLoop, false);
 
@@ -396,13 +397,13 @@ public class FootWhip : FootBasic, ISpecialGrabInstigator {
 					// this first.
 					_wasStateInterrupted = true;
 					break;
-				case FSM.StateStep.UPDATE:
+				case FSM.StateStep.Tick:
 					// If victim is null, we gotta get out of this state..
 					if (HasAuthority && Target == null) {
 						StartWhipGrabRecovery();
 					}
 					break;
-				case FSM.StateStep.LATE_UPDATE:
+				case FSM.StateStep.PostTick:
 					// Check Y Position.
 					if (_snapToPositionDir > 0.0f && Position.Y >= _snapToPositionY || _snapToPositionDir < 0.0f && Position.Y <= _snapToPositionY) {
 						Position							= (Position with { Y = _snapToPositionY });
@@ -411,7 +412,7 @@ public class FootWhip : FootBasic, ISpecialGrabInstigator {
 						BodyComponent.Displacement.MaxSpeed	= (BodyComponent.Displacement.MaxSpeed with { Y = 0.0f });
 					}
 					break;
-				case FSM.StateStep.LEAVE:
+				case FSM.StateStep.Destructor:
 					if (_wasStateInterrupted) {
 						Target?.InterruptWhipGrab();
 					}
@@ -423,13 +424,13 @@ public class FootWhip : FootBasic, ISpecialGrabInstigator {
 
 		protected void StateWhipAttackMiss(FSM.StateStep stateStep, float deltaTime) {
 			switch (stateStep) {
-				case FSM.StateStep.ENTER:
+				case FSM.StateStep.Constructor:
 					PlayAnimation(_whipGrabAttack.AnimLoop, false);
 					// The whip loop holds for WhipGrabMissDuration seconds (0.2 by default) before
 					// recovery.
 					_localTimer = WhipGrabMissDuration;
 					break;
-				case FSM.StateStep.UPDATE:
+				case FSM.StateStep.Tick:
 					_localTimer -= deltaTime;
 
 					if (_localTimer <= 0.0f) {
@@ -441,10 +442,10 @@ public class FootWhip : FootBasic, ISpecialGrabInstigator {
 
 		protected void StateWhipAttackRecovery(FSM.StateStep stateStep, float deltaTime) {
 			switch (stateStep) {
-				case FSM.StateStep.ENTER:
+				case FSM.StateStep.Constructor:
 					PlayAnimation(_whipGrabAttack.AnimRecovery, false);
 					break;
-				case FSM.StateStep.UPDATE:
+				case FSM.StateStep.Tick:
 					if (Animator.Finished) {
 						// State 0 is passed by number to leave the whip states once the recovery
 						// animation ends.

@@ -1,3 +1,4 @@
+using Engine = CalteRia;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -81,12 +82,12 @@ namespace Paris.Game.Actor
         [Description("")]
         public Int32 MaxStoneWarriorsEnraged { get; set; } = 3;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.World)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
         [Category(CATEGORY_INSTANCE_GENERALTRAAG)]
         [Description("")]
         public Vector3 GrabShieldPosition { get; set; } = Vector3.Zero;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.World)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
         [Category(CATEGORY_INSTANCE_GENERALTRAAG)]
         [Description("")]
         public GroupID SpawnGroup { get; set; } = new GroupID();
@@ -440,7 +441,7 @@ namespace Paris.Game.Actor
                             {
                                 // Attempt to summon at a new position during Roam
                                 ChangePattern(BossHenchmanPattern.Roam);
-                                _fsm.ChangeState((Byte)BossHenchmanState.Roam);
+                                _fsm.ChangeState((Byte)BossHenchmanState.Roaming);
                             }
                         }
                         else
@@ -515,7 +516,7 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.Main:
+                case FSM.StateStep.Tick:
                     if (HasAuthority)
                     {
                         // Grab shield
@@ -557,7 +558,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Main:
+                case FSM.StateStep.Tick:
                     // Summon
                     if (HasAuthority && _currentPattern == BossHenchmanPattern.Roam)
                     {
@@ -597,16 +598,16 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.Initialization:
+                case FSM.StateStep.Constructor:
                     BodyComponent.Displacement.ResetSpeed();
                     // The flag is removed for the hop and restored in End, so every way out of the
                     // state puts it back. The grab states follow the same pairing.
-                    BodyComponent.CollisionMask &= ~CollisionFlag.PlatformNoBorders;
+                    BodyComponent.CollisionMask &= ~CollisionFlag.PLAYFIELD;
                     break;
 
-                case FSM.StateStep.End:
+                case FSM.StateStep.Destructor:
                     {
-                        BodyComponent.CollisionMask |= CollisionFlag.PlatformNoBorders;
+                        BodyComponent.CollisionMask |= CollisionFlag.PLAYFIELD;
                         break;
                     }
             }
@@ -616,13 +617,13 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Initialization:
+                case FSM.StateStep.Constructor:
                     // The shoot attack is selected before BaseStateAttack runs its Initialization
                     // step.
                     CurrentEnemyAttack = _shootAttack;
                     break;
 
-                case FSM.StateStep.End:
+                case FSM.StateStep.Destructor:
                     // Leaving the shoot state ends the action, which can move the pattern through
                     // the StopAction override.
                     StopAction();
@@ -636,9 +637,9 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Initialization:
+                case FSM.StateStep.Constructor:
                     BodyComponent.Displacement.ResetSpeed();
-                    BodyComponent.CollisionMask &= ~CollisionFlag.PlatformNoBorders;
+                    BodyComponent.CollisionMask &= ~CollisionFlag.PLAYFIELD;
 
                     PlayAnimation("Grabshieldloop");
 
@@ -648,7 +649,7 @@ namespace Paris.Game.Actor
                     _localTimer = 1.0f; // Delay before ripping shield
                     break;
 
-                case FSM.StateStep.Main:
+                case FSM.StateStep.Tick:
                     if (HasAuthority)
                     {
                         // The 1 second countdown runs only on the authority, which alone moves the
@@ -661,8 +662,8 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.End:
-                    BodyComponent.CollisionMask |= CollisionFlag.PlatformNoBorders;
+                case FSM.StateStep.Destructor:
+                    BodyComponent.CollisionMask |= CollisionFlag.PLAYFIELD;
                     break;
             }
         }
@@ -671,15 +672,15 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Initialization:
+                case FSM.StateStep.Constructor:
                     BodyComponent.Displacement.ResetSpeed();
-                    BodyComponent.CollisionMask &= ~CollisionFlag.PlatformNoBorders;
+                    BodyComponent.CollisionMask &= ~CollisionFlag.PLAYFIELD;
 
                     PlayAnimation("Grabshieldpull");
 
                     break;
 
-                case FSM.StateStep.Main:
+                case FSM.StateStep.Tick:
                     if (Animator.Finished && HasAuthority)
                     {
                         // The hop to the centre carries GrabShield, so landing shielded leads to
@@ -688,7 +689,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.End:
+                case FSM.StateStep.Destructor:
                     // The shield is granted on leaving the tear state, which normally happens
                     // through the hop started in Main. The hit count restarts at zero at that
                     // point.
@@ -697,7 +698,7 @@ namespace Paris.Game.Actor
                     _shieldHitCount = 0;
                     CanBeHurt = true;
                     StopAction(); // Make sure we always stop summoning after acquiring new shield
-                    BodyComponent.CollisionMask |= CollisionFlag.PlatformNoBorders;
+                    BodyComponent.CollisionMask |= CollisionFlag.PLAYFIELD;
                     break;
             }
         }
@@ -707,7 +708,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Initialization:
+                case FSM.StateStep.Constructor:
                     {
                         PlayAnimation("Summon");
                         // Armor lasts from the start of the summon animation until the state ends.
@@ -715,7 +716,7 @@ namespace Paris.Game.Actor
                         break;
                     }
 
-                case FSM.StateStep.Main:
+                case FSM.StateStep.Tick:
                     {
                         if (Animator.Finished)
                         {
@@ -781,13 +782,13 @@ namespace Paris.Game.Actor
                             {
                                 // Non-authority copies simply fall back to Idle once the animation
                                 // ends.
-                                _fsm.ChangeState((Byte)BossHenchmanState.Idle);
+                                _fsm.ChangeState((Byte)EnemyState.Idle);
                             }
                         }
                         break;
                     }
 
-                case FSM.StateStep.End:
+                case FSM.StateStep.Destructor:
                     HasArmor = false;
                     break;
             }
@@ -798,16 +799,16 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Initialization:
+                case FSM.StateStep.Constructor:
                     PlayAnimation(GetIdleAnim());
                     _localTimer = WaitToTurnDuration;
                     break;
 
-                case FSM.StateStep.Main:
+                case FSM.StateStep.Tick:
                     // The target can be lost while waiting, and Idle is the fallback.
                     if (Target == null)
                     {
-                        _fsm.ChangeState((Byte)BossHenchmanState.Idle);
+                        _fsm.ChangeState((Byte)EnemyState.Idle);
                         break;
                     }
 
@@ -831,7 +832,7 @@ namespace Paris.Game.Actor
                     // End turn, go back to idle while facing target
                     else if (!this.IsTurningAround && isTargetToTheLeft == ((GameObject2d)this).HorizontalFlipped)
                     {
-                        _fsm.ChangeState((Byte)BossHenchmanState.Idle);
+                        _fsm.ChangeState((Byte)EnemyState.Idle);
                     }
                     break;
             }

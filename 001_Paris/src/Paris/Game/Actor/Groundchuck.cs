@@ -45,39 +45,39 @@ public class Groundchuck : BossHenchman
         Custom = 32,
     }
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.PerInstance)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Class - Animation"), Description("")]
     public AnimationID FallInHoleAnim { get; set; } = new();
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.PerInstance)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Class - Boss"), Description("Duration of the fall-in-hole state")]
     public float FallInHoleDuration { get; set; } = 1.0f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.PerInstance)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Class - Boss - Charge"), Description("Speed factor to scale by when turning around.")]
     public Vector2 BullChargeTurnSpeedFactor { get; set; } = new Vector2(0.35f);
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.PerInstance)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Class - Boss - Charge"), Description("Speed on the Y axis during the bull charge.")]
     public float BullChargeSpeedY { get; set; } = 35.0f;
     
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.PerInstance)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Class - Boss - Charge"), Description("Duration of the bull charge attack.")]
     public float BullChargeDuration { get; set; } = 5.0f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.PerInstance)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_ROCKET_HORN), Description("Number of times to repeat the blast")]
     public int RocketHornRepeatCount { get; set; } = 3;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.PerInstance)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_ROCKET_HORN), Description("Number of shots to spread")]
     public float RocketHornSpreadCount { get; set; } = 3;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.PerInstance)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_ROCKET_HORN), Description("Amount of angle between spread, in degrees")]
     public float RocketHornSpreadAngle { get; set; } = 20;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.PerInstance)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_ROCKET_HORN), Description("Amount of angle between spread, in degrees")]
     public float RocketHornTeamDelay { get; set; } = 0.3f;
 
@@ -138,7 +138,7 @@ public class Groundchuck : BossHenchman
         }
         else
         {
-            StartAction((byte)BossHenchmanAction.Blast);
+            StartAction((byte)GroundchuckAction.RocketHorn);
         }
     }
 
@@ -168,7 +168,7 @@ public class Groundchuck : BossHenchman
     {
         // The super special only returns to roaming and the default state.
         ChangePattern(BossHenchmanPattern.Roam);
-        _fsm.ChangeState((byte)BossHenchmanState.Default); 
+        _fsm.ChangeState((byte)EnemyState.Idle); 
     }
 
     protected override void StartAction(byte action)
@@ -195,7 +195,7 @@ public class Groundchuck : BossHenchman
             // Otherwise, or with no partner, the charge starts alone.
             if (_dirtbag is not null && _dirtbag.GetCurrentActionTimeEstimate() < TeamUpWaitForPartnerDuration)
             {
-                StartTeamUpRequest((byte)BossHenchmanState.Charge, _dirtbag, (byte)Dirtbag.DirtbagAction.RocketHornTrigger, TeamUpWaitForPartnerDuration, (byte)BossHenchmanState.Charge);
+                StartTeamUpRequest((byte)BossHenchmanState.Charge, _dirtbag, (byte)Dirtbag.DirtbagAction.DigNPoke, TeamUpWaitForPartnerDuration, (byte)BossHenchmanState.Charge);
             }
             else
             {
@@ -320,7 +320,7 @@ public class Groundchuck : BossHenchman
             // aerial playfield. Otherwise it falls where it stands. The fall state starts in both
             // cases.
             if (!Scene.CollisionManager.IsRectCollidingWithPlayfield(
-                ParisMath.OffsetExt(BodyComponent.CollisionRect, attacker.Position), PlayfieldFlag.Wall | PlayfieldFlag.Aerial, false, true))
+                ParisMath.OffsetExt(BodyComponent.CollisionRect, attacker.Position), PlayfieldFlag.WALL | PlayfieldFlag.AI, false, true))
             { 
                 TeleportTo(attacker.Position); 
             }
@@ -357,7 +357,7 @@ public class Groundchuck : BossHenchman
     public override bool IsAvailableForTeamAssist(byte action)
     {
         // Rocket Horn Attack
-        if (IsInRoamingState || _fsm.IsInState((byte)BossHenchmanState.Default))
+        if (IsInRoamingState || _fsm.IsInState((byte)EnemyState.Idle))
         {
             // Accepted only while roaming or idle. The action is compared with
             // GroundchuckState.RocketHorn (29).
@@ -389,7 +389,7 @@ public class Groundchuck : BossHenchman
 
         switch (stateStep)
         {
-            case FSM.StateStep.Begin:
+            case FSM.StateStep.Constructor:
                 {
                     if (Target is not null)
                     {
@@ -407,7 +407,7 @@ public class Groundchuck : BossHenchman
                     break;
                 }
 
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 {
                     // Time counts from Begin, anticipation included, but it is only checked during
                     // delivery.
@@ -444,7 +444,7 @@ public class Groundchuck : BossHenchman
                     break;
                 }
 
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 {
                     if (_wasStateInterrupted)
                     {
@@ -460,7 +460,7 @@ public class Groundchuck : BossHenchman
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Begin:
+            case FSM.StateStep.Constructor:
                 {
                     Animator.CurrentAnimationName = "BullChargeEnd";
                     // Multiplying by UnitZ keeps Z and zeroes X and Y, ending the charge movement.
@@ -472,19 +472,19 @@ public class Groundchuck : BossHenchman
                     break;
                 }
 
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 {
                     SetAnimationSpeed(IsEnraged ? EnragedMovementSpeedFactor : 1f);
 
                     if (Animator.Finished)
                     {
-                        _fsm.ChangeState((byte)BossHenchmanState.Default);
+                        _fsm.ChangeState((byte)EnemyState.Idle);
                     }
 
                     break;
                 }
 
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 {
                     StopAction();
                     SetAnimationSpeed(1f);
@@ -498,7 +498,7 @@ public class Groundchuck : BossHenchman
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Begin:
+            case FSM.StateStep.Constructor:
                 {
                     // Delays the blast by RocketHornTeamDelay seconds (0.3 by default). Only the
                     // authority counts down and changes state.
@@ -506,7 +506,7 @@ public class Groundchuck : BossHenchman
                     break;
                 }
 
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 {
                     if (HasAuthority)
                     {
@@ -521,7 +521,7 @@ public class Groundchuck : BossHenchman
                     break;
                 }
 
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 {
                     _rocketHornTeamDelayTimer = 0;
                     break;
@@ -533,7 +533,7 @@ public class Groundchuck : BossHenchman
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Begin:
+            case FSM.StateStep.Constructor:
                 {
                     CurrentEnemyAttack = _rocketHornAttack;
                     UpdateTarget();
@@ -550,14 +550,14 @@ public class Groundchuck : BossHenchman
                     break;
                 }
 
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 {
                     SetAnimationSpeed(IsEnraged ? EnragedMovementSpeedFactor : 1f);
 
                     break;
                 }
 
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 {
                     StopAction();
                     SetAnimationSpeed(1f);
@@ -574,7 +574,7 @@ public class Groundchuck : BossHenchman
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Begin:
+            case FSM.StateStep.Constructor:
                 {
                     SetAnimationSpeed(IsEnraged ? EnragedMovementSpeedFactor : 1f);
 
@@ -590,7 +590,7 @@ public class Groundchuck : BossHenchman
                     break;
                 }
 
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 {
                     SetAnimationSpeed(IsEnraged ? EnragedMovementSpeedFactor : 1f);
 
@@ -608,14 +608,14 @@ public class Groundchuck : BossHenchman
 
                         if (_localTimer <= 0)
                         {
-                            _fsm.ChangeState((byte)BossHenchmanState.Default);
+                            _fsm.ChangeState((byte)EnemyState.Idle);
                         }
                     }
 
                     break;
                 }
 
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 {
                     CanBeHurt = true;
                     Animator.Resume();

@@ -33,7 +33,7 @@ namespace Paris.Game.Actor
 	{
 		protected ShadowRenderer _shadow = new ShadowRenderer();
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_SOUND)]
 		[Description("")]
 		public SoundID HitTargetSound { get; set; } = new SoundID();
@@ -44,7 +44,7 @@ namespace Paris.Game.Actor
 
 		protected const string CATEGORY_INSTANCE_HAZARD = "Instance - Hazard";
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_VISUAL)]
 		[Description("")]
 		public bool StopAnimationForBlinkOnDeath { get; set; } = true;
@@ -52,7 +52,7 @@ namespace Paris.Game.Actor
 		protected bool _isAutoScollLevel = false;
 		protected AnimationID _activeAnimation = new AnimationID();
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_VISUAL)]
 		[Description("Palette used for this hazard")]
 		public AnimationTextureID DefaultPalette
@@ -71,17 +71,17 @@ namespace Paris.Game.Actor
 		protected float _timeAlive = 0;
 		float _hitTargetDeathDelayTimer = 0;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_VISUAL)]
 		[Description("Does this hazard blink when dying?")]
 		public bool BlinkOnDeath { get; set; }
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_VISUAL)]
 		[Description("")]
 		public bool WaitForAnimationFinishForBlinkOnDeath { get; set; }
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_VISUAL)]
 		[Description("Active/Idle animation")]
 		public AnimationID ActiveAnimation
@@ -97,7 +97,7 @@ namespace Paris.Game.Actor
 			}
 		}
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_VISUAL)]
 		[Description("Editor-only animation")]
 		public AnimationID EditorAnimation
@@ -112,13 +112,13 @@ namespace Paris.Game.Actor
 			}
 		}
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_VISUAL)]
 		[Description("Waiting animation")]
 		public AnimationID WaitingAnimation { get; set; } = new AnimationID();
 
 		[ActorPath("FX", typeof(ParticleFX))]
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_VISUAL)]
 		[Description("The particle effect to play when active/idle.")]
 		public string ActiveFXPath { get; set; } = "";
@@ -129,28 +129,28 @@ namespace Paris.Game.Actor
 		public bool CanBlockCameraWhenInactive => false;
 		public bool IsBlockingWaveCompletion => CanBlockWaveCompletion;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_VISUAL)]
 		[Description("Off animation")]
 		public AnimationID OffAnimation { get; set; } = new AnimationID();
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_VISUAL)]
 		[Description("Spin On animation")]
 		public AnimationID SpinOnAnimation { get; set; } = new AnimationID();
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_VISUAL)]
 		[Description("Spin Off animation")]
 		public AnimationID SpinOffAnimation { get; set; } = new AnimationID();
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_VISUAL)]
 		[Description("Active animation")]
 		public AnimationID DeathAnimation { get; set; } = new AnimationID();
 
 		[ActorPath("FX", typeof(ParticleFX))]
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_VISUAL)]
 		[Description("The effect to spawn when this hazard dies.")]
 		public string DeathFXPath { get; set; } = "";
@@ -158,93 +158,93 @@ namespace Paris.Game.Actor
 		/// <summary>
 		/// If a radius is set, this will be the offset of the sphere.
 		/// </summary>
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_HAZARD)]
 		[Description("(Optional) If a radius is set, this will be the offset of the sphere.")]
 		public Vector3 AttackRadiusOffset { get; set; } = Vector3.Zero;
 
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_HAZARD)]
 		[Description("")]
 		public bool DespawnAfterDeath { get; set; } = true;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_HAZARD)]
 		[Description("")]
 		public AttackTargetType AttackTargets { get; set; } = AttackTargetType.Players;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_HAZARD)]
 		[Description("")]
 		public string Attack { get; set; }
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_HAZARD)]
 		[Description("(Optional) If > 0, instead of using attack boxes the attack will use a sphere with this radius to detect victims.")]
 		public float AttackRadius { get; set; }
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_HAZARD)]
 		[Description("(Optional) If > 0 and AttackRadius > 0, instead of using AttackRadius against players, the attack will use this radius.")]
 		public float AttackRadiusPlayer { get; set; }
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_HAZARD)]
 		[Description("")]
 		public bool IsMultihit { get; set; } = true;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_HAZARD)]
 		[Description("(Optional) If > 0, the hazard will die after the time limit.")]
 		public float TimeLimit { get; set; } = 0;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_HAZARD)]
 		[Description("(Optional) If > 0, duration before switching off")]
 		public float OnTimer { get; set; } = 0;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_HAZARD)]
 		[Description("(Optional) If > 0, duration before switching on")]
 		public float OffTimer { get; set; } = 0;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_HAZARD)]
 		[Description("Is this hazard on before arena has started?")]
 		public bool SurvivalEnabledOutsideArena { get; set; } = false;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_HAZARD)]
 		[Description("(Optional) If > 0, duration before switching on the first time -- otherwise, hazards are switched on immediately when used.")]
 		public float OffTimerInitial { get; set; } = 0;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_HAZARD)]
 		[Description("Will this hazard die after it deals an attack to something?")]
 		public bool DieOnHitTarget { get; set; } = false;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_HAZARD)]
 		[Description("If this hazard dies when hitting a target, how long should it wait?")]
 		public float DieOnHitTargetDelay { get; set; } = 0;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_HAZARD)]
 		[Description("Teleport the target when it hits them?")]
 		public bool TeleportTargetOnHit { get; set; } = false;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_HAZARD)]
 		[Description("")]
 		public Vector3 TeleportOffset { get; set; }
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_HAZARD)]
 		[Description("Should display a warning icon in auto-scroll levels?")]
 		public bool PlayWarningInAutoscroll { get; set; } = true;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_HAZARD)]
 		[Description("Should the camera block / combat wave system wait for this hazard to complete?")]
 		public bool BlockWaveCompletion { get; set; }
@@ -254,7 +254,7 @@ namespace Paris.Game.Actor
 		[Description("Should the camera block / combat wave system wait for this hazard to complete?")]
 		public bool BlockWaveCompletionNonAutoScroll { get; set; }
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_HAZARD)]
 		[Description("Should the hazard ignore auto-scroll?")]
 		public bool IgnoreAutoScroll { get; set; } = false;
@@ -271,7 +271,7 @@ namespace Paris.Game.Actor
 			}
 		}
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category(CATEGORY_CLASS_VISUAL)]
 		[Description("")]
 		public bool HasShadow
@@ -330,14 +330,14 @@ namespace Paris.Game.Actor
 					if (EngineSettings.Singleton.LocalPlayersAuthoritative)
 					{
 						if (!NetworkManagerBase.Singleton.IsHost)
-							return NetworkRole.ObserverOnServer;
+							return NetworkRole.SharedAuthority;
 						else
 							return NetworkRole.Authority;
 					}
 					else
 					{
 						if (!NetworkManagerBase.Singleton.IsHost)
-							return NetworkRole.Shadow;
+							return NetworkRole.SimulatedProxy;
 						else
 							return NetworkRole.Authority;
 					}
@@ -361,14 +361,14 @@ namespace Paris.Game.Actor
 						if (!NetworkManagerBase.Singleton.IsHost)
 							return NetworkRole.Authority;
 						else
-							return NetworkRole.ObserverOnServer;
+							return NetworkRole.SharedAuthority;
 					}
 					else
 					{
 						if (!NetworkManagerBase.Singleton.IsHost)
 							return NetworkRole.Authority;
 						else
-							return NetworkRole.Shadow;
+							return NetworkRole.SimulatedProxy;
 					}
 				}
 				else
@@ -396,7 +396,7 @@ namespace Paris.Game.Actor
 		/// With LocalPlayersAuthoritative, connected clients are ObserverOnServer, so they also run
 		/// damage for this hazard.
 		/// </summary>
-		public override bool HasDamageAuthority => base.HasDamageAuthority || Role == NetworkRole.ObserverOnServer;
+		public override bool HasDamageAuthority => base.HasDamageAuthority || Role == NetworkRole.SharedAuthority;
 
 		/// <summary>
 		/// Pooled objects never hide. Otherwise a survival hazard hides when it is outside the
@@ -524,9 +524,9 @@ namespace Paris.Game.Actor
 
 			if (BodyComponent != null)
 			{
-				BodyComponent.CollisionType = CollisionFlag.None;
-				BodyComponent.CollisionMask = CollisionFlag.Debug;
-				BodyComponent.CollideWithTiles = PlayfieldFlag.Both | PlayfieldFlag.Boundary;
+				BodyComponent.CollisionType = CollisionFlag.NONE;
+				BodyComponent.CollisionMask = CollisionFlag.NONE;
+				BodyComponent.CollideWithTiles = PlayfieldFlag.PHYSICALS | PlayfieldFlag.WALL;
 				BodyComponent.CollideWithBoundaryX = false;
 				BodyComponent.CollideWithBoundaryY = false;
 				BodyComponent.LinkIgnore = true;
@@ -704,11 +704,11 @@ namespace Paris.Game.Actor
 			switch (AttackTargets)
 			{
 				case AttackTargetType.PlayersAndEnemies:
-					return CollisionFlag.TeamEnemy | CollisionFlag.TeamPlayer;
+					return CollisionFlag.ENEMY | CollisionFlag.PLAYER;
 				case AttackTargetType.Players:
-					return CollisionFlag.TeamPlayer;
+					return CollisionFlag.PLAYER;
 				case AttackTargetType.Enemies:
-					return CollisionFlag.TeamEnemy;
+					return CollisionFlag.ENEMY;
 			}
 			// Any AttackTargets value other than the three handled ones throws.
 			throw new NotImplementedException();
@@ -820,7 +820,7 @@ namespace Paris.Game.Actor
 		{
 			switch (stateStep)
 			{
-				case FSM.StateStep.Enter:
+				case FSM.StateStep.Constructor:
 					{
 						if (ContextManager.Singleton.EditorMode && EditorAnimation.IsValid)
 							PlayAnimation(EditorAnimation.ID, false);
@@ -840,7 +840,7 @@ namespace Paris.Game.Actor
 		{
 			switch (stateStep)
 			{
-				case FSM.StateStep.Enter:
+				case FSM.StateStep.Constructor:
 					{
 						if (PlayWarningInAutoscroll && _isAutoScollLevel)
 						{
@@ -870,7 +870,7 @@ namespace Paris.Game.Actor
 						}
 					}
 					break;
-				case FSM.StateStep.Execute:
+				case FSM.StateStep.Tick:
 					{
 						// Until TrySetupWarning succeeds, this break skips the rest of Execute.
 						// The warning, the OnTimer and TimeLimit countdowns, the hit-death delay
@@ -977,7 +977,7 @@ namespace Paris.Game.Actor
 						}
 					}
 					break;
-				case FSM.StateStep.Exit:
+				case FSM.StateStep.Destructor:
 					{
 						// Clearing the damage info makes GetAttackBoxDamageInfo return null in
 						// every state but Idle.
@@ -996,7 +996,7 @@ namespace Paris.Game.Actor
 		{
 			switch (stateStep)
 			{
-				case FSM.StateStep.Enter:
+				case FSM.StateStep.Constructor:
 					{
 						if (!DeathAnimation.IsEmpty)
 							PlayAnimation(DeathAnimation.ID, false);
@@ -1014,7 +1014,7 @@ namespace Paris.Game.Actor
 						_deathTimer = 0.0f;
 					}
 					break;
-				case FSM.StateStep.Execute:
+				case FSM.StateStep.Tick:
 					{
 						if (BlinkOnDeath)
 						{
@@ -1052,12 +1052,12 @@ namespace Paris.Game.Actor
 		{
 			switch (stateStep)
 			{
-				case FSM.StateStep.Enter:
+				case FSM.StateStep.Constructor:
 					{
 						PlayAnimation(SpinOnAnimation.ID, false);
 					}
 					break;
-				case FSM.StateStep.Execute:
+				case FSM.StateStep.Tick:
 					{
 						if (Animator.Finished)
 						{
@@ -1072,12 +1072,12 @@ namespace Paris.Game.Actor
 		{
 			switch (stateStep)
 			{
-				case FSM.StateStep.Enter:
+				case FSM.StateStep.Constructor:
 					{
 						PlayAnimation(SpinOffAnimation.ID, false);
 					}
 					break;
-				case FSM.StateStep.Execute:
+				case FSM.StateStep.Tick:
 					{
 						if (Animator.Finished)
 						{
@@ -1092,7 +1092,7 @@ namespace Paris.Game.Actor
 		{
 			switch (stateStep)
 			{
-				case FSM.StateStep.Enter:
+				case FSM.StateStep.Constructor:
 					{
 						// OffTimerInitial applies only to the first Off entry. _offDidInitialDelay
 						// is never cleared in this class, Reset included, so later cycles use
@@ -1104,7 +1104,7 @@ namespace Paris.Game.Actor
 						PlayAnimation(OffAnimation.ID, false);
 					}
 					break;
-				case FSM.StateStep.Execute:
+				case FSM.StateStep.Tick:
 					{
 						if (OffTimer > 0)
 						{
@@ -1127,16 +1127,16 @@ namespace Paris.Game.Actor
 		{
 			switch (stateStep)
 			{
-				case FSM.StateStep.Enter:
+				case FSM.StateStep.Constructor:
 					{
 					}
 					break;
-				case FSM.StateStep.Execute:
+				case FSM.StateStep.Tick:
 					{
 
 					}
 					break;
-				case FSM.StateStep.Exit:
+				case FSM.StateStep.Destructor:
 					{
 
 					}

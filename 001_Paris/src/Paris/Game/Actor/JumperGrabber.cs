@@ -49,35 +49,35 @@ namespace Paris.Game.Actor
 
         protected override bool ShouldCheckSurvivalPickupDrop => false;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.PROPERTY_ONLY)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_JUMPERGRABBER), Description("Time betwee the end of the landing and the beginning of another jump.")]
         public float JumpDelay { get; set; } = 0.1f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.PROPERTY_ONLY)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_JUMPERGRABBER), Description("The absolute value of speed for which we play the Peak jump animation.")]
         public float JumpPeakRequiredSpeed { get; set; } = 20f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.PROPERTY_ONLY)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_JUMPERGRABBER), Description("Horizontal & Vertical distance-to-time ratio for attack's jump.")]
         public Vector2 AttackDistanceToTimeRatio = new Vector2(200f, 350f);
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.PROPERTY_ONLY)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_JUMPERGRABBER), Description("Min & Max distances at which this enemy will do a jump attack.")]
         public Range AttackDistance { get; set; } = new Range(30f, 120f);
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.PROPERTY_ONLY)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_JUMPERGRABBER), Description("Distance at which this enemy will play the actual Bite animation")]
         public float AttackBiteDistance { get; set; } = 60f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.PROPERTY_ONLY)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_JUMPERGRABBER), Description("Time between doing damage to the victim of a bite grab.")]
         public float BiteGrabDamageDelay { get; set; } = 1f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.PROPERTY_ONLY)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_JUMPERGRABBER), Description("How many times damage is done to the victim of a bite grab.")]
         public int BiteGrabDamageRepetitions { get; set; } = 4;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.PROPERTY_ONLY)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_JUMPERGRABBER), Description("")]
         public AnimationID GrabRecoveryAnim { get; set; } = new AnimationID("JumpUp");
 
@@ -148,7 +148,7 @@ namespace Paris.Game.Actor
             // off screen. It is never cleared here.
             if (IsFullyOnScreen && ShouldCollideWithCamera)
             {
-                BodyComponent.CollisionMask |= CollisionFlag.CAMERA_COLLISION_CHECK;
+                BodyComponent.CollisionMask |= CollisionFlag.CAMERA;
             }
         }
 
@@ -324,10 +324,10 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.START:
+                case FSM.StateStep.Constructor:
                     break;
 
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Tick:
                     {
                         if (this.HasAuthority)
                         {
@@ -345,10 +345,10 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.CATCH:
+                case FSM.StateStep.PostTick:
                     break;
 
-                case FSM.StateStep.EXIT:
+                case FSM.StateStep.Destructor:
                     break;
             }
 
@@ -360,7 +360,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.START:
+                case FSM.StateStep.Constructor:
                     {
                         CurrentEnemyAttack = _defaultAttack;
 
@@ -377,7 +377,7 @@ namespace Paris.Game.Actor
                         PlayAnimation("JumpAntic");
                     }
                     break;
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Tick:
                     {
                         // Check if landing
                         if (this.IsOnGround && Animator.CurrentAnimationName == "JumpDown")
@@ -499,10 +499,10 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.CATCH:
+                case FSM.StateStep.PostTick:
                     break;
 
-                case FSM.StateStep.EXIT:
+                case FSM.StateStep.Destructor:
                     // Any exit from the attack state, including a bite grab, stops the current
                     // attack.
                     StopAttack(false);
@@ -514,7 +514,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.START:
+                case FSM.StateStep.Constructor:
                     {
                         BodyComponent.Displacement.ResetSpeed();
                         CurrentAttack = _grabAttack;
@@ -543,7 +543,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Tick:
                     {
                         // Move along with victim
                         if (Target != null)
@@ -553,10 +553,10 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.CATCH:
+                case FSM.StateStep.PostTick:
                     break;
 
-                case FSM.StateStep.EXIT:
+                case FSM.StateStep.Destructor:
                     {
                         // Ask for victim to stop get grabbed
                         if (_wasStateInterrupted && Target?.HasAuthority == true)
@@ -581,7 +581,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.START:
+                case FSM.StateStep.Constructor:
                     {
                         // Move forward for a bit
                         BodyComponent.Displacement.MaxSpeed = new Vector3(0f, 0f, GravityMaxSpeed);
@@ -596,7 +596,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.UPDATE:
+                case FSM.StateStep.Tick:
                     {
                         // Check landing
                         if (IsOnGround)
@@ -608,10 +608,10 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.CATCH:
+                case FSM.StateStep.PostTick:
                     break;
 
-                case FSM.StateStep.EXIT:
+                case FSM.StateStep.Destructor:
                     break;
             }
         }

@@ -25,68 +25,68 @@ namespace Paris.Game.Actor
         protected const string CATEGORY_CLASS_KARAI = "Class - Karai";
         protected const float SUPER_FLYING_KICK_PROJECTILE_BOUNDS_DISTANCE = 8.0f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Public)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_KARAI), Description("")]
         public bool IsSlamVictimHittingOthers { get; set; }
 
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Public)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_KARAI), Description("")]
         public int SuperFlyingKickProjectileCount { get; set; } = 4;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Public)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_KARAI), Description("")]
         public float SuperFlyingKickProjectileDelay { get; set; } = 0.12f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Public)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_KARAI), Description("")]
         public float SuperFlyingKickProjectileSpacingInitial { get; set; } = 94;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Public)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_KARAI), Description("")]
         public float SuperFlyingKickProjectileSpacing { get; set; } = 52;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Public)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_KARAI), Description("")]
         public Vector2 SuperFlyingKickJumpSpeed { get; set; } = new Vector2(300, 170);
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Public)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_KARAI), Description("")]
         public AnimationID RunLightningModeAnim { get; set; } = new AnimationID();
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Public)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_KARAI), Description("")]
         public AnimationID RunLightningModeMaxAnim { get; set; } = new AnimationID();
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Public)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_KARAI), Description("")]
         public float SlamUpwardMaxSpeed { get; set; } = 1000;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Public)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_KARAI), Description("")]
         public float SlamUpwardAcceleration { get; set; } = 1000;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Public)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_KARAI), Description("")]
         public float SlamUpwardDuration { get; set; } = 1;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Public)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_KARAI), Description("")]
         public Vector2 SlamGroundImpactReach { get; set; } = new Vector2(90, 24);
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Public)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_KARAI), Description("")]
         public float SlamGroundImpactFreeze { get; set; } = 0.2f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Public)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_KARAI), Description("")]
         public float SuperDiveKickInitialVerticalSpeed { get; set; } = -450;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Public)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_KARAI), Description("")]
         public int SpecialAttackProjectileSpawnCount { get; set; } = 9;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Public)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_KARAI), Description("")]
         public float SpecialAttackProjectileSpawnDelay { get; set; } = 0.25f;
 
@@ -721,7 +721,7 @@ namespace Paris.Game.Actor
 
 			switch (stateStep)
 			{
-				case FSM.StateStep.Exit:
+				case FSM.StateStep.Destructor:
                     if (!IsMutationApplied)
                         StopEquipmentAnimation();
                     break;
@@ -734,7 +734,7 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
 					if (!IsMutationApplied)
 					{
 						if (CurrentPlayerAttack == HeavySwingAttackCharged)
@@ -749,7 +749,7 @@ namespace Paris.Game.Actor
 					}
 					break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
 					if (!IsMutationApplied)
 						StopEquipmentAnimation();
 					break;
@@ -760,7 +760,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     {
                         // The slam always plays facing right. The victim offsets in
                         // RepositionFlingSlamSyncTarget are fixed and not mirrored by
@@ -815,7 +815,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.Post:
+                case FSM.StateStep.Tick:
                     {
                         if (Animator.CurrentAnimationName == _flingSlamAttack.Anim)
                         {
@@ -875,14 +875,14 @@ namespace Paris.Game.Actor
 
                 // The victim follows Karai frame by frame during the rise. It is flipped from
                 // frame 2 onward.
-                case FSM.StateStep.PostChange:
+                case FSM.StateStep.PostTick:
                     if (Animator.CurrentAnimationName == _flingSlamAttack.Anim)
                     {
                         RepositionFlingSlamSyncTarget();
                     }
                     break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     {
                         BodyComponent.CollideWithCameraBoundaryTop = true;
                         BodyComponent.Displacement.Acceleration = new Vector3(0, 0, GravityAcceleration);
@@ -907,7 +907,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     {
                         // Coming out of a slide start, her facing is flipped first. Held
                         // horizontal input then overrides it.
@@ -947,7 +947,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.Post:
+                case FSM.StateStep.Tick:
                     {
                         if (!IsOnGround)
                             TimeInAir += deltaTime;
@@ -958,7 +958,7 @@ namespace Paris.Game.Actor
 
                         bool isAnimationFinished = false;
 
-                        if (_currentAttackState != AttackStates.Wait)
+                        if (_currentAttackState != AttackStates.Antic)
                         {
                             UpdateAttack(deltaTime);
                             isAnimationFinished = (Animator.Finished && Animator.CurrentAnimationName == "SpecialFlyingKickEnd");
@@ -1025,7 +1025,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     StopAttack(IsNextStateAnAttackState);
                     _vfxLayerAnimator.Stop();
                     _trail.Stop();
@@ -1037,7 +1037,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     {
                         CurrentPlayerAttack = _superDiveKickAttack;
 
@@ -1069,7 +1069,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.Post:
+                case FSM.StateStep.Tick:
                     {
                         TimeInAir += deltaTime;
 
@@ -1110,7 +1110,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     StopAttack(IsNextStateAnAttackState);
                     HandleSuperDiveKickDunk();
                     _trail.Stop();
@@ -1124,7 +1124,7 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     // Refill the animation pool and empty the projectile list at the start of each
                     // special. Alternation then starts with a projectile facing right.
                     ResetSpecialAttackProjectileAvailableAnims();
@@ -1133,7 +1133,7 @@ namespace Paris.Game.Actor
                     _specialAttackProjectiles.Clear();
                     break;
 
-                case FSM.StateStep.Post:
+                case FSM.StateStep.Tick:
                     {
                         // Skip the rest if the base state handler already changed state this tick.
                         if (_fsm.HasChanged)

@@ -84,7 +84,7 @@ public class KaraiSuperFlyingKick : Projectile, IFreezable
 
         switch (stateStep)
         {
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
             {
                 // When the animation ends, only the authority kills it; other copies just stop the
                 // animation and wait for the authority's state.
@@ -109,10 +109,10 @@ public class KaraiSuperFlyingKick : Projectile, IFreezable
         // The base dead handling is not run here; the clone stays 0.5 s before despawning.
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 _deathTimer = 0.5f;
                 break;
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 _deathTimer -= deltaTime;
                 // Only the authority despawns, so remote copies wait for it after the timer runs
                 // out.

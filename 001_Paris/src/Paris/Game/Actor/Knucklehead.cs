@@ -1,3 +1,4 @@
+using Engine = CalteRia;
 using System;
 using Microsoft.Xna.Framework;
 using CalteRia;
@@ -336,7 +337,7 @@ public class Knucklehead : EnemySpawn
             // pilot with the authority's ID, position and facing (negative X means flipped), so
             // both sides hold the same pooled object.
             case 64:
-                if (RemoteRole == NetworkRole.Client)
+                if (RemoteRole == NetworkRole.Authority)
                 {
                     ActorSpawnedExtraInfo actorInfo = (ActorSpawnedExtraInfo)param;
 
@@ -451,7 +452,7 @@ public class Knucklehead : EnemySpawn
         switch (stateStep)
         {
             // Begin is swallowed here, so the base handler only gets the other steps.
-            case FSM.FSM.StateStep.Begin:
+            case FSM.FSM.StateStep.Constructor:
                 break;
             default:
                 base.SpawnStateWaitForCamBlock(stateStep, deltaTime);
@@ -464,7 +465,7 @@ public class Knucklehead : EnemySpawn
         switch (stateStep)
         {
             // As above, the base Begin of this spawn step is not run.
-            case FSM.FSM.StateStep.Begin:
+            case FSM.FSM.StateStep.Constructor:
                 break;
             default:
                 base.SpawnStateWaitingToSpawn(stateStep, deltaTime);
@@ -480,7 +481,7 @@ public class Knucklehead : EnemySpawn
                 // The authority never idles and moves straight into roaming. Clients keep base
                 // idle until the networked state arrives.
                 if (HasAuthority)
-                    _fsm.ChangeState((byte)EnemyState.Roaming);
+                    _fsm.ChangeState((byte)EnemySpawnCombatState.Roaming);
                 else
                     base.StateIdle(stateStep, deltaTime);
                 break;
@@ -494,13 +495,13 @@ public class Knucklehead : EnemySpawn
     {
         switch (stateStep)
         {
-            case FSM.FSM.StateStep.Begin:
+            case FSM.FSM.StateStep.Constructor:
                 BodyComponent.Enabled = false;
                 StopAnimation();
                 ToggleShadow(false);
                 SetTarget(null);
                 break;
-            case FSM.FSM.StateStep.End:
+            case FSM.FSM.StateStep.Destructor:
                 HasShadow = true;
                 ToggleShadow(HasShadow);
                 break;
@@ -518,7 +519,7 @@ public class Knucklehead : EnemySpawn
     {
         switch (stateStep)
         {
-            case FSM.FSM.StateStep.Begin:
+            case FSM.FSM.StateStep.Constructor:
                 StartIdleMovement();
 
                 _roamer.StartRoaming();
@@ -545,7 +546,7 @@ public class Knucklehead : EnemySpawn
                     // target, a held slot and that slot within attack range.
                     if (TryStartAttack())
                     {
-                        _fsm.ChangeState((byte)EnemyState.StartAttack);
+                        _fsm.ChangeState((byte)EnemySpawnCombatState.AttackDefault);
                         break;
                     }
 
@@ -554,7 +555,7 @@ public class Knucklehead : EnemySpawn
                     {
                         SetSeekDestination(null);
 
-                        _fsm.ChangeState((byte)EnemyState.StartAttack);
+                        _fsm.ChangeState((byte)EnemySpawnCombatState.AttackDefault);
                         break;
                     }
 
@@ -590,7 +591,7 @@ public class Knucklehead : EnemySpawn
                 }
 
                 break;
-            case FSM.FSM.StateStep.End:
+            case FSM.FSM.StateStep.Destructor:
                 _roamer.StopRoaming();
                 break;
         }
@@ -623,7 +624,7 @@ public class Knucklehead : EnemySpawn
 
         switch (stateStep)
         {
-            case FSM.FSM.StateStep.Begin:
+            case FSM.FSM.StateStep.Constructor:
                 // This is set after the base Begin, so it replaces whatever loop time the base
                 // set.
                 _attackLoopTimer = StompAttackLoopDuration;
@@ -638,7 +639,7 @@ public class Knucklehead : EnemySpawn
     {
         switch (stateStep)
         {
-            case FSM.FSM.StateStep.Begin:
+            case FSM.FSM.StateStep.Constructor:
                 // The drop spot is random inside the pacing area placed around InitialPosition,
                 // not the current position. The body is lifted DropInitialHeight above its current
                 // Z.
@@ -675,7 +676,7 @@ public class Knucklehead : EnemySpawn
                 }
                 
                 break;
-            case FSM.FSM.StateStep.End:
+            case FSM.FSM.StateStep.Destructor:
                 _shadow.OverrideAnimationID = null;
                 _shadowEquipment.OverrideAnimationID = null;
 
@@ -690,7 +691,7 @@ public class Knucklehead : EnemySpawn
     {
         switch (stateStep)
         {
-            case FSM.FSM.StateStep.Begin:
+            case FSM.FSM.StateStep.Constructor:
                 BodyComponent.Displacement.Speed = new Vector3(0f, 0f, -DropInitialSpeed);
                 BodyComponent.Displacement.Acceleration =
                     new Vector3(0f, 0f, DropAcceleration);
@@ -705,7 +706,7 @@ public class Knucklehead : EnemySpawn
                 if (IsOnGround)
                     _fsm.ChangeState((byte)KnuckleheadState.DropStomp);
                 break;
-            case FSM.FSM.StateStep.End:
+            case FSM.FSM.StateStep.Destructor:
                 _shadow.OverrideAnimationID = null;
                 _shadowEquipment.OverrideAnimationID = null;
                 CanBeHurt = true;
@@ -717,7 +718,7 @@ public class Knucklehead : EnemySpawn
     {
         switch (stateStep)
         {
-            case FSM.FSM.StateStep.Begin:
+            case FSM.FSM.StateStep.Constructor:
                 // Setup attack
                 CurrentAttack = _dropAttack;
                 StartAttack(CurrentAttack, Character.HomingDataType.Normal);
@@ -755,7 +756,7 @@ public class Knucklehead : EnemySpawn
                         _roamer.PreStart();
                         _roamer.AttackReady = true;
 
-                        _fsm.ChangeState((byte)EnemyState.Roaming);
+                        _fsm.ChangeState((byte)EnemySpawnCombatState.Roaming);
                     }
                 }
 
@@ -767,7 +768,7 @@ public class Knucklehead : EnemySpawn
     {
         switch (stateStep)
         {
-            case FSM.FSM.StateStep.Begin:
+            case FSM.FSM.StateStep.Constructor:
                 BodyComponent.Displacement.ResetSpeed();
 
                 PlayAnimation("Ascendstart");
@@ -778,7 +779,7 @@ public class Knucklehead : EnemySpawn
                 if (Animator.Finished)
                     _fsm.ChangeState((byte)KnuckleheadState.DropAscending);
                 break;
-            case FSM.FSM.StateStep.End:
+            case FSM.FSM.StateStep.Destructor:
                 CanBeHurt = true;
                 break;
         }
@@ -788,7 +789,7 @@ public class Knucklehead : EnemySpawn
     {
         switch (stateStep)
         {
-            case FSM.FSM.StateStep.Begin:
+            case FSM.FSM.StateStep.Constructor:
                 PlayAnimation("Ascendactive");
                 _shadow.OverrideAnimationID =
                     Animator.GetAnimationByName("Dropactive");
@@ -815,7 +816,7 @@ public class Knucklehead : EnemySpawn
                         _fsm.ChangeState((byte)KnuckleheadState.DropWarning);
                 }
                 break;
-            case FSM.FSM.StateStep.End:
+            case FSM.FSM.StateStep.Destructor:
                 _shadow.OverrideAnimationID = null;
                 _shadowEquipment.OverrideAnimationID = null;
                 CanBeHurt = true;
@@ -829,7 +830,7 @@ public class Knucklehead : EnemySpawn
         
         switch (stateStep)
         {
-            case FSM.FSM.StateStep.Begin:
+            case FSM.FSM.StateStep.Constructor:
                 // When online, the pilot spawn is put off to the first KO Tick instead of Begin.
                 // Offline it spawns at once. End clears the flag, so a KO left before any Tick
                 // never spawns a pilot later.
@@ -851,7 +852,7 @@ public class Knucklehead : EnemySpawn
                     _spawnDelayedPilot = false;
                 }
                 break;
-            case FSM.FSM.StateStep.End:
+            case FSM.FSM.StateStep.Destructor:
                 _spawnDelayedPilot = false;
                 break;
         }

@@ -32,7 +32,7 @@ public class Krang : BossHenchman
     
     private float _hideGaugeTimer = 0.0f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.InstanceSaved)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
     [global::System.ComponentModel.Category("Krang - Rocket Punch")]
     [global::System.ComponentModel.Description("")]
     public bool RocketPunchHopNearPlayer { get; set; } = false;
@@ -42,7 +42,7 @@ public class Krang : BossHenchman
     [global::System.ComponentModel.Description("Name of the owner object")]
     public string TorsoObjectName { get; set; } = "KrangTorso";
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.InstanceSaved)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
     [global::System.ComponentModel.Category("Krang - Split Up")]
     [global::System.ComponentModel.Description("")]
     public float SplitUpRoamDuration { get; set; } = 5.0f;
@@ -250,7 +250,7 @@ public class Krang : BossHenchman
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 if (HasAuthority && _currentPattern == BossHenchmanPattern.Roam && _hasSplitUp)
                 {
                     _fsm.ChangeState((byte)KrangState.SplitUpRoam);
@@ -270,7 +270,7 @@ public class Krang : BossHenchman
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 if (_hasSplitUp)
                 {
                     _fsm.ChangeState((byte)KrangState.SplitUpRoam);
@@ -292,7 +292,7 @@ public class Krang : BossHenchman
         
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 if (_hasSplitUp)
                 {
                     // This overrides the animation the base Start just played, so the legs use the
@@ -300,7 +300,7 @@ public class Krang : BossHenchman
                     PlayAnimation("Splitkick");
                 }
                 break;
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 // While split up, the kick ends as soon as its animator finishes. The flag is
                 // cleared so the end counts as normal, not interrupted.
                 if (_hasSplitUp && CurrentAttack != null)
@@ -321,7 +321,7 @@ public class Krang : BossHenchman
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 CurrentEnemyAttack = _rocketPunchAttack;
                 // The loop lasts exactly one pass of the rocket punch loop animation.
                 _attackLoopTimer = Animator.GetAnimationDuration(Animator.GetAnimationByName(_rocketPunchAttack.AnimLoop));
@@ -336,7 +336,7 @@ public class Krang : BossHenchman
                 
                 SetAnimationSpeed(IsEnraged ? EnragedMovementSpeedFactor : 1.0f);
                 break;
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 SetAnimationSpeed(1.0f);
                 StopAction();
                 break;
@@ -351,7 +351,7 @@ public class Krang : BossHenchman
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 ReleaseCurrentSlot();
                 
                 // Zeroing the speed keeps the body from drifting while the split animation plays.
@@ -361,7 +361,7 @@ public class Krang : BossHenchman
                 // We can't be hurt right after beginning the pattern.
                 CanBeHurt = false;
                 break;
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 if (HasAuthority && Animator.Finished)
                 {
                     // The roam timer is armed here, not in SplitUpRoam's Start, because Idle and
@@ -373,7 +373,7 @@ public class Krang : BossHenchman
                     _fsm.ChangeState((byte)KrangState.SplitUpRoam);
                 }
                 break;
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 CanBeHurt = true;
                 break;
         }
@@ -383,7 +383,7 @@ public class Krang : BossHenchman
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 // The split flag is set here, not in SplitUpStart, so the Splitup animation still
                 // plays with the full-body idle and walk choices until the torso has detached.
                 _hasSplitUp = true;
@@ -402,7 +402,7 @@ public class Krang : BossHenchman
                 
                 SetAnimationSpeed(IsEnraged ? EnragedMovementSpeedFactor : 1.0f);
                 break;
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 if (HasAuthority)
                 {
                     // A KO while split up does not knock down at once. The legs first walk back
@@ -433,7 +433,7 @@ public class Krang : BossHenchman
                             else if (IsReadyToAttack && Target != null && CombatRingSlot != null && IsTargetInAttackRange(CombatRingSlot.GetPosition(this).ToVector2()))
                             {
                                 SetSeekDestination(null);
-                                _fsm.ChangeState((byte)EnemyState.StandardAttack);
+                                _fsm.ChangeState((byte)BossHenchmanState.StandardAttack);
                                 return;
                             }
                         }
@@ -471,7 +471,7 @@ public class Krang : BossHenchman
                     SetAnimationSpeed(IsEnraged ? EnragedMovementSpeedFactor : 1.0f);
                 }
                 break;
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 _roamer.SlotsToAcquire = CombatRingSlotType.Attack | CombatRingSlotType.Wait;
                 _roamer.StopRoaming();
                 break;
@@ -482,11 +482,11 @@ public class Krang : BossHenchman
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 _torso.GoToFusionPosition();
                 SetSeekDestination(AttackPositionCenter, false);
                 break;
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 if (SeekDestination.HasValue)
                 {
                     // NormalizedOrZero gives a zero direction when already on the destination,
@@ -519,7 +519,7 @@ public class Krang : BossHenchman
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 StartIdleMovement();
 
                 // Make sure we are perfectly on top of Krang torso (on collide position).
@@ -533,7 +533,7 @@ public class Krang : BossHenchman
                 // It is only cleared when StateFusion starts.
                 PlayAnimation(GetIdleAnim(), false);
                 break;
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 // This has no authority check, so every peer enters Fusion once the torso reports
                 // it is ready.
                 if (_torso.IsReadyForFusion)
@@ -541,7 +541,7 @@ public class Krang : BossHenchman
                     _fsm.ChangeState((byte)KrangState.Fusion);
                 }
                 break;
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 SetSeekDestination(null);
                 break;
         }
@@ -551,7 +551,7 @@ public class Krang : BossHenchman
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 _torso.DoFusion();
                 
                 PlayAnimation("Tremorfusion");
@@ -563,7 +563,7 @@ public class Krang : BossHenchman
                 // We can't be hurt right after beginning the pattern.
                 CanBeHurt = false;
                 break;
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 if (Animator.Finished)
                 {
                     if (IsKO)
@@ -581,7 +581,7 @@ public class Krang : BossHenchman
                     }
                 }
                 break;
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 CanBeHurt = true;
                 break;
         }
@@ -593,14 +593,14 @@ public class Krang : BossHenchman
         
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 // Set off the gauge
                 _hideGaugeTimer = 2.0f;
                 
                 // Hide the torso
                 _torso.Active = false;
                 break;
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 // Set off the gauge
                 if (HasAuthority && _hideGaugeTimer > 0.0f)
                 {

@@ -21,9 +21,9 @@ namespace Paris.Game.Actor
 	public class Laser : StaticHazard
 	{
 		protected const string CATEGORY_CLASS_LASER = "Class - Laser";
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.CLASS)]							[Category(CATEGORY_CLASS_LASER)][Description("")]	public float BeamAngle { get; set; } = MathHelper.Pi - MathHelper.PiOver4;
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]							[Category(CATEGORY_CLASS_LASER)][Description("")]	public float BeamAngle { get; set; } = MathHelper.Pi - MathHelper.PiOver4;
 																									//						Defines beam's collision detection shape. USED ONLY TO DETECT WHO CAN BE HURT.
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.CLASS)]							[Category(CATEGORY_CLASS_LASER)][Description("")]	public float BeamRadius { get; set; } = 8f;
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]							[Category(CATEGORY_CLASS_LASER)][Description("")]	public float BeamRadius { get; set; } = 8f;
 		protected Ray _collisionDetectionRay;
 		protected RayCastInfo _spriteDetectionRayLeft, _spriteDetectionRayRight;
 		protected List<Character> _renderingCollidingCharacters = new List<Character>();
@@ -57,9 +57,9 @@ namespace Paris.Game.Actor
 			// The sprite rays start 32 units left and 40 units right of the laser and run 300
 			// units along the beam direction. With the default BeamAngle of Pi - Pi/4 (135
 			// degrees), that direction points back and down.
-			_spriteDetectionRayLeft = new RayCastInfo(auxRayStart2, auxRayStart2 + auxNormal * 300, PlayfieldFlag.None, CollisionFlag.None);
+			_spriteDetectionRayLeft = new RayCastInfo(auxRayStart2, auxRayStart2 + auxNormal * 300, PlayfieldFlag.NONE, CollisionFlag.NONE);
 			Vector2 auxRayStart3 = ParisMath.WithX(auxRayStart, auxRayStart.X + 40f);
-			_spriteDetectionRayRight = new RayCastInfo(auxRayStart3, auxRayStart3 + auxNormal * 300, PlayfieldFlag.None, CollisionFlag.None);
+			_spriteDetectionRayRight = new RayCastInfo(auxRayStart3, auxRayStart3 + auxNormal * 300, PlayfieldFlag.NONE, CollisionFlag.NONE);
 		}
 		public override void RenderEditor()
 		{
@@ -121,7 +121,7 @@ namespace Paris.Game.Actor
 								_renderingCollidingCharacters.Add(characterObj);
 							}
 							// Check collision
-							if(((AttackTargets == AttackTargetType.Any || AttackTargets == AttackTargetType.Players) && characterObj is Player) || ((AttackTargets == AttackTargetType.Any || AttackTargets == AttackTargetType.Enemies) && characterObj is Enemy))
+							if(((AttackTargets == AttackTargetType.PlayersAndEnemies || AttackTargets == AttackTargetType.Players) && characterObj is Player) || ((AttackTargets == AttackTargetType.PlayersAndEnemies || AttackTargets == AttackTargetType.Enemies) && characterObj is Enemy))
 							{
 								// Only characters with reaction authority here are tested and
 								// damaged.

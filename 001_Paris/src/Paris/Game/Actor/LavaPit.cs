@@ -33,16 +33,16 @@ namespace Paris.Game.Actor
 		// ===========
 		//  PROPERTY
 		// ===========
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.CLASS)]							[Category(CATEGORY_CLASS_LAVAPIT)][Description("")]	public string OpenAttackName { get; set; } = "LavaPitOpen";
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.CLASS)]							[Category(CATEGORY_CLASS_LAVAPIT)][Description("")]	public float ProjectileSpawnOffsetZ { get; set; } = 32f;
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.CLASS)]							[Category(CATEGORY_CLASS_LAVAPIT)][Description("Overlay Idle animation")] public AnimationID OverlayIdleAnimation { get; set; } = new();
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.CLASS)]							[Category(CATEGORY_CLASS_LAVAPIT)][Description("Overlay Opening animation")] public AnimationID OverlayOpeningAnimation { get; set; } = new();
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.CLASS)]							[Category(CATEGORY_CLASS_LAVAPIT)][Description("Embers Overlay Idle animation")] public AnimationID EmbersOverlayIdleAnimation { get; set; } = new();
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]							[Category(CATEGORY_CLASS_LAVAPIT)][Description("")]	public string OpenAttackName { get; set; } = "LavaPitOpen";
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]							[Category(CATEGORY_CLASS_LAVAPIT)][Description("")]	public float ProjectileSpawnOffsetZ { get; set; } = 32f;
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]							[Category(CATEGORY_CLASS_LAVAPIT)][Description("Overlay Idle animation")] public AnimationID OverlayIdleAnimation { get; set; } = new();
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]							[Category(CATEGORY_CLASS_LAVAPIT)][Description("Overlay Opening animation")] public AnimationID OverlayOpeningAnimation { get; set; } = new();
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]							[Category(CATEGORY_CLASS_LAVAPIT)][Description("Embers Overlay Idle animation")] public AnimationID EmbersOverlayIdleAnimation { get; set; } = new();
 		/// <summary>
 		/// A null or empty value is ignored and keeps any existing animator. In the editor the
 		/// animator is initialised at once so it previews; at runtime Init does it.
 		/// </summary>
-		[AnimationPath][GameObjectAttributes(GameObjectAttributes.PropertyScope.CLASS)]				[Category(CATEGORY_CLASS_LAVAPIT)][Description("Overlay Animation Set")]	public string OverlayAnimationSet
+		[AnimationPath][GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]				[Category(CATEGORY_CLASS_LAVAPIT)][Description("Overlay Animation Set")]	public string OverlayAnimationSet
 		{
 			get => _overlayAnimator == null ? "" : _overlayAnimator.AnimationSetPath;
 			set
@@ -58,7 +58,7 @@ namespace Paris.Game.Actor
 				}
 			}
 		}
-		[AnimationPath][GameObjectAttributes(GameObjectAttributes.PropertyScope.CLASS)]				[Category(CATEGORY_CLASS_LAVAPIT)][Description("Embers Overlay Animation Set")] public string EmbersOverlayAnimationSet
+		[AnimationPath][GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]				[Category(CATEGORY_CLASS_LAVAPIT)][Description("Embers Overlay Animation Set")] public string EmbersOverlayAnimationSet
 		{
 			get => _embersOverlayAnimator == null ? "" : _embersOverlayAnimator.AnimationSetPath;
 			set

@@ -36,157 +36,157 @@ namespace Paris.Game.Actor
     // Tunable Data
     // ================
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Class - Combat")]
     [Description("Reduced delay (in sec) before the boss can request another action, if they get interrupted.")]
     public DifficultyFloat ActionInterruptCooldown { get; set; } = new DifficultyFloat(0.5f, 0.30f, 0.15f);
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Class - Boss")]
     [Description("Distance from Leatherhead to perform an immediate melee counter attack.")]
     public float CounterMeleeDistance { get; set; } = 120f;
 
     // Grudge
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Class - Boss")]
     [Description("Number of received hits to hold a grudge and do grenade or kick reaction")]
     public MultiplayerInt GrudgeHitCountNormal { get; set; } = new MultiplayerInt(4, 3, 3, 2, 2, 2);
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Class - Boss")]
     [Description("Number of received hits to hold a grudge and do grenade or kick reaction")]
     public MultiplayerInt GrudgeHitCountEnraged { get; set; } = new MultiplayerInt(2, 2, 2, 1, 1, 1);
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Class - Boss")]
     [Description("How long to hold a grudge and remember to do the hurt reaction (non-enraged)")]
     public MultiplayerFloat GrudgeRememberDurationNormal { get; set; } = new MultiplayerFloat(5f, 5f, 5f, 4f, 4f, 4f);
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Class - Boss")]
     [Description("How long to hold a grudge and remember to do the hurt reaction (enraged)")]
     public MultiplayerFloat GrudgeRememberDurationEnraged { get; set; } = new MultiplayerFloat(4f, 4f, 4f, 3f, 3f, 3f);
 
     // Reaction
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Class - Boss")]
     [Description("")]
     public float ReactionCooldown { get; set; } = 1f;
 
     // Retreating
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Class - Boss")]
     [Description("Distance in pixels to step back when retreating.")]
     public float RetreatDistance { get; set; } = 120f;
 
     // Tail Slap
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_TAIL_SLAP)]
     [Description("Random range of times to repeat the tail slap attack")]
     public Range TailSlapCountNormal { get; set; } = new Range(1, 3);
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_TAIL_SLAP)]
     [Description("Random range of times to repeat the tail slap attack")]
     public Range TailSlapCountEnraged { get; set; } = new Range(3, 3);
 
     // Big Bite
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_BIG_BITE)]
     [Description("Duration of the big bite, normally, when not grabbing yet. Player determines duration of the grab.")]
     public float BigBiteDuration { get; set; } = 0.50f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_BIG_BITE)]
     [Description("Time between doing damage to the victim of a bite grab.")]
     public float BigBiteGrabDamageDelay { get; set; } = 1.00f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_BIG_BITE)]
     [Description("How many times damage is done to the victim of a bite grab.")]
     public int BigBiteGrabDamageRepetitions { get; set; } = 4;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_BIG_BITE)]
     [Description("Impulse of the big bite when starting the attack")]
     public Impulse BigBiteImpulse { get; set; } = new Impulse(300f, 300f);
 
     // Whack-a-Mole
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_WHACK_A_MOLE)]
     [Description("Random chance to repeat the whack-a-mole after it has been performed")]
     public float WhackAMoleDecisionChance { get; set; } = 0.65f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_WHACK_A_MOLE)]
     [Description("Max number of repeated yes/no decisions before a different choice must be forced.")]
     public int WhackAMoleDecisionRepeatMax { get; set; } = 2;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_WHACK_A_MOLE)]
     [Description("Speed when running to hole")]
     public float WhackAMoleRunToHoleSpeed { get; set; } = 350f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_WHACK_A_MOLE)]
     [Description("Acceleration when running to hole")]
     public float WhackAMoleRunToHoleAcceleration { get; set; } = 1800f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_WHACK_A_MOLE)]
     [Description("Number of whack-a-mole attacks to perform (normal)")]
     public Range WhackAMoleAttackCountNormal { get; set; } = new Range(5, 5);
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_WHACK_A_MOLE)]
     [Description("Number of whack-a-mole attacks to perform (enraged)")]
     public Range WhackAMoleAttackCountEnraged { get; set; } = new Range(6, 8);
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_WHACK_A_MOLE)]
     [Description("Duration to stay burrowed, for the first whack-a-mole attack")]
     public float WhackAMoleBurrowInitialDuration { get; set; } = 1.5f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_WHACK_A_MOLE)]
     [Description("Duration to stay burrowed between subsequent whack-a-mole attacks")]
     public float WhackAMoleBurrowRepeatDuration { get; set; } = 1f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_WHACK_A_MOLE)]
     [Description("Speed up to the whack-a-mole timing")]
     public float WhackAMoleBurrowSpeedMultiplierEnraged { get; set; } = 1.75f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_WHACK_A_MOLE)]
     [Description("Impulse to release the whack-a-mole attack.")]
     public float WhackAMoleJumpImpulseZ { get; set; } = 400f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_WHACK_A_MOLE)]
     [Description("Impulse to release the whack-a-mole attack.")]
     public float WhackAMoleJumpSpeed { get; set; } = 120f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_WHACK_A_MOLE)]
     [Description("Impulse to release the whack-a-mole attack.")]
     public float WhackAMoleJumpAcceleration { get; set; } = 300f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_WHACK_A_MOLE)]
     [Description("Trap opening speed during attack.")]
     public float WhackAMoleOpenTrapSpeedOnBurrow { get; set; } = 2f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_WHACK_A_MOLE)]
     [Description("Trap opening speed during attack.")]
     public float WhackAMoleOpenTrapSpeedOnAttack { get; set; } = 4f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Shared)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Class - Sound")]
     [Description("")]
     public SoundID WhackAMoleJumpOutSound { get; set; } = new SoundID("LeatherHead_Jump");
@@ -384,7 +384,7 @@ namespace Paris.Game.Actor
       base.Reset();
 
       if (BodyComponent != null)
-        BodyComponent.CollisionMask |= CollisionFlag.Pit;
+        BodyComponent.CollisionMask |= CollisionFlag.PLAYFIELD;
 
       _replicateWhackAMoleTarget = false;
       _remoteWhackAMoleTargetReceived = false;
@@ -553,7 +553,7 @@ namespace Paris.Game.Actor
     {
       base.OnAttackOutcome(attackResult, attackBoxIndex, vulnerabilityBoxIndex);
 
-      if (attackResult != null && attackResult.Victim != null && attackResult.Result == AttackResultType.Success)
+      if (attackResult != null && attackResult.Victim != null && attackResult.Result == AttackResultType.Hit)
       {
         if (CurrentAttack == _bigBiteStartAttack)
         {
@@ -766,7 +766,7 @@ namespace Paris.Game.Actor
 
       // Only the server broadcasts changes. The value is inverted on the wire: 0 means available,
       // 1 means not.
-      if (_lastIsGrudgeReactionAvailable != IsGrudgeReactionAvailable && Role == NetworkRole.Server)
+      if (_lastIsGrudgeReactionAvailable != IsGrudgeReactionAvailable && Role == NetworkRole.Authority)
         SendMessage(this, MessageIDs.LEATHERHEAD_GRUDGE_STATUS_CHANGED, new IntNetworkMessageExtraInfo(IsGrudgeReactionAvailable ? 0 : 1), true, true);
 
       _lastIsGrudgeReactionAvailable = IsGrudgeReactionAvailable;
@@ -892,7 +892,7 @@ namespace Paris.Game.Actor
         // Accepted only when the sender's role is server. It mirrors the inverted encoding used in
         // Tick.
         case MessageIDs.LEATHERHEAD_GRUDGE_STATUS_CHANGED:
-          if (RemoteRole == NetworkRole.Server)
+          if (RemoteRole == NetworkRole.Authority)
           {
             var intParam = (IntNetworkMessageExtraInfo)param;
             _replicatedIsGrudgeReactionAvailable = intParam.Value == 0;
@@ -922,10 +922,10 @@ namespace Paris.Game.Actor
 
       switch (stateStep)
       {
-        case FSM.StateStep.Initialize:
+        case FSM.StateStep.Constructor:
           BodyComponent.Displacement.MaxSpeed *= Vector3.UnitZ;
           break;
-        case FSM.StateStep.Execute:
+        case FSM.StateStep.Tick:
           // Start the grudge reaction as soon as it becomes available.
           if (IsGrudgeReactionAvailable)
           {
@@ -968,7 +968,7 @@ namespace Paris.Game.Actor
     {
       switch (stateStep)
       {
-        case FSM.StateStep.Initialize:
+        case FSM.StateStep.Constructor:
           if (GameInfo.DebugEnemyCombat)
           {
             Assert.Throw(!HasAuthority || CombatRingSlot != null, "No combat ring to seek.");
@@ -978,7 +978,7 @@ namespace Paris.Game.Actor
           // Clears the reaction cooldown so a grudge reaction can interrupt the seek at once.
           _reactionCooldownTimer = 0f;
           break;
-        case FSM.StateStep.Execute:
+        case FSM.StateStep.Tick:
           // Interrupt current seek to immediately do grudge reaction.
           if (HasAuthority)
           {
@@ -1107,7 +1107,7 @@ namespace Paris.Game.Actor
     {
       switch (stateStep)
       {
-        case FSM.StateStep.Initialize:
+        case FSM.StateStep.Constructor:
           _reactionCooldownTimer = 0f;
           _retreatStartPosition = Position;
           // The retreat goes opposite to the way the boss faces.
@@ -1117,7 +1117,7 @@ namespace Paris.Game.Actor
           SetAnimationSpeed(1.5f);
           _localTimer = 0f;
           break;
-        case FSM.StateStep.Execute:
+        case FSM.StateStep.Tick:
           // Interrupt current retreat to immediately do grudge reaction.
           if (IsGrudgeReactionAvailable)
           {
@@ -1164,7 +1164,7 @@ namespace Paris.Game.Actor
     {
       switch (stateStep)
       {
-        case FSM.StateStep.Initialize:
+        case FSM.StateStep.Constructor:
           // Ignore further grudges until after the reaction is complete.
           if (_grudgeReactionActive)
             HasArmor = true;
@@ -1172,7 +1172,7 @@ namespace Paris.Game.Actor
           CurrentEnemyAttack = _tailSlapAttack;
           SetAnimationSpeed(IsEnraged ? EnragedMovementSpeedFactor : 1f);
           break;
-        case FSM.StateStep.Execute:
+        case FSM.StateStep.Tick:
           Face(Target);
           SetAnimationSpeed(IsEnraged ? EnragedMovementSpeedFactor : 1f);
           break;
@@ -1191,7 +1191,7 @@ namespace Paris.Game.Actor
     {
       switch (stateStep)
       {
-        case FSM.StateStep.Initialize:
+        case FSM.StateStep.Constructor:
           CurrentEnemyAttack = _bigBiteStartAttack;
           // The bite lasts the loop animation or BigBiteDuration, whichever is longer: a 0.3 s
           // loop gives 0.5 s.
@@ -1205,7 +1205,7 @@ namespace Paris.Game.Actor
 
           SetAnimationSpeed(IsEnraged ? EnragedMovementSpeedFactor : 1f);
           break;
-        case FSM.StateStep.Execute:
+        case FSM.StateStep.Tick:
           SetAnimationSpeed(IsEnraged ? EnragedMovementSpeedFactor : 1f);
           break;
         case FSM.StateStep.Finalize:
@@ -1222,7 +1222,7 @@ namespace Paris.Game.Actor
     {
       switch (stateStep)
       {
-        case FSM.StateStep.Initialize:
+        case FSM.StateStep.Constructor:
           // Only gravity remains: X and Y max speed are zeroed so the boss cannot drift while
           // holding the victim.
           BodyComponent.Displacement.Acceleration = BodyComponent.Displacement.Acceleration.WithZ(GravityAcceleration);
@@ -1239,7 +1239,7 @@ namespace Paris.Game.Actor
           // the owned victim to end the grab.
           _wasStateInterrupted = true;
           break;
-        case FSM.StateStep.Execute:
+        case FSM.StateStep.Tick:
           if (Animator.Finished && Animator.CurrentAnimationName == _bigBiteGrabAttack.Anim)
             PlayAnimation(_bigBiteGrabAttack.AnimLoop, noLoop: false, 1f);
 
@@ -1263,10 +1263,10 @@ namespace Paris.Game.Actor
     {
       switch (stateStep)
       {
-        case FSM.StateStep.Initialize:
+        case FSM.StateStep.Constructor:
           PlayAnimation(_bigBiteGrabAttack.AnimRecovery, noLoop: false, 1f);
           break;
-        case FSM.StateStep.Execute:
+        case FSM.StateStep.Tick:
           if (Animator.Finished)
           {
             PlayAnimation(GetIdleAnim(), noLoop: false, 1f);
@@ -1288,7 +1288,7 @@ namespace Paris.Game.Actor
     {
       switch (stateStep)
       {
-        case FSM.StateStep.Initialize:
+        case FSM.StateStep.Constructor:
           if (HasAuthority)
           {
             LeatherheadTrap closestTrap = null;
@@ -1329,7 +1329,7 @@ namespace Paris.Game.Actor
           // The run direction is recomputed every 0.6 s.
           _whackAMoleRecomputePathTimer = 0.6f;
           break;
-        case FSM.StateStep.Execute:
+        case FSM.StateStep.Tick:
           _localTimer -= deltaTime;
 
           if (_whackAMoleTargetCurrent != null)
@@ -1405,7 +1405,7 @@ namespace Paris.Game.Actor
     {
       switch (stateStep)
       {
-        case FSM.StateStep.Initialize:
+        case FSM.StateStep.Constructor:
           if (GameInfo.DebugEnemyCombat)
             Assert.Throw(_whackAMoleTargetBurrowInto != null, "_whackAMoleTargetBurrowedInto must be set before entering burrow state.");
 
@@ -1422,7 +1422,7 @@ namespace Paris.Game.Actor
           var burrowSpeedFactor = WhackAMoleBurrowSpeedFactorCurrent;
           _localTimer = burrowSpeedFactor > 0f ? _localTimer / WhackAMoleBurrowSpeedFactorCurrent : 0f;
           break;
-        case FSM.StateStep.Execute:
+        case FSM.StateStep.Tick:
           if (Visible && Animator.Finished)
           {
             StopAnimation();
@@ -1469,7 +1469,7 @@ namespace Paris.Game.Actor
     {
       switch (stateStep)
       {
-        case FSM.StateStep.Initialize:
+        case FSM.StateStep.Constructor:
           if (GameInfo.DebugEnemyCombat)
             Assert.Throw(_whackAMoleTargetCurrent != null, "No whack-a-mole target set.");
 
@@ -1526,7 +1526,7 @@ namespace Paris.Game.Actor
           UpdateTarget();
           Face(Target);
           break;
-        case FSM.StateStep.Execute:
+        case FSM.StateStep.Tick:
           UpdateTarget();
           Face(Target);
 

@@ -188,7 +188,7 @@ namespace Paris.Game.Actor
 			{
 				if (NetworkManagerBase.Singleton.IsConnected)
                 {
-					return NetworkManagerBase.Singleton.IsHost ? NetworkRole.Authority : NetworkRole.Client;
+					return NetworkManagerBase.Singleton.IsHost ? NetworkRole.Authority : NetworkRole.SimulatedProxy;
                 }
 
 				return base.Role;
@@ -200,7 +200,7 @@ namespace Paris.Game.Actor
 			get {
                 if (NetworkManagerBase.Singleton.IsConnected)
                 {
-                    return NetworkManagerBase.Singleton.IsHost ? NetworkRole.Client : NetworkRole.Authority;
+                    return NetworkManagerBase.Singleton.IsHost ? NetworkRole.SimulatedProxy : NetworkRole.Authority;
                 }
 
                 return base.RemoteRole;
@@ -270,8 +270,8 @@ namespace Paris.Game.Actor
 			if (BodyComponent != null)
             {
                 // The cart collides with nothing and ignores tiles.
-                BodyComponent.CollisionMask = CollisionFlag.None;
-                BodyComponent.CollideWithTiles = PlayfieldFlag.None;
+                BodyComponent.CollisionMask = CollisionFlag.NONE;
+                BodyComponent.CollideWithTiles = PlayfieldFlag.NONE;
                 BodyComponent.Displacement.ResetSpeed();
             }
             
@@ -310,7 +310,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     _localTimer = WaitDuration.GetRandomFloat();
                     Animator.CurrentAnimationID = IdleAnim.GetAnimID();
 
@@ -336,7 +336,7 @@ namespace Paris.Game.Actor
 					}
 
                     break;
-                case FSM.StateStep.OnVisible:
+                case FSM.StateStep.Render:
 					Animator.Resume();
                     break;
                 default:
@@ -348,7 +348,7 @@ namespace Paris.Game.Actor
         {
 			switch (stateStep)
             {
-				case FSM.StateStep.Start:
+				case FSM.StateStep.Constructor:
 				{
 					// Start moving
 					AudioManager.Singleton.PlaySound(ROLLERCOASTER_SOUND, -1);

@@ -39,7 +39,7 @@ public class Leonardo : Player
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Enter:
+            case FSM.StateStep.Constructor:
                 // Coming from SpecialRecovery flips facing first, but any horizontal input below
                 // still overrides it.
                 if (_fsm.PreviousState == (byte)States.SpecialRecovery)
@@ -71,9 +71,9 @@ public class Leonardo : Player
                     }
                 }
 
-                SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.LeftSpecial : VehicleSparkType.RightSpecial, VehicleSparkPhase.Start);
+                SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint, VehicleSparkPhase.Start);
                 break;
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 {
                     TimeInAir += deltaTime;
                     StartSprintCheck();
@@ -202,17 +202,17 @@ public class Leonardo : Player
                         // follow the End sparks from Exit.
                         if (!_fsm.HasChanged)
                         {
-                            SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.LeftSpecial : VehicleSparkType.RightSpecial, VehicleSparkPhase.Loop);
+                            SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint, VehicleSparkPhase.Loop);
                         }
                     }
 
                     break;
                 }
-            case FSM.StateStep.Exit:
+            case FSM.StateStep.Destructor:
                 // Exit always ends the end sparks, VFX layer and trail, whichever state comes
                 // next.
                 StopAttack(IsNextStateAnAttackState);
-                SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.LeftSpecial : VehicleSparkType.RightSpecial, VehicleSparkPhase.End);
+                SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint, VehicleSparkPhase.End);
                 _vfxLayerAnimator.Stop();
                 _trail.Stop();
                 break;

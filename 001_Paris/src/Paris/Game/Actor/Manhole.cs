@@ -39,10 +39,10 @@ namespace Paris.Game.Actor
 		// ===========
 		//  PROPERTY
 		// ===========
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.CLASS)]							[Category(CATEGORY_CLASS_HAZARD)][Description("The two axis of the ellipse in which another Character's position must be for it to fall in.")] public Vector2 Reach { get; set; } = Vector2.Zero;
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.CLASS)]							[Category(CATEGORY_CLASS_HAZARD)][Description("Offset to Reach.")] public Vector2 ReachOffset { get; set; } = Vector2.Zero;
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.CLASS)]							[Category(CATEGORY_CLASS_HAZARD)][Description("Message to spawn when someone falls in the manhole.")] public string SpeechBubbleLocPrefix { get; set; } = "txtManholeMessage";
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.CLASS)]							[Category(CATEGORY_CLASS_HAZARD)][Description("Show message bubble when someone falls in")] public bool ShowBubble { get; set; } = true;
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]							[Category(CATEGORY_CLASS_HAZARD)][Description("The two axis of the ellipse in which another Character's position must be for it to fall in.")] public Vector2 Reach { get; set; } = Vector2.Zero;
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]							[Category(CATEGORY_CLASS_HAZARD)][Description("Offset to Reach.")] public Vector2 ReachOffset { get; set; } = Vector2.Zero;
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]							[Category(CATEGORY_CLASS_HAZARD)][Description("Message to spawn when someone falls in the manhole.")] public string SpeechBubbleLocPrefix { get; set; } = "txtManholeMessage";
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]							[Category(CATEGORY_CLASS_HAZARD)][Description("Show message bubble when someone falls in")] public bool ShowBubble { get; set; } = true;
 		// ======
 		//  GET
 		// ======
@@ -89,14 +89,14 @@ namespace Paris.Game.Actor
 			switch(messageType)
 			{
 				// Open/Close
-				case MessageType.body_Close:
+				case MessageType.Deactivate:
 					if(WaitingAnimation.IsEmpty == false)
 					{
 						Animator.CurrentAnimationID = WaitingAnimation.GetAnimID();
 					}
 					_isOpen = false;
 					break;
-				case MessageType.body_Open:
+				case MessageType.Activate:
 					if(ActiveAnimation.IsEmpty == false)
 					{
 						Animator.CurrentAnimationID = ActiveAnimation.GetAnimID();
@@ -168,7 +168,7 @@ namespace Paris.Game.Actor
 					Vector3 auxTargetPos = Position + TeleportOffset;
 					// The teleport is skipped if the player's rect would overlap solid land, a
 					// hole or a wall there.
-					if(!Scene.CollisionManager.IsRectCollidingWithPlayfield(player.BodyComponent.CollisionRect.OffsetExt(auxTargetPos), PlayfieldFlag.SolidLand | PlayfieldFlag.SolidHole | PlayfieldFlag.Wall, false, true))
+					if(!Scene.CollisionManager.IsRectCollidingWithPlayfield(player.BodyComponent.CollisionRect.OffsetExt(auxTargetPos), PlayfieldFlag.FLOOR | PlayfieldFlag.PIT | PlayfieldFlag.WALL, false, true))
 					{
 						player.TeleportTo(auxTargetPos);
 					}
@@ -178,7 +178,7 @@ namespace Paris.Game.Actor
 				{
 					// 64 units along X, on the side set by the player's facing.
 					Vector3 auxTargetPos = Position - Vector3.UnitX.InvertFacing(player.IsFacingRight) * 64f;
-					if(!Scene.CollisionManager.IsRectCollidingWithPlayfield(player.BodyComponent.CollisionRect.OffsetExt(auxTargetPos), PlayfieldFlag.SolidLand | PlayfieldFlag.SolidHole | PlayfieldFlag.Wall, false, true))
+					if(!Scene.CollisionManager.IsRectCollidingWithPlayfield(player.BodyComponent.CollisionRect.OffsetExt(auxTargetPos), PlayfieldFlag.FLOOR | PlayfieldFlag.PIT | PlayfieldFlag.WALL, false, true))
 					{
 						player.ClimbOutPosition = auxTargetPos;
 					}

@@ -25,67 +25,67 @@ namespace Paris.Game.Actor
     public class Metalhead : BossHenchman
     {
         #region Properties
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Metalhead - Savate Kick"),
         Description("The horizontal speed + deceleration used during the Savate Kick antic phase.")]
         public Impulse SavateKickAnticHorizontalImpulse { get; set; } = new(10, 0);
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Metalhead - Savate Kick"),
         Description("The vertical speed used during the Savate Kick antic phase. Gravity is used for deceleration.")]
         public float SavateKickAnticVerticalSpeed { get; set; } = 200;
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Metalhead - Savate Kick"),
         Description("The horizontal speed + deceleration used when doing a Savate Kick.")]
         public Impulse SavateKickHorizontalImpulse { get; set; } = new(400, 0);
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Metalhead - Savate Kick"),
         Description("The vertical speed used when doing a Savate Kick. Gravity is used for deceleration.")]
         public float SavateKickVerticalSpeed { get; set; } = 150;
 
 
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Global)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
         [Category("Metalhead - Extended Punch"),
         Description("The top left position on the ground where metalhead would jump to perform the downward punch")]
         public Vector2 ExtendedPunchTopLeft { get; set; } = Vector2.Zero;
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Global)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
         [Category("Metalhead - Extended Punch"),
         Description("The top right position on the ground where metalhead would jump to perform the downward punch")]
         public Vector2 ExtendedPunchTopRight { get; set; } = Vector2.Zero;
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Metalhead - Extended Punch"),
         Description("The width of the raycast for the downward extended punch")]
         public float ExtendedPunchRadius { get; set; } = 10;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Global)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
         [Category("Metalhead - Missile Rain"),
         Description("Position to jump to to start Missile Rain attack")]
         public Vector2 MissileRainPosition { get; set; } = Vector2.Zero;
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Metalhead - Missile Rain"),
         Description("")]
         public int MissileRainCountMin { get; set; } = 5;
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Metalhead - Missile Rain"),
         Description("")]
         public int MissileRainCountMax { get; set; } = 10;
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Metalhead - Missile Rain"),
         Description("")]
         public float MissileRainFrequency { get; set; } = 1.0f;
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Metalhead - Missile Rain"),
         Description("")]
         public float MissileShieldRadius { get; set; } = 65;
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [ActorPath("FX", typeof(FX))]
         [Category("Metalhead - Missile Rain"),
          Description("")]
         public string MissileShieldFXPath { get; set; } = "";
         public static readonly string MissileTargetFXPath = @"FX\MetalheadMissileTarget";
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [ActorPath("FX", typeof(FX))]
         [Category("Metalhead - Missile Rain"),
         Description("")]
@@ -552,7 +552,7 @@ namespace Paris.Game.Actor
             }
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     Vector2 speed = Vector2.UnitX * HorizontalValue;
                     // Jump used for the antic; the kick itself gets a new impulse when delivery
                     // starts.
@@ -607,7 +607,7 @@ namespace Paris.Game.Actor
             base.StateHop(stateStep, deltaTime);
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     break;
                 case FSM.StateStep.Tick:
                     if (Animator.CurrentAnimationName == @"Jumpup")
@@ -628,7 +628,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     UpdateTarget();
                     if (_extendedPunchDiagonal)
                     {
@@ -654,7 +654,7 @@ namespace Paris.Game.Actor
                         RaycastExtendedPunch();
                     }
                     break;
-                case FSM.StateStep.End:
+                case FSM.StateStep.Destructor:
                     _extendedPunchActive = false;
                     StopAction();
                     _punchDamagedCharacters.Clear();
@@ -666,7 +666,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     if (HasAuthority)
                     {
                         // The count is rolled only on the authority and sent right after, so every
@@ -771,7 +771,7 @@ namespace Paris.Game.Actor
                         _canCurrentlyBeFrozen = true;
                     }
                     break;
-                case FSM.StateStep.End:
+                case FSM.StateStep.Destructor:
                     _pushback.CanBePushedBack = true;
                     _pushback.CanPushbackBeMirrored = true;
                     CanBeMovedByClientAttack = true;

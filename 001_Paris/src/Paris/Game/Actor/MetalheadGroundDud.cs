@@ -24,23 +24,23 @@ namespace Paris.Game.Actor;
 /// </summary>
 public class MetalheadGroundDud : Breakable
 {
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.ClassInstanceSpecific)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Class - Animation")]
     [Description("Spawn animation.")]
     public AnimationID SpawnAnim { get; set; } = new AnimationID("TurretcloneStart");
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.ClassInstanceSpecific)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Class - Breakable")]
     [Description("FX to spawn on knocked back dud")]
     public float TimeToDetonate { get; set; } = 10f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.ClassInstanceSpecific)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Class - Breakable")]
     [Description("FX to spawn on knocked back dud")]
     [ActorPath("FX", typeof(FX))]
     public string DeflectFXPath { get; set; } = @"FX\MetalheadDudDeflect";
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.ClassInstanceSpecific)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Class - Breakable")]
     [Description("Projectile attack to spawn on knocked back dud")]
     public string DeflectProjectileAttack { get; set; } = @"MetalheadDeflectedDudProjectile";
@@ -206,17 +206,17 @@ public class MetalheadGroundDud : Breakable
 
     public override CollisionFlag GetVulnerabilityBoxDefaultType()
     {
-        return CollisionFlag.NonPlayer;
+        return CollisionFlag.ENEMY;
     }
 
     public void StateSpawn(FSM.StateStep stateStep, float deltaTime)
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Begin:
+            case FSM.StateStep.Constructor:
                 PlayAnimation(SpawnAnim.ID);
                 break;
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 if (Animator.Finished)
                     _fsm.ChangeState(0);
                 break;
@@ -229,10 +229,10 @@ public class MetalheadGroundDud : Breakable
 
         switch (stateStep)
         {
-            case FSM.StateStep.Begin:
+            case FSM.StateStep.Constructor:
                 _detonateTimer = 0f;
                 break;
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 float previousDetonateTimer = _detonateTimer;
                 _detonateTimer += deltaTime;
 
@@ -264,7 +264,7 @@ public class MetalheadGroundDud : Breakable
                 }
 
                 break;
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 // Stops only this blink and leaves other flashes running.
                 if (TintedFlashEffect.Active && TintedFlashEffect.Animation == _blinkAnimation)
                     TintedFlashEffect.Stop();
@@ -276,7 +276,7 @@ public class MetalheadGroundDud : Breakable
     {
         // Entering pre-death without a detonation means a hit destroyed the dud. The authority
         // fires the projectile and despawns, bypassing base death.
-        if (stateStep == FSM.StateStep.Begin && !_wasDetonated)
+        if (stateStep == FSM.StateStep.Constructor && !_wasDetonated)
         {
             if (HasAuthority)
             {

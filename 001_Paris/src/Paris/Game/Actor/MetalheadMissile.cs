@@ -20,27 +20,27 @@ namespace Paris.Game.Actor;
 /// </summary>
 public class MetalheadMissile : Projectile
 {
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.ClassInstanceSpecific)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("MetalheadMissile")]
     [Description("Time between being offscreen and showing the target")]
     public float TimeBeforeTargeting { get; set; } = 0.5f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.ClassInstanceSpecific)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("MetalheadMissile")]
     [Description("Time between showing the target and falling on the player")]
     public float TimeBeforeFalling { get; set; } = 1f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.ClassInstanceSpecific)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("MetalheadMissile")]
     [Description("")]
     public float KnockbackSpeed { get; set; } = 200f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.ClassInstanceSpecific)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("MetalheadMissile")]
     [Description("Is a dud?")]
     public bool IsDud { get; set; }
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.ClassInstanceSpecific)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("MetalheadMissile")]
     [Description("Dud to spawn on ground when landing")]
     [ActorPath(@"Enemy\Boss", typeof(MetalheadGroundDud))]
@@ -127,10 +127,10 @@ public class MetalheadMissile : Projectile
 
                 List<GameObject2d> potentialTargets = new List<GameObject2d>();
                 CollisionFlag boxType = GetAttackBoxDefaultType();
-                if ((boxType & CollisionFlag.NonPlayer) != 0)
+                if ((boxType & CollisionFlag.ENEMY) != 0)
                     potentialTargets.AddRange(Scene.GetGameObjectsOfType<NonPlayerCharacter>());
 
-                if ((boxType & CollisionFlag.Player) != 0)
+                if ((boxType & CollisionFlag.PLAYER) != 0)
                     potentialTargets.AddRange(Scene.GetGameObjectsOfType<Player>());
 
                 if (potentialTargets != null)
@@ -150,7 +150,7 @@ public class MetalheadMissile : Projectile
                             // target.
                             _targetPosition = candidatePos.Position2D + ParisMath.GetRandom(-Vector2.One, Vector2.One) * 16;
                             // Can't target things in walls (in a 16 x 16 area)
-                            if (Scene2d.Active.CollisionManager.IsRectCollidingWithPlayfield(CollisionBox.OffsetExt(_targetPosition).InflateExt(16, 16), PlayfieldFlag.Obstacle | PlayfieldFlag.PlayerRestrainingWall))
+                            if (Scene2d.Active.CollisionManager.IsRectCollidingWithPlayfield(CollisionBox.OffsetExt(_targetPosition).InflateExt(16, 16), PlayfieldFlag.WALL | PlayfieldFlag.PLAYER))
                                 _targetPosition = Vector2.Zero;
                             // Can't target things offscreen
                             else if (!camRect.Contains(_targetPosition))
@@ -170,7 +170,7 @@ public class MetalheadMissile : Projectile
                         // A random point 72 to 128 units from the owner, at a random angle.
                         _targetPosition = Owner.Position2D + ParisMath.GetRandom(72, 128) * ParisMath.Vector2FromAngle(ParisMath.GetRandom(0, MathHelper.TwoPi));
                         // Can't target things in walls (in a 16 x 16 area)
-                        if (Scene2d.Active.CollisionManager.IsRectCollidingWithPlayfield(CollisionBox.OffsetExt(_targetPosition).InflateExt(16, 16), PlayfieldFlag.Obstacle | PlayfieldFlag.PlayerRestrainingWall))
+                        if (Scene2d.Active.CollisionManager.IsRectCollidingWithPlayfield(CollisionBox.OffsetExt(_targetPosition).InflateExt(16, 16), PlayfieldFlag.WALL | PlayfieldFlag.PLAYER))
                             _targetPosition = Vector2.Zero;
                         // Can't target things offscreen
                         else if (!camRect.Contains(_targetPosition))
@@ -231,7 +231,7 @@ public class MetalheadMissile : Projectile
 
         switch (stateStep)
         {
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 // Switches to the downward animation once vertical speed turns negative.
                 if (Animator.CurrentAnimationName == ActiveAnimation.ID && BodyComponent.Displacement.Speed.Z < 0f)
                     this.PlayAnimation(ActiveVerticalDownAnimation.ID);
@@ -244,7 +244,7 @@ public class MetalheadMissile : Projectile
 
     public override void StateDead(FSM.StateStep stateStep, float deltaTime)
     {
-        if (stateStep == FSM.StateStep.Begin)
+        if (stateStep == FSM.StateStep.Constructor)
         {
             _targetFX?.Despawn();
             _targetFX = null;

@@ -46,12 +46,12 @@ public class Michelangelo : Player
         public float HitTimer;
     };
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editor)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_MIKE)]
     [Description("")]
     public float SuperFlyingKickClimbVerticalSpeed { get; set; } = 50;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editor)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_MIKE)]
     [Description("")]
     public float SuperFlyingKickClimbHorizontalSpeed { get; set; } = 100;
@@ -60,42 +60,42 @@ public class Michelangelo : Player
     /// Measured on Z from the height at state entry. With the default climb speed of 50 and a
     /// height of 40, the climb takes about 0.8 s, or roughly 8 hits at 0.1 s, not counting freezes.
     /// </summary>
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editor)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_MIKE)]
     [Description("Maximum height to reach at which we do the finisher.")]
     public float SuperFlyingKickClimbHeight { get; set; } = 40;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editor)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_MIKE)]
     [Description("Time between hits while climbing.")]
     public float SuperFlyingKickHitDelay { get; set; } = 0.1f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editor)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_MIKE)]
     [Description("Offset (XZ) from player's position, at which to place the enemy hit.")]
     public Vector2 SuperFlyingKickEnemyOffset { get; set; } = new Vector2(32, 32);
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editor)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_MIKE)]
     [Description("")]
     public float SuperFlyingKickFinisherFreezeDuration { get; set; } = 0.2f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editor)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_MIKE)]
     [Description("")]
     public Vector2 SuperFlyingKickFinisherShakeIntensity { get; set; } = new Vector2(4, 4);
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editor)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_MIKE)]
     [Description("")]
     public float SuperFlyingKickFinisherShakeDuration { get; set; } = 0.4f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editor)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_MIKE)]
     [Description("")]
     public Vector2 SuperFlyingKickSmallHitShakeIntensity { get; set; } = new Vector2(2, 2);
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Editor)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_MIKE)]
     [Description("")]
     public float SuperFlyingKickSmallHitShakeDuration { get; set; } = 0.2f;
@@ -219,7 +219,7 @@ public class Michelangelo : Player
                 // Ninja points are granted only while the running hit count, catch included, is
                 // within MaxHitsToGainNinjaPoints.
                 victim.FakeHit(this, _superFlyingKickHitCount <= GameSettings.Singleton.MaxHitsToGainNinjaPoints);
-                Scene.ApplyGeneralCameraShake(SuperFlyingKickFinisherShakeIntensity, SuperFlyingKickFinisherShakeDuration, RumbleLevel.MEDIUM, ControllerType, ControllerHandle);
+                Scene.ApplyGeneralCameraShake(SuperFlyingKickFinisherShakeIntensity, SuperFlyingKickFinisherShakeDuration, RumbleLevel.Mid, ControllerType, ControllerHandle);
 
                 var intersectionBox = Rectangle.Intersect(GetAttackBox(), victim.GetVulnerabilityBox());
                 if (intersectionBox == Rectangle.Empty)
@@ -256,7 +256,7 @@ public class Michelangelo : Player
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Enter:
+            case FSM.StateStep.Constructor:
                 if (_fsm.PreviousState == (byte)States.SpecialRecovery)
                 {
                     HorizontalFlipped = !HorizontalFlipped;
@@ -292,9 +292,9 @@ public class Michelangelo : Player
                 _superFlyingKickStartingZ = Position.Z;
                 _superFlyingKickHitCount = 0;
 
-                SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.LeftSpecial : VehicleSparkType.RightSpecial, VehicleSparkPhase.Start);
+                SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint, VehicleSparkPhase.Start);
                 break;
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 {
                     TimeInAir += deltaTime;
                     StartSprintCheck();
@@ -411,7 +411,7 @@ public class Michelangelo : Player
                                         .ParticleHitLightVFXPath), pos,
                                     isPersistent: false, isServerAuthored: false, spawnCluster: true);
                                 Scene.ApplyGeneralCameraShake(SuperFlyingKickSmallHitShakeIntensity,
-                                    SuperFlyingKickSmallHitShakeDuration, RumbleLevel.MEDIUM, ControllerType,
+                                    SuperFlyingKickSmallHitShakeDuration, RumbleLevel.Mid, ControllerType,
                                     ControllerHandle);
                                 // Each light hit rearms the timer and freezes both actors for the
                                 // attack's own FreezeDuration.
@@ -476,16 +476,16 @@ public class Michelangelo : Player
 
                     if (!_fsm.HasChanged)
                     {
-                        SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.LeftSpecial : VehicleSparkType.RightSpecial, VehicleSparkPhase.Loop);
+                        SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint, VehicleSparkPhase.Loop);
                     }
 
                     break;
                 }
-            case FSM.StateStep.Exit:
+            case FSM.StateStep.Destructor:
             {
                 StopAttack(IsNextStateAnAttackState);
                 _trail.Stop();
-                SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.LeftSpecial : VehicleSparkType.RightSpecial, VehicleSparkPhase.End);
+                SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint, VehicleSparkPhase.End);
                     
                 // If the state is left with a victim still held, for example before the finisher
                 // lands, the enemy's knockdown is resumed and it becomes hurtable again.

@@ -27,17 +27,17 @@ namespace Paris.Game.Actor
 		#region Attacks
 
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Common)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Player")]
 		[Description("")]
 		public float SuperDiveKickMoveAcceleration { get; set; }
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Common)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Player")]
 		[Description("")]
 		public float SuperDiveKickMoveSpeed { get; set; }
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Common)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Player")]
 		[Description("")]
 		public bool SuperDiveKickMoveSpeedOnlyOnInput { get; set; }
@@ -46,12 +46,12 @@ namespace Paris.Game.Actor
 
 		#region Special
 	
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Common)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Attacks")]
 		[Description("")]
 		public float SuperDiveKickLoopDuration { get; set; } = 1.5f;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Common)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Attacks")]
 		[Description("")]
 		public int SpecialAttackProjectileCount { get; set; } = 3;
@@ -233,14 +233,13 @@ namespace Paris.Game.Actor
 
 			switch (stateStep)
 			{
-				case FSM.StateStep.ENTER:
+				case FSM.StateStep.Constructor:
 					_hasShotFlyingKickLoopProjectile = false;
 					break;
-				case FSM.StateStep.EXIT:
-				case FSM.StateStep.ANIM_END:
-				case FSM.StateStep.BUTTON_ATT:
-				case FSM.StateStep.BUTTON_DASH:
-				case FSM.StateStep.BUTTON_JUMP:
+				case FSM.StateStep.Destructor:
+				case FSM.StateStep.PostTick:
+				case FSM.StateStep.Render:
+				case FSM.StateStep.Tick:
 					break;
 			}
 		}
@@ -279,11 +278,11 @@ namespace Paris.Game.Actor
 
 			switch (stateStep)
 			{
-				case FSM.StateStep.ENTER:
+				case FSM.StateStep.Constructor:
 					/// set a max duration for the loop so the attack doesn't last forever if there's no input
 					_attackLoopTimer = SuperDiveKickLoopDuration;
 					break;
-				case FSM.StateStep.UPDATE:
+				case FSM.StateStep.Tick:
 					// start diving if we're still in the loop anim 
 					if (!IsOnGround && _currentAttackState == AttackStates.Delivery && Animator.CurrentAnimationName == "SpecialdivekickLoop")
 					{
@@ -303,16 +302,14 @@ namespace Paris.Game.Actor
 					}
 					break;
 
-				case FSM.StateStep.EXIT:
+				case FSM.StateStep.Destructor:
 
 					break;
 
-				case FSM.StateStep.BUTTON_ATT:
+				case FSM.StateStep.PostTick:
 
 					break;
-				case FSM.StateStep.BUTTON_DASH:
-					break;
-				case FSM.StateStep.BUTTON_JUMP:
+				case FSM.StateStep.Render:
 					break;
 			}
 
@@ -328,7 +325,7 @@ namespace Paris.Game.Actor
 		{
 			switch (stateStep)
 			{
-				case FSM.StateStep.ENTER:
+				case FSM.StateStep.Constructor:
 					{
 						var currentDir = GetDirection();
 						if (currentDir.X != 0)
@@ -364,11 +361,11 @@ namespace Paris.Game.Actor
 							}
 						}
 
-						SpawnVehicleSparkFX((HorizontalFlipped ? VehicleSparkType.NEGATIVE : VehicleSparkType.POSITIVE), VehicleSparkPhase.Start);
+						SpawnVehicleSparkFX((HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint), VehicleSparkPhase.Start);
 					}
 					break;
 
-				case FSM.StateStep.UPDATE:
+				case FSM.StateStep.Tick:
 					{
 						StartSprintCheck();
 						bool hasInput = GetDirection() != Vector2.Zero;
@@ -377,7 +374,7 @@ namespace Paris.Game.Actor
 						bool stateEnd = false;
 
 						var oldState = _currentAttackState;
-						if (_currentAttackState != AttackStates.Start)
+						if (_currentAttackState != AttackStates.Antic)
 						{
 							stateEnd = UpdateAttack(deltaTime);
 							if (HasAuthority)
@@ -432,16 +429,16 @@ namespace Paris.Game.Actor
 							return;
 						}
 
-						SpawnVehicleSparkFX((HorizontalFlipped ? VehicleSparkType.NEGATIVE : VehicleSparkType.POSITIVE), VehicleSparkPhase.Loop);
+						SpawnVehicleSparkFX((HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint), VehicleSparkPhase.Loop);
 
 						break;
 					}
 
-				case FSM.StateStep.EXIT:
+				case FSM.StateStep.Destructor:
 					{
 						// Tells StopAttack whether the next state is an attack state.
 						StopAttack(IsNextStateAnAttackState);
-						SpawnVehicleSparkFX((HorizontalFlipped ? VehicleSparkType.NEGATIVE : VehicleSparkType.POSITIVE), VehicleSparkPhase.End);
+						SpawnVehicleSparkFX((HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint), VehicleSparkPhase.End);
 						_trail.Stop();
 						break;
 					}
@@ -452,7 +449,7 @@ namespace Paris.Game.Actor
 		{
 			switch (stateStep)
 			{
-				case FSM.StateStep.ENTER:
+				case FSM.StateStep.Constructor:
 					Assert.Throw(SyncedReactionTarget != null, "No SyncedReactionTarget");
 					if (SyncedReactionTarget != null)
 					{
@@ -466,7 +463,7 @@ namespace Paris.Game.Actor
 					MessageSystem.Singleton.SendMessage(null, (int)Message.PLAYER_ACTION, new PlayerActionMessageExtraInfo("FlingSlam"));
 					break;
 
-				case FSM.StateStep.UPDATE:
+				case FSM.StateStep.Tick:
 					{
 						StartSprintCheck();
 						bool hasInput = GetDirection() != Vector2.Zero;
@@ -490,7 +487,7 @@ namespace Paris.Game.Actor
 						break;
 					}
 
-				case FSM.StateStep.EXIT:
+				case FSM.StateStep.Destructor:
 					CurrentPlayerAttack = null;
 					if (SyncedReactionTarget != null)
 					{

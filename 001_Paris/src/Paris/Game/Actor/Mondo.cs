@@ -32,49 +32,49 @@ namespace Paris.Game.Actor
         private OverlayComponent _skateUnderlay;
         private PlayerAttackStats _superFlyingKickPreAttack;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Default), Category(CATEGORY_CLASS_MONDO), Description("")]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_MONDO), Description("")]
         public float DiveKickJumpHorizontalSpeed { get; set; } = 200f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Default), Category(CATEGORY_CLASS_MONDO), Description("")]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_MONDO), Description("")]
         public float DiveKickJumpVerticalSpeed { get; set; } = 425f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Default), Category(CATEGORY_CLASS_MONDO), Description("")]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_MONDO), Description("")]
         public float DiveKickBounceMovementDelay { get; set; } = 0.25f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Default), Category(CATEGORY_CLASS_MONDO), Description("")]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_MONDO), Description("")]
         public float JumpAfterDiveKickMoveSpeed { get; set; } = 250f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Default), Category(CATEGORY_CLASS_MONDO), Description("")]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_MONDO), Description("")]
         public Vector2 SkateboardSprintDeceleration { get; set; } = new Vector2(150f, 900f);
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Default), Category(CATEGORY_CLASS_MONDO), Description("")]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_MONDO), Description("")]
         public Vector2 SkateboardWalkDeceleration { get; set; } = new Vector2(150f, 900f);
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Default), Category(CATEGORY_CLASS_MONDO), Description("")]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_MONDO), Description("")]
         public float SuperDiveKickInitialVerticalSpeed { get; set; } = -150f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Default), Category(CATEGORY_CLASS_MONDO), Description("")]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_MONDO), Description("")]
         public float SuperFlyingKickAttackButtonHoldDurationMax { get; set; } = 2f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Default), Category(CATEGORY_CLASS_MONDO), Description("")]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_MONDO), Description("")]
         public float WallJumpHorizontalImpulse { get; set; } = 200f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Default), Category(CATEGORY_CLASS_MONDO), Description("")]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_MONDO), Description("")]
         public float WallJumpVerticalImpulse { get; set; } = GameSettings.Singleton.JumpImpulse;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Default), Category(CATEGORY_CLASS_MONDO), Description("")]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_MONDO), Description("")]
         public float WallJumpMovementDelay { get; set; } = 0.5f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Default), Category(CATEGORY_CLASS_MONDO), Description("")]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_MONDO), Description("")]
         public float SuperDiveKickLoopDuration { get; set; } = 0.5f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Default), Category(CATEGORY_CLASS_MONDO), Description("")]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_MONDO), Description("")]
         public Impulse AerialBackflipImpulse { get; set; } = new Impulse(GameSettings.Singleton.BackflipSpeed, GameSettings.Singleton.BackflipAcceleration);
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Default), Category(CATEGORY_CLASS_MONDO), Description("")]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_MONDO), Description("")]
         public float NearWallOrCameraDistance { get; set; } = 8f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Default), Category(CATEGORY_CLASS_MONDO), Description("")]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_MONDO), Description("")]
         public float WallJumpTransitionHorizontalOffset { get; set; } = 9f;
 
         /// <summary>
@@ -308,7 +308,7 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     // While the body idles, the board name is set directly to "IdleSkate".
                     if (Animator.CurrentAnimationName == "Idle" && _skateUnderlay.Animator.CurrentAnimationName != "IdleSkate")
                     {
@@ -330,7 +330,7 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.Init:
+                case FSM.StateStep.Constructor:
                     // Only the airborne, unmutated backflip is changed here. Speed is written only
                     // with authority; the animation plays on every copy.
                     if (!IsMutationApplied && CanAerialBackflip && !OnGround)
@@ -360,7 +360,7 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     // Waits through hit freeze, and does nothing if the base already changed state
                     // this update.
                     if (_wantsToJumpAfterDiveKick && !IsFrozen && !_fsm.HasChanged)
@@ -396,7 +396,7 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     // A rising kick can be cancelled into the air backflip, once per airtime.
                     if (!_fsm.HasChanged && !IsMutationApplied && !OnGround && !_hasAirDodged)
                     {
@@ -415,7 +415,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     // From Jump, a wall jump also needs the press to land inside the double-tap
                     // window (_superJumpDoubleTapTimer > 0). StateFall has no such window.
                     if (HasAuthority && !_hasWallJumped && !IsMutationApplied && _superJumpDoubleTapTimer > 0f && IsJustTriggered(Controller.JumpAction))
@@ -455,7 +455,7 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     if (!_fsm.HasChanged)
                     {
                         // An air dodge takes priority over bounce steering.
@@ -498,7 +498,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     if (HasAuthority && !_hasWallJumped && !IsMutationApplied && IsJustTriggered(Controller.JumpAction))
                     {
                         if (CheckIsNearWall() || ((BodyComponent.HasCollidedWithPlayfieldOnX || BodyComponent.CameraCollision.X != 0f) && Math.Sign(BodyComponent.Displacement.MaxSpeed.X) == -HorizontalValue))
@@ -520,7 +520,7 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     if (!_fsm.HasChanged && !IsMutationApplied && !OnGround && !_hasAirDodged && ShouldBackflip())
                     {
                         Vector2 dir = GetDirection();
@@ -552,7 +552,7 @@ namespace Paris.Game.Actor
             const string ANIM_NAME = "MondoShoulderbash";
             switch(stateStep)
             {
-                case FSM.StateStep.Init:
+                case FSM.StateStep.Constructor:
                     // Init and Finalize test the same condition. Finalize undoes the hidden sparks
                     // and blocked vehicle FX, then returns the vehicle to Idle.
                     if (!IsMutationApplied && VehicleType != VehicleType.None)
@@ -595,7 +595,7 @@ namespace Paris.Game.Actor
             const string ANIM_NAME = "MondoHeavyswingAttack";
             switch (stateStep)
             {
-                case FSM.StateStep.Init:
+                case FSM.StateStep.Constructor:
                     // Without authority, the vehicle animation starts at Init. With authority, it
                     // starts in Update once the body reaches "HeavyswingAttack".
                     if (!HasAuthority && !IsMutationApplied && VehicleType != VehicleType.None)
@@ -614,7 +614,7 @@ namespace Paris.Game.Actor
                         _canSpawnVehicleFX = false;
                     }
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     if (HasAuthority && !IsMutationApplied && VehicleType != VehicleType.None
                         && Animator.CurrentAnimationName == "HeavyswingAttack" && _vehicleAnimator.CurrentAnimationName != ANIM_NAME)
                     {
@@ -647,7 +647,7 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.Init:
+                case FSM.StateStep.Constructor:
                     CurrentPlayerAttack = _superDiveKickAttack;
 
 
@@ -678,7 +678,7 @@ namespace Paris.Game.Actor
                     StartSpecialActivation();
                     _localTimer = 5f;
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     TimeInAir += deltaTime;
                     _localTimer -= deltaTime;
                     if (OnGround)
@@ -720,7 +720,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Init:
+                case FSM.StateStep.Constructor:
                     // Speed is zeroed so the character holds still against the wall during
                     // "JumpWall".
                     BodyComponent.Displacement.ResetSpeed();
@@ -733,7 +733,7 @@ namespace Paris.Game.Actor
                         AnimationOffset = AnimationOffset.WithX(AnimationOffset.X + WallJumpTransitionHorizontalOffset * HorizontalValue);
 
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     if (Animator.Finished)
                     {
                         HorizontalFlipped = !HorizontalFlipped;
@@ -776,7 +776,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Init:
+                case FSM.StateStep.Constructor:
                     // Flip the right way before doing the attack
                     if (_fsm.PreviousState == (byte)PlayerState.SuperFlyingKick)
                     {
@@ -804,14 +804,14 @@ namespace Paris.Game.Actor
                         if (info != null)
                             _trail.Start(new Color[] { info.SpecialTrailColor, info.SpecialTrailColor * 0.6f }, true);
                     }
-                    SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.Right : VehicleSparkType.Left, VehicleSparkPhase.Start);
+                    SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint, VehicleSparkPhase.Start);
 
                     _hasSuperFlyingKickAttack1LoopedOnce = false;
                     // Cleared so the release forced on the previous kick does not end this charge
                     // at once.
                     SpecialAttackButtonForceReleaseHold = false;
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     TimeInAir += deltaTime;
                     StartSprintCheck();
                     bool hasMoved = GetDirection() != Vector2.Zero;
@@ -944,13 +944,13 @@ namespace Paris.Game.Actor
                     else
                     {
                         if (!_fsm.HasChanged)
-                            SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.Right : VehicleSparkType.Left, VehicleSparkPhase.Loop);
+                            SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint, VehicleSparkPhase.Loop);
                     }
                     break;
                 case FSM.StateStep.Finalize:
                     // The attack may carry into the next state if that state is an attack.
                     StopAttack(IsNextStateAnAttackState);
-                    SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.Right : VehicleSparkType.Left, VehicleSparkPhase.End);
+                    SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint, VehicleSparkPhase.End);
                     _trail.Stop();
                     break;
             }

@@ -34,27 +34,27 @@ public class MotherMouser : Mouser
     protected const string CATEGORY_CLASS_MOTHERMOUSER = "Class - Mother Mouser";
 
     [ActorPath("Enemy", typeof(Enemy))]
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Net)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_MOTHERMOUSER)]
     [Description("")]
     public string MouserSpawnPath { get; set; }
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Net)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_MOTHERMOUSER)]
     [Description("Max number of mousers active")]
     public MultiplayerInt MouserSpawnMaxInstances { get; set; } = new MultiplayerInt(4, 6, 6, 8, 8, 8);
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Net)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_MOTHERMOUSER)]
     [Description("Number of mousers to spawn at once.")]
     public MultiplayerInt MousersToSpawn { get; set; } = new MultiplayerInt(1, 2, 2, 3, 3, 3);
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Net)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_MOTHERMOUSER)]
     [Description("Number of mousers to spawn at once.")]
     public int SurvivalLifetimeSpawnMaxInstances { get; set; } = 20;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Net)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_MOTHERMOUSER)]
     [Description("Min & Max delay between Mouser spawning.")]
     public Range MouserSpawnDelay { get; set; } = new Range(2.0f, 4.0f);
@@ -176,7 +176,7 @@ public class MotherMouser : Mouser
 
         // A simulated proxy replays the authority's spawn with the same ID so both sides refer to
         // the same pooled object. The sign of the direction's X carries the facing.
-        if (messageType == ParisMessages.ActorSpawned && RemoteRole == NetworkRole.PRole_SimulatedProxy)
+        if (messageType == ParisMessages.ActorSpawned && RemoteRole == NetworkRole.Authority)
         {
             ActorSpawnedExtraInfo spawnInfo = (ActorSpawnedExtraInfo)param;
             SpawnMouser(spawnInfo.Position, spawnInfo.Direction.X < 0, spawnInfo.ID);
@@ -242,7 +242,7 @@ public class MotherMouser : Mouser
     {
         switch (stateStep)
         {
-            case FSM.StateStep.UPDATE:
+            case FSM.StateStep.Tick:
                 if (HasAuthority)
                 {
                     _spawnTimer -= deltaTime;
@@ -271,22 +271,22 @@ public class MotherMouser : Mouser
     {
         switch (stateStep)
         {
-            case FSM.StateStep.ENTER:
+            case FSM.StateStep.Constructor:
                 // Each entry uses the default attack and adds one to the consecutive attack count.
                 CurrentEnemyAttack = _defaultAttack;
                 _consecutiveAttackCount++;
                 break;
 
-            case FSM.StateStep.UPDATE:
+            case FSM.StateStep.Tick:
                 break;
 
-            case FSM.StateStep.EXIT:
+            case FSM.StateStep.Destructor:
                 break;
 
-            case FSM.StateStep.EXIT_REQUEST:
+            case FSM.StateStep.PostTick:
                 break;
 
-            case FSM.StateStep.INTERRUPT_REQUEST:
+            case FSM.StateStep.Render:
                 break;
         }
 
@@ -297,14 +297,14 @@ public class MotherMouser : Mouser
     {
         switch (stateStep)
         {
-            case FSM.StateStep.ENTER:
+            case FSM.StateStep.Constructor:
                 // The cap is checked once, before the burst starts. Each play of the Spawn
                 // animation fires one "Spawn" message, and so one mouser.
                 _mousersLeftToSpawn = MousersToSpawn.Get();
                 PlayAnimation("Spawn", false, 1.0f);
                 break;
 
-            case FSM.StateStep.UPDATE:
+            case FSM.StateStep.Tick:
                 if (Animator.Finished)
                 {
                     // With 3 to spawn, the animation plays three times: 3→2 replay, 2→1 replay,
@@ -322,13 +322,13 @@ public class MotherMouser : Mouser
                 }
                 break;
 
-            case FSM.StateStep.EXIT:
+            case FSM.StateStep.Destructor:
                 break;
 
-            case FSM.StateStep.EXIT_REQUEST:
+            case FSM.StateStep.PostTick:
                 break;
 
-            case FSM.StateStep.INTERRUPT_REQUEST:
+            case FSM.StateStep.Render:
                 break;
         }
     }
@@ -337,7 +337,7 @@ public class MotherMouser : Mouser
     {
         switch (stateStep)
         {
-            case FSM.StateStep.ENTER:
+            case FSM.StateStep.Constructor:
                 BodyComponent.Displacement.Acceleration = BodyComponent.Displacement.Acceleration.WithZ(GravityAcceleration);
                 BodyComponent.Displacement.MaxSpeed = new Vector3(0, 0, GravityMaxSpeed);
                 CurrentAttack = _grabAttack;
@@ -353,7 +353,7 @@ public class MotherMouser : Mouser
                 _wasStateInterrupted = true;
                 break;
 
-            case FSM.StateStep.UPDATE:
+            case FSM.StateStep.Tick:
                 // Once the charge or antic animation finishes, the loop animation holds the bite
                 // pose.
                 if (Animator.Finished && (Animator.CurrentAnimationName == "ChargeBite" || Animator.CurrentAnimationName == "BiteAntic"))
@@ -362,7 +362,7 @@ public class MotherMouser : Mouser
                 }
                 break;
 
-            case FSM.StateStep.EXIT:
+            case FSM.StateStep.Destructor:
                 if (_wasStateInterrupted)
                 {
                     if (Target != null && Target.HasAuthority)
@@ -372,10 +372,10 @@ public class MotherMouser : Mouser
                 }
                 break;
 
-            case FSM.StateStep.EXIT_REQUEST:
+            case FSM.StateStep.PostTick:
                 break;
 
-            case FSM.StateStep.INTERRUPT_REQUEST:
+            case FSM.StateStep.Render:
                 break;
         }
     }
@@ -384,7 +384,7 @@ public class MotherMouser : Mouser
     {
         switch (stateStep)
         {
-            case FSM.StateStep.UPDATE:
+            case FSM.StateStep.Tick:
                 if (HasAuthority)
                 {
                     // Only the authority leaves recovery, and it goes straight to idle.

@@ -31,17 +31,17 @@ public class Mouser : JumperGrabber
 
     protected EnemyAttackStats _chargeAttack;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Private)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_MOUSER)]
     [Description("")]
     public float ChargeMinimumDistance { get; set; } = 180f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Private)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_MOUSER)]
     [Description("")]
     public float ChargeBiteJumpDistance { get; set; } = 64f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Private)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_MOUSER)]
     [Description("")]
     public float ChargeBiteJumpVerticalSpeed { get; set; } = 250f;
@@ -232,7 +232,7 @@ public class Mouser : JumperGrabber
 
     protected override void StateIdle(FSM.FSM.StateStep stateStep, float deltaTime) {
         switch (stateStep) {
-            case FSM.FSM.StateStep.UPDATE: {
+            case FSM.FSM.StateStep.Tick: {
                 // Only the authority claims a ring slot and moves on to seeking.
                 if (HasAuthority && CombatRingSlot == null) {
                     CheckCombatRingSlot(deltaTime);
@@ -249,11 +249,11 @@ public class Mouser : JumperGrabber
 
     protected override void StateSeeking(FSM.FSM.StateStep stateStep, float deltaTime) {
         switch (stateStep) {
-            case FSM.FSM.StateStep.START: {
+            case FSM.FSM.StateStep.Constructor: {
                 _seekDestinationResetOnLand = true;
                 break;
             }
-            case FSM.FSM.StateStep.UPDATE: {
+            case FSM.FSM.StateStep.Tick: {
                 if (HasAuthority && CanCharge) {
                     // True when the target is farther than ChargeMinimumDistance. Closer targets
                     // fall through to base seeking.
@@ -280,7 +280,7 @@ public class Mouser : JumperGrabber
 
     protected virtual void StateCharge(FSM.FSM.StateStep stateStep, float deltaTime) {
         switch (stateStep) {
-            case FSM.FSM.StateStep.START: {
+            case FSM.FSM.StateStep.Constructor: {
                 CurrentEnemyAttack = _chargeAttack;
                 BodyComponent.Displacement.MaxSpeed = Vector3.UnitZ * GravityMaxSpeed;
                 BodyComponent.IsAffectedByPlayfieldPassiveSpeed = false;
@@ -298,7 +298,7 @@ public class Mouser : JumperGrabber
                 _attackLoopTimer = null;
             }
             break;
-            case FSM.FSM.StateStep.UPDATE: {
+            case FSM.FSM.StateStep.Tick: {
                 // Movement waits for the start animation to finish, except during a run-in charge,
                 // which moves at once.
                 if (Animator.CurrentAnimationName != CurrentAttack.Anim || Animator.Finished || _isRunInCharge) {
@@ -365,7 +365,7 @@ public class Mouser : JumperGrabber
                 }
             }
             break;
-            case FSM.FSM.StateStep.END: {
+            case FSM.FSM.StateStep.Destructor: {
                 // Restores gravity-only motion and the passive playfield speed turned off in
                 // START.
                 BodyComponent.Displacement.Speed = Vector3.Zero;
@@ -390,7 +390,7 @@ public class Mouser : JumperGrabber
         base.StateBiteGrabRecovery(stateStep, deltaTime);
 
         switch (stateStep) {
-            case FSM.FSM.StateStep.START: {
+            case FSM.FSM.StateStep.Constructor: {
                 if (Target != null) {
                     // Runs after base START so this position overrides any set there.
                     Position = Target.SmallBiteEndGrabPosition;
@@ -403,7 +403,7 @@ public class Mouser : JumperGrabber
 
     protected void StateHopIn(FSM.FSM.StateStep stateStep, float deltaTime) {
         switch (stateStep) {
-            case FSM.FSM.StateStep.START: {
+            case FSM.FSM.StateStep.Constructor: {
                 // Keeps one on-screen destination across every hop.
                 _seekDestinationResetOnLand = false;
                 
@@ -432,14 +432,14 @@ public class Mouser : JumperGrabber
                 // Boundary X collision and GROUP_6 are off so the enemy can start outside. END
                 // restores both.
                 BodyComponent.CollideWithBoundaryX = false;
-                BodyComponent.CollisionMask &= ~CollisionFlag.GROUP_6;
+                BodyComponent.CollisionMask &= ~CollisionFlag.CAMERA;
                 
                 if (HasAuthority) {
                     SetTarget(null, true);
                 }
             }
             break;
-            case FSM.FSM.StateStep.UPDATE: {
+            case FSM.FSM.StateStep.Tick: {
                 Vector2 direction = HandleSeekMovement(deltaTime);
 
                 if (!_seekDestination.HasValue) {
@@ -467,9 +467,9 @@ public class Mouser : JumperGrabber
                 }
             }
             break;
-            case FSM.FSM.StateStep.END: {
+            case FSM.FSM.StateStep.Destructor: {
                 BodyComponent.CollideWithBoundaryX = true;
-                BodyComponent.CollisionMask |= CollisionFlag.GROUP_6;
+                BodyComponent.CollisionMask |= CollisionFlag.CAMERA;
             }
             break;
         }

@@ -1,3 +1,4 @@
+using Engine = CalteRia;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -34,31 +35,31 @@ namespace Paris.Game.Actor {
 		protected const string CATEGORY_CLASS_MOUSERFACTORY = "Class - MouserFactory";
 	#endregion
 
-		[GameObjectAttributes(Engine.GameObjectAttributes.PropertyScope.INSTANCE), Category("Instance"),
+		[GameObjectAttributes(Engine.GameObjectAttributes.PropertyScope.Instance), Category("Instance"),
 		Description("Speed")]
 		public float				Speed						{ get; set; } = 32;
 		/// <summary>
 		/// Must be non-zero: it divides both the belt step rate and the hook count.
 		/// </summary>
-		[GameObjectAttributes(Engine.GameObjectAttributes.PropertyScope.INSTANCE), Category("Instance"),
+		[GameObjectAttributes(Engine.GameObjectAttributes.PropertyScope.Instance), Category("Instance"),
 		Description("Distance between each hook")]
 		public float				Spacing						{ get; set; } = 32;
-		[GameObjectAttributes(Engine.GameObjectAttributes.PropertyScope.INSTANCE), Category("Instance"),
+		[GameObjectAttributes(Engine.GameObjectAttributes.PropertyScope.Instance), Category("Instance"),
 		Description("Hooks moving left or right.")]
 		public bool					MoveRight					{ get; set; } = true;
-		[GameObjectAttributes(Engine.GameObjectAttributes.PropertyScope.INSTANCE), Category("Instance"),
+		[GameObjectAttributes(Engine.GameObjectAttributes.PropertyScope.Instance), Category("Instance"),
 		Description("Chance for a hook to spawn a Mouser")]
 		public float				SpawnChance					{ get; set; } = 0.25f;
-		[GameObjectAttributes(Engine.GameObjectAttributes.PropertyScope.INSTANCE), Category("Instance"),
+		[GameObjectAttributes(Engine.GameObjectAttributes.PropertyScope.Instance), Category("Instance"),
 		Description("Delay for all hooked Mouser to drop and attack")]
 		public Range				DropDelay					{ get; set; } = new(3, 6);
-		[GameObjectAttributes(Engine.GameObjectAttributes.PropertyScope.INSTANCE), Category("Instance"),
+		[GameObjectAttributes(Engine.GameObjectAttributes.PropertyScope.Instance), Category("Instance"),
 		Description("Maximum amount of Mousers spawned by this factory active at once.")]
 		public int ActiveSpawnAmountMax {
 			get;
 			set;
 		} = 10;
-		[GameObjectAttributes(Engine.GameObjectAttributes.PropertyScope.INSTANCE), Category("Instance"),
+		[GameObjectAttributes(Engine.GameObjectAttributes.PropertyScope.Instance), Category("Instance"),
 		Description("Maximum amount of Mousers spawned by this factory total; then it stops spawning completely.")]
 		public int SpawnAmountMax {
 			get;
@@ -66,30 +67,30 @@ namespace Paris.Game.Actor {
 		} = 10;
 
 
-		[GameObjectAttributes(Engine.GameObjectAttributes.PropertyScope.INSTANCE), Category("Instance"),
+		[GameObjectAttributes(Engine.GameObjectAttributes.PropertyScope.Instance), Category("Instance"),
 		Description("")]
 		public bool AddMousersToCurrentWave { get; set; } = true;
 
-		[GameObjectAttributes(Engine.GameObjectAttributes.PropertyScope.CLASS), Category(CATEGORY_CLASS_MOUSERFACTORY),
+		[GameObjectAttributes(Engine.GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_MOUSERFACTORY),
 		Description("")]
 		public Vector2 MouserSpawnOffset {
 			get;
 			set;
 		} = new Vector2(-5, -91);
 
-		[GameObjectAttributes(Engine.GameObjectAttributes.PropertyScope.CLASS), Category(CATEGORY_CLASS_MOUSERFACTORY),
+		[GameObjectAttributes(Engine.GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_MOUSERFACTORY),
 		Description(""), ActorPath("Enemy", typeof(Enemy))]
 		public string MouserSpawnPath				{ get; set; } = "Enemy\\Mouser";
-		[GameObjectAttributes(Engine.GameObjectAttributes.PropertyScope.CLASS), Category(CATEGORY_CLASS_MOUSERFACTORY),
+		[GameObjectAttributes(Engine.GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_MOUSERFACTORY),
 		Description("")]
 		public RenderPriorityID MouserSpawnRenderPriority			{ get; set; } = new();
-		[GameObjectAttributes(Engine.GameObjectAttributes.PropertyScope.CLASS), Category(CATEGORY_CLASS_MOUSERFACTORY),
+		[GameObjectAttributes(Engine.GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_MOUSERFACTORY),
 		Description("")]
 		public float HookPositionTopY				{ get; set; } = 13;
-		[GameObjectAttributes(Engine.GameObjectAttributes.PropertyScope.CLASS), Category(CATEGORY_CLASS_MOUSERFACTORY),
+		[GameObjectAttributes(Engine.GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_MOUSERFACTORY),
 		Description("")]
 		public float HookPositionBottomY				{ get; set; } = 42;
-		[GameObjectAttributes(Engine.GameObjectAttributes.PropertyScope.CLASS), Category(CATEGORY_CLASS_MOUSERFACTORY),
+		[GameObjectAttributes(Engine.GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_MOUSERFACTORY),
 		Description("")]
 		public float HookDistanceIntoGearSprite { get; set; } = 26;
 
@@ -101,7 +102,7 @@ namespace Paris.Game.Actor {
 		protected AnimatedObject2d _hookAnimator = new();
 
 		protected AnimationID _gearLeftAnimation = new();
-		[GameObjectAttributes(Engine.GameObjectAttributes.PropertyScope.CLASS), Category(CATEGORY_CLASS_MOUSERFACTORY),
+		[GameObjectAttributes(Engine.GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_MOUSERFACTORY),
 		Description("")]
 		public AnimationID GearLeftAnimation {
 			get { return _gearLeftAnimation; }
@@ -118,7 +119,7 @@ namespace Paris.Game.Actor {
 		}
 
 		protected AnimationID _gearRightAnimation = new();
-		[GameObjectAttributes(Engine.GameObjectAttributes.PropertyScope.CLASS), Category(CATEGORY_CLASS_MOUSERFACTORY),
+		[GameObjectAttributes(Engine.GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_MOUSERFACTORY),
 		Description("")]
 		public AnimationID GearRightAnimation {
 			get { return _gearRightAnimation; }
@@ -133,7 +134,7 @@ namespace Paris.Game.Actor {
 		}
 
 		protected AnimationID _conveyorAnimation = new();
-		[GameObjectAttributes(Engine.GameObjectAttributes.PropertyScope.CLASS), Category(CATEGORY_CLASS_MOUSERFACTORY),
+		[GameObjectAttributes(Engine.GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_MOUSERFACTORY),
 		Description("")]
 		public AnimationID ConveyorAnimation {
 			get { return _conveyorAnimation; }
@@ -148,7 +149,7 @@ namespace Paris.Game.Actor {
 		}
 
 		protected AnimationID _hookAnimation = new();
-		[GameObjectAttributes(Engine.GameObjectAttributes.PropertyScope.CLASS), Category(CATEGORY_CLASS_MOUSERFACTORY),
+		[GameObjectAttributes(Engine.GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_MOUSERFACTORY),
 		Description("")]
 		public AnimationID HookAnimation {
 			get { return _hookAnimation; }
@@ -160,7 +161,7 @@ namespace Paris.Game.Actor {
 			}
 		}
 
-		[AnimationPath][GameObjectAttributes(Engine.GameObjectAttributes.PropertyScope.CLASS), Category(CATEGORY_CLASS_MOUSERFACTORY),
+		[AnimationPath][GameObjectAttributes(Engine.GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_MOUSERFACTORY),
 		Description("Animation Set")]
 		public virtual string AnimationSet {
 			// The four animators share one set, so the left gear's path stands for all of them.
@@ -179,7 +180,7 @@ namespace Paris.Game.Actor {
 			}
 		}
 
-		[GameObjectAttributes(Engine.GameObjectAttributes.PropertyScope.INSTANCE), Category("Instance"),
+		[GameObjectAttributes(Engine.GameObjectAttributes.PropertyScope.Instance), Category("Instance"),
 		Description("Size")]
 		public virtual int Size {
 			get { return _size; }
@@ -210,7 +211,7 @@ namespace Paris.Game.Actor {
 		/// <summary>
 		/// The host simulates and spawns; every other peer only displays.
 		/// </summary>
-		public override NetworkRole Role => NetworkManagerBase.Singleton.IsHost ? NetworkRole.Server : NetworkRole.Visual;
+		public override NetworkRole Role => NetworkManagerBase.Singleton.IsHost ? NetworkRole.Authority : NetworkRole.SimulatedProxy;
 
 		public override bool ShouldGameSync => true;
 
@@ -236,7 +237,7 @@ namespace Paris.Game.Actor {
 			}
 		}
 
-		[GameObjectAttributes(Engine.GameObjectAttributes.PropertyScope.INSTANCE), Category("Instance"),
+		[GameObjectAttributes(Engine.GameObjectAttributes.PropertyScope.Instance), Category("Instance"),
 		Description("Should the camera block / combat wave system wait for all mousers to spawn are spawned?")]
 		public bool BlockWaveCompletion { get; set; } = false;
 
@@ -477,7 +478,7 @@ namespace Paris.Game.Actor {
 			base.ProcessMessage(sender, messageType, param);
 			// Clients mirror the host's spawn: they join the mouser to the wave and track it, so
 			// drop and cleanup state match.
-			if(messageType == (int)Engine.Messaging.WorldMessages.GAMEOBJECT_SPAWNED && Role != NetworkRole.Server) {
+			if(messageType == (int)Engine.Messaging.WorldMessages.GAMEOBJECT_SPAWNED && Role != NetworkRole.Authority) {
 				ActorSpawnedExtraInfo spawnParam = (ActorSpawnedExtraInfo)param;
 				GameObjectData? go = Scene2d.Active.GetGameObjectDataByID(spawnParam.ID);
 				if(go != null) {

@@ -844,7 +844,7 @@ namespace Paris.Game.Actor
                     Character target = (Character)throwInfo.GameObject;
                     // Only a copy of a character controlled elsewhere replays the throw. Its
                     // facing follows the sign of ThrowDir.X.
-                    if (target?.RemoteRole == NetworkRole.RemoteAuthority)
+                    if (target?.RemoteRole == NetworkRole.Authority)
                     {
                         HorizontalFlipped = throwInfo.ThrowDir.X < 0;
 
@@ -905,7 +905,7 @@ namespace Paris.Game.Actor
                     {
                         // Only a copy of a robot controlled elsewhere replays the spawn. It uses
                         // the message ID so both peers refer to the same minion.
-                        if (RemoteRole == NetworkRole.RemoteAuthority)
+                        if (RemoteRole == NetworkRole.Authority)
                         {
                             var spawnInfo = (ActorSpawnedExtraInfo)param;
 
@@ -1010,7 +1010,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case StateStep.Update:
+                case StateStep.Tick:
                     if (HasAuthority)
                     {
                         if (CombatRingSlot == null)
@@ -1155,7 +1155,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case StateStep.Start:
+                case StateStep.Constructor:
                     _jumpDelayTimer = 0f;
                     _isJumpAttack = false;
                     _jumpCount = 0;
@@ -1176,7 +1176,7 @@ namespace Paris.Game.Actor
 
                     break;
 
-                case StateStep.Update:
+                case StateStep.Tick:
                     {
                         var dir = HandleSeekMovement(deltaTime);
 
@@ -1197,7 +1197,7 @@ namespace Paris.Game.Actor
                         break;
                     }
 
-                case StateStep.Stop:
+                case StateStep.Destructor:
                     _jumpCount = 0;
                     break;
             }
@@ -1207,7 +1207,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case StateStep.Start:
+                case StateStep.Constructor:
                     _isJumpAttack = false;
                     _currentVerticalJumpSpeed = JumpVerticalSpeed;
 
@@ -1215,16 +1215,16 @@ namespace Paris.Game.Actor
                     // screen once. Outside Survival it is removed again when seeking ends.
                     if (_hasBeenFullyVisible)
                     {
-                        BodyComponent.CollisionMask |= CollisionFlag.PowerCubeCollider;
+                        BodyComponent.CollisionMask |= CollisionFlag.CAMERA;
                     }
                     break;
 
-                case StateStep.Stop:
+                case StateStep.Destructor:
                     _isJumpAttack = false;
                     _currentVerticalJumpSpeed = JumpVerticalSpeed;
                     if (GameInfo.Singleton.GameMode != GameMode.Survival)
                     {
-                        BodyComponent.CollisionMask &= ~CollisionFlag.PowerCubeCollider;
+                        BodyComponent.CollisionMask &= ~CollisionFlag.CAMERA;
                     }
                     break;
             }
@@ -1238,7 +1238,7 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case StateStep.Start:
+                case StateStep.Constructor:
                     {
                         // Clearing the speed freezes the robot at the apex while the shake and the
                         // red flash play.
@@ -1257,7 +1257,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case StateStep.Update:
+                case StateStep.Tick:
                     if (_localTimer > 0)
                     {
                         _localTimer -= deltaTime;
@@ -1311,7 +1311,7 @@ namespace Paris.Game.Actor
 
                     break;
 
-                case StateStep.Stop:
+                case StateStep.Destructor:
                     _trail.Stop();
                     TintedFlashEffect.Stop();
                     SetAttackCooldown(0);
@@ -1326,13 +1326,13 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case StateStep.Start:
+                case StateStep.Constructor:
                     PlayAnimation("Idle");
                     _localTimer = JumpAttackRecovery;
                     SetTarget(null);
                     break;
 
-                case StateStep.Update:
+                case StateStep.Tick:
 
                     if (HasAuthority)
                     {
@@ -1381,7 +1381,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case StateStep.Start:
+                case StateStep.Constructor:
                     HasArmor = true;
                     BodyComponent.IsAffectedByPlayfieldPassiveSpeed = false;
 
@@ -1401,7 +1401,7 @@ namespace Paris.Game.Actor
                     _forcePacketReplication = true;
                     break;
 
-                case StateStep.Update:
+                case StateStep.Tick:
                     {
                         switch (_armsState)
                         {
@@ -1456,7 +1456,7 @@ namespace Paris.Game.Actor
 
                     break;
 
-                case StateStep.PostUpdate:
+                case StateStep.PostTick:
                     if (Target != null)
                     {
                         // A target controlled by another peer must confirm the hit on its own
@@ -1481,7 +1481,7 @@ namespace Paris.Game.Actor
 
                     break;
 
-                case StateStep.Stop:
+                case StateStep.Destructor:
                     HasArmor = false;
                     BodyComponent.IsAffectedByPlayfieldPassiveSpeed = true;
                     _arms.Stop();
@@ -1492,7 +1492,7 @@ namespace Paris.Game.Actor
 
             // When the next state is GrabAnticRemote, the base attack Stop is skipped so the grab
             // attack keeps running. GrabAnticRemote takes it over without restarting it.
-            if (stateStep == StateStep.Stop)
+            if (stateStep == StateStep.Destructor)
             {
                 if (_fsm.NextState == (byte)MouserModel3State.GrabAnticRemote)
                 {
@@ -1503,7 +1503,7 @@ namespace Paris.Game.Actor
             // Update is kept out because the arm extension above drives the grab instead of the
             // base attack update. Start, PostUpdate and Stop still go through the base attack
             // handling.
-            if (stateStep != StateStep.Update)
+            if (stateStep != StateStep.Tick)
                 BaseStateAttack(stateStep, deltaTime);
         }
 
@@ -1511,7 +1511,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case StateStep.Start:
+                case StateStep.Constructor:
                     HasArmor = true;
                     BodyComponent.IsAffectedByPlayfieldPassiveSpeed = false;
 
@@ -1538,7 +1538,7 @@ namespace Paris.Game.Actor
                     _forcePacketReplication = true;
                     break;
 
-                case StateStep.Update:
+                case StateStep.Tick:
                     {
                         switch (_armsState)
                         {
@@ -1607,7 +1607,7 @@ namespace Paris.Game.Actor
 
                     break;
 
-                case StateStep.PostUpdate:
+                case StateStep.PostTick:
                     if (HasAuthority && Target == null)
                     {
                         SendMessage(
@@ -1621,7 +1621,7 @@ namespace Paris.Game.Actor
 
                     break;
 
-                case StateStep.Stop:
+                case StateStep.Destructor:
                     HasArmor = false;
                     BodyComponent.IsAffectedByPlayfieldPassiveSpeed = true;
                     _arms.Stop();
@@ -1636,7 +1636,7 @@ namespace Paris.Game.Actor
             // there. Only a direct entry runs the base attack Start.
             if (
                 !HasAuthority
-                && stateStep == StateStep.Start
+                && stateStep == StateStep.Constructor
                 && _fsm.PreviousState != (byte)MouserModel3State.GrabAntic
             )
                 BaseStateAttack(stateStep, deltaTime);
@@ -1646,12 +1646,12 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case StateStep.Start:
+                case StateStep.Constructor:
                     PlayAnimation("Idle");
                     _grabRecoveryTimer = GrabRecoveryTime;
                     break;
 
-                case StateStep.Update:
+                case StateStep.Tick:
                     if (HasAuthority)
                     {
                         _grabRecoveryTimer -= deltaTime;
@@ -1688,7 +1688,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case StateStep.Start:
+                case StateStep.Constructor:
                     HasArmorNoKO = true;
                     BodyComponent.IsAffectedByPlayfieldPassiveSpeed = false;
 
@@ -1700,7 +1700,7 @@ namespace Paris.Game.Actor
                     _wasStateInterrupted = true;
                     break;
 
-                case StateStep.Update:
+                case StateStep.Tick:
                     {
                         if (Animator.Finished)
                         {
@@ -1728,7 +1728,7 @@ namespace Paris.Game.Actor
 
                     break;
 
-                case StateStep.Stop:
+                case StateStep.Destructor:
                     HasArmorNoKO = false;
                     BodyComponent.IsAffectedByPlayfieldPassiveSpeed = true;
                     _hasGrabbedPlayer = false;
@@ -1740,7 +1740,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case StateStep.Start:
+                case StateStep.Constructor:
                     {
                         if (HasAuthority)
                         {
@@ -1797,7 +1797,7 @@ namespace Paris.Game.Actor
                         break;
                     }
 
-                case StateStep.Update:
+                case StateStep.Tick:
                     if (Animator.Finished)
                     {
                         // Cleared on normal completion so that Stop does not throw a second time.
@@ -1807,7 +1807,7 @@ namespace Paris.Game.Actor
 
                     break;
 
-                case StateStep.Stop:
+                case StateStep.Destructor:
                     HasArmor = false;
                     BodyComponent.IsAffectedByPlayfieldPassiveSpeed = true;
 
@@ -1826,7 +1826,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case StateStep.Start:
+                case StateStep.Constructor:
                     PlayAnimation(GetIdleAnim());
                     ToggleShadow(HasShadow);
                     var camera = Scene?.CurrentCamera;
@@ -1875,7 +1875,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case StateStep.Update:
+                case StateStep.Tick:
                     {
                         var dir = HandleSeekMovement(deltaTime);
 
@@ -1920,7 +1920,7 @@ namespace Paris.Game.Actor
 
                     break;
 
-                case StateStep.Stop:
+                case StateStep.Destructor:
                     break;
             }
         }

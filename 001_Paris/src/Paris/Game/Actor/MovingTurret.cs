@@ -80,8 +80,8 @@ namespace Paris.Game.Actor
 
             // These are set after base.Reset, so they are the values left in place. The turret
             // neither collides nor is collided with.
-            BodyComponent.CollisionMask = CollisionFlag.None;
-            BodyComponent.CollisionType = CollisionFlag.None;
+            BodyComponent.CollisionMask = CollisionFlag.NONE;
+            BodyComponent.CollisionType = CollisionFlag.NONE;
         }
 
         public override void PostTick(float deltaTime)
@@ -141,7 +141,7 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     {
                         BodyComponent.Displacement.MaxSpeed = new Vector3(_movementDir * MovementSpeed, 0f);
                         BodyComponent.Displacement.Acceleration = new Vector3(ParisMath.Abs(_movementDir) * MovementAcceleration, 0f);
@@ -156,13 +156,13 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     // Stops the diagonal motion as soon as pre-death starts.
                     BodyComponent.Displacement.ResetSpeed();
                     break;
-                case FSM.StateStep.Update:
-                case FSM.StateStep.Exit:
-                case FSM.StateStep.FixedUpdate:
+                case FSM.StateStep.Tick:
+                case FSM.StateStep.Destructor:
+                case FSM.StateStep.PostTick:
                     break;
             }
         }

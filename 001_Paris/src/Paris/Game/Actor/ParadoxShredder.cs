@@ -64,12 +64,12 @@ namespace Paris.Game.Actor
 
         #region Properties
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.OnlyInScene)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_MUTAGEN)]
         [DescriptionAttribute("Number of standard attacks before doing a Mutagen Blast instead")]
         public Range MutagenDefectStandardAttackCountRequirement { get; set; } = new Range(2, 5);
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.OnlyInScene)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_TELEPORT)]
         [DescriptionAttribute("Number of standard attacks before doing a random teleport instead")]
         public Range TeleportStandardAttackCountRequirement { get; set; } = new Range(2, 5);
@@ -78,7 +78,7 @@ namespace Paris.Game.Actor
         /// Compared against ParisMath.GetRandom(), so the default 0.7 sends about 70% of teleports
         /// into Action.Count_Boss as the follow-up.
         /// </summary>
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.OnlyInScene)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_TELEPORT)]
         [DescriptionAttribute("Chance of doing rift attack after teleport")]
         public float TeleportBurstAttackChance { get; set; } = 0.7f;
@@ -353,7 +353,7 @@ namespace Paris.Game.Actor
         /// <param name="deltaTime"></param>
         public override void StateMutagenDefect(FSM.StateStep stateStep, float deltaTime)
         {
-            if (stateStep == FSM.StateStep.Enter)
+            if (stateStep == FSM.StateStep.Constructor)
             {
                 _mutagenDefectStandardAttackCounter = MutagenDefectStandardAttackCountRequirement.GetRandomInt();
             }
@@ -363,7 +363,7 @@ namespace Paris.Game.Actor
 
         public override void StateTeleportOut(FSM.StateStep stateStep, float deltaTime)
         {
-            if (stateStep == FSM.StateStep.Enter)
+            if (stateStep == FSM.StateStep.Constructor)
             {
                 _teleportStandardAttackCounter = TeleportStandardAttackCountRequirement.GetRandomInt();
             }
@@ -375,7 +375,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     _roamer.AttackReady = false;
                     _stateTimeElapsed = 0;
 
@@ -383,10 +383,10 @@ namespace Paris.Game.Actor
                     // continue.
                     _comboAttackHitTarget = false;
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     _stateTimeElapsed += deltaTime;
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     // Leaving for another combo stage keeps the current action alive. Any other
                     // next state ends it.
                     if (_fsm.NextState != (byte)State.StandardAttack && _fsm.NextState != (byte)ParadoxShredderState.ComboAttack1Grudge && _fsm.NextState != (byte)ParadoxShredderState.ComboAttack2 && _fsm.NextState != (byte)ParadoxShredderState.ComboAttack3)
@@ -408,7 +408,7 @@ namespace Paris.Game.Actor
         /// <param name="deltaTime"></param>
         protected override void StateStandardAttack(FSM.StateStep stateStep, float deltaTime)
         {
-            if (stateStep == FSM.StateStep.Enter)
+            if (stateStep == FSM.StateStep.Constructor)
             {
                 CurrentAttack = _standardAttack;
             }
@@ -418,7 +418,7 @@ namespace Paris.Game.Actor
 
         protected void StateComboAttack1Grudge(FSM.StateStep stateStep, float deltaTime)
         {
-            if (stateStep == FSM.StateStep.Enter)
+            if (stateStep == FSM.StateStep.Constructor)
             {
                 CurrentAttack = _comboAttack1Grudge;
             }
@@ -428,7 +428,7 @@ namespace Paris.Game.Actor
 
         protected void StateComboAttack2(FSM.StateStep stateStep, float deltaTime)
         {
-            if (stateStep == FSM.StateStep.Enter)
+            if (stateStep == FSM.StateStep.Constructor)
             {
                 CurrentAttack = _comboAttack2;
             }
@@ -438,7 +438,7 @@ namespace Paris.Game.Actor
 
         protected void StateComboAttack3(FSM.StateStep stateStep, float deltaTime)
         {
-            if (stateStep == FSM.StateStep.Enter)
+            if (stateStep == FSM.StateStep.Constructor)
             {
                 CurrentAttack = _comboAttack3;
             }
@@ -450,17 +450,17 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     break;
-                case FSM.StateStep.Loop:
+                case FSM.StateStep.PostTick:
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     // Moves to Done on the first Update, skipping any stagger.
-                    _bossDeathFSM.ChangeState((byte)BossDeathState.Done);
+                    _bossDeathFSM.ChangeState((byte)BossDeathState.Falling);
                     break;
-                case FSM.StateStep.Draw:
+                case FSM.StateStep.Render:
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     break;
             }
         }
@@ -476,14 +476,14 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     // Seconds before the failsafe takes the boss out of the wave, if the outro has
                     // not already done so.
                     _survivalOutroFailsafeTimer = 15;
                     break;
-                case FSM.StateStep.Loop:
+                case FSM.StateStep.PostTick:
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     _survivalOutroFailsafeTimer -= deltaTime;
                     // The IsActiveInWave check makes the removal and the down animation happen
                     // only once.
@@ -494,9 +494,9 @@ namespace Paris.Game.Actor
                         PlayAnimation(DownAnim.ID, false, 1f);
                     }
                     break;
-                case FSM.StateStep.Draw:
+                case FSM.StateStep.Render:
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     break;
             }
         }

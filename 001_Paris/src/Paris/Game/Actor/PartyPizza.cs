@@ -226,12 +226,12 @@ public sealed class PartyPizza : Pizza
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Enter:
+            case FSM.StateStep.Constructor:
                 Visible = false;
                 _steamAnim.Visible = false;
                 break;
 
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 // With zero players the box stays hidden here indefinitely. Form selection waits
                 // until the player list is synched and non-empty.
                 if (PlayerManager.Singleton.Synched && PlayerManager.Singleton.Players.Count > 0)
@@ -245,7 +245,7 @@ public sealed class PartyPizza : Pizza
                 }
                 break;
 
-            case FSM.StateStep.Exit:
+            case FSM.StateStep.Destructor:
                 // This undoes the hiding done in Enter, so the box appears only once its form is
                 // known.
                 Visible = true;
@@ -258,7 +258,7 @@ public sealed class PartyPizza : Pizza
         base.StateIdle(stateStep, deltaTime);
         switch (stateStep)
         {
-            case FSM.StateStep.Enter:
+            case FSM.StateStep.Constructor:
                 // In the editor the form is left as set, so the designer can switch to Pizza form.
                 // In game, every entry to Idle, including after Morph, re-derives the form.
                 if (!ContextManager.Singleton.EditorMode)
@@ -271,7 +271,7 @@ public sealed class PartyPizza : Pizza
                     Animator.CurrentAnimationID = PartyUnopenedIdleAnim.GetAnimID();
                 break;
 
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 if (_isOpened && _steamActive
                     && _steamAnim.CurrentAnimationID == PartyOpeningSteamAnim.GetAnimID() && _steamAnim.Finished)
                 {
@@ -297,14 +297,14 @@ public sealed class PartyPizza : Pizza
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Enter:
+            case FSM.StateStep.Constructor:
                 _morphTimer = 0f;
                 // Steam stays hidden during the blink. Visible is rewritten every Update from the
                 // timer.
                 _steamAnim.Visible = false;
                 break;
 
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 _morphTimer += deltaTime;
                 // With a duration of 0.3s the form swaps at 0.15s.
                 float swapThreshold = MORPH_BLINK_DURATION / 2f; // Swap form at exactly halfway of morph animation.

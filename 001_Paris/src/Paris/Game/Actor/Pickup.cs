@@ -1,3 +1,4 @@
+using Engine = CalteRia;
 namespace Paris.Game.Actor
 {
     /// <summary>
@@ -142,7 +143,7 @@ namespace Paris.Game.Actor
         private const float SHAKE_INTENSITY = 3.0f;
 
         /// <inheritdoc/>
-        public override Engine.NetworkRole Role => Engine.System.Networking.NetworkManagerBase.Singleton.IsHost ? Engine.NetworkRole.Client : Engine.NetworkRole.Proxy;
+        public override Engine.NetworkRole Role => Engine.System.Networking.NetworkManagerBase.Singleton.IsHost ? Engine.NetworkRole.Authority : Engine.NetworkRole.SimulatedProxy;
 
         /// <summary>
         /// Player that collected this pickup.
@@ -193,9 +194,9 @@ namespace Paris.Game.Actor
                 BodyComponent.Displacement.MaxSpeed = Microsoft.Xna.Framework.Vector3.UnitZ
                     * (UseGravity ? Game.Data.GameSettings.Singleton.GravityMaxSpeed : 0.0f);
                 BodyComponent.CollideWithTiles =
-                    Engine.Physic.PlayfieldFlag.Pit
-                    | Engine.Physic.PlayfieldFlag.Floor;
-                BodyComponent.CollisionMask &= ~Engine.Physic.CollisionFlag.PowerUp;
+                    Engine.Physic.PlayfieldFlag.PIT
+                    | Engine.Physic.PlayfieldFlag.FLOOR;
+                BodyComponent.CollisionMask &= ~Engine.Physic.CollisionFlag.PICKUP;
             }
 
             // Entered after every field is cleared so StateIdle starts from a clean shake and
@@ -208,9 +209,9 @@ namespace Paris.Game.Actor
         {
             base.AddStates();
 
-            _fsm.AddState(new Paris.System.FSM.FSM.State(StateIdle));
-            _fsm.AddState(new Paris.System.FSM.FSM.State(StateCollected));
-            _fsm.AddState(new Paris.System.FSM.FSM.State(StateHeldByNPC));
+            _fsm.AddState(new global::Paris.System.FSM.FSM.State(StateIdle));
+            _fsm.AddState(new global::Paris.System.FSM.FSM.State(StateCollected));
+            _fsm.AddState(new global::Paris.System.FSM.FSM.State(StateHeldByNPC));
         }
 
         /// <inheritdoc/>
@@ -531,7 +532,7 @@ namespace Paris.Game.Actor
         }
 
         #region States
-        protected virtual void StateIdle(Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
+        protected virtual void StateIdle(global::Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
         {
             switch (stateStep)
             {
@@ -680,7 +681,7 @@ namespace Paris.Game.Actor
             }
         }
 
-        protected virtual void StateCollected(Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
+        protected virtual void StateCollected(global::Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
         {
             switch (stateStep)
             {
@@ -691,7 +692,7 @@ namespace Paris.Game.Actor
                     BodyComponent!.Displacement.Acceleration = Microsoft.Xna.Framework.Vector3.Zero;
                     BodyComponent.Displacement.Speed = Microsoft.Xna.Framework.Vector3.Zero;
                     BodyComponent.Displacement.MaxSpeed = Microsoft.Xna.Framework.Vector3.Zero;
-                    BodyComponent.CollideWithTiles = Engine.Physic.PlayfieldFlag.None;
+                    BodyComponent.CollideWithTiles = Engine.Physic.PlayfieldFlag.NONE;
                     Engine.Audio.AudioManager.Singleton.PlaySound(PickupSound);
                     // Anonymous pickups play only the sound, with no voice line.
                     if (_targetPlayer != null && _targetPlayer.CharacterInfo != null)
@@ -719,7 +720,7 @@ namespace Paris.Game.Actor
             }
         }
 
-        protected void StateHeldByNPC(Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
+        protected void StateHeldByNPC(global::Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
         {
             switch (stateStep)
             {

@@ -48,7 +48,7 @@ namespace Paris.Game.Actor
         /// </summary>
         public enum PizzaMonsterState { Stunned = 42, StretchedMeleeAttack = 43, DisappearInGround = 44, Custom = 45 };
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Persistent)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_PIZZAMONSTER)]
         [Description("")]
         public float StunnedDuration { get; set; } = 1.0f;
@@ -511,7 +511,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Main:
+                case FSM.StateStep.Tick:
                     // Checked first so that a replicated stunned flag also moves remote copies
                     // into Stunned.
                     if (_isStunned)
@@ -537,7 +537,7 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     base.StateIdle(stateStep, deltaTime);
                     // Hides the monster on entering idle unless it is stunned or the ground
                     // overlay is still playing.
@@ -548,7 +548,7 @@ namespace Paris.Game.Actor
                         CanBeHurt = false;
                     }
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     base.StateIdle(stateStep, deltaTime);
                     CanBeHurt = true;
                     break;
@@ -565,12 +565,12 @@ namespace Paris.Game.Actor
             switch (stateStep)
             {
                 // The monster waits hidden and cannot be hurt. Exit restores hurtability.
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     StopAnimation();
                     ToggleShadow(false);
                     CanBeHurt = false;
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     CanBeHurt = true;
                     break;
             }
@@ -580,12 +580,12 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     StopAnimation();
                     ToggleShadow(false);
                     CanBeHurt = false;
                     break;
-                case FSM.StateStep.Main:
+                case FSM.StateStep.Tick:
                     if (HasAuthority)
                     {
                         if (Target == null)
@@ -599,17 +599,17 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     CanBeHurt = true;
                     break;
             }
         }
 
-        protected override void StateSeeking(Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
+        protected override void StateSeeking(global::Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     StopAnimation();
                     ToggleShadow(false);
                     CanBeHurt = false;
@@ -618,7 +618,7 @@ namespace Paris.Game.Actor
                     _timeSpendSeeking = 0f;
 
                     break;
-                case FSM.StateStep.Main:
+                case FSM.StateStep.Tick:
                     _timeSpendSeeking += deltaTime;
                     if (HasAuthority)
                     {
@@ -666,17 +666,17 @@ namespace Paris.Game.Actor
                     }
 
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     CanBeHurt = true;
                     break;
             }
         }
 
-        protected override void StateAttackDefault(Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
+        protected override void StateAttackDefault(global::Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     // Only copies whose target has authority send the landing taunt.
                     CurrentEnemyAttack = _defaultAttack;
 
@@ -696,7 +696,7 @@ namespace Paris.Game.Actor
                     CanBeHurt = Visible;
                     CanDoDamage = Visible;
                     break;
-                case FSM.StateStep.Main:
+                case FSM.StateStep.Tick:
                     if (Visible)
                     {
                         if (Animator.CurrentAnimationName == JumpUpAnim.ID && BodyComponent.Displacement.Speed.Z < JumpPeakRequiredSpeed)
@@ -722,7 +722,7 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     StopAttack(false);
                     _groundInOutTransitionAnimator.Stop();
 
@@ -733,11 +733,11 @@ namespace Paris.Game.Actor
             }
         }
 
-        protected override void StateBiteGrab(Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
+        protected override void StateBiteGrab(global::Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     BodyComponent.Displacement.ResetSpeed();
                     CurrentAttack = _grabAttack;
                     PlayAnimation(CurrentAttack.AnimLoop, false);
@@ -757,7 +757,7 @@ namespace Paris.Game.Actor
                     // Exit tells the victim the grab was cut short.
                     _wasStateInterrupted = true;
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     if (_wasStateInterrupted && Target != null && Target.HasAuthority)
                     {
                         Target.InterruptPizzaMonsterBiteGrab();
@@ -770,16 +770,16 @@ namespace Paris.Game.Actor
                     break;
             }
         }
-        protected override void StateBiteGrabRecovery(Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
+        protected override void StateBiteGrabRecovery(global::Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     base.StateBiteGrabRecovery(stateStep, deltaTime);
                     // Flips the sign of the horizontal cap left by the base Enter.
                     BodyComponent.Displacement.MaxSpeed = ParisMath.WithX(BodyComponent.Displacement.MaxSpeed, -BodyComponent.Displacement.MaxSpeed.X);
                     break;
-                case FSM.StateStep.Main:
+                case FSM.StateStep.Tick:
                     if (IsOnGround)
                     {
                         // If the pizza monster decides to stop idling when on ground, it would not be possible to replicate.
@@ -797,11 +797,11 @@ namespace Paris.Game.Actor
             }
         }
 
-        protected void StateStunned(Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
+        protected void StateStunned(global::Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     // The monster stops moving sideways and falls under gravity while dazed.
                     BodyComponent.Displacement.Speed = Vector3.Zero;
                     BodyComponent.Displacement.MaxSpeed = new Vector3(0, 0, GravityMaxSpeed);
@@ -811,7 +811,7 @@ namespace Paris.Game.Actor
                     ToggleShadow(HasShadow);
                     _localTimer = StunnedDuration;
                     break;
-                case FSM.StateStep.Main:
+                case FSM.StateStep.Tick:
                     if (HasAuthority)
                     {
                         // Only the authority counts down. Remote copies leave Stunned through
@@ -821,18 +821,18 @@ namespace Paris.Game.Actor
                             _fsm.ChangeState((byte)PizzaMonsterState.StretchedMeleeAttack);
                     }
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     // Cleared on exit so the next idle does not return to Stunned.
                     _isStunned = false;
                     break;
             }
         }
 
-        protected void StateStretchedMeleeAttack(Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
+        protected void StateStretchedMeleeAttack(global::Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
         {
             switch (stateStep)
             {
-                case Paris.System.FSM.FSM.StateStep.Enter:
+                case Paris.System.FSM.FSM.StateStep.Constructor:
                     // Must be set before BaseStateAttack runs its Enter step.
                     CurrentEnemyAttack = _stretchedMeleeAttack;
                     break;
@@ -841,11 +841,11 @@ namespace Paris.Game.Actor
             BaseStateAttack(stateStep, deltaTime);
         }
 
-        protected void StateDisappearInGround(Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
+        protected void StateDisappearInGround(global::Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     BodyComponent.Displacement.MaxSpeed = new Vector3(0, 0, GravityMaxSpeed);
                     BodyComponent.Displacement.Acceleration = new Vector3(0, 0, GravityAcceleration);
                     IgnoreReplicatedSpeed = true;
@@ -856,7 +856,7 @@ namespace Paris.Game.Actor
 
                     PlayGroundInOutTransitionAnimation("Leapgroundend");
                     break;
-                case FSM.StateStep.Main:
+                case FSM.StateStep.Tick:
                     // The authority resumes seeking underground. Remote copies only hide
                     // themselves and wait for the replicated state.
                     if (_groundInOutTransitionAnimator.Finished && _groundInOutTransitionAnimator.CurrentAnimationName == "Leapgroundend")
@@ -877,7 +877,7 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     CanBeHurt = true;
                     IgnoreReplicatedSpeed = false;
 

@@ -255,7 +255,7 @@ namespace Paris.Game.Actor
             {
                 // The target is the portal spawn point flattened to Z = 0, raised by
                 // ONE_UP_SCROLL_MAX_HEIGHT.
-                SendMessage(this, MessageType.SURVIVAL_PORTAL_SUCK_IN_PLAYER, new PlayerSuckedInSurvivalPortalExtraInfo(portal, ParisMath.WithZ(portal.SpawnPosition, 0f) + (Vector3.UnitY * ONE_UP_SCROLL_MAX_HEIGHT)), true, true);
+                SendMessage(this, global::Paris.Game.GameNetworkMessageType.PlayerSuckedInSurvivalPortal, new PlayerSuckedInSurvivalPortalExtraInfo(portal, ParisMath.WithZ(portal.SpawnPosition, 0f) + (Vector3.UnitY * ONE_UP_SCROLL_MAX_HEIGHT)), true, true);
             }
         }
 
@@ -395,7 +395,7 @@ namespace Paris.Game.Actor
                             // Example: with a 0.25 s window, speed 200 and no acceleration, the
                             // ray covers 50 units.
                             Vector2 futurePosition = currentPosition + (currentSpeed * GameSettings.Singleton.TubularSpinTriggerWindow) + (0.5f * currentAcc * (float)Math.Pow(GameSettings.Singleton.TubularSpinTriggerWindow, 2f));
-                            RayCastInfo testRay = new RayCastInfo(currentPosition, futurePosition, PlayfieldFlag.None, CollisionFlag.None);
+                            RayCastInfo testRay = new RayCastInfo(currentPosition, futurePosition, PlayfieldFlag.NONE, CollisionFlag.NONE);
                             // A hit means the partner's path over the trigger window crosses the
                             // zone, not merely that they end inside it.
                             if (ParisMath.Raycast(triggerZone, testRay, out _))
@@ -455,7 +455,7 @@ namespace Paris.Game.Actor
                 }
                 else
                 {
-                    MessageSystem.Singleton.SendMessage(null, MessageType.NOT_ENOUGH_NINJA_POWER_POINTS, new NotEnoughNinjaPowerPointsExtraInfo(PInfo), false, false);
+                    MessageSystem.Singleton.SendMessage(null, global::Paris.GameMessageType.NotEnoughNinjaPowerPoints, new NotEnoughNinjaPowerPointsExtraInfo(PInfo), false, false);
                     return false;
                 }
             }
@@ -502,7 +502,7 @@ namespace Paris.Game.Actor
                         AudioManager.Singleton.PlaySound(CharacterCommonInfo.NinjaPowerDepletedSound);
                     }
                 }
-                MessageSystem.Singleton.SendMessage(null, MessageType.NOT_ENOUGH_NINJA_POWER_POINTS, new NotEnoughNinjaPowerPointsExtraInfo(PInfo), false, false);
+                MessageSystem.Singleton.SendMessage(null, global::Paris.GameMessageType.NotEnoughNinjaPowerPoints, new NotEnoughNinjaPowerPointsExtraInfo(PInfo), false, false);
                 return false;
             }
         }
@@ -551,7 +551,7 @@ namespace Paris.Game.Actor
                 // With inRecoveryOnly only the recovery phase allows a new attack. Otherwise idle,
                 // no damage info, or an attack that already hit also allows it, so a landed hit
                 // can be cancelled into this one.
-                bool canHitInRecoveryOrNotAttacking = inRecoveryOnly ? _currentAttackState == AttackStates.Recovery : _currentAttackState == AttackStates.Recovery || _currentAttackState == AttackStates.NotAttacking || _currentAttackDamageInfo == null || _currentAttackDamageInfo.HasHit;
+                bool canHitInRecoveryOrNotAttacking = inRecoveryOnly ? _currentAttackState == AttackStates.Recovery : _currentAttackState == AttackStates.Recovery || _currentAttackState == AttackStates.None || _currentAttackDamageInfo == null || _currentAttackDamageInfo.HasHit;
                 bool shouldRiseKick = ShouldRiseKick();
                 // The rising kick takes priority over the heavy attack and is allowed once per
                 // aerial sequence.
@@ -665,7 +665,7 @@ namespace Paris.Game.Actor
         {
             if (ShouldSpecialAttack(true))
             {
-                bool canHitInRecoveryOrNotAttacking = inRecoveryOnly ? _currentAttackState == AttackStates.Recovery : _currentAttackState == AttackStates.Recovery || _currentAttackState == AttackStates.NotAttacking || _currentAttackDamageInfo == null || _currentAttackDamageInfo.HasHit;
+                bool canHitInRecoveryOrNotAttacking = inRecoveryOnly ? _currentAttackState == AttackStates.Recovery : _currentAttackState == AttackStates.Recovery || _currentAttackState == AttackStates.None || _currentAttackDamageInfo == null || _currentAttackDamageInfo.HasHit;
                 if (!IsFrozen && IsOnGround && canHitInRecoveryOrNotAttacking)
                 {
                     if (IsMutationApplied)
@@ -698,7 +698,7 @@ namespace Paris.Game.Actor
         {
             if (ShouldTaunt() && CanUseRadicalMode)
             {
-                bool canHitInRecoveryOrNotAttacking = inRecoveryOnly ? _currentAttackState == AttackStates.Recovery : _currentAttackState == AttackStates.Recovery || _currentAttackState == AttackStates.NotAttacking || _currentAttackDamageInfo == null || _currentAttackDamageInfo.HasHit;
+                bool canHitInRecoveryOrNotAttacking = inRecoveryOnly ? _currentAttackState == AttackStates.Recovery : _currentAttackState == AttackStates.Recovery || _currentAttackState == AttackStates.None || _currentAttackDamageInfo == null || _currentAttackDamageInfo.HasHit;
                 if (!IsFrozen && IsOnGround && canHitInRecoveryOrNotAttacking)
                 {
                     // Radical mode is entered through the Taunt state.
@@ -859,7 +859,7 @@ namespace Paris.Game.Actor
             if (NetworkManager.Singleton.IsConnected && instigator.Role == NetworkRole.Authority && RemoteRole == NetworkRole.Authority)
             {
                 /// Replicate ourselves a message to remotely process instigator revive
-                SendMessage(this, MessageType.CHEERED_UP_OTHER_PLAYER, new CheeredUpExtraInfo(_cheerUpTarget, hpToGive), true, true);
+                SendMessage(this, global::Paris.Game.GameNetworkMessageType.PlayerCheeredUp, new CheeredUpExtraInfo(_cheerUpTarget, hpToGive), true, true);
             }
             else
             {

@@ -42,7 +42,7 @@ namespace Paris.Game.Actor
                 if (heightInfo != null)
                 {
                     // Allow climb out position in pits if player is riding a flying vehicle
-                    if (heightInfo.Flag == PlayfieldFlag.Solid || (HasFlyingVehicle && (heightInfo.Flag & PlayfieldFlag.Pit) != 0))
+                    if (heightInfo.Flag == PlayfieldFlag.FLOOR || (HasFlyingVehicle && (heightInfo.Flag & PlayfieldFlag.PIT) != 0))
                     {
                         bool manholeBlocksPosition = false;
 
@@ -137,7 +137,7 @@ namespace Paris.Game.Actor
             {
                 HowToPlayInvincibility = true;
             }
-            MessageSystem.Singleton.SendMessage(null, (int)GameMessageType.PlayerActionStarted, new PlayerActionMessageExtraInfo("QuickStand"));
+            MessageSystem.Singleton.SendMessage(null, (int)GameMessageType.PlayerAction, new PlayerActionMessageExtraInfo("QuickStand"));
             // From the face-down knockdown the getup animation is started at the quick-stand
             // speed. Otherwise the current animation is just sped up.
             if (Animator.CurrentAnimationName == "KnockdownDown")
@@ -169,7 +169,7 @@ namespace Paris.Game.Actor
             {
                 HowToPlayInvincibility = true;
             }
-            MessageSystem.Singleton.SendMessage(null, (int)GameMessageType.PlayerActionStarted, new PlayerActionMessageExtraInfo("EscapeRoll"));
+            MessageSystem.Singleton.SendMessage(null, (int)GameMessageType.PlayerAction, new PlayerActionMessageExtraInfo("EscapeRoll"));
             if (howToPlayFlag)
             {
                 _howToPlayDramaticPauseNextState = (byte)StateIndex.Hit;
@@ -186,12 +186,12 @@ namespace Paris.Game.Actor
 
         public void ReplicatePlayerAuthoritativeProjectileSpawned(Projectile projectile, ProjectileAttackStats attack, Vector3 pos, Vector3 dir)
         {
-            SendMessage(this, (int)GameMessageType.PlayerAuthoritativeProjectileSpawned, new ProjectileSpawnedExtraInfo(projectile.Id, attack, pos, dir, projectile.ObjectsToIgnore, projectile.Userdata));
+            SendMessage(this, (int)global::Paris.Game.GameNetworkMessageType.PlayerAuthoritativeProjectileSpawned, new ProjectileSpawnedExtraInfo(projectile.Id, attack, pos, dir, projectile.ObjectsToIgnore, projectile.Userdata));
         }
 
         public void ReplicatePlayerAuthoritativeProjectileSpawnedEx(Projectile projectile, ProjectileAttackStats attack, Vector3 pos, Vector3 accel, Vector3 speed, Vector3 maxSpeed, GameObject2d[] objectsToIgnore)
         {
-            SendMessage(this, (int)GameMessageType.PlayerAuthoritativeProjectileSpawnedEx, new ProjectileSpawnedExExtraInfo(projectile.Id, attack, pos, accel, speed, maxSpeed, objectsToIgnore, projectile.Userdata));
+            SendMessage(this, (int)global::Paris.Game.GameNetworkMessageType.PlayerAuthoritativeProjectileSpawnedEx, new ProjectileSpawnedExExtraInfo(projectile.Id, attack, pos, accel, speed, maxSpeed, objectsToIgnore, projectile.Userdata));
         }
 
 
@@ -271,7 +271,7 @@ namespace Paris.Game.Actor
                                             Vector2 posPixel = cameraPos + Vector2.UnitY * signY * distY;
                                             HeightmapInfo heightInfo = RigidBody.FindFloorHeight3D(CollisionBox, posPixel);
 
-                                            PlayfieldFlag types = Scene.AllowSpawningOverPits ? PlayfieldFlag.Solid | PlayfieldFlag.Pit : PlayfieldFlag.Solid;
+                                            PlayfieldFlag types = Scene.AllowSpawningOverPits ? PlayfieldFlag.FLOOR | PlayfieldFlag.PIT : PlayfieldFlag.FLOOR;
 
                                             // Heights of Int16.MaxValue or more are rejected as
                                             // not standable. Pits count as floor only when the
@@ -393,7 +393,7 @@ namespace Paris.Game.Actor
             {
                 _playerSpawnIDShowTimer = 0.0f;
             }
-            SendMessageAll((int)GameMessageType.PlayerLocalMutation, new PlayerLocalMutationMessageInfo(this, _mutation.Info));
+            SendMessageAll((int)GameMessageType.PlayerMutationStart, new PlayerLocalMutationMessageInfo(this, _mutation.Info));
         }
 
         private void NotifyDeactivateMutation(bool animateMorph = false)
@@ -401,7 +401,7 @@ namespace Paris.Game.Actor
             // Throws unless this instance has authority. The int payload is 1 for an animated
             // morph and 0 otherwise.
             Assert.Throw(HasAuthority, "Authority only");
-            SendMessage(this, (int)GameMessageType.PlayerDeactivateMutation, new IntNetworkMessageExtraInfo(animateMorph ? 1 : 0));
+            SendMessage(this, (int)global::Paris.Game.GameNetworkMessageType.PlayerMutationDeactivated, new IntNetworkMessageExtraInfo(animateMorph ? 1 : 0));
         }
 
         void StartMutationQuickMorphVFX()
@@ -454,7 +454,7 @@ namespace Paris.Game.Actor
             // Deactivate and the message both read _mutation.Info, so they must run before
             // UnloadMutation sets _mutation to null.
             _mutation.Deactivate();
-            SendMessageAll((int)GameMessageType.PlayerLocalNoMutation, new PlayerLocalMutationMessageInfo(this, _mutation.Info));
+            SendMessageAll((int)GameMessageType.PlayerMutationEnd, new PlayerLocalMutationMessageInfo(this, _mutation.Info));
             UnloadMutation();
             StartTintedFlashEffect(CharacterInfo.ReviveFlash, TintedFlashFX.LoopType.PlayOnce);
             _fsm.ChangeState(StateIndex.Idle);
@@ -498,7 +498,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     StartHandleRunToIdle();
                     if (_fsm.PreviousState == (int)StateIndex.Sprint)
                     {
@@ -541,7 +541,7 @@ namespace Paris.Game.Actor
                     _idleWaitCount = 0;
 
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     UpdateHandleRunToIdle();
                     // Time spent in a cutscene is not counted as idle.
                     if (_currentCutscene == null)
@@ -580,7 +580,7 @@ namespace Paris.Game.Actor
                         CheckIdleInputs(deltaTime);
                     }
                     break;
-                case FSM.StateStep.Leave:
+                case FSM.StateStep.Destructor:
                     EndHandleRunToIdle();
                     break;
             }
@@ -596,7 +596,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     StartWalking();
                     // Only Z is overwritten, so the horizontal acceleration and max speed from
                     // StartWalking and HandleMovement are kept.
@@ -619,7 +619,7 @@ namespace Paris.Game.Actor
                     _grabTriggerTimer = 0.0f;
                     _grabTriggerPotentialTarget = null;
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     UpdateWalking();
                     bool moving = HandleMovement();
                     UpdateSprintCheck(deltaTime, moving);
@@ -836,7 +836,7 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case FSM.StateStep.Leave:
+                case FSM.StateStep.Destructor:
                     EndWalking();
                     // A turn still in progress is completed by flipping the facing, unless the
                     // next state is Idle, which keeps the turn flag.

@@ -363,7 +363,7 @@ namespace Paris.Game.Actor
 								{
 									DoSuperJump();
 								}
-								if (RemoteRole == NetworkRole.Proxy)
+								if (RemoteRole == NetworkRole.SharedAuthority)
 								{
 									this.SendMessage(this, PlayerMessageType.AuthStartDoubleJump);
 								}
@@ -540,7 +540,7 @@ namespace Paris.Game.Actor
 						// enter from above the screen. Exiting the fall turns it back on.
 						if (_spawnDroppingIn)
 						{
-							BodyComponent.CollisionMask |= CollisionFlag.CollisionTouchScreenTopCameraBoundary;
+							BodyComponent.CollisionMask |= CollisionFlag.CAMERA;
 							BodyComponent.CollideWithCameraBoundaryTop = false;
 						}
 					}
@@ -577,7 +577,7 @@ namespace Paris.Game.Actor
 						else if (CanDoubleJump && !_isDoubleJump && IsJustTriggered(Controller.JumpAction) && !IsMutationApplied)
 						{
 							DoDoubleJump();
-							if (RemoteRole == NetworkRole.Proxy)
+							if (RemoteRole == NetworkRole.SharedAuthority)
 							{
 								this.SendMessage(this, PlayerMessageType.AuthStartDoubleJump);
 							}
@@ -683,7 +683,7 @@ namespace Paris.Game.Actor
 							|| Position.Y + BodyComponent.CollisionRect.Y + BodyComponent.CollisionRect.Height > (Scene.CurrentCamera.Position.Y + Scene.CurrentCamera.Size.Y)
 						)
 						{
-							BodyComponent.CollisionMask |= CollisionFlag.CollisionTouchScreenTopCameraBoundary;
+							BodyComponent.CollisionMask |= CollisionFlag.CAMERA;
 						}
 					}
 					break;

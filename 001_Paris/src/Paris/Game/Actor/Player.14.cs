@@ -37,7 +37,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.OnEnter:
+                case FSM.StateStep.Constructor:
                     {
                         StartGrab();
 
@@ -50,7 +50,7 @@ namespace Paris.Game.Actor
                         PlayAnimation("Grab", false);
                     }
                     break;
-                case FSM.StateStep.OnUpdate:
+                case FSM.StateStep.Tick:
                     {
                         if (HasAuthority && ShouldAttack())
                         {
@@ -266,7 +266,7 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case FSM.StateStep.OnExit:
+                case FSM.StateStep.Destructor:
                     {
                         // Only the four victim follow-up states end the grab as a normal reaction.
                         // Every other exit, such as abort, special attack, backflip or idle,
@@ -300,7 +300,7 @@ namespace Paris.Game.Actor
                     {
                     }
                     break;
-                case FSM.StateStep.OnEnter:
+                case FSM.StateStep.Constructor:
                     {
                         PlayAnimation("HitstunDizzyEnd", false);
 
@@ -344,7 +344,7 @@ namespace Paris.Game.Actor
                         SetupCheckHeavyAttack();
                     }
                     break;
-                case FSM.StateStep.OnUpdate:
+                case FSM.StateStep.Tick:
                     {
                         StartSprintCheck();
                         bool moving = GetDirection() != Vector2.Zero;
@@ -359,7 +359,7 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case FSM.StateStep.OnExit:
+                case FSM.StateStep.Destructor:
                     {
                         _grabAbortTarget = null;
                         _replicateGrabAbortTarget = false;
@@ -376,7 +376,7 @@ namespace Paris.Game.Actor
                     {
                     }
                     break;
-                case FSM.StateStep.OnEnter:
+                case FSM.StateStep.Constructor:
                     {
                         CurrentPlayerAttack = _shoulderThrowAttack;
 
@@ -388,7 +388,7 @@ namespace Paris.Game.Actor
                         AudioManager.Singleton.PlaySound(CharacterInfo.ShoulderThrowSound, -1);
                     }
                     break;
-                case FSM.StateStep.OnUpdate:
+                case FSM.StateStep.Tick:
                     {
                         StartSprintCheck();
                         bool moving = GetDirection() != Vector2.Zero;
@@ -402,7 +402,7 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case FSM.StateStep.OnExit:
+                case FSM.StateStep.Destructor:
                     {
                         CurrentPlayerAttack = null;
                     }
@@ -418,7 +418,7 @@ namespace Paris.Game.Actor
                     {
                     }
                     break;
-                case FSM.StateStep.OnEnter:
+                case FSM.StateStep.Constructor:
                     {
                         CurrentPlayerAttack = _flingSlamAttack;
 
@@ -428,7 +428,7 @@ namespace Paris.Game.Actor
                         MessageSystem.Singleton.SendMessage(null, MessageSystem.MSG_ATTACK_PERFORMED, new PlayerActionMessageExtraInfo("FlingSlam"), false);
                     }
                     break;
-                case FSM.StateStep.OnUpdate:
+                case FSM.StateStep.Tick:
                     {
                         StartSprintCheck();
                         bool moving = GetDirection() != Vector2.Zero;
@@ -446,7 +446,7 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case FSM.StateStep.OnExit:
+                case FSM.StateStep.Destructor:
                     {
                         CurrentPlayerAttack = null;
                         SyncedReactionTarget = null;
@@ -463,7 +463,7 @@ namespace Paris.Game.Actor
                     {
                     }
                     break;
-                case FSM.StateStep.OnEnter:
+                case FSM.StateStep.Constructor:
                     {
                         CurrentPlayerAttack = _flingTossAttack;
 
@@ -473,7 +473,7 @@ namespace Paris.Game.Actor
                         MessageSystem.Singleton.SendMessage(null, MessageSystem.MSG_ATTACK_PERFORMED, new PlayerActionMessageExtraInfo("FlingToss"), false);
                     }
                     break;
-                case FSM.StateStep.OnUpdate:
+                case FSM.StateStep.Tick:
                     {
                         StartSprintCheck();
                         bool moving = GetDirection() != Vector2.Zero;
@@ -485,7 +485,7 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case FSM.StateStep.OnExit:
+                case FSM.StateStep.Destructor:
                     {
                         CurrentPlayerAttack = null;
                     }
@@ -501,7 +501,7 @@ namespace Paris.Game.Actor
                     {
                     }
                     break;
-                case FSM.StateStep.OnEnter:
+                case FSM.StateStep.Constructor:
                     {
                         CurrentPlayerAttack = _suplexAttack;
 
@@ -512,7 +512,7 @@ namespace Paris.Game.Actor
                         AudioManager.Singleton.PlaySound(CharacterInfo.ShoulderThrowSound, -1);
                     }
                     break;
-                case FSM.StateStep.OnUpdate:
+                case FSM.StateStep.Tick:
                     {
                         StartSprintCheck();
                         bool moving = GetDirection() != Vector2.Zero;
@@ -524,7 +524,7 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case FSM.StateStep.OnExit:
+                case FSM.StateStep.Destructor:
                     {
                         CurrentPlayerAttack = null;
                         SyncedReactionTarget = null;
@@ -545,7 +545,7 @@ namespace Paris.Game.Actor
                     {
                     }
                     break;
-                case FSM.StateStep.OnEnter:
+                case FSM.StateStep.Constructor:
                     {
                         StartAttack(CurrentPlayerAttack, HomingDataType.Normal);
                         SetupCheckHeavyAttack();
@@ -556,7 +556,7 @@ namespace Paris.Game.Actor
                         _attackMovementState = Math.Sign(GetDirection().X) == HorizontalValue ? AttackMovementType.InitiallyMoving : AttackMovementType.InitiallyNotMoving;
                     }
                     break;
-                case FSM.StateStep.OnUpdate:
+                case FSM.StateStep.Tick:
                     {
                         if (HasAuthority)
                         {
@@ -885,7 +885,7 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case FSM.StateStep.OnPostUpdate:
+                case FSM.StateStep.PostTick:
                     {
                         // Pit fall-off protection is skipped during a dive kick.
                         if (!IsInDiveKick)
@@ -894,7 +894,7 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case FSM.StateStep.OnExit:
+                case FSM.StateStep.Destructor:
                     {
                         // StopAttack is told whether the next state is an attack state, so chained
                         // attacks can carry over.
@@ -908,7 +908,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.OnEnter:
+                case FSM.StateStep.Constructor:
                     {
                         CurrentPlayerAttack = _stationaryAttack;
                         _otherPlayerSandwichAttackInfo = null;
@@ -922,7 +922,7 @@ namespace Paris.Game.Actor
                         _wasStateInterrupted = true;
                     }
                     break;
-                case FSM.StateStep.OnUpdate:
+                case FSM.StateStep.Tick:
                     {
                         if (_currentSandwichAttackInfo != null)
                         {
@@ -949,7 +949,7 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case FSM.StateStep.OnExit:
+                case FSM.StateStep.Destructor:
                     {
                         // The partner's reference to this player is cleared on every exit,
                         // including the sandwich transition.
@@ -977,7 +977,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.OnEnter:
+                case FSM.StateStep.Constructor:
                     {
                         // The facing is rechecked before the next chain attack is chosen.
                         CheckChangeDirection();
@@ -994,7 +994,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.OnEnter:
+                case FSM.StateStep.Constructor:
                     {
                         CheckChangeDirection();
 
@@ -1010,7 +1010,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.OnEnter:
+                case FSM.StateStep.Constructor:
                     {
                         CheckChangeDirection();
 
@@ -1026,7 +1026,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.OnEnter:
+                case FSM.StateStep.Constructor:
                     {
                         CheckChangeDirection();
 

@@ -21,7 +21,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     CurrentPlayerAttack = _movingAttack;
                     // Any record of a request from the partner is cleared on entry.
                     _otherPlayerSandwichAttackInfo = null;
@@ -29,7 +29,7 @@ namespace Paris.Game.Actor
                     _wasStateInterrupted = true;
                     break;
 
-                case FSM.StateStep.MainLoop:
+                case FSM.StateStep.Tick:
                     if (_currentSandwichAttackInfo != null)
                     {
                         // The request timer only runs while this attack state is active.
@@ -47,7 +47,7 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case FSM.StateStep.Finish:
+                case FSM.StateStep.Destructor:
                     // This tells the partner on every exit, including the hand-off into
                     // SandwichAttack.
                     _currentSandwichAttackInfo?.OtherPlayer?.SetSandwichAttackInfo(this, null);
@@ -67,19 +67,19 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     // Follow-up combo hits may re-face the player at their start. The first moving
                     // attack does not.
                     CheckChangeDirection();
                     CurrentPlayerAttack = _movingAttack2;
                     break;
-                case FSM.StateStep.MainLoop:
+                case FSM.StateStep.Tick:
                     break;
-                case FSM.StateStep.PostFSMUpdate:
+                case FSM.StateStep.PostTick:
                     break;
-                case FSM.StateStep.MainLoopSkipped:
+                case FSM.StateStep.Render:
                     break;
-                case FSM.StateStep.Finish:
+                case FSM.StateStep.Destructor:
                     break;
             }
             BaseStateAttack(stateStep, deltaTime);
@@ -89,18 +89,18 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     CheckChangeDirection();
                     CurrentPlayerAttack = _movingAttack3;
 
                     break;
-                case FSM.StateStep.MainLoop:
+                case FSM.StateStep.Tick:
                     break;
-                case FSM.StateStep.PostFSMUpdate:
+                case FSM.StateStep.PostTick:
                     break;
-                case FSM.StateStep.MainLoopSkipped:
+                case FSM.StateStep.Render:
                     break;
-                case FSM.StateStep.Finish:
+                case FSM.StateStep.Destructor:
                     break;
             }
             BaseStateAttack(stateStep, deltaTime);
@@ -109,18 +109,18 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     CheckChangeDirection();
                     CurrentPlayerAttack = _movingAttack4;
 
                     break;
-                case FSM.StateStep.MainLoop:
+                case FSM.StateStep.Tick:
                     break;
-                case FSM.StateStep.PostFSMUpdate:
+                case FSM.StateStep.PostTick:
                     break;
-                case FSM.StateStep.MainLoopSkipped:
+                case FSM.StateStep.Render:
                     break;
-                case FSM.StateStep.Finish:
+                case FSM.StateStep.Destructor:
                     break;
             }
             BaseStateAttack(stateStep, deltaTime);
@@ -130,7 +130,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     CheckChangeDirection();
                     CurrentPlayerAttack = _movingAttackFinisher;
 
@@ -141,16 +141,16 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.MainLoop:
+                case FSM.StateStep.Tick:
                     break;
 
-                case FSM.StateStep.PostFSMUpdate:
+                case FSM.StateStep.PostTick:
                     break;
 
-                case FSM.StateStep.MainLoopSkipped:
+                case FSM.StateStep.Render:
                     break;
 
-                case FSM.StateStep.Finish:
+                case FSM.StateStep.Destructor:
                     break;
             }
             BaseStateAttack(stateStep, deltaTime);
@@ -160,13 +160,13 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     CurrentPlayerAttack = _aerialAttack;
 
                     _isFullJump = true;
                     break;
 
-                case FSM.StateStep.MainLoop:
+                case FSM.StateStep.Tick:
                     // Air time keeps accumulating through the aerial attack.
                     TimeInAir += deltaTime;
 
@@ -189,14 +189,14 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     CheckChangeDirection();
                     CurrentPlayerAttack = _aerialAttack2;
 
                     _isFullJump = true;
                     break;
 
-                case FSM.StateStep.MainLoop:
+                case FSM.StateStep.Tick:
                     TimeInAir += deltaTime;
 
                     if (OnGround)
@@ -216,14 +216,14 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     CheckChangeDirection();
                     CurrentPlayerAttack = _aerialAttack3;
 
                     _isFullJump = true;
                     break;
 
-                case FSM.StateStep.MainLoop:
+                case FSM.StateStep.Tick:
                     TimeInAir += deltaTime;
 
                     if (OnGround)
@@ -243,7 +243,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     CheckChangeDirection();
                     CurrentPlayerAttack = _aerialAttackFinisher;
 
@@ -256,7 +256,7 @@ namespace Paris.Game.Actor
 
                     break;
 
-                case FSM.StateStep.MainLoop:
+                case FSM.StateStep.Tick:
                     TimeInAir += deltaTime;
 
                     if (OnGround)
@@ -277,20 +277,20 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     CurrentPlayerAttack = _backKickAttack;
                     break;
 
-                case FSM.StateStep.MainLoop:
+                case FSM.StateStep.Tick:
                     break;
 
-                case FSM.StateStep.PostFSMUpdate:
+                case FSM.StateStep.PostTick:
                     break;
 
-                case FSM.StateStep.MainLoopSkipped:
+                case FSM.StateStep.Render:
                     break;
 
-                case FSM.StateStep.Finish:
+                case FSM.StateStep.Destructor:
                     break;
             }
             BaseStateAttack(stateStep, deltaTime);
@@ -300,7 +300,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     CurrentPlayerAttack = _homerunAttack;
 
                     // The co-op attack starts with whichever player last hit the found enemy.
@@ -322,7 +322,7 @@ namespace Paris.Game.Actor
 
                     break;
 
-                case FSM.StateStep.Finish:
+                case FSM.StateStep.Destructor:
                     _trail.Stop();
                     break;
             }
@@ -333,7 +333,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     CurrentPlayerAttack = _sandwichAttack;
                     _attackLoopTimer = null;
 
@@ -369,7 +369,7 @@ namespace Paris.Game.Actor
 
                     break;
 
-                case FSM.StateStep.MainLoop:
+                case FSM.StateStep.Tick:
                     // Landing while the loop animation plays cuts straight to recovery.
                     if (IsOnGround && Animator.CurrentAnimationName == CurrentAttack.AnimLoop)
                     {
@@ -411,13 +411,13 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.PostFSMUpdate:
+                case FSM.StateStep.PostTick:
                     break;
 
-                case FSM.StateStep.MainLoopSkipped:
+                case FSM.StateStep.Render:
                     break;
 
-                case FSM.StateStep.Finish:
+                case FSM.StateStep.Destructor:
                     // The base Finish step runs after these fields are cleared.
                     _currentSandwichAttackInfo = null;
                     _otherPlayerSandwichAttackInfo = null;
@@ -429,13 +429,13 @@ namespace Paris.Game.Actor
             // base Start step has run.
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     // Only the side with damage authority marks the victim for an instant kill,
                     // and only if the sandwich could actually start.
                     if (HasDamageAuthority && _currentSandwichAttackInfo != null && _currentSandwichAttackInfo.CanStartAttack && _currentAttackDamageInfo != null)
                     {
                         _currentAttackDamageInfo.SetDamage(_currentSandwichAttackInfo?.Victim, 0);
-                        _currentAttackDamageInfo.DamageProperties |= DamageFlag.KillNow;
+                        _currentAttackDamageInfo.DamageProperties |= DamageFlag.AlwaysHurt;
                     }
                     break;
             }
@@ -448,7 +448,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     BodyComponent.Displacement.ResetSpeed();
                     // The co-op attack starts before the null check below, so it can receive a
                     // null partner.
@@ -467,7 +467,7 @@ namespace Paris.Game.Actor
                     _wasStateInterrupted = true;
                     break;
 
-                case FSM.StateStep.MainLoop:
+                case FSM.StateStep.Tick:
                     _localTimer -= deltaTime;
 
                     bool isReadying = Animator.CurrentAnimationName == "TubularspinThrowStartup";
@@ -486,7 +486,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.Finish:
+                case FSM.StateStep.Destructor:
                     CanBeHurt = true;
 
                     // Any exit other than the normal one tells the partner to stop its throw.
@@ -504,7 +504,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     BodyComponent.Displacement.ResetSpeed();
                     CanBeHurt = false;
                     CurrentPlayerAttack = _tubularSpin;
@@ -529,7 +529,7 @@ namespace Paris.Game.Actor
                     _localTimer = 5f;
                     break;
 
-                case FSM.StateStep.MainLoop:
+                case FSM.StateStep.Tick:
                     _localTimer -= deltaTime;
 
                     if (HasAuthority && (_tubularSpinThrownPartner == null || _localTimer <= 0))
@@ -600,13 +600,13 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.PostFSMUpdate:
+                case FSM.StateStep.PostTick:
                     break;
 
-                case FSM.StateStep.MainLoopSkipped:
+                case FSM.StateStep.Render:
                     break;
 
-                case FSM.StateStep.Finish:
+                case FSM.StateStep.Destructor:
                     CanBeHurt = true;
                     _tubularSpinThrownPartner = null;
                     break;
@@ -617,7 +617,7 @@ namespace Paris.Game.Actor
             // This runs after BaseStateAttack. A horizontal wall or camera hit, or not moving at
             // all, bounces the player back against its facing. It happens only once, because the
             // animation then leaves AnimLoop.
-            if (stateStep == FSM.StateStep.PostFSMUpdate)
+            if (stateStep == FSM.StateStep.PostTick)
             {
                 if (!IsFrozen)
                 {
@@ -639,14 +639,14 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     CurrentPlayerAttack = _specialAttack;
 
                     _specialActivationCanHoldFrame = true;
                     StartSpecialActivation();
                     break;
 
-                case FSM.StateStep.MainLoop:
+                case FSM.StateStep.Tick:
                     UpdateSpecialAttackMovement();
 
                     // The pull runs only when both radius and force are positive.
@@ -686,13 +686,13 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.PostFSMUpdate:
+                case FSM.StateStep.PostTick:
                     break;
 
-                case FSM.StateStep.MainLoopSkipped:
+                case FSM.StateStep.Render:
                     break;
 
-                case FSM.StateStep.Finish:
+                case FSM.StateStep.Destructor:
                     _trail.Stop();
                     StopTintedFlashEffect();
                     break;
@@ -705,14 +705,14 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     CurrentPlayerAttack = _shoulderBashAttack;
                     // The dust appears 0.07 s into the bash, and only when no vehicle is in use.
                     _localTimer = 0.07f;
-                    SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.Left : VehicleSparkType.Right, VehicleSparkPhase.Start);
+                    SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint, VehicleSparkPhase.Start);
                     break;
 
-                case FSM.StateStep.MainLoop:
+                case FSM.StateStep.Tick:
                     if (_localTimer > 0)
                     {
                         _localTimer -= deltaTime;
@@ -736,18 +736,18 @@ namespace Paris.Game.Actor
                     // End is the last spark phase spawned.
                     if (!_fsm.HasChanged)
                     {
-                        SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.Left : VehicleSparkType.Right, VehicleSparkPhase.Loop);
+                        SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint, VehicleSparkPhase.Loop);
                     }
                     break;
 
-                case FSM.StateStep.PostFSMUpdate:
+                case FSM.StateStep.PostTick:
                     break;
 
-                case FSM.StateStep.MainLoopSkipped:
+                case FSM.StateStep.Render:
                     break;
 
-                case FSM.StateStep.Finish:
-                    SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.Left : VehicleSparkType.Right, VehicleSparkPhase.End);
+                case FSM.StateStep.Destructor:
+                    SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint, VehicleSparkPhase.End);
                     break;
             }
             BaseStateAttack(stateStep, deltaTime);

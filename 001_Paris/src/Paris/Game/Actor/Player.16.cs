@@ -25,7 +25,7 @@ public partial class Player : Character, IPlayer
     {
         switch (stateStep)
         {
-            case FSM.StateStep.INIT:
+            case FSM.StateStep.Constructor:
                 {
                     // Zero X and Y max speed holds the character in place while charging; only
                     // gravity on Z can still move it.
@@ -53,13 +53,13 @@ public partial class Player : Character, IPlayer
                     // GetChildPosition uses them.
                     _heavySwingChargeFX.Position = GetChildPosition(_heavySwingChargeFX);
 
-                    MessageSystem.Singleton.SendMessage(null, (int)MessageType.PLAYER_ACTION, new PlayerActionMessageExtraInfo(playerActionName), false);
+                    MessageSystem.Singleton.SendMessage(null, (int)global::Paris.GameMessageType.PlayerAction, new PlayerActionMessageExtraInfo(playerActionName), false);
 
                     _forceHeavyAttackFullyCharged = false;
                     break;
                 }
 
-            case FSM.StateStep.UPDATE:
+            case FSM.StateStep.Tick:
                 {
                     StartSprintCheck();
                     bool isMoving = GetDirection() != Vector2.Zero;
@@ -223,7 +223,7 @@ public partial class Player : Character, IPlayer
                     break;
                 }
 
-            case FSM.StateStep.END:
+            case FSM.StateStep.Destructor:
                 {
                     // The charge FX and the running attack are kept only when the next state takes
                     // them over. That is the heavy swing for the normal variant, or the whirlwind
@@ -274,7 +274,7 @@ public partial class Player : Character, IPlayer
     {
         switch (stateStep)
         {
-            case FSM.StateStep.INIT:
+            case FSM.StateStep.Constructor:
                 {
                     // Peers without authority never arm _attackLoopTimer while charging, so the
                     // swing loop is started here for them.
@@ -296,7 +296,7 @@ public partial class Player : Character, IPlayer
                     break;
                 }
 
-            case FSM.StateStep.UPDATE:
+            case FSM.StateStep.Tick:
                 {
                     if (HasAuthority)
                     {
@@ -357,7 +357,7 @@ public partial class Player : Character, IPlayer
                     break;
                 }
 
-            case FSM.StateStep.END:
+            case FSM.StateStep.Destructor:
                 {
                     if (_heavySwingChargeFX != null)
                     {
@@ -384,7 +384,7 @@ public partial class Player : Character, IPlayer
     {
         switch (stateStep)
         {
-            case FSM.StateStep.INIT:
+            case FSM.StateStep.Constructor:
                 {
                     // This choice relies on CurrentPlayerAttack still holding the first swing's
                     // attack, so nothing between the two states may reassign it.
@@ -400,7 +400,7 @@ public partial class Player : Character, IPlayer
                     break;
                 }
 
-            case FSM.StateStep.UPDATE:
+            case FSM.StateStep.Tick:
                 {
                     // `return` rather than `break`, so BaseStateAttack does not run after a
                     // special or radical-mode cancel has already changed state.
@@ -415,7 +415,7 @@ public partial class Player : Character, IPlayer
 
     public virtual void StateDiveKick(FSM.StateStep stateStep, float deltaTime)
     {
-        if (stateStep == FSM.StateStep.INIT)
+        if (stateStep == FSM.StateStep.Constructor)
         {
             CurrentPlayerAttack = _diveKickAttack;
 
@@ -436,7 +436,7 @@ public partial class Player : Character, IPlayer
             // thrown partner back up if the state was left some other way.
             _wasStateInterrupted = true;
         }
-        else if (stateStep == FSM.StateStep.UPDATE)
+        else if (stateStep == FSM.StateStep.Tick)
         {
             TimeInAir += deltaTime;
             UpdateAttack(deltaTime, HomingDataType.Normal);
@@ -517,7 +517,7 @@ public partial class Player : Character, IPlayer
                 _tubularSpinThrownPartner = null;
             }
         }
-        else if (stateStep == FSM.StateStep.COLLISION_SCENE)
+        else if (stateStep == FSM.StateStep.PostTick)
         {
             // Touch the ground: End the dive kick state (and allow the combo hit).
             if (IsOnGround || BodyComponent.HasCollidedWithPlayfieldOnZ || _localTimer <= 0f)
@@ -577,7 +577,7 @@ public partial class Player : Character, IPlayer
                 _fsm.ChangeState((byte)STATE_DIVEKICKBLOCKED);
             }
         }
-        else if (stateStep == FSM.StateStep.END)
+        else if (stateStep == FSM.StateStep.Destructor)
         {
             StopAttack(false);
 
@@ -596,7 +596,7 @@ public partial class Player : Character, IPlayer
     {
         switch (stateStep)
         {
-            case FSM.StateStep.INIT:
+            case FSM.StateStep.Constructor:
                 {
                     CurrentPlayerAttack = _superDiveKickAttack;
 
@@ -628,7 +628,7 @@ public partial class Player : Character, IPlayer
                     break;
                 }
 
-            case FSM.StateStep.UPDATE:
+            case FSM.StateStep.Tick:
                 {
                     TimeInAir += deltaTime;
                     UpdateAttack(deltaTime, HomingDataType.Normal);
@@ -677,7 +677,7 @@ public partial class Player : Character, IPlayer
                     break;
                 }
 
-            case FSM.StateStep.END:
+            case FSM.StateStep.Destructor:
                 {
                     StopAttack(false);
 

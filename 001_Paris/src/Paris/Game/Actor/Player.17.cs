@@ -30,7 +30,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.OnEnter:
+                case FSM.StateStep.Constructor:
                 {
                     StartGrabReactionRecurringDamage(Character.GrabType.PizzaMonster, true);
                     PlayAnimation("GrabbedPizzamonster");
@@ -50,7 +50,7 @@ namespace Paris.Game.Actor
                     break;
                 }
 
-                case FSM.StateStep.OnUpdate:
+                case FSM.StateStep.Tick:
                 {
                     UpdateGrabReaction(deltaTime);
                     _localTimer -= deltaTime;
@@ -105,7 +105,7 @@ namespace Paris.Game.Actor
                     break;
                 }
 
-                case FSM.StateStep.OnExited:
+                case FSM.StateStep.Destructor:
                 {
                     _buttonMashAnim.Visible = false;
                     CanBeHurt = true;
@@ -138,7 +138,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.OnEnter:
+                case FSM.StateStep.Constructor:
                 {
                     StartGrabReactionRecurringDamage(Character.GrabType.RatKingSwingingCharge, true);
                     // Physics ticks don't move the body while the rat king holds the player.
@@ -166,7 +166,7 @@ namespace Paris.Game.Actor
                     break;
                 }
 
-                case FSM.StateStep.OnUpdate:
+                case FSM.StateStep.Tick:
                 {
                     UpdateGrabReaction(deltaTime);
                     _localTimer -= deltaTime;
@@ -194,7 +194,7 @@ namespace Paris.Game.Actor
                     break;
                 }
 
-                case FSM.StateStep.OnExited:
+                case FSM.StateStep.Destructor:
                 {
                     BodyComponent.IsMovedByTick = true;
                     CanBeHurt = true;
@@ -222,7 +222,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.OnEnter:
+                case FSM.StateStep.Constructor:
                 {
                     CanBeHurt = false;
 
@@ -234,7 +234,7 @@ namespace Paris.Game.Actor
                     break;
                 }
 
-                case FSM.StateStep.OnUpdate:
+                case FSM.StateStep.Tick:
                 {
                     _localTimer -= deltaTime;
 
@@ -247,7 +247,7 @@ namespace Paris.Game.Actor
                     break;
                 }
 
-                case FSM.StateStep.OnExited:
+                case FSM.StateStep.Destructor:
                 {
                     CanBeHurt = true;
                     break;
@@ -259,7 +259,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.OnEnter:
+                case FSM.StateStep.Constructor:
                 {
                     StartGrabReactionRecurringDamage(Character.GrabType.SuperShredderGrab, true);
 
@@ -283,7 +283,7 @@ namespace Paris.Game.Actor
                     break;
                 }
 
-                case FSM.StateStep.OnUpdate:
+                case FSM.StateStep.Tick:
                 {
                     UpdateGrabReaction(deltaTime);
 
@@ -311,7 +311,7 @@ namespace Paris.Game.Actor
                     break;
                 }
 
-                case FSM.StateStep.OnExited:
+                case FSM.StateStep.Destructor:
                 {
                     CanBeHurt = true;
 
@@ -347,7 +347,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.OnEnter:
+                case FSM.StateStep.Constructor:
                 {
                     StartGrabReactionRecurringDamage(Character.GrabType.MouserModel3SwingingCharge, true);
 
@@ -379,7 +379,7 @@ namespace Paris.Game.Actor
                     break;
                 }
 
-                case FSM.StateStep.OnUpdate:
+                case FSM.StateStep.Tick:
                 {
                     UpdateGrabReaction(deltaTime);
 
@@ -425,7 +425,7 @@ namespace Paris.Game.Actor
                     break;
                 }
 
-                case FSM.StateStep.OnExited:
+                case FSM.StateStep.Destructor:
                 {
                     CanBeHurt = true;
 
@@ -452,7 +452,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.OnEnter:
+                case FSM.StateStep.Constructor:
                 {
                     CanBeHurt = false;
 
@@ -462,7 +462,7 @@ namespace Paris.Game.Actor
                     break;
                 }
 
-                case FSM.StateStep.OnUpdate:
+                case FSM.StateStep.Tick:
                 {
                     _localTimer -= deltaTime;
 
@@ -475,7 +475,7 @@ namespace Paris.Game.Actor
                     break;
                 }
 
-                case FSM.StateStep.OnExited:
+                case FSM.StateStep.Destructor:
                 {
                     CanBeHurt = true;
                     break;
@@ -487,7 +487,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.OnEnter:
+                case FSM.StateStep.Constructor:
                 {
                     StartGrabReactionRecurringDamage(Character.GrabType.Frozen, true);
 
@@ -521,7 +521,7 @@ namespace Paris.Game.Actor
                     break;
                 }
 
-                case FSM.StateStep.OnUpdate:
+                case FSM.StateStep.Tick:
                 {
                     if (Animator.Finished)
                     {
@@ -578,7 +578,7 @@ namespace Paris.Game.Actor
                     break;
                 }
 
-                case FSM.StateStep.OnExited:
+                case FSM.StateStep.Destructor:
                 {
                     // This is skipped after a break-free, which already spawned the end effect
                     // itself.
@@ -608,7 +608,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.OnEnter:
+                case FSM.StateStep.Constructor:
                 {
                     StartKnockdownHit();
                     InitializePushback((AttackResult)_currentHitReceivedResult);
@@ -644,7 +644,7 @@ namespace Paris.Game.Actor
                     break;
                 }
 
-                case FSM.StateStep.OnUpdate:
+                case FSM.StateStep.Tick:
                 {
                     UpdateNormalHit(deltaTime);
                     UpdateHowToPlayHurtReactionDelay(deltaTime);
@@ -714,7 +714,7 @@ namespace Paris.Game.Actor
                     break;
                 }
 
-                case FSM.StateStep.OnExited:
+                case FSM.StateStep.Destructor:
                 {
                     CanBeHurt = true;
 
@@ -733,7 +733,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.OnEnter:
+                case FSM.StateStep.Constructor:
                 {
                     StartKnockdownHit();
                     BodyComponent.Displacement.Acceleration = new Vector3(0f, 0f, GravityAcceleration);
@@ -762,12 +762,12 @@ namespace Paris.Game.Actor
                     
                     // The squished sprite is drawn with Z up and Y as depth. OnExited returns to
                     // XYZ.
-                    AnimatorOrientation = RenderOrientation3D.XZupYdepth;
+                    AnimatorOrientation = RenderOrientation3D.Flat;
 
                     break;
                 }
 
-                case FSM.StateStep.OnUpdate:
+                case FSM.StateStep.Tick:
                 {
                     if (Animator.Finished)
                     {
@@ -806,11 +806,11 @@ namespace Paris.Game.Actor
                     break;
                 }
 
-                case FSM.StateStep.OnExited:
+                case FSM.StateStep.Destructor:
                 {
                     CanBeHurt = true;
                     ToggleShadow(HasShadow);
-                    AnimatorOrientation = RenderOrientation3D.XYZ;
+                    AnimatorOrientation = RenderOrientation3D.Upright;
                     break;
                 }
             }
@@ -820,7 +820,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.OnEnter:
+                case FSM.StateStep.Constructor:
                 {
                     PlayAnimation("KnockdownUp");
                     StartKnockdownHit();
@@ -846,7 +846,7 @@ namespace Paris.Game.Actor
                     break;
                 }
 
-                case FSM.StateStep.OnUpdate:
+                case FSM.StateStep.Tick:
                 {
                     UpdateKnockdownHit(deltaTime);
                     StartSprintCheck();
@@ -973,13 +973,13 @@ namespace Paris.Game.Actor
                     break;
                 }
 
-                case FSM.StateStep.OnFixedUpdate:
+                case FSM.StateStep.PostTick:
                 {
                     PostUpdateKnockdownHit(deltaTime);
                     break;
                 }
 
-                case FSM.StateStep.OnExited:
+                case FSM.StateStep.Destructor:
                 {
                     // The knockdown hit is stopped and the animation speed restored on every exit.
                     StopKnockdownHit();

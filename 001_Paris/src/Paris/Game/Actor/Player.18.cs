@@ -37,7 +37,7 @@ namespace Paris.Game.Actor
         {
             switch ( stateStep )
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     {
                         PlayAnimation( "HitstunDizzyStart", false );
 
@@ -62,7 +62,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     {
                         AudioManager.Singleton.PlaySound( KNOCKDOWN_STUNNED_SND, -1 );
                         // While grounded, motion is pinned to gravity alone on every update.
@@ -110,7 +110,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     {
                         StopNormalHit();
                     }
@@ -128,7 +128,7 @@ namespace Paris.Game.Actor
         {
             switch ( stateStep )
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     {
                         // Stop all movement during grab.
                         _bodyComponent.Displacement.ResetSpeed();
@@ -147,7 +147,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     {
                         UpdateGrabReaction( delta );
                         if ( _grabInstigator == null || !_grabInstigator.Active )
@@ -186,7 +186,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     {
                         // The grab is stopped here only while the instigator is still active.
                         // Update already stops it when the attacker disappears. Next state 51 ends
@@ -211,7 +211,7 @@ namespace Paris.Game.Actor
         {
             switch ( stateStep )
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     {
                         // Initialize the current hit reaction settings to the pending settings that we got from the
                         // last player who hit us.
@@ -242,7 +242,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     {
                         UpdateThrown( delta );
 
@@ -329,7 +329,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     {
                         StopThrown();
                     }
@@ -349,7 +349,7 @@ namespace Paris.Game.Actor
         {
             switch ( stateStep )
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     {
                         // Pin movement to a stationary position during getup.
                         _bodyComponent.Displacement.Speed = Vector3.Zero;
@@ -393,7 +393,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     {
                         var animator = IsMutationApplied ? _mutation.Animator : Animator;
 
@@ -444,7 +444,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     {
                         // Set up our invulnerability.
                         _damageTaker.IsInvulnerable = true;
@@ -470,7 +470,7 @@ namespace Paris.Game.Actor
         {
             switch ( stateStep )
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     {
                         // Set our speeds up unless we do an Aerial Backflip.
                         if ( HasAuthority )
@@ -524,11 +524,11 @@ namespace Paris.Game.Actor
                         }
 
                         //Handle vehicle sparks
-                        SpawnVehicleSparkFX( HorizontalFlipped ? VehicleSparkType.FirstKickFwd : VehicleSparkType.FirstKickBwd, VehicleSparkPhase.Start );
+                        SpawnVehicleSparkFX( HorizontalFlipped ? VehicleSparkType.Sprint : VehicleSparkType.HardBrake, VehicleSparkPhase.Start );
                     }
                     break;
 
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     {
                         StartSprintCheck();
                         var isDirectionPressed = GetDirection() != Vector2.Zero;
@@ -611,22 +611,22 @@ namespace Paris.Game.Actor
                         if ( !_fsm.HasChanged )
                         {
                             //Handle vehicle sparks
-                            SpawnVehicleSparkFX( HorizontalFlipped ? VehicleSparkType.FirstKickFwd : VehicleSparkType.FirstKickBwd, VehicleSparkPhase.Loop );
+                            SpawnVehicleSparkFX( HorizontalFlipped ? VehicleSparkType.Sprint : VehicleSparkType.HardBrake, VehicleSparkPhase.Loop );
                         }
                     }
                     break;
 
-                case FSM.StateStep.FinalUpdate:
+                case FSM.StateStep.PostTick:
                     {
                         // Runs in FinalUpdate, after this frame's movement has been applied.
                         PreventPitFalloff();
                     }
                     break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     {
                         //Handle vehicle sparks
-                        SpawnVehicleSparkFX( HorizontalFlipped ? VehicleSparkType.FirstKickFwd : VehicleSparkType.FirstKickBwd, VehicleSparkPhase.End );
+                        SpawnVehicleSparkFX( HorizontalFlipped ? VehicleSparkType.Sprint : VehicleSparkType.HardBrake, VehicleSparkPhase.End );
                     }
                     break;
             }
@@ -641,7 +641,7 @@ namespace Paris.Game.Actor
         {
             switch ( stateStep )
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     {
                         // Start the attack.
                         SetupCheckHeavyAttack();
@@ -669,11 +669,11 @@ namespace Paris.Game.Actor
                         }
 
                         //Handle vehicle sparks
-                        SpawnVehicleSparkFX( HorizontalFlipped ? VehicleSparkType.FirstKickBwd : VehicleSparkType.FirstKickFwd, VehicleSparkPhase.Start );
+                        SpawnVehicleSparkFX( HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint, VehicleSparkPhase.Start );
                     }
                     break;
 
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     {
                         TimeInAir += delta;
 
@@ -794,22 +794,22 @@ namespace Paris.Game.Actor
                         else if ( _fsm.HasChanged == false )
                         {
                             //Handle vehicle sparks
-                            SpawnVehicleSparkFX( HorizontalFlipped ? VehicleSparkType.FirstKickBwd : VehicleSparkType.FirstKickFwd, VehicleSparkPhase.Loop );
+                            SpawnVehicleSparkFX( HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint, VehicleSparkPhase.Loop );
                         }
                     }
                     break;
 
-                case FSM.StateStep.FinalUpdate:
+                case FSM.StateStep.PostTick:
                     {
                         // Runs in FinalUpdate, after this frame's movement has been applied.
                         PreventPitFalloff();
                     }
                     break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     {
                         //Handle vehicle sparks
-                        SpawnVehicleSparkFX( HorizontalFlipped ? VehicleSparkType.FirstKickBwd : VehicleSparkType.FirstKickFwd, VehicleSparkPhase.End );
+                        SpawnVehicleSparkFX( HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint, VehicleSparkPhase.End );
 
                         // StopAttack is told whether the next state is an attack state.
                         StopAttack( IsNextStateAnAttackState );
@@ -827,7 +827,7 @@ namespace Paris.Game.Actor
         {
             switch ( stateStep )
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     {
                         // Character classes are expected to override this state.
                         Fail.Throw( "Not implemented." );
@@ -846,7 +846,7 @@ namespace Paris.Game.Actor
         {
             switch ( stateStep )
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     {
                         // Start the attack.
                         CurrentPlayerAttack = _flyingGuillotineAttack;
@@ -880,7 +880,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     {
                         TimeInAir += delta;
 
@@ -934,7 +934,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     {
                         StopAttack();
                     }

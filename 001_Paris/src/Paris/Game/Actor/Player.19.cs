@@ -26,7 +26,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
     {
         switch (stateStep)
         {
-            case FSM.StateStep.OnEnter:
+            case FSM.StateStep.Constructor:
                 {
                     // Non-authority peers find the cutscene lock themselves.
                     if (!base.HasAuthority)
@@ -55,7 +55,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                     }
                     break;
                 }
-            case FSM.StateStep.OnExec:
+            case FSM.StateStep.Tick:
                 // CutsceneCollisionsEnabled can change mid-cutscene, so the body is kept in line
                 // with it. The collision caches are refreshed only when it actually changes.
                 if (base.BodyComponent.Enabled != CutsceneCollisionsEnabled)
@@ -83,7 +83,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                     _localTimer = 0.1f;
                 }
                 break;
-            case FSM.StateStep.OnExit:
+            case FSM.StateStep.Destructor:
                 // Runs only when actually leaving; re-entering this same state keeps the cutscene
                 // lock, the hurt immunity and the current cutscene.
                 if (_fsm.NextState != _fsm.CurrentState)
@@ -103,7 +103,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
     {
         switch (stateStep)
         {
-            case FSM.StateStep.OnEnter:
+            case FSM.StateStep.Constructor:
                 ((ParisObject)this).SendMessageAll((MessageType)37, (MessageExtraInfo)null);
                 CanBeHurt = false;
                 base.BodyComponent.Displacement.ResetSpeed();
@@ -119,7 +119,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                     _vehicleAnimator.Visible = false;
                 }
                 break;
-            case FSM.StateStep.OnExec:
+            case FSM.StateStep.Tick:
                 if (_vehicleAnimator != null && this.VehicleType != PowerType.None)
                 {
                     _vehicleAnimator.Visible = false;
@@ -164,7 +164,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                 _damageTaker.StartInvulnerability();
                 _fsm.ChangeState(0);
                 break;
-            case FSM.StateStep.OnExit:
+            case FSM.StateStep.Destructor:
                 _fallInHoleDamage = 0;
                 _playerSpawnIDShowTimer = 0f;
                 CanBeHurt = true;
@@ -183,7 +183,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
     {
         switch (stateStep)
         {
-            case FSM.StateStep.OnEnter:
+            case FSM.StateStep.Constructor:
                 base.BodyComponent.Displacement.ResetSpeed();
                 _replicateCheerUpTarget = true;
                 Face((GameObject2d)_cheerUpTarget);
@@ -211,7 +211,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                 _localTimer = _cheerUpEaseInDuration;
                 _cheerUpFXHasPlayed = false;
                 break;
-            case FSM.StateStep.OnExec:
+            case FSM.StateStep.Tick:
                 {
                     Face((GameObject2d)_cheerUpTarget);
                     if (Paused && !base.Animator.Finished)
@@ -257,7 +257,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                     }
                     break;
                 }
-            case FSM.StateStep.OnExit:
+            case FSM.StateStep.Destructor:
                 _cheerUpTarget = null;
                 break;
         }
@@ -267,7 +267,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
     {
         switch (stateStep)
         {
-            case FSM.StateStep.OnEnter:
+            case FSM.StateStep.Constructor:
                 base.BodyComponent.Displacement.Speed = Vector3.Zero;
                 base.BodyComponent.Displacement.Acceleration = new Vector3(0f, 0f, GravityAcceleration);
                 base.BodyComponent.Displacement.MaxSpeed = new Vector3(0f, 0f, GravityMaxSpeed);
@@ -276,7 +276,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                 _localTimer = 0.18f;
                 _cheerUpFXHasPlayed = false;
                 break;
-            case FSM.StateStep.OnExec:
+            case FSM.StateStep.Tick:
                 _localTimer -= deltaTime;
                 // The FX plays once, after the 0.18 s lead-in, and only after the giver reports
                 // ready. Unpausing the giver here ends its wait.
@@ -293,7 +293,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                     _fsm.ChangeState(0);
                 }
                 break;
-            case FSM.StateStep.OnExit:
+            case FSM.StateStep.Destructor:
                 _cheerUpTarget = null;
                 break;
         }
@@ -307,7 +307,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
         BaseStateCheeredUp(stateStep, deltaTime);
         switch (stateStep)
         {
-            case FSM.StateStep.OnExec:
+            case FSM.StateStep.Tick:
                 break;
             default:
                 return;
@@ -329,7 +329,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
     {
         switch (stateStep)
         {
-            case FSM.StateStep.OnEnter:
+            case FSM.StateStep.Constructor:
                 base.BodyComponent.Displacement.Speed = Vector3.Zero;
                 base.BodyComponent.Displacement.Acceleration = new Vector3(0f, 0f, GravityAcceleration);
                 base.BodyComponent.Displacement.MaxSpeed = new Vector3(0f, 0f, GravityMaxSpeed);
@@ -343,7 +343,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                     // false for every peer.
                     _reviveTarget?.SetReviveInstigator(this);
                 }
-                if (((NetworkManagerBase)Singleton<NetworkManager>.Singleton).IsConnected && Role == NetworkRole.Server)
+                if (((NetworkManagerBase)Singleton<NetworkManager>.Singleton).IsConnected && Role == NetworkRole.Authority)
                 {
                     SendMessage((ParisObject)_reviveTarget, (MessageType)95);
                 }
@@ -354,7 +354,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                 _cheerUpInitialPosition = base.Position2D;
                 _reviveSuccess = false;
                 break;
-            case FSM.StateStep.OnExec:
+            case FSM.StateStep.Tick:
                 {
                     if (base.Animator.Finished && base.Animator.CurrentAnimationName == "ReviveStart")
                     {
@@ -411,7 +411,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                     }
                     break;
                 }
-            case FSM.StateStep.OnExit:
+            case FSM.StateStep.Destructor:
                 {
                     // The cancel message is sent only while the target still names this fighter as
                     // its instigator.
@@ -441,7 +441,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
     {
         switch (stateStep)
         {
-            case FSM.StateStep.OnEnter:
+            case FSM.StateStep.Constructor:
                 PlayAnimation("ReviveEnd", false, 1f);
                 if (CharacterInfo != null)
                 {
@@ -449,7 +449,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                 }
                 base.BodyComponent.IsAffectedByPlayfieldPassiveSpeed = false;
                 break;
-            case FSM.StateStep.OnExec:
+            case FSM.StateStep.Tick:
                 {
                     // A sprint check may take over from the end of the animation. Otherwise, when
                     // the animation finishes, the fighter goes back to movement.
@@ -461,7 +461,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                     }
                     break;
                 }
-            case FSM.StateStep.OnExit:
+            case FSM.StateStep.Destructor:
                 base.BodyComponent.IsAffectedByPlayfieldPassiveSpeed = true;
                 break;
         }
@@ -475,7 +475,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
     {
         switch (stateStep)
         {
-            case FSM.StateStep.OnEnter:
+            case FSM.StateStep.Constructor:
                 // Cannot be hurt until the getup is done; OnExit restores it.
                 CanBeHurt = false;
                 base.BodyComponent.Displacement.Speed = Vector3.Zero;
@@ -486,7 +486,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                 StartReviveFlashFX();
                 _localTimer = ReviveAnimDelay;
                 break;
-            case FSM.StateStep.OnExec:
+            case FSM.StateStep.Tick:
                 if (_localTimer > 0f)
                 {
                     _localTimer -= deltaTime;
@@ -506,7 +506,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                     _fsm.ChangeState(0);
                 }
                 break;
-            case FSM.StateStep.OnExit:
+            case FSM.StateStep.Destructor:
                 CanBeHurt = true;
                 base.BodyComponent.IsAffectedByPlayfieldPassiveSpeed = true;
                 StopTintedFlashEffect();
@@ -518,7 +518,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
     {
         switch (stateStep)
         {
-            case FSM.StateStep.OnEnter:
+            case FSM.StateStep.Constructor:
                 base.BodyComponent.Enabled = false;
                 Scene2d.Active.CollisionManager.InvalidateGameObject((GameObject2d)this);
                 Scene2d.Active.CollisionManager.InvalidateRigidBody(base.BodyComponent);
@@ -536,7 +536,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                     PlayAnimation("Walk");
                 }
                 break;
-            case FSM.StateStep.OnExec:
+            case FSM.StateStep.Tick:
                 {
                     // Progress is read before and after the tick, so the switch to the fall
                     // animation happens once, on the frame that crosses halfway.
@@ -562,7 +562,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                     }
                     break;
                 }
-            case FSM.StateStep.OnExit:
+            case FSM.StateStep.Destructor:
                 // Collisions come back only when the tween asks for it, so a chain of hops can
                 // keep them off.
                 if (_howToPlayHopRestoreCollisions)
@@ -579,7 +579,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
     {
         switch (stateStep)
         {
-            case FSM.StateStep.OnEnter:
+            case FSM.StateStep.Constructor:
                 {
                     _shouldCelebrate = false;
                     if (_shouldCelebrateWithVO)
@@ -607,7 +607,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                     FinishCelebration = false;
                     break;
                 }
-            case FSM.StateStep.OnExec:
+            case FSM.StateStep.Tick:
                 {
                     bool isMutationApplied = IsMutationApplied;
                     // A mutation drives its own animator, so the right one is checked for the end
@@ -632,7 +632,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                     }
                     break;
                 }
-            case FSM.StateStep.OnExit:
+            case FSM.StateStep.Destructor:
                 base.BodyComponent.Enabled = true;
                 Scene2d.Active.CollisionManager.InvalidateGameObject((GameObject2d)this);
                 Scene2d.Active.CollisionManager.InvalidateRigidBody(base.BodyComponent);
@@ -649,10 +649,10 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
     {
         switch (stateStep)
         {
-            case FSM.StateStep.OnEnter:
+            case FSM.StateStep.Constructor:
                 _radicalModeWaitingToActivate = true;
                 break;
-            case FSM.StateStep.OnExec:
+            case FSM.StateStep.Tick:
                 {
                     // Waits until any freeze frame is over; the flag stops the HUD being started
                     // again on later frames.
@@ -678,7 +678,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                     break;
                 }
             // Restores the visibility and shadow that were hidden for the HUD sequence.
-            case FSM.StateStep.OnExit:
+            case FSM.StateStep.Destructor:
                 Visible = true;
                 ToggleShadow(true);
                 break;
@@ -689,7 +689,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
     {
         switch (stateStep)
         {
-            case FSM.StateStep.OnEnter:
+            case FSM.StateStep.Constructor:
                 // Only on entry from state 38 is the bounce forced, and only if it is not already
                 // playing.
                 if (_fsm.PreviousState == 38 && base.Animator.CurrentAnimationName != "KnockdownBounce")
@@ -698,7 +698,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                 }
                 HowToPlayHurtShouldPause = true;
                 break;
-            case FSM.StateStep.OnExec:
+            case FSM.StateStep.Tick:
                 _localTimer -= deltaTime;
                 // Leaves only once the hurt pause has happened and the freeze frame is over.
                 if (HowToPlayHurtDidPause && Scene2d.Active.FreezeFrameDuration <= 0f)
@@ -706,7 +706,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                     _fsm.ChangeState(_howToPlayDramaticPauseNextState);
                 }
                 break;
-            case FSM.StateStep.OnExit:
+            case FSM.StateStep.Destructor:
                 // Resets the next state to byte.MaxValue, so a later pause does not reuse this
                 // one's target.
                 _howToPlayDramaticPauseNextState = byte.MaxValue;

@@ -344,23 +344,23 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IAni
 				{
 					if (PInfo.IsLocalPlayer)
 					{
-						return NetworkRole.AUTHORITY;
+						return NetworkRole.Authority;
 					}
 
 					if (!NetworkManagerBase.Singleton.IsHost)
 					{
-						return NetworkRole.SIMULATED_PROXY;
+						return NetworkRole.SimulatedProxy;
 					}
 
-					return NetworkRole.MANUFACTURED_PROXY;
+					return NetworkRole.SharedAuthority;
 				}
 
 				if (!NetworkManagerBase.Singleton.IsHost)
 				{
-					return NetworkRole.AUTONOMOUS_PROXY;
+					return NetworkRole.AutonomousProxy;
 				}
 
-				return NetworkRole.AUTHORITY;
+				return NetworkRole.Authority;
 			}
 
 			return base.Role;
@@ -377,22 +377,22 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IAni
 				{
 					if (PInfo.IsLocalPlayer)
 					{
-						return NetworkRole.MANUFACTURED_PROXY;
+						return NetworkRole.SharedAuthority;
 					}
 
-					return NetworkRole.AUTHORITY;
+					return NetworkRole.Authority;
 				}
 
 				if (!NetworkManagerBase.Singleton.IsHost)
 				{
-					return NetworkRole.AUTHORITY;
+					return NetworkRole.Authority;
 				}
 
-				return NetworkRole.AUTONOMOUS_PROXY;
+				return NetworkRole.AutonomousProxy;
 			}
 
 			// Offline, or with no PInfo, the remote side is always treated as authority.
-			return NetworkRole.AUTHORITY;
+			return NetworkRole.Authority;
 		}
 	}
 

@@ -319,7 +319,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     {
                         CheckChangeDirection();
 
@@ -355,7 +355,7 @@ namespace Paris.Game.Actor
                         break;
                     }
 
-                case FSM.StateStep.Run:
+                case FSM.StateStep.Tick:
                     {
                         // Switches the charge FX to its attack animation once the player reaches
                         // the recovery animation. The check on the current name avoids restarting
@@ -369,7 +369,7 @@ namespace Paris.Game.Actor
                         break;
                     }
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     // The charge FX is deactivated and dropped on exit so a later attack does not
                     // reuse it.
                     if (_heavySwingChargeFX != null)
@@ -383,7 +383,7 @@ namespace Paris.Game.Actor
             // This runs after BaseStateAttack so it overrides the loop timer that Enter set. A
             // counter special whose reaction already fired jumps straight to its loop animation
             // with no wait.
-            if (stateStep == FSM.StateStep.Enter && IsMutationApplied &&
+            if (stateStep == FSM.StateStep.Constructor && IsMutationApplied &&
                 CurrentPlayerAttack != null && CurrentPlayerAttack == _mutation.SpecialAttack &&
                 _mutation.Info.SpecialIsCounter && _mutation.IsCounterReactionActivated)
             {
@@ -402,10 +402,10 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     break;
 
-                case FSM.StateStep.Run:
+                case FSM.StateStep.Tick:
                     // Only the authoritative instance decides when to leave. The early return also
                     // skips forwarding Run to the mutation here, while Enter and Exit are still
                     // forwarded.
@@ -425,7 +425,7 @@ namespace Paris.Game.Actor
 
                     break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     break;
             }
 
@@ -439,10 +439,10 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     break;
 
-                case FSM.StateStep.Run:
+                case FSM.StateStep.Tick:
                     // Same rule as the wall hit. Non-authoritative instances return before the
                     // mutation sees Run, and leaving to Idle also skips that frame's forward.
                     if (!HasAuthority)
@@ -458,7 +458,7 @@ namespace Paris.Game.Actor
 
                     break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     break;
             }
 
@@ -472,7 +472,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     CanBeHurt = false;
 
                     // The FX spawns 0.03 above the player and keeps that same offset while linked,
@@ -503,7 +503,7 @@ namespace Paris.Game.Actor
 
                     break;
 
-                case FSM.StateStep.Run:
+                case FSM.StateStep.Tick:
                     _localTimer -= deltaTime;
 
                     // Also leaves if the FX was deactivated or is gone, so the state never
@@ -516,7 +516,7 @@ namespace Paris.Game.Actor
 
                     break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     
                     // Mutation activation is only finished when the state exits, however it ends.
                     OnActivateMutationComplete(false);
@@ -540,12 +540,12 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     PlayAnimation("Teleport");
                     CanBeHurt = false;
                     break;
 
-                case FSM.StateStep.Run:
+                case FSM.StateStep.Tick:
                     if (Animator.Finished)
                     {
                         // The same "Teleport" animation runs twice. Forward, it ends by moving the
@@ -575,12 +575,12 @@ namespace Paris.Game.Actor
                                 Vector2 randPosition = ParisMath.GetRandom(bounds);
                             
                                 HeightmapInfo info = RigidBody.FindFloorHeight3D(CollisionBox, randPosition);
-                                PlayfieldFlag allowedSpawnFlags = Scene.AllowSpawningOverPits ? PlayfieldFlag.Pit | PlayfieldFlag.Error : PlayfieldFlag.Pit;
+                                PlayfieldFlag allowedSpawnFlags = Scene.AllowSpawningOverPits ? PlayfieldFlag.FLOOR | PlayfieldFlag.PIT : PlayfieldFlag.FLOOR;
                             
                                 // A candidate is used only when its floor flag shares a bit with
                                 // allowedSpawnFlags and a floor height below short.MaxValue was
                                 // found.
-                                if ((info.Flag & allowedSpawnFlags) != PlayfieldFlag.None && info.Height < short.MaxValue)
+                                if ((info.Flag & allowedSpawnFlags) != PlayfieldFlag.NONE && info.Height < short.MaxValue)
                                 {
                                     float dist2 = (randPosition - Position2D).LengthSquared();
                                     if (dist2 > furthestDist2)
@@ -602,7 +602,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     CanBeHurt = true;
                     break;
             }
@@ -612,7 +612,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     // The tween arcs through a peak set below the end point on Z by the suck-in
                     // intensity.
                     Vector3 peakPosition = _portalSuckEnd.WithZ(_portalSuckEnd.Z - GameSettings.Singleton.SurvivalRewardPortalSuckInIntensity);
@@ -641,7 +641,7 @@ namespace Paris.Game.Actor
 
                     break;
 
-                case FSM.StateStep.Run:
+                case FSM.StateStep.Tick:
                     _portalSuckTween.Tick(deltaTime);
                     Position = _portalSuckTween.Position;
                     
@@ -668,7 +668,7 @@ namespace Paris.Game.Actor
 
                     break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     // Exit restores body, collision and hurtability even if the state is left
                     // before the tween ends. Visibility is not restored here.
                     _portalSuckTween.Stop();

@@ -19,7 +19,7 @@ namespace Paris.Game.Actor {
     #region Player State: Rising Kick
     public virtual void StateRisingKick(FSM.StateStep stateStep, float deltaTime) {
       switch(stateStep) {
-        case FSM.StateStep.Enter:
+        case FSM.StateStep.Constructor:
           SetupCheckHeavyAttack();
 
           CurrentPlayerAttack = _risingKickAttack;
@@ -52,7 +52,7 @@ namespace Paris.Game.Actor {
           // Records an aerial rising kick only when it began from a full jump.
           _hasDoneAerialRisingKick = _isFullJump;
           break;
-        case FSM.StateStep.Update:
+        case FSM.StateStep.Tick:
           TimeInAir += deltaTime;
 
           UpdateAttack(deltaTime, HomingDataType.Normal);
@@ -143,7 +143,7 @@ namespace Paris.Game.Actor {
             }
           }
           break;
-        case FSM.StateStep.Exit:
+        case FSM.StateStep.Destructor:
           StopAttack(false);
 
           _attackButtonHeldTimer = 0;
@@ -154,7 +154,7 @@ namespace Paris.Game.Actor {
     #region State: Whirlwind Attack
     public void StateWhirlwindAttack(FSM.StateStep stateStep, float deltaTime) {
       switch(stateStep) {
-        case FSM.StateStep.Enter:
+        case FSM.StateStep.Constructor:
           CurrentPlayerAttack = _whirlwindAttack;
           StartAttack(CurrentPlayerAttack, HomingDataType.Normal, true);
 
@@ -186,7 +186,7 @@ namespace Paris.Game.Actor {
             }
           }
           break;
-        case FSM.StateStep.Update:
+        case FSM.StateStep.Tick:
           _localTimer -= deltaTime;
           if(_localTimer <= 0) {
             if(_whirlwindFX == null || !_whirlwindFX.Active) {
@@ -221,7 +221,7 @@ namespace Paris.Game.Actor {
             HandleMovement(false);
           }
           break;
-        case FSM.StateStep.Exit:
+        case FSM.StateStep.Destructor:
           StopAttack(false);
 
           HorizontalFlipped = _lastMovementFlip;
@@ -238,7 +238,7 @@ namespace Paris.Game.Actor {
     #region State Hurt
     public void StateHurt(FSM.StateStep stateStep, float deltaTime) {
       switch(stateStep) {
-        case FSM.StateStep.Enter:
+        case FSM.StateStep.Constructor:
           BodyComponent.Displacement.Speed = Vector3.Zero;
           BodyComponent.Displacement.MaxSpeed = new Vector3(0, 0, GravityMaxSpeed);
           StartNormalHit(false);
@@ -276,7 +276,7 @@ namespace Paris.Game.Actor {
           }
 
           break;
-        case FSM.StateStep.Update:
+        case FSM.StateStep.Tick:
           UpdateNormalHit(deltaTime);
 
           StartSprintCheck();
@@ -308,7 +308,7 @@ namespace Paris.Game.Actor {
           }
 
           break;
-        case FSM.StateStep.Exit:
+        case FSM.StateStep.Destructor:
           StopNormalHit(false);
           break;
       }
@@ -322,7 +322,7 @@ namespace Paris.Game.Actor {
     #region Electrocuted
     public void StateElectrocutedReaction(FSM.StateStep stateStep, float deltaTime) {
       switch(stateStep) {
-        case FSM.StateStep.Enter:
+        case FSM.StateStep.Constructor:
           // In the air the current speed is kept, and the restored gravity makes the player fall
           // during the shock.
           if(OnGround || IsInStateGrabReaction) {
@@ -350,7 +350,7 @@ namespace Paris.Game.Actor {
           _isSprintJump = false;
           _isSuperJump = false;
           break;
-        case FSM.StateStep.Update:
+        case FSM.StateStep.Tick:
           if(IsOnGround) {
             BodyComponent.Displacement.Speed = BodyComponent.Displacement.Speed.WithZ(0);
           }
@@ -396,7 +396,7 @@ namespace Paris.Game.Actor {
             }
           }
           break;
-        case FSM.StateStep.Exit:
+        case FSM.StateStep.Destructor:
           StopNormalHit(false);
           break;
       }
@@ -406,7 +406,7 @@ namespace Paris.Game.Actor {
     #region Lasso
     public void StateLassoGrabReaction(FSM.StateStep stateStep, float deltaTime) {
       switch(stateStep) {
-        case FSM.StateStep.Enter:
+        case FSM.StateStep.Constructor:
           StartGrabReactionRecurringDamage(Character.GrabType.RoadkillRodneyLassoGrab, previousStateInterrupt: true);
           PlayAnimation("HeldLasso");
           AudioManager.Singleton.PlaySound(StartLassoGrabSound);
@@ -416,7 +416,7 @@ namespace Paris.Game.Actor {
           _wasStateInterrupted = true;
           _buttonMashAnim.Play(SettingsSaveGame.StaticGrabEscapeType ? "Buttonmash" : "Buttonhold");
           break;
-        case FSM.StateStep.Update:
+        case FSM.StateStep.Tick:
           UpdateGrabReaction(deltaTime, false);
           if(HasAuthority) {
             var result = UpdateGrabReactionRecurringDamage(deltaTime);
@@ -427,7 +427,7 @@ namespace Paris.Game.Actor {
             }
           }
           break;
-        case FSM.StateStep.Exit:
+        case FSM.StateStep.Destructor:
           _buttonMashAnim.Visible = false;
           // The notice is sent by the authority, or while the player leaves the game.
           if(HasAuthority || IsLeavingGame) {
@@ -444,7 +444,7 @@ namespace Paris.Game.Actor {
     #region Whip
     public void StateWhipGrabReaction(FSM.StateStep stateStep, float deltaTime) {
       switch(stateStep) {
-        case FSM.StateStep.Enter:
+        case FSM.StateStep.Constructor:
           StartGrabReactionRecurringDamage(Character.GrabType.FootWhipGrab, previousStateInterrupt: true);
           PlayAnimation("HeldLasso");
           AudioManager.Singleton.PlaySound(StartLassoGrabSound);
@@ -459,7 +459,7 @@ namespace Paris.Game.Actor {
           _wasStateInterrupted = true;
           _buttonMashAnim.Play(SettingsSaveGame.StaticGrabEscapeType ? "Buttonmash" : "Buttonhold");
           break;
-        case FSM.StateStep.Update:
+        case FSM.StateStep.Tick:
           UpdateGrabReaction(deltaTime, false);
           if(HasAuthority) {
             var result = UpdateGrabReactionRecurringDamage(deltaTime);
@@ -470,7 +470,7 @@ namespace Paris.Game.Actor {
             }
           }
           break;
-        case FSM.StateStep.Exit:
+        case FSM.StateStep.Destructor:
           _buttonMashAnim.Visible = false;
           if(HasAuthority || IsLeavingGame) {
             if(_wasStateInterrupted && _specialGrabInstigator != null && _specialGrabInstigator.GameObject.Active) {
@@ -486,7 +486,7 @@ namespace Paris.Game.Actor {
     #region Small Bite
     public void StateSmallBiteGrabReaction(FSM.StateStep stateStep, float deltaTime) {
       switch(stateStep) {
-        case FSM.StateStep.Enter:
+        case FSM.StateStep.Constructor:
           // Unlike the other grabs, this one does not mark the previous state as interrupted.
           StartGrabReactionRecurringDamage(_smallBiteGrabType, previousStateInterrupt: false);
           PlayAnimation("GrabbedMauser");
@@ -496,7 +496,7 @@ namespace Paris.Game.Actor {
           _wasStateInterrupted = true;
           _buttonMashAnim.Play(SettingsSaveGame.StaticGrabEscapeType ? "Buttonmash" : "Buttonhold");
           break;
-        case FSM.StateStep.Update:
+        case FSM.StateStep.Tick:
           UpdateGrabReaction(deltaTime, true);
           if(HasAuthority) {
             var result = UpdateGrabReactionRecurringDamage(deltaTime);
@@ -507,7 +507,7 @@ namespace Paris.Game.Actor {
             }
           }
           break;
-        case FSM.StateStep.Exit:
+        case FSM.StateStep.Destructor:
           _buttonMashAnim.Visible = false;
 
           // The end position is read from the current animation's anchor before the grab is torn
@@ -534,7 +534,7 @@ namespace Paris.Game.Actor {
     #region Big Bite
     public void StateBigBiteGrabReaction(FSM.StateStep stateStep, float deltaTime) {
       switch(stateStep) {
-        case FSM.StateStep.Enter:
+        case FSM.StateStep.Constructor:
           StartGrabReactionRecurringDamage(Character.GrabType.BigBite, previousStateInterrupt: true);
           PlayAnimation("GrabbedMothermauserStart");
           // Stays false for the whole grab. Exit sets it back.
@@ -560,7 +560,7 @@ namespace Paris.Game.Actor {
           Scene2d.Active.CollisionManager.InvalidateGameObject(this);
           Scene2d.Active.CollisionManager.InvalidateRigidBody(BodyComponent);
           break;
-        case FSM.StateStep.Update:
+        case FSM.StateStep.Tick:
           // The body may have been enabled again since Enter, so it is disabled and invalidated
           // again on every frame.
           if(BodyComponent.Enabled) {
@@ -621,7 +621,7 @@ namespace Paris.Game.Actor {
             }
           }
           break;
-        case FSM.StateStep.Exit:
+        case FSM.StateStep.Destructor:
           _buttonMashAnim.Visible = false;
           CanBeHurt = true;
           BodyComponent.Enabled = true;

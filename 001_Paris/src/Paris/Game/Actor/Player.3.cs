@@ -68,58 +68,58 @@ namespace Paris.Game.Actor
         protected HealthBlinkPlayer _healthBlink;
         #endregion
         #region Public members
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Player" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Player" ), Description( "" )]
         public Vector2 PlayerSpawnIDOffset { get; set; } = new Vector2( 0, -62 );
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Player" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Player" ), Description( "" )]
         public Vector2 ReviveInstigatorHUDOffset { get; set; } = new Vector2( -16, -82 );
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Player" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Player" ), Description( "" )]
         public Vector2 GrabReactionHUDOffset { get; set; } = new Vector2( -16, -82 );
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Player" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Player" ), Description( "" )]
         public Vector2 ButtonMashHUDOffset { get; set; } = new Vector2( -1, -64 );
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Attacks" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Attacks" ), Description( "" )]
         public float DiveKickMinHeight { get; set; } = 50;
         /// <summary>
         /// This is tuned apart from DiveKickMinHeight even though both default to 50.
         /// </summary>
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Attacks" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Attacks" ), Description( "" )]
         public float SuperDiveKickMinHeight { get; set; } = 50;
 
         /// <summary>
         /// At 35 this defaults lower than the dive kick minimums of 50.
         /// </summary>
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Attacks" ), Description( "For Flying Guillotine or Somersault" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Attacks" ), Description( "For Flying Guillotine or Somersault" )]
         public float FlyingGuillotineMinHeight { get; set; } = 35;
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Attacks" ), Description( "Height of the Player. Used in some enemy attack to aim at the head." )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Attacks" ), Description( "Height of the Player. Used in some enemy attack to aim at the head." )]
         public float Height { get; set; } = 60;
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - VFX" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - VFX" ), Description( "" )]
         public Vector2 SpecialFlashOffset { get; set; } = new Vector2( -12, -48 );
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - VFX" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - VFX" ), Description( "" )]
         public Vector2 ReviveAnimOffset { get; set; } = new Vector2( 0, -32 );
         
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Attacks" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Attacks" ), Description( "" )]
         public float SlidingKickLoopDuration { get; set; } = 0.45f;
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - VFX" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - VFX" ), Description( "" )]
         public Vector3 ReviveFXOffset { get; set; } = new Vector3( -14, 0, 16 );
 
         /// <summary>
         /// This delay separates the start of the revive VFX from the revive anim, so it sets how
         /// long the VFX plays alone.
         /// </summary>
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - VFX" ), Description( "Delay between starting the Revive (VFX) and playing the actual Revive anim." )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - VFX" ), Description( "Delay between starting the Revive (VFX) and playing the actual Revive anim." )]
         public float ReviveAnimDelay { get; set; } = 0.35f;
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - VFX" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - VFX" ), Description( "" )]
         public float CheerUpPositionOffsetX { get; set; } = 56;
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - VFX" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - VFX" ), Description( "" )]
         public float RevivePositionOffsetX { get; set; } = 32;
 
         /// <summary>
@@ -127,160 +127,160 @@ namespace Paris.Game.Actor
         /// depends on both players' values. The default X axis of 36 is three times the Y axis of
         /// 12, so more distance is allowed on X than on Y.
         /// </summary>
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Combat" ), Description( "The two axis of the ellipse that must touch another Player's ReviveReach ellipse to perform a Revive." )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Combat" ), Description( "The two axis of the ellipse that must touch another Player's ReviveReach ellipse to perform a Revive." )]
         public Vector2 ReviveReach { get; set; } = new Vector2( 36, 12 );
 
         /// <summary>
         /// This is wider on X than ReviveReach (48 against 36) with the same Y of 12, so with
         /// defaults a cheer-up reaches on X where a revive cannot.
         /// </summary>
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Combat" ), Description( "The two axis of the ellipse that must touch another Player's CheerUpReach ellipse to perform a CheerUp." )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Combat" ), Description( "The two axis of the ellipse that must touch another Player's CheerUpReach ellipse to perform a CheerUp." )]
         public Vector2 CheerUpReach { get; set; } = new Vector2( 48f, 12f );
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Combat" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Combat" ), Description( "" )]
         public float GrabRecovery { get; set; } = 0.5f;
 
         /// <summary>
         /// The default of One scales both axes by 1 and leaves the throw impulse unchanged. For
         /// example, (2, 1) would double only the X part, and a 0 on an axis removes that axis.
         /// </summary>
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Combat" ), Description( "Factors for the two axis of the throw attack impulse applied to the thrown enemy." )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Combat" ), Description( "Factors for the two axis of the throw attack impulse applied to the thrown enemy." )]
         public Vector2 ImpulseFactors { get; set; } = Vector2.One;
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Sound" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Sound" ), Description( "" )]
         public SoundID StartLassoGrabSound { get; set; } = new SoundID( "Leo_HeldLasso" );
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Sound" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Sound" ), Description( "" )]
         public SoundID StartFrozenReactionSound { get; set; } = new SoundID();
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Sound" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Sound" ), Description( "" )]
         public SoundID StartBurntReactionSound { get; set; } = new SoundID();
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Sound" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Sound" ), Description( "" )]
         public SoundID StartElectrifiedReactionSound { get; set; } = new SoundID();
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Sound" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Sound" ), Description( "" )]
         public SoundID StartSquishedSound { get; set; } = new SoundID();
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Sound" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Sound" ), Description( "" )]
         public SoundID ChargeAttackSoundLoop { get; set; } = new SoundID( "Mike_HeavyAttack_Charging_Loop" );
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Sound" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Sound" ), Description( "" )]
         public SoundID NinjaPowerBar1FilledSound { get; set; } = new SoundID();
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Sound" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Sound" ), Description( "" )]
         public SoundID NinjaPowerBar2FilledSound { get; set; } = new SoundID();
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Sound" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Sound" ), Description( "" )]
         public SoundID NinjaPowerBar3FilledSound { get; set; } = new SoundID();
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Sound" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Sound" ), Description( "" )]
         public SoundID SlidingKickSound { get; set; } = new SoundID();
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Sound" ), Description( "The sound to play when the player is completely KO and laying on the ground (KnockdownKo anim)." )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Sound" ), Description( "The sound to play when the player is completely KO and laying on the ground (KnockdownKo anim)." )]
         public SoundID KOSound { get; set; } = new SoundID();
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Sound" ), Description( "Sound to play when succesfuly deflecting a projectile." )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Sound" ), Description( "Sound to play when succesfuly deflecting a projectile." )]
         public SoundID DeflectSound { get; set; } = new SoundID();
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Player" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Player" ), Description( "" )]
         public String SpecialAttackName { get; set; } = "PlayerSpecialAttack";
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Player" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Player" ), Description( "" )]
         public String RisingKickName { get; set; } = "PlayerRisingKick";
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Player" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Player" ), Description( "" )]
         public String FlyingKickName { get; set; } = "PlayerFlyingKick";
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Player" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Player" ), Description( "" )]
         public Impulse FlyingKickImpulse { get; set; } = new Impulse( 480, 720 );
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Player" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Player" ), Description( "" )]
         public String SuperFlyingKickName { get; set; } = "";
 
         /// <summary>
         /// This is its own new Impulse, separate from FlyingKickImpulse's, so tuning one kick does
         /// not move the other even though both start at (480, 720).
         /// </summary>
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Player" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Player" ), Description( "" )]
         public Impulse SuperFlyingKickImpulse { get; set; } = new Impulse( 480, 720 );
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Player" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Player" ), Description( "" )]
         public String SomersaultAttackName { get; set; } = "PlayerSomersaultAttack";
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Player" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Player" ), Description( "" )]
         public String ShoulderThrowAttackName { get; set; } = "PlayerShoulderThrow";
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Player" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Player" ), Description( "" )]
         public String StationaryAttack1Name { get; set; } = "PlayerStationaryAttack1";
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Player" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Player" ), Description( "" )]
         public String MovingAttack1Name { get; set; } = "PlayerMovingAttack1";
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Player" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Player" ), Description( "" )]
         public String AerialAttack1Name { get; set; } = "";
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Player" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Player" ), Description( "" )]
         public String StationaryAttack2Name { get; set; } = "PlayerStationaryAttack2";
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Player" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Player" ), Description( "" )]
         public String MovingAttack2Name { get; set; } = "PlayerMovingAttack2";
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Player" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Player" ), Description( "" )]
         public String AerialAttack2Name { get; set; } = "";
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Player" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Player" ), Description( "" )]
         public String StationaryAttack3Name { get; set; } = "PlayerStationaryAttack3";
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Player" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Player" ), Description( "" )]
         public String MovingAttack3Name { get; set; } = "PlayerMovingAttack3";
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Player" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Player" ), Description( "" )]
         public String AerialAttack3Name { get; set; } = "";
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Player" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Player" ), Description( "" )]
         public String StationaryAttack4Name { get; set; } = "";
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Player" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Player" ), Description( "" )]
         public String MovingAttack4Name { get; set; } = "";
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Player" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Player" ), Description( "" )]
         public String StationaryAttackFinisherName { get; set; } = "PlayerStationaryAttackFinisher";
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Player" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Player" ), Description( "" )]
         public String MovingAttackFinisherName { get; set; } = "PlayerMovingAttackFinisher";
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Player" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Player" ), Description( "" )]
         public String AerialAttackFinisherName { get; set; } = "";
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Player" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Player" ), Description( "" )]
         public String ShoulderBashAttackName { get; set; } = "PlayerShoulderBash";
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Player" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Player" ), Description( "" )]
         public String HomerunAttackName { get; set; } = "PlayerHomerunAttack";
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Player" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Player" ), Description( "" )]
         public String SlidingKickName { get; set; } = "PlayerSlidingKick";
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Player" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Player" ), Description( "" )]
         public String HeavySwingAttackName { get; set; } = "PlayerHeavySwingAttack";
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Player" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Player" ), Description( "" )]
         public String HeavySwingSecondAttackName { get; set; } = "";
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Player" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Player" ), Description( "" )]
         public String HeavySwingChargedAttackName { get; set; } = "PlayerHeavySwingAttackCharged";
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Player" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Player" ), Description( "" )]
         public String DiveKickAttackName { get; set; } = "PlayerDiveKick";
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Player" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Player" ), Description( "" )]
         public String SuperDiveKickAttackName { get; set; } = "PlayerSuperDiveKick";
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Player" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Player" ), Description( "" )]
         public String HeavySwingChargedSecondAttackName { get; set; } = "";
 
-        [GameObjectAttributes( GameObjectAttributes.PropertyScope.LevelInstance ), Category( "Class - Player" ), Description( "" )]
+        [GameObjectAttributes( GameObjectAttributes.PropertyScope.Class ), Category( "Class - Player" ), Description( "" )]
         public String TubularSpinName { get; set; } = "PlayerTubularSpin";
 
         /// <summary>

@@ -265,12 +265,12 @@ public partial class Player : Character, IPlayer, IHealthBlink
             // The step is undone only when it goes from a non-boundary cell onto a pit boundary
             // cell. If both positions lie on a boundary, the move is kept, so a player already on
             // the edge can still move.
-            if (info.Flag.HasFlag(PlayfieldFlag.PitBoundary))
+            if (info.Flag.HasFlag(PlayfieldFlag.PIT))
             {
                 HeightmapInfo info2 = Scene.Playfield.GetHeightAtPos(prevPos, true);
                 // The whole previous position is restored, so the step is cancelled rather than
                 // clipped to the edge. Movement along the edge is blocked too.
-                if (!info2.Flag.HasFlag(PlayfieldFlag.PitBoundary))
+                if (!info2.Flag.HasFlag(PlayfieldFlag.PIT))
                 {
                     // If I'm going to go into the pit, stop here
                     _bodyComponent.Position = _bodyComponent.PreviousPosition;

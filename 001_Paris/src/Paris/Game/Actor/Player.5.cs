@@ -94,9 +94,9 @@ namespace Paris.Game.Actor
             // set default collision type
             if (BodyComponent != null)
             {
-                BodyComponent.CollisionType = CollisionFlag.Player;
-                BodyComponent.CollisionMask = CollisionFlag.Boundary;
-                BodyComponent.CollideWithTiles = PlayfieldFlag.Everything;
+                BodyComponent.CollisionType = CollisionFlag.PLAYER;
+                BodyComponent.CollisionMask = CollisionFlag.PLAYFIELD;
+                BodyComponent.CollideWithTiles = PlayfieldFlag.ALL;
             }
 
             ClearActionBackBuffers();
@@ -313,7 +313,7 @@ namespace Paris.Game.Actor
             _hasUnlockedSpecialAttackAir = true;
             _hasUnlockedSpecialAttackDodge = true;
             _hasUnlockedRadicalMode = false;
-            if (GameInfo.Singleton.GameMode == GameMode.Campaign)
+            if (GameInfo.Singleton.GameMode == GameMode.Story)
             {
                 _hasUnlockedSpecialAttackAir = false;
                 _hasUnlockedSpecialAttackDodge = false;
@@ -537,11 +537,11 @@ namespace Paris.Game.Actor
                     (Position.Z < 0.0f && BodyComponent.Displacement.Speed.Z < 0.0f)) ||
                     (IsDoingRoomExit))
                 {
-                    BodyComponent.CollisionMask &= (~CollisionFlag.PlayerBoundary);
+                    BodyComponent.CollisionMask &= (~CollisionFlag.PLAYFIELD);
                 }
                 else
                 {
-                    BodyComponent.CollisionMask |= CollisionFlag.PlayerBoundary;
+                    BodyComponent.CollisionMask |= CollisionFlag.PLAYFIELD;
                 }
             }
 
@@ -698,11 +698,11 @@ namespace Paris.Game.Actor
                     // within the specified double tap time
                     if (_lastShowPlayerIDTime <= GameSettings.Singleton.ShowPlayerIdDoubleTapTimer)
                     {
-                        SendMessageAll(MessageType.ShowPlayerIds);
+                        SendMessageAll(global::Paris.GameMessageType.ShowPlayerID);
                     }
                     else
                     {
-                        SendMessage(this, MessageType.ShowPlayerIds);
+                        SendMessage(this, global::Paris.GameMessageType.ShowPlayerID);
                     }
 
                     // Un-toggle to prevent clutter spam

@@ -83,7 +83,7 @@ namespace Paris.Game.Actor
 
                     if (showHUD)
                     {
-                        if (ContextManager.Singleton.CurrentContext is Paris.Game.System.Stage stage)
+                        if (ContextManager.Singleton.CurrentContext is global::Paris.Game.System.Stage stage)
                         {
                             // The reminder is only shown in stages with index 1 or 2.
                             if (stage.Data.Index == 1 || stage.Data.Index == 2)
@@ -381,7 +381,7 @@ namespace Paris.Game.Actor
             {
                 if (GamePInfo != null && GamePInfo.IsLocalPlayer)
                 {
-                    if (Scene?.HUD is Paris.Game.HUD.MainHUD mainHUD && mainHUD.Paused)
+                    if (Scene?.HUD is global::Paris.Game.HUD.MainHUD mainHUD && mainHUD.Paused)
                     {
                         return Vector2.Zero;
                     }
@@ -752,7 +752,7 @@ namespace Paris.Game.Actor
             // Otherwise the thrown player is told to cancel, which mirrors DoTubularSpinThrown.
             if (_tubularSpinPlayerToThrow == thrown)
             {
-                StatsManagerBase.Singleton.IncrementStatForSave(CurrentSave!, StatType.TubularSpin, 1.0f);
+                StatsManagerBase.Singleton.IncrementStatForSave(CurrentSave!, (int)global::Paris.Game.Data.GameStatsID.TeamAttacks, 1.0f);
                 PlayAnimation("TubularspinThrowStartup");
             }
             else

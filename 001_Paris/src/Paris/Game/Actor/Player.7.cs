@@ -172,9 +172,9 @@ namespace Paris.Game.Actor
         {
             // A thrown player's body becomes a weapon against other players instead of enemies.
             if(IsThrownByOpponent)
-                return CollisionFlag.IsAttack | CollisionFlag.IsPlayer;
+                return CollisionFlag.BREAKABLE | CollisionFlag.PLAYER;
 
-            return CollisionFlag.IsAttack | CollisionFlag.IsEnemy;
+            return CollisionFlag.BREAKABLE | CollisionFlag.ENEMY;
         }
 
         public override int GetVulnerabilityBoxCount()
@@ -195,7 +195,7 @@ namespace Paris.Game.Actor
 
         public override CollisionFlag GetVulnerabilityBoxDefaultType()
         {
-            return CollisionFlag.IsPlayer;
+            return CollisionFlag.PLAYER;
         }
         #endregion
 
@@ -480,7 +480,7 @@ namespace Paris.Game.Actor
                 // break the combo
                 ComboPoints = 0;
                 // The combo reset is sent to the other peers so their HUD shows the broken combo.
-                NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketType.UpdatePlayerInfo,
+                NetworkManagerBase.Singleton.PacketMan.Write((byte)global::Paris.GamePacketType.UpdatePlayerInfo,
                     new PacketUpdatePlayerInfo.UpdatePlayerInfo(GamePInfo, PlayerInfoToUpdate.ComboPoints),
                     false);
 
@@ -501,7 +501,7 @@ namespace Paris.Game.Actor
                 if (PInfo.Controller != null)
                 {
                     // Rumble only when a controller is attached.
-                    PInfo.Controller.SetRumble(RumbleLevel.Heavy, 0.3f);
+                    PInfo.Controller.SetRumble(RumbleLevel.Big, 0.3f);
                 }
 
                 if (_fsm.IsInState(MutationStates.HurtInStateFrozen))

@@ -135,7 +135,7 @@ public partial class Player : Character, IPlayer, IHealthBlink
                         line,
                         color,
                         Color.Black,
-                        Renderer.Alignment.BotCenter
+                        Renderer.Alignment.Centered
                     );
                     // Each following line is drawn 12 pixels below the one before.
                     textDrawPos += 12f * Vector2.UnitY;
@@ -183,7 +183,7 @@ public partial class Player : Character, IPlayer, IHealthBlink
                         remainingSeconds.ToString(),
                         INFINITE_NINJA_POPUP_COLORS[0],
                         Color.Black,
-                        Renderer.Alignment.BotCenter
+                        Renderer.Alignment.Centered
                     );
                 }
             }

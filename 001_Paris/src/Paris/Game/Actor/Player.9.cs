@@ -362,7 +362,7 @@ namespace Paris.Game.Actor
                     {
                         // Throws, slams, tosses and suplexes are acted on only when RemoteRole is
                         // Server; every other copy ignores them.
-                        if (RemoteRole != NetworkRole.Server)
+                        if (RemoteRole != NetworkRole.Authority)
                         {
                             break;
                         }
@@ -387,7 +387,7 @@ namespace Paris.Game.Actor
                     }
                 case (int)MessageTypes.FLING_SLAM:
                     {
-                        if (RemoteRole != NetworkRole.Server)
+                        if (RemoteRole != NetworkRole.Authority)
                         {
                             break;
                         }
@@ -426,7 +426,7 @@ namespace Paris.Game.Actor
                     }
                 case (int)MessageTypes.TOSS:
                     {
-                        if (RemoteRole != NetworkRole.Server)
+                        if (RemoteRole != NetworkRole.Authority)
                         {
                             break;
                         }
@@ -443,7 +443,7 @@ namespace Paris.Game.Actor
                     }
                 case (int)MessageTypes.SUPLEX:
                     {
-                        if (RemoteRole != NetworkRole.Server)
+                        if (RemoteRole != NetworkRole.Authority)
                         {
                             break;
                         }
@@ -474,7 +474,7 @@ namespace Paris.Game.Actor
                         // A cheer-up applies only between a cheering player whose RemoteRole is
                         // Server and this player's server copy, and only when this player is ready
                         // for it.
-                        if (cheeringPlayer == null || cheeringPlayer.RemoteRole != NetworkRole.Server || Role != NetworkRole.Server || !IsReadyForCheeredUp)
+                        if (cheeringPlayer == null || cheeringPlayer.RemoteRole != NetworkRole.Authority || Role != NetworkRole.Authority || !IsReadyForCheeredUp)
                         {
                             break;
                         }
@@ -538,7 +538,7 @@ namespace Paris.Game.Actor
                             }
                         }
 
-                        Scene.ApplyGeneralCameraShake(GameSettings.Singleton.SuperDiveKickGroundImpactShakeIntensity, GameSettings.Singleton.SuperDiveKickGroundImpactShakeDuration, RumbleLevel.Low, ControllerType, ControllerHandle);
+                        Scene.ApplyGeneralCameraShake(GameSettings.Singleton.SuperDiveKickGroundImpactShakeIntensity, GameSettings.Singleton.SuperDiveKickGroundImpactShakeDuration, RumbleLevel.Light, ControllerType, ControllerHandle);
                         break;
                     }
                 case (int)MessageTypes.LEVEL_COMPLETED:
@@ -659,7 +659,7 @@ namespace Paris.Game.Actor
                         // Only the server copy accepts a revive request, only while becoming KO,
                         // only from a player, and only from the first one; later requests are
                         // dropped until the instigator is cleared.
-                        if (Role != NetworkRole.Server || !_fsm.IsInState((int)StateIds.BecomingKO) || !(sender is Player) || _myReviveInstigator != null)
+                        if (Role != NetworkRole.Authority || !_fsm.IsInState((int)StateIds.BecomingKO) || !(sender is Player) || _myReviveInstigator != null)
                         {
                             break;
                         }
@@ -696,7 +696,7 @@ namespace Paris.Game.Actor
                             _reviveTarget._isMyReviveInstigatorAcknowledged = true;
                         }
 
-                        if (RemoteRole != NetworkRole.Server || PInfo.IsLocalPlayer)
+                        if (RemoteRole != NetworkRole.Authority || PInfo.IsLocalPlayer)
                         {
                             break;
                         }
@@ -704,7 +704,7 @@ namespace Paris.Game.Actor
                         _reviveTarget = null;
 
                         Player sendingPlayer = sender as Player;
-                        if (RemoteRole != NetworkRole.Server)
+                        if (RemoteRole != NetworkRole.Authority)
                         {
                             break;
                         }
@@ -769,7 +769,7 @@ namespace Paris.Game.Actor
 
                 case (int)MessageTypes.RAT_KING_SWANG_MESSAGE:
                 {
-                    if (RemoteRole != NetworkRole.Server)
+                    if (RemoteRole != NetworkRole.Authority)
                     {
                         break;
                     }
@@ -802,7 +802,7 @@ namespace Paris.Game.Actor
                 {
                     // Score is applied only on the server copy, which keeps the total counted in
                     // one place.
-                    if (Role != NetworkRole.Server)
+                    if (Role != NetworkRole.Authority)
                     {
                         break;
                     }
@@ -814,7 +814,7 @@ namespace Paris.Game.Actor
                 }
                 case (int)MessageTypes.SPAWN_SCORE_POPUP:
                 {
-                    if (RemoteRole != NetworkRole.Server)
+                    if (RemoteRole != NetworkRole.Authority)
                     {
                         break;
                     }
@@ -827,7 +827,7 @@ namespace Paris.Game.Actor
                 {
                     // Only non-server copies replay the somersault attack, and only while still in
                     // the Somersault state.
-                    if (Role == NetworkRole.Server || !_fsm.IsInState((int)StateIds.Somersault))
+                    if (Role == NetworkRole.Authority || !_fsm.IsInState((int)StateIds.Somersault))
                     {
                         break;
                     }
@@ -838,7 +838,7 @@ namespace Paris.Game.Actor
                 }
                 case (int)MessageTypes.SUPER_JUMP_CLIENT:
                 {
-                    if (Role == NetworkRole.Server || !_fsm.IsInState((int)StateIds.Fall))
+                    if (Role == NetworkRole.Authority || !_fsm.IsInState((int)StateIds.Fall))
                     {
                         break;
                     }

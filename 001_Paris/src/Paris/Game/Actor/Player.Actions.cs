@@ -11,6 +11,7 @@ using CalteRia.Messaging;
 using CalteRia.Physic;
 using CalteRia.Scene;
 using Paris.Game.Combat;
+using Paris.Game.Damage;
 using Paris.Game.Data;
 using Paris.Game.Effects;
 using Paris.Game.Menu;
@@ -135,7 +136,7 @@ public partial class Player :
         // The Freeze flag is stripped so the recurring hits taken while frozen do not freeze the
         // player again.
         _pendingHitReceivedResult.DamageInfo.DamageProperties =
-            _pendingHitReceivedResult.DamageInfo.DamageProperties & ~DamageFlag.Freeze;
+            _pendingHitReceivedResult.DamageInfo.DamageProperties & ~DamageFlag.CustomHurt;
         _recurringDamageDelay = delayBetweenApplyDamage;
         _recurringDamageCount = damageApplicationCount;
         // Only a paradox-crystal freeze limits the hits to one and lets outside attacks hurt the
@@ -531,11 +532,11 @@ public partial class Player :
                 _grabReactionAlternateAnimTimer < 9999f)
             {
                 // XBox360-type controllers also count the jump-attack and taunt actions.
-                if ((Controller.GetControllerType() != ParisInputType.XBox360 &&
+                if ((Controller.GetControllerType() != ParisInputType.Touch &&
                      (IsTriggered(Controller.AttackAction) || IsTriggered(Controller.JumpAction) ||
                       IsTriggered(Controller.SpecialAttackAction) ||
                       IsTriggered(Controller.BackflipAction))) || (Controller.GetControllerType() ==
-                                                                   ParisInputType.XBox360 &&
+                                                                   ParisInputType.Touch &&
                                                                    (IsTriggered(Controller.JumpAttackAction) ||
                                                                     IsTriggered(Controller.JumpAction) ||
                                                                     IsTriggered(Controller.SpecialAttackAction) ||
@@ -628,7 +629,7 @@ public partial class Player :
 
     private void StartNinjaPowerGainFX()
     {
-        PInfo.Controller?.SetRumble(RumbleLevel.Rumblelow, PLAYER_SPAWN_ID_FLASH_INTERVAL);
+        PInfo.Controller?.SetRumble(RumbleLevel.Light, PLAYER_SPAWN_ID_FLASH_INTERVAL);
         switch (NinjaPowerStackCount)
         {
             case 1:
@@ -643,7 +644,7 @@ public partial class Player :
                 break;
         }
 
-        PInfo.Controller?.SetRumble(RumbleLevel.Rumblelow, PLAYER_SPAWN_ID_FLASH_INTERVAL);
+        PInfo.Controller?.SetRumble(RumbleLevel.Light, PLAYER_SPAWN_ID_FLASH_INTERVAL);
         AudioManager.Singleton.PlaySound(NinjaPowerBar1FilledSound);
         // The flash spawns a quarter of the visible height above the feet and 0.01 ahead in Y.
         Vector3 position = ParisMath.WithZ(Position, Position.Z + GetVisibilityZone().Height / 4);

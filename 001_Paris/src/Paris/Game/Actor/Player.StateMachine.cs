@@ -30,7 +30,7 @@ namespace Paris.Game.Actor
         {
             switch(stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     CurrentPlayerAttack = _somersaultAttack;
                     StartAttack(CurrentPlayerAttack, HomingDataType.Normal, true);
                     _somersaultAttackCount = 1;
@@ -56,7 +56,7 @@ namespace Paris.Game.Actor
                     BodyComponent.Displacement.Acceleration = new Vector3(120f, 120f, GameSettings.Singleton.SomersaultGravityAcceleration);
                     SetupCheckHeavyAttack();
                     break;
-                case FSM.StateStep.Run:
+                case FSM.StateStep.Tick:
                     TimeInAir += deltaTime;
 
                     UpdateAttack(deltaTime, HomingDataType.Normal);
@@ -128,7 +128,7 @@ namespace Paris.Game.Actor
                     }
 
                     break;
-                case FSM.StateStep.End:
+                case FSM.StateStep.Destructor:
                     // Every exit from this state stops the attack, including landing and cancels.
                     StopAttack(false);
                     break;
@@ -143,7 +143,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     BodyComponent.Displacement.Speed = Vector3.Zero;
                     BodyComponent.Displacement.Acceleration = new Vector3(GameSettings.Singleton.RoundOffAcceleration, 0f, GravityAcceleration);
                     BodyComponent.Displacement.MaxSpeed = new Vector3(GameSettings.Singleton.RoundOffSpeed * HorizontalValue, 0f, GravityMaxSpeed);
@@ -172,10 +172,10 @@ namespace Paris.Game.Actor
                     if (_superFlyingKickAttack != null)
                         SetupHomingTarget(_superFlyingKickAttack, Character.HomingDataType.Super);
 
-                    SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.BackRight : VehicleSparkType.FrontRight, VehicleSparkPhase.Start);
+                    SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint, VehicleSparkPhase.Start);
 
                     break;
-                case FSM.StateStep.Run:
+                case FSM.StateStep.Tick:
                     StartSprintCheck();
                     bool isMoving = GetDirection() != Vector2.Zero;
                     UpdateSprintCheck(deltaTime, isMoving);
@@ -210,16 +210,16 @@ namespace Paris.Game.Actor
                     // The loop spark is spawned only while staying in the state. If the state
                     // changed, End has already spawned the closing spark.
                     if (!_fsm.HasChanged)
-                        SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.BackRight : VehicleSparkType.FrontRight, VehicleSparkPhase.Loop);
+                        SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint, VehicleSparkPhase.Loop);
 
                     break;
-                case FSM.StateStep.Physics:
+                case FSM.StateStep.PostTick:
                     {
                         PreventPitFalloff();
                         break;
                     }
-                case FSM.StateStep.End:
-                    SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.BackRight : VehicleSparkType.FrontRight, VehicleSparkPhase.End);
+                case FSM.StateStep.Destructor:
+                    SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint, VehicleSparkPhase.End);
 
                     break;
             }
@@ -233,7 +233,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     // Clearing the target before StartAttack means the check below sees only a
                     // target found by this attack.
                     _homingTarget[(int)HomingDataType.Normal] = null;
@@ -257,11 +257,11 @@ namespace Paris.Game.Actor
                     BodyComponent.Displacement.MaxSpeed = new Vector3(0f, 0f, GravityMaxSpeed);
                     BodyComponent.Displacement.Acceleration = new Vector3(GameSettings.Singleton.SlidingKickImpulse.Deceleration, GameSettings.Singleton.SlidingKickImpulse.Deceleration, GravityAcceleration);
 
-                    SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.BackRight : VehicleSparkType.FrontRight, VehicleSparkPhase.Start);
+                    SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint, VehicleSparkPhase.Start);
 
                     SetupCheckHeavyAttack();
                     break;
-                case FSM.StateStep.Run:
+                case FSM.StateStep.Tick:
                     StartSprintCheck();
                     bool isMoving = GetDirection() != Vector2.Zero;
                     UpdateSprintCheck(deltaTime, isMoving);
@@ -308,15 +308,15 @@ namespace Paris.Game.Actor
                         SelectMovementState();
 
                     if (!_fsm.HasChanged)
-                        SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.BackRight : VehicleSparkType.FrontRight, VehicleSparkPhase.Loop);
+                        SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint, VehicleSparkPhase.Loop);
                     break;
-                case FSM.StateStep.Physics:
+                case FSM.StateStep.PostTick:
                     {
                         PreventPitFalloff();
                         break;
                     }
-                case FSM.StateStep.End:
-                    SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.BackRight : VehicleSparkType.FrontRight, VehicleSparkPhase.End);
+                case FSM.StateStep.Destructor:
+                    SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint, VehicleSparkPhase.End);
                     StopAttack(false);
                     break;
             }
@@ -329,7 +329,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     {
                         // With no horizontal input the roll goes backward. Facing right
                         // (HorizontalValue 1) with no input gives dir -1 and plays "Rollbackward".
@@ -350,11 +350,11 @@ namespace Paris.Game.Actor
 
                         SetupCheckHeavyAttack();
 
-                        SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.BackRight : VehicleSparkType.FrontRight, VehicleSparkPhase.Start);
+                        SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint, VehicleSparkPhase.Start);
 
                         break;
                     }
-                case FSM.StateStep.Run:
+                case FSM.StateStep.Tick:
                     {
                         StartSprintCheck();
 
@@ -374,12 +374,12 @@ namespace Paris.Game.Actor
                                 _fsm.ChangeState((byte)States.Falling);
                         }
                         if (!_fsm.HasChanged)
-                            SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.BackRight : VehicleSparkType.FrontRight, VehicleSparkPhase.Loop);
+                            SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint, VehicleSparkPhase.Loop);
 
                         break;
                     }
-                case FSM.StateStep.End:
-                    SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.BackRight : VehicleSparkType.FrontRight, VehicleSparkPhase.End);
+                case FSM.StateStep.Destructor:
+                    SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint, VehicleSparkPhase.End);
 
                     CanBeHurt = true;
                     break;
@@ -394,7 +394,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     BodyComponent.Displacement.Speed = Vector3.Zero;
                     BodyComponent.Displacement.Acceleration = new Vector3(0f, 0f, GravityAcceleration);
                     BodyComponent.Displacement.MaxSpeed = new Vector3(0f, 0f, GravityMaxSpeed);
@@ -407,7 +407,7 @@ namespace Paris.Game.Actor
                         CanBeHurt = false;
                     }
                     break;
-                case FSM.StateStep.Run:
+                case FSM.StateStep.Tick:
                     StartSprintCheck();
                     bool isMoving = GetDirection() != Vector2.Zero;
                     UpdateSprintCheck(deltaTime, isMoving);
@@ -439,7 +439,7 @@ namespace Paris.Game.Actor
                             SelectMovementState();
                     }
                     break;
-                case FSM.StateStep.End:
+                case FSM.StateStep.Destructor:
                     // In Survival a taunt that ends in celebration still earns the refill, even
                     // though the animation never finished.
                     if (GameInfo.Singleton.GameMode == GameMode.Survival && _fsm.NextState == (byte)Character.States.Celebrating)
@@ -465,7 +465,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                 {
                     CanBeHurt = false;
                     ClearStatusEffects();
@@ -536,7 +536,7 @@ namespace Paris.Game.Actor
                     IsKOAtRest = false;
                     break;
                 }
-                case FSM.StateStep.Run:
+                case FSM.StateStep.Tick:
                 {
                     if (Animator.Finished && Animator.CurrentAnimationName == "KnockdownKoBounce")
                         PlayAnimation("KnockdownKo");
@@ -614,7 +614,7 @@ namespace Paris.Game.Actor
 
                     break;
                 }
-                case FSM.StateStep.End:
+                case FSM.StateStep.Destructor:
                 {
                     // Outside Survival (or in KidsMode) HP always refills. In Survival it refills
                     // only when HP reached zero.
@@ -642,7 +642,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                 {
                     // Only the authority spends a ninja power stack, so it is taken once across
                     // the network.
@@ -665,7 +665,7 @@ namespace Paris.Game.Actor
                     _localTimer = GameSettings.Singleton.KO_BNO_Duration;
                     break;
                 }
-                case FSM.StateStep.Run:
+                case FSM.StateStep.Tick:
                 {
                     AudioManager.Singleton.PlaySound(KNOCKDOWN_STUNNED_SND);
                     // every Reviving player could have just been killed, the pause should be updated
@@ -739,7 +739,7 @@ namespace Paris.Game.Actor
                     }
                     break;
                 }
-                case FSM.StateStep.End:
+                case FSM.StateStep.Destructor:
                 {
                     // When moving on to full KO the bottom boundary is left as it is, and KO's End
                     // restores it.
@@ -764,10 +764,10 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     BodyComponent.Enabled = false;
                     break;
-                case FSM.StateStep.Run:
+                case FSM.StateStep.Tick:
                     bool infoLoaded = TryLoadPlayerInfo();
 
                     if (infoLoaded && HasAuthority)
@@ -776,7 +776,7 @@ namespace Paris.Game.Actor
                     }
 
                     break;
-                case FSM.StateStep.End:
+                case FSM.StateStep.Destructor:
                     // When going straight into a cutscene the body stays disabled. Otherwise
                     // collision caches are invalidated so the re-enabled body is registered again.
                     if (_fsm.NextState != (byte)Character.States.Cutscene)

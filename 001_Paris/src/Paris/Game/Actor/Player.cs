@@ -38,7 +38,7 @@ namespace Paris.Game.Actor
         private float _attackButtonHeldTimer;
         private const float GRAB_REACTION_FAILSAFE_TIME = 5f;
         protected float _specialAttackButtonHeldTimer;
-        protected const RumbleLevel SUPER_RUMBLE_LEVEL = RumbleLevel.Heavy;
+        protected const RumbleLevel SUPER_RUMBLE_LEVEL = RumbleLevel.Big;
         private float _invulnerabilityTimer;
         private const string ONE_UP_ANIM_SET_PATH = "2d\\Animations\\HUD\\OneUp\\OneUp";
         private const float ONE_UP_SHOW_TIME = 0.8f;
@@ -167,7 +167,7 @@ namespace Paris.Game.Actor
         private float _roomExitStartTimer;
         private int _roomExitStep;
         private IHealthStat _defaultHealthStat;
-        private Paris.Game.System.GamePlayerInfo _pInfo;
+        private global::Paris.Game.System.GamePlayerInfo _pInfo;
         private float _playerSpawnIDShowTimer;
         private float _oneUpTimer;
         private bool _reviveAnimWasPaused;
@@ -251,7 +251,6 @@ namespace Paris.Game.Actor
         private GameMenu _specialAttackReminderHUD;
         private float _specialAttackReminderDelayTimer;
         private float _specialAttackReminderShowTimer;
-        protected HealthBlinkPlayer _healthBlink;
         private bool _postBossInvincibility;
         private float _vampireHPLossTimer;
         private PlayerMutation _mutation;
@@ -264,11 +263,11 @@ namespace Paris.Game.Actor
         private Vector3 _portalSuckEnd;
         private SurvivalPortal _portalSucker;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Server)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Attacks")]
 		[Description("Uses Flying Guillotine or Somersault?")]
 		public bool HasFlyingGuillotine { get; set; }
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Server)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Attacks")]
 		[Description("Uses Suplex or Shoulder Throw?")]
 		public bool HasSuplex { get; set; }
@@ -743,22 +742,22 @@ namespace Paris.Game.Actor
             }
         }
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Server)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Player")]
         [Description("")]
         public float SpecialAttackMoveAcceleration { get; set; }
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Server)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Player")]
         [Description("")]
         public float SpecialAttackMoveSpeed { get; set; }
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Server)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Player")]
         [Description("")]
         public bool SpecialAttackMoveSpeedOnlyOnInput { get; set; }
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Server)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Player")]
         [Description("")]
         public bool CanDoubleJump { get; set; }
@@ -795,7 +794,7 @@ namespace Paris.Game.Actor
         /// While mutated, shared character data comes from the mutation instead of the selected
         /// character.
         /// </summary>
-        public Paris.Game.Data.CharacterCommonInfo CharacterCommonInfo => IsMutationApplied ? _mutation.Info : CharacterInfo;
+        public global::Paris.Game.Data.CharacterCommonInfo CharacterCommonInfo => IsMutationApplied ? _mutation.Info : CharacterInfo;
 
         public CharacterInfo CharacterInfo
         {

@@ -1,3 +1,4 @@
+using Engine = CalteRia;
 using Microsoft.Xna.Framework;
 using CalteRia.Context;
 using Paris.Game.Data;
@@ -706,7 +707,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.FSM.StateStep.Enter:
+                case FSM.FSM.StateStep.Constructor:
                     // Switch to idle unless a landing animation is still playing. The idle
                     // animation must also be set and not already current.
                     if((String.IsNullOrEmpty(Info.LandAnimation) || Animator.CurrentAnimationName != Info.LandAnimation || Animator.Finished) &&
@@ -727,7 +728,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.FSM.StateStep.Enter:
+                case FSM.FSM.StateStep.Constructor:
                     // On a vehicle the mutation shows idle instead of walking.
                     if (Owner.VehicleType != VehicleTypes.Invalid)
                     {
@@ -748,7 +749,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.FSM.StateStep.Enter:
+                case FSM.FSM.StateStep.Constructor:
                     Animator.CurrentAnimationName = Info.SprintAnimation;
                     if (SprintAttack != null)
                     {
@@ -770,7 +771,7 @@ namespace Paris.Game.Actor
                         _hoverTimer += deltaTime;
                     }
                     break;
-                case FSM.FSM.StateStep.Exit:
+                case FSM.FSM.StateStep.Destructor:
                     // The offset is cleared on exit whether or not hover was enabled.
                     Owner.AnimationOffset = Vector3.Zero;
                     break;
@@ -787,7 +788,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.FSM.StateStep.Enter:
+                case FSM.FSM.StateStep.Constructor:
                     // The wall bounces the owner away from its facing (-HorizontalValue), with the
                     // ground bounce speeds, then lets it decelerate on X and fall under gravity.
                     Owner.BodyComponent.Displacement.Speed = new Vector3(Owner.GroundHorizontalBounce.Speed * -Owner.HorizontalValue, 0, Owner.GroundVerticalBounce.Speed);
@@ -847,7 +848,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.FSM.StateStep.Enter:
+                case FSM.FSM.StateStep.Constructor:
                     Animator.CurrentAnimationName = Info.JumpAnimation;
                     break;
             }
@@ -857,7 +858,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.FSM.StateStep.Enter:
+                case FSM.FSM.StateStep.Constructor:
                     if (!String.IsNullOrEmpty(Info.FallAnimation) && Animator.CurrentAnimationName != Info.FallAnimation)
                     {
                         Animator.CurrentAnimationName = Info.FallAnimation;
@@ -870,7 +871,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.FSM.StateStep.Enter:
+                case FSM.FSM.StateStep.Constructor:
                     if (!String.IsNullOrEmpty(Info.LandAnimation) && Animator.CurrentAnimationName != Info.LandAnimation)
                     {
                         Animator.CurrentAnimationName = Info.LandAnimation;
@@ -883,7 +884,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.FSM.StateStep.Enter:
+                case FSM.FSM.StateStep.Constructor:
                     if (!String.IsNullOrEmpty(Info.HurtAnimation) && Animator.CurrentAnimationName != Info.HurtAnimation)
                     {
                         Animator.CurrentAnimationName = Info.HurtAnimation;
@@ -900,7 +901,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.FSM.StateStep.Enter:
+                case FSM.FSM.StateStep.Constructor:
                     if (Animator.CurrentAnimationName != Info.IdleAnimation)
                     {
                         Animator.CurrentAnimationName = Info.IdleAnimation;
@@ -913,7 +914,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.FSM.StateStep.Enter:
+                case FSM.FSM.StateStep.Constructor:
                     if (Animator.CurrentAnimationName != Info.IdleAnimation)
                     {
                         Animator.CurrentAnimationName = Info.IdleAnimation;
@@ -926,7 +927,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.FSM.StateStep.Enter:
+                case FSM.FSM.StateStep.Constructor:
                     if (!String.IsNullOrEmpty(Info.KnockdownAscendingAnimation) && Animator.CurrentAnimationName != Info.KnockdownAscendingAnimation)
                     {
                         Animator.CurrentAnimationName = Info.KnockdownAscendingAnimation;
@@ -950,7 +951,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.FSM.StateStep.Enter:
+                case FSM.FSM.StateStep.Constructor:
                     // Mirrors the owner's animator: down while it shows "KnockdownDown", get-up
                     // while it shows "KnockdownGetup".
                     if (Owner.Animator.CurrentAnimationName == "KnockdownDown")
@@ -984,10 +985,10 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.FSM.StateStep.Enter:
+                case FSM.FSM.StateStep.Constructor:
                     StartAttack(Owner.CurrentPlayerAttack);
                     break;
-                case FSM.FSM.StateStep.Exit:
+                case FSM.FSM.StateStep.Destructor:
                     StopAttack();
                     break;
             }
@@ -997,11 +998,11 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.FSM.StateStep.Enter:
+                case FSM.FSM.StateStep.Constructor:
                     break;
                 case FSM.FSM.StateStep.Tick:
                     break;
-                case FSM.FSM.StateStep.Exit:
+                case FSM.FSM.StateStep.Destructor:
                     break;
             }
         }
@@ -1010,7 +1011,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.FSM.StateStep.Enter:
+                case FSM.FSM.StateStep.Constructor:
                     if (Info.HeavySwingLungeEnabled)
                     {
                         // The lunge sets X speed to the lunge speed in the facing direction and X
@@ -1023,7 +1024,7 @@ namespace Paris.Game.Actor
                     break;
                 case FSM.FSM.StateStep.Tick:
                     break;
-                case FSM.FSM.StateStep.Exit:
+                case FSM.FSM.StateStep.Destructor:
                     break;
             }
         }
@@ -1032,7 +1033,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.FSM.StateStep.Enter:
+                case FSM.FSM.StateStep.Constructor:
                     _poseActive = true;
                     if (!String.IsNullOrEmpty(PoseAnimation))
                     {
@@ -1048,7 +1049,7 @@ namespace Paris.Game.Actor
                         _poseActive = false;
                     }
                     break;
-                case FSM.FSM.StateStep.Exit:
+                case FSM.FSM.StateStep.Destructor:
                     _poseActive = false;
                     PoseAnimation = null;
                     break;
@@ -1059,7 +1060,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.FSM.StateStep.Enter:
+                case FSM.FSM.StateStep.Constructor:
                     if (!String.IsNullOrEmpty(Info.CelebrationAnimation))
                     {
                         Animator.CurrentAnimationName = Info.CelebrationAnimation;
@@ -1089,11 +1090,11 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.FSM.StateStep.Enter:
+                case FSM.FSM.StateStep.Constructor:
                     break;
                 case FSM.FSM.StateStep.Tick:
                     break;
-                case FSM.FSM.StateStep.Exit:
+                case FSM.FSM.StateStep.Destructor:
                     break;
             }
         }
@@ -1107,7 +1108,7 @@ namespace Paris.Game.Actor
             Owner.BaseStateHeavySwingCharging(stateStep, deltaTime, allowSprint: true, "HeavySwing", SpecialAttack, Info.SpecialCounterChargingAnimation, chargeSpeed: 0);
             switch (stateStep)
             {
-                case FSM.FSM.StateStep.Enter:
+                case FSM.FSM.StateStep.Constructor:
                     _counterChargeTimeoutTimer = 0;
                     Owner.HeldAttackNoManualRelease = true;
                     _counterReactionShouldActivate = false;
@@ -1145,7 +1146,7 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case FSM.FSM.StateStep.Exit:
+                case FSM.FSM.StateStep.Destructor:
                     // Restores vulnerability that BeforeHurt turned off when it absorbed a hit.
                     Owner.CounterThreatActive = false;
                     Owner.CanBeHurt = true;
@@ -1157,10 +1158,10 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.FSM.StateStep.Enter:
+                case FSM.FSM.StateStep.Constructor:
                     Owner.CanBeHurt = false;
                     break;
-                case FSM.FSM.StateStep.Exit:
+                case FSM.FSM.StateStep.Destructor:
                     Owner.CanBeHurt = true;
                     break;
             }
@@ -1170,7 +1171,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.FSM.StateStep.Enter:
+                case FSM.FSM.StateStep.Constructor:
                     // With DiveKickNoDive the move starts with no vertical speed and normal
                     // gravity. Otherwise it starts with the dive's initial vertical speed and the
                     // owner's dive gravity. In both cases horizontal speed is the attack's speed
@@ -1211,7 +1212,7 @@ namespace Paris.Game.Actor
                         return;
                     }
 
-                    var hitDamageInfo = Owner.GetAttackBoxDamageInfo(0) as Paris.Game.Damage.DamageInfoEx;
+                    var hitDamageInfo = Owner.GetAttackBoxDamageInfo(0) as global::Paris.Game.Damage.DamageInfoEx;
                     // A bounce needs all of these at once: the owner is still descending (Z speed
                     // below 0), has damage authority and general authority, the first attack box
                     // has registered a hit, bounce is allowed for this mutation, attack has been
@@ -1238,7 +1239,7 @@ namespace Paris.Game.Actor
                 case FSM.FSM.StateStep.PostTick:
 
                     // Perform a standard landing feedback if nothing was hit (or bouncing is disabled)
-                    Paris.Game.Damage.DamageInfoEx damageInfo = Owner.GetAttackBoxDamageInfo(0) as Paris.Game.Damage.DamageInfoEx;
+                    global::Paris.Game.Damage.DamageInfoEx damageInfo = Owner.GetAttackBoxDamageInfo(0) as global::Paris.Game.Damage.DamageInfoEx;
                     // Landing feedback is considered only when nothing was hit or bouncing is
                     // disabled. If CheckHeavyAttack returns true, the break skips the finish check
                     // below for this tick.
@@ -1284,7 +1285,7 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case FSM.FSM.StateStep.Exit:
+                case FSM.FSM.StateStep.Destructor:
                     // Restore deceleration regardless of why we are ending
                     Owner.BodyComponent.Displacement.MaxSpeed = Owner.BodyComponent.Displacement.MaxSpeed.WithZ(Owner.GravityMaxSpeed);
                     Owner.BodyComponent.Displacement.Acceleration = Owner.BodyComponent.Displacement.Acceleration.WithZ(Owner.GravityAcceleration);

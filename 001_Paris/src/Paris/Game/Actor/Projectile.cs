@@ -491,11 +491,11 @@ namespace Paris.Game.Actor
                     // other side as Host, and the host sees the reverse.
                     if (!NetworkManager.Singleton.IsHost)
                     {
-                        return NetworkRole.RemoteClient;
+                        return NetworkRole.SimulatedProxy;
                     }
                     else
                     {
-                        return NetworkRole.Host;
+                        return NetworkRole.Authority;
                     }
                 }
 
@@ -515,11 +515,11 @@ namespace Paris.Game.Actor
                 {
                     if (!NetworkManager.Singleton.IsHost)
                     {
-                        return NetworkRole.Host;
+                        return NetworkRole.Authority;
                     }
                     else
                     {
-                        return NetworkRole.RemoteClient;
+                        return NetworkRole.SimulatedProxy;
                     }
                 }
 
@@ -814,16 +814,16 @@ namespace Paris.Game.Actor
             {
                 // Instances are pooled, so collision setup is restored here on every reuse. With
                 // CanCollideWithTiles off, the Tiles flag is removed from the full mask.
-                BodyComponent.CollisionMask = CollisionFlag.All;
+                BodyComponent.CollisionMask = CollisionFlag.ALL;
 
                 if (CanCollideWithTiles)
                 {
-                    BodyComponent.CollideWithTiles = PlayfieldFlag.All;
+                    BodyComponent.CollideWithTiles = PlayfieldFlag.ALL;
                 }
                 else
                 {
-                    BodyComponent.CollisionMask &= (~CollisionFlag.Tiles);
-                    BodyComponent.CollideWithTiles = PlayfieldFlag.None;
+                    BodyComponent.CollisionMask &= (~CollisionFlag.PLAYFIELD);
+                    BodyComponent.CollideWithTiles = PlayfieldFlag.NONE;
                 }
 
                 BodyComponent.CollideWithBoundaryX = false;
@@ -1200,29 +1200,29 @@ namespace Paris.Game.Actor
             {
                 case AttackTargetType.PlayersAndEnemies:
                     {
-                        BodyComponent.CollisionType = CollisionFlag.None;
+                        BodyComponent.CollisionType = CollisionFlag.NONE;
 
                         if (HasAuthority)
                         {
-                            BodyComponent.CollisionType |= CollisionFlag.Enemies;
+                            BodyComponent.CollisionType |= CollisionFlag.ENEMY;
                         }
 
                         if (HasAuthority || EngineSettings.Singleton.LocalPlayersAuthoritative)
                         {
-                            BodyComponent.CollisionType |= CollisionFlag.Players;
+                            BodyComponent.CollisionType |= CollisionFlag.PLAYER;
                         }
 
                         break;
                     }
                 case AttackTargetType.Enemies:
                     {
-                        BodyComponent.CollisionType = HasAuthority ? CollisionFlag.Enemies : CollisionFlag.None;
+                        BodyComponent.CollisionType = HasAuthority ? CollisionFlag.ENEMY : CollisionFlag.NONE;
                         break;
                     }
                 case AttackTargetType.Players:
                 default:
                     {
-                        BodyComponent.CollisionType = (HasAuthority || EngineSettings.Singleton.LocalPlayersAuthoritative) ? CollisionFlag.Players : CollisionFlag.None;
+                        BodyComponent.CollisionType = (HasAuthority || EngineSettings.Singleton.LocalPlayersAuthoritative) ? CollisionFlag.PLAYER : CollisionFlag.NONE;
                         break;
                     }
             }
@@ -1496,37 +1496,37 @@ namespace Paris.Game.Actor
         {
             if (BodyComponent != null)
             {
-                if (BodyComponent.CollisionType == CollisionFlag.Enemies)
+                if (BodyComponent.CollisionType == CollisionFlag.ENEMY)
                 {
                     if (WasDeflected)
-                        return CollisionFlag.EnemyActor | CollisionFlag.Enemies;
+                        return CollisionFlag.BREAKABLE | CollisionFlag.ENEMY;
                     else if (!HasAuthority)
-                        return CollisionFlag.EnemyActor;
+                        return CollisionFlag.BREAKABLE;
                     else
-                        return CollisionFlag.EnemyActor | CollisionFlag.Players;
+                        return CollisionFlag.BREAKABLE | CollisionFlag.PLAYER;
                 }
-                else if (BodyComponent.CollisionType == CollisionFlag.Players)
+                else if (BodyComponent.CollisionType == CollisionFlag.PLAYER)
                 {
                     if (WasDeflected)
                     {
                         if (!HasAuthority)
-                            return CollisionFlag.EnemyActor;
+                            return CollisionFlag.BREAKABLE;
                         else
-                            return CollisionFlag.EnemyActor | CollisionFlag.Players;
+                            return CollisionFlag.BREAKABLE | CollisionFlag.PLAYER;
                     }
                     else
-                        return CollisionFlag.EnemyActor | CollisionFlag.Enemies;
+                        return CollisionFlag.BREAKABLE | CollisionFlag.ENEMY;
                 }
-                else if ((BodyComponent.CollisionType & CollisionFlag.Characters) != 0)
+                else if ((BodyComponent.CollisionType & CollisionFlag.ENEMY) != 0)
                 {
                     if (!HasAuthority)
-                        return CollisionFlag.EnemyActor | CollisionFlag.Enemies;
+                        return CollisionFlag.BREAKABLE | CollisionFlag.ENEMY;
                     else
-                        return CollisionFlag.EnemyActor | CollisionFlag.Enemies | CollisionFlag.Players;
+                        return CollisionFlag.BREAKABLE | CollisionFlag.ENEMY | CollisionFlag.PLAYER;
                 }
             }
 
-            return CollisionFlag.None;
+            return CollisionFlag.NONE;
         }
 
         public override Range Get3DAttackBoxDepth(int index)
@@ -1595,7 +1595,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Normal:
+                case FSM.StateStep.Tick:
                     {
                         if (_trailParticleFX != null)
                         {
@@ -1684,7 +1684,7 @@ namespace Paris.Game.Actor
                             // frame. Every non-None result of GetAttackBoxDefaultType includes
                             // EnemyActor, so in practice this applies whenever the projectile has
                             // an attack type.
-                            if (BodyComponent.PushedAgainst != null && (GetAttackBoxDefaultType() & CollisionFlag.EnemyActor) != 0 && (BodyComponent.PushedAgainst.CollisionType & CollisionFlag.EnemyActor) != 0)
+                            if (BodyComponent.PushedAgainst != null && (GetAttackBoxDefaultType() & CollisionFlag.BREAKABLE) != 0 && (BodyComponent.PushedAgainst.CollisionType & CollisionFlag.BREAKABLE) != 0)
                             {
                                 break;
                             }
@@ -1701,7 +1701,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Constructor:
                     {
                         if (_trailParticleFX != null)
                         {
@@ -1759,7 +1759,7 @@ namespace Paris.Game.Actor
 
                         break;
                     }
-                case FSM.StateStep.Normal:
+                case FSM.StateStep.Tick:
                     {
                         // Visible for the first half of each 2×DeathBlinkInterval period. Example:
                         // with an interval of 0.05, it is shown for 0 to 0.05 s and hidden for
@@ -1848,7 +1848,7 @@ namespace Paris.Game.Actor
 
                         break;
                     }
-                case FSM.StateStep.End:
+                case FSM.StateStep.Destructor:
                     {
                         // Only the references are dropped; the pooled FX keep running on their
                         // own.

@@ -42,17 +42,17 @@ namespace Paris.Game.Actor
 
         #endregion
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.OnlyInScene)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_CHARGE)]
         [DescriptionAttribute("Time Rahzar should be roaming before using the Burp attack.")]
         public float RoamTimeBeforeBurp { get; set; } = 3;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.OnlyInScene)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_CHARGE)]
         [DescriptionAttribute("Time Rahzar should be roaming before using the Burp attack.")]
         public float DownDuration { get; set; } = 3;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.OnlyInScene)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS)]
         [DescriptionAttribute("Should this disable the VR death?")]
         public bool DisableVRDeath { get; set; }
@@ -198,7 +198,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     // In Survival, Birth waits in idle until the arena closes. Otherwise it plays
                     // the intro once and leaves when it finishes.
                     if (GameInfo.Singleton.GameMode == GameMode.Survival)
@@ -211,9 +211,9 @@ namespace Paris.Game.Actor
 
                     CanBeHurt = false;
                     break;
-                case FSM.StateStep.Loop:
+                case FSM.StateStep.PostTick:
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     if (GameInfo.Singleton.GameMode == GameMode.Survival)
                     {
                         // Idle is played without looping, so it is restarted whenever it ends.
@@ -243,9 +243,9 @@ namespace Paris.Game.Actor
                         _fsm.ChangeState((byte)DefaultState.Active);
                     }
                     break;
-                case FSM.StateStep.Draw:
+                case FSM.StateStep.Render:
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     // Max HP is computed only the first time Birth exits. The flag is never
                     // cleared, so later reuses keep that value.
                     if (!_hasComputedMaxHP)
@@ -273,11 +273,11 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     break;
-                case FSM.StateStep.Loop:
+                case FSM.StateStep.PostTick:
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     // The timer counts down only on authoritative updates where the state did not
                     // just change. Reset sets it to 0, so the first such update burps at once.
                     // After that the timer restarts at RoamTimeBeforeBurp, 3 seconds by default.
@@ -289,9 +289,9 @@ namespace Paris.Game.Actor
                     _burpDelayTimer = RoamTimeBeforeBurp;
                     StartAction((byte)RahzarAction.Burp);
                     break;
-                case FSM.StateStep.Draw:
+                case FSM.StateStep.Render:
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     // We want to be hurt when losing poise
                     HasArmor = false;
                     break;
@@ -302,7 +302,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     {
                         CurrentEnemyAttack = _burpAttack;
                         // The attack loop lasts exactly one playthrough of the burp loop
@@ -313,13 +313,13 @@ namespace Paris.Game.Actor
                         SetAnimationSpeed(IsEnraged ? EnragedMovementSpeedFactor : 1f);
                     }
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     {
                         SetAnimationSpeed(1f);
                         StopAction();
                     }
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     {
                         SetAnimationSpeed(IsEnraged ? EnragedMovementSpeedFactor : 1f);
                     }
@@ -341,12 +341,12 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     AudioManager.Singleton.PlaySound(KOVOSound);
                     break;
-                case FSM.StateStep.Loop:
+                case FSM.StateStep.PostTick:
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     if (!Animator.Finished)
                     {
                         break;
@@ -360,9 +360,9 @@ namespace Paris.Game.Actor
 
                     _bossDeathWaitTimer = PostDeathWaitDuration;
                     break;
-                case FSM.StateStep.Draw:
+                case FSM.StateStep.Render:
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     break;
             }
         }
@@ -379,16 +379,16 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     break;
-                case FSM.StateStep.Loop:
+                case FSM.StateStep.PostTick:
                     break;
-                case FSM.StateStep.Update:
-                    _bossDeathFSM.ChangeState((byte)BossDeathState.Done);
+                case FSM.StateStep.Tick:
+                    _bossDeathFSM.ChangeState((byte)BossDeathState.Falling);
                     break;
-                case FSM.StateStep.Draw:
+                case FSM.StateStep.Render:
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     break;
             }
         }

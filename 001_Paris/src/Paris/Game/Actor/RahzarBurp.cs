@@ -14,11 +14,11 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     break;
-                case FSM.StateStep.Loop:
+                case FSM.StateStep.PostTick:
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     // Switches only once, after "Burpgasignite" finishes. After that the loop
                     // animation keeps this branch from firing again.
                     if (!Animator.Finished || Animator.CurrentAnimationName != "Burpgasignite")
@@ -31,9 +31,9 @@ namespace Paris.Game.Actor
                     // changes.
                     Scene2d.Active.CollisionManager.InvalidateGameObject(this);
                     break;
-                case FSM.StateStep.Draw:
+                case FSM.StateStep.Render:
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     break;
                 default:
                     break;

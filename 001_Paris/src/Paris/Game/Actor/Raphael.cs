@@ -29,82 +29,82 @@ namespace Paris.Game.Actor
 		/// Between hitting a Foot Soldier and it's ready for the rolling super, the time it takes to move and position it at the right high,
 		/// and also to strike a nice pose.
 		/// </summary>
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.SHARED)][Category(CATEGORY_CLASS_RAPHAEL)][Description("When hitting a Foot Soldier, the time if takes for it to move into position")]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)][Category(CATEGORY_CLASS_RAPHAEL)][Description("When hitting a Foot Soldier, the time if takes for it to move into position")]
 		public float SuperFlyingKickRepositionDuration { get; set; } = 0.05f;
 		
 		/// <summary>
 		/// Relative offset to place the hit enemy when finishing with the throwing to the ground anim.
 		/// This applies both to the enemy and camera framing (if monitored).
 		/// </summary>
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.SHARED)][Category(CATEGORY_CLASS_RAPHAEL)][Description("Offset (XZ) from the enemy's own position at the end of the finisher (thrown) anim to it's knockdown ascending anim.")]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)][Category(CATEGORY_CLASS_RAPHAEL)][Description("Offset (XZ) from the enemy's own position at the end of the finisher (thrown) anim to it's knockdown ascending anim.")]
 		public Vector2 SuperFlyingKickFinisherEnemyOffset { get; set; } = new Vector2(48.0f, 20.0f);
 		
 		/// <summary>
 		/// The freeze (hitstop) duration when finishing against a Foot Soldier with the standing Super Flying Kick (facing towards the thrower), not for the rolling super.
 		/// </summary>
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.SHARED)][Category(CATEGORY_CLASS_RAPHAEL)][Description("When hitting a Foot Soldier and finishing it (slam on ground), the specific freeze duration")]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)][Category(CATEGORY_CLASS_RAPHAEL)][Description("When hitting a Foot Soldier and finishing it (slam on ground), the specific freeze duration")]
 		public float SuperFlyingKickFinisherFreezeDuration { get; set; } = 0.3f;
 		
 		/// <summary>
 		/// Camera shake for the Foot Soldier finisher, both rolling and standing.
 		/// </summary>
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.SHARED)][Category(CATEGORY_CLASS_RAPHAEL)][Description("")]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)][Category(CATEGORY_CLASS_RAPHAEL)][Description("")]
 		public Vector2 SuperFlyingKickFinisherShakeIntensity { get; set; } = new Vector2(6.0f, 6.0f);
 	
 		/// <summary>
 		/// Camera shake for the Foot Soldier finisher, both rolling and standing.
 		/// </summary>
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.SHARED)][Category(CATEGORY_CLASS_RAPHAEL)][Description("")]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)][Category(CATEGORY_CLASS_RAPHAEL)][Description("")]
 		public float SuperFlyingKickFinisherShakeDuration { get; set; } = 0.4f;
 		
 		/// <summary>
 		/// Horizontal impulse (usually directly towards the opposite facing) against ground bounce when rolling.
 		/// </summary>
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.SHARED)][Category(CATEGORY_CLASS_RAPHAEL)][Description("")]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)][Category(CATEGORY_CLASS_RAPHAEL)][Description("")]
 		public Impulse SuperFlyingKickRollBounceHorizontalImpulse { get; set; } = new Impulse(250.0f, 500.0f);
 		
 		/// <summary>
 		/// Vertical impulse against ground bounce when rolling.
 		/// </summary>
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.SHARED)][Category(CATEGORY_CLASS_RAPHAEL)][Description("")]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)][Category(CATEGORY_CLASS_RAPHAEL)][Description("")]
 		public Impulse SuperFlyingKickRollBounceVerticalImpulse { get; set; } = new Impulse(150.0f, 800.0f);
 		
 		/// <summary>
 		/// How many times will the hitting enemy bounce against the ground (before doing a finisher) when rolling.
 		/// </summary>
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.SHARED)][Category(CATEGORY_CLASS_RAPHAEL)][Description("")]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)][Category(CATEGORY_CLASS_RAPHAEL)][Description("")]
 		public int SuperFlyingKickRollBounceCount { get; set; } = 3;
 		
 		/// <summary>
 		/// The freeze (hitstop) duration when finishing against a Foot Soldier with the rolling Super Flying Kick (too good to be true).
 		/// </summary>
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.SHARED)][Category(CATEGORY_CLASS_RAPHAEL)][Description("")]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)][Category(CATEGORY_CLASS_RAPHAEL)][Description("")]
 		public float SuperFlyingKickRollFinisherFreezeDuration { get; set; } = 0.3f;
 		
 		/// <summary>
 		/// Camera shake for finishing moves against Foot Soldiers, rolling only (both enemy sided and finishing).
 		/// </summary>
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.SHARED)][Category(CATEGORY_CLASS_RAPHAEL)][Description("")]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)][Category(CATEGORY_CLASS_RAPHAEL)][Description("")]
 		public Vector2 SuperFlyingKickRollFinisherShakeIntensity { get; set; } = new Vector2(6.0f, 6.0f);
 	
 		/// <summary>
 		/// Camera shake for finishing moves against Foot Soldiers, rolling only (both enemy sided and finishing).
 		/// </summary>
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.SHARED)][Category(CATEGORY_CLASS_RAPHAEL)][Description("")]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)][Category(CATEGORY_CLASS_RAPHAEL)][Description("")]
 		public float SuperFlyingKickRollFinisherShakeDuration { get; set; } = 0.4f;
 		
 		/// <summary>
 		/// When on a rolling finisher, the enemy's knockdown impulse directly hitting (when rolling).
 		/// Vertical (Z) is the only valid for not-grounded (boss) enemies.
 		/// </summary>
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.SHARED)][Category(CATEGORY_CLASS_RAPHAEL)][Description("")]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)][Category(CATEGORY_CLASS_RAPHAEL)][Description("")]
 		public Impulse SuperFlyingKickRollFinisherKnockdownHorizontalImpulse { get; set; } = new Impulse(400.0f, 0.0f);
 		
 		/// <summary>
 		/// When on a rolling finisher, the enemy's knockdown impulse directly hitting (when rolling).
 		/// Vertical (Z) is the only valid for not-grounded (boss) enemies.
 		/// </summary>
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.SHARED)][Category(CATEGORY_CLASS_RAPHAEL)][Description("")]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)][Category(CATEGORY_CLASS_RAPHAEL)][Description("")]
 		public Impulse SuperFlyingKickRollFinisherKnockdownVerticalImpulse { get; set; } = new Impulse(200.0f, 0.0f);
 		// ===========================================================================================================================================================
 		
@@ -327,7 +327,7 @@ namespace Paris.Game.Actor
 					_superFlyingKickHitCount = 0;
 					_superFlyingKickHitDamageAccumulated = 0;
 
-					SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.VEHICLE_SPARK_LEFT : VehicleSparkType.VEHICLE_SPARK_RIGHT, VehicleSparkPhase.Start);
+					SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint, VehicleSparkPhase.Start);
 					break;
 				
 				// Checks Update
@@ -639,7 +639,7 @@ namespace Paris.Game.Actor
 											}
 										}
 										
-										Scene.ApplyGeneralCameraShake(SuperFlyingKickRollFinisherShakeIntensity, SuperFlyingKickRollFinisherShakeDuration, RumbleLevel.NORMAL, ControllerType, ControllerHandle);
+										Scene.ApplyGeneralCameraShake(SuperFlyingKickRollFinisherShakeIntensity, SuperFlyingKickRollFinisherShakeDuration, RumbleLevel.Mid, ControllerType, ControllerHandle);
 									}
 									
 									else if (!isBounce)
@@ -663,7 +663,7 @@ namespace Paris.Game.Actor
 											enemy.HurtDirect(damageSlice);
 										}
 										
-										Scene.ApplyGeneralCameraShake(CurrentAttack.CameraShakeIntensity, CurrentAttack.CameraShakeDuration, RumbleLevel.NORMAL, ControllerType, ControllerHandle);
+										Scene.ApplyGeneralCameraShake(CurrentAttack.CameraShakeIntensity, CurrentAttack.CameraShakeDuration, RumbleLevel.Mid, ControllerType, ControllerHandle);
 									}
 									
 									// waits for the enemy to unfreeze
@@ -725,7 +725,7 @@ namespace Paris.Game.Actor
 							Scene.ApplyGeneralCameraShake(
 								SuperFlyingKickFinisherShakeIntensity,
 								SuperFlyingKickFinisherShakeDuration,
-								RumbleLevel.NORMAL,
+								RumbleLevel.Mid,
 								ControllerType,
 								ControllerHandle);
 
@@ -786,7 +786,7 @@ namespace Paris.Game.Actor
 					
 					
 					// spark fx loop
-					SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.VEHICLE_SPARK_LEFT : VehicleSparkType.VEHICLE_SPARK_RIGHT, VehicleSparkPhase.Loop);
+					SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint, VehicleSparkPhase.Loop);
 					break;
 				
 				// ChangeStateExit
@@ -794,7 +794,7 @@ namespace Paris.Game.Actor
 					// End attack anyway if not already
 					StopAttack(IsNextStateAnAttackState);
 					
-					SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.VEHICLE_SPARK_LEFT : VehicleSparkType.VEHICLE_SPARK_RIGHT, VehicleSparkPhase.End);
+					SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint, VehicleSparkPhase.End);
 
 					_trail.Stop();
 					

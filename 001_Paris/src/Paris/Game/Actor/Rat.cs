@@ -147,7 +147,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     EnterCombat();
                     // Every rat plays its Spawn animation before it starts seeking.
                     _fsm.ChangeState((byte)RatState.Spawn);
@@ -164,13 +164,13 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     PlayAnimation("Spawn", false);
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     if (Animator.Finished)
                     {
-                        _fsm.ChangeState((byte)Enemy.EnemyState.Seeking);
+                        _fsm.ChangeState((byte)EnemySpawnCombatState.Seeking);
                     }
                     break;
             }
@@ -180,10 +180,10 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
 
                     IsActiveInWave = false;        // Allow to spawn another rat
-                    BodyComponent.CollisionMask &= ~CollisionFlag.PlayerHazard;
+                    BodyComponent.CollisionMask &= ~CollisionFlag.PLAYER;
 
                     if (HasAuthority)
                     {
@@ -204,7 +204,7 @@ namespace Paris.Game.Actor
 
                     RunInDirection(runDir, RunSpeed, RunAcceleration);
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     // Despawn is left to the authority, once the rat can no longer be seen.
                     if (HasAuthority
                         && !IsVisibleOnScreen)
@@ -219,7 +219,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     BodyComponent.Displacement.ResetSpeed();
                     // A zero mask lets the stampede pass through all bodies. Hits come from the
                     // attack set below.
@@ -236,7 +236,7 @@ namespace Paris.Game.Actor
                         _currentAttackDamageInfo = CurrentAttack.GenerateDamageInfo(this);
                     }
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     Rectangle screenZone = Scene2d.Active.CurrentCamera.GetScreenZone();
                     // Only the edge the rat runs toward counts. A rat still off-screen on the
                     // trailing side is not visible, but it must not despawn before it crosses.
@@ -248,7 +248,7 @@ namespace Paris.Game.Actor
                         Despawn();
                     }
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     // The stampede attack must not outlive the state.
                     CurrentAttack = null;
                     _currentAttackDamageInfo?.Reset();

@@ -63,10 +63,10 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
         /// Start and End bound the custom actions. Start equals SpawnRat, and End is one past
         /// PiedPiper.
         /// </summary>
-        SpawnRat = BossHenchmanAction.Custom,
+        SpawnRat = BossHenchmanAction.End,
         PiedPiper,
-        Start = BossHenchmanAction.Custom,
-        End = BossHenchmanAction.Custom + 2
+        Start = BossHenchmanAction.End,
+        End = BossHenchmanAction.End + 2
     }
 
     private enum PiedPiperPattern
@@ -496,7 +496,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
     protected override void StartSuperSpecial()
     {
         ChangePattern(BossHenchmanPattern.Roam);
-        _fsm.ChangeState((byte)BossHenchmanState.Wandering);
+        _fsm.ChangeState((byte)BossHenchmanState.Roaming);
     }
 
     protected override void StartAction(byte action)
@@ -838,7 +838,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
                 {
                     // Replays the authority's spawn with the same id. Passing false keeps it from
                     // being sent again.
-                    if (RemoteRole == NetworkRole.Client)
+                    if (RemoteRole == NetworkRole.Authority)
                     {
                         ActorSpawnedExtraInfo ep = (ActorSpawnedExtraInfo)param;
                         SpawnRat(ep.Position, ep.Direction.X < 0,
@@ -884,7 +884,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
 
                     // Replays a throw sent by another peer. The thrown character applies the
                     // original attack's impulses with no depth impulse.
-                    if (attacker?.RemoteRole == NetworkRole.Client)
+                    if (attacker?.RemoteRole == NetworkRole.Authority)
                     {
                         HorizontalFlipped = (ep.ThrowDir.X < 0.0f);
 
@@ -917,7 +917,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
 
             case (int)BossMessage.StampedeStart:
                 {
-                    if (RemoteRole == NetworkRole.Client)
+                    if (RemoteRole == NetworkRole.Authority)
                     {
                         RatKingStartPiedPierStampedeExtraInfo spi = (RatKingStartPiedPierStampedeExtraInfo)param;
                         StartPiedPiperStampede(spi.SpawnLeft, (PiedPiperPattern)spi.Pattern);
@@ -1345,7 +1345,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
                  || _fsm.IsInState((byte)RatKingState.GrabAnticRemote))
                 && !IsKO)
             {
-                _fsm.ChangeState((byte)BossHenchmanState.Wandering);
+                _fsm.ChangeState((byte)BossHenchmanState.Roaming);
             }
         }
     }
@@ -1397,7 +1397,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
 
         switch (stateStep)
         {
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 {
                     // Owned pools are built once, for the players present when the intro ends.
                     // Players who join later get theirs from JoinGame.
@@ -1421,13 +1421,13 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
 
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 {
                     _ratSpawningTimer = RatSpawnFrequency;
                     break;
                 }
 
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 {
                     // The summon timer only runs on frames where the state did not change, and it
                     // is frozen while the boss-delay cheat is active. It resets only when a summon
@@ -1453,17 +1453,17 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 {
                     HasArmor = true;
                     break;
                 }
 
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 {
                     if (Target == null)
                     {
-                        _fsm.ChangeState((byte)BossHenchmanState.Wandering);
+                        _fsm.ChangeState((byte)BossHenchmanState.Roaming);
                         return;
                     }
 
@@ -1485,14 +1485,14 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
                             }
                             else
                             {
-                                _fsm.ChangeState((byte)BossHenchmanState.Wandering);
+                                _fsm.ChangeState((byte)BossHenchmanState.Roaming);
                             }
                         }
                     }
                     break;
                 }
 
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 {
                     HasArmor = false;
                     break;
@@ -1508,7 +1508,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 {
                     HasArmor = true;
                     CurrentEnemyAttack = _grabAnticAttack;
@@ -1528,7 +1528,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
                     break;
                 }
 
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 {
                     if (Animator.Finished
                         && _hasGrabbedPlayer)
@@ -1542,7 +1542,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
             // not grabbed, all peers are told to recover. If the target is remote, the authority
             // waits in GrabAnticRemote for the grab to replicate. A non-authoritative peer pauses
             // until ReplicateStartSpecialGrab unpauses it.
-            case FSM.StateStep.Message:
+            case FSM.StateStep.PostTick:
                 if (_checkGrab == true)
                 {
                     if (Target != null)
@@ -1581,7 +1581,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
                 }
                 break;
 
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 {
                     HasArmor = false;
                     break;
@@ -1590,7 +1590,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
 
         // When leaving for GrabAnticRemote, the base attack End step is skipped, so the grab
         // attack stays live. GrabAnticRemote keeps updating it and stops it in its own End step.
-        if (stateStep != FSM.StateStep.End
+        if (stateStep != FSM.StateStep.Destructor
                 || _fsm.NextState != (byte)RatKingState.GrabAnticRemote)
         {
             BaseStateAttack(stateStep, deltaTime);
@@ -1605,7 +1605,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 HasArmor = true;
 
                 if (HasAuthority)
@@ -1619,7 +1619,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
                 _forcePacketReplication = true;
                 break;
 
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 UpdateAttack(deltaTime, HomingDataType.Normal);
 
                 if (HasAuthority)
@@ -1629,7 +1629,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
                         || (_localTimer <= 0.0f))
                     {
                         ChangePattern(BossHenchmanPattern.Roam);
-                        _fsm.ChangeState((byte)BossHenchmanState.Wandering);
+                        _fsm.ChangeState((byte)BossHenchmanState.Roaming);
                         break;
                     }
                 }
@@ -1641,7 +1641,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
                 }
                 break;
 
-            case FSM.StateStep.Message:
+            case FSM.StateStep.PostTick:
                 if (_checkGrab)
                 {
                     if (Target != null)
@@ -1665,7 +1665,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
                 }
                 break;
 
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 HasArmor = false;
                 StopAttack(IsNextStateAnAttackState);
                 _hasGrabbedPlayer = false;
@@ -1677,21 +1677,21 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 PlayAnimation("Swingingchargemiss");
                 // Only the authority ends the miss. The miss animation falls back to Idle until
                 // then.
                 _grabRecoveryTimer = GrabRecoveryTime;
                 break;
 
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 if (HasAuthority)
                 {
                     _grabRecoveryTimer -= deltaTime;
                     if (_grabRecoveryTimer <= 0.0f)
                     {
                         ChangePattern(BossHenchmanPattern.Roam);
-                        _fsm.ChangeState((byte)BossHenchmanState.Wandering);
+                        _fsm.ChangeState((byte)BossHenchmanState.Roaming);
                         break;
                     }
                 }
@@ -1708,7 +1708,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 {
                     HasArmorNoKO = true;
                     CurrentAttack = _grabSwingAroundAttack;
@@ -1723,7 +1723,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
                     break;
                 }
 
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 {
                     // The swing animation replays until it has finished SwingMaxCount times. With
                     // 3, that is three loops before the throw.
@@ -1744,13 +1744,13 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
                 }
 
             // Keeps the held player pinned to the boss on every animation message.
-            case FSM.StateStep.Message:
+            case FSM.StateStep.PostTick:
                 {
                     (_grabTarget as Player)?.SetGrabReactionPosition(Position);
                     break;
                 }
 
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 HasArmorNoKO = false;
                 CurrentAttack = null;
                 _currentAttackDamageInfo = null;
@@ -1763,7 +1763,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 {
                     // A teammate to throw at is chosen only when offline. Online, the throw aims
                     // toward the camera centre. The boss turns to face that way, and the victim
@@ -1807,7 +1807,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
                     break;
                 }
 
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 {
                     if (Animator.Finished)
                     {
@@ -1817,7 +1817,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
                     break;
                 }
 
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 HasArmorNoKO = false;
                 break;
         }
@@ -1829,7 +1829,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
 
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 {
                     // The boss cannot be hurt on the hop to the flute spot or back from it. Ending
                     // any hop restores damage.
@@ -1840,15 +1840,15 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
                     }
 
                     // The Boss collision bit is cleared for the hop and restored at End.
-                    BodyComponent.CollisionMask &= ~CollisionFlag.Boss;
+                    BodyComponent.CollisionMask &= ~CollisionFlag.ENEMY;
                     break;
                 }
 
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 {
                     CanBeHurt = true;
 
-                    BodyComponent.CollisionMask |= CollisionFlag.Boss;
+                    BodyComponent.CollisionMask |= CollisionFlag.ENEMY;
                     break;
                 }
         }
@@ -1858,7 +1858,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 {
                     HasArmor = true;
                     _ratSpawned = false;
@@ -1867,7 +1867,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
                     break;
                 }
 
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 {
                     if (HasAuthority)
                     {
@@ -1878,7 +1878,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
                             _ratRecoveryTimer -= deltaTime;
                             if (_ratRecoveryTimer <= 0.0f)
                             {
-                                _fsm.ChangeState((byte)BossHenchmanState.Grudge);
+                                _fsm.ChangeState((byte)BossHenchmanState.Roaming);
                             }
                         }
                     }
@@ -1892,7 +1892,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
                     break;
                 }
 
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 HasArmor = false;
                 StopAction();
                 break;
@@ -1903,7 +1903,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 {
                     CanBeHurt = false;
 
@@ -1917,7 +1917,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
                     break;
                 }
 
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 {
                     // The flute loop and notes start once, when the wind-up animation finishes.
                     if (Animator.Finished)
@@ -1935,7 +1935,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
                     break;
                 }
 
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 {
                     CanBeHurt = true;
 
@@ -1952,7 +1952,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 {
                     CanBeHurt = false;
 
@@ -1960,7 +1960,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
                     break;
                 }
 
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 {
                     if (Animator.Finished)
                     {
@@ -1980,7 +1980,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
                     break;
                 }
 
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 {
                     CanBeHurt = true;
                     StopAction();
@@ -1995,7 +1995,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
 
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 {
                     // Checks only local players, since the unlock goes to each local player's own
                     // save.

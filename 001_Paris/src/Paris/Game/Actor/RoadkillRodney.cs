@@ -54,12 +54,12 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 
 	protected float _snapToPositionDir;
 
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.PER_INSTANCE)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 	[Category("Class - Roadkill Rodney")]
 	[Description("")]
 	public Range LassoGrabRange { get; set; } = new Range(120f, 160f);
 
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.PER_INSTANCE)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 	[Category("Class - Roadkill Rodney")]
 	[Description("")]
 	public float LassoGrabHeight { get; set; } = 32f;
@@ -67,37 +67,37 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 	/// <summary>
 	/// With the defaults, the victim takes 4 damage ticks 1 s apart.
 	/// </summary>
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.PER_INSTANCE)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 	[Category("Class - Roadkill Rodney")]
 	[Description("Time between doing damage to the victim of a lasso grab.")]
 	public float LassoGrabDamageDelay { get; set; } = 1f;
 
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.PER_INSTANCE)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 	[Category("Class - Roadkill Rodney")]
 	[Description("How many times damage is done to the victim of a lasso grab.")]
 	public int LassoGrabDamageRepetitions { get; set; } = 4;
 
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.PER_INSTANCE)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 	[Category("Class - Roadkill Rodney")]
 	[Description("")]
 	public float LassoGrabMissDuration { get; set; } = 1.5f;
 
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.PER_INSTANCE)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 	[Category("Class - Roadkill Rodney")]
 	[Description("How many times the attack animation loop is played.")]
 	public int AttackAnimationLoopCount { get; set; } = 4;
 
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.PER_INSTANCE)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 	[Category("Class - Roadkill Rodney")]
 	[Description("Time between the end of any attack and moving again.")]
 	public float PostAttackIdleDuration { get; set; } = 1f;
 
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.PER_INSTANCE)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 	[Category("Class - Roadkill Rodney")]
 	[Description("")]
 	public float SnapToPositionSpeed { get; set; } = 250f;
 
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.PER_INSTANCE)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 	[Category("Class - Roadkill Rodney")]
 	[Description("Speed applied vertically when pushed back (horizontally).")]
 	public float PushbackVerticalSpeed { get; set; } = 200f;
@@ -359,7 +359,7 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 		base.SpawnStateSpawning(stateStep, deltaTime);
 		switch (stateStep)
 		{
-		case FSM.StateStep.ENTER:
+		case FSM.StateStep.Constructor:
 			if (base.HasAuthority)
 			{
 				// After spawning, the owning side picks a wander spot on its next idle update.
@@ -373,10 +373,10 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 	{
 		switch (stateStep)
 		{
-		case FSM.StateStep.ENTER:
+		case FSM.StateStep.Constructor:
 			PlayAnimation(IdleAnim.ID);
 			break;
-		case FSM.StateStep.UPDATE:
+		case FSM.StateStep.Tick:
 			if (!base.HasAuthority)
 			{
 				break;
@@ -417,13 +417,13 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 	{
 		switch (stateStep)
 		{
-		case FSM.StateStep.ENTER:
+		case FSM.StateStep.Constructor:
 			if (_wanderSpotUser.IsValid)
 			{
 				_wanderSpotManager.Start(_wanderSpotUser);
 			}
 			break;
-		case FSM.StateStep.UPDATE:
+		case FSM.StateStep.Tick:
 		{
 			if (!_wanderSpotUser.IsValid)
 			{
@@ -501,7 +501,7 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 				{
 					_fsm.ChangeState(41);
 				}
-				else if (Target != null && ((GameObject2d)Target).RemoteRole == NetworkRole.ROLE_AUTHORITY)
+				else if (Target != null && ((GameObject2d)Target).RemoteRole == NetworkRole.Authority)
 				{
 					_fsm.ChangeState(42);
 				}
@@ -512,7 +512,7 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 			}
 			break;
 		}
-		case FSM.StateStep.LATE_UPDATE:
+		case FSM.StateStep.PostTick:
 			// This has no authority check, so every side turns on arrival.
 			if (_wanderSpotUser.IsValid && _wanderSpotUser.HasReachedDestination())
 			{
@@ -524,7 +524,7 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 
 	protected void StateAttackLoop(FSM.StateStep stateStep, float deltaTime)
 	{
-		if (stateStep == FSM.StateStep.ENTER)
+		if (stateStep == FSM.StateStep.Constructor)
 		{
 			CurrentEnemyAttack = _defaultAttack;
 			// Example: a 0.5 s loop animation times the default 4 loops gives 2 s.
@@ -536,7 +536,7 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 				base.BodyComponent.CollisionMask |= CollisionFlag.ENEMY;
 			}
 		}
-		else if (stateStep == FSM.StateStep.EXIT && GameInfo.Singleton.GameMode != GameMode.Survival)
+		else if (stateStep == FSM.StateStep.Destructor && GameInfo.Singleton.GameMode != GameMode.Survival)
 		{
 			base.BodyComponent.CollisionMask &= ~CollisionFlag.ENEMY;
 		}
@@ -547,7 +547,7 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 	{
 		switch (stateStep)
 		{
-		case FSM.StateStep.ENTER:
+		case FSM.StateStep.Constructor:
 			CurrentEnemyAttack = _lassoGrabAttack;
 			_intendedLassoLength = null;
 			if (Target != null)
@@ -560,7 +560,7 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 			}
 			_currentLassoGrabAttackBox = null;
 			break;
-		case FSM.StateStep.UPDATE:
+		case FSM.StateStep.Tick:
 			// The box is built and tested once, after the throw animation finishes. A mutated
 			// target takes direct damage and goes to recovery instead of being held.
 			if (base.HasAuthority && base.Animator.CurrentAnimationName == CurrentAttack.Anim && base.Animator.Finished)
@@ -588,7 +588,7 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 				UpdateAttack(deltaTime);
 			}
 			break;
-		case FSM.StateStep.EXIT:
+		case FSM.StateStep.Destructor:
 			// Passes whether the next state is the grab.
 			StopAttack(_fsm.NextState == 43);
 			break;
@@ -599,7 +599,7 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 	{
 		switch (stateStep)
 		{
-		case FSM.StateStep.ENTER:
+		case FSM.StateStep.Constructor:
 			CurrentEnemyAttack = _lassoGrabAttack;
 			_intendedLassoLength = null;
 			if (Target != null)
@@ -609,7 +609,7 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 			}
 			_currentLassoGrabAttackBox = null;
 			break;
-		case FSM.StateStep.UPDATE:
+		case FSM.StateStep.Tick:
 			// If the target was not known on entry, the throw starts on the first update that has
 			// one.
 			if (!base.HasAuthority && !_intendedLassoLength.HasValue && Target != null)
@@ -646,7 +646,7 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 				UpdateAttack(deltaTime);
 			}
 			break;
-		case FSM.StateStep.EXIT:
+		case FSM.StateStep.Destructor:
 			StopAttack(_fsm.NextState == 43);
 			break;
 		}
@@ -656,7 +656,7 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 	{
 		switch (stateStep)
 		{
-		case FSM.StateStep.ENTER:
+		case FSM.StateStep.Constructor:
 			CurrentEnemyAttack = _lassoGrabAttack;
 			base.Animator.CurrentAnimationName = CurrentAttack.AnimLoop;
 			if (Target != null)
@@ -678,13 +678,13 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 			// Any exit other than the victim's own interrupt tells the victim to drop the grab.
 			_wasStateInterrupted = true;
 			break;
-		case FSM.StateStep.UPDATE:
+		case FSM.StateStep.Tick:
 			if (base.HasAuthority && Target == null)
 			{
 				StartLassoGrabRecovery();
 			}
 			break;
-		case FSM.StateStep.LATE_UPDATE:
+		case FSM.StateStep.PostTick:
 			if (_snapToPositionDir > 0f && ((GameObject2d)this).Position.Y >= _snapToPositionY)
 			{
 				((GameObject2d)this).Position = ParisMath.WithY(((GameObject2d)this).Position, _snapToPositionY);
@@ -700,7 +700,7 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 				base.BodyComponent.Displacement.MaxSpeed = ParisMath.WithY(base.BodyComponent.Displacement.MaxSpeed, 0f);
 			}
 			break;
-		case FSM.StateStep.EXIT:
+		case FSM.StateStep.Destructor:
 			if (_wasStateInterrupted)
 			{
 				Target?.InterruptLassoGrab();
@@ -715,7 +715,7 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 	{
 		switch (stateStep)
 		{
-		case FSM.StateStep.ENTER:
+		case FSM.StateStep.Constructor:
 			base.Animator.CurrentAnimationName = _lassoGrabAttack.AnimLoop;
 			// Draws the missed lasso at the stored length, or at a random length in
 			// LassoGrabRange.
@@ -723,14 +723,14 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 			// The miss lasts 1.5 s by default before recovery.
 			_localTimer = LassoGrabMissDuration;
 			break;
-		case FSM.StateStep.UPDATE:
+		case FSM.StateStep.Tick:
 			_localTimer -= deltaTime;
 			if (_localTimer <= 0f)
 			{
 				_fsm.ChangeState(45);
 			}
 			break;
-		case FSM.StateStep.EXIT:
+		case FSM.StateStep.Destructor:
 			_lasso.Reset();
 			break;
 		}
@@ -740,11 +740,11 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 	{
 		switch (stateStep)
 		{
-		case FSM.StateStep.ENTER:
+		case FSM.StateStep.Constructor:
 			// Recovery plays once, then leads to the post-attack idle.
 			base.Animator.CurrentAnimationName = _lassoGrabAttack.AnimRecovery;
 			break;
-		case FSM.StateStep.UPDATE:
+		case FSM.StateStep.Tick:
 			if (base.Animator.Finished)
 			{
 				_fsm.ChangeState(46);
@@ -757,11 +757,11 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 	{
 		switch (stateStep)
 		{
-		case FSM.StateStep.ENTER:
+		case FSM.StateStep.Constructor:
 			PlayAnimation(IdleAnim.ID);
 			_localTimer = PostAttackIdleDuration;
 			break;
-		case FSM.StateStep.UPDATE:
+		case FSM.StateStep.Tick:
 			// Only the owning side counts down and resumes moving.
 			if (base.HasAuthority)
 			{
@@ -780,7 +780,7 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 		base.StateHurt(stateStep, deltaTime);
 		// On landing after a hit, X and Y max speeds are zeroed while gravity stays, which ends
 		// the pushback slide.
-		if (stateStep == FSM.StateStep.LATE_UPDATE && _hasStartedHitReaction && OnGround)
+		if (stateStep == FSM.StateStep.PostTick && _hasStartedHitReaction && OnGround)
 		{
 			base.BodyComponent.Displacement.MaxSpeed = new Vector3(0f, 0f, GravityMaxSpeed);
 			base.BodyComponent.Displacement.Acceleration = new Vector3(0f, 0f, GravityAcceleration);
@@ -791,7 +791,7 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 	{
 		switch (stateStep)
 		{
-		case FSM.StateStep.ENTER:
+		case FSM.StateStep.Constructor:
 			base.BodyComponent.Displacement.Speed = Vector3.Zero;
 			base.BodyComponent.Displacement.MaxSpeed = new Vector3(0f, 0f, GravityMaxSpeed);
 			PlayAnimation("Turnaround");
@@ -803,14 +803,14 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 			}
 			_wasStateInterrupted = true;
 			break;
-		case FSM.StateStep.UPDATE:
+		case FSM.StateStep.Tick:
 			if (base.Animator.Finished)
 			{
 				_wasStateInterrupted = false;
 				_fsm.ChangeState(0);
 			}
 			break;
-		case FSM.StateStep.EXIT:
+		case FSM.StateStep.Destructor:
 			// Facing flips only when the turn animation finished. An interrupted turn keeps the
 			// old facing.
 			if (!_wasStateInterrupted)

@@ -21,16 +21,16 @@ namespace Paris.Game.Actor
         #endregion
 
         #region Serialized variables
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Deploy), Category("Class - Rank"), Description("")]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category("Class - Rank"), Description("")]
         public Range GrenadeDropDelayRank2 { get; set; } = new(5f, 8f);
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Deploy), Category("Class - Rank"), Description("")]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category("Class - Rank"), Description("")]
         public Range GrenadeDropDelayRank3 { get; set; } = new(5f, 8f);
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Deploy), Category("Class - Rank"), Description("")]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category("Class - Rank"), Description("")]
         public int GrenadeCountRank2 { get; set; } = 4;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Deploy), Category("Class - Rank"), Description("")]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category("Class - Rank"), Description("")]
         public int GrenadeCountRank3 { get; set; } = 4;
         #endregion
 
@@ -144,10 +144,10 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     break;
 
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     if (!_fsm.HasChanged && HasAuthority && Rank > 1 && _grenadeDropTimer > 0)
                     {
                         _grenadeDropTimer -= deltaTime;
@@ -164,7 +164,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     break;
             }
         }
@@ -174,24 +174,24 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     // Any rank but 2 gets the rank 3 attack. The timer gate in StateRoaming means
                     // only ranks 2 and 3 reach this state.
                     CurrentEnemyAttack = (Rank == 2) ? _grenadeDropAttackRank2 : _grenadeDropAttackRank3;
                     if (IsFullyOnScreen)
                     {
                         // just in case of being pushed, ignore Below-Screen collisions
-                        BodyComponent.CollisionMask |= CollisionFlag.Foe_BelowScreen;
+                        BodyComponent.CollisionMask |= CollisionFlag.CAMERA;
                     }
                     break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     // In Survival mode the Below-Screen flag stays set after the drop. Elsewhere
                     // it is cleared on exit even if Enter did not set it.
                     if (GameInfo.Singleton.GameMode != GameMode.Survival)
                     {
                         // restore Below-Screen collisions
-                        BodyComponent.CollisionMask &= ~CollisionFlag.Foe_BelowScreen;
+                        BodyComponent.CollisionMask &= ~CollisionFlag.CAMERA;
                     }
                     break;
             }

@@ -21,10 +21,10 @@ namespace Paris.Game.Actor
         #endregion
 
         #region Serialized variables
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Deploy), Category("Class - Roadkill Rodney Turbo"), Description("")]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category("Class - Roadkill Rodney Turbo"), Description("")]
         public Range GrenadeDropDelay { get; set; } = new(5f, 8f);
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Deploy), Category("Class - Roadkill Rodney Turbo"), Description("")]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category("Class - Roadkill Rodney Turbo"), Description("")]
         public int GrenadeCount { get; set; } = 4;
         #endregion
 
@@ -116,10 +116,10 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     break;
 
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     // Only the authority runs the timer. It keeps going below zero until
                     // IsReadyToAttack, so while the attack is not ready a drop is held back, not
                     // lost.
@@ -139,7 +139,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     break;
             }
         }
@@ -149,22 +149,22 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     CurrentEnemyAttack = _grenadeDropAttack;
                     if (IsFullyOnScreen)
                     {
                         // just in case of being pushed, ignore Below-Screen collisions
-                        BodyComponent.CollisionMask |= CollisionFlag.Foe_BelowScreen;
+                        BodyComponent.CollisionMask |= CollisionFlag.CAMERA;
                     }
                     break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     // Outside Survival mode the flag is cleared on exit even if Enter skipped
                     // setting it. In Survival it stays set.
                     if (GameInfo.Singleton.GameMode != GameMode.Survival)
                     {
                         // restore Below-Screen collisions
-                        BodyComponent.CollisionMask &= ~CollisionFlag.Foe_BelowScreen;
+                        BodyComponent.CollisionMask &= ~CollisionFlag.CAMERA;
                     }
                     break;
             }

@@ -650,7 +650,7 @@ namespace Paris.Game.Actor
     {
       switch (stateStep)
       {
-        case FSM.StateStep.Enter:
+        case FSM.StateStep.Constructor:
           if (_blastIndex == 0) { CurrentEnemyAttack = _blastFirstAttack; }
           else if (_blastIndex == BLAST_STEP_COUNT - 1) { CurrentEnemyAttack = _blastLastAttack; }
           else { CurrentEnemyAttack = _blastMidAttack; }
@@ -664,7 +664,7 @@ namespace Paris.Game.Actor
           _stateTimeElapsed = 0;
           break;
 
-        case FSM.StateStep.Current:
+        case FSM.StateStep.Tick:
           _stateTimeElapsed += deltaTime;
 
           // Reapplied every frame so enraging mid-attack takes effect at once.
@@ -679,7 +679,7 @@ namespace Paris.Game.Actor
 
           break;
 
-        case FSM.StateStep.Exit:
+        case FSM.StateStep.Destructor:
           SetAnimationSpeed(1);
           StopAction();
           break;
@@ -692,7 +692,7 @@ namespace Paris.Game.Actor
     {
       switch (stateStep)
       {
-        case FSM.StateStep.Enter:
+        case FSM.StateStep.Constructor:
           CurrentEnemyAttack = _grenadeRainAttack;
 
           _attackLoopTimer = Animator.GetAnimationDuration(Animator.GetAnimationByName(_grenadeRainAttack.AnimLoop));
@@ -701,14 +701,14 @@ namespace Paris.Game.Actor
           _stateTimeElapsed = 0;
           break;
 
-        case FSM.StateStep.Current:
+        case FSM.StateStep.Tick:
           _stateTimeElapsed += deltaTime;
 
           SetAnimationSpeed(IsEnraged ? EnragedMovementSpeedFactor : 1);
 
           break;
 
-        case FSM.StateStep.Exit:
+        case FSM.StateStep.Destructor:
           SetAnimationSpeed(1);
           StopAction();
           break;

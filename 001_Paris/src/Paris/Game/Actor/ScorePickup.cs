@@ -1,3 +1,4 @@
+using Engine = CalteRia;
 namespace Paris.Game.Actor
 {
     public class ScorePickup : BoxPickup

@@ -28,7 +28,7 @@ public class SelfTriggerHazard : Hazard
 
     protected Trigger3D _trigger;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.ClassOnly)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Class - Hazard")]
     [Description("Zone that can be triggered, for this class")]
     public Rectangle TriggerZone
@@ -49,7 +49,7 @@ public class SelfTriggerHazard : Hazard
         }
     }
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.ClassOnly)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Class - Hazard")]
     [Description("The depth of the zone that can be triggered, for this class")]
     public Range TriggerZoneDepth
@@ -68,7 +68,7 @@ public class SelfTriggerHazard : Hazard
         }
     }
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.ClassOnly)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Class - Hazard")]
     [Description("")]
     public bool TeleporTargetOnTrigger { get; set; }

@@ -27,19 +27,19 @@ namespace Paris.Game.Actor
         #endregion
 
         #region Serialized variables
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Deploy), Category("Class - Servibot"), Description("")]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category("Class - Servibot"), Description("")]
         public Range ShootRange { get; set; } = new Range(90f,200f);
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Deploy), Category("Class - Servibot"), Description("")]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category("Class - Servibot"), Description("")]
         public float TeleportInDelay { get; set; } = 1;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Deploy), Category("Class - Servibot"), Description("")]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category("Class - Servibot"), Description("")]
         public float VulnerableDelay { get; set; } = 2;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Deploy), Category("Class - Rank"), Description("")]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category("Class - Rank"), Description("")]
         public float Rank2VulnerableDelay { get; set; }
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Deploy), Category("Class - Rank"), Description("")]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category("Class - Rank"), Description("")]
         public float Rank3VulnerableDelay { get; set; }
         #endregion
 
@@ -171,7 +171,7 @@ namespace Paris.Game.Actor
             if (IsFullyOnScreen)
             {
                 // just in case of being pushed, ignore Below-Screen collisions
-                BodyComponent.CollisionMask |= CollisionFlag.Foe_BelowScreen;
+                BodyComponent.CollisionMask |= CollisionFlag.CAMERA;
             }
         }
         #endregion
@@ -269,10 +269,10 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     break;
 
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     // transition to seeking if ringcombat available
                     if (!_fsm.HasChanged && TryRangedAttack())
                     {
@@ -286,7 +286,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     break;
             }
         }
@@ -297,7 +297,7 @@ namespace Paris.Game.Actor
         protected override void StateRoaming(FSM.StateStep stateStep, float deltaTime)
         {
             // transition to teleport when blocked and cooldown is done
-            if (stateStep == FSM.StateStep.Update && HasAuthority && _teleportTimer.HasValue && (_teleportTimer <= 0))
+            if (stateStep == FSM.StateStep.Tick && HasAuthority && _teleportTimer.HasValue && (_teleportTimer <= 0))
             {
                 _fsm.ChangeState((byte)Servibot.ServibotState.TeleportOut);
                 return;
@@ -312,10 +312,10 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     break;
 
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     // transition to ranged attack if ringcombat available
                     if (!_fsm.HasChanged && TryRangedAttack())
                     {
@@ -329,7 +329,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     break;
             }
         }
@@ -344,15 +344,15 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     _canAlwaysBlock = false;
                     break;
 
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     _vulnerabilityTimer -= deltaTime;
                     break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     _canAlwaysBlock = true;
                     break;
             }
@@ -368,15 +368,15 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     _canAlwaysBlock = false;
                     break;
 
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     _vulnerabilityTimer -= deltaTime;
                     break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     _canAlwaysBlock = true;
                     break;
             }
@@ -389,7 +389,7 @@ namespace Paris.Game.Actor
             {
                 // Clearing _teleportTimer on Enter stops Idle, Roaming and Seeking from starting
                 // another teleport until a new block arms it.
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     // can move, but in air
                     BodyComponent.Displacement.MaxSpeed = Vector3.UnitZ * GravityMaxSpeed;
 
@@ -400,7 +400,7 @@ namespace Paris.Game.Actor
                     _teleportTimer = null;
                     break;
 
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     // check for the ending frame
                     if (Animator.Finished)
                     {
@@ -415,7 +415,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     break;
             }
         }
@@ -425,14 +425,14 @@ namespace Paris.Game.Actor
             {
                 // For TeleportInDelay seconds (1 by default) the robot can neither be hurt nor do
                 // damage. Exit restores both flags however the state is left.
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     // invulnerable while offscreen
                     CanBeHurt = false;
                     CanDoDamage = false;
                     _localTimer = TeleportInDelay;
                     break;
 
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     if (HasAuthority)
                     {
                         _localTimer -= deltaTime;
@@ -443,7 +443,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     CanBeHurt = true;
                     CanDoDamage = true;
                     break;
@@ -453,7 +453,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     // Only the authority picks a new position. Every peer still faces the target
                     // and plays Phasein.
                     if (HasAuthority)
@@ -522,7 +522,7 @@ namespace Paris.Game.Actor
                     ToggleShadow(HasShadow);
                     break;
 
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     if (Animator.Finished)
                     {
                         // Back to Idle, whose update tries the ranged attack first.
@@ -530,7 +530,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.Exit:                    
+                case FSM.StateStep.Destructor:                    
                     break;
             }
         }
@@ -541,7 +541,7 @@ namespace Paris.Game.Actor
                 // There are three ways in. From Hurt, Backidle plays and the timer is kept. If the
                 // hitstun animation is already playing, nothing new plays and the timer is kept.
                 // Otherwise Flipover plays and the timer restarts by rank.
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     // store current result in case of restored damage replication
                     _currentHitReceivedResult = _pendingHitReceivedResult;
                     _replicateCurrentHitReceivedResult = CanReplicate;
@@ -580,7 +580,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     // check for the ending frame
                     if (Animator.Finished)
                     {
@@ -601,7 +601,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     _canAlwaysBlock = true;
 
                     _currentHitReceivedResult = null;
@@ -613,12 +613,12 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     // play anim then resume roaming
                     PlayAnimation("Flipback");
                     break;
 
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     // check for the ending frame
                     if (Animator.Finished)
                     {
@@ -628,7 +628,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     break;
             }
         }

@@ -295,7 +295,7 @@ namespace Paris.Game.Actor
         protected override byte KOState
         {
             // Clones play their own KO state instead of the boss death.
-            get { return IsCloneVersion ? ((byte)ShredderState.CloneKO) : ((byte)BossState.Dying); }
+            get { return IsCloneVersion ? ((byte)ShredderState.CloneKO) : ((byte)EnemyState.KO); }
         }
 
         public override bool IsInStateKO
@@ -323,7 +323,7 @@ namespace Paris.Game.Actor
         protected override bool IsNextStateAnAttackState
         {
             // True only when the slash just played hit and another slash follows in the chain.
-            get { return (_fsm.IsInState((byte)BossHenchmanState.SlashAttack1) || _fsm.IsInState((byte)ShredderState.SlashAttack2)) && _slashHitTarget; }
+            get { return (_fsm.IsInState((byte)BossHenchmanState.StandardAttack) || _fsm.IsInState((byte)ShredderState.SlashAttack2)) && _slashHitTarget; }
         }
 
         public override int CurrentHealthBlinkRate
@@ -337,8 +337,8 @@ namespace Paris.Game.Actor
         private List<GameObject2d> _cloneSpawnPoints = new List<GameObject2d>();
         private List<Shredder> _clones = new List<Shredder>();
         private int _damageSinceCloned;
-        private Paris.Game.Effects.TintedFlashShader _shader;
-        private Paris.Game.Effects.TintedFlashShaderData _shaderData;
+        private global::Paris.Game.Effects.TintedFlashShader _shader;
+        private global::Paris.Game.Effects.TintedFlashShaderData _shaderData;
 
         private float _cloneAuraFXTimer;
         private float _cloneAuraFXAngle;
@@ -702,7 +702,7 @@ namespace Paris.Game.Actor
                 default:
                     // Falls back to Idle only if no state change was already made this tick.
                     if (!_fsm.HasChanged)
-                        _fsm.ChangeState((byte)BossState.Idle);
+                        _fsm.ChangeState((byte)EnemyState.Idle);
                     break;
             }
         }
@@ -776,7 +776,7 @@ namespace Paris.Game.Actor
                 case Message.ActorSpawned:
                     // On a client this mirrors a clone the server spawned, using the server's ID
                     // and position so both sides refer to the same object.
-                    if (RemoteRole == NetworkRole.Server)
+                    if (RemoteRole == NetworkRole.Authority)
                     {
                         ActorSpawnedExtraInfo castInfo = (ActorSpawnedExtraInfo)param;
                         int userdata = castInfo.Userdata;
@@ -814,7 +814,7 @@ namespace Paris.Game.Actor
 
             // Only the server aims the clone and announces it. Clients build their copy from that
             // message and never re-announce it.
-            if (Role == NetworkRole.Server)
+            if (Role == NetworkRole.Authority)
             {
                 clone.UpdateTarget();
                 clone.Face(clone.Target);
@@ -843,7 +843,7 @@ namespace Paris.Game.Actor
             }
             else
             {
-                StartAction((byte)BossHenchmanAction.SlashAttack);
+                StartAction((byte)BossHenchmanAction.StandardAttack);
             }
         }
 
@@ -853,7 +853,7 @@ namespace Paris.Game.Actor
             {
                 // The slash chain advances 1 to 2 to 3 only while each slash connects. Slash 3, or
                 // a miss, ends through the base handling.
-                if (_fsm.IsInState((byte)BossHenchmanState.SlashAttack1))
+                if (_fsm.IsInState((byte)BossHenchmanState.StandardAttack))
                 {
                     _fsm.ChangeState((byte)ShredderState.SlashAttack2);
                     return;
@@ -880,7 +880,7 @@ namespace Paris.Game.Actor
             {
                 return;
             }
-            else if ((_currentPattern == BossHenchmanPattern.Standard &&
+            else if ((_currentPattern == BossHenchmanPattern.Roam &&
                 !_counterActivated &&
                 _grudgeCount >= GrudgeCountBeforeSpecial))
             {
@@ -897,20 +897,20 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Entry:
+                case FSM.StateStep.Constructor:
                     _roamer.AttackReady = false;
                     if (this._counterActivated)
                         this.HasArmor = true;
                     _stateTimeElapsed = 0f;
                     _slashHitTarget = false;
                     break;
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Tick:
                     _stateTimeElapsed += deltaTime;
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     // Moving between slash states keeps a single action running. Only leaving the
                     // chain stops it.
-                    if (_fsm.NextState != (byte)BossHenchmanState.SlashAttack1
+                    if (_fsm.NextState != (byte)BossHenchmanState.StandardAttack
                         && _fsm.NextState != (byte)ShredderState.SlashAttack2 
                         && _fsm.NextState != (byte)ShredderState.SlashAttack3)
                     {
@@ -928,11 +928,11 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Entry:
+                case FSM.StateStep.Constructor:
                     this.HasArmor = true;
                     _localTimer = 0f;
                     break;
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Tick:
                     _localTimer += deltaTime;
 
                     // Runs only while the leap still has horizontal max speed. Once the stop below
@@ -954,7 +954,7 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case FSM.StateStep.PostExecute:
+                case FSM.StateStep.PostTick:
                     // Touching the playfield on Z ends any leap or rebound in the landing state.
                     if (HasAuthority && base.BodyComponent.HasCollidedWithPlayfieldOnZ)
                     {
@@ -962,7 +962,7 @@ namespace Paris.Game.Actor
                         return;
                     }
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     // Moving into a rebound keeps the current action alive. Any other exit ends
                     // it.
                     if (_fsm.NextState != (byte)ShredderState.LegendarySavateRebound)
@@ -983,10 +983,10 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.Entry:
+                case FSM.StateStep.Constructor:
                     _counterDelayTimer = 0f;
                     break;
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Tick:
                     _counterDelayTimer += deltaTime;
                     // After CounterDelayTimer seconds of roaming (3 s by default) the boss starts
                     // countering, unless the state already changed this tick.
@@ -1001,7 +1001,7 @@ namespace Paris.Game.Actor
 
         protected override void StateStandardAttack(FSM.StateStep stateStep, float deltaTime)
         {
-            if (stateStep == FSM.StateStep.Entry)
+            if (stateStep == FSM.StateStep.Constructor)
                 this.CurrentAttack = this._standardAttack;
 
             BaseStateSlashAttack(stateStep, deltaTime);
@@ -1009,7 +1009,7 @@ namespace Paris.Game.Actor
 
         protected void StateSlashAttack2(FSM.StateStep stateStep, float deltaTime)
         {
-            if (stateStep == FSM.StateStep.Entry)
+            if (stateStep == FSM.StateStep.Constructor)
                 this.CurrentAttack = this._slashAttack2;
 
             BaseStateSlashAttack(stateStep, deltaTime);
@@ -1017,7 +1017,7 @@ namespace Paris.Game.Actor
 
         protected void StateSlashAttack3(FSM.StateStep stateStep, float deltaTime)
         {
-            if (stateStep == FSM.StateStep.Entry)
+            if (stateStep == FSM.StateStep.Constructor)
                 this.CurrentAttack = this._slashAttack3;
 
             BaseStateSlashAttack(stateStep, deltaTime);
@@ -1025,13 +1025,13 @@ namespace Paris.Game.Actor
 
         void StateLegendarySavate(FSM.StateStep stateStep, float deltaTime)
         {
-            if (stateStep == FSM.StateStep.Entry)
+            if (stateStep == FSM.StateStep.Constructor)
             {
                 this.CurrentAttack = this._savateAttack;
                 _savateReboundedFrom = null;
             }
             BaseStateSavateAttack(stateStep, deltaTime);
-            if (stateStep == FSM.StateStep.Entry && HasAuthority)
+            if (stateStep == FSM.StateStep.Constructor && HasAuthority)
             {
                 // Faces the center of the attack area before leaping.
                 this.HorizontalFlipped = AttackPositionCenter.X < this.Position.X;
@@ -1052,13 +1052,13 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Entry:
+                case FSM.StateStep.Constructor:
                     this.CurrentAttack = this._savateReboundAttack;
                     break;
             };
 
             BaseStateSavateAttack(stateStep, deltaTime);
-            if (stateStep == FSM.StateStep.Entry && HasAuthority)
+            if (stateStep == FSM.StateStep.Constructor && HasAuthority)
             {
                 _tempTargetList.Clear();
                 foreach (GameObject.IPlayer player in this.Scene.Players.Values)
@@ -1089,7 +1089,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Entry:
+                case FSM.StateStep.Constructor:
                     if (HasAuthority)
                     {
                         this.BodyComponent.Displacement.Acceleration = Vector3.UnitZ * GravityAcceleration;
@@ -1101,10 +1101,10 @@ namespace Paris.Game.Actor
 
                     this.Animator.CurrentAnimationID = this.SavateLandingAnim.GetAnimID();
                     break;
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Tick:
                     if (this.Animator.Finished)
                     {
-                        _fsm.ChangeState((byte)BossState.Idle);
+                        _fsm.ChangeState((byte)EnemyState.Idle);
                         return;
                     }
                     break;
@@ -1115,22 +1115,22 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Entry:
+                case FSM.StateStep.Constructor:
                     // Only Z motion is allowed, so the boss holds its ground while countering.
                     this.BodyComponent.Displacement.Acceleration = this.GravityAcceleration * Vector3.UnitZ;
                     this.BodyComponent.Displacement.MaxSpeed = this.GravityMaxSpeed * Vector3.UnitZ;
                     _localTimer = 0f;
                     this.Animator.CurrentAnimationID = this.CounterAnim.GetAnimID();
                     break;
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Tick:
                     _localTimer += deltaTime;
                     if (HasAuthority && _localTimer >= CounterDuration)
                     {
-                        _fsm.ChangeState((byte)BossState.Idle);
+                        _fsm.ChangeState((byte)EnemyState.Idle);
                         return;
                     }
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     StopAction();
                     break;
             }
@@ -1140,7 +1140,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Entry:
+                case FSM.StateStep.Constructor:
                     this.BodyComponent.Displacement.Acceleration = this.GravityAcceleration * Vector3.UnitZ;
                     this.BodyComponent.Displacement.MaxSpeed = this.GravityMaxSpeed * Vector3.UnitZ;
                     this.HasArmor = true;
@@ -1150,7 +1150,7 @@ namespace Paris.Game.Actor
                     this.CurrentAttack = this._thunderAttack;
                     _counterActivated = false;
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     StopAction();
                     this.CanBeHurt = true;
                     this.HasArmor = false;
@@ -1163,14 +1163,14 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Entry:
+                case FSM.StateStep.Constructor:
                     this.BodyComponent.Displacement.Acceleration = this.GravityAcceleration * Vector3.UnitZ;
                     this.BodyComponent.Displacement.MaxSpeed = this.GravityMaxSpeed * Vector3.UnitZ;
                     this.Animator.CurrentAnimationID = this.VanishAnim.GetAnimID();
                     _localTimer = 0f;
                     this.HasArmor = true;
                     break;
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Tick:
                     if (this.Animator.Finished)
                         StopAnimation();
 
@@ -1211,7 +1211,7 @@ namespace Paris.Game.Actor
                         return;
                     }
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     StopAction();
                     HasArmor = false;
                     break;
@@ -1222,18 +1222,18 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Entry:
+                case FSM.StateStep.Constructor:
                     this.Animator.CurrentAnimationID = this.AppearAnim.GetAnimID();
                     // A clone faces its target as it appears. The target is refreshed again before
                     // it goes Idle.
                     this.UpdateTarget();
                     this.Face(this.Target);
                     break;
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Tick:
                     if (HasAuthority && this.Animator.Finished)
                     {
                         this.UpdateTarget();
-                        _fsm.ChangeState((byte)BossState.Idle);
+                        _fsm.ChangeState((byte)EnemyState.Idle);
                         return;
                     }
                     break;
@@ -1244,7 +1244,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Entry:
+                case FSM.StateStep.Constructor:
                     // Marking the clone dead first lets the owner's Tick drop it from its list
                     // while the KO animation still plays. The clone returns to the pool only when
                     // that animation finishes.
@@ -1254,7 +1254,7 @@ namespace Paris.Game.Actor
                     this.BodyComponent.Displacement.Speed = new Vector3(0, 0, Math.Min(this.BodyComponent.Displacement.Speed.Z, 0f));
                     this.BodyComponent.Displacement.MaxSpeed = Vector3.UnitZ * GravityMaxSpeed;
                     break;
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Tick:
                     if (HasAuthority && Animator.Finished)
                     {
                         this.Despawn();

@@ -209,7 +209,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     if (!PickupAnim.IsEmpty)
                     {
                         Animator.CurrentAnimationID = PickupAnim.GetAnimID();
@@ -233,7 +233,7 @@ namespace Paris.Game.Actor
                     // Display on top of other objects
                     OverrideRenderPriority.ID = "Foreground";
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     if (_postPickupStarted)
                     {
                         // Advance the celebration message timer
@@ -315,10 +315,10 @@ namespace Paris.Game.Actor
                             _celebrationMessage,
                             CELEBRATION_FONT_COLOR.WithAlpha(alpha),
                             CELEBRATION_OUTLINE_COLOR.WithAlpha(alpha),
-                            Renderer.Alignment.Center);
+                            Renderer.Alignment.Centered);
                     }
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     // Reset to default render priority
                     OverrideRenderPriority.Clear();
                     break;

@@ -511,7 +511,7 @@ namespace Paris.Game.Actor
                                     // Fail the grab - go back to roamer
                                     _specialCurrent = 0;
                                     ChangePattern(BossHenchmanPattern.Roam);
-                                    _fsm.ChangeState((byte)BossHenchmanState.Roam);
+                                    _fsm.ChangeState((byte)BossHenchmanState.Roaming);
                                 }
                                 break;
                             }
@@ -543,7 +543,7 @@ namespace Paris.Game.Actor
 
             switch (_currentPattern)
             {
-                case BossHenchmanPattern.StandardAttack:
+                case BossHenchmanPattern.Roam:
                     {
                         // Standard attack are identical to SpecialAttacks, we only want to do super specials after N standard attacks have completed.
                         _standardAttackCount++;
@@ -659,7 +659,7 @@ namespace Paris.Game.Actor
             base.RenderDebug();
 
             // Draw cone based on angle
-            if (_fsm.IsInState((byte)BossHenchmanState.SpecialAttack) || _fsm.IsInState((byte)SlashState.GrabAntic))
+            if (_fsm.IsInState((byte)BossHenchmanState.StandardAttack) || _fsm.IsInState((byte)SlashState.GrabAntic))
             {
                 Vector2 initialDir = HorizontalFlipped ? -Vector2.UnitX : Vector2.UnitX;
 
@@ -716,14 +716,14 @@ namespace Paris.Game.Actor
                     }
                     else
                     {
-                        _fsm.ChangeState((byte)BossHenchmanState.Roam);
+                        _fsm.ChangeState((byte)BossHenchmanState.Roaming);
                     }
                 }
                 else
                 {
                     // Attack not ready: the roamer restarts and the boss idles.
                     _roamer.Reset();
-                    _fsm.ChangeState((byte)BossHenchmanState.Idle);
+                    _fsm.ChangeState((byte)EnemyState.Idle);
                 }
             }
         }
@@ -750,7 +750,7 @@ namespace Paris.Game.Actor
                     {
                         // Non-authoritative copies idle after the hop and wait for the grab state
                         // from the network.
-                        _fsm.ChangeState((byte)BossHenchmanState.Idle);
+                        _fsm.ChangeState((byte)EnemyState.Idle);
                     }
                     break;
 
@@ -928,7 +928,7 @@ namespace Paris.Game.Actor
                 {
                     if (!IsKO)
                     {
-                        _fsm.ChangeState((byte)BossHenchmanState.Idle);
+                        _fsm.ChangeState((byte)EnemyState.Idle);
                     }
                 }
             }
@@ -942,12 +942,12 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     {
                         // A roam that timed out without an attack ready, during the
                         // standard-attack pattern, forces the attack. The boss hops to a slot
                         // first if the target is farther than SpinningStrikeHopMinimumDistance.
-                        if (!_roamer.AttackReady && IsRoamTimedOut && _currentPattern == BossHenchmanPattern.StandardAttack)
+                        if (!_roamer.AttackReady && IsRoamTimedOut && _currentPattern == BossHenchmanPattern.Roam)
                         {
                             if (Target != null)
                             {
@@ -987,18 +987,18 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     {
                         BodyComponent.Displacement.MaxSpeed = new Vector3(0f, 0f, GravityMaxSpeed);
                         BodyComponent.Displacement.Acceleration = new Vector3(WalkAcceleration, WalkAcceleration, GravityAcceleration);
                         _attackLoopTimer = null;
 
                         // Allow us to attack over the top of the player
-                        BodyComponent.CollisionMask |= CollisionFlag.EnemyOverPlayer;
+                        BodyComponent.CollisionMask |= CollisionFlag.PLAYER;
 
                         break;
                     }
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     {
                         if (curAttackState == AttackStates.Antic && _currentAttackState == AttackStates.Delivery)
                         {
@@ -1039,11 +1039,11 @@ namespace Paris.Game.Actor
                         }
                         break;
                     }
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     // In Survival the boss keeps the over-player collision flag after the attack.
                     if (GameInfo.Singleton.GameMode != GameMode.Survival)
                     {
-                        BodyComponent.CollisionMask &= ~CollisionFlag.EnemyOverPlayer;
+                        BodyComponent.CollisionMask &= ~CollisionFlag.PLAYER;
                     }
                     break;
             }
@@ -1057,7 +1057,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case StateStep.Enter:
+                case StateStep.Constructor:
                     HasArmor = true;
                     CurrentEnemyAttack = _grabAnticAttack;
                     // Entering the antic gives a small hop away from the facing direction using
@@ -1070,13 +1070,13 @@ namespace Paris.Game.Actor
                     // time.
                     _forcePacketReplication = true;
                     break;
-                case StateStep.Update:
+                case StateStep.Tick:
                     if (Animator.Finished && _hasGrabbedPlayer)
                     {
                         _fsm.ChangeState((byte)SlashState.Grab);
                     }
                     break;
-                case StateStep.PreUpdate:
+                case StateStep.PostTick:
                     // _checkGrab is raised by the "FinishedGrab" animation message. By then the
                     // grab either landed on the victim's owning instance or it did not, and that
                     // instance decides the outcome.
@@ -1124,7 +1124,7 @@ namespace Paris.Game.Actor
                         _checkGrab = false;
                     }
                     break;
-                case StateStep.Exit:
+                case StateStep.Destructor:
                     HasArmor = false;
                     break;
             }
@@ -1132,7 +1132,7 @@ namespace Paris.Game.Actor
             // Leaving for GrabAnticRemote skips the base exit step, so the grab attack is not
             // stopped here. GrabAnticRemote keeps updating the same attack through UpdateAttack
             // and stops it in its own Exit.
-            if (!(stateStep == StateStep.Exit && _fsm.NextState == (byte)SlashState.GrabAnticRemote))
+            if (!(stateStep == StateStep.Destructor && _fsm.NextState == (byte)SlashState.GrabAnticRemote))
             {
                 BaseStateAttack(stateStep, deltaTime);
             }
@@ -1146,7 +1146,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case StateStep.Enter:
+                case StateStep.Constructor:
                     HasArmor = true;
 
                     if (HasAuthority)
@@ -1159,7 +1159,7 @@ namespace Paris.Game.Actor
 
                     _forcePacketReplication = true;
                     break;
-                case StateStep.Update:
+                case StateStep.Tick:
                     UpdateAttack(deltaTime, HomingDataType.Normal);
                     if (HasAuthority)
                     {
@@ -1167,7 +1167,7 @@ namespace Paris.Game.Actor
                         if (Target == null || _localTimer <= 0f)
                         {
                             ChangePattern(BossHenchmanPattern.Roam);
-                            _fsm.ChangeState((byte)BossHenchmanState.Idle);
+                            _fsm.ChangeState((byte)EnemyState.Idle);
                             break;
                         }
                     }
@@ -1177,7 +1177,7 @@ namespace Paris.Game.Actor
                         _fsm.ChangeState((byte)SlashState.Grab);
                     }
                     break;
-                case StateStep.PreUpdate:
+                case StateStep.PostTick:
                     if (_checkGrab)
                     {
                         if (Target != null)
@@ -1196,7 +1196,7 @@ namespace Paris.Game.Actor
                         _checkGrab = false;
                     }
                     break;
-                case StateStep.Exit:
+                case StateStep.Destructor:
                     HasArmor = false;
                     StopAttack(IsNextStateAnAttackState);
                     // The grab flag is cleared on every exit, so a later antic cannot jump
@@ -1214,16 +1214,16 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case StateStep.Enter:
+                case StateStep.Constructor:
                     PlayAnimation("Tornadograbmiss", false);
                     _grabRecoveryTimer = GrabRecoveryTime;
                     break;
-                case StateStep.Update:
+                case StateStep.Tick:
                     _grabRecoveryTimer -= deltaTime;
                     if (_grabRecoveryTimer <= 0f)
                     {
                         ChangePattern(BossHenchmanPattern.Roam);
-                        _fsm.ChangeState((byte)BossHenchmanState.Idle);
+                        _fsm.ChangeState((byte)EnemyState.Idle);
                     }
 
                     if (Animator.Finished)
@@ -1243,7 +1243,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case StateStep.Enter:
+                case StateStep.Constructor:
                     HasArmorNoKO = true;
                     CurrentAttack = _grabSwingAroundAttack;
                     if (HasDamageAuthority)
@@ -1252,7 +1252,7 @@ namespace Paris.Game.Actor
                     }
 
                     PlayAnimation(GrabSwingAnim.ID, false);
-                    BodyComponent.CollisionMask |= CollisionFlag.EnemyOverPlayer;
+                    BodyComponent.CollisionMask |= CollisionFlag.PLAYER;
 
                     _grabSwingCount = 0;
 
@@ -1270,7 +1270,7 @@ namespace Paris.Game.Actor
                     _wasStateInterrupted = true;
 
                     break;
-                case StateStep.Update:
+                case StateStep.Tick:
                     if (HasAuthority)
                     {
                         if (BodyComponent.HasCollidedWithPlayfieldOnX || BodyComponent.CameraCollision.X != 0.0f)
@@ -1322,7 +1322,7 @@ namespace Paris.Game.Actor
                     }
 
                     break;
-                case StateStep.PreUpdate:
+                case StateStep.PostTick:
                     {
                         Player player = _grabTarget as Player;
                         if (player != null)
@@ -1331,14 +1331,14 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case StateStep.Exit:
+                case StateStep.Destructor:
                     HasArmorNoKO = false;
                     CurrentAttack = null;
                     _currentAttackDamageInfo = null;
 
                     if (GameInfo.Singleton.GameMode != GameMode.Survival)
                     {
-                        BodyComponent.CollisionMask &= ~CollisionFlag.EnemyOverPlayer;
+                        BodyComponent.CollisionMask &= ~CollisionFlag.PLAYER;
                     }
                     _hasGrabbedPlayer = false;
                     break;
@@ -1353,7 +1353,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case StateStep.Enter:
+                case StateStep.Constructor:
                     BodyComponent.Displacement.ResetSpeed();
 
                     if (HasAuthority)
@@ -1397,7 +1397,7 @@ namespace Paris.Game.Actor
                     HasArmorNoKO = true;
                     PlayAnimation(GrabSwingEndAnim.ID, false);
                     break;
-                case StateStep.Update:
+                case StateStep.Tick:
                     if (Animator.Finished)
                     {
                         ChangePattern(BossHenchmanPattern.Roam);
@@ -1405,7 +1405,7 @@ namespace Paris.Game.Actor
                     }
 
                     break;
-                case StateStep.Exit:
+                case StateStep.Destructor:
                     BodyComponent.Displacement.MaxSpeed = new Vector3(0f, 0f, GravityMaxSpeed);
                     BodyComponent.Displacement.Acceleration = new Vector3(0f, 0f, GravityAcceleration);
                     HasArmorNoKO = false;
@@ -1421,7 +1421,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case StateStep.Enter:
+                case StateStep.Constructor:
                     BodyComponent.Displacement.ResetSpeed();
                     // Physics is off while the boss hangs hidden at height 300. Exit turns it back
                     // on so DeadlyCollapseLand can fall under gravity.
@@ -1444,7 +1444,7 @@ namespace Paris.Game.Actor
                     _deadlyCollapseSpawnCount = 0;
                     _stalactiteExistingSpawnPositions.Clear();
                     break;
-                case StateStep.Update:
+                case StateStep.Tick:
                     if (HasAuthority)
                     {
                         _deadlyCollapseSpawnTimer -= deltaTime;
@@ -1509,7 +1509,7 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case StateStep.Exit:
+                case StateStep.Destructor:
                     BodyComponent.Enabled = true;
                     break;
             }
@@ -1523,7 +1523,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case StateStep.Enter:
+                case StateStep.Constructor:
                     HasArmor = true;
                     BodyComponent.Displacement.MaxSpeed = new Vector3(0f, 0f, GravityMaxSpeed);
                     BodyComponent.Displacement.Acceleration = new Vector3(0f, 0f, GravityAcceleration);
@@ -1538,7 +1538,7 @@ namespace Paris.Game.Actor
 
                     _wasStateInterrupted = true;
                     break;
-                case StateStep.Update:
+                case StateStep.Tick:
                     if (IsOnGround)
                     {
                         _wasStateInterrupted = false;
@@ -1551,7 +1551,7 @@ namespace Paris.Game.Actor
                         PlayAnimation("Idle", false);
                     }
                     break;
-                case StateStep.Exit:
+                case StateStep.Destructor:
                     HasArmor = false;
                     StopAction();
 
@@ -1574,16 +1574,16 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case StateStep.Enter:
+                case StateStep.Constructor:
                     CurrentAttack = _throwableThrowAttack;
                     // The pattern is set to Roam before the throw so the boss roams once it
                     // finishes.
                     ChangePattern(BossHenchmanPattern.Roam);
                     break;
-                case StateStep.Update: break;
-                case StateStep.PreUpdate: break;
-                case StateStep.PostUpdate: break;
-                case StateStep.Exit: break;
+                case StateStep.Tick: break;
+                case StateStep.Render: break;
+                case StateStep.PostTick: break;
+                case StateStep.Destructor: break;
             }
 
             BaseStateAttack(stateStep, deltaTime);
@@ -1597,7 +1597,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case StateStep.Enter:
+                case StateStep.Constructor:
                     // Client attacks cannot push the boss around during the shell bounces. Exit
                     // restores this.
                     CanBeMovedByClientAttack = false;
@@ -1606,7 +1606,7 @@ namespace Paris.Game.Actor
                     _shellDefenseBounceCount = 0;
                     _attackLoopTimer = null;
                     break;
-                case StateStep.Update:
+                case StateStep.Tick:
                     // A bounce fires when the opening animation ends or on each landing. After
                     // ShellDefenseBounces bounces, 5 by default, the authority moves into a
                     // standard attack.
@@ -1645,7 +1645,7 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case StateStep.Exit:
+                case StateStep.Destructor:
                     CanBeMovedByClientAttack = true;
                     break;
             }
@@ -1665,7 +1665,7 @@ namespace Paris.Game.Actor
 
             switch (messageType)
             {
-                case (int)MessageType.EPlayerLeftGame:
+                case (int)MessageType.LeaveGame:
                     {
                         var playerLeftMsg = (JoinLeaveGameExtraInfo)param;
                         // A player who leaves stops being the throw destination, so the throw
@@ -1704,7 +1704,7 @@ namespace Paris.Game.Actor
                         Assert.Throw(character != null, "No character to throw.");
                         // Only simulated copies replay the throw. They use the attack carried in
                         // the message and pass an empty depth impulse.
-                        if (character?.RemoteRole == NetworkRole.ROLE_SimulatedProxy)
+                        if (character?.RemoteRole == NetworkRole.Authority)
                         {
                             HorizontalFlipped = grabMsg.ThrowDir.X < 0f;
 
@@ -1723,7 +1723,7 @@ namespace Paris.Game.Actor
                     {
                         // The authority already spawned its boulder in SpawnThrowable and must not
                         // create a second one.
-                        if (RemoteRole == NetworkRole.ROLE_SimulatedProxy)
+                        if (RemoteRole == NetworkRole.Authority)
                         {
                             var actorSpawnMsg = (ActorSpawnedExtraInfo)param;
                             // Only simulated copies spawn from the message, reusing the

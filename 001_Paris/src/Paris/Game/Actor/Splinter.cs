@@ -178,7 +178,7 @@ public class Splinter : Player
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 // Entering from SuperFlyingKickAttack turns him round first; any horizontal input
                 // then sets the facing, and zero X keeps it.
                 if (_fsm.PreviousState == (byte) CharacterState.SuperFlyingKickAttack)
@@ -203,7 +203,7 @@ public class Splinter : Player
                 PlayAnimation("SpecialFlyingKickStartup");
                 _vfxLayerAnimator.CurrentAnimationName = "SpecialFlyingKickFxStartup";
                 break;
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 TimeInAir += deltaTime;
                 StartSprintCheck();
                 bool hasMovementInput = GetDirection() != Vector2.Zero;
@@ -336,7 +336,7 @@ public class Splinter : Player
                     }
                 }
                 break;
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 StopAttack(IsNextStateAnAttackState);
                 _vfxLayerAnimator.Stop();
                 _trail.Stop();

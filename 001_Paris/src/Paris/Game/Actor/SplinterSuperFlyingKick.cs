@@ -23,7 +23,7 @@ public class SplinterSuperFlyingKick : Projectile, IFreezable
 
     public override bool HasDynamicBoxes => true;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Class - Splinter Super Flying Kick Projectile")]
     [Description("")]
     public float MaxDistance { get; set; } = 200;
@@ -174,7 +174,7 @@ public class SplinterSuperFlyingKick : Projectile, IFreezable
     {
         switch (stateStep)
         {
-            case (FSM.StateStep.Enter):
+            case (FSM.StateStep.Constructor):
                 if (_trailParticleFX != null)
                     _trailParticleFX.StopEmitters();
                 // Emitters are stopped on entry, and the 0.5 s timer keeps the object around

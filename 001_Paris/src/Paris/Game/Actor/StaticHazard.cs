@@ -47,7 +47,7 @@ namespace Paris.Game.Actor
             Custom
         }
         
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.ClassOnly)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_STATICHAZARD)]
         [Description("")]
         public string Attack { get; set; }
@@ -57,27 +57,27 @@ namespace Paris.Game.Actor
         protected AttackStats _currentAttack            = null;
         protected float _timer                          = 0.0f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.ClassOnly)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_STATICHAZARD)]
         [Description("")]
         public AttackTargetType AttackTargets { get; set; } = AttackTargetType.Players;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.ClassOnly)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_STATICHAZARD)]
         [Description("")]
         public float AttackDelay { get; set; } = 3.0f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.ClassOnly)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_STATICHAZARD)]
         [Description("Looping sound while attacking")]
         public SoundID AttackSoundLoop { get; set; } = new SoundID();
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.ClassOnly)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_STATICHAZARD)]
         [Description("(Optional) If > 0, the duration of the attack; else it plays & finishes the Attack animation once.")]
         public float AttackDuration { get; set; }
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.ClassOnly)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_STATICHAZARD)]
         [Description("Generate a DamageInfo right from the start.")]
         public bool AlwaysHurt { get; set; } = true;
@@ -86,7 +86,7 @@ namespace Paris.Game.Actor
 
         protected AnimationTextureID _defaultPalette = new AnimationTextureID();
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.ClassOnly)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_VISUAL)]
         [Description("Palette used for this StaticHazard")]
         public AnimationTextureID DefaultPalette
@@ -104,14 +104,14 @@ namespace Paris.Game.Actor
             }
         }
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.ClassOnly)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_VISUAL)]
         [Description("Waiting animation")]
         public AnimationID WaitingAnimation { get; set; } = new AnimationID();
 
         protected AnimationID _idleAnimation        = new AnimationID();
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.ClassOnly)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_VISUAL)]
         [Description("Active animation")]
         public AnimationID IdleAnimation
@@ -129,14 +129,14 @@ namespace Paris.Game.Actor
             }
         }
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.ClassOnly)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_VISUAL)]
         [Description("(Optional) Pre-attack animation")]
         public AnimationID PreAttackAnimation   { get; set; } = new AnimationID();
 
         protected AnimationID _attackAnimation      = new AnimationID();
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.ClassOnly)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_VISUAL)]
         [Description("Attack animation")]
         public AnimationID AttackAnimation
@@ -155,27 +155,27 @@ namespace Paris.Game.Actor
             }
         }
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.ClassOnly)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_VISUAL)]
         [Description("(Optional) Post-attack animation")]
         public AnimationID PostAttackAnimation  { get; set; } = new AnimationID();
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.ClassOnly)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_VISUAL)]
         [Description("Idle animation overlaid over base sprite")]
         public AnimationID OverlayIdleAnimation { get; set; } = new AnimationID();
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.ClassOnly)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_VISUAL)]
         [Description("Pre-attack animation overlaid over base sprite")]
         public AnimationID OverlayPreAttackAnimation  { get; set; } = new AnimationID();
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.ClassOnly)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_VISUAL)]
         [Description("Attack animation overlaid over base sprite")]
         public AnimationID OverlayAttackAnimation  { get; set; } = new AnimationID();
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.ClassOnly)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_VISUAL)]
         [Description("Post-attack animation overlaid over base sprite")]
         public AnimationID OverlayPostAttackAnimation  { get; set; } = new AnimationID();
@@ -215,9 +215,9 @@ namespace Paris.Game.Actor
                 // Only the host has authority over the hazard; every other peer is a client and
                 // follows the state it receives.
                 if (!NetworkManagerBase.Singleton.IsHost)
-                    return NetworkRole.Client;
+                    return NetworkRole.SimulatedProxy;
 
-                return NetworkRole.Host;
+                return NetworkRole.Authority;
             }
         }
 
@@ -413,7 +413,7 @@ namespace Paris.Game.Actor
         }
 
         public override CollisionFlag GetAttackBoxDefaultType() 
-            => CollisionFlag.HarmLifeAndLock;
+            => CollisionFlag.PLAYER;
 
         public override DamageInfo GetAttackBoxDamageInfo(int index) => _currentDamageInfo;
 
@@ -451,7 +451,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Constructor:
                 {
                     if (!WaitingAnimation.IsEmpty)
                     {
@@ -474,7 +474,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Constructor:
                 {
                     if (!IdleAnimation.IsEmpty)
                     {
@@ -506,7 +506,7 @@ namespace Paris.Game.Actor
                     _timer = AttackDelay;
                     break;
                 }
-                case FSM.StateStep.Main:
+                case FSM.StateStep.Tick:
                 {
                     // The countdown pauses while the hazard is off screen.
                     if (IsVisibleOnScreen)
@@ -538,7 +538,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Constructor:
                 {
                     PlayAnimation(PreAttackAnimation.ID);
                     if (OverlayPreAttackAnimation.IsValid)
@@ -554,7 +554,7 @@ namespace Paris.Game.Actor
                     }
                     break;
                 }
-                case FSM.StateStep.Main:
+                case FSM.StateStep.Tick:
                 {
                     // This step has no authority check, so every peer moves on to Attack when its
                     // own animation finishes.
@@ -572,7 +572,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Constructor:
                 {
                     if (!AttackAnimation.IsEmpty)
                     {
@@ -593,7 +593,7 @@ namespace Paris.Game.Actor
                     _timer = AttackDuration;
                     break;
                 }
-                case FSM.StateStep.Main:
+                case FSM.StateStep.Tick:
                 {
                     bool startPost = false;
 
@@ -644,7 +644,7 @@ namespace Paris.Game.Actor
 
                     break;
                 }
-                case FSM.StateStep.End:
+                case FSM.StateStep.Destructor:
                 {
                     // The overlay is hidden on any exit from Attack, whatever the next state is.
                     _overlayAnimator.Visible = false;
@@ -657,7 +657,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Constructor:
                 {
                     PlayAnimation(PostAttackAnimation.ID);
                     if (OverlayPostAttackAnimation.IsValid)
@@ -673,7 +673,7 @@ namespace Paris.Game.Actor
                     }
                     break;
                 }
-                case FSM.StateStep.Main:
+                case FSM.StateStep.Tick:
                 {
                     if (Animator.Finished)
                     {

@@ -75,12 +75,12 @@ public class StatueOfTyranny : Boss {
 	private static SimpleShader _puddleShader		= null;
 	private static SimpleShaderData _puddleShaderData	= null;
 
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Level)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
 	[Category("Instance - Boss")]
 	[Description("Position from which all other attacks are offset (set separately in case InitialPosition ever changes)")]
 	public Vector3 AttackOriginPosition { get; set; } = new Vector3(412, 232, 0.0f);
 
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Level)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
 	[Category("Instance - Boss")]
 	[Description("Texture to map out puddles.")]
 	[TexturePath]
@@ -517,7 +517,7 @@ public class StatueOfTyranny : Boss {
 	/// The boss counts as fully dead once the death FSM reaches Boosting, which
 	/// BossDeathStateStaggering enters at the end of its slide.
 	/// </summary>
-	public override bool IsBossDeathCompleted => _bossDeathFSM.IsInState((byte) BossDeathState.Boosting);
+	public override bool IsBossDeathCompleted => _bossDeathFSM.IsInState((byte) BossDeathState.PostWait);
 
 	/// <summary>
 	/// Forces a network update while _replicateSlideMovementData is set. This lets the kickback
@@ -649,7 +649,7 @@ public class StatueOfTyranny : Boss {
 		if (BodyComponent != null) {
 			// Removes Body and Actor from the collision mask and turns off displacement, since the
 			// states place the body directly.
-			BodyComponent.CollisionMask &= ~(CollisionFlag.Body | CollisionFlag.Actor);
+			BodyComponent.CollisionMask &= ~(CollisionFlag.PLAYFIELD | CollisionFlag.ENEMY);
 			BodyComponent.Displacement.ResetSpeed();
 			BodyComponent.Displacement.Enabled = false;
 		}
@@ -1025,7 +1025,7 @@ public class StatueOfTyranny : Boss {
 
 				// Only fg arm hits shake the camera.
 				if ( arm == _fgArm ) {
-					Scene2d.Active.ApplyGeneralCameraShake( new Vector2( 3, 2 ), 0.15f, RumbleLevel.Small, ParisInputType.Steam );
+					Scene2d.Active.ApplyGeneralCameraShake( new Vector2( 3, 2 ), 0.15f, RumbleLevel.Light, ParisInputType.All );
 				}
 			}
 
@@ -1222,7 +1222,7 @@ public class StatueOfTyranny : Boss {
 		// During the laser, scream and pound wave states, every box also counts as a projectile
 		// attack.
 		if(_fsm.IsInState((byte) StatueState.TiaraLaser) || _fsm.IsInState((byte) StatueState.BallisticScream) || _fsm.IsInState((byte) StatueState.PoundWave)) {
-			return CollisionFlag.Attack | CollisionFlag.ProjectileAttack | CollisionFlag.Projectile;
+			return CollisionFlag.PLAYER | CollisionFlag.PROJECTILE | CollisionFlag.PROJECTILE;
 		}
 
 		return base.GetAttackBoxType(index);
@@ -1525,7 +1525,7 @@ public class StatueOfTyranny : Boss {
 			case StateStep.Start:
 				// The animation plays at triple speed while staggering.
 				Animator.PlaySpeed = 3.0f;
-				BodyComponent.CollisionMask &= ~CollisionFlag.Actor;
+				BodyComponent.CollisionMask &= ~CollisionFlag.ENEMY;
 				BodyComponent.Displacement.ResetSpeed();
 				_bossDeathShakeTimer = 0.0f;
 				// After a KO during the scream or sleep chain, the ballistic animation keeps
@@ -1599,7 +1599,7 @@ public class StatueOfTyranny : Boss {
 					// shake time has run out and the slide-in bounce has finished. Only the
 					// authority changes it.
 					if(_bossDeathShakeTimer <= 0 && bounceInterp >= 1.0f && HasAuthority) {
-						_bossDeathFSM.ChangeState((byte) BossDeathState.Boosting);
+						_bossDeathFSM.ChangeState((byte) BossDeathState.PostWait);
 					}
 				}
 				break;

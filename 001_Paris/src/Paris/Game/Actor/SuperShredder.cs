@@ -32,247 +32,247 @@ namespace Paris.Game.Actor
 {
 	public class SuperShredder : BossHenchman, ISpecialGrabInstigator
 	{
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Animation")]
 		[Description("After-image FX to spawn that that can play boss animations")]
 		public string AfterImageFX { get; set; } = "FX\\SuperShredderFX";
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Boss")]
 		[Description("Duration between teleporting out and back in")]
 		public Rectangle ShadowCounterReach { get; set; } = new Rectangle(32, -4, 56, 8);
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Boss")]
 		[Description("Duration between teleporting out and back in")]
 		public float TeleportBackInDelay { get; set; } = 0.05f;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Boss")]
 		[Description("Cooldown before being allowed to grab again")]
 		public Range GrabCooldownAfterUse { get; set; } = new Range(0.5f, 1.5f);
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Boss")]
 		[Description("Cooldown before a grab after teleporting somewhere else")]
 		public Range GrabCooldownAfterRandomTeleport { get; set; } = new Range(1.0f, 3.0f);
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Boss")]
 		[Description("")]
 		public Impulse GrabDashImpulse { get; set; } = new Impulse(300.0f, 600.0f);
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Boss - Mutagen Defect")]
 		[Description("Mutagen Defect stun duration.")]
 		public float MutagenStunDuration { get; set; } = 2.0f;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Boss - Mutagen Defect")]
 		[Description("Mutagen Defect loop anim duration.")]
 		public float MutagenDefectLoopDuration { get; set; } = 2.0f;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Boss - Mutagen Defect")]
 		[Description("Mutagen Defect damage radius.")]
 		public float MutagenDamageRadius { get; set; } = 88.0f;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Boss - Mutagen Defect")]
 		[Description("Mutagen Defect damage radius.")]
 		public Range MutagenDamageDepthRange { get; set; } = new Range(-24.0f, 24.0f);
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Boss - Burst")]
 		[Description("Number of fire waves to spawn during burst attack.")]
 		public Range BurstWavesToSpawn { get; set; } = new Range(2.0f, 3.0f);
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Boss - Burst")]
 		[Description("Delay before first attack.")]
 		public float BurstDelayBeforeFirstAttack { get; set; } = 300.0f / 1000.0f;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Boss - Burst")]
 		[Description("Delay between burst waves.")]
 		public float BurstDelayBetweenWaves { get; set; } = 700.0f / 1000.0f;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Boss - Burst")]
 		[Description("Damage threshold to interrupt the burst attack.")]
 		public Range BurstInterruptDamageThreshold { get; set; } = new Range(5.0f, 10.0f);
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Boss - Fire Trail")]
 		[Description("Speed of firetrail charge.")]
 		public float FireTrailSpeed { get; set; } = 600.0f;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Boss - Fire Trail")]
 		[Description("Number of dashes accross the screen.")]
 		public Range FireTrailChargeCount { get; set; } = new Range(1.0f, 3.0f);
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Boss - Fire Trail")]
 		[Description("Delay between firetrail fire projectiles.")]
 		public float FireTrailDelayBetweenFlames { get; set; } = 150.0f / 1000.0f;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Boss - Shadow Link")]
 		[Description("Delay between Shadow Link's particles.")]
 		public float ShadowLinkParticleEffectInitialDelay { get; set; } = 700.0f / 1000.0f;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Boss - Shadow Link")]
 		[Description("Delay between Shadow Link's particles.")]
 		public float ShadowLinkParticleEffectInterval { get; set; } = 500.0f / 1000.0f;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Boss - Shadow Link")]
 		[Description("Delay before the first clone turret projectile.")]
 		public float ShadowLinkProjectileInitialDelay { get; set; } = 1.2f;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Boss - Shadow Link")]
 		[Description("Additional delay between the clone turrets, so each one is offset in time slightly.")]
 		public float ShadowLinkProjectileInitialDelayBetweenTurrets { get; } = 350.0f / 1000.0f;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Boss - Shadow Link")]
 		[Description("Delay between Shadow Link's projectiles.")]
 		public Range ShadowLinkProjectileRepeatDelay { get; set; } = new Range(2.5f, 4.0f);
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Boss - Shadow Link")]
 		[Description("Cooldown before shadow link can reactivated")]
 		public float ShadowLinkActivateCooldown { get; set; } = 30.0f;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Boss - Shadow Link")]
 		[Description("Time before clowns respawn")]
 		public float ShadowLinkRegenSinglePlayer { get; set; } = 8.0f;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Boss - Shadow Link")]
 		[Description("Time before clowns respawn")]
 		public float ShadowLinkRegenTwoPlayer { get; set; } = 5.0f;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Boss - Shadow Link")]
 		[Description("Time before clowns respawn")]
 		public float ShadowLinkRegenFourPlayer { get; set; } = 2.0f;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Animation")]
 		[Description("")]
 		public AnimationID KOLoopAnim { get; set; } = new AnimationID("DeathLoop");
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Animation")]
 		[Description("")]
 		public AnimationID MutagenDefectStartAnim { get; set; } = new AnimationID("MutagendefectStart");
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Animation")]
 		[Description("")]
 		public AnimationID MutagenDefectLoopAnim { get; set; } = new AnimationID("MutagendefectLoop");
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Animation")]
 		[Description("")]
 		public AnimationID MutagenDefectEndAnim { get; set; } = new AnimationID("MutagendefectEnd");
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Animation")]
 		[Description("")]
 		public AnimationID StunnedAnim { get; set; } = new AnimationID("Stunned");
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Animation")]
 		[Description("")]
 		public AnimationID StunnedEndAnim { get; set; } = new AnimationID("StunnedEnd");
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Animation")]
 		[Description("")]
 		public AnimationID FireTrailStartAnim { get; set; } = new AnimationID("FiretrailStart");
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Animation")]
 		[Description("")]
 		public AnimationID FireTrailLoopAnim { get; set; } = new AnimationID("FiretrailLoop");
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Animation")]
 		[Description("")]
 		public AnimationID FireTrailEndAnim { get; set; } = new AnimationID("FiretrailEnd");
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Animation")]
 		[Description("")]
 		public AnimationID FireTrailTurnAnim { get; set; } = new AnimationID("FiretrailTurn");
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Animation")]
 		[Description("")]
 		public AnimationID BurstStartAnim { get; set; } = new AnimationID("BarrierStart");
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Animation")]
 		[Description("")]
 		public AnimationID BurstStartFXAnim { get; set; } = new AnimationID("BurstStartFx");
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Animation")]
 		[Description("")]
 		public AnimationID BurstLoopAnim { get; set; } = new AnimationID("BarrierLoop");
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Animation")]
 		[Description("")]
 		public AnimationID BurstEndAnim { get; set; } = new AnimationID("BarrierEnd");
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Animation")]
 		[Description("")]
 		private AnimationID TeleportOutAnim = new AnimationID("TeleportOut");
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Animation")]
 		[Description("")]
 		private AnimationID TeleportInAnim = new AnimationID("TeleportIn");
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Animation")]
 		[Description("")]
 		public AnimationID ShadowLinkBarrierStartAnim { get; set; } = new AnimationID("BarrierStart");
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Animation")]
 		[Description("")]
 		public AnimationID ShadowLinkBarrierLoopAnim { get; set; } = new AnimationID("BarrierLoop");
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Animation")]
 		[Description("")]
 		public AnimationID ShadowLinkBarrierEndAnim { get; set; } = new AnimationID("MutagendefectEnd");
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Animation")]
 		[Description("")]
 		public AnimationID FaceGrabChargeStartAnim { get; set; } = new AnimationID("FacegrabChargeStart");
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Animation")]
 		[Description("")]
 		public AnimationID FaceGrabChargeLoopAnim { get; set; } = new AnimationID("FacegrabChargeLoop");
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Animation")]
 		[Description("")]
 		public AnimationID FaceGrabChargeMissAnim { get; set; } = new AnimationID("FacegrabChargeMiss");
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Custom)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class - Animation")]
 		[Description("")]
 		public AnimationID FaceGrabAnim { get; set; } = new AnimationID("Facegrab");
@@ -1685,7 +1685,7 @@ namespace Paris.Game.Actor
 					{
 						var vulnerabilityBox = player.GetVulnerabilityBox(v, false);
 						var valueType = player.GetVulnerabilityBoxType(v);
-						if(valueType == CollisionFlag.Empty || vulnerabilityBox.IsEmpty)
+						if(valueType == CollisionFlag.NONE || vulnerabilityBox.IsEmpty)
 						{
 							continue;
 						}
@@ -1739,7 +1739,7 @@ namespace Paris.Game.Actor
 		{
 			switch(stateStep)
 			{
-				case FSM.StateStep.StateUpdate:
+				case FSM.StateStep.Tick:
 					// An idle boss that is still stunned goes back to Stunned on the authority.
 					if(_stunActive && HasAuthority)
 					{
@@ -1760,7 +1760,7 @@ namespace Paris.Game.Actor
 		{
 			switch(stateStep)
 			{
-				case FSM.StateStep.StateStart:
+				case FSM.StateStep.Constructor:
 					BodyComponent.Displacement.MaxSpeed = new Vector3(0, 0, GravityMaxSpeed);
 					if(!MutagenDefectStartAnim.IsEmpty)
 						PlayAnimation(MutagenDefectStartAnim.ID);
@@ -1771,7 +1771,7 @@ namespace Paris.Game.Actor
 					HasArmorNoKO = true;
 					_forcePacketReplication = true;
 					break;
-				case FSM.StateStep.StateUpdate:
+				case FSM.StateStep.Tick:
 					if(Animator.CurrentAnimationID == MutagenDefectStartAnim.GetAnimID())
 					{
 						if(Animator.Finished)
@@ -1807,7 +1807,7 @@ namespace Paris.Game.Actor
 						}
 					}
 					break;
-				case FSM.StateStep.StateEnd:
+				case FSM.StateStep.Destructor:
 					HasArmorNoKO = false;
 					_mutagenDamageActive = false;
 					StopAction();
@@ -1819,7 +1819,7 @@ namespace Paris.Game.Actor
 		{
 			switch(stateStep)
 			{
-				case FSM.StateStep.StateStart:
+				case FSM.StateStep.Constructor:
 					// Returning from a hurt reaction re-enters this state. The animation is only
 					// restarted if it is not already playing, and the stun timer keeps running.
 					if(Animator.CurrentAnimationName != StunnedAnim.ID)
@@ -1828,7 +1828,7 @@ namespace Paris.Game.Actor
 					}
 					break;
 
-				case FSM.StateStep.StateUpdate:
+				case FSM.StateStep.Tick:
 					{
 						if(HasAuthority)
 						{
@@ -1846,13 +1846,13 @@ namespace Paris.Game.Actor
 		{
 			switch(stateStep)
 			{
-				case FSM.StateStep.StateStart:
+				case FSM.StateStep.Constructor:
 					_stunActive = false;
 					_forcePacketReplication = true;
 					PlayAnimation(StunnedEndAnim.ID);
 					break;
 
-				case FSM.StateStep.StateUpdate:
+				case FSM.StateStep.Tick:
 					if(Animator.Finished)
 					{
 						_fsm.ChangeState((int)eEnemyState._ROAMER_STATE_IDLE);
@@ -1865,10 +1865,10 @@ namespace Paris.Game.Actor
 			base.StateRoaming(stateStep, deltaTime);
 			switch(stateStep)
 			{
-				case FSM.StateStep.StateStart:
+				case FSM.StateStep.Constructor:
 					break;
 
-				case FSM.StateStep.StateUpdate:
+				case FSM.StateStep.Tick:
 					//once we fall and hit the ground, completely freeze
 					if(!_seekDestination.HasValue)
 					{
@@ -1878,7 +1878,7 @@ namespace Paris.Game.Actor
 					}
 					break;
 
-				case FSM.StateStep.StateEnd:
+				case FSM.StateStep.Destructor:
 					break;
 			}
 		}
@@ -1887,7 +1887,7 @@ namespace Paris.Game.Actor
 		{
 			switch(stateStep)
 			{
-				case FSM.StateStep.StateStart:
+				case FSM.StateStep.Constructor:
 					{
 						//reset and generate a random damage interrupt threshold
 						_burstReceivedDamage = 0;
@@ -1915,7 +1915,7 @@ namespace Paris.Game.Actor
 					}
 					break;
 
-				case FSM.StateStep.StateUpdate:
+				case FSM.StateStep.Tick:
 					{
 						SetAnimationSpeed(IsEnraged ? EnragedMovementSpeedFactor : 1.0f);
 						if(Animator.CurrentAnimationID == IdleAnim.GetAnimID())
@@ -1982,7 +1982,7 @@ namespace Paris.Game.Actor
 						}
 					}
 					break;
-				case FSM.StateStep.StateEnd:
+				case FSM.StateStep.Destructor:
 					SetAnimationSpeed(1.0f);
 					StopAction();
 					_fgFXAnim.Stop(); //make sure it's stopped
@@ -1995,7 +1995,7 @@ namespace Paris.Game.Actor
 			base.StateOutro(stateStep, deltaTime);
 			switch(stateStep)
 			{
-				case FSM.StateStep.StateStart:
+				case FSM.StateStep.Constructor:
 					PlayAnimation(KOLoopAnim.ID);
 					if(!IsParadox && !_didDamage)
 					{
@@ -2004,9 +2004,9 @@ namespace Paris.Game.Actor
 						AchievementManagerBase.Singleton.UnlockAchievementAll(AchievementIDs.Id_ACHIEVEMENT_ID_SHREDDERMASTER);
 					}
 					break;
-				case FSM.StateStep.StateUpdate:
+				case FSM.StateStep.Tick:
 					break;
-				case FSM.StateStep.StateEnd:
+				case FSM.StateStep.Destructor:
 					break;
 			}
 		}
@@ -2015,7 +2015,7 @@ namespace Paris.Game.Actor
 		{
 			switch(stateStep)
 			{
-				case FSM.StateStep.StateStart:
+				case FSM.StateStep.Constructor:
 					_trail.Start(new Color[] { SUPERSHREDDER_TRAIL_COLOR, SUPERSHREDDER_TRAIL_COLOR * 0.6f }, true);
 					if(HasAuthority)
 					{
@@ -2041,7 +2041,7 @@ namespace Paris.Game.Actor
 
 					HasArmorNoKO = true;
 					break;
-				case FSM.StateStep.StateUpdate:
+				case FSM.StateStep.Tick:
 					if(Animator.CurrentAnimationID == TurnAnim.GetAnimID())
 					{
 						if(Animator.Finished)
@@ -2191,7 +2191,7 @@ namespace Paris.Game.Actor
 						OnFireTrailEnd();
 					}
 					break;
-				case FSM.StateStep.StateEnd:
+				case FSM.StateStep.Destructor:
 					{
 						HasArmorNoKO = false;
 						_trail.Stop();
@@ -2208,7 +2208,7 @@ namespace Paris.Game.Actor
 		{
 			switch(stateStep)
 			{
-				case FSM.StateStep.StateStart:
+				case FSM.StateStep.Constructor:
 					StopAnimation();
 					_fgFXAnim.Stop();
 					_bgFXAnim.Stop();
@@ -2236,7 +2236,7 @@ namespace Paris.Game.Actor
 					_forcePacketReplication = true;
 					break;
 
-				case FSM.StateStep.StateUpdate:
+				case FSM.StateStep.Tick:
 					if(HasAuthority)
 					{
 						_localTimer -= deltaTime;
@@ -2246,7 +2246,7 @@ namespace Paris.Game.Actor
 						}
 					}
 					break;
-				case FSM.StateStep.StateEnd:
+				case FSM.StateStep.Destructor:
 					{
 						CanBeHurt = true;
 					}
@@ -2257,7 +2257,7 @@ namespace Paris.Game.Actor
 		{
 			switch(stateStep)
 			{
-				case FSM.StateStep.StateStart:
+				case FSM.StateStep.Constructor:
 					PlayAnimation(TeleportInAnim.ID);
 					// The position jumps only when TeleportIn starts, so the boss stays unseen at
 					// its old spot during the out delay.
@@ -2271,7 +2271,7 @@ namespace Paris.Game.Actor
 					
 					break;
 
-				case FSM.StateStep.StateUpdate:
+				case FSM.StateStep.Tick:
 					if(Animator.Finished)
 					{
 						if(HasAuthority)
@@ -2307,7 +2307,7 @@ namespace Paris.Game.Actor
 						}
 					}
 					break;
-				case FSM.StateStep.StateEnd:
+				case FSM.StateStep.Destructor:
 					{
 						HasArmor = false;
 						CanBeHurt = true;
@@ -2321,7 +2321,7 @@ namespace Paris.Game.Actor
 		{
 			switch(stateStep)
 			{
-				case FSM.StateStep.StateStart:
+				case FSM.StateStep.Constructor:
 					PlayAnimation(ShadowLinkBarrierStartAnim.ID);
 					//spawn in all clones
 					if(HasAuthority)
@@ -2354,7 +2354,7 @@ namespace Paris.Game.Actor
 
 					_shadowLinkParticleTimer = ShadowLinkParticleEffectInitialDelay;
 					break;
-				case FSM.StateStep.StateUpdate:
+				case FSM.StateStep.Tick:
 					if(_shadowLinkParticleTimer <= 0.0f)
 					{
 						_shadowLinkParticleTimer = ShadowLinkParticleEffectInterval;
@@ -2441,7 +2441,7 @@ namespace Paris.Game.Actor
 					}
 					break;
 
-				case FSM.StateStep.StateEnd:
+				case FSM.StateStep.Destructor:
 					// Any clones still alive are killed and the reactivation cooldown starts,
 					// whichever way the link ends.
 					StopAction();
@@ -2456,11 +2456,11 @@ namespace Paris.Game.Actor
 		{
 			switch(stateStep)
 			{
-				case FSM.StateStep.StateStart:
+				case FSM.StateStep.Constructor:
 					PlayAnimation(ShadowLinkBarrierEndAnim.ID);
 					break;
 
-				case FSM.StateStep.StateUpdate:
+				case FSM.StateStep.Tick:
 					if(Animator.Finished)
 					{
 						if(Animator.CurrentAnimationID == ShadowLinkBarrierEndAnim.GetAnimID())
@@ -2479,7 +2479,7 @@ namespace Paris.Game.Actor
 		{
 			switch(stateStep)
 			{
-				case FSM.StateStep.StateStart:
+				case FSM.StateStep.Constructor:
 					HasArmorNoKO = true;
 					BodyComponent.Displacement.MaxSpeed = new Vector3(0, 0, GravityMaxSpeed);
 					if(HasAuthority)
@@ -2491,13 +2491,13 @@ namespace Paris.Game.Actor
 					// also counts toward it.
 					_grabCooldownTimer = GrabCooldownAfterUse.GetRandomFloat();
 					break;
-				case FSM.StateStep.StateUpdate:
+				case FSM.StateStep.Tick:
 					if(Animator.Finished)
 					{
 						_fsm.ChangeState((byte)SuperShredderState.GrabAntic);
 					}
 					break;
-				case FSM.StateStep.StateEnd:
+				case FSM.StateStep.Destructor:
 					HasArmorNoKO = false;
 					break;
 			}
@@ -2508,7 +2508,7 @@ namespace Paris.Game.Actor
 		{
 			switch(stateStep)
 			{
-				case FSM.StateStep.StateStart:
+				case FSM.StateStep.Constructor:
 					HasArmorNoKO = true;
 					CurrentEnemyAttack = _grabAnticAttack;
 					if(Target == null)
@@ -2531,14 +2531,14 @@ namespace Paris.Game.Actor
 
 					break;
 
-				case FSM.StateStep.StateUpdate:
+				case FSM.StateStep.Tick:
 					if(_hasGrabbedPlayer)
 					{
 						_fsm.ChangeState((byte)SuperShredderState.Grab);
 					}
 					break;
 
-				case FSM.StateStep.StatePostUpdate:
+				case FSM.StateStep.PostTick:
 					// A horizontal speed under 20 counts as the dash having stopped. The peer
 					// owning the target decides whether the grab missed.
 					if(Math.Abs(BodyComponent.Displacement.Speed.X) < 20)
@@ -2578,13 +2578,13 @@ namespace Paris.Game.Actor
 						}
 					}
 					break;
-				case FSM.StateStep.StateEnd:
+				case FSM.StateStep.Destructor:
 					HasArmorNoKO = false;
 					break;
 			}
 
 			//the default behavior might conflict with the custom grab states, protect from it
-			if(stateStep != FSM.StateStep.StateEnd || _fsm.NextState != (int)SuperShredderState.GrabAnticRemote)
+			if(stateStep != FSM.StateStep.Destructor || _fsm.NextState != (int)SuperShredderState.GrabAnticRemote)
 			{
 				BaseStateAttack(stateStep, deltaTime);
 			}
@@ -2594,10 +2594,10 @@ namespace Paris.Game.Actor
 		{
 			switch(stateStep)
             {
-				case FSM.StateStep.StateStart:
+				case FSM.StateStep.Constructor:
 					PlayAnimation(FaceGrabChargeMissAnim.ID);
 					break;
-				case FSM.StateStep.StateUpdate:
+				case FSM.StateStep.Tick:
 					if(Animator.Finished)
 					{
 						//now start the roaming state
@@ -2605,7 +2605,7 @@ namespace Paris.Game.Actor
 						_fsm.ChangeState((byte)eEnemyState._ROAMER_STATE_IDLE);
 					}
 					break;
-				case FSM.StateStep.StateEnd:
+				case FSM.StateStep.Destructor:
 					StopAction();
 					break;
 			}
@@ -2615,7 +2615,7 @@ namespace Paris.Game.Actor
 		{
 			switch(stateStep)
 			{
-				case FSM.StateStep.StateStart:
+				case FSM.StateStep.Constructor:
 					//stop until we know what the other client is doing
 					HasArmorNoKO = true; //block damage during remote
 					if(HasAuthority)
@@ -2629,7 +2629,7 @@ namespace Paris.Game.Actor
 					_forcePacketReplication = true;
 					break;
 
-				case FSM.StateStep.StateUpdate:
+				case FSM.StateStep.Tick:
 					//remote attack will end when it's either changed to victim side success, victim side fail or here by turning the boss into normal roam
 					UpdateAttack(deltaTime, Character.HomingDataType.Normal);
 					if(HasAuthority)
@@ -2651,14 +2651,14 @@ namespace Paris.Game.Actor
 						}
 					}
 					break;
-				case FSM.StateStep.StatePostUpdate:
+				case FSM.StateStep.PostTick:
 					//the authority of the target restarts with another approach when nothing was grabbed
 					if(Target == null || (Target.HasAuthority && !_hasGrabbedPlayer))
 					{
 						SendMessage(this, (int)eEnemyState._BEHAVIOR_STATE_COOLDOWN);
 					}
 					break;
-				case FSM.StateStep.StateEnd:
+				case FSM.StateStep.Destructor:
 					HasArmorNoKO = false;
 					StopAttack(IsNextStateAnAttackState); //stop the attack since it was overriden
                     _hasGrabbedPlayer = false;  //ensure the grab flag is cleared out
@@ -2671,7 +2671,7 @@ namespace Paris.Game.Actor
 		{
 			switch(stateStep)
             {
-				case FSM.StateStep.StateStart:
+				case FSM.StateStep.Constructor:
 					HasArmorNoKO = true;
 					BodyComponent.Displacement.MaxSpeed = new Vector3(0, 0, GravityMaxSpeed);
 					BodyComponent.Displacement.Acceleration = new Vector3(GrabDashImpulse.Deceleration * 2f, 0f, GravityAcceleration);
@@ -2680,7 +2680,7 @@ namespace Paris.Game.Actor
 					// straight into the next move while the throw is still playing.
 					_wasStateInterrupted = true; //force interrupt behavior so "Next" doesn't trigger directly
 					break;
-				case FSM.StateStep.StateUpdate:
+				case FSM.StateStep.Tick:
 					//end the whole state once the animation and victim actions are done
 					if(Animator.Finished && HasAuthority)
 					{
@@ -2689,7 +2689,7 @@ namespace Paris.Game.Actor
 						_fsm.ChangeState((byte)eEnemyState._ROAMER_STATE_IDLE);
 					}
 					break;
-				case FSM.StateStep.StateEnd:
+				case FSM.StateStep.Destructor:
 					HasArmorNoKO = false;
 					_hasGrabbedPlayer = false;
 					break;

@@ -120,7 +120,7 @@ namespace Paris.Game.Actor
 
         public override CollisionFlag GetVulnerabilityBoxDefaultType()
         {
-            return CollisionFlag.Breakable;
+            return CollisionFlag.BREAKABLE;
         }
 
         public void StateSpawn(FSM.StateStep stateStep, float deltaTime)
@@ -129,12 +129,12 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.First:
+                case FSM.StateStep.Constructor:
                     {
                         PlayAnimation(SpawnAnim.ID, false, 1.0f);
                     }
                     break;
-                case FSM.StateStep.Repeat:
+                case FSM.StateStep.Tick:
                     {
                         // The clone lives only while its boss is active, alive and in link phase.
                         // Both states check this every tick, so a clone can die even mid-spawn.
@@ -167,7 +167,7 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.First:
+                case FSM.StateStep.Constructor:
                     {
                         if (superShredder != null)
                         {
@@ -178,7 +178,7 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case FSM.StateStep.Repeat:
+                case FSM.StateStep.Tick:
                     {
                         // Same lifetime check as in spawn, so leaving the link phase kills the
                         // clone while it waits between shots.

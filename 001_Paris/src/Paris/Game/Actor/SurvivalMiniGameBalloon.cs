@@ -82,8 +82,8 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.Enter: break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Constructor: break;
+                case FSM.StateStep.Tick:
                     {
                         if (MiniGameStarted)
                         {

@@ -18,57 +18,57 @@ public class SurvivalMiniGameBomb : Projectile
 {
     private int _hits;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Bomb")]
     [Description("")]
     public float InitialSpeedHorizontal { get; set; } = 100f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Bomb")]
     [Description("")]
     public float InitialSpeedVertical { get; set; } = 250f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Bomb")]
     [Description("")]
     public float HitSpeedHorizontal { get; set; } = 100f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Bomb")]
     [Description("")]
     public float HitSpeedVertical { get; set; } = 200f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Bomb")]
     [Description("")]
     public float HitSpeedGainHorizontal { get; set; } = 10f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Bomb")]
     [Description("")]
     public float HitSpeedGainVertical { get; set; }
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Bomb")]
     [Description("")]
     public float HitSpeedMaxHorizontal { get; set; } = 200f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Bomb")]
     [Description("0 means no max")]
     public float HitSpeedMaxVertical { get; set; }
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Bomb")]
     [Description("")]
     public float GravityAcceleration { get; set; } = 200f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Bomb")]
     [Description("")]
     public float GravityMaxSpeed { get; set; } = -250f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Both)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Bomb")]
     [Description("")]
     public bool UseReticleShadow { get; set; } = true;
@@ -99,7 +99,7 @@ public class SurvivalMiniGameBomb : Projectile
         }
 
         if (BodyComponent != null)
-            BodyComponent.CollisionMask |= CollisionFlag.MiniGameField;
+            BodyComponent.CollisionMask |= CollisionFlag.PLAYFIELD;
 
         // Restarts the per-hit speed gain when the bomb is reused.
         _hits = 0;

@@ -161,11 +161,11 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.Enter: break;
-                case FSM.StateStep.Update: break;
-                case FSM.StateStep.Exit: break;
-                case FSM.StateStep.FixedUpdate: break;
-                case FSM.StateStep.DebugRender: break;
+                case FSM.StateStep.Constructor: break;
+                case FSM.StateStep.Tick: break;
+                case FSM.StateStep.Destructor: break;
+                case FSM.StateStep.PostTick: break;
+                case FSM.StateStep.Render: break;
             }
         }
     }

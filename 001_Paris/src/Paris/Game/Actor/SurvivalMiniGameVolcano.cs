@@ -135,8 +135,8 @@ namespace Paris.Game.Actor
         {
             base.AddStates();
 
-            _fsm.AddState(new Paris.System.FSM.FSM.State(StatePreShaking));
-            _fsm.AddState(new Paris.System.FSM.FSM.State(StateShaking));
+            _fsm.AddState(new global::Paris.System.FSM.FSM.State(StatePreShaking));
+            _fsm.AddState(new global::Paris.System.FSM.FSM.State(StateShaking));
         }
 
         public override void Reset()
@@ -215,20 +215,20 @@ namespace Paris.Game.Actor
 
         public override CollisionFlag GetVulnerabilityBoxDefaultType()
         {
-            return CollisionFlag.Invulnerable;
+            return CollisionFlag.NONE;
         }
 
         protected void StatePreShaking(FSM.StateStep stateStep, float deltaTime)
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     {
                         _shakable.StartShake(PreShakeDuration, PreShakeFrequency, PreShakeAmplitude);
                         _localTimer = PreShakeDuration;
                     }
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     {
                         _localTimer -= deltaTime;
 
@@ -236,7 +236,7 @@ namespace Paris.Game.Actor
                             _fsm.ChangeState((byte)SurvivalMiniGameVolcanoState.Shaking);
                     }
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     {
                         // Stops the shake on any exit from this state.
                         _shakable.StopShake();
@@ -249,7 +249,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     {
                         _detonateTimer = 0;
                         StartTintedFlashEffect(_blinkAnimation, TintedFlashFX.LoopType.Loop);
@@ -258,7 +258,7 @@ namespace Paris.Game.Actor
                             PlayAnimation(ShakeAnim, false);
                     }
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     {
                         _detonateTimer += deltaTime;
 
@@ -268,7 +268,7 @@ namespace Paris.Game.Actor
                             Detonate(true);
                     }
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     {
                         // The flash is stopped on any exit from Shaking, including detonation.
                         TintedFlashEffect.Stop();
@@ -283,11 +283,11 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.Enter: break;
-                case FSM.StateStep.Update: break;
-                case FSM.StateStep.Exit: break;
-                case FSM.StateStep.FixedUpdate: break;
-                case FSM.StateStep.DebugRender: break;
+                case FSM.StateStep.Constructor: break;
+                case FSM.StateStep.Tick: break;
+                case FSM.StateStep.Destructor: break;
+                case FSM.StateStep.PostTick: break;
+                case FSM.StateStep.Render: break;
             }
         }
 
@@ -295,7 +295,7 @@ namespace Paris.Game.Actor
         {
             // Without a detonation, the authority revives and base pre-death is skipped on every
             // machine.
-            if (stateStep == FSM.StateStep.Enter && !_wasDetonated)
+            if (stateStep == FSM.StateStep.Constructor && !_wasDetonated)
             {
                 if (HasAuthority)
                     Revive();
@@ -307,13 +307,13 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.Enter: break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Constructor: break;
+                case FSM.StateStep.Tick:
                     // After a detonated pre-death, the first Update returns the volcano to Idle.
                     _fsm.ChangeState((byte)ParisStateMachine.Breakable.Idle);
                     break;
-                case FSM.StateStep.Exit:
-                case FSM.StateStep.FixedUpdate:
+                case FSM.StateStep.Destructor:
+                case FSM.StateStep.PostTick:
                     break;
             }
         }

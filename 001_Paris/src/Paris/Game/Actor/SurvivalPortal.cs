@@ -70,15 +70,15 @@ namespace Paris.Game.Actor
 
 		protected int? _iconAmount;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.UserDefined)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class"), Description("")]
 		public Vector2 PortalReach { get; set; } = new Vector2(32, 16);
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.UserDefined)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class"), Description("")]
 		public float SpawnHeightOffset { get; set; } = 42;
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.UserDefined)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
 		[Category("Class"), Description("")]
 		public SoundID OpenedSound { get; set; } = new SoundID("SurvivalPortal_Idle");
 
@@ -119,9 +119,9 @@ namespace Paris.Game.Actor
 				if (NetworkManager.Singleton.IsConnected)
 				{
 					if (EngineSettings.Singleton.LocalPlayersAuthoritative)
-						return NetworkManager.Singleton.IsHost ? NetworkRole.RoleType_Authority : NetworkRole.RoleType_Simulated;
+						return NetworkManager.Singleton.IsHost ? NetworkRole.Authority : NetworkRole.SharedAuthority;
 					else
-						return NetworkManager.Singleton.IsHost ? NetworkRole.RoleType_Authority : NetworkRole.RoleType_Simulated_Proxy;
+						return NetworkManager.Singleton.IsHost ? NetworkRole.Authority : NetworkRole.SimulatedProxy;
 				}
 				return base.Role;
 			}
@@ -134,9 +134,9 @@ namespace Paris.Game.Actor
 				if (NetworkManager.Singleton.IsConnected)
 				{
 					if (EngineSettings.Singleton.LocalPlayersAuthoritative)
-						return NetworkManager.Singleton.IsHost ? NetworkRole.RoleType_Simulated : NetworkRole.RoleType_Authority;
+						return NetworkManager.Singleton.IsHost ? NetworkRole.SharedAuthority : NetworkRole.Authority;
 					else
-						return NetworkManager.Singleton.IsHost ? NetworkRole.RoleType_Simulated_Proxy : NetworkRole.RoleType_Authority;
+						return NetworkManager.Singleton.IsHost ? NetworkRole.SimulatedProxy : NetworkRole.Authority;
 				}
 				return base.RemoteRole;
 			}
@@ -276,7 +276,7 @@ namespace Paris.Game.Actor
 		{
 			base.AddMessageLinks();
 
-			LinkMessage((int)MessageType.SurvivalPortalSubmittedVote);
+			LinkMessage((int)global::Paris.Game.GameNetworkMessageType.SurvivalPortalVote);
 		}
 
 		protected override void AddStates()
@@ -354,7 +354,7 @@ namespace Paris.Game.Actor
 		{
 			base.ProcessMessage(sender, messageType, param);
 
-			if (messageType == (int)MessageType.SurvivalPortalSubmittedVote)
+			if (messageType == (int)global::Paris.Game.GameNetworkMessageType.SurvivalPortalVote)
 			{
 				SurvivalPortalVoteExtraInfo voteInfo = (SurvivalPortalVoteExtraInfo)param;
 				GamePlayerInfo playerInfo = (GamePlayerInfo)PlayerManager.Singleton.GetPlayerByID(voteInfo.PlayerID);
@@ -489,7 +489,7 @@ namespace Paris.Game.Actor
 
 			// Tell all other instances (incl. server/client) that yes, this portal was, indeed, touched.
 			if (playerInfo.IsLocalPlayer)
-				SendMessageAll((int)MessageType.SurvivalPortalSubmittedVote, new SurvivalPortalVoteExtraInfo(this, playerInfo.PlayerID));
+				SendMessageAll((int)global::Paris.Game.GameNetworkMessageType.SurvivalPortalVote, new SurvivalPortalVoteExtraInfo(this, playerInfo.PlayerID));
 		}
 
 		/// <summary>
@@ -721,13 +721,13 @@ namespace Paris.Game.Actor
 		{
 			switch (stateStep)
 			{
-				case FSM.StateStep.Enter:
+				case FSM.StateStep.Constructor:
 					// Leaving Hidden for any state makes the portal visible again.
 					Visible = false;
 					break;
-				case FSM.StateStep.WhileInState:
+				case FSM.StateStep.Tick:
 					break;
-				case FSM.StateStep.Exit:
+				case FSM.StateStep.Destructor:
 					Visible = true;
 					break;
 				default:
@@ -739,10 +739,10 @@ namespace Paris.Game.Actor
 		{
 			switch (stateStep)
 			{
-				case FSM.StateStep.Enter:
+				case FSM.StateStep.Constructor:
 					PlayAnimation("Opening");
 					break;
-				case FSM.StateStep.WhileInState:
+				case FSM.StateStep.Tick:
 					if (Animator.Finished)
 					{
 						_fsm.ChangeState((byte)State.Opened);
@@ -757,12 +757,12 @@ namespace Paris.Game.Actor
 		{
 			switch (stateStep)
 			{
-				case FSM.StateStep.Enter:
+				case FSM.StateStep.Constructor:
 					PlayAnimation("Idle");
 					_iconAnimator.Visible = !_iconAnimator.Paused;
 					_miniIconAnimator.Visible = !_miniIconAnimator.Paused;
 					break;
-				case FSM.StateStep.WhileInState:
+				case FSM.StateStep.Tick:
 					// After Flash plays Activating, the portal returns to Idle once the clip
 					// finishes.
 					if (Animator.Finished && Animator.CurrentAnimationName == "Activating")
@@ -790,7 +790,7 @@ namespace Paris.Game.Actor
 					}
 					AudioManager.Singleton.PlaySound(OpenedSound);
 					break;
-				case FSM.StateStep.Exit:
+				case FSM.StateStep.Destructor:
 					_iconAnimator.Visible = false;
 					_miniIconAnimator.Visible = false;
 					break;
@@ -803,10 +803,10 @@ namespace Paris.Game.Actor
 		{
 			switch (stateStep)
 			{
-				case FSM.StateStep.Enter:
+				case FSM.StateStep.Constructor:
 					PlayAnimation("Opening");
 					break;
-				case FSM.StateStep.WhileInState:
+				case FSM.StateStep.Tick:
 					if (Animator.Finished)
 					{
 						_fsm.ChangeState((byte)State.FakeOpened);
@@ -821,10 +821,10 @@ namespace Paris.Game.Actor
 		{
 			switch (stateStep)
 			{
-				case FSM.StateStep.Enter:
+				case FSM.StateStep.Constructor:
 					PlayAnimation("Idle");
 					break;
-				case FSM.StateStep.WhileInState:
+				case FSM.StateStep.Tick:
 				default:
 					break;
 			}
@@ -834,19 +834,19 @@ namespace Paris.Game.Actor
 		{
 			switch (stateStep)
 			{
-				case FSM.StateStep.Enter:
+				case FSM.StateStep.Constructor:
 					PlayAnimation("Activating");
 					_iconAnimator.Visible = !_iconAnimator.Paused;
 					_miniIconAnimator.Visible = !_miniIconAnimator.Paused;
 					break;
-				case FSM.StateStep.WhileInState:
+				case FSM.StateStep.Tick:
 					if (Animator.Finished)
 					{
 						_fsm.ChangeState((byte)State.Activated);
 						return;
 					}
 					break;
-				case FSM.StateStep.Exit:
+				case FSM.StateStep.Destructor:
 					_iconAnimator.Visible = false;
 					_miniIconAnimator.Visible = false;
 					break;
@@ -859,15 +859,15 @@ namespace Paris.Game.Actor
 		{
 			switch (stateStep)
 			{
-				case FSM.StateStep.Enter:
+				case FSM.StateStep.Constructor:
 					PlayAnimation("Idle");
 
 					_iconAnimator.Visible = !_iconAnimator.Paused;
 					_miniIconAnimator.Visible = !_miniIconAnimator.Paused;
 					break;
-				case FSM.StateStep.WhileInState:
+				case FSM.StateStep.Tick:
 					break;
-				case FSM.StateStep.Exit:
+				case FSM.StateStep.Destructor:
 					_iconAnimator.Visible = false;
 					_miniIconAnimator.Visible = false;
 					break;
@@ -880,7 +880,7 @@ namespace Paris.Game.Actor
 		{
 			switch (stateStep)
 			{
-				case FSM.StateStep.Enter:
+				case FSM.StateStep.Constructor:
 					// If a flash or activation is still playing, it is allowed to finish.
 					// Deactivating starts only when it ends.
 					if (Animator.CurrentAnimationName != "Activating")
@@ -889,7 +889,7 @@ namespace Paris.Game.Actor
 						_overlayAnimator.Stop();
 					}
 					break;
-				case FSM.StateStep.WhileInState:
+				case FSM.StateStep.Tick:
 					if (Animator.Finished)
 					{
 						// The Activating clip has just ended, so Deactivating now starts. The
@@ -912,7 +912,7 @@ namespace Paris.Game.Actor
 		{
 			switch (stateStep)
 			{
-				case FSM.StateStep.Enter:
+				case FSM.StateStep.Constructor:
 					_iconAnimator.Stop();
 					_miniIconAnimator.Stop();
 					_overlayAnimator.Stop();
@@ -920,7 +920,7 @@ namespace Paris.Game.Actor
 					// it.
 					Active = false;
 					break;
-				case FSM.StateStep.WhileInState:
+				case FSM.StateStep.Tick:
 				default:
 					break;
 			}
@@ -930,11 +930,11 @@ namespace Paris.Game.Actor
 		{
 			switch (stateStep)
 			{
-				case FSM.StateStep.Enter:
+				case FSM.StateStep.Constructor:
 					_localTimer = 1f;
 					break;
 
-				case FSM.StateStep.WhileInState:
+				case FSM.StateStep.Tick:
 					// This blinks for one second, then deactivates. With DeathBlinkInterval 0.1,
 					// the portal is visible while the timer mod 0.2 is below 0.1, so it toggles
 					// every 0.1 s.

@@ -38,19 +38,19 @@ namespace Paris.Game.Actor
 			Custom = 36
 		}
 			
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Behavior), Category("Tempestra - Zap"), Description("")]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category("Tempestra - Zap"), Description("")]
 		public float TimeBeforeZap { get; set; } = 3f;
 
-		[ActorPath("FX", typeof(CalteRia.Effects.FX)), GameObjectAttributes(GameObjectAttributes.PropertyScope.Behavior), Category("Tempestra - Zap"), Description("The particle effect to spawn when using zap attack.")]
+		[ActorPath("FX", typeof(CalteRia.Effects.FX)), GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category("Tempestra - Zap"), Description("The particle effect to spawn when using zap attack.")]
 		public string ZapRingFXPath { get; set; } = "";
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Design), Category("Tempestra - Goons"), Description("The place where Tokka will be summoned")]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance), Category("Tempestra - Goons"), Description("The place where Tokka will be summoned")]
 		public GameObjectHandle TokkaInstanceHandle { get; set; } = new GameObjectHandle();
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Design), Category("Tempestra - Goons"), Description("The place where Rahzar will be summoned")]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance), Category("Tempestra - Goons"), Description("The place where Rahzar will be summoned")]
 		public GameObjectHandle RahzarInstanceHandle { get; set; } = new GameObjectHandle();
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Behavior), Category("Tempestra - Goons"), Description("When above this HP%, Tokka will be summoned. If below both thresholds (see GoonsHPRatioThreshold2), summons both.")]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category("Tempestra - Goons"), Description("When above this HP%, Tokka will be summoned. If below both thresholds (see GoonsHPRatioThreshold2), summons both.")]
 		public float GoonsHPRatioThreshold1 { get; set; } = 0.75f;
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Behavior), Category("Tempestra - Goons"), Description("When above this HP% but below GoonsHPRatioThreshold1, Rahzar will be summoned. If below both thresholds, summons both.")]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category("Tempestra - Goons"), Description("When above this HP% but below GoonsHPRatioThreshold1, Rahzar will be summoned. If below both thresholds, summons both.")]
 		public float GoonsHPRatioThreshold2 { get; set; } = 0.5f;
 
 		protected static readonly float CHARACTER_HIT_GRACE_PERIOD = 1.0f;
@@ -88,7 +88,7 @@ namespace Paris.Game.Actor
 
 		public Tempestra() : base() { }
 
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Behavior), Category("Tempestra - Zap"), Description("The radius of the zap attack")]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category("Tempestra - Zap"), Description("The radius of the zap attack")]
 		public float ZapRingRadius { get; set; } = 0;
 
 		public Tokka TokkaInstance => ((GameObject2d)TokkaInstanceHandle) as Tokka;
@@ -389,10 +389,10 @@ namespace Paris.Game.Actor
 		{
 			base.StateIdle(stateStep, deltaTime);
 			switch (stateStep) {
-				case FSM.StateStep.Process:
+				case FSM.StateStep.Tick:
 					if (!_fsm.HasChanged && HasAuthority) {
 						ChangePattern(BossHenchmanPattern.Roam);
-						_fsm.ChangeState((byte)BossHenchmanState.Roam);
+						_fsm.ChangeState((byte)BossHenchmanState.Roaming);
 					}
 					break;
 			}
@@ -401,13 +401,13 @@ namespace Paris.Game.Actor
 		{
 			base.StateRoaming(stateStep, deltaTime);
 			switch (stateStep) {
-				case FSM.StateStep.Initialize:
+				case FSM.StateStep.Constructor:
 					_zapTimer = TimeBeforeZap;
 					// The boss cannot be hurt while roaming in virtual form. CleanUp restores
 					// CanBeHurt on leaving Roam.
 					CanBeHurt = !_isInVirtualMode;
 					break;
-				case FSM.StateStep.Process:
+				case FSM.StateStep.Tick:
 					if (!_fsm.HasChanged && HasAuthority) {
 						_zapTimer -= deltaTime;
 						// The timer counts down only on the authority and restarts at
@@ -421,7 +421,7 @@ namespace Paris.Game.Actor
 						}
 					}
 					break;
-				case FSM.StateStep.CleanUp:
+				case FSM.StateStep.Destructor:
 					HasArmor = false;
 					CanBeHurt = true;
 					break;
@@ -432,33 +432,33 @@ namespace Paris.Game.Actor
 		{
 			base.StateKO(stateStep, deltaTime);
 			switch (stateStep) {
-				case FSM.StateStep.Initialize:
+				case FSM.StateStep.Constructor:
 					// A KO during a zap ends the ring with its closing animation. Process then
 					// releases it once that animation finishes.
 					if (_zapRingFX != null) {
 						_zapRingFX.PlayAnimation("Zapringend");
 					}
 					break;
-				case FSM.StateStep.Process:
+				case FSM.StateStep.Tick:
 					if (_zapRingFX != null && _zapRingFX.Animator.Finished) {
 						_zapRingFX.Stop();
 						_zapRingFX = null;
 					}
 					break;
-				case FSM.StateStep.CleanUp:
+				case FSM.StateStep.Destructor:
 					HasArmor = false;
 					break;
 			}
 		}
 		protected override void BossDeathStateStaggering(FSM.StateStep stateStep, float deltaTime) {
 			switch (stateStep) {
-				case FSM.StateStep.Initialize:
+				case FSM.StateStep.Constructor:
 					AudioManager.Singleton.PlaySound(BossDeathStaggerStartSound);
 					PlayAnimation(HitstunAnim.ID, false);
 					StartShake(BossDeathShakeDuration, BossDeathShakeFrequency, BossDeathShakeAmplitude);
 					_bossDeathShakeTimer = BossDeathShakeDuration;
 					break;
-				case FSM.StateStep.Process:
+				case FSM.StateStep.Tick:
 					_bossDeathShakeTimer -= deltaTime;
 					// "Ko" plays once, after the shake timer runs out. Death is entered only after
 					// "Ko" has finished.
@@ -468,10 +468,10 @@ namespace Paris.Game.Actor
 					} else if (Animator.CurrentAnimationName == "Ko" && Animator.Finished) {
 						StopAnimation();
 						ToggleShadow(false);
-						_bossDeathFSM.ChangeState((byte)BossDeathState.Dead);
+						_bossDeathFSM.ChangeState((byte)BossDeathState.Falling);
 					}
 					break;
-				case FSM.StateStep.CleanUp:
+				case FSM.StateStep.Destructor:
 					StopShake();
 					break;
 			}
@@ -479,19 +479,19 @@ namespace Paris.Game.Actor
 		protected void StateZapAntic(FSM.StateStep stateStep, float deltaTime)
 		{
 			switch (stateStep) {
-				case FSM.StateStep.Initialize:
+				case FSM.StateStep.Constructor:
 					BodyComponent.Displacement.Speed = Vector3.Zero;
 					BodyComponent.Displacement.MaxSpeed = new Vector3(0, 0, GravityMaxSpeed);
 
 					HasArmor = true;
 					PlayAnimation("Zapantic");
 					break;
-				case FSM.StateStep.Process:
+				case FSM.StateStep.Tick:
 					if (Animator.Finished) {
 						_fsm.ChangeState((byte)TempestraState.Zap);
 					}
 					break;
-				case FSM.StateStep.CleanUp:
+				case FSM.StateStep.Destructor:
 					HasArmor = false;
 					break;
 			}
@@ -499,7 +499,7 @@ namespace Paris.Game.Actor
 		protected void StateZap(FSM.StateStep stateStep, float deltaTime)
 		{
 			switch (stateStep) {
-				case FSM.StateStep.Initialize:
+				case FSM.StateStep.Constructor:
 					HasArmor = true;
 					PlayAnimation("Zaploopeffect");
 
@@ -512,7 +512,7 @@ namespace Paris.Game.Actor
 					}
 					_recentExplosionVictimsInfo.Clear();
 					break;
-				case FSM.StateStep.Process:
+				case FSM.StateStep.Tick:
 					// Walk backwards so RemoveAt does not skip entries. Expired victims are
 					// dropped before this frame's explosion, so they can be hit again on the same
 					// frame.
@@ -535,7 +535,7 @@ namespace Paris.Game.Actor
 						_fsm.ChangeState((byte)TempestraState.ZapEnd);
 					}
 					break;
-				case FSM.StateStep.CleanUp:
+				case FSM.StateStep.Destructor:
 					HasArmor = false;
 					_currentDamageInfo = null;
 					break;
@@ -545,13 +545,13 @@ namespace Paris.Game.Actor
 		protected void StateZapEnd(FSM.StateStep stateStep, float deltaTime)
 		{
 			switch (stateStep) {
-				case FSM.StateStep.Initialize:
+				case FSM.StateStep.Constructor:
 					HasArmor = true;
 					PlayAnimation("Zapend");
 					// Relies on _zapRingFX having been spawned in StateZap.
 					_zapRingFX.PlayAnimation("Zapringend");
 					break;
-				case FSM.StateStep.Process:
+				case FSM.StateStep.Tick:
 					if (Animator.Finished) {
 						PlayAnimation("Idle");
 					}
@@ -565,7 +565,7 @@ namespace Paris.Game.Actor
 						}
 					}
 					break;
-				case FSM.StateStep.CleanUp:
+				case FSM.StateStep.Destructor:
 					_zapRingFX.Stop();
 					_zapRingFX = null;
 					HasArmor = false;
@@ -576,7 +576,7 @@ namespace Paris.Game.Actor
 		protected void StateTurnVirtual(FSM.StateStep stateStep, float deltaTime)
 		{
 			switch (stateStep) {
-				case FSM.StateStep.Initialize:
+				case FSM.StateStep.Constructor:
 					// Stops any ring left over from an interrupted zap.
 					_zapRingFX?.Stop();
 					_zapRingFX = null;
@@ -584,7 +584,7 @@ namespace Paris.Game.Actor
 					HasArmor = true;
 					PlayAnimation("TurnVirtual");
 					break;
-				case FSM.StateStep.Process:
+				case FSM.StateStep.Tick:
 					if (Animator.Finished) {
 						// Once the turn animation finishes, the boss becomes unhurtable.
 						// Non-authoritative peers hold "Idlevirtual" until the host's next state
@@ -598,7 +598,7 @@ namespace Paris.Game.Actor
 						}
 					}
 					break;
-				case FSM.StateStep.CleanUp:
+				case FSM.StateStep.Destructor:
 					// The form flips to virtual only when this state is left, after the turn
 					// animation has played.
 					_isInVirtualMode = false;
@@ -612,16 +612,16 @@ namespace Paris.Game.Actor
 		protected void StateSummonAntic(FSM.StateStep stateStep, float deltaTime)
 		{
 			switch (stateStep) {
-				case FSM.StateStep.Initialize:
+				case FSM.StateStep.Constructor:
 					HasArmor = true;
 					PlayAnimation("SummonAntic");
 					break;
-				case FSM.StateStep.Process:
+				case FSM.StateStep.Tick:
 					if (Animator.Finished) {
 						_fsm.ChangeState((byte)TempestraState.Summon);
 					}
 					break;
-				case FSM.StateStep.CleanUp:
+				case FSM.StateStep.Destructor:
 					HasArmor = false;
 					break;
 			}
@@ -629,17 +629,17 @@ namespace Paris.Game.Actor
 		protected void StateSummon(FSM.StateStep stateStep, float deltaTime)
 		{
 			switch (stateStep) {
-				case FSM.StateStep.Initialize:
+				case FSM.StateStep.Constructor:
 					HasArmor = true;
 					PlayAnimation("Summonloop");
 					SummonGoons();
 					break;
-				case FSM.StateStep.Process:
+				case FSM.StateStep.Tick:
 					if (Animator.Finished) {
 						_fsm.ChangeState((byte)TempestraState.SummonEnd);
 					}
 					break;
-				case FSM.StateStep.CleanUp:
+				case FSM.StateStep.Destructor:
 					HasArmor = false;
 					break;
 			}
@@ -647,21 +647,21 @@ namespace Paris.Game.Actor
 		protected void StateSummonEnd(FSM.StateStep stateStep, float deltaTime)
 		{
 			switch (stateStep) {
-				case FSM.StateStep.Initialize:
+				case FSM.StateStep.Constructor:
 					HasArmor = true;
 					PlayAnimation("Summonend");
 					break;
-				case FSM.StateStep.Process:
+				case FSM.StateStep.Tick:
 					if (Animator.Finished) {
 						if (HasAuthority) {
-							_fsm.ChangeState((byte)BossHenchmanState.Roam);
+							_fsm.ChangeState((byte)BossHenchmanState.Roaming);
 						}
 						else {
 							PlayAnimation(GetIdleAnim());
 						}
 					}
 					break;
-				case FSM.StateStep.CleanUp:
+				case FSM.StateStep.Destructor:
 					HasArmor = false;
 					break;
 			}
@@ -669,24 +669,24 @@ namespace Paris.Game.Actor
 		protected void StateTurnNonVirtual(FSM.StateStep stateStep, float deltaTime)
 		{
 			switch (stateStep) {
-				case FSM.StateStep.Initialize:
+				case FSM.StateStep.Constructor:
 					BodyComponent.Displacement.Speed = Vector3.Zero;
 					BodyComponent.Displacement.MaxSpeed = new Vector3(0, 0, GravityMaxSpeed);
 
 					HasArmor = true;
 					PlayAnimation("Turnnormal");
 					break;
-				case FSM.StateStep.Process:
+				case FSM.StateStep.Tick:
 					if (Animator.Finished) {
 						if (HasAuthority) {
-							_fsm.ChangeState((byte)BossHenchmanState.Roam);
+							_fsm.ChangeState((byte)BossHenchmanState.Roaming);
 						}
 						else {
 							PlayAnimation("Idle");
 						}
 					}
 					break;
-				case FSM.StateStep.CleanUp:
+				case FSM.StateStep.Destructor:
 					// Flipping here leaves the boss in non-virtual form, hurtable, with any
 					// running action stopped.
 					_isInVirtualMode = true;

@@ -1,3 +1,4 @@
+using Engine = CalteRia;
 using Microsoft.Xna.Framework;
 using CalteRia;
 using CalteRia.Audio;
@@ -141,12 +142,12 @@ namespace Paris.Game.Actor
         public const int PARTICLE_FX_SPAWNER_COUNT = 3;
         public const int PARTICLE_FX_POOL_CAPACITY = 12;
 
-        [GameObjectAttributes(PropertyScope.Group)]
+        [GameObjectAttributes(PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_OUT_OF_CONTROL)]
         [Description("Number of times to repeat the out-of-control attack")]
         public int OutOfControlStepCount { get; set; } = 8;
 
-        [GameObjectAttributes(PropertyScope.Group)]
+        [GameObjectAttributes(PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_OUT_OF_CONTROL)]
         [Description("Max speed of the out-of-control attack")]
         public float OutOfControlSpeedMax { get; set; } = 300;
@@ -155,12 +156,12 @@ namespace Paris.Game.Actor
         /// Used only for the first leg after StartOutOfControl; every later leg uses
         /// OutOfControlAcceleration.
         /// </summary>
-        [GameObjectAttributes(PropertyScope.Group)]
+        [GameObjectAttributes(PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_OUT_OF_CONTROL)]
         [Description("Acceleration during the out-of-control attack")]
         public float OutOfControlFirstAcceleration { get; set; } = 300;
 
-        [GameObjectAttributes(PropertyScope.Group)]
+        [GameObjectAttributes(PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_OUT_OF_CONTROL)]
         [Description("Acceleration during the out-of-control attack")]
         public float OutOfControlAcceleration { get; set; } = 1200;
@@ -169,7 +170,7 @@ namespace Paris.Game.Actor
         /// Applied once the step count is reached, with a target max speed of zero, until planar
         /// speed reaches zero.
         /// </summary>
-        [GameObjectAttributes(PropertyScope.Group)]
+        [GameObjectAttributes(PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_OUT_OF_CONTROL)]
         [Description("Deceleration as out-of-control attack is stopping")]
         public float OutOfControlDeceleration { get; set; } = 1200;
@@ -178,116 +179,116 @@ namespace Paris.Game.Actor
         /// Multiplied by one loop animation's duration to give the attack time. For example, 8
         /// loops of a 0.5 s loop give 4 s.
         /// </summary>
-        [GameObjectAttributes(PropertyScope.Group)]
+        [GameObjectAttributes(PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_MACHINE_GUN)]
         [Description("Number of loops of the machine gun animation.")]
         public int MachineGunLoopCount { get; set; } = 8;
 
-        [GameObjectAttributes(PropertyScope.Group)]
+        [GameObjectAttributes(PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_MACHINE_GUN)]
         [Description("Speed during the machine gun attack.")]
         public float MachineGunMoveSpeed { get; set; } = 90f;
 
-        [GameObjectAttributes(PropertyScope.Group)]
+        [GameObjectAttributes(PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_MACHINE_GUN)]
         [Description("Acceleration during the machine gun attack.")]
         public float MachineGunMoveAccel { get; set; } = 240f;
 
-        [GameObjectAttributes(PropertyScope.Group)]
+        [GameObjectAttributes(PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_DYNAMITE)]
         [Description("Number of dynamite sticks to throw.")]
         public int DynamiteProjectileCount { get; set; } = 3;
 
-        [GameObjectAttributes(PropertyScope.Group)]
+        [GameObjectAttributes(PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_ROLL_OVER)]
         [Description("Number of bounces to do in their roll-over attack.")]
         public int RollOverBounceCount { get; set; } = 6;
 
-        [GameObjectAttributes(PropertyScope.Group)]
+        [GameObjectAttributes(PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_ROLL_OVER)]
         [Description("Speed of the roll-over attack")]
         public float RollOverSpeedMax { get; set; } = 250;
 
-        [GameObjectAttributes(PropertyScope.Group)]
+        [GameObjectAttributes(PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_ROLL_OVER)]
         [Description("Acceleration of the roll-over attack")]
         public float RollOverAcceleration { get; set; } = 400;
 
-        [GameObjectAttributes(PropertyScope.Group)]
+        [GameObjectAttributes(PropertyScope.Class)]
         [Category(CATEGORY_CLASS_SOUND)]
         [Description("")]
         public SoundID RollSound { get; set; } = new SoundID();
 
-        [GameObjectAttributes(PropertyScope.Group)]
+        [GameObjectAttributes(PropertyScope.Class)]
         [Category(CATEGORY_CLASS_SOUND)]
         [Description("")]
         public SoundID RollOverStartSound { get; set; } = new SoundID("Tenderizer_TireScreech");
 
-        [GameObjectAttributes(PropertyScope.Group)]
+        [GameObjectAttributes(PropertyScope.Class)]
         [Category(CATEGORY_CLASS_SOUND)]
         [Description("")]
         public SoundID RollOverHitSound { get; set; } = new SoundID("Tenderizer_AttackHit");
 
-        [GameObjectAttributes(PropertyScope.Group)]
+        [GameObjectAttributes(PropertyScope.Class)]
         [Category(CATEGORY_CLASS_SOUND)]
         [Description("")]
         public SoundID RollOverAttackSoundLoop { get; set; } = new SoundID("Tenderizer_RollAttack");
 
-        [GameObjectAttributes(PropertyScope.Group)]
+        [GameObjectAttributes(PropertyScope.Class)]
         [Category(CATEGORY_CLASS_SOUND)]
         [Description("")]
         public SoundID RollOverAttackHitWallSound { get; set; } = new SoundID("Tenderizer_WallHit");
 
-        [GameObjectAttributes(PropertyScope.Group)]
+        [GameObjectAttributes(PropertyScope.Class)]
         [Category(CATEGORY_CLASS_SOUND)]
         [Description("")]
         public float RollSoundFadeInTime { get; set; } = 1;
 
-        [GameObjectAttributes(PropertyScope.Group)]
+        [GameObjectAttributes(PropertyScope.Class)]
         [Category(CATEGORY_CLASS_SOUND)]
         [Description("")]
         public float RollSoundFadeOutTime { get; set; } = 1;
 
-        [GameObjectAttributes(PropertyScope.Group)]
+        [GameObjectAttributes(PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_TENDERIZER_ROAM)]
         [Description("")]
         public float BrakeDeceleration { get; set; } = 1600f;
 
-        [GameObjectAttributes(PropertyScope.Group)]
+        [GameObjectAttributes(PropertyScope.Class)]
         [Category(Engine.GameObject2d.CATEGORY_CLASS_ANIMATION)]
         [Description("")]
         public AnimationID TenderizerMoveForwardAnim { get; set; } = new AnimationID("Tt4x4movingforward");
 
-        [GameObjectAttributes(PropertyScope.Group)]
+        [GameObjectAttributes(PropertyScope.Class)]
         [Category(Engine.GameObject2d.CATEGORY_CLASS_ANIMATION)]
         [Description("")]
         public AnimationID TenderizerMoveUpwardAnim { get; set; } = new AnimationID("Tt4x4movingupward");
 
-        [GameObjectAttributes(PropertyScope.Group)]
+        [GameObjectAttributes(PropertyScope.Class)]
         [Category(Engine.GameObject2d.CATEGORY_CLASS_ANIMATION)]
         [Description("")]
         public AnimationID TenderizerMoveDownwardAnim { get; set; } = new AnimationID("Tt4x4movingdownward");
 
-        [GameObjectAttributes(PropertyScope.Group)]
+        [GameObjectAttributes(PropertyScope.Class)]
         [Category(Engine.GameObject2d.CATEGORY_CLASS_ANIMATION)]
         [Description("")]
         public AnimationID TenderizerOutOfControlAnim { get; set; } = new AnimationID("Tt4x4rollover");
 
-        [GameObjectAttributes(PropertyScope.Group)]
+        [GameObjectAttributes(PropertyScope.Class)]
         [Category(Engine.GameObject2d.CATEGORY_CLASS_ANIMATION)]
         [Description("")]
         public AnimationID PassengerOutOfControlAnticAnim { get; set; } = new AnimationID("Outofcontrolantic");
 
-        [GameObjectAttributes(PropertyScope.Group)]
+        [GameObjectAttributes(PropertyScope.Class)]
         [Category(Engine.GameObject2d.CATEGORY_CLASS_ANIMATION)]
         [Description("")]
         public AnimationID PassengerOutOfControlActiveAnim { get; set; } = new AnimationID("Outofcontrolactive");
-        [GameObjectAttributes(PropertyScope.Group)]
+        [GameObjectAttributes(PropertyScope.Class)]
         [Category(Engine.GameObject2d.CATEGORY_CLASS_ANIMATION)]
         [Description("")]
         public AnimationID PassengerRollOverTauntAnticAnim { get; set; } = new AnimationID("Tauntantic");
 
-        [GameObjectAttributes(PropertyScope.Group)]
+        [GameObjectAttributes(PropertyScope.Class)]
         [Category(Engine.GameObject2d.CATEGORY_CLASS_ANIMATION)]
         [Description("")]
         public AnimationID PassengerRollOverTauntActiveAnim { get; set; } = new AnimationID("Tauntloop");
@@ -298,19 +299,19 @@ namespace Paris.Game.Actor
         /// </summary>
         public int PassengerRollOverTauntActiveLoopCount = 3;
 
-        [GameObjectAttributes(PropertyScope.Group)]
+        [GameObjectAttributes(PropertyScope.Class)]
         [Category(Engine.GameObject2d.CATEGORY_CLASS_ANIMATION)]
         [Description("")]
         public AnimationID PassengerRollOverTauntEndAnim { get; set; } = new AnimationID("Tauntend");
 
         [ActorPath("FX", typeof(FX))]
-        [GameObjectAttributes(PropertyScope.Group)]
+        [GameObjectAttributes(PropertyScope.Class)]
         [Category(Engine.GameObject2d.CATEGORY_CLASS_ANIMATION)]
         [Description("")]
         public string TenderizerDeathFXPath = "FX\\TenderizerDeath";
 
         [ActorPath("FX", typeof(FX))]
-        [GameObjectAttributes(PropertyScope.Group)]
+        [GameObjectAttributes(PropertyScope.Class)]
         [Category(Engine.GameObject2d.CATEGORY_CLASS_ANIMATION)]
         [Description("")]
         public string TenderizerDeathFXPath2 = "FX\\TenderizerDeathPart2";
@@ -445,7 +446,7 @@ namespace Paris.Game.Actor
         /// <summary>
         /// Auto-scroll is suspended while KO so the wreck is not carried by the camera.
         /// </summary>
-        public override bool CanAutoScroll => !_fsm.IsInState((byte)BossHenchmanState.KO) && base.CanAutoScroll;
+        public override bool CanAutoScroll => !_fsm.IsInState((byte)EnemyState.KO) && base.CanAutoScroll;
 
         public override bool IsVisibleOnScreen
         {
@@ -477,7 +478,7 @@ namespace Paris.Game.Actor
         /// </summary>
         protected override bool IsProximityReactionAvailable => !IsMidCutscene && Math.Abs(this.Position.X - _roamCounterZoneX) <= ROAM_COUNTER_ZONE_THRESHOLD && base.IsProximityReactionAvailable;
         protected override bool IsGrudgeReactionAvailable => !IsMidCutscene && Math.Abs(this.Position.X - _roamCounterZoneX) <= ROAM_COUNTER_ZONE_THRESHOLD && base.IsGrudgeReactionAvailable;
-        public bool IsPlaying => _fsm.IsInState((byte)BossHenchmanState.Intro);
+        public bool IsPlaying => _fsm.IsInState((byte)BossState.Intro);
         public bool CanSendCutsceneLock => !IsMidCutscene;
         public bool TakeoverCamera => false;
         public bool IsPausingPlayerKO => false;
@@ -589,7 +590,7 @@ namespace Paris.Game.Actor
             if (BodyComponent != null)
             {
                 // Roll-over sets NO_GRAB; clear it in case a reset happens mid attack.
-                BodyComponent.CollisionMask &= ~CollisionFlag.NO_GRAB;
+                BodyComponent.CollisionMask &= ~CollisionFlag.HOOKABLE;
             }
 
             // Finds the smallest roam X. Zero means "not yet set", so the first point always wins
@@ -894,16 +895,16 @@ namespace Paris.Game.Actor
                         StartMoveToPosition((byte)TenderizerAction.RollOver, (AttackPositionTopRight + AttackPositionBottomRight) / 2);
                         break;
                     }
-                case (byte)BossHenchmanAction.Standard:
+                case (byte)BossHenchmanAction.StandardAttack:
                     // The standard attack lines up on the target's Y without changing X. With no
                     // target nothing starts.
                     if (Target != null)
                     {
-                        StartMoveToPosition((byte)BossHenchmanAction.Standard, new Vector2(Position.X, Target.Position.Y));
+                        StartMoveToPosition((byte)BossHenchmanAction.StandardAttack, new Vector2(Position.X, Target.Position.Y));
                     }
                     break;
                 // The truck never jumps; the request is swallowed.
-                case (byte)BossHenchmanAction.Jump:
+                case (byte)BossHenchmanAction.Charge:
                     break;
                 default:
                     {
@@ -1061,7 +1062,7 @@ namespace Paris.Game.Actor
             {
                 switch (_moveToPositionNextAction)
                 {
-                    case (byte)BossHenchmanAction.Standard:
+                    case (byte)BossHenchmanAction.StandardAttack:
                         {
                             _fsm.ChangeState((byte)BossHenchmanState.StandardAttack);
                             break;
@@ -1192,7 +1193,7 @@ namespace Paris.Game.Actor
             {
                 // The intro plays the same taunt animations, so the roll-over start is ignored
                 // there.
-                if (!_fsm.IsInState((byte)BossHenchmanState.Intro))
+                if (!_fsm.IsInState((byte)BossState.Intro))
                 {
                     if (HasAuthority)
                     {
@@ -1456,7 +1457,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     {
                         BodyComponent.Displacement.ResetSpeed();
                         _localTimer = 0f;
@@ -1480,7 +1481,7 @@ namespace Paris.Game.Actor
                         }
                         break;
                     }
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     if (!_tenderizerIntroStarted)
                     {
                         UpdateMovementAnimation(0);
@@ -1597,7 +1598,7 @@ namespace Paris.Game.Actor
                     }
 
                     break;
-                case FSM.StateStep.Shutdown:
+                case FSM.StateStep.Destructor:
                     {
                         MinHP = 0;
                         SendMessageAll((byte)GameMessages.StopTut);
@@ -1619,7 +1620,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     {
                         BodyComponent.Displacement.Acceleration = new Vector3(0, 0, JumpGravityAcceleration);
                         BodyComponent.Displacement.MaxSpeed = new Vector3(0, 0, GravityMaxSpeed);
@@ -1630,7 +1631,7 @@ namespace Paris.Game.Actor
                         _passengerAnimator.Stop();
 
                         // Clears NO_GRAB in case death came mid roll-over.
-                        BodyComponent.CollisionMask &= ~CollisionFlag.NO_GRAB;
+                        BodyComponent.CollisionMask &= ~CollisionFlag.HOOKABLE;
 
                         StartShake(BossDeathShakeDuration, BossDeathShakeFrequency, BossDeathShakeAmplitude);
 
@@ -1639,7 +1640,7 @@ namespace Paris.Game.Actor
                         StopBodyAttack();
                         break;
                     }
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     _bossDeathShakeTimer -= deltaTime;
 
                     if (_bossDeathShakeTimer <= 0)
@@ -1650,7 +1651,7 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case FSM.StateStep.Shutdown:
+                case FSM.StateStep.Destructor:
                     StopShake();
                     break;
                 default:
@@ -1666,7 +1667,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     // The first death FX follows the truck and is kept off auto-scroll.
                     _tenderizerDeathFX = (ParticleFX)GameObjectPoolManager.Singleton.SpawnObject(TenderizerDeathFXPath, Position);
                     _tenderizerDeathFX.Link = this;
@@ -1674,7 +1675,7 @@ namespace Paris.Game.Actor
                     _localTimer = 0f;
                     _tenderizerDeathTimer = 0f;
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     Scene2d scene = Scene2d.Active;
                     if (scene != null)
                     {
@@ -1721,7 +1722,7 @@ namespace Paris.Game.Actor
                     }
 
                     break;
-                case FSM.StateStep.Shutdown:
+                case FSM.StateStep.Destructor:
                     break;
                 default:
                     break;
@@ -1736,7 +1737,7 @@ namespace Paris.Game.Actor
         {
             base.BossDeathStatePostWait(stateStep, deltaTime);
 
-            if (stateStep == FSM.StateStep.Start)
+            if (stateStep == FSM.StateStep.Constructor)
             {
                 if (_tenderizerDeathFX != null && _tenderizerDeathFX.Active)
                 {
@@ -1771,7 +1772,7 @@ namespace Paris.Game.Actor
         {
             base.StateIdle(stateStep, deltaTime);
 
-            if (stateStep == FSM.StateStep.Update)
+            if (stateStep == FSM.StateStep.Tick)
             {
                 AudioManager.Singleton.PlaySound(RollSound, -1);
             }
@@ -1785,7 +1786,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     {
                         if (HasAuthority)
                         {
@@ -1806,7 +1807,7 @@ namespace Paris.Game.Actor
                         }
                         break;
                     }
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     UpdateMovementAnimation(deltaTime);
 
                     AudioManager.Singleton.PlaySound(RollSound, -1);
@@ -1814,7 +1815,7 @@ namespace Paris.Game.Actor
                     if (HasAuthority)
                     {
                         // A roam timeout escalates only from the basic pattern.
-                        if (IsRoamTimedOut && _currentPattern == BossHenchmanPattern.Basic)
+                        if (IsRoamTimedOut && _currentPattern == BossHenchmanPattern.Roam)
                         {
                             ChangePattern(BossHenchmanPattern.SpecialAttack);
                         }
@@ -1859,13 +1860,13 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     // Overrides the caller's speeds with run values; gravity is restored on Z.
                     MoveInDirection(_moveToPositionDirection, RunSpeed, RunAcceleration);
                     BodyComponent.Displacement.Acceleration = ParisMath.WithZ (BodyComponent.Displacement.Acceleration, GravityAcceleration);
                     BodyComponent.Displacement.MaxSpeed = ParisMath.WithZ(BodyComponent.Displacement.MaxSpeed, GravityMaxSpeed);
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     UpdateMovementAnimation(deltaTime);
 
                     AudioManager.Singleton.PlaySound(RollSound, -1);
@@ -1886,7 +1887,7 @@ namespace Paris.Game.Actor
                         DoneMoveToPosition();
                     }
                     break;
-                case FSM.StateStep.Shutdown:
+                case FSM.StateStep.Destructor:
                     // Zeroes planar max speed; Z is kept.
                     BodyComponent.Displacement.MaxSpeed *= Vector3.UnitZ;
                     break;
@@ -1899,12 +1900,12 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     // The timer covers one loop of the standard attack animation.
                     _attackLoopTimer = Animator.GetAnimationDuration(Animator.GetAnimationByName(_standardAttack.AnimLoop));
                     BodyComponent.Displacement.Acceleration = new Vector3(BrakeDeceleration, BrakeDeceleration, BodyComponent.Displacement.Acceleration.Z);
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     AudioManager.Singleton.PlaySound(RollSound, -1);
 
                     // The out-of-control message can arrive during this state, so the run updates
@@ -1918,7 +1919,7 @@ namespace Paris.Game.Actor
                         UpdateMovementAnimation(deltaTime);
                     }
                     break;
-                case FSM.StateStep.Shutdown:
+                case FSM.StateStep.Destructor:
                     // The passenger keeps animating when the next state is out-of-control.
                     if (_fsm.NextState != (byte)TenderizerState.OutOfControl)
                     {
@@ -1938,10 +1939,10 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     _passengerAnimator.CurrentAnimationID = PassengerOutOfControlAnticAnim.GetAnimID();
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     if (_passengerAnimator.Finished)
                     {
                         if (_passengerAnimator.CurrentAnimationID == PassengerOutOfControlAnticAnim.GetAnimID())
@@ -1964,10 +1965,10 @@ namespace Paris.Game.Actor
                     {
                         // The truck is no longer active but decelerating, so the run has fully
                         // stopped.
-                        _fsm.ChangeState((byte)BossHenchmanState.Idle);
+                        _fsm.ChangeState((byte)EnemyState.Idle);
                     }
                     break;
-                case FSM.StateStep.Shutdown:
+                case FSM.StateStep.Destructor:
                     _passengerAnimator.Stop();
                     BodyComponent.Displacement.MaxSpeed *= Vector3.UnitZ;
                     StopAction();
@@ -1984,7 +1985,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     CurrentEnemyAttack = _machineGunAttack;
                     UpdateTarget();
                     _attackLoopTimer = MachineGunLoopCount * Animator.GetAnimationDuration(Animator.GetAnimationByName(_machineGunAttack.AnimLoop));
@@ -2000,7 +2001,7 @@ namespace Paris.Game.Actor
                         MoveInDirection(Position.Y < AttackPositionCenter.Y ? Vector2.UnitY : -Vector2.UnitY, MachineGunMoveSpeed, MachineGunMoveAccel);
                     }
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     if ((Position.Y < AttackPositionTopRight.Y && BodyComponent.Displacement.MaxSpeed.Y < 0) ||
                         (Position.Y > AttackPositionBottomRight.Y && BodyComponent.Displacement.MaxSpeed.Y > 0))
                     {
@@ -2013,7 +2014,7 @@ namespace Paris.Game.Actor
                     AudioManager.Singleton.PlaySound(RollSound, -1);
                     
                     break;
-                case FSM.StateStep.Shutdown:
+                case FSM.StateStep.Destructor:
                     _passengerAnimator.Stop();
                     BodyComponent.Displacement.MaxSpeed *= Vector3.UnitZ;
                     StopAction();
@@ -2031,18 +2032,18 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     CurrentEnemyAttack = _dynamiteAttack;
                     BodyComponent.Displacement.Acceleration = new Vector3(BrakeDeceleration, BrakeDeceleration, BodyComponent.Displacement.Acceleration.Z);
                     UpdateTarget();
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     UpdateMovementAnimation(deltaTime);
                     
                     AudioManager.Singleton.PlaySound(RollSound, -1);
                     
                     break;
-                case FSM.StateStep.Shutdown:
+                case FSM.StateStep.Destructor:
                     _passengerAnimator.Stop();
                     break;
 
@@ -2051,7 +2052,7 @@ namespace Paris.Game.Actor
             BaseStateAttack(stateStep, deltaTime);
             // Runs after BaseStateAttack's start step so the replay applies to the animation it
             // set.
-            if (stateStep == FSM.StateStep.Start)
+            if (stateStep == FSM.StateStep.Constructor)
             {
                 _passengerAnimator.Replay(false);
             }
@@ -2064,13 +2065,13 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     BodyComponent.Displacement.MaxSpeed *= Vector3.UnitZ;
                     _passengerAnimator.CurrentAnimationID = PassengerRollOverTauntAnticAnim.GetAnimID();
                     _tempLoopCount = 0;
                     this._localTimer++;
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     if (_passengerAnimator.CurrentAnimationID != PassengerRollOverTauntAnticAnim.GetAnimID())
                     {
                         // Wobbles the drawn position after the antic phase. sin(t*30) repeats
@@ -2099,7 +2100,7 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case FSM.StateStep.Shutdown:
+                case FSM.StateStep.Destructor:
                     Animator.PlaySpeed = 1f;
                     this.AnimationOffset = Vector3.Zero;
                     _passengerAnimator.Stop();
@@ -2116,7 +2117,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     UpdateTarget();
 
                     if (Target != null)
@@ -2133,7 +2134,7 @@ namespace Paris.Game.Actor
                     _rollOverBounceCount = 0;
                     StartBodyAttack(_rollOverAttack);
                     // Cannot be grabbed while rolling; cleared in Shutdown.
-                    BodyComponent.CollisionMask |= CollisionFlag.NO_GRAB;
+                    BodyComponent.CollisionMask |= CollisionFlag.HOOKABLE;
                     Animator.PlaySpeed = 2f;
                     AudioManager.Singleton.PlaySound(RollOverStartSound, -1);
                     SFX rollOverLoopSFX = AudioManager.Singleton.GetSFX(RollOverAttackSoundLoop);
@@ -2142,7 +2143,7 @@ namespace Paris.Game.Actor
                         rollOverLoopSFX.FadeIn(RollSoundFadeInTime);
                     }
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     UpdateMovementAnimation(deltaTime);
                     AudioManager.Singleton.PlaySound(RollOverAttackSoundLoop, -1);
 
@@ -2183,12 +2184,12 @@ namespace Paris.Game.Actor
 
                     if (_rollOverBounceCount >= RollOverBounceCount)
                     {
-                        _fsm.ChangeState((byte)BossHenchmanState.Idle);
+                        _fsm.ChangeState((byte)EnemyState.Idle);
                     }
                     break;
-                case FSM.StateStep.Shutdown:
+                case FSM.StateStep.Destructor:
                     Animator.PlaySpeed = 1f;
-                    BodyComponent.CollisionMask &= ~CollisionFlag.NO_GRAB;
+                    BodyComponent.CollisionMask &= ~CollisionFlag.HOOKABLE;
                     _passengerAnimator.Stop();
                     StopAction();
                     break;
@@ -2200,7 +2201,7 @@ namespace Paris.Game.Actor
         {
             base.StateKnockdownFall(stateStep, deltaTime);
 
-            if (stateStep == FSM.StateStep.Update)
+            if (stateStep == FSM.StateStep.Tick)
             {
                 AudioManager.Singleton.PlaySound(RollSound, -1);
             }
@@ -2213,17 +2214,17 @@ namespace Paris.Game.Actor
             switch (stateStep)
             {
                 // Fades the roll loop out on KO.
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     SFX rollSFX = AudioManager.Singleton.GetSFX(RollSound);
                     if (rollSFX != null && rollSFX.IsPlaying)
                     {
                         rollSFX.FadeOut(RollSoundFadeOutTime);
                     }
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     AudioManager.Singleton.PlaySound(RollSound, -1);
                     break;
-                case FSM.StateStep.Shutdown:
+                case FSM.StateStep.Destructor:
 
                     break;
                 default:
@@ -2239,7 +2240,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     {
                         BodyComponent.Displacement.ResetSpeed();
                         _tempPositionStart = Position + EngineSettings.Singleton.GameResolution.X * 0.75f * Vector3.UnitX;
@@ -2256,7 +2257,7 @@ namespace Paris.Game.Actor
                         MinHP = MaxHP;
                         break;
                     }
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     if (!_tenderizerIntroStarted)
                     {
                         _warning.PlayRight();
@@ -2294,7 +2295,7 @@ namespace Paris.Game.Actor
                     }
 
                     break;
-                case FSM.StateStep.Shutdown:
+                case FSM.StateStep.Destructor:
                     _warning.Visible = false;
                     Animator.PlaySpeed = 1f;
                     break;
@@ -2311,7 +2312,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     {
                         BodyComponent.Displacement.ResetSpeed();
                         _tempPositionStart = Position;
@@ -2323,7 +2324,7 @@ namespace Paris.Game.Actor
 
                         break;
                     }
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     _localTimer += deltaTime;
 
                     // Ease-in, so the truck starts slowly and leaves fast.
@@ -2344,7 +2345,7 @@ namespace Paris.Game.Actor
                     }
 
                     break;
-                case FSM.StateStep.Shutdown:
+                case FSM.StateStep.Destructor:
                     Animator.PlaySpeed = 1f;
                     break;
                 default:

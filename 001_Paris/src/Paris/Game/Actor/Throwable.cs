@@ -62,64 +62,64 @@ public class Throwable : Projectile, ITrigger3DListener, ICameraBlockWaveObject
 
     private Vector3 _markerPos = Vector3.Zero;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.CLASS)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Class - Visual")]
     [Description("The animation to play when this throwable is not being thrown or dead.")]
     public AnimationID IdleAnimation { get; set; } = new();
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.CLASS)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Class - Behaviour")]
     [Description("Delay applied for before throwable activation for this class, after the trigger is activated.")]
     public float ClassActivationDelay { get; set; }
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.INSTANCE)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
     [Category("Instance - Behaviour")]
     [Description("Extra delay applied before throwable activation for this instance, after the trigger is activated.")]
     public float ExtraActivationDelay { get; set; }
 
     public float ActivationDelay => ClassActivationDelay + ExtraActivationDelay;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.CLASS)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Class - Visual")]
     [Description("Is the throwable visible when it's waiting to be activated?")]
     public bool VisibleWhenWaiting { get; set; } = true;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.CLASS)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Class - Behaviour")]
     [Description("")]
     public string TriggeredAttack { get; set; } = "";
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.CLASS)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Class - Behaviour")]
     [Description("Should the camera block / combat wave system wait for this throwable  to complete?")]
     public bool BlockWaveCompletion { get; set; }
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.CLASS)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Class - Behaviour")]
     [Description("")]
     public bool CanCameraShakeOnImpact { get; set; } = true;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.CLASS)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Class - Behaviour")]
     [Description("")]
     public bool BreakOnDrop { get; set; } = true;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.CLASS)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Class - Behaviour")]
     [Description("Gravity factor to apply to dropped throwables.")]
     public float GravityFactor { get; set; } = 1;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.CLASS)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Class - Visual")]
     [Description("Optional warning animation to play before throwable is launched.")]
     public AnimationID WarningAnimation { get; set; } = new();
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.CLASS)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Class - Visual")]
     [Description("Show a warning marker before the throwable drops?")]
     public bool ShowWarningMarker { get; set; } = true;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.CLASS)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Class - Behaviour")]
     [Description("")]
     public AttackTargetType AttackTargets { get; set; } = AttackTargetType.NotSet;
@@ -407,7 +407,7 @@ public class Throwable : Projectile, ITrigger3DListener, ICameraBlockWaveObject
         // Shakes only when a vertical speed cap is set. Drop and the triggered fall both set one.
         if (CanCameraShakeOnImpact && base.BodyComponent.Displacement.MaxSpeed.Z != 0f)
         {
-            Scene2d.Active.ApplyGeneralCameraShake(new Vector2(2f, 2f), 1f, RumbleLevel.Weak);
+            Scene2d.Active.ApplyGeneralCameraShake(new Vector2(2f, 2f), 1f, RumbleLevel.Light);
         }
 
         base.OnHitWall(hasHitGround);
@@ -417,7 +417,7 @@ public class Throwable : Projectile, ITrigger3DListener, ICameraBlockWaveObject
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Enter:
+            case FSM.StateStep.Constructor:
                 if (!IdleAnimation.IsEmpty)
                 {
                     // The "flip" variant is used only when flipped and when the animator actually
@@ -440,7 +440,7 @@ public class Throwable : Projectile, ITrigger3DListener, ICameraBlockWaveObject
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Enter:
+            case FSM.StateStep.Constructor:
                 // Each drop starts a fresh bounce count, with a new random total.
                 _bounceCounter = 0;
                 _bounceTotal = BounceCount.GetRandomInt();
@@ -457,7 +457,7 @@ public class Throwable : Projectile, ITrigger3DListener, ICameraBlockWaveObject
                     }
                 }
                 break;
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 // Lands only when the Z collision is in the direction of travel. If the body is
                 // pushed against an object and both that object's collision type and this attack
                 // box type have bit 128 set, the landing waits.
@@ -482,7 +482,7 @@ public class Throwable : Projectile, ITrigger3DListener, ICameraBlockWaveObject
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Enter:
+            case FSM.StateStep.Constructor:
                 base.BodyComponent.Displacement.Speed = Vector3.Zero;
                 if (!IdleAnimation.IsEmpty)
                 {
@@ -506,7 +506,7 @@ public class Throwable : Projectile, ITrigger3DListener, ICameraBlockWaveObject
         {
             default:
                 return;
-            case FSM.StateStep.Enter:
+            case FSM.StateStep.Constructor:
                 _localTimer = 0f;
                 if (!WarningAnimation.IsEmpty)
                 {
@@ -536,7 +536,7 @@ public class Throwable : Projectile, ITrigger3DListener, ICameraBlockWaveObject
                     base.Position = base.Position.WithX(base.Position.X + autoScrollController.ScrollDisplacement.MaxSpeed.X * EngineSettings.Singleton.AutoScrollAirHazardSpeedFactor * num);
                 }
                 break;
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 {
                     _localTimer += deltaTime;
                     // Without a warning animation, the warning lasts a fixed 0.7 seconds.
@@ -548,7 +548,7 @@ public class Throwable : Projectile, ITrigger3DListener, ICameraBlockWaveObject
 
                     break;
                 }
-            case FSM.StateStep.NoTransition:
+            case FSM.StateStep.Destructor:
                 base.Animator.Resume();
                 break;
         }
@@ -560,7 +560,7 @@ public class Throwable : Projectile, ITrigger3DListener, ICameraBlockWaveObject
         {
             default:
                 return;
-            case FSM.StateStep.Enter:
+            case FSM.StateStep.Constructor:
                 _localTimer = 0f;
                 if (!VisibleWhenWaiting)
                 {
@@ -568,7 +568,7 @@ public class Throwable : Projectile, ITrigger3DListener, ICameraBlockWaveObject
                 }
 
                 break;
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 {
                     _localTimer += deltaTime;
                     // Compares against the summed class and instance delay on each update.
@@ -579,7 +579,7 @@ public class Throwable : Projectile, ITrigger3DListener, ICameraBlockWaveObject
 
                     break;
                 }
-            case FSM.StateStep.NoTransition:
+            case FSM.StateStep.Destructor:
                 base.Animator.Resume();
                 break;
         }
@@ -591,10 +591,10 @@ public class Throwable : Projectile, ITrigger3DListener, ICameraBlockWaveObject
         {
             default:
                 return;
-            case FSM.StateStep.NoTransition:
+            case FSM.StateStep.Destructor:
                 base.Animator.Resume();
                 return;
-            case FSM.StateStep.Enter:
+            case FSM.StateStep.Constructor:
                 // Clears any leftover speed so an armed throwable stays put until triggered.
                 base.BodyComponent.Displacement.ResetSpeed();
                 if (!IdleAnimation.IsEmpty)
@@ -621,7 +621,7 @@ public class Throwable : Projectile, ITrigger3DListener, ICameraBlockWaveObject
 
     public override void StateDead(FSM.StateStep stateStep, float deltaTime)
     {
-        if (stateStep == FSM.StateStep.Enter)
+        if (stateStep == FSM.StateStep.Constructor)
         {
             // The marker is hidden before base death handling, so it does not outlive the
             // throwable.

@@ -2,12 +2,13 @@ namespace Paris.Game.Actor
 {
     using Damage;
     using Microsoft.Xna.Framework;
-    using Paris.AI;
+    using global::Paris.AI;
     using CalteRia.Data;
     using CalteRia.Graphics;
-    using Paris.Game.Network;
-    using Paris.System;
-    using Paris.System.FSM;
+    using global::Paris.Game.Network;
+    using global::Paris.System;
+    using global::Paris.System.FSM;
+    using global::Paris.Game.System;
     using global::System.ComponentModel;
 
     public class Tokka : BossHenchman
@@ -511,7 +512,7 @@ namespace Paris.Game.Actor
             switch (stateStep)
             {
                 case FSM.StateStep.Execute:
-                    _bossDeathFSM.ChangeState((byte)BossDeathState.KO);
+                    _bossDeathFSM.ChangeState((byte)BossDeathState.Falling);
                     break;
             }
         }

@@ -38,36 +38,36 @@ namespace Paris.Game.Actor
             Custom
         }
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local), Category(CATEGORY_CLASS_TRICERATON)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_TRICERATON)]
         public float ShootMinimumDistance { get; set; } = 64.0f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local), Category(CATEGORY_CLASS_TRICERATON)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_TRICERATON)]
         public float ChargeMinimumDistance { get; set; } = 128.0f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local), Category(CATEGORY_CLASS_TRICERATON),
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_TRICERATON),
             Description("Maximum diagonal charge angle from straight-ahead, in degrees.")]
         public float ChargeMaxAngle { get; set; } = 45.0f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local), Category(CATEGORY_CLASS_TRICERATON),
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_TRICERATON),
             Description("Time it takes Triceraton to stop after passing the player when charging.")]
         public float ChargeStopDelay { get; set; } = 0.5f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local), Category(CATEGORY_CLASS_TRICERATON)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_TRICERATON)]
         public DifficultyInt ShootRepeatCount { get; set; } = new(1, 2, 3);
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local), Category(CATEGORY_CLASS_TRICERATON),
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_TRICERATON),
             Description("Survival: teleport")]
         public CalteRia.Types.Range TeleportCooldownInitial { get; set; } = new(2.0f, 3.0f);
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local), Category(CATEGORY_CLASS_TRICERATON),
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_TRICERATON),
             Description("Survival: teleport")]
         public CalteRia.Types.Range TeleportCooldown { get; set; } = new(3.0f, 4.0f);
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local), Category(CATEGORY_CLASS_TRICERATON),
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_TRICERATON),
             Description("Survival: teleport")]
         public float TeleportInDelay { get; set; } = 1.0f;
 
-        [ActorPath("FX", typeof(FX)), GameObjectAttributes(GameObjectAttributes.PropertyScope.Local), Category(CATEGORY_CLASS_TRICERATON)]
+        [ActorPath("FX", typeof(FX)), GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_TRICERATON)]
         public string PokeFXPath { get; set; } = "";
 
         protected EnemyAttackStats? _chargeAttack;
@@ -330,8 +330,8 @@ namespace Paris.Game.Actor
                 // Coming from off screen, tile and AI playfield collision are turned off so the
                 // body can cross the screen edge. The charge states turn them back on once it is
                 // fully visible.
-                BodyComponent.CollideWithTiles = PlayfieldFlag.None;
-                BodyComponent.CollisionMask &= ~CollisionFlag.Playfield_AI;
+                BodyComponent.CollideWithTiles = PlayfieldFlag.NONE;
+                BodyComponent.CollisionMask &= ~CollisionFlag.CAMERA;
             }
             _chargeEnteredScreen = IsFullyOnScreen;
         }
@@ -381,7 +381,7 @@ namespace Paris.Game.Actor
         {
             switch( stateStep )
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     CanBeMovedByClientAttack = false;
                     BodyComponent.IsAffectedByPlayfieldPassiveSpeed = false;
                     StartCharge(_isStampedeCharge);
@@ -450,19 +450,19 @@ namespace Paris.Game.Actor
                         // A stampede that stays gets tile collision back only once it is fully on
                         // screen and not overlapping the playfield, so it is never switched on
                         // while inside a wall.
-                        if ( _isStampedeCharge && !_despawnAfterStampede && BodyComponent.CollideWithTiles == PlayfieldFlag.None && IsFullyOnScreen )
+                        if ( _isStampedeCharge && !_despawnAfterStampede && BodyComponent.CollideWithTiles == PlayfieldFlag.NONE && IsFullyOnScreen )
                         {
-                            if ( !Scene2d.Active.CollisionManager.IsRectCollidingWithPlayfield(BodyComponent.GetCollisionAtWorldPos(), PlayfieldFlag.All, true, true) )
+                            if ( !Scene2d.Active.CollisionManager.IsRectCollidingWithPlayfield(BodyComponent.GetCollisionAtWorldPos(), PlayfieldFlag.ALL, true, true) )
                             {
-                                BodyComponent.CollideWithTiles = PlayfieldFlag.All;
+                                BodyComponent.CollideWithTiles = PlayfieldFlag.ALL;
                             }
                         }
                         if ( IsFullyOnScreen )
                         {
                             _chargeEnteredScreen = true;
-                            if ( !_despawnAfterStampede && !BodyComponent.CollisionMask.HasFlag(CollisionFlag.Playfield_AI) )
+                            if ( !_despawnAfterStampede && !BodyComponent.CollisionMask.HasFlag(CollisionFlag.CAMERA) )
                             {
-                                BodyComponent.CollisionMask |= CollisionFlag.Playfield_AI;
+                                BodyComponent.CollisionMask |= CollisionFlag.CAMERA;
                             }
                         }
                         // The stop delay arms only once, while the timer is still 0, when a normal
@@ -499,7 +499,7 @@ namespace Paris.Game.Actor
 
                     break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
 
                     CanBeMovedByClientAttack = true;
                     BodyComponent.IsAffectedByPlayfieldPassiveSpeed = CanBeAffectedByPlayfieldPassiveSpeed;
@@ -508,11 +508,11 @@ namespace Paris.Game.Actor
                     // charge. In survival it is always left on.
                     if ( HasAuthority && GameInfo.Singleton.GameMode != GameMode.Survival )
                     {
-                        BodyComponent.CollisionMask &= ~CollisionFlag.Playfield_AI;
+                        BodyComponent.CollisionMask &= ~CollisionFlag.CAMERA;
                     }
                     else if ( GameInfo.Singleton.GameMode == GameMode.Survival )
                     {
-                        BodyComponent.CollisionMask |= CollisionFlag.Playfield_AI;
+                        BodyComponent.CollisionMask |= CollisionFlag.CAMERA;
                     }
                     StopAttack();
 
@@ -529,7 +529,7 @@ namespace Paris.Game.Actor
         {
             switch ( stateStep )
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
 
                     // A run-in always starts from off screen and goes straight into the loop
                     // animation. It has no stop delay and ends only on a playfield or camera
@@ -550,20 +550,20 @@ namespace Paris.Game.Actor
 
                     if ( HasAuthority )
                     {
-                        if ( BodyComponent.CollideWithTiles == PlayfieldFlag.None && IsFullyOnScreen )
+                        if ( BodyComponent.CollideWithTiles == PlayfieldFlag.NONE && IsFullyOnScreen )
                         {
-                            if ( !Scene2d.Active.CollisionManager.IsRectCollidingWithPlayfield(BodyComponent.GetCollisionAtWorldPos(), PlayfieldFlag.All, true, true) )
+                            if ( !Scene2d.Active.CollisionManager.IsRectCollidingWithPlayfield(BodyComponent.GetCollisionAtWorldPos(), PlayfieldFlag.ALL, true, true) )
                             {
-                                BodyComponent.CollideWithTiles = PlayfieldFlag.All;
+                                BodyComponent.CollideWithTiles = PlayfieldFlag.ALL;
                             }
                         }
                         if ( IsFullyOnScreen )
                         {
                             _chargeEnteredScreen = true;
 
-                            if ( !BodyComponent.CollisionMask.HasFlag(CollisionFlag.Playfield_AI) )
+                            if ( !BodyComponent.CollisionMask.HasFlag(CollisionFlag.CAMERA) )
                             {
-                                BodyComponent.CollisionMask |= CollisionFlag.Playfield_AI;
+                                BodyComponent.CollisionMask |= CollisionFlag.CAMERA;
                             }
                         }
 
@@ -575,16 +575,16 @@ namespace Paris.Game.Actor
 
                     break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
 
                     BodyComponent.IsAffectedByPlayfieldPassiveSpeed = CanBeAffectedByPlayfieldPassiveSpeed;
                     if ( HasAuthority && GameInfo.Singleton.GameMode != GameMode.Survival )
                     {
-                        BodyComponent.CollisionMask &= ~CollisionFlag.Playfield_AI;
+                        BodyComponent.CollisionMask &= ~CollisionFlag.CAMERA;
                     }
                     else if ( GameInfo.Singleton.GameMode == GameMode.Survival )
                     {
-                        BodyComponent.CollisionMask |= CollisionFlag.Playfield_AI;
+                        BodyComponent.CollisionMask |= CollisionFlag.CAMERA;
                     }
                     StopAttack();
 
@@ -596,7 +596,7 @@ namespace Paris.Game.Actor
         {
             switch ( stateStep )
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
 
                     PlayAnimation("Chargestop", false);
                     // Speed is zeroed only when the charge ended against the camera edge.
@@ -624,7 +624,7 @@ namespace Paris.Game.Actor
         {
             switch ( stateStep )
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
 
                     CurrentEnemyAttack = _pokeAttack;
                     // The jab's damage info is refreshed before the base attack state runs its
@@ -640,7 +640,7 @@ namespace Paris.Game.Actor
         {
             switch ( stateStep )
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
 
                     CurrentEnemyAttack = _shootAttack;
                     // Shooting lasts the loop animation times the difficulty's repeat count. For
@@ -657,13 +657,13 @@ namespace Paris.Game.Actor
             base.StateGetUp(stateStep, deltaTime);
             switch ( stateStep )
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     // Armor lasts only for the get-up, so hits taken while rising don't interrupt
                     // it.
                     HasArmor = true;
                     break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     HasArmor = false;
                     break;
             }
@@ -693,7 +693,7 @@ namespace Paris.Game.Actor
             _teleporter.StateTeleportIn(stateStep, deltaTime);
             switch ( stateStep )
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     if ( HasAuthority )
                     {
                         Face(Target);
@@ -707,7 +707,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     // After reappearing, the attack cooldown restarts and the next teleport is 3
                     // to 4 s away with the defaults.
                     ApplyInitialAttackCooldown();

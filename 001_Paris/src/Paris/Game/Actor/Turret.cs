@@ -46,28 +46,28 @@ namespace Paris.Game.Actor
 
         [CategoryAttribute(CATEGORY_CLASS_TURRET),
         DescriptionAttribute(""),
-        GameObjectAttributes(GameObjectAttributes.PropertyScope.Static)]
+        GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         public string Attack { get; set; } = "";
 
         [CategoryAttribute(CATEGORY_CLASS_TURRET),
         DescriptionAttribute(""),
-        GameObjectAttributes(GameObjectAttributes.PropertyScope.Static)]
+        GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         public float AttackDelay { get; set; } = 3f;
 
         [CategoryAttribute(CATEGORY_CLASS_TURRET),
         DescriptionAttribute(""),
-        GameObjectAttributes(GameObjectAttributes.PropertyScope.Static)]
+        GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         public float AttackInitialDelay { get; set; }
 
         [ActorPathAttribute("FX", typeof(ParticleFX)),
         CategoryAttribute(CATEGORY_CLASS_TURRET),
         DescriptionAttribute("(Optional) The particle effect to spawn when attacking."),
-        GameObjectAttributes(GameObjectAttributes.PropertyScope.Static)]
+        GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         public string AttackFXPath { get; set; } = "";
 
         [CategoryAttribute(CATEGORY_CLASS_TURRET),
         DescriptionAttribute("(Optional) The time the attack particle effect is played."),
-        GameObjectAttributes(GameObjectAttributes.PropertyScope.Static)]
+        GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         public float AttackFXDuration { get; set; }
 
         /// <summary>
@@ -91,12 +91,12 @@ namespace Paris.Game.Actor
 
         [CategoryAttribute(CATEGORY_CLASS_ANIMATION),
         DescriptionAttribute("(Optional) If set, will play this animation before attacking from Idle."),
-        GameObjectAttributes(GameObjectAttributes.PropertyScope.Static)]
+        GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         public AnimationID PreAttackAnimation { get; set; } = new AnimationID();
 
         [CategoryAttribute(CATEGORY_CLASS_ANIMATION),
         DescriptionAttribute("(Optional) If set, will play this animation after attacking to Idle."),
-        GameObjectAttributes(GameObjectAttributes.PropertyScope.Static)]
+        GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         public AnimationID PostAttackAnimation { get; set; } = new AnimationID();
 
         protected MeleeAttackStats _meleeAttack;
@@ -182,13 +182,13 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     // AttackInitialDelay applies only when the previous state id is 0x000000ff.
                     // Every other entry, including the return from PostAttack, waits AttackDelay.
                     _attackTimer = _fsm.PreviousState == 0x000000ff ? AttackInitialDelay : AttackDelay;
                     break;
 
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Tick:
                     // The decrement happens inside the test. A delay of zero or less attacks on
                     // the first Execute.
                     if ((_attackTimer -= deltaTime) <= 0f)
@@ -201,12 +201,12 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     if (!PreAttackAnimation.IsEmpty)
                         PlayAnimation(PreAttackAnimation.ID, false);
                     break;
 
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Tick:
                     // With no pre-attack animation this moves on at the first Execute, without
                     // waiting on whatever the Animator is playing.
                     if (Animator.Finished || PreAttackAnimation.IsEmpty)
@@ -219,7 +219,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     if (_meleeAttack != null)
                     {
                         // Only the melee branch sets CurrentAttack, which is what lets
@@ -256,7 +256,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Tick:
                     if (CurrentAttack != null)
                         UpdateAttack(deltaTime);
 
@@ -277,7 +277,7 @@ namespace Paris.Game.Actor
 
                     break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     // The emitters are stopped and the reference dropped, so later states never
                     // touch the pooled effect.
                     _attackFX?.StopEmitters();
@@ -290,12 +290,12 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     if (!PostAttackAnimation.IsEmpty)
                         PlayAnimation(PostAttackAnimation.ID, false);
                     break;
 
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Tick:
                     // With no post-attack animation the turret goes straight back to Idle, which
                     // restarts the AttackDelay countdown.
                     if (Animator.Finished || PostAttackAnimation.IsEmpty)
@@ -308,13 +308,13 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     break;
 
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Tick:
                     break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     break;
             }
         }

@@ -102,7 +102,7 @@ public class Usagi : Donatello
 
         switch (stateStep)
         {
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 // The !HasChanged check keeps a state change made by the base handler this frame
                 // from being overridden.
                 if (_wantsToJumpAfterShoulderBash && !IsFrozen && !_fsm.HasChanged)
@@ -116,7 +116,7 @@ public class Usagi : Donatello
                     PlayAnimation("JumpRoll");
                 }
                 break;
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 // Clearing on exit keeps a later bash from jumping on its own.
                 _wantsToJumpAfterShoulderBash = false;
                 break;
@@ -127,7 +127,7 @@ public class Usagi : Donatello
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
                 // Phase one is the air attack; phase two, the dive, is set in Update when phase
                 // one ends.
                 CurrentPlayerAttack = _superDiveKickAirAttack;
@@ -154,7 +154,7 @@ public class Usagi : Donatello
                 // 5 s timeout so the landing logic still runs when the ground is never reached.
                 _localTimer = 5.0f; //if the user doesn't reach the ground
                 break;
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 TimeInAir += deltaTime;
                 _localTimer -= deltaTime;
 
@@ -228,7 +228,7 @@ public class Usagi : Donatello
                 }
 
                 break;
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 StopAttack(false);
                 // The dunk is handled on every exit from the state, landing or not.
                 HandleSuperDiveKickDunk();

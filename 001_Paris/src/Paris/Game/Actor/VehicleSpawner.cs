@@ -30,7 +30,7 @@ namespace Paris.Game.Actor
 			base.AddMessageLinks();
 			// Without this link, PlayerSpawnedInWorld never reaches ProcessMessage and players
 			// keep their default vehicle.
-			LinkMessage((int)CalteRia.Messaging.MessageType.PlayerSpawnedInWorld);
+			LinkMessage((int)CalteRia.Messaging.MessageType.PlayerSpawned);
 		}
 
 		public override void Init()
@@ -62,7 +62,7 @@ namespace Paris.Game.Actor
 			base.ProcessMessage(sender, messageType, param);
 			switch (messageType)
 			{
-				case (int)CalteRia.Messaging.MessageType.PlayerSpawnedInWorld:
+				case (int)CalteRia.Messaging.MessageType.PlayerSpawned:
 					PlayerSpawnedExtraInfo playerSpawnedExtraInfo = (PlayerSpawnedExtraInfo)param;
 					Assert.Throw(playerSpawnedExtraInfo != null, "Null playerSpawnedExtraInfo");
 					// Checked again after each assert, so a null spawn info or player leaves the

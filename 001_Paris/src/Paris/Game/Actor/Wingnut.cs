@@ -53,7 +53,7 @@ public class Wingnut : BossHenchman
             new uint[] { 0b11111001111, 0b10011111111, 0b11111111001, 0b11100111111 },
         };
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_ROAM)]
     [Description("")]
     public float OrbitSpeed { get; set; } = 1.5f;
@@ -61,12 +61,12 @@ public class Wingnut : BossHenchman
     /// <summary>
     /// Added to the pacing-area center that the figure eight is drawn around.
     /// </summary>
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_ROAM)]
     [Description("")]
     public Vector2 OrbitOffset { get; set; } = Vector2.Zero;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_ROAM)]
     [Description("")]
     public float HoverSpeed { get; set; } = 3.0f;
@@ -74,52 +74,52 @@ public class Wingnut : BossHenchman
     /// <summary>
     /// Sets the Z swing, from base - 3x up to base + x.
     /// </summary>
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_ROAM)]
     [Description("")]
     public float HoverIntensity { get; set; } = 5.0f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_DIVE_ATTACK)]
     [Description("")]
     public float DiveStartSpeed { get; set; } = 250.0f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_DIVE_ATTACK)]
     [Description("")]
     public float DiveStartAccel { get; set; } = 1200.0f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_DIVE_ATTACK)]
     [Description("")]
     public float DiveAttackSpeed { get; set; } = 400.0f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_DIVE_ATTACK)]
     [Description("")]
     public float DiveReturnSpeed { get; set; } = 250.0f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_DIVE_ATTACK)]
     [Description("")]
     public float DiveReturnAccel { get; set; } = 800.0f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_DIVE_ATTACK)]
     [Description("")]
     public int DiveAttackCountNormal { get; set; } = 3;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_DIVE_ATTACK)]
     [Description("")]
     public int DiveAttackCountEnraged { get; set; } = 5;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_DIVE_ATTACK)]
     [Description("")]
     public float DiveInitialDelay { get; set; } = 1.0f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_DIVE_ATTACK)]
     [Description("")]
     public float DiveRepeatDelay { get; set; } = 0.5f;
@@ -127,7 +127,7 @@ public class Wingnut : BossHenchman
     /// <summary>
     /// Multiplies both dive delays while enraged; 0.5 s becomes 0.35 s.
     /// </summary>
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_DIVE_ATTACK)]
     [Description("")]
     public float DiveDelayEnragedFactor {  get; set; } = 0.7f;
@@ -135,7 +135,7 @@ public class Wingnut : BossHenchman
     /// <summary>
     /// Z used for every dive.
     /// </summary>
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_DIVE_ATTACK)]
     [Description("")]
     public float DiveAttackHeightZ {  get; set; }
@@ -143,37 +143,37 @@ public class Wingnut : BossHenchman
     /// <summary>
     /// Depth range around Position.Y used as the hit box depth for Up/Down dives.
     /// </summary>
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_DIVE_ATTACK)]
     [Description("")]
     public Range DiveVerticalAttackDepth { get; set; } = new Range( -32.0f, 32.0f );
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_SOUND)]
     [Description("")]
     public SoundID DiveAttackSoundLoop { get; set; } = new SoundID();
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_DIVE_ATTACK)]
     [Description("")]
     public float MissileAttackBossFlySpeedX { get; set; } = 120.0f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_DIVE_ATTACK)]
     [Description("")]
     public float MissileAttackBossFlyAccelX { get; set; } = 2000.0f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_DIVE_ATTACK)]
     [Description("")]
     public float MissileAttackBossDriftSpeedY { get; set; } = 30.0f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_DIVE_ATTACK)]
     [Description("")]
     public float MissileAttackBossDriftAccelY { get; set; } = 1200.0f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_DIVE_ATTACK)]
     [Description("")]
     public float MissileAttackBossDriftBorderY { get; set; } = 64.0f;
@@ -187,32 +187,32 @@ public class Wingnut : BossHenchman
     [Description("")]
     public float MissileAttackPositionX { get; set; } = 448.0f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_MISSILE_ATTACK)]
     [Description("")]
     public float MissileLaunchDelay { get; set; } = 0.3f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_MISSILE_ATTACK)]
     [Description("")]
     public int MissileLaunchLoopCount { get; set; } = 5;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_MISSILE_ATTACK)]
     [Description("")]
     public float MissileAttackInitialDelay { get; set; } = 3.0f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_MISSILE_ATTACK)]
     [Description("")]
     public float MissileAttackRepeatDelay { get; set; } = 0.6f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_MISSILE_ATTACK)]
     [Description("")]
     public int MissileAttackWaveCountNormal { get; set; } = 5;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_MISSILE_ATTACK)]
     [Description("")]
     public int MissileAttackWaveCountEnraged { get; set; } = 8;
@@ -220,17 +220,17 @@ public class Wingnut : BossHenchman
     /// <summary>
     /// Read with GetRandomInt, so offsets are whole units.
     /// </summary>
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_MISSILE_ATTACK)]
     [Description("")]
     public Range MissileAttackOffsetYRandom { get; set; } = new Range( -32.0f, 32.0f );
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_MISSILE_ATTACK)]
     [Description("")]
     public float MissileAttackOffsetYScatter { get; set; } = 40.0f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_MISSILE_ATTACK)]
     [Description("")]
     public float MissileDelayEnragedFactor { get; set; } = 0.7f;
@@ -239,118 +239,118 @@ public class Wingnut : BossHenchman
     /// Drawn per wave. Values map to pattern rows at count - 1, and only 1..10 have rows of their
     /// own.
     /// </summary>
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_MISSILE_ATTACK)]
     [Description("")]
     public Range MissileAttackMissileCountPerWave { get; set; } = new Range( 4.0f, 10.0f );
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_BOSS_MISSILE_ATTACK)]
     [Description("")]
     public float MissileAttackWaveHeight { get; set; } = 8.0f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_ANIMATION)]
     [Description("")]
     public AnimationID DiveAnticStartAnim { get; set; } = new AnimationID("Diveantic");
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_ANIMATION)]
     [Description("")]
     public AnimationID DiveAnticLoopAnim { get; set; } = new AnimationID("Diveantichold");
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_ANIMATION)]
     [Description("")]
     public AnimationID DiveRecoveryAnim { get; set; } = new AnimationID("Diverecovery");
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_ANIMATION)]
     [Description("")]
     public AnimationID DiveHorizontalAnim { get; set; } = new AnimationID("Divehorizontal");
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_ANIMATION)]
     [Description("")]
     public AnimationID DiveVerticalUpAnim { get; set; } = new AnimationID("Diveverticalup");
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_ANIMATION)]
     [Description("")]
     public AnimationID DiveVerticalDownAnim { get; set; } = new AnimationID("Diveverticaldown");
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_ANIMATION)]
     [Description("")]
     public AnimationID DiveDiagonalUpAnim { get; set; } = new AnimationID("Divediagonalascending");
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_ANIMATION)]
     [Description("")]
     public AnimationID DiveDiagonalDownAnim { get; set; } = new AnimationID("Divediagonaldescending");
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_ANIMATION)]
     [Description("")]
     public AnimationID MissileAttackAnticAnim { get; set; } = new AnimationID("Missileattackantic");
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_ANIMATION)]
     [Description("")]
     public AnimationID MissileAttackShootAnim { get; set; } = new AnimationID("Missileattackshoot");
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_ANIMATION)]
     [Description("")]
     public AnimationID MissileAttackLoopAnim { get; set; } = new AnimationID("Missileattackloop");
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_ANIMATION)]
     [Description("")]
     public AnimationID MissileAttackEndAnim { get; set; } = new AnimationID("Missileattackend");
 
     [AnimationPath]
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_ANIMATION)]
     [Description("")]
     public string SpecialFXAnimationPath { get; set; } = "2d\\Animations\\Bosses\\Wingnut\\Projectiles\\Projectiles";
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_ANIMATION)]
     [Description("")]
     public AnimationID SpecialFXDiveHorizontalAnim { get; set; } = new AnimationID("Trailhorizontal");
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_ANIMATION)]
     [Description("")]
     public AnimationID SpecialFXDiveVerticalAnim { get; set; } = new AnimationID("Trailvertical");
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_ANIMATION)]
     [Description("")]
     public AnimationID SpecialFXDiveDiagonalAnim { get; set; } = new AnimationID("Traildiagonal");
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_ANIMATION)]
     [Description("")]
     public AnimationID SpecialFXMissileVolleyStartAnim { get; set; } = new AnimationID("Misslevolleystart");
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_ANIMATION)]
     [Description("")]
     public AnimationID SpecialFXMissileVolleyLoopAnim { get; set; } = new AnimationID("Misslevolleyloop");
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_ANIMATION)]
     [Description("")]
     public AnimationID SpecialFXMissileVolleyEndAnim { get; set; } = new AnimationID("Misslevolleyend");
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_ANIMATION)]
     [Description("")]
     public AnimationID SpecialFXKOSmokeStartAnim { get; set; } = new AnimationID("Kosmokeintro");
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Templated)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_ANIMATION)]
     [Description("")]
     public AnimationID SpecialFXKOSmokeLoopAnim { get; set; } = new AnimationID("Kosmokeloop");
@@ -546,8 +546,8 @@ public class Wingnut : BossHenchman
         if (BodyComponent != null)
         {
             BodyComponent.Displacement.ResetSpeed();
-            BodyComponent.CollideWithTiles                  = PlayfieldFlag.None;
-            BodyComponent.CollisionMask                    &= ~(CollisionFlag.MovingObject | CollisionFlag.Solid);
+            BodyComponent.CollideWithTiles                  = PlayfieldFlag.NONE;
+            BodyComponent.CollisionMask                    &= ~(CollisionFlag.ENEMY | CollisionFlag.PLAYFIELD);
             BodyComponent.CollideWithBoundaryX              = false;
             BodyComponent.CollideWithBoundaryY              = false;
         }
@@ -1155,7 +1155,7 @@ public class Wingnut : BossHenchman
     {
         switch ( stateStep )
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
             {
                 BodyComponent.Displacement.ResetSpeed();
                 PlayAnimation( WalkAnim.ID, false, 1.0f );
@@ -1163,7 +1163,7 @@ public class Wingnut : BossHenchman
                 _forcePacketReplication                     = true;
                 break;
             }
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
             {
                 // While more than ROAM_STOPTHRESHOLD (5) units away, the boss heads back to the
                 // point where the orbit paused. _orbitTimer does not advance meanwhile, so the
@@ -1201,7 +1201,7 @@ public class Wingnut : BossHenchman
                 }
 
                 // Force near timeout to avoid lingering in the roam state if still in far pattern, necessary for some bosses.
-                if ( IsRoamTimedOut && _currentPattern == BossHenchmanPattern.Far )
+                if ( IsRoamTimedOut && _currentPattern == BossHenchmanPattern.Roam )
                 {
                     ChangePattern( BossHenchmanPattern.SpecialAttack );
                 }
@@ -1220,7 +1220,7 @@ public class Wingnut : BossHenchman
         base.StateHurt( stateStep, deltaTime );
         switch ( stateStep )
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
             {
                 BodyComponent.Displacement.ResetSpeed();
                 break;
@@ -1233,7 +1233,7 @@ public class Wingnut : BossHenchman
         base.StateStandardAttack( stateStep, deltaTime );
         switch ( stateStep )
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
             {
                 // The tornado attack's loop lasts exactly one play of its loop animation.
                 _attackLoopTimer                            = Animator.GetAnimationDuration( Animator.GetAnimationByName( _standardAttack.AnimLoop ) );
@@ -1247,7 +1247,7 @@ public class Wingnut : BossHenchman
     {
         switch ( stateStep )
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
             {
                 HasArmor                                    = true;
                 Animator.CurrentAnimationID                 = DiveAnticStartAnim.GetAnimID();
@@ -1261,7 +1261,7 @@ public class Wingnut : BossHenchman
                 _forcePacketReplication                     = true;
                 break;
             }
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
             {
                 // Play the "loop" animation immediately after "start" is finished.
                 if ( Animator.CurrentAnimationID == DiveAnticStartAnim.GetAnimID() && Animator.Finished )
@@ -1278,7 +1278,7 @@ public class Wingnut : BossHenchman
                 }
                 break;
             }
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
             {
                 HasArmor                                    = false;
                 break;
@@ -1291,14 +1291,14 @@ public class Wingnut : BossHenchman
     {
         switch ( stateStep )
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
             {
                 BodyComponent.Displacement.Acceleration     = Vector3.UnitZ * DiveStartAccel;
                 BodyComponent.Displacement.MaxSpeed         = Vector3.UnitZ * DiveStartSpeed;
                 HasArmor                                    = true;
                 break;
             }
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
             {
                 _diveDelayTimer                            -= deltaTime;
                 if (_diveDelayTimer <= 0 && HasAuthority)
@@ -1307,7 +1307,7 @@ public class Wingnut : BossHenchman
                 }
                 break;
             }
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
             {
                 HasArmor                                    = false;
                 break;
@@ -1319,12 +1319,12 @@ public class Wingnut : BossHenchman
     {
         switch ( stateStep )
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
             {
                 CanBeMovedByClientAttack                   = false;
                 HasArmor                                    = true;
                 BodyComponent.Displacement.ResetSpeed();
-                BodyComponent.CollisionMask                 = CollisionFlag.Contact;
+                BodyComponent.CollisionMask                 = CollisionFlag.PLAYER;
                 _diveEnteredScreen                          = false;
 
                 CurrentAttack = _diveAttack;
@@ -1411,7 +1411,7 @@ public class Wingnut : BossHenchman
                 _forcePacketReplication                     = true;
                 break;
             }
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
             {
                 AudioManager.Singleton.PlaySound( DiveAttackSoundLoop );
                 _localTimer                                += deltaTime;
@@ -1446,7 +1446,7 @@ public class Wingnut : BossHenchman
                  }
                 break;
             }
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
             {
                 // Kept across whole dive attacks and cleared only by Reset, so the first dive of
                 // the next attack also avoids the last direction used.
@@ -1462,7 +1462,7 @@ public class Wingnut : BossHenchman
         BaseStateAttack( stateStep, deltaTime );
 
         // Do this after the base attack state has run.
-        if ( stateStep == FSM.StateStep.Start )
+        if ( stateStep == FSM.StateStep.Constructor )
         {
             _specialFXAnim.SetPosition( GetDiveFXPosition() );
         }
@@ -1472,7 +1472,7 @@ public class Wingnut : BossHenchman
     {
         switch ( stateStep )
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
             {
                 HasArmor                                    = true;
                 Animator.CurrentAnimationID                 = DiveRecoveryAnim.GetAnimID();
@@ -1488,7 +1488,7 @@ public class Wingnut : BossHenchman
                 HorizontalFlipped                           = !FaceRightOnStart;
                 break;
             }
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
             {
                 // Reset the Z position on the roaming height once we return to closest point to roaming height.
                 if ( Position.Z < InitialPosition.Z )
@@ -1500,7 +1500,7 @@ public class Wingnut : BossHenchman
                 }
                 break;
             }
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
             {
                 BodyComponent.Displacement.ResetSpeed();
                 HasArmor                                    = false;
@@ -1515,7 +1515,7 @@ public class Wingnut : BossHenchman
     {
         switch ( stateStep )
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
             {
                 HasArmor                                    = true;
                 _missileLaunchTimer                         = 0.0f;
@@ -1542,7 +1542,7 @@ public class Wingnut : BossHenchman
                 Animator.CurrentAnimationID                 = MissileAttackAnticAnim.GetAnimID();
                 break;
             }
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
             {
                 if ( HasAuthority )
                 {
@@ -1655,7 +1655,7 @@ public class Wingnut : BossHenchman
 
                 break;
             }
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
             {
                 HasArmor                                    = false;
                 StopAction();
@@ -1673,10 +1673,10 @@ public class Wingnut : BossHenchman
     {
         switch ( stateStep )
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
             {
                 BodyComponent.Displacement.ResetSpeed();
-                BodyComponent.CollisionMask                &= ~CollisionFlag.MovingObject;
+                BodyComponent.CollisionMask                &= ~CollisionFlag.ENEMY;
                 PlayAnimation( HitstunAnim.ID, false, 1.0f );
                 AudioManager.Singleton.PlaySound( BossDeathStaggerStartSound );
                 StartShake( BossDeathShakeDuration, BossDeathShakeFrequency, BossDeathShakeAmplitude );
@@ -1684,7 +1684,7 @@ public class Wingnut : BossHenchman
                 StopBodyAttack();
                 break;
             }
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
             {
                 // Midair hitstun, stop at normal Z position.
                 if ( BodyComponent.Displacement.Speed.Z < 0.0f && Position.Z < InitialPosition.Z )
@@ -1709,7 +1709,7 @@ public class Wingnut : BossHenchman
 
                 break;
             }
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
             {
                 StopShake();
                 break;
@@ -1725,7 +1725,7 @@ public class Wingnut : BossHenchman
         switch ( stateStep )
         {
             // Enter state.
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
             {
                 _specialFXAnim.CurrentAnimationID       = SpecialFXKOSmokeStartAnim.GetAnimID();
                 _specialFXAnim.HorizontalFlipped        = HorizontalFlipped;
@@ -1742,7 +1742,7 @@ public class Wingnut : BossHenchman
             }
 
             // Tick state.
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
             {
                 _specialFXAnim.HorizontalFlipped        = HorizontalFlipped;
                 _specialFXAnim.SetPosition( Position );
@@ -1753,7 +1753,7 @@ public class Wingnut : BossHenchman
 
                 if ( !IsVisibleOnScreen )
                 {
-                    Scene2d.Active.ApplyGeneralCameraShake( new Vector2( 5, 5 ), 1.0f, RumbleLevel.Light, ParisInputType.LargeExplosion );
+                    Scene2d.Active.ApplyGeneralCameraShake( new Vector2( 5, 5 ), 1.0f, RumbleLevel.Light, ParisInputType.All );
                     _bossDeathFSM.ChangeState( (byte)StandardState.Die );
                 }
 
@@ -1761,7 +1761,7 @@ public class Wingnut : BossHenchman
             }
 
             // Exit state.
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
             {
                 _specialFXAnim.Stop();
                 HasArmor                                = false;

@@ -1,3 +1,4 @@
+using Engine = CalteRia;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -87,43 +88,43 @@ namespace Paris.Game.Actor
 
         #endregion
 
-        protected Paris.Game.System.EnemyAttackStats _pokeTriggerAttack;
-        protected Paris.Game.System.EnemyAttackStats _pokeAttack;
+        protected global::Paris.Game.System.EnemyAttackStats _pokeTriggerAttack;
+        protected global::Paris.Game.System.EnemyAttackStats _pokeAttack;
         
 
-        private Paris.Game.System.EnemyAttackStats _laserBlastAttack;
+        private global::Paris.Game.System.EnemyAttackStats _laserBlastAttack;
         private LaserBlastDirection _laserBlastShotDirection;
         private List<LaserBlastDirection> _laserBlastDirectionChoices = new List<LaserBlastDirection>();
         private List<LaserBlastDirection> _laserBlastDirectionHistory = new List<LaserBlastDirection>();
         private int _laserBlastCurrentIndex;
         private bool _replicateLaserBlast;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Boss")]
         [Description("Render position offset for the shield.")]
         public Vector3 ShieldOffset { get; set; } = new Vector3(0, 0, 16);
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Boss")]
         [Description("")]
         public int ShieldHP { get; set; } = 8;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Boss")]
         [Description("Time to wait when the Zorax wants to turn around and face its target.")]
         public float WaitToTurnDuration { get; set; } = 1;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Boss")]
         [Description("Distance at which the Zorax will position itself to shoot at the player.")]
         public float ShieldShootDistance { get; set; } = 144;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Boss")]
         [Description("Duration until next shield can be made when broken.")]
         public float ShieldRespawnInitial { get; set; } = 10;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Boss")]
         [Description("Duration until next shield can be made when broken.")]
         public CalteRia.Types.Range ShieldRespawnDuration { get; set; } = new CalteRia.Types.Range(15, 20);
@@ -133,27 +134,27 @@ namespace Paris.Game.Actor
         protected bool _hasShieldBreakReaction;
         protected float _shieldRespawnTimer;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Boss")]
         [Description("Damage before doing the safety reaction")]
         public int SafetyDetectionHitCount { get; set; } = 10;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Boss")]
         [Description("Duration to monitor boss safety against spammed attacks.")]
         public float SafetyDetectionDuration { get; set; } = 3;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Boss")]
         [Description("Cooldown before another safety reaction can be done.")]
         public float SafetyCooldownDuration { get; set; } = 10;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Boss")]
         [Description("Chance of stampede when safety reaction.")]
         public float SafetyStampedeChance { get; set; } = 0.5f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Boss")]
         [Description("Chance of picking the safety reaction over a grudge.")]
         public float SafetyVsGrudgePriorityChance { get; set; } = 0.8f;
@@ -163,12 +164,12 @@ namespace Paris.Game.Actor
         private float _safetyCooldownTimer;
         public bool _safetyReactionActive;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_LASER_BLAST)]
         [Description("Number of shots to fire during the laser blast (normal)")]
         public int LaserBlastShotCountNormal { get; set; } = 3;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_LASER_BLAST)]
         [Description("Number of shots to fire during the laser blast (enraged)")]
         public int LaserBlastShotCountEnraged { get; set; } = 6;
@@ -178,17 +179,17 @@ namespace Paris.Game.Actor
             get { return IsEnraged ? LaserBlastShotCountEnraged : LaserBlastShotCountNormal; }
         }
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_STAMPEDE)]
         [Description("Number of enemies to spawn during Stampede")]
         public CalteRia.Types.Range StampedeSpawnCount { get; set; } = new CalteRia.Types.Range(8f, 10f);
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_STAMPEDE)]
         [Description("Delay between each spawned enemy.")]
         public float StampedeSpawnDelayNormal { get; set; } = 1.2f;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_STAMPEDE)]
         [Description("Delay between each spawned enemy.")]
         public float StampedeSpawnDelayEnraged { get; set; } = 0.7f;
@@ -198,18 +199,18 @@ namespace Paris.Game.Actor
             get { return IsEnraged ? StampedeSpawnDelayEnraged : StampedeSpawnDelayNormal; }
         }
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_STAMPEDE)]
         [Description("Minimum delay between the end of a stampede and the start of another.")]
         public DifficultyFloat StampedeDelay { get; set; } = new DifficultyFloat(8, 6, 4);
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [ActorPath]
         [Category(CATEGORY_CLASS_BOSS_STAMPEDE)]
         [Description("Enemy type to spawn for the Stampede")]
         public string StampedePath { get; set; } = "";
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_STAMPEDE)]
         [Description("Get number of stampede enemies to spawn.")]
         public CalteRia.Types.Range StampedeActiveEncounterCount { get; set; } = new CalteRia.Types.Range(1, 3);
@@ -225,7 +226,7 @@ namespace Paris.Game.Actor
         private List<Player> _tempTargetList = new List<Player>();
 
         [ActorPath("FX", typeof(FX))]
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Boss")]
         [Description("")]
         public string PokeFXPath { get; set; } = "";
@@ -234,27 +235,27 @@ namespace Paris.Game.Actor
 
         #region Animations
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Animation")]
         [Description("")]
         public AnimationID LaserBlastGunAnticAnim { get; set; } = new AnimationID("Gunantic");
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Animation")]
         [Description("")]
         public AnimationID LaserBlastGunRecoveryAnim { get; set; } = new AnimationID("Gunrecovery");
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Animation")]
         [Description("")]
         public AnimationID LaserBlastGunShotDiagonalDownAnim { get; set; } = new AnimationID("Gundown");
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Animation")]
         [Description("")]
         public AnimationID LaserBlastGunShotForwardAnim { get; set; } = new AnimationID("Gunhoriz");
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Local)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category("Class - Animation")]
         [Description("")]
         public AnimationID LaserBlastGunShotDiagonalUpAnim { get; set; } = new AnimationID("Gunup");
@@ -662,7 +663,7 @@ namespace Paris.Game.Actor
 
         protected override bool TryStartAttack(bool isPriorityRequest)
         {
-            if (_currentPattern == BossHenchmanPattern.Default)
+            if (_currentPattern == BossHenchmanPattern.Roam)
             {
                 // Returning true without asking the roamer lets SelectAttack pick a shield spawn,
                 // a shield-break reaction or a safety reaction.
@@ -689,7 +690,7 @@ namespace Paris.Game.Actor
                 return;
             }
 
-            if (_currentPattern == BossHenchmanPattern.Default)
+            if (_currentPattern == BossHenchmanPattern.Roam)
             {
                 // When a grudge or proximity reaction is also available, the safety reaction wins
                 // only with chance SafetyVsGrudgePriorityChance (0.8).
@@ -1046,7 +1047,7 @@ namespace Paris.Game.Actor
         {
             base.ProcessMessage(sender, messageType, param);
 
-            if (messageType == EnemyActorMessageType.SPAWN_TRICERATON && RemoteRole == Engine.NetworkRole.Server)
+            if (messageType == EnemyActorMessageType.SPAWN_TRICERATON && RemoteRole == Engine.NetworkRole.Authority)
             {
                 ActorSpawnedExtraInfo info = (ActorSpawnedExtraInfo)param;
                 SpawnTriceraton(info.ID, info.Position, (info.Direction.X < 0), info.Userdata == 1);
@@ -1062,7 +1063,7 @@ namespace Paris.Game.Actor
 
             // Only the server broadcasts. The spawn path on the receiving side reaches here too,
             // but its role is not Server, so there is no echo.
-            if (Role == Engine.NetworkRole.Server)
+            if (Role == Engine.NetworkRole.Authority)
             {
                 SendMessage(this, EnemyActorMessageType.SPAWN_TRICERATON,
                     new ActorSpawnedExtraInfo(spawn.Id, spawn.Position, Vector3.UnitX * spawn.HorizontalValue, isActiveEncounter ? 1 : 0), true, true);
@@ -1376,7 +1377,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     if (CanFaceTarget && Math.Abs(Target.Position.X - Position.X) >= MIN_DISTANCE_BEFORE_FACE_CHANGE)
                     {
                         var newFlippedStatus = ParisMath.GetFlipToTarget(Position, Target.Position);
@@ -1397,7 +1398,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     if (CanFaceTarget && Math.Abs(Target.Position.X - Position.X) >= MIN_DISTANCE_BEFORE_FACE_CHANGE)
                     {
                         var newFlippedStatus = ParisMath.GetFlipToTarget(Position, Target.Position);
@@ -1418,7 +1419,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Init:
+                case FSM.StateStep.Constructor:
                     UpdateTarget();
                     Face(Target);
                     PlayAnimation(LaserBlastGunAnticAnim.ID, false);
@@ -1433,7 +1434,7 @@ namespace Paris.Game.Actor
                     HasArmor = true;
 
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     SetAnimationSpeed(IsEnraged ? EnragedMovementSpeedFactor : 1);
 
                     if (Animator.Finished)
@@ -1441,7 +1442,7 @@ namespace Paris.Game.Actor
                         _fsm.ChangeState((byte)ZoraxState.LaserBlastShoot);
                     }
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     SetAnimationSpeed(1);
                     // normally, we'd end the attack when stopping this state, however for this, we want the state to stop by skipping it to shooting state
                     if (_fsm.NextState != (byte)ZoraxState.LaserBlastRecovery && _fsm.NextState != (byte)ZoraxState.LaserBlastShoot)
@@ -1458,7 +1459,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Init:
+                case FSM.StateStep.Constructor:
 
                     CurrentEnemyAttack = _laserBlastAttack;
 
@@ -1502,11 +1503,11 @@ namespace Paris.Game.Actor
                     HasArmor = true;
 
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     SetAnimationSpeed((IsEnraged || IsGrudgeReactionAvailable) ? EnragedMovementSpeedFactor : 1);
 
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     SetAnimationSpeed(1);
 
                     // normally, we'd end the attack when stopping this state, however for this, we want the state to stop by skipping it to shooting state
@@ -1527,12 +1528,12 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Init:
+                case FSM.StateStep.Constructor:
                     SetAnimationSpeed((IsEnraged || IsGrudgeReactionAvailable) ? EnragedMovementSpeedFactor : 1);
                     PlayAnimation(LaserBlastGunRecoveryAnim.ID, false);
                     HasArmor = true;
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     SetAnimationSpeed((IsEnraged || IsGrudgeReactionAvailable) ? EnragedMovementSpeedFactor : 1);
 
                     if (Animator.Finished)
@@ -1547,7 +1548,7 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     SetAnimationSpeed(1);
                     // Recovery always ends the action on exit, whether it leads to idle or to a
                     // safety hop.
@@ -1561,7 +1562,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Init:
+                case FSM.StateStep.Constructor:
                     HasArmor = true;
                     BodyComponent.Displacement.Speed *= Vector3.UnitZ;
                     BodyComponent.Displacement.MaxSpeed *= Vector3.UnitZ;
@@ -1573,7 +1574,7 @@ namespace Paris.Game.Actor
                     _stampedeSpawnIndex = 0;
                     SetAnimationSpeed((IsEnraged || IsGrudgeReactionAvailable) ? EnragedMovementSpeedFactor : 1);
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     SetAnimationSpeed((IsEnraged || IsGrudgeReactionAvailable) ? EnragedMovementSpeedFactor : 1);
 
                     if (Animator.Finished && HasAuthority)
@@ -1595,7 +1596,7 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     HasArmor = false;
                     SetAnimationSpeed(1);
                     StopAction();
@@ -1607,7 +1608,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Init:
+                case FSM.StateStep.Constructor:
                     BodyComponent.Displacement.Speed *= Vector3.UnitZ;
                     BodyComponent.Displacement.MaxSpeed *= Vector3.UnitZ;
                     UpdateTarget();
@@ -1616,7 +1617,7 @@ namespace Paris.Game.Actor
                     _shield.CreateShield();
                     _canSpawnShield = false;
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
 
                     if (HasAuthority && Animator.Finished)
                     {
@@ -1625,7 +1626,7 @@ namespace Paris.Game.Actor
                         _fsm.ChangeState(IDLE_STATE);
                     }
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     SetAnimationSpeed(1);
                     break;
             }
@@ -1635,14 +1636,14 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Init:
+                case FSM.StateStep.Constructor:
                     CurrentEnemyAttack = _pokeAttack;
                     // Refreshed on each entry so a new poke can hit again.
                     _currentPokeAttackDamageInfo.RefreshAttack(false);
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     break;
             }
 
@@ -1653,13 +1654,13 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Init:
+                case FSM.StateStep.Constructor:
                     BodyComponent.Displacement.Speed *= Vector3.UnitZ;
                     BodyComponent.Displacement.MaxSpeed *= Vector3.UnitZ;
                     PlayAnimation(GetIdleAnim(), false);
                     _localTimer = WaitToTurnDuration;
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     // Losing the target ends the wait without turning.
                     if (Target == null)
                     {
@@ -1693,7 +1694,7 @@ namespace Paris.Game.Actor
                     }
 
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     break;
             }
         }

@@ -24,16 +24,16 @@ namespace Paris.Game.Combat
                 // from the base is never turned false.
                 bool ret = base.DidDamage;
 
-                if ( Result == (int)AttackResultTypeEx.Dark ||
-                     Result == (int)AttackResultTypeEx.Special ||
-                     Result == (int)AttackResultTypeEx.Scream ||
-                     Result == (int)AttackResultTypeEx.Fire ||
-                     Result == (int)AttackResultTypeEx.Freeze ||
-                     Result == (int)AttackResultTypeEx.ElectricShock || 
-                     Result == (int)AttackResultTypeEx.JackpotMultiplyCoins ||
-                     Result == (int)AttackResultTypeEx.Stun || 
-                     Result == (int)AttackResultTypeEx.Grab ||
-                     Result == (int)AttackResultTypeEx.GrabCounter)
+                if ( Result == (int)AttackResultTypeEx.FallInHole ||
+                     Result == (int)AttackResultTypeEx.Knockdown ||
+                     Result == (int)AttackResultTypeEx.Slipped ||
+                     Result == (int)AttackResultTypeEx.Burnt ||
+                     Result == (int)AttackResultTypeEx.Frozen ||
+                     Result == (int)AttackResultTypeEx.Electrocuted || 
+                     Result == (int)AttackResultTypeEx.Juggle ||
+                     Result == (int)AttackResultTypeEx.Dizzy || 
+                     Result == (int)AttackResultTypeEx.Squished ||
+                     Result == (int)AttackResultTypeEx.PokeHurt)
                 {
                     ret = true;
                 }
@@ -54,8 +54,8 @@ namespace Paris.Game.Combat
                 switch (Result)
                 {
                     // Counter and Dark results spawn no hit effect here.
-                    case (int)AttackResultTypeEx.Counter:
-                    case (int)AttackResultTypeEx.Dark:
+                    case (int)AttackResultTypeEx.Armored:
+                    case (int)AttackResultTypeEx.FallInHole:
                         break;
                     case (int)AttackResultTypeEx.Blocked:
                         {
@@ -162,7 +162,7 @@ namespace Paris.Game.Combat
         {
             // Extended names cover Special up to Count, excluding Count; any other value falls
             // back to the base names.
-            if (result >= (int)AttackResultTypeEx.Special && result < (int)AttackResultTypeEx.Count)
+            if (result >= (int)AttackResultTypeEx.Knockdown && result < (int)AttackResultTypeEx.Custom)
             {
                 return Enum.GetName(typeof(AttackResultTypeEx), result);
             }

@@ -92,7 +92,7 @@ public abstract class CombatRingSlot
 		}
 
 		// Pits count as valid floor only in scenes that allow spawning over them.
-		PlayfieldFlag targetFlags = scene.AllowSpawningOverPits ? PlayfieldFlag.Pit | PlayfieldFlag.Walkable : PlayfieldFlag.Walkable;
+		PlayfieldFlag targetFlags = scene.AllowSpawningOverPits ? PlayfieldFlag.PIT | PlayfieldFlag.FLOOR : PlayfieldFlag.FLOOR;
 
 		// Make sure that the target position is walkable at all
 		if ((floorInfo.Flag & targetFlags) == 0)
@@ -714,7 +714,7 @@ public class CombatRing
 			HeightmapInfo floorInfo = RigidBody.FindFloorHeight3D(requester.CollisionBox, pos);
 
 			// Check for correct floor type
-			if (floorInfo.Flag != PlayfieldFlag.Walkable)
+			if (floorInfo.Flag != PlayfieldFlag.FLOOR)
 			{
 				continue;
 			}

@@ -689,7 +689,7 @@ namespace Paris.Game.Data {
         /// </summary>
         [Category("Combat")] public int TossScaleStepCount { get; set; } = 4;
         [Category("Combat")] public Range TossScaleValues { get; set; } = new Range(1, 3.5f);
-        [Category("Combat")] public EasingType TossScaleEasingType { get; set; } = EasingType.Sqrt;
+        [Category("Combat")] public EasingType TossScaleEasingType { get; set; } = EasingType.Sine;
         [Category("Combat")] public RenderPriorityID TossedOverridePriority { get; set; } = new RenderPriorityID("AboveForeground");
 
         // Slam

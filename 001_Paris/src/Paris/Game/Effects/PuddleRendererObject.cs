@@ -45,7 +45,7 @@ public class PuddleRendererObject : GameObject2d
     /// Texture to map out puddles.
     /// </summary>
     [TexturePath]
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.InstanceOnly)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
     [Category("Instance")]
     [Description("Texture to map out puddles.")]
     public string PuddleMap

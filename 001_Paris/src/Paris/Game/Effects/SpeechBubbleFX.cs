@@ -274,7 +274,7 @@ public class SpeechBubbleFX : GameObject2d
 				for (int i = 0; i < _messageLines.Count; i++)
 				{
 					renderer.DrawTextAligned(MESSAGE_FONT.GetFontIndex(), messagePos, _messageLines[i], Color.Black.WithAlpha(fadeProgress), Color.Transparent,
-						Renderer.Alignment.CenterX, 1f, renderPriority);
+						Renderer.Alignment.Centered, 1f, renderPriority);
 					messagePos += MESSAGE_LINE_HEIGHT * Vector2.UnitY;
 				}
 			}
@@ -287,18 +287,18 @@ public class SpeechBubbleFX : GameObject2d
 	{
 		switch (stateStep)
 		{
-			case FSM.StateStep.Enter:
+			case FSM.StateStep.Constructor:
 				_bubbleProgress = 0f;
 				break;
 
-			case FSM.StateStep.Exit:
+			case FSM.StateStep.Destructor:
 				break;
 
 			case FSM.StateStep.Tick:
 				break;
 
-			case FSM.StateStep.PushAnotherState:
-			case FSM.StateStep.PopAnotherstate:
+			case FSM.StateStep.PostTick:
+			case FSM.StateStep.Render:
 				break;
 		}
 	}
@@ -307,11 +307,11 @@ public class SpeechBubbleFX : GameObject2d
 	{
 		switch (stateStep)
 		{
-			case FSM.StateStep.Enter:
+			case FSM.StateStep.Constructor:
 				_localTimer = 0f;
 				break;
 
-			case FSM.StateStep.Exit:
+			case FSM.StateStep.Destructor:
 				break;
 
 			case FSM.StateStep.Tick:
@@ -325,8 +325,8 @@ public class SpeechBubbleFX : GameObject2d
 				}
 				break;
 
-			case FSM.StateStep.PushAnotherState:
-			case FSM.StateStep.PopAnotherstate:
+			case FSM.StateStep.PostTick:
+			case FSM.StateStep.Render:
 				break;
 		}
 	}
@@ -335,7 +335,7 @@ public class SpeechBubbleFX : GameObject2d
 	{
 		switch (stateStep)
 		{
-			case FSM.StateStep.Enter:
+			case FSM.StateStep.Constructor:
 				_bubbleProgress = 1f;
 				_localTimer = 0f;
 				if (_shakeOnMessage)
@@ -346,7 +346,7 @@ public class SpeechBubbleFX : GameObject2d
 				}
 				break;
 
-			case FSM.StateStep.Exit:
+			case FSM.StateStep.Destructor:
 				break;
 
 			case FSM.StateStep.Tick:
@@ -359,8 +359,8 @@ public class SpeechBubbleFX : GameObject2d
 				}
 				break;
 
-			case FSM.StateStep.PushAnotherState:
-			case FSM.StateStep.PopAnotherstate:
+			case FSM.StateStep.PostTick:
+			case FSM.StateStep.Render:
 				break;
 		}
 	}
@@ -369,11 +369,11 @@ public class SpeechBubbleFX : GameObject2d
 	{
 		switch (stateStep)
 		{
-			case FSM.StateStep.Enter:
+			case FSM.StateStep.Constructor:
 				_localTimer = 0f;
 				break;
 
-			case FSM.StateStep.Exit:
+			case FSM.StateStep.Destructor:
 				break;
 
 			case FSM.StateStep.Tick:
@@ -396,8 +396,8 @@ public class SpeechBubbleFX : GameObject2d
 				}
 				break;
 
-			case FSM.StateStep.PushAnotherState:
-			case FSM.StateStep.PopAnotherstate:
+			case FSM.StateStep.PostTick:
+			case FSM.StateStep.Render:
 				break;
 		}
 	}

@@ -692,7 +692,7 @@ public class HowToPlay : GameHUD, IHUDWithRadicalModeHUD
                     List<int> comboOffsets = new List<int>();
                     // Each entry is the x offset of one button in the combo. RenderActionFlashes
                     // places one arrow per entry.
-                    buttonRender.GetButtonComboOffsets(buttonType, _tempButtonList, fontIndex, Renderer.Alignment.Center, comboOffsets);
+                    buttonRender.GetButtonComboOffsets(buttonType, _tempButtonList, fontIndex, Renderer.Alignment.Centered, comboOffsets);
 
                     DisplayedAction displayedAction = new DisplayedAction()
                     {
@@ -880,7 +880,7 @@ public class HowToPlay : GameHUD, IHUDWithRadicalModeHUD
             }
         }
 
-        bool isMobile = inputType == ParisInputType.Mobile;
+        bool isMobile = inputType == ParisInputType.Touch;
         _arrowLeft.Visible = isMobile;
         _arrowRight.Visible = isMobile;
 
@@ -1077,7 +1077,7 @@ public class HowToPlay : GameHUD, IHUDWithRadicalModeHUD
             1f, false, buttonRenderer.Target, buttonRenderer.Projection);
 
         //Render the virtual buttons from the inputs
-        for (int i = (int)PlayerActions.First; i < (int)PlayerActions.Count; i++)
+        for (int i = (int)PlayerActions.PlayerJump; i < (int)PlayerActions.Count; i++)
         {
             var buttonName = ((PlayerActions)i).ToString();
 
@@ -1085,7 +1085,7 @@ public class HowToPlay : GameHUD, IHUDWithRadicalModeHUD
             {
                 foreach (var inputData in inputDataList)
                 {
-                    if (inputData.Source != InputSource.VirtualButtonVisualFeedback) continue;
+                    if (inputData.Source != InputSource.Touch) continue;
 
                     // Only inputs that come from visual-feedback virtual buttons are drawn.
                     GameContextManager.Singleton.VirtualButtonRender?.Render(inputData, 0f);
@@ -1102,7 +1102,7 @@ public class HowToPlay : GameHUD, IHUDWithRadicalModeHUD
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Run:
+            case FSM.StateStep.Tick:
             {
                 // Initialization does no work of its own and moves on at the first Run.
                 _fsm.ChangeState((byte)States.HowToPlay);
@@ -1115,14 +1115,14 @@ public class HowToPlay : GameHUD, IHUDWithRadicalModeHUD
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Start:
+            case FSM.StateStep.Constructor:
             {
                 // Clearing the sequence makes the first Run start _sequences[_sequenceIndex].
                 _currentSequence = null;
             }
             break;
 
-            case FSM.StateStep.Run:
+            case FSM.StateStep.Tick:
             {
                 bool flippedBackByRequest = false;
                 bool flippedForwardByRequest = false;
@@ -1285,7 +1285,7 @@ public class HowToPlay : GameHUD, IHUDWithRadicalModeHUD
         var loc = _currentSequence.ControlsText;
         var inputType = PlayerManager.Singleton.LocalHostPlayer.Controller?.GetControllerType();
 
-        if (inputType == ParisInputType.Mobile)
+        if (inputType == ParisInputType.Touch)
         {
             // The mobile variant is the base ID with "Mobile" appended. It is used only when the
             // string table holds it.

@@ -484,10 +484,10 @@ namespace Paris.Game.HUD
             // use the on-screen pause button instead.
             if (PlayerManager.Singleton.LocalHostPlayer != null && 
                 PlayerManager.Singleton.LocalHostPlayer.Controller != null && 
-                PlayerManager.Singleton.LocalHostPlayer.Controller.GetControllerType() != ParisInputType.Controller_Touch)
+                PlayerManager.Singleton.LocalHostPlayer.Controller.GetControllerType() != ParisInputType.Touch)
             {
-                ButtonDisplay.ActiveButtons = MenuButtons.Pause | MenuButtons.Cancel;
-                ButtonDisplay.SetIcon(MenuButtons.Pause, "OkWhite");
+                ButtonDisplay.ActiveButtons = MenuButtons.Accept | MenuButtons.Cancel;
+                ButtonDisplay.SetIcon(MenuButtons.Accept, "OkWhite");
                 ButtonDisplay.SetIcon(MenuButtons.Cancel, "BackWhite");
             }
 
@@ -1142,7 +1142,7 @@ namespace Paris.Game.HUD
             m_CrystalShardsLeftSideGroup.Position = m_CrystalShardsLeftSideGroup.InitialPosition + Vector3.UnitX * hideOffset;
             m_CrystalShardsCount.OverrideString = $"{count}/{max}";
             // max 0 yields an empty gauge instead of dividing by zero.
-            m_CrystalShardsGauge.SetRatio(max > 0 ? count / (float)max : 0.0f, 0.0f, AnimatedGaugeBar.AnimationMethod.Instantly);
+            m_CrystalShardsGauge.SetRatio(max > 0 ? count / (float)max : 0.0f, 0.0f, AnimatedGaugeBar.AnimationMethod.Linear);
         }
 
         public void SetCrystalAcquired(bool toggle, string dimensionName, bool isAcquiredForFirstTime = false)
@@ -1302,8 +1302,8 @@ namespace Paris.Game.HUD
         {
             m_PerkGroup.Visible = true;
             m_PerkIcon.PlayAnimation("Perk" + perk.ToString().ToLower());
-            m_PerkDurationGauge.SetRatio(prevRatio, 0.0f, AnimatedGaugeBar.AnimationMethod.Instantly);
-            m_PerkDurationGauge.SetRatio(ratio, 0.25f, AnimatedGaugeBar.AnimationMethod.Instantly);
+            m_PerkDurationGauge.SetRatio(prevRatio, 0.0f, AnimatedGaugeBar.AnimationMethod.Linear);
+            m_PerkDurationGauge.SetRatio(ratio, 0.25f, AnimatedGaugeBar.AnimationMethod.Linear);
         }
 
         public void HidePerk()
@@ -1313,7 +1313,7 @@ namespace Paris.Game.HUD
 
         public void UnsetPerk()
         {
-            m_PerkDurationGauge.SetRatio(0.0f, 0.0f, AnimatedGaugeBar.AnimationMethod.Instantly);
+            m_PerkDurationGauge.SetRatio(0.0f, 0.0f, AnimatedGaugeBar.AnimationMethod.Linear);
             HidePerk();
         }
 
@@ -1540,10 +1540,10 @@ namespace Paris.Game.HUD
                 m_AppliedPauseButtonOffset = false;
             }
 
-            m_PauseButton.Visible = PlayerManager.Singleton.LocalHostPlayer?.Controller?.GetControllerType() == ParisInputType.Controller_Touch && GameContextManager.Singleton.VirtualButtonRender.ShouldRender;
-            m_PauseIndicator.Visible = m_ChallengeUpdateGroup.Visible && PlayerManager.Singleton.LocalHostPlayer?.Controller?.GetControllerType() == ParisInputType.Controller_Touch;
-            m_OptionsBackTouchButton.Visible = m_OptionsSelection.Visible && PlayerManager.Singleton.LocalHostPlayer?.Controller?.GetControllerType() == ParisInputType.Controller_Touch;
-            m_MoveListBackTouchButton.Visible = m_MovesListSelection.Visible && PlayerManager.Singleton.LocalHostPlayer?.Controller?.GetControllerType() == ParisInputType.Controller_Touch;
+            m_PauseButton.Visible = PlayerManager.Singleton.LocalHostPlayer?.Controller?.GetControllerType() == ParisInputType.Touch && GameContextManager.Singleton.VirtualButtonRender.ShouldRender;
+            m_PauseIndicator.Visible = m_ChallengeUpdateGroup.Visible && PlayerManager.Singleton.LocalHostPlayer?.Controller?.GetControllerType() == ParisInputType.Touch;
+            m_OptionsBackTouchButton.Visible = m_OptionsSelection.Visible && PlayerManager.Singleton.LocalHostPlayer?.Controller?.GetControllerType() == ParisInputType.Touch;
+            m_MoveListBackTouchButton.Visible = m_MovesListSelection.Visible && PlayerManager.Singleton.LocalHostPlayer?.Controller?.GetControllerType() == ParisInputType.Touch;
 
             // While MultiDash has focus, nothing below runs: no base tick, no join check, no menu
             // input, no notice timers and no completion check.
@@ -1625,7 +1625,7 @@ namespace Paris.Game.HUD
             }
             else
             {
-                GameContextManager.Singleton.VirtualButtonRender.ShouldRender = PlayerManager.Singleton.LocalHostPlayer?.Controller?.GetControllerType() == ParisInputType.Controller_Touch && !_fsm.IsInState((byte)States.CompletionHUD) && !_fsm.IsInState((byte)States.PostCreditCutscene) && !m_CutsceneActive && !DisableInput;
+                GameContextManager.Singleton.VirtualButtonRender.ShouldRender = PlayerManager.Singleton.LocalHostPlayer?.Controller?.GetControllerType() == ParisInputType.Touch && !_fsm.IsInState((byte)States.CompletionHUD) && !_fsm.IsInState((byte)States.PostCreditCutscene) && !m_CutsceneActive && !DisableInput;
             }
         }
 
@@ -1980,8 +1980,8 @@ namespace Paris.Game.HUD
             string text = GameInfo.Singleton.GameMode == GameMode.Survival ?
                     LocManager.Singleton.GetString("mnuSurvivalQuitRunWarning") :
                     LocManager.Singleton.GetString("mnuReturnToMainMenuWarning");
-            ContextManager.Singleton.Popup.Show(PopupPriority.Normal, text,
-                PopupType.YesNo, PauseOwner, ConfirmedReturnToMainMenu, true, false, true);
+            ContextManager.Singleton.Popup.Show(PopupPriority.Regular, text,
+                PopupType.OkBack, PauseOwner, ConfirmedReturnToMainMenu, true, false, true);
         }
 
         private void OnShowHelpshitFAQ(SelectionItem selection)
@@ -1993,7 +1993,7 @@ namespace Paris.Game.HUD
         {
             // Pause is the popup's yes and Cancel is no. Yes disconnects before leaving so peers
             // are not left in this session, and clears the Survival run and kids mode.
-            if (button == MenuButtons.Pause)
+            if (button == MenuButtons.Accept)
             {
                 NetworkManagerBase.Singleton.Disconnect(false);
                 // Reset endless
@@ -2018,7 +2018,7 @@ namespace Paris.Game.HUD
             _fsm.ChangeState((byte)States.WaitForPopup);
             ContextManager.Singleton.Popup.SetButtonDisplayOrigin(ButtonDisplay.Origin);
             ContextManager.Singleton.Popup.SetupButtonDisplayBackground(ButtonDisplay.Background, new Point(0, +2), new Point(0, -1));
-            ContextManager.Singleton.Popup.Show(PopupPriority.Normal,
+            ContextManager.Singleton.Popup.Show(PopupPriority.Regular,
                 LocManager.Singleton.GetString("mnuExitSessionToApply"),
                 PopupType.Ok, PauseOwner, ConfirmedExitGameToApplyNotice, true, false, true);
         }
@@ -2421,7 +2421,7 @@ namespace Paris.Game.HUD
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     // No prompts in play. On touch, the pause button follows the virtual-button
                     // visibility.
                     ButtonDisplay.ActiveButtons = 0;
@@ -2432,8 +2432,8 @@ namespace Paris.Game.HUD
                     m_PauseMenu.Visible = false;
                     break;
 
-                case FSM.StateStep.Update:
-                    if (PlayerManager.Singleton.LocalHostPlayer != null && PlayerManager.Singleton.LocalHostPlayer.Controller != null && PlayerManager.Singleton.LocalHostPlayer.Controller.GetControllerType() != ParisInputType.Controller_Touch)
+                case FSM.StateStep.Tick:
+                    if (PlayerManager.Singleton.LocalHostPlayer != null && PlayerManager.Singleton.LocalHostPlayer.Controller != null && PlayerManager.Singleton.LocalHostPlayer.Controller.GetControllerType() != ParisInputType.Touch)
                     {
                         m_PauseButton.Visible = false;
                     }
@@ -2449,7 +2449,7 @@ namespace Paris.Game.HUD
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
 
                     // Opening pause fast-forwards a showing challenge notice to its last 0.5 s so
                     // it fades out promptly. The animate timer advances by the same amount so the
@@ -2469,8 +2469,8 @@ namespace Paris.Game.HUD
                     UpdateTimerTime();
                     UpdateDifficulty();
 
-                    if (PauseOwner != null && PauseOwner.GetControllerType() != ParisInputType.Controller_Touch)
-                        ButtonDisplay.ActiveButtons = MenuButtons.Pause | MenuButtons.Cancel;
+                    if (PauseOwner != null && PauseOwner.GetControllerType() != ParisInputType.Touch)
+                        ButtonDisplay.ActiveButtons = MenuButtons.Accept | MenuButtons.Cancel;
 
                     bool isLocalHostOwner = false;
                     if (PlayerManager.Singleton.LocalHostPlayer != null)
@@ -2574,7 +2574,7 @@ namespace Paris.Game.HUD
                     ButtonDisplay.RefreshLayout();
                     break;
 
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     UpdatePowerLevelBar();
                     UpdateTimerTime();
 
@@ -2585,7 +2585,7 @@ namespace Paris.Game.HUD
                 case FSM.StateStep.Render:
                     break;
 
-                case FSM.StateStep.Leave:
+                case FSM.StateStep.Destructor:
                     m_CustomGameOverview.Visible = false;
                     m_DifficultyArcade.Visible = false;
                     m_DifficultyValueArcade.Visible = false;
@@ -2612,7 +2612,7 @@ namespace Paris.Game.HUD
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     m_PauseMenuSelection.Visible = false;
                     m_ChallengesOverview.Visible = false;
                     m_OptionsSelection.Visible = true;
@@ -2632,7 +2632,7 @@ namespace Paris.Game.HUD
                     m_OptionsPreviousVOLanguageName = LocManager.Singleton.VoiceOverLanguageName;
                     break;
 
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     if (m_OptionsSelection.HasChanged)
                         m_OptionsSelection.CursorColor = GameColors.GetMenuSelectionColor(m_OptionsSelection.Selection);
                     break;
@@ -2640,7 +2640,7 @@ namespace Paris.Game.HUD
                 case FSM.StateStep.Render:
                     break;
 
-                case FSM.StateStep.Leave:
+                case FSM.StateStep.Destructor:
                     
                     // Save settings ?
                     if (m_Options.HaveChanged)
@@ -2665,7 +2665,7 @@ namespace Paris.Game.HUD
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     m_PauseTitle.Visible = false;
                     m_MoveListTitle.Visible = true;
 
@@ -2677,11 +2677,11 @@ namespace Paris.Game.HUD
 
                     // Only Cancel is prompted here, and touch owners get the on-screen back button
                     // instead.
-                    if (PauseOwner != null && PauseOwner.GetControllerType() != ParisInputType.Controller_Touch)
+                    if (PauseOwner != null && PauseOwner.GetControllerType() != ParisInputType.Touch)
                         ButtonDisplay.ActiveButtons = MenuButtons.Cancel;
                     break;
 
-                case FSM.StateStep.Leave:
+                case FSM.StateStep.Destructor:
                     m_MoveListTitle.Visible = false;
                     m_MovesListSelection.Visible = false;
                     break;
@@ -2853,7 +2853,7 @@ namespace Paris.Game.HUD
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     m_PauseMenu.Visible = false;
                     // The backing field is written directly. The Paused setter would also change
                     // the FSM state and clear the owner, which would pull the state machine out of
@@ -2865,7 +2865,7 @@ namespace Paris.Game.HUD
                     m_CompletionHUD.Show();
                     break;
 
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     m_CompletionHUD.Tick(deltaTime);
 
                     if (PauseOwner == null && NetworkManagerBase.Singleton.IsHost && PlayerManager.Singleton.LocalHostPlayer != null)
@@ -2882,7 +2882,7 @@ namespace Paris.Game.HUD
                     m_CompletionHUD.Render();
                     break;
 
-                case FSM.StateStep.Leave:
+                case FSM.StateStep.Destructor:
                     ButtonDisplay.ActiveButtons = 0;
                     m_CompletionHUD.Reset();
                     break;
@@ -2899,12 +2899,12 @@ namespace Paris.Game.HUD
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     m_PostCreditCutsceneStarted = false;
                     m_SentEndStageRequest = false;
                     break;
 
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     m_CompletionHUD.Tick(deltaTime);
 
                     if (m_CompletionHUD.OnScreen)
@@ -2943,7 +2943,7 @@ namespace Paris.Game.HUD
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     UpdatePowerLevelBar();
                     break;
 
@@ -3003,8 +3003,8 @@ namespace Paris.Game.HUD
                     if (visible)
                     {
                         g.Name.Text = name;
-                        g.Gauge.SetRatio(health, 0.0f, AnimatedGaugeBar.AnimationMethod.Instantly);
-                        g.BackGauge.SetRatio(backHealth, 0.0f, AnimatedGaugeBar.AnimationMethod.Instantly);
+                        g.Gauge.SetRatio(health, 0.0f, AnimatedGaugeBar.AnimationMethod.Linear);
+                        g.BackGauge.SetRatio(backHealth, 0.0f, AnimatedGaugeBar.AnimationMethod.Linear);
                         UpdateBossBarPosition();
                     }
                 }
@@ -3182,10 +3182,10 @@ namespace Paris.Game.HUD
                                     // not already taken by a player.
                                     ulong an0 = 0;
                                     for (; an0 < (ulong)EngineSettings.Singleton.MaxPlayers; an0++)
-                                        if (!PlayerManager.Singleton.ControllerAlreadyUsed(ParisInputType.Controller_Debug, an0))
+                                        if (!PlayerManager.Singleton.ControllerAlreadyUsed(ParisInputType.Debug, an0))
                                             break;
                                     PlayerManager.DebugControllerType = typeof(DebugPlayerController);
-                                    PlayerManager.Singleton.AddPlayer(ParisInputType.Controller_Debug, an0, false);
+                                    PlayerManager.Singleton.AddPlayer(ParisInputType.Debug, an0, false);
                                     break;
                                 case CheatID.RemoveCoopPlayer:
                                     // Removes only the most recently added debug player, clearing
@@ -3249,8 +3249,8 @@ namespace Paris.Game.HUD
                                     // Layout runs before the ratios are set so the new bar is
                                     // positioned in the same tick it appears.
                                     UpdateBossBarPosition();
-                                    bossGauge.BackGauge.SetRatio(info.HealthRatio, 0.0f, AnimatedGaugeBar.AnimationMethod.Instantly);
-                                    bossGauge.Gauge.SetRatio(info.HealthRatio, 0.0f, AnimatedGaugeBar.AnimationMethod.Instantly);
+                                    bossGauge.BackGauge.SetRatio(info.HealthRatio, 0.0f, AnimatedGaugeBar.AnimationMethod.Linear);
+                                    bossGauge.Gauge.SetRatio(info.HealthRatio, 0.0f, AnimatedGaugeBar.AnimationMethod.Linear);
                                 }
                                 break;
 
@@ -3262,8 +3262,8 @@ namespace Paris.Game.HUD
                                     float previous = bossGauge2.Gauge.TargetRatio;
                                     
                                     bossGauge2.Name.Visible = true;
-                                    bossGauge2.BackGauge.SetRatio(info.HealthRatio, 0.5f, AnimatedGaugeBar.AnimationMethod.Instantly);
-                                    bossGauge2.Gauge.SetRatio(info.HealthRatio, 0.1f, AnimatedGaugeBar.AnimationMethod.Instantly);
+                                    bossGauge2.BackGauge.SetRatio(info.HealthRatio, 0.5f, AnimatedGaugeBar.AnimationMethod.Linear);
+                                    bossGauge2.Gauge.SetRatio(info.HealthRatio, 0.1f, AnimatedGaugeBar.AnimationMethod.Linear);
                                     // Shake and flash happen only when health drops. The shake
                                     // direction flips on each hit so successive hits alternate
                                     // sides. The flash lasts 0.04 s.

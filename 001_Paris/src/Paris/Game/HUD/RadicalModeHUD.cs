@@ -22,7 +22,7 @@ namespace Paris.Game.HUD
         private const float RADICAL_MODE_TRAIL_START_DELAY = 0.06f;
 
         private GameMenu _hud;
-        private Paris.Game.Actor.Player _radicalModeInstigator;
+        private global::Paris.Game.Actor.Player _radicalModeInstigator;
         private GroupControl _radicalModeGroup;
         private AnimatedObjectControl _radicalModePlayer;
         private AnimatedObjectControl _radicalModePlayerUnderlay;
@@ -31,7 +31,7 @@ namespace Paris.Game.HUD
         private Color _radicalModeBackgroundInitialColor;
         private Color _radicalModeBackgroundTargetColor;
         private float _radicalModeBackgroundColorLerpProgress = 0f;
-        private Paris.Game.Effects.TintedFlashFX _radicalModeFlashTintedFlashFX;
+        private global::Paris.Game.Effects.TintedFlashFX _radicalModeFlashTintedFlashFX;
         private Vector2 _radicalModeTrailOffset = Vector2.Zero;
         private float _radicalModeAnimatedTrailsStartDelay = 0f;
         private int _radicalModeAnimatedTrailsIndexToStart = 0;
@@ -42,11 +42,11 @@ namespace Paris.Game.HUD
         /// dimension.
         /// </summary>
         private float[] _radicalModeTrailPositionLerpProgress = new float[3];
-        private Paris.Game.Effects.TintedFlashFX[] _radicalModeTrailTintedFlashFX = new Paris.Game.Effects.IndexedTintedFlashFX[3];
+        private global::Paris.Game.Effects.TintedFlashFX[] _radicalModeTrailTintedFlashFX = new global::Paris.Game.Effects.IndexedTintedFlashFX[3];
         private AnimatedObjectControl[,] _radicalModeAnimatedTrails = new AnimatedObjectControl[3, 4];
 
         public bool IsOpen => _radicalModeInstigator != null;
-        public Paris.Game.Actor.Player Instigator => _radicalModeInstigator;
+        public global::Paris.Game.Actor.Player Instigator => _radicalModeInstigator;
 
         private FSM _fsm = new FSM();
         private enum States
@@ -79,7 +79,7 @@ namespace Paris.Game.HUD
 
             for (int trailIndex = 0; trailIndex < _radicalModeAnimatedTrails.GetLength(0); trailIndex++)
             {
-                _radicalModeTrailTintedFlashFX[trailIndex] = new Paris.Game.Effects.IndexedTintedFlashFX();
+                _radicalModeTrailTintedFlashFX[trailIndex] = new global::Paris.Game.Effects.IndexedTintedFlashFX();
                 _radicalModeTrailTintedFlashFX[trailIndex].Init();
                 for (int duplicateIndex = 0; duplicateIndex < _radicalModeAnimatedTrails.GetLength(1); duplicateIndex++)
                 {
@@ -87,7 +87,7 @@ namespace Paris.Game.HUD
                 }
             }
 
-            _radicalModeFlashTintedFlashFX = new Paris.Game.Effects.IndexedTintedFlashFX();
+            _radicalModeFlashTintedFlashFX = new global::Paris.Game.Effects.IndexedTintedFlashFX();
             _radicalModeFlashTintedFlashFX.Init();
 
             _fsm.Init();
@@ -144,14 +144,14 @@ namespace Paris.Game.HUD
             _fsm.Render();
         }
 
-        public void StartRadicalMode(Paris.Game.Actor.Player instigator)
+        public void StartRadicalMode(global::Paris.Game.Actor.Player instigator)
         {
             _radicalModeInstigator = instigator;
 
             // With no player info or no selected character, the tint effects are neither reset nor
             // restarted. They keep whatever state they had before.
             byte? playerCharacter = instigator.GamePInfo?.SelectedCharacter;
-            Paris.Game.Data.CharacterInfo characterInfo = playerCharacter.HasValue ? Paris.Game.System.CharacterManager.Singleton.Characters[(int)playerCharacter.Value] : null;
+            global::Paris.Game.Data.CharacterInfo characterInfo = playerCharacter.HasValue ? global::Paris.Game.System.CharacterManager.Singleton.Characters[(int)playerCharacter.Value] : null;
             if (characterInfo != null)
             {
                 for (int trailIndex = 0; trailIndex < _radicalModeAnimatedTrails.GetLength(0); trailIndex++)
@@ -160,11 +160,11 @@ namespace Paris.Game.HUD
                 }
                 // There is one start colour per trail. The indices here must stay within the first
                 // dimension of the trail array.
-                _radicalModeTrailTintedFlashFX[0].Start(Paris.Game.Effects.TintedFlashMode.Trail, characterInfo.RadicalModeStartColor1);
-                _radicalModeTrailTintedFlashFX[1].Start(Paris.Game.Effects.TintedFlashMode.Trail, characterInfo.RadicalModeStartColor2);
-                _radicalModeTrailTintedFlashFX[2].Start(Paris.Game.Effects.TintedFlashMode.Trail, characterInfo.RadicalModeStartColor3);
+                _radicalModeTrailTintedFlashFX[0].Start(global::Paris.Game.Effects.TintedFlashMode.Trail, characterInfo.RadicalModeStartColor1);
+                _radicalModeTrailTintedFlashFX[1].Start(global::Paris.Game.Effects.TintedFlashMode.Trail, characterInfo.RadicalModeStartColor2);
+                _radicalModeTrailTintedFlashFX[2].Start(global::Paris.Game.Effects.TintedFlashMode.Trail, characterInfo.RadicalModeStartColor3);
                 _radicalModeFlashTintedFlashFX.Reset();
-                _radicalModeFlashTintedFlashFX.Start(Paris.Game.Effects.TintedFlashMode.Trail, characterInfo.RadicalModeFlashBaseColor);
+                _radicalModeFlashTintedFlashFX.Start(global::Paris.Game.Effects.TintedFlashMode.Trail, characterInfo.RadicalModeFlashBaseColor);
             }
 
             Assert.Throw(Scene2d.Active != null, "Starting Radical Mode but no scene.");
@@ -198,7 +198,7 @@ namespace Paris.Game.HUD
         /// While the scene is frozen, this advances the state machine and the flash, player and
         /// underlay animators by the same deltaTime.
         /// </summary>
-        public void TickFromPlayerFreezeFrame(Paris.Game.Actor.Player owner, float deltaTime)
+        public void TickFromPlayerFreezeFrame(global::Paris.Game.Actor.Player owner, float deltaTime)
         {
             Tick(deltaTime);
             _radicalModeFlash.Animator.Tick(deltaTime);
@@ -211,18 +211,18 @@ namespace Paris.Game.HUD
         {
             switch (stateStep)
             {
-                case FSM.StateStep.OnEnter:
+                case FSM.StateStep.Constructor:
                     // Every path into Hidden clears the instigator, so IsOpen is false whenever
                     // this state is active.
                     _radicalModeInstigator = null;
                     break;
                 case FSM.StateStep.Tick:
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.PostTick:
                     break;
                 case FSM.StateStep.Render:
                     break;
-                case FSM.StateStep.OnExit:
+                case FSM.StateStep.Destructor:
                     break;
             }
         }
@@ -233,7 +233,7 @@ namespace Paris.Game.HUD
         {
             switch (stateStep)
             {
-                case FSM.StateStep.OnEnter:
+                case FSM.StateStep.Constructor:
                     {
                         _radicalModeGroup.Visible = true;
                         // The flash is stopped here and replayed when RadicalModeFlash is entered.
@@ -291,7 +291,7 @@ namespace Paris.Game.HUD
                         _radicalModeAnimatedTrailsIndexToStart = 0;
                     }
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     if (_radicalModeBackgroundColorLerpProgress < 1f)
                     {
                         _radicalModeBackgroundColorLerpProgress += (float)(deltaTime / RADICAL_MODE_BACKGROUND_FADE_IN_LERP_DURATION);
@@ -412,7 +412,7 @@ namespace Paris.Game.HUD
                     _radicalModePlayer.Render();
                     _radicalModePlayerUnderlay.Render();
                     break;
-                case FSM.StateStep.OnExit:
+                case FSM.StateStep.Destructor:
                     _radicalModeGroup.Visible = false;
                     break;
             }
@@ -424,7 +424,7 @@ namespace Paris.Game.HUD
         {
             switch (stateStep)
             {
-                case FSM.StateStep.OnEnter:
+                case FSM.StateStep.Constructor:
                     {
                         _radicalModeGroup.Visible = true;
 
@@ -447,7 +447,7 @@ namespace Paris.Game.HUD
                         _radicalModeBackgroundColorLerpProgress = 0f;
                     }
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     _radicalModeFlashTintedFlashFX.Tick(deltaTime);
 
                     if (_radicalModeBackgroundColorLerpProgress > 0f)
@@ -479,7 +479,7 @@ namespace Paris.Game.HUD
                     _radicalModeFlashTintedFlashFX.Render(_radicalModePlayer.Animator, 0f);
                     _radicalModeFlash.Render();
                     break;
-                case FSM.StateStep.OnExit:
+                case FSM.StateStep.Destructor:
                     _radicalModeGroup.Visible = false;
                     break;
             }

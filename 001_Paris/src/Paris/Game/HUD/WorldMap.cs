@@ -237,17 +237,17 @@ namespace Paris.Game.HUD
       UpdateLinksEditor();
 
       // Prompts are anchored 9 px in from the corner given by the game resolution.
-      SetupButtonDisplay((EngineSettings.Singleton.GameResolution + new Vector2(-9, -9)), TextCase.Capitalized);
+      SetupButtonDisplay((EngineSettings.Singleton.GameResolution + new Vector2(-9, -9)), TextCase.Normal);
       
       ButtonDisplay.Icons.AnimationSetPath = "2d\\Animations\\Menu\\Common\\Icons\\Icons";
       ButtonDisplay.Icons.Init();
 
       ButtonDisplay.ActiveButtons = MenuButtons.None;
-      ButtonDisplay.TextCase = TextCase.Lower;
+      ButtonDisplay.TextCase = TextCase.Lowercase;
       ButtonDisplay.Font = new FontID("NutshellNewsOutline");
       // X opens the lair in StateVehicle; its label is set here.
-      ButtonDisplay.SetLocID(MenuButtons.X, new LocID("mapTurtleLair"));
-      ButtonDisplay.SetIcon(MenuButtons.A, "OkWhite");
+      ButtonDisplay.SetLocID(MenuButtons.MenuActionX, new LocID("mapTurtleLair"));
+      ButtonDisplay.SetIcon(MenuButtons.Accept, "OkWhite");
       ButtonDisplay.SetIcon(MenuButtons.Back, "BackWhite");
 
       _acceptTouchButton = (TouchButtonControl) _menu.GetMenuObjectByName("ValidTouchButton");
@@ -714,7 +714,7 @@ namespace Paris.Game.HUD
                 ParisInputType inputType = InputManagerBase.Singleton.SomeonePressedSomething(true, true, out control_id);
                 if (inputType != ParisInputType.None)
                 {
-                    GamePadButtonType currentButton = Renderer.Singleton.ButtonRender.CurrentController != null ? Renderer.Singleton.ButtonRender.CurrentController.GetButtonType() : GamePadButtonType.None;
+                    GamePadButtonType currentButton = Renderer.Singleton.ButtonRender.CurrentController != null ? Renderer.Singleton.ButtonRender.CurrentController.GetButtonType() : GamePadButtonType.COUNT;
                     GamePadButtonType newButton = InputManagerBase.Singleton.GetButtonType(inputType);
 
                     // When the pressed input belongs to another button family than the one
@@ -794,7 +794,7 @@ namespace Paris.Game.HUD
             }
 
             // Mouse users get on-screen touch buttons; controller users get button prompts.
-            bool isUsingMouse = _menu.Controller != null && _menu.Controller.GetControllerType() == ParisInputType.Mouse;
+            bool isUsingMouse = _menu.Controller != null && _menu.Controller.GetControllerType() == ParisInputType.Keyboard;
 
             _cancelTouchButton.Interactable = isUsingMouse && !DisableInput
                                               && _fsm.CurrentState != (byte)States.SideMission
@@ -858,7 +858,7 @@ namespace Paris.Game.HUD
             {
                 ContextManager.Singleton.Popup.SetButtonDisplayOrigin(ButtonDisplay.Origin);
                 ContextManager.Singleton.Popup.SetupButtonDisplayBackground(ButtonDisplay.Background, new Point(0, 2), new Point(0, -1));
-                ContextManager.Singleton.Popup.Show(PopupPriority.Forced, LocManager.Singleton.GetString("mnuConfirmExitWorldMap"), Engine.System.Popup.PopupType.ConfirmCancel, _menu.Controller, ConfirmedExitPopup);
+                ContextManager.Singleton.Popup.Show(PopupPriority.Urgent, LocManager.Singleton.GetString("mnuConfirmExitWorldMap"), Engine.System.Popup.PopupType.ConfirmCancel, _menu.Controller, ConfirmedExitPopup);
                 _fsm.ChangeState((byte)States.WaitForPopup);
             }
 
@@ -907,7 +907,7 @@ namespace Paris.Game.HUD
         /// </summary>
         private void ConfirmedExitPopup(MenuButtons button)
     {
-      if (button == MenuButtons.A)
+      if (button == MenuButtons.Accept)
         {
             if (_charContainer != null)
             {
@@ -2145,7 +2145,7 @@ namespace Paris.Game.HUD
         {
             switch (stateStep)
             {
-                case FSM.StateStep.OnStart:
+                case FSM.StateStep.Constructor:
                     _sideMissionReveal.Visible = true;
                     WorldMapSideMissionWaypoint newSideMission = _availableSideMissionsToReveal.Count > 0 ? _availableSideMissionsToReveal.First() : null;
                     Assert.Throw(newSideMission != null, "No sideMission.");
@@ -2164,11 +2164,11 @@ namespace Paris.Game.HUD
                     }
                     ButtonDisplay.ActiveButtons = MenuButtons.None;
                     break;
-                case FSM.StateStep.OnTick:
+                case FSM.StateStep.Tick:
                     _timer -= deltaTime;
                     if (_timer <= SIDE_MISSION_REVEAL_DURATION - SIDE_MISSION_REVEAL_SKIP_INPUT_COOLDOWN)
                     {
-                        ButtonDisplay.ActiveButtons = MenuButtons.A;
+                        ButtonDisplay.ActiveButtons = MenuButtons.Accept;
                         if (IsAcceptJustTriggered())
                         {
                             _timer = 0f;
@@ -2226,7 +2226,7 @@ namespace Paris.Game.HUD
                     }
                 // Whatever is left is dropped. Setup rebuilds the list from the save on a later
                 // call.
-                case FSM.StateStep.OnEnd:
+                case FSM.StateStep.Destructor:
                     _availableSideMissionsToReveal.Clear();
                     _sideMissionReveal.Visible = false;
                     ButtonDisplay.ActiveButtons = MenuButtons.None;
@@ -2241,7 +2241,7 @@ namespace Paris.Game.HUD
         {
             switch (stateStep)
             {
-                case FSM.StateStep.OnStart:
+                case FSM.StateStep.Constructor:
                     _sideMissionReveal.Visible = true;
                     WorldMapSideMissionWaypoint newSideMission = _redeemableSideMissionsToReveal.Count > 0 ? _redeemableSideMissionsToReveal.First() : null;
                     Assert.Throw(newSideMission != null, "No sideMission.");
@@ -2260,11 +2260,11 @@ namespace Paris.Game.HUD
                     }
                     ButtonDisplay.ActiveButtons = MenuButtons.None;
                     break;
-                case FSM.StateStep.OnTick:
+                case FSM.StateStep.Tick:
                     _timer -= deltaTime;
                     if (_timer <= SIDE_MISSION_REVEAL_DURATION - SIDE_MISSION_REVEAL_SKIP_INPUT_COOLDOWN)
                     {
-                        ButtonDisplay.ActiveButtons = MenuButtons.A;
+                        ButtonDisplay.ActiveButtons = MenuButtons.Accept;
                         if (IsAcceptJustTriggered())
                         {
                             _timer = 0f;
@@ -2318,7 +2318,7 @@ namespace Paris.Game.HUD
 
                 // Any ids still pending are cleared from the host's save as well, so these cards
                 // aren't shown on a later visit.
-                case FSM.StateStep.OnEnd:
+                case FSM.StateStep.Destructor:
                     if (NetworkManagerBase.Singleton.IsHost)
                     {
                         SaveGame save = PlayerManager.Singleton.LocalHostPlayer.Save as SaveGame;
@@ -2345,7 +2345,7 @@ namespace Paris.Game.HUD
         {
             switch (stateStep)
             {
-                case FSM.StateStep.OnStart:
+                case FSM.StateStep.Constructor:
                     Assert.Throw(_totalPathsToReveal == _pathsToReveal.Count, "total PathsToReveal does not match pathsToReveal count.");
                     if (_pathsToReveal.Count > 0)
                     {
@@ -2373,10 +2373,10 @@ namespace Paris.Game.HUD
                         _totalPathsToReveal = 0;
                         break;
                     }
-                case FSM.StateStep.OnTick:
+                case FSM.StateStep.Tick:
                     // Nothing advances while a context fade runs, so the first reveal isn't spent
                     // behind the fade-in.
-                    if (ContextManager.Singleton.Fadestate != FadeState.NotFading)
+                    if (ContextManager.Singleton.Fadestate != FadeState.FadedIn)
                     {
                         break;
                     }
@@ -2457,7 +2457,7 @@ namespace Paris.Game.HUD
                     }
 
                     break;
-                case FSM.StateStep.OnEnd:
+                case FSM.StateStep.Destructor:
                         break;
             }
         }
@@ -2471,14 +2471,14 @@ namespace Paris.Game.HUD
         {
             switch (stateStep)
             {
-                case FSM.StateStep.OnStart:
+                case FSM.StateStep.Constructor:
                     foreach (WorldMapWaypoint wp in _waypointsToReveal)
                     {
                         wp.StartReveal();
                     }
                     _timer = 1.5f; // Reveal time.
                     break;
-                case FSM.StateStep.OnTick:
+                case FSM.StateStep.Tick:
                     _timer -= deltaTime;
                     if (_timer <= 0f)
                     {
@@ -2523,7 +2523,7 @@ namespace Paris.Game.HUD
                     }
 
                     break;
-                case FSM.StateStep.OnEnd:
+                case FSM.StateStep.Destructor:
                     // The camera goes back to the vehicle only if RevealPaths moved it away.
                     if (_totalPathsToReveal > 0)
                     {
@@ -2642,14 +2642,14 @@ namespace Paris.Game.HUD
         {
             switch (stateStep)
             {
-                case FSM.StateStep.OnStart:
+                case FSM.StateStep.Constructor:
                     _camera.Targets.Clear();
                     _camera.AddTarget(_vehicle);
                     _camera.CustomDeadZone = Vector2.Zero;
                     UpdateCameraLimits();
                     UpdateWaypointInfo();
                     break;
-                case FSM.StateStep.OnTick:
+                case FSM.StateStep.Tick:
                     // Pending reveal states run one at a time. Each ends by returning to Vehicle,
                     // which starts the next one. The return skips the rest of this tick.
                     if (_statesStack.Count > 0)
@@ -2691,8 +2691,8 @@ namespace Paris.Game.HUD
                         {
                             var lvlWaypoint = (WorldMapLevelWaypoint)_vehicle.CurrentWaypoint;
                             extraRules = new List<NetworkFindRules>();
-                            extraRules.Add(new NetworkFindRules("ONLINEGAMEPRESENCE", (int)OnlineGamePresence.Stage, NetworkFindComparion.EQUAL));
-                            extraRules.Add(new NetworkFindRules("STAGEINDEX", lvlWaypoint.Stage.Index, NetworkFindComparion.EQUAL));
+                            extraRules.Add(new NetworkFindRules("ONLINEGAMEPRESENCE", (int)OnlineGamePresence.Stage, NetworkFindComparion.Equal));
+                            extraRules.Add(new NetworkFindRules("STAGEINDEX", lvlWaypoint.Stage.Index, NetworkFindComparion.Equal));
                         }
 
                         GameContextManager.Singleton.MultiDash.StartSearch(extraRules);
@@ -2700,7 +2700,7 @@ namespace Paris.Game.HUD
 
                     // Panning is RB held, or a mouse drag while the vehicle is idle and input is
                     // on.
-                    if (_menu.Controller.IsTriggered(_menu.Controller.MenuActionRB) || (_menu.Controller.GetControllerType() == ParisInputType.Mouse && InputManagerBase.Singleton.IsDragging && !_vehicle.IsMoving && !DisableInput))
+                    if (_menu.Controller.IsTriggered(_menu.Controller.MenuActionRB) || (_menu.Controller.GetControllerType() == ParisInputType.Keyboard && InputManagerBase.Singleton.IsDragging && !_vehicle.IsMoving && !DisableInput))
                     {
                         if (_menu.Controller.IsJustTriggered(_menu.Controller.MenuActionRB))
                         {
@@ -2715,7 +2715,7 @@ namespace Paris.Game.HUD
                         _episodeHeader.Visible = false;
 
                         PlayerController pc = _menu.Controller as PlayerController;
-                        bool isUsingMouse = pc.GetControllerType() == ParisInputType.Mouse;
+                        bool isUsingMouse = pc.GetControllerType() == ParisInputType.Keyboard;
 
                         // Stick panning is speed times deltaTime per tick, while mouse panning
                         // uses the drag amount with X flipped. Y is flipped for both.
@@ -2754,8 +2754,8 @@ namespace Paris.Game.HUD
                         _camera.FollowMaxSpeed = 800f;
                         // Mouse users keep their panned view while the vehicle is idle; it snaps
                         // back to the default once the vehicle moves.
-                        _camera.FollowOffset = (_menu.Controller.GetControllerType() == ParisInputType.Mouse && !_vehicle.IsMoving) ? _panPosition : GameSettings.Singleton.WorldMapCameraOffset;
-                        if (_menu.Controller.GetControllerType() == ParisInputType.Mouse && _vehicle.IsMoving)
+                        _camera.FollowOffset = (_menu.Controller.GetControllerType() == ParisInputType.Keyboard && !_vehicle.IsMoving) ? _panPosition : GameSettings.Singleton.WorldMapCameraOffset;
+                        if (_menu.Controller.GetControllerType() == ParisInputType.Keyboard && _vehicle.IsMoving)
                         {
                             _panPosition = GameSettings.Singleton.WorldMapCameraOffset;
                         }
@@ -2773,7 +2773,7 @@ namespace Paris.Game.HUD
                                 {
                                     Vector2 menuMove = pc.GetDirection(pc.MenuMove);
 
-                                    if (pc.GetControllerType() == ParisInputType.Mouse)
+                                    if (pc.GetControllerType() == ParisInputType.Keyboard)
                                     {
                                         //Figure out which waypoint we're pointing at.
 
@@ -2866,7 +2866,7 @@ namespace Paris.Game.HUD
 
                     
                     break;
-                case FSM.StateStep.OnEnd:
+                case FSM.StateStep.Destructor:
                     // The overview stays up when moving to the waiting screen, so the level
                     // details remain visible there.
                     if (_fsm.NextState != (byte)States.WaitingForPlayers)
@@ -2887,7 +2887,7 @@ namespace Paris.Game.HUD
         {
             switch (stateStep)
             {
-                case FSM.StateStep.OnStart:
+                case FSM.StateStep.Constructor:
                     // Music starts here only if nothing is playing.
                     if (!AudioManager.Singleton.IsMusicPlaying)
                     {
@@ -2900,7 +2900,7 @@ namespace Paris.Game.HUD
                     UpdateCameraLimits();
                     UpdateWaypointInfo();
                     break;
-                case FSM.StateStep.OnTick:
+                case FSM.StateStep.Tick:
                     if (!_camera.Targets.Contains(_vehicle))
                     {
                         _camera.AddTarget(_vehicle);
@@ -2930,7 +2930,7 @@ namespace Paris.Game.HUD
                         }
                     }
                     break;
-                case FSM.StateStep.OnEnd:
+                case FSM.StateStep.Destructor:
                     if (_fsm.NextState != (byte)States.WaitingForPlayers)
                     {
                         _episodeHeader.Visible = false;
@@ -2950,17 +2950,17 @@ namespace Paris.Game.HUD
         {
             switch (stateStep)
             {
-                case FSM.StateStep.OnStart:
+                case FSM.StateStep.Constructor:
                     _vehicle.Animator.CurrentAnimationName = "Teleport";
                     break;
-                case FSM.StateStep.OnTick:
+                case FSM.StateStep.Tick:
                     if (_vehicle.Animator.Finished)
                     {
                         _vehicle.Animator.Visible = false;
                         _fsm.ChangeState((byte)States.TransitionCityDimensionXFade);
                     }
                     break;
-                case FSM.StateStep.OnEnd:
+                case FSM.StateStep.Destructor:
                     break;
             }
         }
@@ -2969,14 +2969,14 @@ namespace Paris.Game.HUD
         {
             switch (stateStep)
             {
-                case FSM.StateStep.OnStart:
+                case FSM.StateStep.Constructor:
                     ContextManager.Singleton.RequestFadeOut(0.5f, Color.Black);
                     break;
-                case FSM.StateStep.OnTick:
+                case FSM.StateStep.Tick:
 
                     // At full black the vehicle is moved, the camera limits swapped and the camera
                     // snapped, all before fading in so the jump isn't seen.
-                    if (ContextManager.Singleton.Fadestate == FadeState.Faded)
+                    if (ContextManager.Singleton.Fadestate == FadeState.FadedOut)
                     {
                         _vehicle.Animator.Visible = true;
                         _vehicle.Setup(_destinationAfterTransition);
@@ -2986,7 +2986,7 @@ namespace Paris.Game.HUD
                         break;
                     }
 
-                    if (ContextManager.Singleton.Fadestate != FadeState.NotFading)
+                    if (ContextManager.Singleton.Fadestate != FadeState.FadedIn)
                     {
                         break;
                     }
@@ -3009,7 +3009,7 @@ namespace Paris.Game.HUD
                         _fsm.ChangeState((byte)States.Vehicle);
                         break;
                     }
-                case FSM.StateStep.OnEnd:
+                case FSM.StateStep.Destructor:
                     break;
             }
         }
@@ -3017,11 +3017,11 @@ namespace Paris.Game.HUD
         public void StateCameraPan(FSM.StateStep stateStep, float deltaTime) {
             switch (stateStep)
             {
-                case FSM.StateStep.OnStart:
+                case FSM.StateStep.Constructor:
                     _camera.FollowOffset = _panPosition;
                     _camera.UpdatePosition(0f);
                     break;
-                case FSM.StateStep.OnEnd:
+                case FSM.StateStep.Destructor:
                     _camera.RestoreFollowSettings();
                     _camera.FollowOffset = GameSettings.Singleton.WorldMapCameraOffset;
                     _camera.UpdatePosition(0f);
@@ -3036,11 +3036,11 @@ namespace Paris.Game.HUD
         {
             switch (stateStep)
             {
-                case FSM.StateStep.OnStart:
+                case FSM.StateStep.Constructor:
                     break;
-                case FSM.StateStep.OnTick: //Wait for pop
+                case FSM.StateStep.Tick: //Wait for pop
                     break;
-                case FSM.StateStep.OnEnd:
+                case FSM.StateStep.Destructor:
                     break;
             }
         }
@@ -3053,13 +3053,13 @@ namespace Paris.Game.HUD
         {
             switch (stateStep)
             {
-                case FSM.StateStep.OnStart:
+                case FSM.StateStep.Constructor:
                     ContextManager.Singleton.RequestFadeOut(0.5f, Color.Black, true);
                     break;
-                case FSM.StateStep.OnTick:
+                case FSM.StateStep.Tick:
                     switch (ContextManager.Singleton.Fadestate)
                     {
-                        case FadeState.Faded:
+                        case FadeState.FadedOut:
                             ContextManager.Singleton.RequestFadeIn(0.5f);
                             if (_nextState == States.Vehicle)
                             {
@@ -3070,7 +3070,7 @@ namespace Paris.Game.HUD
                                 AudioManager.Singleton.PreloadMusic("MISC_Side_Mission_Loop", "MISC_Side_Mission_Intro");
                             }
                             break;
-                        case FadeState.NotFading:
+                        case FadeState.FadedIn:
                             // The side mission stops its music on exit, so returning to the map
                             // starts the map track here.
                             if (_nextState == States.Vehicle
@@ -3082,11 +3082,11 @@ namespace Paris.Game.HUD
                             break;
                     }
                     break;
-                case FSM.StateStep.OnRender:
+                case FSM.StateStep.Render:
                     // While fading in, or once the fade has ended, the overlay being entered is
                     // drawn. While fading out, the one being left is drawn, so the screen has
                     // content on both sides of the black.
-                    if (ContextManager.Singleton.Fadestate == FadeState.NotFading || ContextManager.Singleton.Fadestate == FadeState.FadingIn)
+                    if (ContextManager.Singleton.Fadestate == FadeState.FadedIn || ContextManager.Singleton.Fadestate == FadeState.FadingIn)
                     {
                         if (_nextState == States.SideMission)
                         {
@@ -3122,11 +3122,11 @@ namespace Paris.Game.HUD
         {
             switch (stateStep)
             {
-                case FSM.StateStep.OnStart:
+                case FSM.StateStep.Constructor:
                     _charContainer.SetInputEnabled(false);
                     AudioManager.Singleton.PlayMusic("MISC_Side_Mission_Loop", "MISC_Side_Mission_Intro");
                     break;
-                case FSM.StateStep.OnTick:
+                case FSM.StateStep.Tick:
                     _sideMissionMenu.Tick(deltaTime);
                     if (_sideMissionMenu.Hidden)
                     {
@@ -3139,10 +3139,10 @@ namespace Paris.Game.HUD
                         _fsm.ChangeState((byte)States.FadeToState);
                     }
                     break;
-                case FSM.StateStep.OnRender:
+                case FSM.StateStep.Render:
                     _sideMissionMenu.Render();
                     break;
-                case FSM.StateStep.OnEnd:
+                case FSM.StateStep.Destructor:
                     _charContainer.SetInputEnabled(true);
                     _sideMissionMenuInstigator = null;
                     // Music stops on exit, and FadeToState starts the map track once nothing is
@@ -3159,11 +3159,11 @@ namespace Paris.Game.HUD
         {
             switch (stateStep)
             {
-                case FSM.StateStep.OnStart:
+                case FSM.StateStep.Constructor:
                     _charContainer.SetInputEnabled(false);
                     _turtleLair.Show();
                     break;
-                case FSM.StateStep.OnTick:
+                case FSM.StateStep.Tick:
                     _turtleLair.Tick(deltaTime);
                     if (_turtleLair.Hidden)
                     {
@@ -3172,10 +3172,10 @@ namespace Paris.Game.HUD
                         _fsm.ChangeState((byte)States.FadeToState);
                     }
                     break;
-                case FSM.StateStep.OnRender:
+                case FSM.StateStep.Render:
                     _turtleLair.Render();
                     break;
-                case FSM.StateStep.OnEnd:
+                case FSM.StateStep.Destructor:
                     _charContainer.SetInputEnabled(true);
                     break;
             }
@@ -3190,7 +3190,7 @@ namespace Paris.Game.HUD
         {
             switch (stateStep)
             {
-                case FSM.StateStep.OnStart:
+                case FSM.StateStep.Constructor:
                     _waitingForPlayers.Visible = true;
 
                     WorldMapLevelWaypoint levelWaypointReview = _vehicle.CurrentWaypoint as WorldMapLevelWaypoint;
@@ -3200,7 +3200,7 @@ namespace Paris.Game.HUD
                     }
                     break;
 
-                case FSM.StateStep.OnTick:
+                case FSM.StateStep.Tick:
                     if (IsAcceptJustTriggered())
                     {
                         _vehicle.OnAccept();
@@ -3217,7 +3217,7 @@ namespace Paris.Game.HUD
                         }
                     }
                     break;
-                case FSM.StateStep.OnEnd:
+                case FSM.StateStep.Destructor:
                     _waitingForPlayers.Visible = false;
                     GameInfo.Singleton.SetOnlinePresence(OnlineGamePresence.WorldMap, 0, -1.0f);
                     break;

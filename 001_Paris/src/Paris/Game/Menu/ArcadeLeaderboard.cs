@@ -48,8 +48,8 @@ namespace Paris.Game.Menu
             base.Init();
             // The secondary labels must stay in the order All, Easy, Normal, Hard, because
             // UpdateDifficultyFilter selects them by index 0 to 3.
-            ButtonDisplay.SetLocID(MenuButtons.X, new LocID("mnuFilterDifficulty"));
-            ButtonDisplay.SetSecondaryLocIDs(MenuButtons.X,
+            ButtonDisplay.SetLocID(MenuButtons.MenuActionX, new LocID("mnuFilterDifficulty"));
+            ButtonDisplay.SetSecondaryLocIDs(MenuButtons.MenuActionX,
                 new LocID[] { new LocID("mnuFilterAll"), new LocID("mnuEasy"), new LocID("mnuNormal"), new LocID("mnuHard") });
         }
 
@@ -89,7 +89,7 @@ namespace Paris.Game.Menu
 
                 UpdateDifficultyFilter();
 
-                _fsm.ChangeState((byte)States.TransitionOut);
+                _fsm.ChangeState((byte)States.TurnPage);
             }
         }
 
@@ -100,16 +100,16 @@ namespace Paris.Game.Menu
             switch (SelectionDifficultyFilter)
             {
                 case FilterSelectionDifficulty.All:
-                    ButtonDisplay.SetSecondaryLocIDIndex(MenuButtons.X, 0, GameColors.TextSelected);
+                    ButtonDisplay.SetSecondaryLocIDIndex(MenuButtons.MenuActionX, 0, GameColors.TextSelected);
                     break;
                 case FilterSelectionDifficulty.Easy:
-                    ButtonDisplay.SetSecondaryLocIDIndex(MenuButtons.X, 1, GameColors.TextSelected);
+                    ButtonDisplay.SetSecondaryLocIDIndex(MenuButtons.MenuActionX, 1, GameColors.TextSelected);
                     break;
                 case FilterSelectionDifficulty.Normal:
-                    ButtonDisplay.SetSecondaryLocIDIndex(MenuButtons.X, 2, GameColors.TextSelected);
+                    ButtonDisplay.SetSecondaryLocIDIndex(MenuButtons.MenuActionX, 2, GameColors.TextSelected);
                     break;
                 case FilterSelectionDifficulty.Hard:
-                    ButtonDisplay.SetSecondaryLocIDIndex(MenuButtons.X, 3, GameColors.TextSelected);
+                    ButtonDisplay.SetSecondaryLocIDIndex(MenuButtons.MenuActionX, 3, GameColors.TextSelected);
                     break;
             }
             ButtonDisplay.RefreshLayout();
@@ -121,11 +121,11 @@ namespace Paris.Game.Menu
             return null;
         }
 
-        public override void StateInit(Paris.System.FSM.FSM.StateStep i_stateStep, float i_fDeltaTime)
+        public override void StateInit(global::Paris.System.FSM.FSM.StateStep i_stateStep, float i_fDeltaTime)
         {
             switch (i_stateStep)
             {
-                case Paris.System.FSM.FSM.StateStep.Enter:
+                case global::Paris.System.FSM.FSM.StateStep.Enter:
                     // The label is refreshed on entry so it shows the current filter when the
                     // screen is reopened. Arcade uses DataBackground and hides the survival and
                     // dimensions elements.
@@ -135,34 +135,34 @@ namespace Paris.Game.Menu
                     _menu.GetMenuObjectByName("DataBackgroundSurvival").Visible = false;
                     _menu.GetMenuObjectByName("DataBackground").Visible = true;
                     break;
-                case Paris.System.FSM.FSM.StateStep.Update:
+                case global::Paris.System.FSM.FSM.StateStep.Update:
                     break;
-                case Paris.System.FSM.FSM.StateStep.TransitionIn:
+                case global::Paris.System.FSM.FSM.StateStep.TransitionIn:
                     break;
-                case Paris.System.FSM.FSM.StateStep.TransitionOut:
+                case global::Paris.System.FSM.FSM.StateStep.TransitionOut:
                     break;
-                case Paris.System.FSM.FSM.StateStep.Exit:
+                case global::Paris.System.FSM.FSM.StateStep.Exit:
                     break;
             }
 
             base.StateInit(i_stateStep, i_fDeltaTime);
         }
 
-        public override void StateIdle(Paris.System.FSM.FSM.StateStep i_stateStep, float i_fDeltaTime)
+        public override void StateIdle(global::Paris.System.FSM.FSM.StateStep i_stateStep, float i_fDeltaTime)
         {
             // The base runs first, so X is added to the buttons it sets on Enter rather than being
             // overwritten by them.
             base.StateIdle(i_stateStep, i_fDeltaTime);
             switch (i_stateStep)
             {
-                case Paris.System.FSM.FSM.StateStep.Enter:
+                case global::Paris.System.FSM.FSM.StateStep.Enter:
                     // Buttons
-                    ActiveButtons |= MenuButtons.X;
+                    ActiveButtons |= MenuButtons.MenuActionX;
                     break;
-                case Paris.System.FSM.FSM.StateStep.TransitionIn:
-                case Paris.System.FSM.FSM.StateStep.TransitionOut:
-                case Paris.System.FSM.FSM.StateStep.Exit:
-                case Paris.System.FSM.FSM.StateStep.Update:
+                case global::Paris.System.FSM.FSM.StateStep.TransitionIn:
+                case global::Paris.System.FSM.FSM.StateStep.TransitionOut:
+                case global::Paris.System.FSM.FSM.StateStep.Exit:
+                case global::Paris.System.FSM.FSM.StateStep.Update:
                     break;
             }
         }

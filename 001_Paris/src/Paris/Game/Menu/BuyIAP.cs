@@ -141,7 +141,7 @@ public class BuyIAP : MenuBase
                 alertExtraDescription = alertExtraDescription.Replace("<store>", "AppStore");
 
                 ContextManager.Singleton.Popup.Show(
-                    PopupPriority.Level0, alertExtraDescription, PopupType.OK, Controller, (MenuButtons button) => { });
+                    PopupPriority.Regular, alertExtraDescription, PopupType.Ok, Controller, (MenuButtons button) => { });
             }
             return true;
         }
@@ -186,7 +186,7 @@ public class BuyIAP : MenuBase
         string alertExtraDescription = LocManager.Singleton.GetString("mnuPleaseWait");
 
         ContextManager.Singleton.Popup.Show(
-            PopupPriority.Level0, alertExtraDescription, PopupType.Loading, Controller);
+            PopupPriority.Regular, alertExtraDescription, PopupType.Ok, Controller);
 
         iOSServices.PurchaseManager.RestoreCompletedPurchases((string[] skus) =>
         {
@@ -202,7 +202,7 @@ public class BuyIAP : MenuBase
                 alertExtraDescription = LocManager.Singleton.GetString("mnuPurchaseRestored");
             }
             ContextManager.Singleton.Popup.Show(
-                PopupPriority.Level0, alertExtraDescription, PopupType.OK, Controller, (MenuButtons button) =>
+                PopupPriority.Regular, alertExtraDescription, PopupType.Ok, Controller, (MenuButtons button) =>
                 {
                     Hide();
                 });
@@ -214,7 +214,7 @@ public class BuyIAP : MenuBase
             alertExtraDescription = LocManager.Singleton.GetString("mnuRestorePurchasesFailed");
 
             ContextManager.Singleton.Popup.Show(
-                PopupPriority.Level0, alertExtraDescription, PopupType.OK, Controller);
+                PopupPriority.Regular, alertExtraDescription, PopupType.Ok, Controller);
         });
     }
 
@@ -229,7 +229,7 @@ public class BuyIAP : MenuBase
         string alertExtraDescription = LocManager.Singleton.GetString("mnuPurchaseError") + "\n" + LocManager.Singleton.GetString("mnuPurchaseErrorDesc");
 
         ContextManager.Singleton.Popup.Show(
-                PopupPriority.Level0, alertExtraDescription, PopupType.OK, Controller);
+                PopupPriority.Regular, alertExtraDescription, PopupType.Ok, Controller);
     }
 
     #region States
@@ -238,13 +238,13 @@ public class BuyIAP : MenuBase
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Enter:
+            case FSM.StateStep.Constructor:
                 ActiveButtons = MenuButtons.None;
                 break;
-            case FSM.StateStep.TransitionIn:
-            case FSM.StateStep.TransitionOut:
-            case FSM.StateStep.Exit:
-            case FSM.StateStep.Update:
+            case FSM.StateStep.PostTick:
+            case FSM.StateStep.Render:
+            case FSM.StateStep.Destructor:
+            case FSM.StateStep.Tick:
                 break;
         }
     }
@@ -253,10 +253,10 @@ public class BuyIAP : MenuBase
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Enter:
+            case FSM.StateStep.Constructor:
                 _frame.Visible = true;
                 // A, B and Start are active only while the offer is shown.
-                ActiveButtons = MenuButtons.A | MenuButtons.B | MenuButtons.Start;
+                ActiveButtons = MenuButtons.Accept | MenuButtons.Back | MenuButtons.MenuStart;
 
                 if (_fromWorldMap)
                 {
@@ -279,14 +279,14 @@ public class BuyIAP : MenuBase
                     _unlockGameText.OverrideString = LocManager.Singleton.GetString("mnuUnlockFullGame") + "\n" + LocManager.Singleton.GetString("mnuDiscount").Replace("<X>", $"{result}");
                 }
                 break;
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 // The menu is only ticked while the offer is shown.
                 _menu.Tick(deltaTime);
                 break;
-            case FSM.StateStep.TransitionIn:
-            case FSM.StateStep.TransitionOut:
+            case FSM.StateStep.PostTick:
+            case FSM.StateStep.Render:
                 break;
-            case FSM.StateStep.Exit:
+            case FSM.StateStep.Destructor:
                 _frame.Visible = false;
                 break;
         }

@@ -183,7 +183,7 @@ public class CharacterSelect : MultiplayerMenuBase
         ButtonDisplay.Icons.Init();
         ButtonDisplay.SetIcon(MenuButtons.Accept, "OkWhite");
         ButtonDisplay.SetIcon(MenuButtons.Back, "BackWhite");
-        ButtonDisplay.SetLocID(MenuButtons.Reset, new LocID("mnuPairControllers"));
+        ButtonDisplay.SetLocID(MenuButtons.MenuActionY, new LocID("mnuPairControllers"));
 
         // Update Audio
         AudioManager.Singleton.PlayMusic("MISC_Character_Select_Loop", "MISC_Character_Select_Intro");
@@ -684,7 +684,7 @@ public class CharacterSelect : MultiplayerMenuBase
         {
             // Only the host broadcasts. A client applying a received cap goes through this method
             // too but never re-sends, so the value does not echo back.
-            BinaryWriter writer = _charContainer.CreateContextMessage(CharacterSelectionContextMessage.SetMaxAllowedPlayer);
+            BinaryWriter writer = _charContainer.CreateContextMessage((CharacterSelectionContextMessage)ContextMessages.MaxPlayersChanged);
             writer.Write((byte)max);
             NetworkManagerBase.Singleton.PacketMan.Write(
                 (byte) CharacterSelectionContainer.ContextMessages.CharacterSelectionMessage, writer);
@@ -864,7 +864,7 @@ public class CharacterSelect : MultiplayerMenuBase
                     _fsm.ChangeState((byte) States.FadeToSection);
 
                     var writer1 =
-                        _charContainer.CreateContextMessage(CharacterSelectionContextMessage.GoToDimensionSkip);
+                        _charContainer.CreateContextMessage((CharacterSelectionContextMessage)ContextMessages.GoToDimensionSkip);
                     // Written as Int32 to match ReadInt32 on the receiving side.
                     writer1.Write(0);
                     NetworkManagerBase.Singleton.PacketMan.Write(
@@ -907,7 +907,7 @@ public class CharacterSelect : MultiplayerMenuBase
                                 _fsm.ChangeState((byte) States.FadeToSection);
                                 
                                 var writer =
-                                    _charContainer.CreateContextMessage(CharacterSelectionContextMessage.GoToDimensionSkip);
+                                    _charContainer.CreateContextMessage((CharacterSelectionContextMessage)ContextMessages.GoToDimensionSkip);
                                 writer.Write(save.HighestSurvivalLevel);
                                 NetworkManagerBase.Singleton.PacketMan.Write(
                                     (byte)CharacterSelectionContainer.ContextMessages.CharacterSelectionMessage, writer);
@@ -929,7 +929,7 @@ public class CharacterSelect : MultiplayerMenuBase
     
     public void OnDimensionSkipLevelChanged(byte level)
     {
-        var writer = _charContainer.CreateContextMessage(CharacterSelectionContextMessage.DimensionLevelChanged);
+        var writer = _charContainer.CreateContextMessage((CharacterSelectionContextMessage)ContextMessages.DimensionLevelChanged);
         writer.Write(level);
         NetworkManagerBase.Singleton.PacketMan.Write(
             (byte)CharacterSelectionContainer.ContextMessages.CharacterSelectionMessage, writer);
@@ -955,7 +955,7 @@ public class CharacterSelect : MultiplayerMenuBase
             bool playIntro = !GameInfo.Singleton.HasSeenSurvivalIntro;
             StartSurvival(playIntro);
 
-            var writer5 = _charContainer.CreateContextMessage(CharacterSelectionContextMessage.GoToSurvival);
+            var writer5 = _charContainer.CreateContextMessage((CharacterSelectionContextMessage)ContextMessages.GoToSurvival);
             // Clients look the dimension up by this name, so all peers run the same one.
             writer5.Write(GameInfo.Singleton.SurvivalInfo.CurrentDimension.Name);
             writer5.Write(playIntro);
@@ -978,7 +978,7 @@ public class CharacterSelect : MultiplayerMenuBase
             string path = GameSettings.Singleton.FirstStageName;
             StartLevel(path);
 
-            var writer = _charContainer.CreateContextMessage(CharacterSelectionContextMessage.GoToLevel);
+            var writer = _charContainer.CreateContextMessage((CharacterSelectionContextMessage)ContextMessages.GoToLevel);
             writer.Write(path);
             NetworkManagerBase.Singleton.PacketMan.Write(
                 (byte) CharacterSelectionContainer.ContextMessages.CharacterSelectionMessage, writer);
@@ -1045,11 +1045,11 @@ public class CharacterSelect : MultiplayerMenuBase
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Enter:
+            case FSM.StateStep.Constructor:
                 _currentIntroState = IntroAnimStates.NotStarted; 
                 _dimensionSkip.ResetController();
                 break;
-            case FSM.StateStep.Execute:
+            case FSM.StateStep.Tick:
                 UpdateIntro(deltaTime);
                 if (_currentIntroState == IntroAnimStates.Done)
                 {
@@ -1064,12 +1064,12 @@ public class CharacterSelect : MultiplayerMenuBase
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Enter:
+            case FSM.StateStep.Constructor:
                 // Entering Select or WaitingForPlayers directly marks the intro Done, so
                 // DisableInput does not stay on.
                 _currentIntroState = IntroAnimStates.Done;
                 break;
-            case FSM.StateStep.Execute:
+            case FSM.StateStep.Tick:
                 
                 if (!DisableInput)
                 {
@@ -1151,19 +1151,19 @@ public class CharacterSelect : MultiplayerMenuBase
             case GameMode.Arcade:
             {
                 rules.Add(new NetworkFindRules("ONLINEGAMEPRESENCE", ((byte) OnlineGamePresence.Arcade),
-                    NetworkFindComparion.None));
+                    NetworkFindComparion.Equal));
                 break;
             }
             case GameMode.Story:
             {
-                rules.Add(new NetworkFindRules("ONLINEGAMEPRESENCE",((byte) OnlineGamePresence.Story),
-                    NetworkFindComparion.None));
+                rules.Add(new NetworkFindRules("ONLINEGAMEPRESENCE",((byte) OnlineGamePresence.Stage),
+                    NetworkFindComparion.Equal));
                 break;
             }
             case GameMode.Survival:
             {
                 rules.Add(new NetworkFindRules("ONLINEGAMEPRESENCE", ((byte) OnlineGamePresence.Survival),
-                    NetworkFindComparion.None));
+                    NetworkFindComparion.Equal));
                 break;
             }
         }
@@ -1174,12 +1174,12 @@ public class CharacterSelect : MultiplayerMenuBase
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Enter:
+            case FSM.StateStep.Constructor:
                 _currentIntroState = IntroAnimStates.Done;
 
                 _waitingForPlayers.Visible = true;
                 break;
-            case FSM.StateStep.Execute:
+            case FSM.StateStep.Tick:
             
                 // The game launches automatically only for the host, only when the player count
                 // equals EngineSettings.MaxPlayers rather than the current cap, and only when
@@ -1191,7 +1191,7 @@ public class CharacterSelect : MultiplayerMenuBase
                     LaunchGame();
                 }
                 break;
-            case FSM.StateStep.Exit:
+            case FSM.StateStep.Destructor:
 
                 _waitingForPlayers.Visible = false;
 
@@ -1205,13 +1205,13 @@ public class CharacterSelect : MultiplayerMenuBase
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Enter:
+            case FSM.StateStep.Constructor:
                 // Character input is off for the whole fade. Exit turns it back on.
                 _charContainer.SetInputEnabled(false);
                 ContextManager.Singleton.RequestFadeOut(0.5f);
                 _localTimer = 0;
                 break;
-            case FSM.StateStep.Execute:
+            case FSM.StateStep.Tick:
                 // This runs in two phases. When fully faded out, the skip menu is marked visible
                 // and the fade-in starts. Once the fade state returns to None, the FSM moves to
                 // _nextState.
@@ -1220,7 +1220,7 @@ public class CharacterSelect : MultiplayerMenuBase
                     _dimensionSkipVisible = _nextState == States.DimensionSkip;
                     ContextManager.Singleton.RequestFadeIn(0.5f);
                 }
-                else if (ContextManager.Singleton.Fadestate == FadeState.None)
+                else if (ContextManager.Singleton.Fadestate == FadeState.FadedIn)
                 {
                     _fsm.ChangeState((byte) _nextState);
                 }
@@ -1234,7 +1234,7 @@ public class CharacterSelect : MultiplayerMenuBase
                 }
 
                 break;
-            case FSM.StateStep.Exit:
+            case FSM.StateStep.Destructor:
                 _charContainer.SetInputEnabled(true);
                 break;
         }
@@ -1246,10 +1246,10 @@ public class CharacterSelect : MultiplayerMenuBase
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Enter:
+            case FSM.StateStep.Constructor:
                 _charContainer.SetInputEnabled(false);
                 break;
-            case FSM.StateStep.Execute:
+            case FSM.StateStep.Tick:
                 _dimensionSkip.Tick(deltaTime);
 
                 // The game launches as soon as the skip menu reports itself hidden.
@@ -1261,7 +1261,7 @@ public class CharacterSelect : MultiplayerMenuBase
             case FSM.StateStep.Render:
                 _dimensionSkip.Render();
                 break;
-            case FSM.StateStep.Exit:
+            case FSM.StateStep.Destructor:
                 _charContainer.SetInputEnabled(true);
                 break;
         }

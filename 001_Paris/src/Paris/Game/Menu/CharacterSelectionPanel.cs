@@ -1506,7 +1506,7 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     {
                         if (_panel != null)
                         {
@@ -1541,7 +1541,7 @@ namespace Paris.Game.Menu
                         _owner?.AdjustPanelsEnabled();
                     }
                     break;
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Tick:
                     {
                         // Polls the player manager every tick, since joining happens outside this
                         // panel.
@@ -1551,7 +1551,7 @@ namespace Paris.Game.Menu
                         }
                     }
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     {
                         if (_pressToJoin != null)
                         {
@@ -1570,7 +1570,7 @@ namespace Paris.Game.Menu
             {
                 // Entering selection shows the selection controls and hides every in-game readout
                 // until the player is Ready again.
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     {
                         if (_panel != null)
                         {
@@ -1642,7 +1642,7 @@ namespace Paris.Game.Menu
                     }
 
                     break;
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Tick:
                     {
                         // While the lock is shown, the lock state is re-checked. The timer starts
                         // at -1 and is only ever decremented, so in practice UpdateLock runs every
@@ -1880,7 +1880,7 @@ namespace Paris.Game.Menu
                                                 // cleared when consumed.
                                                 if (_playerInfo.Controller.IsJustTriggered(_playerInfo.Controller.MenuAccept)
                                                     || ValidateCharacter
-                                                    || _playerInfo.Controller.GetControllerType() == ParisInputType.VR)
+                                                    || _playerInfo.Controller.GetControllerType() == ParisInputType.Debug)
                                                 {
                                                     ValidateCharacter = false;
                                                     if ((_playerInfo != null) && _playerInfo.IsLocalPlayer && (ConfirmCharacter != null))
@@ -1947,7 +1947,7 @@ namespace Paris.Game.Menu
                                                             }
                                                             else
                                                             {
-                                                                _playerInfo.Controller.SetRumble(RumbleLevel.Medium, 0.15f);
+                                                                _playerInfo.Controller.SetRumble(RumbleLevel.Mid, 0.15f);
                                                                 int paletteIndex = _characterPanel == null ? 1 : _characterPanel.Animator.CurrentAnimationTextureID;
                                                                 ConfirmCharacter(_index, paletteIndex);
                                                                 if (!_playerInfo.StartedGame)
@@ -1970,7 +1970,7 @@ namespace Paris.Game.Menu
                         }
                     }
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     break;
                 default:
                     break;
@@ -1981,7 +1981,7 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     {
                         // The palette step exists only on the selection screen. Other modes
                         // confirm character and palette together.
@@ -2063,7 +2063,7 @@ namespace Paris.Game.Menu
                         }
                     }
                     break;
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Tick:
                     {
                         if (_mode == CharacterSelectMode.CharacterSelectMenu)
                         {
@@ -2183,12 +2183,12 @@ namespace Paris.Game.Menu
                                         // choose, so the palette is confirmed on the first tick
                                         // without input.
                                         if (_playerInfo.Controller.IsJustTriggered(_playerInfo.Controller.MenuAccept)
-                                            || _playerInfo.Controller.GetControllerType() == ParisInputType.VR
+                                            || _playerInfo.Controller.GetControllerType() == ParisInputType.Debug
                                             || SettingsSaveGame.StaticForceClassicPalette)
                                         {
                                             if ((_playerInfo != null) && _playerInfo.IsLocalPlayer && (ConfirmPalette != null))
                                             {
-                                                _playerInfo.Controller.SetRumble(RumbleLevel.Medium, 0.15f);
+                                                _playerInfo.Controller.SetRumble(RumbleLevel.Mid, 0.15f);
                                                 int paletteIndex = _portrait == null ? 1 : _portrait.Animator.CurrentAnimationTextureID;
                                                 ConfirmPalette(_index, paletteIndex);
                                                 _playerInfo.StartGame();
@@ -2212,7 +2212,7 @@ namespace Paris.Game.Menu
                         }
                     }
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     break;
                 default:
                     break;
@@ -2223,7 +2223,7 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     {
                         _pressToJoin.Visible = false;
                         _characterSelectGroup.Visible = true;
@@ -2256,7 +2256,7 @@ namespace Paris.Game.Menu
                         _panel.Visible = true;
                     }
                     break;
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Tick:
                     {
                         if ((_playerInfo != null)
                             && (_playerInfo.Controller != null)
@@ -2299,7 +2299,7 @@ namespace Paris.Game.Menu
                         }
                     }
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     break;
                 default:
                     break;
@@ -2310,7 +2310,7 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     {
                         _pressToJoin.Visible = false;
                         _characterSelectGroup.Visible = true;
@@ -2402,7 +2402,7 @@ namespace Paris.Game.Menu
                         }
                     }
                     break;
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Tick:
                     {
                         if (PlayerManager.Singleton.GetPlayerByID(_index) == null)
                         {
@@ -2481,11 +2481,11 @@ namespace Paris.Game.Menu
                                      || ((Scene2d.Active.HUD is MainHUD mainHUD) && (mainHUD.RadicalModeHUD.Instigator == _player)))
                                 {
                                     _ninjaPowerBar1.SetRatio(0.0f,
-                                        0.0f, AnimatedGaugeBar.AnimationMethod.AlwaysInterpolate);
+                                        0.0f, AnimatedGaugeBar.AnimationMethod.Linear);
                                     _ninjaPowerBar2.SetRatio(0.0f,
-                                        0.0f, AnimatedGaugeBar.AnimationMethod.AlwaysInterpolate);
+                                        0.0f, AnimatedGaugeBar.AnimationMethod.Linear);
                                     _ninjaPowerBar3.SetRatio(0.0f,
-                                        0.0f, AnimatedGaugeBar.AnimationMethod.AlwaysInterpolate);
+                                        0.0f, AnimatedGaugeBar.AnimationMethod.Linear);
 
 
                                     const float period = 0.15f;
@@ -2508,7 +2508,7 @@ namespace Paris.Game.Menu
                                     {
                                         // The fill is the remaining fraction of RadicalModeTime,
                                         // clamped to 0..1.
-                                        radicalGaugeBar.SetRatio(ParisMath.Clamp(_player.RadicalModeTimer / GameSettings.Singleton.RadicalModeTime, 0.0f, 1.0f), 0.0f, AnimatedGaugeBar.AnimationMethod.AlwaysInterpolate);
+                                        radicalGaugeBar.SetRatio(ParisMath.Clamp(_player.RadicalModeTimer / GameSettings.Singleton.RadicalModeTime, 0.0f, 1.0f), 0.0f, AnimatedGaugeBar.AnimationMethod.Linear);
                                     }
 
                                     _ninjaPowerCount.Visible = false;
@@ -2523,13 +2523,13 @@ namespace Paris.Game.Menu
                                     // three.
                                     _ninjaPowerBar1.SetRatio(((_player.NinjaPowerStackCount == 0)
                                         ? ((float)_player.NP) / ((float)_player.MaxNP) : 1.0f),
-                                        0.0f, AnimatedGaugeBar.AnimationMethod.AlwaysInterpolate);
+                                        0.0f, AnimatedGaugeBar.AnimationMethod.Linear);
                                     _ninjaPowerBar2.SetRatio(((_player.NinjaPowerStackCount < 1)
                                         ? 0.0f : ((_player.NinjaPowerStackCount > 1) ? 1.0f : ((float)_player.NP) / ((float)_player.MaxNP))),
-                                        0.0f, AnimatedGaugeBar.AnimationMethod.AlwaysInterpolate);
+                                        0.0f, AnimatedGaugeBar.AnimationMethod.Linear);
                                     _ninjaPowerBar3.SetRatio(((_player.NinjaPowerStackCount < 2)
                                         ? 0.0f : ((_player.NinjaPowerStackCount > 2) ? 1.0f : ((float)_player.NP) / ((float)_player.MaxNP))),
-                                        0.0f, AnimatedGaugeBar.AnimationMethod.AlwaysInterpolate);
+                                        0.0f, AnimatedGaugeBar.AnimationMethod.Linear);
 
                                     _ninjaPowerCount.Visible = true;
                                 }
@@ -2581,7 +2581,7 @@ namespace Paris.Game.Menu
                                 // continues left. Arcade co-op with continues left goes to the
                                 // continue prompt instead. Reset makes the Arcade choice from
                                 // continues alone, without the player count.
-                                if ((GameInfo.Singleton.GameMode == GameMode.Normal)
+                                if ((GameInfo.Singleton.GameMode == GameMode.Story)
                                      || GameInfo.Singleton.GameMode == GameMode.Survival
                                     || (GameInfo.Singleton.GameMode == GameMode.Arcade
                                         && (PlayerManager.Singleton.Players.Count == 1))
@@ -2698,7 +2698,7 @@ namespace Paris.Game.Menu
                         }
                     }
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     {
                         if (_radicalPrompt != null)
                         {
@@ -2715,7 +2715,7 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     {
                         _pressToJoin.Visible = false;
 
@@ -2725,7 +2725,7 @@ namespace Paris.Game.Menu
                         _gameOverPanel.Visible = true;
                     }
                     break;
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Tick:
                     {
                         if (PlayerManager.Singleton.GetPlayerByID(_index) == null)
                         {
@@ -2745,7 +2745,7 @@ namespace Paris.Game.Menu
                         }
                     }
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     {
                         _characterPanel.Visible = true;
                         _gameOverPanel.Visible = false;
@@ -2760,7 +2760,7 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     {
                         _pressToJoin.Visible = false;
 
@@ -2779,7 +2779,7 @@ namespace Paris.Game.Menu
                         }
                     }
                     break;
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Tick:
                     {
                         // Remote players see no continue controls. Local players see touch or
                         // gamepad controls to match their input type.
@@ -2877,7 +2877,7 @@ namespace Paris.Game.Menu
                         }
                     }
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     {
                         _characterPanel.Visible = true;
                         _continuePanel.Visible = false;
@@ -2896,13 +2896,13 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     {
                         _characterPanel.Visible = false;
                         _continuePanel.Visible = true;
                     }
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     {
                         _characterPanel.Visible = true;
                         _continuePanel.Visible = false;

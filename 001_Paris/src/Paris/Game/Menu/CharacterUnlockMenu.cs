@@ -23,7 +23,7 @@ namespace Paris.Game.Menu
 
         // Constructor
         public CharacterUnlockMenu()
-            : base(MenuButtons.A, "Menu\\Project\\CharacterUnlocked")
+            : base(MenuButtons.Accept, "Menu\\Project\\CharacterUnlocked")
         {
         }
 
@@ -35,7 +35,7 @@ namespace Paris.Game.Menu
             ButtonDisplay.Icons.AnimationSetPath = "2d\\Animations\\Menu\\Common\\Icons\\Icons";
             ButtonDisplay.Icons.Init();
 
-            ButtonDisplay.SetIcon(MenuButtons.A, "OkWhite");
+            ButtonDisplay.SetIcon(MenuButtons.Accept, "OkWhite");
 
             // A missing or differently typed AcceptButton makes Init throw; Tick relies on this
             // field being set.
@@ -58,7 +58,7 @@ namespace Paris.Game.Menu
                 {
                     // Only heroes waiting in Saved become Unlocked; heroes in any other state are
                     // left alone, so running Reset again changes nothing.
-                    if (hero.Lockstate == LockState.Saved)
+                    if (hero.Lockstate == LockState.JustUnlocked)
                     {
                         hero.Lockstate = LockState.Unlocked;
                         needsSave = true;

@@ -388,12 +388,12 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     Scene2d.Active.HUD.ButtonDisplay.ActiveButtons = MenuButtons.None;
                     break;
-                case FSM.StateStep.Exit: break;
-                case FSM.StateStep.First: break;
-                case FSM.StateStep.Last: break;
+                case FSM.StateStep.Destructor: break;
+                case FSM.StateStep.PostTick: break;
+                case FSM.StateStep.Render: break;
                 case FSM.StateStep.Tick: break;
                 default: return;
             }
@@ -403,24 +403,24 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     // The confirm prompt is shown only on the host. Tick re-applies it every frame
                     // while idle.
-                    Scene2d.Active.HUD.ButtonDisplay.ActiveButtons = NetworkManager.Singleton.IsHost ? MenuButtons.Confirm : MenuButtons.None;
+                    Scene2d.Active.HUD.ButtonDisplay.ActiveButtons = NetworkManager.Singleton.IsHost ? MenuButtons.Accept : MenuButtons.None;
                     // This is entered both at the end of the tally and from the
                     // WaitForCompletionMessage fallback, so the voice line plays in either case.
                     AudioManager.Singleton.PlaySound(AudioManager.Singleton.GetSFXIDByName("VO\\LevelComplete")); 
                     GameContextManager.Singleton.MultiDash.Visible = true;
                     GameContextManager.Singleton.MultiDash.ShowDetailedStatusTextNextToTouchButton = false;
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     Scene2d.Active.HUD.ButtonDisplay.ActiveButtons = MenuButtons.None;
                     GameContextManager.Singleton.MultiDash.ShowDetailedStatusTextNextToTouchButton = true;
                     break;
-                case FSM.StateStep.First: break;
-                case FSM.StateStep.Last: break;
+                case FSM.StateStep.PostTick: break;
+                case FSM.StateStep.Render: break;
                 case FSM.StateStep.Tick:
-                    Scene2d.Active.HUD.ButtonDisplay.ActiveButtons = NetworkManager.Singleton.IsHost ? MenuButtons.Confirm : MenuButtons.None;
+                    Scene2d.Active.HUD.ButtonDisplay.ActiveButtons = NetworkManager.Singleton.IsHost ? MenuButtons.Accept : MenuButtons.None;
                     break;
                 default: return;
             }
@@ -430,14 +430,14 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     // A client waits up to 15 seconds for the completion data.
                     _stateTimer = 15.0f;
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     break;
-                case FSM.StateStep.First: break;
-                case FSM.StateStep.Last: break;
+                case FSM.StateStep.PostTick: break;
+                case FSM.StateStep.Render: break;
                 case FSM.StateStep.Tick:
                     _stateTimer -= deltaTime;
                     if (CompletionInfo != null)
@@ -459,13 +459,13 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     _stateTimer = 0;
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     break;
-                case FSM.StateStep.First: break;
-                case FSM.StateStep.Last: break;
+                case FSM.StateStep.PostTick: break;
+                case FSM.StateStep.Render: break;
                 case FSM.StateStep.Tick:
                     _stateTimer += deltaTime;
                     if (_stateTimer >= GameSettings.Singleton.CompletionPreAnimDelay)
@@ -486,7 +486,7 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     _darkBG.Visible = true;
                     _stateTimer = 0;
                     _darkBG.Color = Color.Black.WithAlphaByte(0);
@@ -503,11 +503,11 @@ namespace Paris.Game.Menu
                         _fsm.ChangeState((byte)States.WaitForFlash);
                     }
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     _darkBG.Color = _darkBG.Color.WithAlphaByte(_fadeToBlackAlpha);
                     break;
-                case FSM.StateStep.First: break;
-                case FSM.StateStep.Last: break;
+                case FSM.StateStep.PostTick: break;
+                case FSM.StateStep.Render: break;
                 default: return;
             }
         }
@@ -517,13 +517,13 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     _stateTimer = 0;
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     break;
-                case FSM.StateStep.First: break;
-                case FSM.StateStep.Last: break;
+                case FSM.StateStep.PostTick: break;
+                case FSM.StateStep.Render: break;
                 case FSM.StateStep.Tick:
                     _stateTimer += deltaTime;
 
@@ -540,15 +540,15 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     _flashBox.Visible = true;
                     _stateTimer = 0;
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     _flashBox.Visible = false;
                     break;
-                case FSM.StateStep.First: break;
-                case FSM.StateStep.Last: break;
+                case FSM.StateStep.PostTick: break;
+                case FSM.StateStep.Render: break;
                 case FSM.StateStep.Tick:
                     _stateTimer += deltaTime;
 
@@ -564,7 +564,7 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                 {
                     if (GameInfo.Singleton.CurrentStageData != null)
                     {
@@ -583,14 +583,14 @@ namespace Paris.Game.Menu
                     _stateTimer = 0;
                     break;
                 }
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                 {
                     _levelCompleteTitle.TextColor = _levelCompleteTitleColor;
                     _levelCompleteTitle.InnerOutlineColor = Color.Black;
                     break;
                 }
-                case FSM.StateStep.First: break;
-                case FSM.StateStep.Last: break;
+                case FSM.StateStep.PostTick: break;
+                case FSM.StateStep.Render: break;
                 case FSM.StateStep.Tick:
                     // The lerp factor runs from 0 to just under 1 over ANIM_TEXTFLASH_TIME. Exit
                     // sets the final colors.
@@ -611,14 +611,14 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     _stateTimer = 0;
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
 
                     break;
-                case FSM.StateStep.First: break;
-                case FSM.StateStep.Last: break;
+                case FSM.StateStep.PostTick: break;
+                case FSM.StateStep.Render: break;
                 case FSM.StateStep.Tick:
                     _stateTimer += deltaTime;
                     if (_stateTimer > ANIM_WAITFORTIME_TIME)
@@ -633,7 +633,7 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                 {
                     _time.Visible = true;
                     _timeCounter = 0;
@@ -644,14 +644,14 @@ namespace Paris.Game.Menu
                     _stateTimer = 0;
                     break;
                 }
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                 {
                     TimeSpan t = TimeSpan.FromSeconds(CompletionInfo.TimeInStage);
                     _timeValue.OverrideString = $"{t:mm\\:ss\\.ff}";
                     break;
                 }
-                case FSM.StateStep.First: break;
-                case FSM.StateStep.Last: break;
+                case FSM.StateStep.PostTick: break;
+                case FSM.StateStep.Render: break;
                 case FSM.StateStep.Tick:
                 {
                     // The cast to int truncates to whole seconds, so the hundredths show .00
@@ -678,17 +678,17 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     _totalHitsValue.Value = 0;
                     _totalHits.Visible = true;
                     // The value stays hidden until ShowTotalHitsValue starts counting.
                     _totalHitsValue.Visible = false;
                     _stateTimer = 0;
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     break;
-                case FSM.StateStep.First: break;
-                case FSM.StateStep.Last: break;
+                case FSM.StateStep.PostTick: break;
+                case FSM.StateStep.Render: break;
                 case FSM.StateStep.Tick:
                     _stateTimer += deltaTime;
                     if (_stateTimer > ANIM_SHOWTOTALHITS_TIME)
@@ -704,7 +704,7 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                 {
                     _totalHitsValue.Visible = true;
                     LevelCompletedExtraInfo completionInfo = CompletionInfo;
@@ -717,15 +717,15 @@ namespace Paris.Game.Menu
                     _stateTimer = 0;
                     break;
                 }
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                 {
                     // Exit writes the exact total, because the last truncated tick value is below
                     // it.
                     _totalHitsValue.Value = _totalHitsFloat;
                     break;
                 }
-                case FSM.StateStep.First: break;
-                case FSM.StateStep.Last: break;
+                case FSM.StateStep.PostTick: break;
+                case FSM.StateStep.Render: break;
                 case FSM.StateStep.Tick:
                 {
                     // For example, 37 hits at timer 0.09 of 0.18 gives 18.
@@ -745,7 +745,7 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                 {
                     foreach (AnimatedObjectControl anim in _longestHitStreakWinners)
                     {
@@ -757,13 +757,13 @@ namespace Paris.Game.Menu
                     _stateTimer = 0;
                     break;
                 }
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                 {
                     _totalHitsValue.Value = _totalHitsFloat;
                     break;
                 }
-                case FSM.StateStep.First: break;
-                case FSM.StateStep.Last: break;
+                case FSM.StateStep.PostTick: break;
+                case FSM.StateStep.Render: break;
                 case FSM.StateStep.Tick:
                 {
                     _stateTimer += deltaTime;
@@ -781,7 +781,7 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                 {
                     _longestHitStreakValue.Visible = true;
                     LevelCompletedExtraInfo completionInfo = CompletionInfo;
@@ -792,13 +792,13 @@ namespace Paris.Game.Menu
                     _stateTimer = 0;
                     break;
                 }
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                 {
                     _longestHitStreakValue.Value = _longestStreakFloat;
                     break;
                 }
-                case FSM.StateStep.First: break;
-                case FSM.StateStep.Last: break;
+                case FSM.StateStep.PostTick: break;
+                case FSM.StateStep.Render: break;
                 case FSM.StateStep.Tick:
                 {
                     // This uses the same truncated count-up as total hits. Exit writes the exact
@@ -828,7 +828,7 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                 {
                     _longestStreakPlayerCount = 0;
                     for (int i = 0; i < _longestHitStreakWinners.Count; ++i)
@@ -874,12 +874,12 @@ namespace Paris.Game.Menu
                     _stateTimer = 0;
                     break;
                 }
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                 {
                     break;
                 }
-                case FSM.StateStep.First: break;
-                case FSM.StateStep.Last: break;
+                case FSM.StateStep.PostTick: break;
+                case FSM.StateStep.Render: break;
                 case FSM.StateStep.Tick:
                 {
                     _stateTimer += deltaTime;
@@ -909,7 +909,7 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                 {
                     //// Get list of players with KO counts.
                     _totalKOPlayerIDs.Clear();
@@ -962,10 +962,10 @@ namespace Paris.Game.Menu
                     _stateTimer = 0;
                     break;
                 }
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     break;
-                case FSM.StateStep.First: break;
-                case FSM.StateStep.Last: break;
+                case FSM.StateStep.PostTick: break;
+                case FSM.StateStep.Render: break;
                 case FSM.StateStep.Tick:
 
                     _stateTimer += deltaTime;
@@ -982,12 +982,12 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                 {
                     _stateTimer = 0;
                     break;
                 }
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                 {
                     // Exit writes the exact final KO counts, because the last truncated tick is
                     // below the target. With zero qualifying slots nothing is written and the solo
@@ -1006,8 +1006,8 @@ namespace Paris.Game.Menu
 
                     break;
                 }
-                case FSM.StateStep.First: break;
-                case FSM.StateStep.Last: break;
+                case FSM.StateStep.PostTick: break;
+                case FSM.StateStep.Render: break;
                 case FSM.StateStep.Tick:
                 {
                     if(_totalKOPlayerIDs.Count == 1)
@@ -1046,7 +1046,7 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                 {
                     byte bestIndex = 0;
                     // The comparison is strict, so on a tie the earliest listed player keeps the
@@ -1067,12 +1067,12 @@ namespace Paris.Game.Menu
                     _stateTimer = 0;
                     break;
                 }
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                 {
                     break;
                 }
-                case FSM.StateStep.First: break;
-                case FSM.StateStep.Last: break;
+                case FSM.StateStep.PostTick: break;
+                case FSM.StateStep.Render: break;
                 case FSM.StateStep.Tick:
                 {
                     _stateTimer += deltaTime;
@@ -1090,7 +1090,7 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     _soloRewardText.Visible = true;
                     // The solo reward text shrinks from 2x to 1x. At timer 0.1 of 0.2 the scale is
                     // 1.5.
@@ -1098,11 +1098,11 @@ namespace Paris.Game.Menu
                     _rewardTextScale = _soloRewardText.Scale;
                     _stateTimer = 0;
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     _soloRewardText.Scale = 1;
                     break;
-                case FSM.StateStep.First: break;
-                case FSM.StateStep.Last: break;
+                case FSM.StateStep.PostTick: break;
+                case FSM.StateStep.Render: break;
                 case FSM.StateStep.Tick:
                     _soloRewardText.Scale = MathHelper.Lerp(_rewardTextScale, 1, _stateTimer / ANIM_SHOWSOLOREWARDTEXT_TIME);
                     _stateTimer += deltaTime;
@@ -1118,7 +1118,7 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                 {
                     LevelCompletedExtraInfo completionInfo = CompletionInfo;
                     if (completionInfo != null)
@@ -1151,7 +1151,7 @@ namespace Paris.Game.Menu
                             {
                                 // Only the award winner's controller rumbles, and only if that
                                 // player and controller exist locally.
-                                winnerInfo.Controller.SetRumble(RumbleLevel.Level1, 1.0f);
+                                winnerInfo.Controller.SetRumble(RumbleLevel.Light, 1.0f);
                             }
                         }
                     }
@@ -1159,12 +1159,12 @@ namespace Paris.Game.Menu
 
                     break;
                 }
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                 {
                     break;
                 }
-                case FSM.StateStep.First: break;
-                case FSM.StateStep.Last: break;
+                case FSM.StateStep.PostTick: break;
+                case FSM.StateStep.Render: break;
                 case FSM.StateStep.Tick:
                 {
                     _stateTimer += deltaTime;
@@ -1181,17 +1181,17 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     _rewardWinnerTitle.Visible = true;
                     _rewardBanner.Visible = true;
                     _rewardTextScale = _soloRewardText.Scale;
                     _stateTimer = 0;
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     _rewardWinnerTitle.Scale = 1;
                     break;
-                case FSM.StateStep.First: break;
-                case FSM.StateStep.Last: break;
+                case FSM.StateStep.PostTick: break;
+                case FSM.StateStep.Render: break;
                 case FSM.StateStep.Tick:
                     // The banner title shrinks from the scale captured on Enter down to 1 over
                     // ANIM_SHOWREWARDBANNER_TIME. Exit sets exactly 1.
@@ -1209,7 +1209,7 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                 {
                     // The shake is vertical only, ANIM_SHAKE_INTENSITY units for
                     // ANIM_SHAKECAMERA_TIME seconds.
@@ -1217,13 +1217,13 @@ namespace Paris.Game.Menu
                     _stateTimer = 0;
                     break;
                 }
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                 {
                     _soloRewardText.Scale = 1;
                     break;
                 }
-                case FSM.StateStep.First: break;
-                case FSM.StateStep.Last: break;
+                case FSM.StateStep.PostTick: break;
+                case FSM.StateStep.Render: break;
                 case FSM.StateStep.Tick:
                 {
                     _stateTimer += deltaTime;
@@ -1250,14 +1250,14 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     _rewardWinnerText.Visible = true;
                     _stateTimer = 0;
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     break;
-                case FSM.StateStep.First: break;
-                case FSM.StateStep.Last: break;
+                case FSM.StateStep.PostTick: break;
+                case FSM.StateStep.Render: break;
                 case FSM.StateStep.Tick:
                     _stateTimer += deltaTime;
                     if (_stateTimer > ANIM_SHOWREWARDTEXT_TIME)
@@ -1273,17 +1273,17 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     _stateTimer = 0;
                     // Button prompts are cleared on both Enter and Exit, so none stay visible
                     // while closing.
                     Scene2d.Active.HUD.ButtonDisplay.ActiveButtons = MenuButtons.None;
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     Scene2d.Active.HUD.ButtonDisplay.ActiveButtons = MenuButtons.None;
                     break;
-                case FSM.StateStep.First: break;
-                case FSM.StateStep.Last: break;
+                case FSM.StateStep.PostTick: break;
+                case FSM.StateStep.Render: break;
                 case FSM.StateStep.Tick:
                     _stateTimer += deltaTime;
                     if (_stateTimer > ANIM_DISAPPEAR_TIME)

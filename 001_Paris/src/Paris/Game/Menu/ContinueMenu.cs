@@ -196,7 +196,7 @@ namespace Paris.Game.Menu
                         // Peers take this byte as their new continue count, so it is the count
                         // after one is spent (3 left sends 2). It is written for either choice.
                         bw.Write((byte)(GameInfo.Singleton.ArcadeContinuesLeft - 1));
-                        NetworkManagerBase.Singleton.PacketMan.Write(PacketType.ContextData, bw, true);
+                        NetworkManagerBase.Singleton.PacketMan.Write(PacketType.ContextMessage, bw, true);
                         switch (_continueMenuSelection.Selection)
                         {
                             // Continue
@@ -223,11 +223,11 @@ namespace Paris.Game.Menu
 
             switch (stateStep)
             {
-                case FSM.StateStep.Init:
+                case FSM.StateStep.Constructor:
                     _menu.Focus = _continueMenuSelection;
                     break;
 
-                case FSM.StateStep.Inside:
+                case FSM.StateStep.Tick:
                     // Selection changes are sent only from the host so that client menus stay in
                     // step with it.
                     if (_continueMenuSelection.HasChanged)
@@ -236,12 +236,12 @@ namespace Paris.Game.Menu
                         {
                             BinaryWriter bw = CreateContextMessage(NetworkMessages.SelectionChange);
                             bw.Write((byte)_continueMenuSelection.Selection);
-                            NetworkManagerBase.Singleton.PacketMan.Write(PacketType.ContextData, bw, true);
+                            NetworkManagerBase.Singleton.PacketMan.Write(PacketType.ContextMessage, bw, true);
                         }
                     }
                     break;
 
-                case FSM.StateStep.Remove:
+                case FSM.StateStep.Destructor:
                     // Focus is cleared when the state ends, so the menu no longer targets this
                     // control.
                     _menu.Focus = null;

@@ -36,7 +36,7 @@ namespace Paris.Game.Menu
 
         float _localTimer;
 
-        public CreditsMenu() : base(MenuButtons.A, "Menu\\Project\\Credits")
+        public CreditsMenu() : base(MenuButtons.Accept, "Menu\\Project\\Credits")
         {
         }
 
@@ -45,12 +45,12 @@ namespace Paris.Game.Menu
             base.Init();
             ButtonDisplay.Icons.AnimationSetPath = "2d\\Animations\\Menu\\Common\\Icons\\Icons";
             ButtonDisplay.Icons.Init();
-            ButtonDisplay.SetIcon(MenuButtons.A, "OkWhite");
-            ButtonDisplay.SetIcon(MenuButtons.B, "BackWhite");
+            ButtonDisplay.SetIcon(MenuButtons.Accept, "OkWhite");
+            ButtonDisplay.SetIcon(MenuButtons.Back, "BackWhite");
 
             ButtonDisplay.Font.ID = "NutshellNewsOutline";
             ButtonDisplay.TextOutlineColor = new Color(0, 80, 208, 255);
-            ButtonDisplay.TextCase = TextCase.Upper;
+            ButtonDisplay.TextCase = TextCase.Uppercase;
             _creditGroup = (GroupControl)_menu.GetMenuObjectByName("CreditGroup");
             _blimp = (AnimatedObjectControl)_menu.GetMenuObjectByName("TurtleBlimp");
             _fastForwardButton = (TouchButtonControl)_menu.GetMenuObjectByName("FastForwardButton");
@@ -75,7 +75,7 @@ namespace Paris.Game.Menu
                         legalTextControl.TextColor = Color.White;
                         legalTextControl.OverrideString = txt;
                         legalTextControl.Position = textPosition;
-                        legalTextControl.TextAlignement = Alignment.CENTER;
+                        legalTextControl.TextAlignement = Alignment.Centered;
                         legalTextControl.Init();
                         _creditGroup.AddChild(legalTextControl);
                         textPosition.Y += 12;
@@ -89,7 +89,7 @@ namespace Paris.Game.Menu
                 {
                     MenuTextControl categoryTextControl = new MenuTextControl();
                     categoryTextControl.OutlineColor = Color.Black;
-                    categoryTextControl.TextAlignement = Alignment.CENTER;
+                    categoryTextControl.TextAlignement = Alignment.Centered;
                     categoryTextControl.Position = textPosition;
                     if (info.SectionStart)
                     {
@@ -104,7 +104,7 @@ namespace Paris.Game.Menu
                     {
                         categoryTextControl.TextFont.ID = "BigAppleOutline";
                         categoryTextControl.TextColor = GameColors.Yellow;
-                        categoryTextControl.Case = TextCase.Upper;
+                        categoryTextControl.Case = TextCase.Uppercase;
                         // The last entry is placed after its extra gap, unlike the others, which
                         // are placed before the cursor advances.
                         if (i == (CreditsData.TEAM.Length - 1))
@@ -140,7 +140,7 @@ namespace Paris.Game.Menu
                         MenuTextControl nameTextControl = new MenuTextControl();
                         nameTextControl.TextColor = Color.White;
                         nameTextControl.OutlineColor = Color.Black;
-                        nameTextControl.TextAlignement = Alignment.CENTER;
+                        nameTextControl.TextAlignement = Alignment.Centered;
                         nameTextControl.TextFont.ID = "BigAppleOutline";
                         nameTextControl.Position = textPosition;
                         nameTextControl.OverrideString = txt;
@@ -223,7 +223,7 @@ namespace Paris.Game.Menu
                         // the unlock screen.
                         string nextContext = Paris.Game.Data.GameSettings.Singleton.GameContextMainMenu;
 
-                        if (GameInfo.Singleton.GameMode == GameMode.MISSION)
+                        if (GameInfo.Singleton.GameMode == GameMode.Story)
                         {
                             SaveGame save = CalteRia.System.PlayerManager.Singleton.LocalHostPlayer.Save as SaveGame;
                             if (save != null)

@@ -67,11 +67,11 @@ namespace Paris.Game.Menu
             if (SaveGame.GetSurvivalPowerLevelStrictRequirements(level, HeroInfo.GetSurvivalCrystalTotal(), out int currentGoal, out int left))
             {
                 Assert.Throw(currentGoal >= 0, "Bad level requirement");
-                gauge.SetRatio((float)left / (float)currentGoal, 0, AnimatedGaugeBar.AnimationMethod.INSTANT);
+                gauge.SetRatio((float)left / (float)currentGoal, 0, AnimatedGaugeBar.AnimationMethod.Linear);
             }
             else
             {
-                gauge.SetRatio(1, 0, AnimatedGaugeBar.AnimationMethod.INSTANT);
+                gauge.SetRatio(1, 0, AnimatedGaugeBar.AnimationMethod.Linear);
             }
 
             AnimatedObjectControl levelIcon = (AnimatedObjectControl)_menuGroup.GetChildObject("CharacterListItemLevelIcon");

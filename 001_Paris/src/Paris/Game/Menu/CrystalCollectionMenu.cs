@@ -186,7 +186,7 @@ namespace Paris.Game.Menu
             ButtonDisplay.Icons.AnimationSetPath = "2d\\Animations\\Menu\\Common\\Icons\\Icons";
             ButtonDisplay.Icons.Init();
             ButtonDisplay.SetIcon(MenuButtons.Back, "BackWhite");
-            ButtonDisplay.TextCase = TextCase.Upper;
+            ButtonDisplay.TextCase = TextCase.Uppercase;
             ButtonDisplay.Font = new FontID("NutshellNewsOutline");
 
             _fsm.SetState((byte)States.Hidden);
@@ -313,7 +313,7 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     ActiveButtons = MenuButtons.None;
                     break;
                 default:
@@ -325,7 +325,7 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     // The list is rebuilt from _allHeroSelectionItems every time the menu becomes
                     // visible, so it reflects the last Reset.
                     _characterSelection.Clear();
@@ -340,7 +340,7 @@ namespace Paris.Game.Menu
                     // first hero.
                     UpdateWithSelection();
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     if (CheatManager.Singleton.IsCheatDebugEnabled())
                     {
                         // Debug: watch for keyboard input on '1' - '6', which increments/decrements those crystal levels.
@@ -421,7 +421,7 @@ namespace Paris.Game.Menu
                         _characterSprite.PlayAnimation("Idle");
                     }
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     _menu.Focus = null;
                     break;
                 default:

@@ -50,7 +50,7 @@ public class CustomGameConfigMenu
 		// Rows are added in enum order from Freeplay up to, but not including, Shells. This makes
 		// a row's index in Items equal to (int) of its setting, and the Clear above keeps that
 		// true on repeat calls.
-		for (CustomGameSetting customGameSetting = CustomGameSetting.Freeplay; customGameSetting < CustomGameSetting.Shells; customGameSetting++)
+		for (CustomGameSetting customGameSetting = CustomGameSetting.Freeplay; customGameSetting < CustomGameSetting.Count; customGameSetting++)
 		{
 			AddOptionsItem(customGameSetting);
 		}
@@ -58,7 +58,7 @@ public class CustomGameConfigMenu
 
 	public void RefreshSettingValues(SelectionMenuControl selectionControl)
 	{
-		for (CustomGameSetting customGameSetting = CustomGameSetting.Freeplay; customGameSetting < CustomGameSetting.Shells; customGameSetting++)
+		for (CustomGameSetting customGameSetting = CustomGameSetting.Freeplay; customGameSetting < CustomGameSetting.Count; customGameSetting++)
 		{
 			// Relies on the row order built by SetupSettings, so it must run after it.
 			CustomGameDipswitchSelectionItem obj = (CustomGameDipswitchSelectionItem)selectionControl.Items[(int)customGameSetting];
@@ -74,7 +74,7 @@ public class CustomGameConfigMenu
 		CustomGameSetting setting = (CustomGameSetting)obj.Tag;
 		// Every rule that clashes with the changed one is cleared, whichever way the changed
 		// switch was toggled.
-		for (CustomGameSetting customGameSetting = CustomGameSetting.Freeplay; customGameSetting < CustomGameSetting.Shells; customGameSetting++)
+		for (CustomGameSetting customGameSetting = CustomGameSetting.Freeplay; customGameSetting < CustomGameSetting.Count; customGameSetting++)
 		{
 			if (CustomGameConfig.IsIncompatibleSetting(setting, customGameSetting))
 			{

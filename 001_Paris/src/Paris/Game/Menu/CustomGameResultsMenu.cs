@@ -50,7 +50,7 @@ public class CustomGameResultsMenu : MenuBase
 			}
 			base.Render(pos, selected, centered, renderPriority);
 			Color currentColor = GetCurrentColor(selected);
-			Renderer.Singleton.DrawTextAligned(base.SelectedFont.GetFontIndex(), pos + base.Position2D + Vector2.UnitX * ENTRY_SCORE_OFFSET_X, Score.ToString(), currentColor, base.OutlineSelectedColor, Renderer.Alignment.Center, 1f, renderPriority);
+			Renderer.Singleton.DrawTextAligned(base.SelectedFont.GetFontIndex(), pos + base.Position2D + Vector2.UnitX * ENTRY_SCORE_OFFSET_X, Score.ToString(), currentColor, base.OutlineSelectedColor, Renderer.Alignment.Centered, 1f, renderPriority);
 		}
 	}
 
@@ -209,10 +209,10 @@ public class CustomGameResultsMenu : MenuBase
 		base.ButtonDisplay.Icons.AnimationSetPath = "2d\\Animations\\Menu\\Common\\Icons\\Icons";
 		base.ButtonDisplay.Icons.Init();
 		base.ButtonDisplay.SetIcon(MenuButtons.Accept, "OkWhite");
-		base.ButtonDisplay.SetIcon(MenuButtons.Decline, "BackWhite");
+		base.ButtonDisplay.SetIcon(MenuButtons.Back, "BackWhite");
 		base.ButtonDisplay.Font.ID = "NutshellNewsOutline";
 		base.ButtonDisplay.TextOutlineColor = new Color(0, 80, 208, 255);
-		base.ButtonDisplay.TextCase = TextCase.AllCaps;
+		base.ButtonDisplay.TextCase = TextCase.Uppercase;
 	}
 
 	public override void Tick(float deltaTime)

@@ -70,7 +70,7 @@ namespace Paris.Game.Menu
             base.ButtonDisplay.Icons.AnimationSetPath = "2d\\Animations\\Menu\\Common\\Icons\\Icons";
             base.ButtonDisplay.Icons.Init();
             base.ButtonDisplay.SetIcon(MenuButtons.MenuActionX, "BackWhite");
-            base.ButtonDisplay.TextCase = TextCase.Upper;
+            base.ButtonDisplay.TextCase = TextCase.Uppercase;
             base.ButtonDisplay.Font = new FontID("NutshellNewsOutline");
             _arrowUpTouch = _menu.GetMenuObjectByName("ArrowUpTouchZone") as TouchButtonControl;
 			TouchButtonControl arrowUpTouch = _arrowUpTouch;
@@ -289,13 +289,13 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     ActiveButtons = MenuButtons.None;
                     break;
-                case FSM.StateStep.Update:
-                case FSM.StateStep.Exit:
-                case FSM.StateStep.CheckChangeState:
-                case FSM.StateStep.End:
+                case FSM.StateStep.Tick:
+                case FSM.StateStep.Destructor:
+                case FSM.StateStep.PostTick:
+                case FSM.StateStep.Render:
                     break;
             }
         }
@@ -304,7 +304,7 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Start:
+                case FSM.StateStep.Constructor:
                     // Snapshot before the reset to 1, so reopening after level 4 compares 4 with 1
                     // and starts the colour shift back to palette 1.
                     _prevLevel = GameInfo.Singleton.SurvivalInfo.SkipToLevel;
@@ -319,7 +319,7 @@ namespace Paris.Game.Menu
 
                     UpdateLevel();
                     break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     // Palette changes wait until the current portal animation finishes, so a shift
                     // is never cut off partway.
                     if (!_portalBG.Finished)
@@ -360,13 +360,13 @@ namespace Paris.Game.Menu
                     }
 
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     // Leaving the menu drops focus, so no control stays focused while it is
                     // hidden.
                     _menu.Focus = null;
                     break;
-                case FSM.StateStep.CheckChangeState:
-                case FSM.StateStep.End:
+                case FSM.StateStep.PostTick:
+                case FSM.StateStep.Render:
                     break;
             }
         }

@@ -76,7 +76,7 @@ namespace Paris.Game.Menu
 								this._selection.Items.Add(new SaveGameItemCameoInfo(levelInfo, cameoPickupInfo));
 							}
 							this._selection.Items.Add(new SaveGameItemCollectibleInfo(levelInfo));
-							Stat stat = new Stat("CompletionCount", StatType.Dynamic);
+							Stat stat = new Stat("CompletionCount", StatType.Int);
 							// The Stat is seeded with the saved count. Save reads it back from
 							// here.
 							stat.Increment(levelInfo.CompletionCount);

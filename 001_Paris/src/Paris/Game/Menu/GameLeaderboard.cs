@@ -51,14 +51,14 @@ namespace Paris.Game.Menu
 			// Array.Resize allocates a new array, so it must be assigned back to take effect.
 			Array.Resize(ref overrideButtons, overrideButtons.Length + 2);
 
-			overrideButtons[index++] = MenuButtons.MENU_ACTION_R;
-			overrideButtons[index++] = MenuButtons.MENU_ACTION_L;
+			overrideButtons[index++] = MenuButtons.Back;
+			overrideButtons[index++] = MenuButtons.Accept;
 
 			ButtonDisplay.OverrideMenuButtonOrder = overrideButtons;
 
-			ButtonDisplay.SetLocID(MenuButtons.MENU_ACTION_L, new LocID("mnuFilterPlayers"));
+			ButtonDisplay.SetLocID(MenuButtons.Accept, new LocID("mnuFilterPlayers"));
 			// Order must match the indices 0 to 3 used in UpdatePlayerFilter.
-			ButtonDisplay.SetSecondaryLocIDs(MenuButtons.MENU_ACTION_L, new LocID[]{ new LocID("mnuFilterAll"), new LocID("mnuFilter1Player"), new LocID("mnuFilter2PlayerPlus"), new LocID("mnuFilter4PlayerPlus") });
+			ButtonDisplay.SetSecondaryLocIDs(MenuButtons.Accept, new LocID[]{ new LocID("mnuFilterAll"), new LocID("mnuFilter1Player"), new LocID("mnuFilter2PlayerPlus"), new LocID("mnuFilter4PlayerPlus") });
 
 
             MenuObject objectByName = _menu.GetMenuObjectByName("ButtonLeft");
@@ -72,7 +72,7 @@ namespace Paris.Game.Menu
 			base.Reset();
 
 			// Added after base.Reset so these buttons are on in what it leaves.
-			ActiveButtons |= MenuButtons.MENU_ACTION_R | MenuButtons.MENU_ACTION_L | MenuButtons.MENU_ACTION_RB;
+			ActiveButtons |= MenuButtons.Back | MenuButtons.Accept | MenuButtons.MenuActionRB;
 			_dataHeader.Text = new LocID("mnuScore");
 		}
 
@@ -156,16 +156,16 @@ namespace Paris.Game.Menu
 			switch(this.SelectionPlayerFilter)
 			{
 				case FilterSelectionPlayer._All:
-					ButtonDisplay.SetSecondaryLocIDIndex(MenuButtons.MENU_ACTION_L, 0, GameColors.TextSelected);
+					ButtonDisplay.SetSecondaryLocIDIndex(MenuButtons.Accept, 0, GameColors.TextSelected);
 					break;
 				case FilterSelectionPlayer._1P:
-					ButtonDisplay.SetSecondaryLocIDIndex(MenuButtons.MENU_ACTION_L, 1, GameColors.TextSelected);
+					ButtonDisplay.SetSecondaryLocIDIndex(MenuButtons.Accept, 1, GameColors.TextSelected);
 					break;
 				case FilterSelectionPlayer._2PPlus:
-					ButtonDisplay.SetSecondaryLocIDIndex(MenuButtons.MENU_ACTION_L, 2, GameColors.TextSelected);
+					ButtonDisplay.SetSecondaryLocIDIndex(MenuButtons.Accept, 2, GameColors.TextSelected);
 					break;
 				case FilterSelectionPlayer._4PPlus:
-					ButtonDisplay.SetSecondaryLocIDIndex(MenuButtons.MENU_ACTION_L, 3, GameColors.TextSelected);
+					ButtonDisplay.SetSecondaryLocIDIndex(MenuButtons.Accept, 3, GameColors.TextSelected);
 					break;
 			}
 
@@ -178,13 +178,13 @@ namespace Paris.Game.Menu
 
 			switch (i_stateStep)
 			{
-				case FSM.StateStep.UPDATE:
+				case FSM.StateStep.Tick:
 					
 					// Keeps the highlighted filter text in sync on every update.
 					UpdatePlayerFilter();
 					
 					break;
-				case FSM.StateStep.ENTER:
+				case FSM.StateStep.Constructor:
 					
                     LeaderboardManagerBase cachedManager = LeaderboardManagerBase.Singleton;
                     cachedManager.Refresh(0);
@@ -199,10 +199,10 @@ namespace Paris.Game.Menu
 
 			switch (i_stateStep)
 			{
-				case FSM.StateStep.UPDATE:
+				case FSM.StateStep.Tick:
 					
 					// Re-enabled on every idle update.
-					ActiveButtons |= MenuButtons.MENU_ACTION_L;
+					ActiveButtons |= MenuButtons.Accept;
 
 					break;
 			}

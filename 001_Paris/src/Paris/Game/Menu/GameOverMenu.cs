@@ -554,7 +554,7 @@ namespace Paris.Game.Menu
             case (int)GameOverMenuItems.Retry:
                 // Campaign replays the current stage. Arcade starts again from the first stage
                 // with arcade progress reset.
-                if (GameInfo.Singleton.GameMode == GameMode.Campaign)
+                if (GameInfo.Singleton.GameMode == GameMode.Story)
                 {
                     StageList.Singleton.SwitchToStage(GameInfo.Singleton.CurrentStageData);
                 }
@@ -568,7 +568,7 @@ namespace Paris.Game.Menu
             case (int)GameOverMenuItems.GoToMap:
                 // Stage data is cleared so the map or main menu does not resume the failed stage.
                 GameInfo.Singleton.CurrentStageData = null;
-                if (GameInfo.Singleton.GameMode == GameMode.Campaign)
+                if (GameInfo.Singleton.GameMode == GameMode.Story)
                 {
                     ContextManager.Singleton.SwitchToContext(GameSettings.Singleton.GameContextWorldMap, 1.0f, Color.Black, false, true);
                 }
@@ -628,7 +628,7 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-            case FSM.StateStep.Enter:
+            case FSM.StateStep.Constructor:
                 _continueGroup.Visible = true;
                 _menu.Focus = _continueMenuSelection;
                 _playedContinueTrack = false;
@@ -666,7 +666,7 @@ namespace Paris.Game.Menu
                     }
                 }
                 break;
-            case FSM.StateStep.Exit:
+            case FSM.StateStep.Destructor:
                 _continueGroup.Visible = false;
                 break;
             }
@@ -677,12 +677,12 @@ namespace Paris.Game.Menu
             switch (stateStep)
             {
             // Arms the 0.5 s delay before the game-over music that Tick counts down.
-            case FSM.StateStep.Enter:
+            case FSM.StateStep.Constructor:
                 _delayGameOverSound = 0.5f;
                 _buttonDisplay.ActiveButtons = MenuButtons.Accept;
                 _gameoverGroup.Visible = true;
                 break;
-            case FSM.StateStep.Exit:
+            case FSM.StateStep.Destructor:
                 _gameoverGroup.Visible = false;
                 break;
             }
@@ -693,7 +693,7 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-            case FSM.StateStep.Enter:
+            case FSM.StateStep.Constructor:
                 _delayGameOverSound = 0.5f;
                 _gameoverGroup.Visible = true;
                 _submitWindow.Visible = true;
@@ -742,7 +742,7 @@ namespace Paris.Game.Menu
                     }
                     else
                     {
-                        if (lastResult == LeaderboardBase.PostResult.FailedToLogin)
+                        if (lastResult == LeaderboardBase.PostResult.FailedLogin)
                             _errorMessage.Text = new LocID("mnuFailedToLogin");
                         else
                             _errorMessage.Text = new LocID("mnuFailedToPostScore");
@@ -754,7 +754,7 @@ namespace Paris.Game.Menu
                     _localTimer -= deltaTime;
                 }
                 break;
-            case FSM.StateStep.Exit:
+            case FSM.StateStep.Destructor:
                 _gameoverGroup.Visible = false;
                 _submitWindow.Visible = false;
                 break;
@@ -769,12 +769,12 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-            case FSM.StateStep.Enter:
+            case FSM.StateStep.Constructor:
                 _gameoverGroup.Visible = true;
                 _errorWindow.Visible = true;
                 _buttonDisplay.ActiveButtons = MenuButtons.Accept;
                 break;
-            case FSM.StateStep.Exit:
+            case FSM.StateStep.Destructor:
                 _errorWindow.Visible = false;
                 _gameoverGroup.Visible = false;
                 break;

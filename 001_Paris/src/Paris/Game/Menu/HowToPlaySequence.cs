@@ -257,7 +257,7 @@ namespace Paris.Game.Menu
             // casts the controller to HowToPlayPlayerController, and the default type is restored
             // right after for any later player.
             PlayerManager.LocalControllerType = typeof(HowToPlayPlayerController);
-            var playerInfo = (GamePlayerInfo)PlayerManager.Singleton.AddPlayer(ParisInputType.Technical, 0, false);
+            var playerInfo = (GamePlayerInfo)PlayerManager.Singleton.AddPlayer(ParisInputType.Debug, 0, false);
             playerInfo.SelectedCharacter = (byte)characterID.GetCharacterIndex();
             playerInfo.SelectedPalette = 1;
             var prevSpawnerSetting = Scene2d.Active.SpawnerEnabled;

@@ -34,7 +34,7 @@ namespace Paris.Game.Menu
     protected const float TURN_PAGE_TIMEOUT = 10.0f;
     static readonly float LEADERBOARD_DATA_ENTRY_ONLINEID_OFFSET_X = 110.0f;
     static readonly float LEADERBOARD_DATA_ENTRY_DATA_OFFSET_X = 350.0f;
-    static readonly MenuButtons[] LEADERBOARD_MENU_BUTTONS_ORDER = new MenuButtons[]{MenuButtons.Select, MenuButtons.B};
+    static readonly MenuButtons[] LEADERBOARD_MENU_BUTTONS_ORDER = new MenuButtons[]{MenuButtons.Accept, MenuButtons.Back};
 
     private PlayerInfo _playerInfo = null;
     protected int _currentLeaderboard = 0;
@@ -145,10 +145,10 @@ namespace Paris.Game.Menu
 
       //Mention the filter button
       ButtonDisplay.TextCase = Engine.Menu.TextCase.Upper;
-      ButtonDisplay.SetLocID(MenuButtons.X, new LocID("mnuFilter"));
+      ButtonDisplay.SetLocID(MenuButtons.MenuActionY, new LocID("mnuFilter"));
       ButtonDisplay.DropShadowColor = Color.Black;
       ButtonDisplay.Font = new FontID("NutshellNewsOutline");
-      ButtonDisplay.SetSecondaryLocIDs(MenuButtons.X, new LocID[] {
+      ButtonDisplay.SetSecondaryLocIDs(MenuButtons.MenuActionY, new LocID[] {
         new LocID("mnuFilterMyScore"),
         new LocID("mnuFilterFriends"),
         new LocID("mnuFilterGlobal"),
@@ -165,7 +165,7 @@ namespace Paris.Game.Menu
 
       // Reset re-enables the Select and X buttons and clears the page timer before restarting from
       // Init.
-      ActiveButtons = MenuButtons.Select | MenuButtons.X;
+      ActiveButtons = MenuButtons.Accept | MenuButtons.MenuActionY;
       _turnPageTimer = 0.0f;
 
       _fsm.SetState((byte)States.Init);
@@ -370,11 +370,11 @@ namespace Paris.Game.Menu
       // previous highlight in place.
       switch (iCurrentFilter)
       {
-        case FilterType.FriendsOnly:
-          ButtonDisplay.SetSecondaryLocIDIndex(MenuButtons.X, 2, GameColors.TextSelected);
+        case FilterType.Overall:
+          ButtonDisplay.SetSecondaryLocIDIndex(MenuButtons.MenuActionY, 2, GameColors.TextSelected);
           break;
-        case FilterType.SelfOnly:
-          ButtonDisplay.SetSecondaryLocIDIndex(MenuButtons.X, 0, GameColors.TextSelected);
+        case FilterType.MyScore:
+          ButtonDisplay.SetSecondaryLocIDIndex(MenuButtons.MenuActionY, 0, GameColors.TextSelected);
           break;
       }
       ButtonDisplay.RefreshLayout();
@@ -387,7 +387,7 @@ namespace Paris.Game.Menu
       int iFilterIndex = (int)singleton.CurrentFilter;
       // Only the SelfOnly filter jumps to the player's own entry. A negative user position leaves
       // it on row 0.
-      if (singleton.CurrentFilter == FilterType.SelfOnly)
+      if (singleton.CurrentFilter == FilterType.MyScore)
       {
         _selectionControl.Selection = 0;
         _selectionIndexOffset = 0;
@@ -403,7 +403,7 @@ namespace Paris.Game.Menu
     {
       ContextManager.Singleton.Popup.SetButtonDisplayOrigin(ButtonDisplay.Origin);
       ContextManager.Singleton.Popup.SetupButtonDisplayBackground(ButtonDisplay.Background, new Point(0, 2), new Point(0, -1));
-      ContextManager.Singleton.Popup.Show(PopupPriority.Medium, message, PopupType.Ok, _menu.Controller, ConfirmedPopup);
+      ContextManager.Singleton.Popup.Show(PopupPriority.Regular, message, PopupType.Ok, _menu.Controller, ConfirmedPopup);
       AudioManager.Singleton.PlaySound(MenuSounds.Select);
 
       _fsm.ChangeState((byte)States.WaitForPopupConfirmation);
@@ -445,13 +445,13 @@ namespace Paris.Game.Menu
     {
       switch (i_stateStep)
       {
-        case FSM.StateStep.ON_ENTER:
+        case FSM.StateStep.Constructor:
           // -1 makes the first TurnPage see current != next, so it calls Refresh instead of
           // paging. It also makes Idle skip building rows until a board has been fetched.
           _currentLeaderboard = -1;
           SelectInitialLeaderboard();
           // Each entry into the menu starts on the FriendsOnly filter.
-          LeaderboardManagerBase.Singleton.CurrentFilter = FilterType.FriendsOnly;
+          LeaderboardManagerBase.Singleton.CurrentFilter = FilterType.Overall;
           UpdateFilter();
           _playerInfo = PlayerManager.Singleton.Players.Count <= 0 ? null : PlayerManager.Singleton.Players[0];
           // Login is started only when the network is not ready. UPDATE then polls until it is
@@ -462,7 +462,7 @@ namespace Paris.Game.Menu
           }
 
           break;
-        case FSM.StateStep.UPDATE:
+        case FSM.StateStep.Tick:
           if (NetworkManagerBase.Singleton.Ready)
           {
             _fsm.ChangeState((byte)States.TurnPage);
@@ -483,8 +483,8 @@ namespace Paris.Game.Menu
     {
       switch (i_stateStep)
       {
-        case FSM.StateStep.ON_ENTER:
-          ActiveButtons = MenuButtons.Select | MenuButtons.X;
+        case FSM.StateStep.Constructor:
+          ActiveButtons = MenuButtons.Accept | MenuButtons.MenuActionY;
           _isInputActive = true;
           _selectionControl.Visible = true;
           _pleaseWaitMessage.Visible = false;
@@ -511,7 +511,7 @@ namespace Paris.Game.Menu
             // ResetSelection runs first, then SelfOnly overrides it with the position chosen in
             // SelectUserSelection.
             _selectionControl.ResetSelection();
-            if (LeaderboardManagerBase.Singleton.CurrentFilter == FilterType.SelfOnly)
+            if (LeaderboardManagerBase.Singleton.CurrentFilter == FilterType.MyScore)
             {
               SelectUserSelection();
               _selectionControl.Selection = _nextSelection;
@@ -522,7 +522,7 @@ namespace Paris.Game.Menu
           break;
         // Rows are hidden and input is disabled for every state after Idle, until Idle is entered
         // again.
-        case FSM.StateStep.ON_LEAVE:
+        case FSM.StateStep.Destructor:
           _selectionControl.IsMenuFocus = false;
           _selectionControl.Visible = false;
           _pleaseWaitMessage.Visible = true;
@@ -536,7 +536,7 @@ namespace Paris.Game.Menu
       LeaderboardManagerBase singleton = LeaderboardManagerBase.Singleton;
       switch (i_stateStep)
       {
-        case FSM.StateStep.ON_ENTER:
+        case FSM.StateStep.Constructor:
           _turnPageTimer = 0;
           ClearSelection();
           LeaderboardBase nextLb = singleton.Leaderboards[_nextLeaderboard];
@@ -569,7 +569,7 @@ namespace Paris.Game.Menu
           UpdateSelectionBox();
 
           break;
-        case FSM.StateStep.UPDATE:
+        case FSM.StateStep.Tick:
           _turnPageTimer += i_fDeltaTime;
           //check if result exist
           if ((singleton.Leaderboards[_nextLeaderboard].NeedsRefresh || singleton.Leaderboards[_nextLeaderboard].Refreshing) && _turnPageTimer < TURN_PAGE_TIMEOUT)
@@ -577,7 +577,7 @@ namespace Paris.Game.Menu
           else
             _fsm.ChangeState((byte)States.Idle);
           break;
-        case FSM.StateStep.ON_LEAVE:
+        case FSM.StateStep.Destructor:
           // After moving to a previous page, reselect the row the player was on: scan back from
           // the last row to the first entry whose rank is not above the remembered rank. For
           // example, leaving a page of ranks 21..30 from rank 21 and landing on 11..20 selects
@@ -621,17 +621,17 @@ namespace Paris.Game.Menu
     {
       switch (stateStep)
       {
-        case FSM.StateStep.ON_ENTER:
+        case FSM.StateStep.Constructor:
           _popupTick = 0f;
           _popupGroup.Visible = true;
           break;
-        case FSM.StateStep.UPDATE:
+        case FSM.StateStep.Tick:
           _popupTick += deltaTime;
           // The popup group stays visible until _popupTick reaches 2, then returns to Idle.
           if (_popupTick >= 2f)
             _fsm.ChangeState((byte)States.Idle);
           break;
-        case FSM.StateStep.ON_LEAVE:
+        case FSM.StateStep.Destructor:
           _popupGroup.Visible = false;
           break;
       }
@@ -641,14 +641,14 @@ namespace Paris.Game.Menu
     {
       switch (stateStep)
       {
-        case FSM.StateStep.ON_ENTER:
+        case FSM.StateStep.Constructor:
           // Clearing focus and ActiveButtons keeps menu input from acting while the popup waits
           // for confirmation.
           _menu.Focus = null;
           ActiveButtons = 0;
           ButtonDisplay.RefreshLayout();
           break;
-        case FSM.StateStep.ON_LEAVE:
+        case FSM.StateStep.Destructor:
           ButtonDisplay.RefreshLayout();
           break;
       }
@@ -658,11 +658,11 @@ namespace Paris.Game.Menu
     {
       switch (stateStep)
       {
-        case FSM.StateStep.ON_ENTER:
+        case FSM.StateStep.Constructor:
           break;
-        case FSM.StateStep.UPDATE:
+        case FSM.StateStep.Tick:
           break;
-        case FSM.StateStep.ON_LEAVE:
+        case FSM.StateStep.Destructor:
           break;
       }
     }
@@ -671,11 +671,11 @@ namespace Paris.Game.Menu
     {
       switch (stateStep)
       {
-        case FSM.StateStep.ON_ENTER:
+        case FSM.StateStep.Constructor:
           break;
-        case FSM.StateStep.UPDATE:
+        case FSM.StateStep.Tick:
           break;
-        case FSM.StateStep.ON_LEAVE:
+        case FSM.StateStep.Destructor:
           break;
       }
     }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Paris.Struct;
 using Microsoft.Xna.Framework;
 using CalteRia;
 using CalteRia.Controller;
@@ -179,7 +178,7 @@ namespace Paris.Game.Menu
 				// Example: 0.05 s into the slide, the timer reads 0.15, so ratio = 1 - 0.15 / 0.2
 				// = 0.25.
 				float ratio = 1f - (_timer / PORTRAIT_SLIDE_IN_DURATION);
-				_object.Position = _object.Position.WithX(Paris.System.Helper.Easing.EaseOut(-300f, 0f, ratio, Paris.System.Helper.EasingType.CUBIC));
+				_object.Position = _object.Position.WithX(global::Paris.System.Helper.Easing.EaseOut(-300f, 0f, ratio, global::Paris.System.Helper.EasingType.CUBIC));
 
 				return _timer <= 0f;
 			}
@@ -352,7 +351,7 @@ namespace Paris.Game.Menu
 			}
 			// A button prompt is shown for non-touch controllers. With no controller, or with
 			// touch input, the touch prompt is shown.
-			if (Controller != null && Controller.GetControllerType() != ParisInputType.PointerInput)
+			if (Controller != null && Controller.GetControllerType() != ParisInputType.Touch)
 			{
 				_pressStartLabel.Text = new LocID("mnuPressAnyButton");
 			}
@@ -605,7 +604,7 @@ namespace Paris.Game.Menu
 			ButtonDisplay.SetIcon(MenuButtons.Back, "BackWhite");
 			ButtonDisplay.Font.ID = "NutshellNewsOutline";
 			ButtonDisplay.TextOutlineColor = new Microsoft.Xna.Framework.Color(0, 0x50, 0xD0);
-			ButtonDisplay.TextCase = CalteRia.Menu.TextCase.Upper;
+			ButtonDisplay.TextCase = CalteRia.Menu.TextCase.Uppercase;
 
 			GameContextManager.Singleton.MultiDash.Reset();
 
@@ -820,7 +819,7 @@ namespace Paris.Game.Menu
 
 			// With a non-touch controller, the touch back and sign-in buttons are forced hidden
 			// every tick.
-			if (Controller != null && Controller.GetControllerType() != ParisInputType.PointerInput)
+			if (Controller != null && Controller.GetControllerType() != ParisInputType.Touch)
 			{
 				_menusBackTouchButton.Visible = false;
 				_servicesSignInTouchButton.Visible = false;
@@ -931,8 +930,8 @@ namespace Paris.Game.Menu
 								if (!_showedArcadePopupThisSession)
 								{
 									ContextManager.Singleton.Popup.SetButtonDisplayOrigin(ButtonDisplay.Origin);
-									ContextManager.Singleton.Popup.SetupButtonDisplayBackground(ButtonDisplay.Background, new Paris.Struct.Point(0, 2), new Paris.Struct.Point(0, -1));
-									ContextManager.Singleton.Popup.Show(CalteRia.System.Popup.PopupPriority.DEFAULT, LocManager.Singleton.GetString("mnuArcadeTutorialTitle"), LocManager.Singleton.GetString("mnuArcadeTutorial"), CalteRia.System.Popup.PopupType.YesNo, _menu.Controller, new CalteRia.System.Popup.PopupChoiceCallback(ConfirmArcadeTutorial), true, false, true);
+									ContextManager.Singleton.Popup.SetupButtonDisplayBackground(ButtonDisplay.Background, new Microsoft.Xna.Framework.Point(0, 2), new Microsoft.Xna.Framework.Point(0, -1));
+									ContextManager.Singleton.Popup.Show(CalteRia.System.Popup.PopupPriority.Regular, LocManager.Singleton.GetString("mnuArcadeTutorialTitle"), LocManager.Singleton.GetString("mnuArcadeTutorial"), CalteRia.System.Popup.PopupType.OkBack, _menu.Controller, new CalteRia.System.Popup.PopupChoiceCallback(ConfirmArcadeTutorial), true, false, true);
 									_showedArcadePopupThisSession = true;
 								}
 								else
@@ -950,8 +949,8 @@ namespace Paris.Game.Menu
 									if (!_showedSurvivalPopupThisSession)
 									{
 										ContextManager.Singleton.Popup.SetButtonDisplayOrigin(ButtonDisplay.Origin);
-										ContextManager.Singleton.Popup.SetupButtonDisplayBackground(ButtonDisplay.Background, new Paris.Struct.Point(0, 2), new Paris.Struct.Point(0, -1));
-										ContextManager.Singleton.Popup.Show(CalteRia.System.Popup.PopupPriority.DEFAULT, LocManager.Singleton.GetString("mnuSurvivalTitle"), LocManager.Singleton.GetString("mnuSurvivalTutorial"), CalteRia.System.Popup.PopupType.YesNo, _menu.Controller, new CalteRia.System.Popup.PopupChoiceCallback(ConfirmSurvivalTutorial), true, false, true);
+										ContextManager.Singleton.Popup.SetupButtonDisplayBackground(ButtonDisplay.Background, new Microsoft.Xna.Framework.Point(0, 2), new Microsoft.Xna.Framework.Point(0, -1));
+										ContextManager.Singleton.Popup.Show(CalteRia.System.Popup.PopupPriority.Regular, LocManager.Singleton.GetString("mnuSurvivalTitle"), LocManager.Singleton.GetString("mnuSurvivalTutorial"), CalteRia.System.Popup.PopupType.OkBack, _menu.Controller, new CalteRia.System.Popup.PopupChoiceCallback(ConfirmSurvivalTutorial), true, false, true);
 										_showedSurvivalPopupThisSession = true;
 									}
 									else
@@ -963,7 +962,7 @@ namespace Paris.Game.Menu
 								}
 								break;
 							case (int)MainMenuItems.HowToPlay:
-								Paris.Game.HUD.HowToPlay.ReturnToMainMenu = true;
+								global::Paris.Game.HUD.HowToPlay.ReturnToMainMenu = true;
 								GameInfo.Singleton.GameMode = GameMode.Story;
 								GameInfo.Singleton.IsCustomGameMode = false;
 								// A null Controller returns early. The HowToPlay and mode flags
@@ -1033,13 +1032,13 @@ namespace Paris.Game.Menu
 						{
 							case ResetGameItems.ResetStory:
 								ContextManager.Singleton.Popup.SetButtonDisplayOrigin(ButtonDisplay.Origin);
-								ContextManager.Singleton.Popup.SetupButtonDisplayBackground(ButtonDisplay.Background, new Paris.Struct.Point(0, 2), new Paris.Struct.Point(0, -1));
-								ContextManager.Singleton.Popup.Show(CalteRia.System.Popup.PopupPriority.DEFAULT, LocManager.Singleton.GetString("mnuResetStoryPrompt"), CalteRia.System.Popup.PopupType.YesNo, Controller, new CalteRia.System.Popup.PopupChoiceCallback(ConfirmedResetGamePopup), true, true, true);
+								ContextManager.Singleton.Popup.SetupButtonDisplayBackground(ButtonDisplay.Background, new Microsoft.Xna.Framework.Point(0, 2), new Microsoft.Xna.Framework.Point(0, -1));
+								ContextManager.Singleton.Popup.Show(CalteRia.System.Popup.PopupPriority.Regular, LocManager.Singleton.GetString("mnuResetStoryPrompt"), CalteRia.System.Popup.PopupType.OkBack, Controller, new CalteRia.System.Popup.PopupChoiceCallback(ConfirmedResetGamePopup), true, true, true);
 								break;
 							case ResetGameItems.ResetStoryAndCharacters:
 								ContextManager.Singleton.Popup.SetButtonDisplayOrigin(ButtonDisplay.Origin);
-								ContextManager.Singleton.Popup.SetupButtonDisplayBackground(ButtonDisplay.Background, new Paris.Struct.Point(0, 2), new Paris.Struct.Point(0, -1));
-								ContextManager.Singleton.Popup.Show(CalteRia.System.Popup.PopupPriority.DEFAULT, LocManager.Singleton.GetString("mnuResetPowerLevelsPrompt"), CalteRia.System.Popup.PopupType.YesNo, Controller, new CalteRia.System.Popup.PopupChoiceCallback(ConfirmedResetHeroProgressionPopup), true, true, true);
+								ContextManager.Singleton.Popup.SetupButtonDisplayBackground(ButtonDisplay.Background, new Microsoft.Xna.Framework.Point(0, 2), new Microsoft.Xna.Framework.Point(0, -1));
+								ContextManager.Singleton.Popup.Show(CalteRia.System.Popup.PopupPriority.Regular, LocManager.Singleton.GetString("mnuResetPowerLevelsPrompt"), CalteRia.System.Popup.PopupType.OkBack, Controller, new CalteRia.System.Popup.PopupChoiceCallback(ConfirmedResetHeroProgressionPopup), true, true, true);
 								break;
 							default:
 								break;
@@ -1197,8 +1196,8 @@ namespace Paris.Game.Menu
 					{
 						// we need to re-enable the proper audio asset pack given the updated language setting
 						AssetPackManager.Singleton.DisableActiveLanguagePacks();
-						AssetPackManager.Singleton.EnablePack(AssetPackManager.Singleton.FindPackByLanguage(LocManager.Singleton.LanguageCodeName), AssetPackEnableFlags.Required | AssetPackEnableFlags.Light);
-						AssetPackManager.Singleton.EnablePack(AssetPackManager.Singleton.FindPackByLanguage(LocManager.Singleton.VoiceOverLanguageName), AssetPackEnableFlags.Voiceover);
+						AssetPackManager.Singleton.EnablePack(AssetPackManager.Singleton.FindPackByLanguage(LocManager.Singleton.LanguageCodeName), AssetPackEnableFlags.Content | AssetPackEnableFlags.Sound);
+						AssetPackManager.Singleton.EnablePack(AssetPackManager.Singleton.FindPackByLanguage(LocManager.Singleton.VoiceOverLanguageName), AssetPackEnableFlags.Voice);
 						// This path leaves through a context switch without a state change, so the
 						// Options END step that normally saves is not reached. Options are
 						// therefore saved here. MainMenuSaveState makes Reset reopen the main menu
@@ -1375,8 +1374,8 @@ namespace Paris.Game.Menu
 		{
 			if (_fsm.HasChanged) return;
 			ContextManager.Singleton.Popup.SetButtonDisplayOrigin(ButtonDisplay.Origin);
-			ContextManager.Singleton.Popup.SetupButtonDisplayBackground(ButtonDisplay.Background, new Paris.Struct.Point(0, 3), new Paris.Struct.Point(0, -2));
-			ContextManager.Singleton.Popup.Show(CalteRia.System.Popup.PopupPriority.DEFAULT, LocManager.Singleton.GetString("mnuConfirmResetToDefaults"), CalteRia.System.Popup.PopupType.YesNo, _menu.Controller, new CalteRia.System.Popup.PopupChoiceCallback(ConfirmResetToDefaults), true, false, true);
+			ContextManager.Singleton.Popup.SetupButtonDisplayBackground(ButtonDisplay.Background, new Microsoft.Xna.Framework.Point(0, 3), new Microsoft.Xna.Framework.Point(0, -2));
+			ContextManager.Singleton.Popup.Show(CalteRia.System.Popup.PopupPriority.Regular, LocManager.Singleton.GetString("mnuConfirmResetToDefaults"), CalteRia.System.Popup.PopupType.OkBack, _menu.Controller, new CalteRia.System.Popup.PopupChoiceCallback(ConfirmResetToDefaults), true, false, true);
 			_fsm.ChangeState((byte)MainMenuStates.WaitForPopup);
 		}
 
@@ -1456,8 +1455,8 @@ namespace Paris.Game.Menu
 		private void ResetAllControlsSelected()
 		{
 			ContextManager.Singleton.Popup.SetButtonDisplayOrigin(ButtonDisplay.Origin);
-			ContextManager.Singleton.Popup.SetupButtonDisplayBackground(ButtonDisplay.Background, new Paris.Struct.Point(0, 2), new Paris.Struct.Point(0, -1));
-			ContextManager.Singleton.Popup.Show(CalteRia.System.Popup.PopupPriority.DEFAULT, LocManager.Singleton.GetString("mnuConfirmControlsResetAll"), CalteRia.System.Popup.PopupType.YesNo, _menu.Controller, new CalteRia.System.Popup.PopupChoiceCallback(ConfirmResetAllControls), true, false, true);
+			ContextManager.Singleton.Popup.SetupButtonDisplayBackground(ButtonDisplay.Background, new Microsoft.Xna.Framework.Point(0, 2), new Microsoft.Xna.Framework.Point(0, -1));
+			ContextManager.Singleton.Popup.Show(CalteRia.System.Popup.PopupPriority.Regular, LocManager.Singleton.GetString("mnuConfirmControlsResetAll"), CalteRia.System.Popup.PopupType.OkBack, _menu.Controller, new CalteRia.System.Popup.PopupChoiceCallback(ConfirmResetAllControls), true, false, true);
 			_fsm.ChangeState((int)MainMenuStates.WaitForPopup);
 		}
 		public void ConfirmResetAllControls(MenuButtons button)
@@ -1496,9 +1495,9 @@ namespace Paris.Game.Menu
 			_buttonConfigCountdownTimer = 0f;
 			_buttonConfigCountdownActive = false;
 			_buttonConfigHeldButton = -1;
-			Paris.System.Input.InputActionManager.Singleton.Reset();
+			global::Paris.System.Input.InputActionManager.Singleton.Reset();
 			GameContextManager.Singleton.MultiDash.Visible = true;
-			ActiveButtons = MenuButtons.Accept | MenuButtons.Back | MenuButtons.X;
+			ActiveButtons = MenuButtons.Accept | MenuButtons.Back | MenuButtons.MenuActionX;
 		}
 
 		/// <summary>
@@ -1622,7 +1621,7 @@ namespace Paris.Game.Menu
 		{
 			inputs.Add(new InputData()
 			{
-				Source = (Controller.GetControllerType() == ParisInputType.DualSenseController) ? InputSource.HardwarePS5 :InputData.GetInputSourceFromParisButton((ParisButton)button),
+				Source = (Controller.GetControllerType() == ParisInputType.Touch) ? InputSource.Touch :InputData.GetInputSourceFromParisButton((ParisButton)button),
 				ComboGroupIndex = comboGroup,
 				InputID = button
 			});
@@ -1741,15 +1740,15 @@ namespace Paris.Game.Menu
 		/// visibility is switched to match _nextState and a fade-in is requested. Once it reports
 		/// OutDone, the FSM moves to _nextState.
 		/// </summary>
-		public void StateFadeToSection(Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
+		public void StateFadeToSection(global::Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
 		{
 			switch (stateStep)
 			{
-				case Paris.System.FSM.FSM.StateStep.BEGIN:
+				case global::Paris.System.FSM.FSM.StateStep.BEGIN:
 					ContextManager.Singleton.RequestFadeOut();
 					_localTimer = 0f;
 					break;
-				case Paris.System.FSM.FSM.StateStep.TICK:
+				case global::Paris.System.FSM.FSM.StateStep.TICK:
 					_menusBackTouchButton.Visible = false;
 
 					//the press any button is moving only on the title screen
@@ -1762,7 +1761,7 @@ namespace Paris.Game.Menu
 						_pressStartLabel.Visible = _localTimer % (1.2f * 0.04f) < (1.2f * 0.02f) && _localTimer < (1.2f * 0.2f);
 						_pressStartBanner.Visible = _pressStartLabel.Visible;
 					}
-					if (ContextManager.Singleton.Fadestate == FadeState.Out)
+					if (ContextManager.Singleton.Fadestate == FadeState.FadedOut)
 					{
 						_titleScreen.Visible = _nextState == MainMenuStates.TitleScreen;
 						_mainMenuSelection.Parent.Visible = _nextState == MainMenuStates.MainMenu;
@@ -1784,12 +1783,12 @@ namespace Paris.Game.Menu
 						}
 						ContextManager.Singleton.RequestFadeIn();
 					}
-					else if (ContextManager.Singleton.Fadestate == FadeState.OutDone)
+					else if (ContextManager.Singleton.Fadestate == FadeState.FadedIn)
 					{
 						_fsm.ChangeState((byte)_nextState);
 					}
 					break;
-				case Paris.System.FSM.FSM.StateStep.RENDER:
+				case global::Paris.System.FSM.FSM.StateStep.RENDER:
 					if (_turtleLairVisible)
 					{
 						_turtleLair.Render();
@@ -1802,11 +1801,11 @@ namespace Paris.Game.Menu
 			}
 		}
 
-		public void StateTitleScreen(Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
+		public void StateTitleScreen(global::Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
 		{
 			switch (stateStep)
 			{
-				case Paris.System.FSM.FSM.StateStep.BEGIN:
+				case global::Paris.System.FSM.FSM.StateStep.BEGIN:
 					ToggleMenuActions(false);
 					_titleScreen.Visible = true;
 					_pressStartLabel.Visible = true;
@@ -1826,7 +1825,7 @@ namespace Paris.Game.Menu
 					_playedTitleScreenVO = false;
 					AchievementManagerBase.Singleton.UpdateAchievements(typeof(CompleteCastAchievementInfo));
 					break;
-				case Paris.System.FSM.FSM.StateStep.TICK:
+				case global::Paris.System.FSM.FSM.StateStep.TICK:
 					_menusBackTouchButton.Visible = false;
 					if (!_playedTitleScreenVO)
 					{
@@ -1877,19 +1876,19 @@ namespace Paris.Game.Menu
 						}
 					}
 					break;
-				case Paris.System.FSM.FSM.StateStep.RENDER:
+				case global::Paris.System.FSM.FSM.StateStep.RENDER:
 					break;
-				case Paris.System.FSM.FSM.StateStep.END:
+				case global::Paris.System.FSM.FSM.StateStep.END:
 					_versionNumber.Visible = false;
 					break;
 			}
 		}
 
-		public void StateMainMenu(Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
+		public void StateMainMenu(global::Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
 		{
 			switch (stateStep)
 			{
-				case Paris.System.FSM.FSM.StateStep.BEGIN:
+				case global::Paris.System.FSM.FSM.StateStep.BEGIN:
 					// Music is started only when it is not already playing, so returning from a
 					// sub-menu does not restart the track.
 					if (AudioManager.Singleton.CurrentMusicName != "MISC_Menu_Loop")
@@ -1910,14 +1909,14 @@ namespace Paris.Game.Menu
 					_mainMenuSelection.Parent.Visible = true;
 					_mainMenuSelection.CursorColor = GameColors.GetMenuSelectionColor(_mainMenuSelection.Selection);
 					break;
-				case Paris.System.FSM.FSM.StateStep.TICK:
+				case global::Paris.System.FSM.FSM.StateStep.TICK:
 					_menusBackTouchButton.Visible = false;
 					if (AudioManager.Singleton.CurrentMusicName != "MISC_Menu_Loop")
 					{
 						AudioManager.Singleton.PlayMusic("MISC_Menu_Loop", "MISC_Menu_Intro", true, true, 1f);
 					}
 					break;
-				case Paris.System.FSM.FSM.StateStep.END:
+				case global::Paris.System.FSM.FSM.StateStep.END:
 					_mainMenuSelection.Parent.Visible = false;
 					_menu.Focus = null;
 					ButtonDisplay.ApplyShiftLeftOffset = false;
@@ -1926,11 +1925,11 @@ namespace Paris.Game.Menu
 			}
 		}
 
-		public void StateStartGame(Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
+		public void StateStartGame(global::Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
 		{
 			switch (stateStep)
 			{
-				case Paris.System.FSM.FSM.StateStep.BEGIN:
+				case global::Paris.System.FSM.FSM.StateStep.BEGIN:
 					_mainTitle.Title.ID = "mnuStoryMode";
 					_menu.Focus = _startGameSelection;
 					_startGameSelection.Parent.Visible = true;
@@ -1943,31 +1942,31 @@ namespace Paris.Game.Menu
 					_startGameSelection.ResetSelection();
 					_startGameSelection.CursorColor = GameColors.GetMenuSelectionColor(_startGameSelection.Selection);
 					break;
-				case Paris.System.FSM.FSM.StateStep.TICK:
+				case global::Paris.System.FSM.FSM.StateStep.TICK:
 					_menusBackTouchButton.Visible = true;
 					// All sub-menus place the back button at the same screen position, (435, 225).
 					_menusBackTouchButton.Position2D = new Microsoft.Xna.Framework.Vector2(435, 225);
 					_menusBackTouchButton.Interactable = !GameContextManager.Singleton.MultiDash.HasFocus;
 					break;
-				case Paris.System.FSM.FSM.StateStep.END:
+				case global::Paris.System.FSM.FSM.StateStep.END:
 					_startGameSelection.Parent.Visible = false;
 					_menu.Focus = null;
 					break;
 
 			}
 		}
-		public void StateResetGame(Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
+		public void StateResetGame(global::Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
 		{
 			switch (stateStep)
 			{
-				case Paris.System.FSM.FSM.StateStep.BEGIN:
+				case global::Paris.System.FSM.FSM.StateStep.BEGIN:
 					_mainTitle.Title.ID = "mnuResetGane";
 					_menu.Focus = _resetGameSelection;
 					_resetGameSelection.Parent.Visible = true;
 					_resetGameSelection.ResetSelection();
 					_resetGameSelection.CursorColor = GameColors.GetMenuSelectionColor(_resetGameSelection.Selection);
 					break;
-				case Paris.System.FSM.FSM.StateStep.END:
+				case global::Paris.System.FSM.FSM.StateStep.END:
 					_resetGameSelection.Parent.Visible = false;
 					_menu.Focus = null;
 					break;
@@ -1975,11 +1974,11 @@ namespace Paris.Game.Menu
 			}
 		}
 
-		public void StateArcadeGame(Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
+		public void StateArcadeGame(global::Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
 		{
 			switch (stateStep)
 			{
-				case Paris.System.FSM.FSM.StateStep.BEGIN:
+				case global::Paris.System.FSM.FSM.StateStep.BEGIN:
 					_mainTitle.Title.ID = "mnuArcadeMode";
 					_menu.Focus = _arcadeGameSelection;
 					_arcadeGameSelection.Parent.Visible = true;
@@ -1987,23 +1986,23 @@ namespace Paris.Game.Menu
 					_arcadeGameSelection.CursorColor = GameColors.GetMenuSelectionColor(_arcadeGameSelection.Selection);
 					_mainMenuSelection.Parent.Visible = false;
 					break;
-				case Paris.System.FSM.FSM.StateStep.TICK:
+				case global::Paris.System.FSM.FSM.StateStep.TICK:
 					_menusBackTouchButton.Visible = true;
 					_menusBackTouchButton.Position2D = new Microsoft.Xna.Framework.Vector2(435, 225);
 					_menusBackTouchButton.Interactable = !GameContextManager.Singleton.MultiDash.HasFocus;
 					break;
-				case Paris.System.FSM.FSM.StateStep.END:
+				case global::Paris.System.FSM.FSM.StateStep.END:
 					_arcadeGameSelection.Parent.Visible = false;
 					_menu.Focus = null;
 					break;
 			}
 		}
 
-		public void StateSurvivalGame(Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
+		public void StateSurvivalGame(global::Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
 		{
 			switch (stateStep)
 			{
-				case Paris.System.FSM.FSM.StateStep.BEGIN:
+				case global::Paris.System.FSM.FSM.StateStep.BEGIN:
 					_mainTitle.Title.ID = "mnuSurvivalMode";
 					_menu.Focus = _survivalGameSelection;
 					_survivalGameSelection.Parent.Visible = true;
@@ -2011,34 +2010,34 @@ namespace Paris.Game.Menu
 					_survivalGameSelection.CursorColor = GameColors.GetMenuSelectionColor(_survivalGameSelection.Selection);
 					_mainMenuSelection.Parent.Visible = false;
 					break;
-				case Paris.System.FSM.FSM.StateStep.TICK:
+				case global::Paris.System.FSM.FSM.StateStep.TICK:
 					_menusBackTouchButton.Visible = true;
 					_menusBackTouchButton.Position2D = new Microsoft.Xna.Framework.Vector2(435, 225);
 					_menusBackTouchButton.Interactable = !GameContextManager.Singleton.MultiDash.HasFocus;
 					break;
-				case Paris.System.FSM.FSM.StateStep.END:
+				case global::Paris.System.FSM.FSM.StateStep.END:
 					_survivalGameSelection.Parent.Visible = false;
 					_menu.Focus = null;
 					break;
 			}
 		}
 
-		public void StateDifficulty(Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
+		public void StateDifficulty(global::Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
 		{
 			switch (stateStep)
 			{
-				case Paris.System.FSM.FSM.StateStep.BEGIN:
+				case global::Paris.System.FSM.FSM.StateStep.BEGIN:
 					_mainTitle.Title.ID = "mnuDifficulty";
 					_menu.Focus = _difficultySelection;
 					_difficultySelection.Parent.Visible = true;
 					_difficultySelection.CursorColor = GameColors.GetMenuSelectionColor(_difficultySelection.Selection);
 					break;
-				case Paris.System.FSM.FSM.StateStep.TICK:
+				case global::Paris.System.FSM.FSM.StateStep.TICK:
 					_menusBackTouchButton.Visible = true;
 					_menusBackTouchButton.Position2D = new Microsoft.Xna.Framework.Vector2(435, 225);
 					_menusBackTouchButton.Interactable = !GameContextManager.Singleton.MultiDash.HasFocus;
 					break;
-				case Paris.System.FSM.FSM.StateStep.END:
+				case global::Paris.System.FSM.FSM.StateStep.END:
 					_difficultySelection.Parent.Visible = false;
 					_menu.Focus = null;
 					break;
@@ -2050,11 +2049,11 @@ namespace Paris.Game.Menu
 		/// selection and its unsaved changes. Saving and hiding only happen when leaving for any
 		/// other state.
 		/// </summary>
-		public void StateOptions(Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
+		public void StateOptions(global::Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
 		{
 			switch (stateStep)
 			{
-				case Paris.System.FSM.FSM.StateStep.BEGIN:
+				case global::Paris.System.FSM.FSM.StateStep.BEGIN:
 					_portrait.Visible = false;
 					ButtonDisplay.ActiveButtons = MenuButtons.Back;
 					_menu.Focus = _optionsSelection;
@@ -2076,7 +2075,7 @@ namespace Paris.Game.Menu
 					_optionsPreviousLanguageID = LocManager.Singleton.CurrentLanguage;
 					_optionsPreviousVOLanguageName = LocManager.Singleton.VoiceOverLanguageName;
 					break;
-				case Paris.System.FSM.FSM.StateStep.TICK:
+				case global::Paris.System.FSM.FSM.StateStep.TICK:
 					_menusBackTouchButton.Visible = true;
 					_menusBackTouchButton.Position2D = new Microsoft.Xna.Framework.Vector2(435, 225);
 					_menusBackTouchButton.Interactable = !GameContextManager.Singleton.MultiDash.HasFocus;
@@ -2095,7 +2094,7 @@ namespace Paris.Game.Menu
 						}
 					}
 					break;
-				case Paris.System.FSM.FSM.StateStep.END:
+				case global::Paris.System.FSM.FSM.StateStep.END:
 					if (_fsm.NextState != (int)MainMenuStates.ButtonConfig && _fsm.NextState != (int)MainMenuStates.WaitForPopup)
 					{
 						SaveOptionChanges();
@@ -2174,14 +2173,14 @@ namespace Paris.Game.Menu
 
 			renderer.Push(true, Vector2.Zero, GameContextManager.Singleton.VirtualButtonRender.Viewport, 1, false, GameContextManager.Singleton.VirtualButtonRender.Target, GameContextManager.Singleton.VirtualButtonRender.Projection);
 
-			for (var action = Paris.System.Input.PlayerActions.Travel; action <= Paris.System.Input.PlayerActions.SelectRight; ++action)
+			for (var action = global::Paris.System.Input.PlayerActions.Travel; action <= global::Paris.System.Input.PlayerActions.SelectRight; ++action)
 			{
 				IEnumerable<InputData> inputs;
 				if (InputActionManager.Singleton.GetInputsForAction(PlayerManager.Singleton.GetLocalHost()?.Controller, new InputActionID(action.ToString()), out inputs))
 				{
 					foreach (var input in inputs)
 					{
-						if (input.Source == InputSource.Virtual)
+						if (input.Source == InputSource.Touch)
 						{
 							GameContextManager.Singleton.VirtualButtonRender?.Render(input, 0);
 						}
@@ -2196,19 +2195,19 @@ namespace Paris.Game.Menu
 		/// Focus and prompts are cleared so the popup alone takes input. The layout is refreshed on
 		/// both entry and exit.
 		/// </summary>
-		public void StateWaitForPopup(Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
+		public void StateWaitForPopup(global::Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
 		{
 			switch (stateStep)
 			{
-				case Paris.System.FSM.FSM.StateStep.BEGIN:
+				case global::Paris.System.FSM.FSM.StateStep.BEGIN:
 					_menu.Focus = null;
 					ActiveButtons = MenuButtons.None;
 					ButtonDisplay.RefreshLayout();
 					break;
-				case Paris.System.FSM.FSM.StateStep.TICK:
+				case global::Paris.System.FSM.FSM.StateStep.TICK:
 					_menusBackTouchButton.Visible = false;
 					break;
-				case Paris.System.FSM.FSM.StateStep.END:
+				case global::Paris.System.FSM.FSM.StateStep.END:
 					ButtonDisplay.RefreshLayout();
 					break;
 			}
@@ -2217,11 +2216,11 @@ namespace Paris.Game.Menu
 		/// <summary>
 		/// Once the lair hides itself, the menu fades back to the main menu.
 		/// </summary>
-		public void StateAchievements(Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
+		public void StateAchievements(global::Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
 		{
 			switch (stateStep)
 			{
-				case Paris.System.FSM.FSM.StateStep.TICK:
+				case global::Paris.System.FSM.FSM.StateStep.TICK:
 					_turtleLair.Tick(deltaTime);
 					if (_turtleLair.Hidden)
 					{
@@ -2229,7 +2228,7 @@ namespace Paris.Game.Menu
 						_fsm.ChangeState((int)MainMenuStates.FadeToSection);
 					}
 					break;
-				case Paris.System.FSM.FSM.StateStep.RENDER:
+				case global::Paris.System.FSM.FSM.StateStep.RENDER:
 					_turtleLair.Render();
 					break;
 			}
@@ -2238,11 +2237,11 @@ namespace Paris.Game.Menu
 		/// <summary>
 		/// Once the collection hides itself, the menu fades back to the main menu.
 		/// </summary>
-		public void StateCrystalCollection(Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
+		public void StateCrystalCollection(global::Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
 		{
 			switch (stateStep)
 			{
-				case Paris.System.FSM.FSM.StateStep.TICK:
+				case global::Paris.System.FSM.FSM.StateStep.TICK:
 					_crystalCollection.Tick(deltaTime);
 					if (_crystalCollection.Hidden)
 					{
@@ -2250,7 +2249,7 @@ namespace Paris.Game.Menu
 						_fsm.ChangeState((int)MainMenuStates.FadeToSection);
 					}
 					break;
-				case Paris.System.FSM.FSM.StateStep.RENDER:
+				case global::Paris.System.FSM.FSM.StateStep.RENDER:
 					_crystalCollection.Render();
 					break;
 			}

@@ -189,7 +189,7 @@ namespace Paris.Game.Menu
 			ButtonDisplay.SetIcon(MenuButtons.Cancel, "BackWhite");
 			ButtonDisplay.Font.ID = "NutshellNewsOutline";
 			ButtonDisplay.TextOutlineColor = new Color(0, 80, 208, 255);
-			ButtonDisplay.TextCase = TextCase.AllUpper;
+			ButtonDisplay.TextCase = TextCase.Uppercase;
 
 			_refreshButton = (ButtonControl)_menu.GetMenuObjectByName("ButtonRefresh");
 			_refreshButton.Visible = false;
@@ -576,7 +576,7 @@ namespace Paris.Game.Menu
 				{
 					case MainMenuItems.CreateLobby:
 					{
-						if (CalteRia.Context.ContextManager.Singleton.CurrentContext is Paris.Game.System.SurvivalContext)
+						if (CalteRia.Context.ContextManager.Singleton.CurrentContext is global::Paris.Game.System.SurvivalContext)
 						{
 							_mainMenuTipDlg.Text = CREATE_GAME_DISABLED_SURVIVAL_LOC;
 						}
@@ -647,9 +647,9 @@ namespace Paris.Game.Menu
 						_targetKick = nusi.User;
 						ContextManager.Singleton.Popup.SetButtonDisplayOrigin(ButtonDisplay.Origin);
 						ContextManager.Singleton.Popup.SetupButtonDisplayBackground(ButtonDisplay.Background, new Point(0, 2), new Point(0, -1));
-						ContextManager.Singleton.Popup.Show(PopupPriority.Critical,
+						ContextManager.Singleton.Popup.Show(PopupPriority.Urgent,
 								string.Format(LocManager.Singleton.GetString("mnuNetworkKickWarning"), _targetKick.DisplayName)
-								, PopupType.YesNo, _menu.Controller, ConfirmedKickMemberPopup, true, false, true);
+								, PopupType.OkBack, _menu.Controller, ConfirmedKickMemberPopup, true, false, true);
 					}
 					break;
 				}
@@ -687,7 +687,7 @@ namespace Paris.Game.Menu
 						{
 							ContextManager.Singleton.Popup.SetButtonDisplayOrigin(ButtonDisplay.Origin);
 							ContextManager.Singleton.Popup.SetupButtonDisplayBackground(ButtonDisplay.Background, new Point(0, 2), new Point(0, -1));
-							ContextManager.Singleton.Popup.Show(PopupPriority.Critical,
+							ContextManager.Singleton.Popup.Show(PopupPriority.Urgent,
 									LocManager.Singleton.GetString("mnuLobbyCodeUnsupported")
 									, PopupType.Ok, _menu.Controller, null, true, false, true);
 						}
@@ -914,9 +914,9 @@ namespace Paris.Game.Menu
 
 					ContextManager.Singleton.Popup.SetButtonDisplayOrigin(ButtonDisplay.Origin);
 					ContextManager.Singleton.Popup.SetupButtonDisplayBackground(ButtonDisplay.Background, new Point(0, 2), new Point(0, -1));
-					ContextManager.Singleton.Popup.Show(PopupPriority.Critical,
+					ContextManager.Singleton.Popup.Show(PopupPriority.Urgent,
 							LocManager.Singleton.GetString("mnuSurvivalQuitRunWarning")
-							, PopupType.YesNo, _menu.Controller, HandleCancelJoiningConfirmation, false, false, true);
+							, PopupType.OkBack, _menu.Controller, HandleCancelJoiningConfirmation, false, false, true);
 
 					return true;
 				}
@@ -1089,7 +1089,7 @@ namespace Paris.Game.Menu
 			{
 				// Accept and X are cleared every tick and re-added for the current row. On touch,
 				// a kick button beside the row replaces the X prompt.
-				ButtonDisplay.ActiveButtons &= ~(MenuButtons.Accept | MenuButtons.Action_X);
+				ButtonDisplay.ActiveButtons &= ~(MenuButtons.Accept | MenuButtons.MenuActionX);
 
 				if (_playerList.SelectedItem is NetworkUserSelectionItem nus)
 				{
@@ -1101,9 +1101,9 @@ namespace Paris.Game.Menu
 						}
 						else
 						{
-							ButtonDisplay.ActiveButtons |= MenuButtons.Action_X;
-							ButtonDisplay.SetLocID(MenuButtons.Action_X, KICK_LOC);
-							ButtonDisplay.SetIcon(MenuButtons.Action_X, "");
+							ButtonDisplay.ActiveButtons |= MenuButtons.MenuActionX;
+							ButtonDisplay.SetLocID(MenuButtons.MenuActionX, KICK_LOC);
+							ButtonDisplay.SetIcon(MenuButtons.MenuActionX, "");
 							_kickButtonTouch.Visible = false;
 						}
 					}
@@ -1152,9 +1152,9 @@ namespace Paris.Game.Menu
 			ContextManager.Singleton.Popup.SetButtonDisplayText(MenuButtons.Accept, new LocID("mnuAccept"));
 			ContextManager.Singleton.Popup.SetButtonDisplayText(MenuButtons.Cancel, new LocID("mnuReject"));
 
-			ContextManager.Singleton.Popup.Show(PopupPriority.Critical,
+			ContextManager.Singleton.Popup.Show(PopupPriority.Urgent,
 					string.Format(LocManager.Singleton.GetString("mnuAcceptInvitePopup"), iit.Invite.User.DisplayName)
-					, PopupType.YesNo
+					, PopupType.OkBack
 					, (MenuController?)PlayerManager.Singleton.LocalHostPlayer?.Controller
 					, AcceptInvitePopup, true, true, true);
 		}
@@ -1225,7 +1225,7 @@ namespace Paris.Game.Menu
 
 			if (NetworkManagerBase.Singleton.IsConnected)
 			{
-				_onlineState.Case = TextCase.AsLocalized;
+				_onlineState.Case = TextCase.Normal;
 				if (string.IsNullOrEmpty(_onlineString) || _lastOnlineStringCount != PlayerManager.Singleton.Players.Count)
 				{
 					_onlineState.OverrideString = "";
@@ -1252,7 +1252,7 @@ namespace Paris.Game.Menu
 
 			if (loc_id != null)
 			{
-				_onlineState.Case = TextCase.AllUpper;
+				_onlineState.Case = TextCase.Uppercase;
 				_onlineState.OverrideString = "";
 				_onlineState.Text = loc_id;
 			}
@@ -1498,7 +1498,7 @@ namespace Paris.Game.Menu
 		{
 			switch (stateStep)
 			{
-				case FSM.StateStep.StartState:
+				case FSM.StateStep.Constructor:
 					{
 						// No buttons are active while hidden; StateShow restores Accept and Cancel
 						// once the slide finishes.
@@ -1534,7 +1534,7 @@ namespace Paris.Game.Menu
 		{
 			switch (stateStep)
 			{
-				case FSM.StateStep.StartState:
+				case FSM.StateStep.Constructor:
 				{
 					_playerList.Selection = 0;
 					UpdateLobbyInfo();
@@ -1546,7 +1546,7 @@ namespace Paris.Game.Menu
 					UpdateVisibility();
 					break;
 				}
-				case FSM.StateStep.Update:
+				case FSM.StateStep.Tick:
 				{
 					_localTimer -= deltaTime;
 
@@ -1609,7 +1609,7 @@ namespace Paris.Game.Menu
 		{
 			switch (stateStep)
 			{
-				case FSM.StateStep.StartState:
+				case FSM.StateStep.Constructor:
 				{
 					for( int i = 0; i < _mainMenuSelection.Items.Count; i++) 
 					{
@@ -1642,7 +1642,7 @@ namespace Paris.Game.Menu
 					ShowEpicWarning();
 					break;
 				}
-				case FSM.StateStep.Update:
+				case FSM.StateStep.Tick:
 				{
 					RefreshMainMenu();
 
@@ -1659,7 +1659,7 @@ namespace Paris.Game.Menu
 					}
 					break;
 				}
-				case FSM.StateStep.EndState:
+				case FSM.StateStep.Destructor:
 				{
 					_mainMenuToolTip.Visible = false;
 					break;
@@ -1671,19 +1671,19 @@ namespace Paris.Game.Menu
 		{
 			switch (stateStep)
 			{
-				case FSM.StateStep.StartState:
+				case FSM.StateStep.Constructor:
 				{
 					RefreshMainMenu();
 					UpdateVisibility();
 					_menu.Focus = _lobbyMode;
 					break;
 				}
-				case FSM.StateStep.Update:
+				case FSM.StateStep.Tick:
 				{
 					RefreshMainMenu();
 					break;
 				}
-				case FSM.StateStep.EndState:
+				case FSM.StateStep.Destructor:
 				{
 					_mainMenuToolTip.Visible = false;
 					break;
@@ -1695,7 +1695,7 @@ namespace Paris.Game.Menu
 		{
 			switch (stateStep)
 			{
-				case FSM.StateStep.StartState:
+				case FSM.StateStep.Constructor:
 				{
 					UpdateVisibility();
 					_menu.Focus = _playerList;
@@ -1706,7 +1706,7 @@ namespace Paris.Game.Menu
 					_searchingIcon.Visible = !_playerList.Visible;
 					break;
 				}
-				case FSM.StateStep.Update:
+				case FSM.StateStep.Tick:
 				{
 					_playerList.Visible = PlayerManager.Singleton.Synched;
 					_searchingIcon.Visible = !_playerList.Visible;
@@ -1717,7 +1717,7 @@ namespace Paris.Game.Menu
 					}
 					break;
 				}
-				case FSM.StateStep.EndState:
+				case FSM.StateStep.Destructor:
 				{
 					_playerList.Visible = false;
 					_searchingIcon.Visible = false;
@@ -1734,7 +1734,7 @@ namespace Paris.Game.Menu
 		{
 			switch (stateStep)
 			{
-				case FSM.StateStep.StartState:
+				case FSM.StateStep.Constructor:
 				{
 					UpdateVisibility();
 					_joinGameList.Clear();
@@ -1748,7 +1748,7 @@ namespace Paris.Game.Menu
 
 					break;
 				}
-				case FSM.StateStep.Update:
+				case FSM.StateStep.Tick:
 				{
 					if (!_startedSearch)
 					{
@@ -1855,14 +1855,14 @@ namespace Paris.Game.Menu
 					}
 					break;
 				}
-				case FSM.StateStep.EndState:
+				case FSM.StateStep.Destructor:
 				{
 					_menu.Focus = null;
 					_searchingIcon.Visible = false;
 					_customGameOverview.Visible = false;
 					_refreshButton.Visible = false;
 					_refreshButton_Touch.Visible = false;
-					ButtonDisplay.ActiveButtons &= ~MenuButtons.Action_Y;
+					ButtonDisplay.ActiveButtons &= ~MenuButtons.MenuActionY;
 					_gameListUpTouch.Visible = false;
 					_gameListDownTouch.Visible = false;
 					break;
@@ -1874,7 +1874,7 @@ namespace Paris.Game.Menu
 		{
 			switch (stateStep)
 			{
-				case FSM.StateStep.StartState:
+				case FSM.StateStep.Constructor:
 				{
 					UpdateVisibility();
 					_menu.Focus = null; // Nothing to focus on yet.
@@ -1882,7 +1882,7 @@ namespace Paris.Game.Menu
 					_cancelledJoining = false;
 					break;
 				}
-				case FSM.StateStep.Update:
+				case FSM.StateStep.Tick:
 				{
 					// All conditions must hold together: the join is no longer pending, no popup
 					// is open, the user did not cancel, and the join packet is ready and not
@@ -1912,14 +1912,14 @@ namespace Paris.Game.Menu
 		{
 			switch (stateStep)
 			{
-				case FSM.StateStep.StartState:
+				case FSM.StateStep.Constructor:
 				{
 					UpdateVisibility();
 					_menu.Focus = null; // Nothing to focus on yet.
 					_statusMessage.Text = new LocID("mnuNetStateCreatingGame");
 					break;
 				}
-				case FSM.StateStep.Update:
+				case FSM.StateStep.Tick:
 				{
 					if (!NetworkManagerBase.Singleton.Creating)
 					{
@@ -1941,7 +1941,7 @@ namespace Paris.Game.Menu
 		{
 			switch (stateStep)
 			{
-				case FSM.StateStep.StartState:
+				case FSM.StateStep.Constructor:
 				{
 					UpdateVisibility();
 					_lobbyCodeGroup.Visible = true;
@@ -1978,17 +1978,17 @@ namespace Paris.Game.Menu
 					_lobbyCodeArrows.Position = _lobbyCodeArrows.Position.WithX(_lobbyCodeInputVisual[Math.Max(0, _lobbyCodeInput.CurrentSelection)].Position.X - 1);
 					_lobbyCodeIndicator.Position = _lobbyCodeIndicator.Position.WithX(_lobbyCodeInputVisual[Math.Max(0, _lobbyCodeInput.CurrentSelection)].Position.X - 1);
 
-					ButtonDisplay.SetIcon(MenuButtons.Action_X, "Keyboard");
+					ButtonDisplay.SetIcon(MenuButtons.MenuActionX, "Keyboard");
 					ButtonDisplay.ActiveButtons = MenuButtons.Accept | MenuButtons.Cancel;
 
 					if (VirtualKeyboard.IsSupported)
 					{
-						ButtonDisplay.ActiveButtons |= MenuButtons.Action_X;
+						ButtonDisplay.ActiveButtons |= MenuButtons.MenuActionX;
 					}
 
 					break;
 				}
-				case FSM.StateStep.Update:
+				case FSM.StateStep.Tick:
 				{
 					for (int i = 0; i < 5; i++)
 					{
@@ -2009,9 +2009,9 @@ namespace Paris.Game.Menu
 
 					break;
 				}
-				case FSM.StateStep.EndState:
+				case FSM.StateStep.Destructor:
 				{
-					ButtonDisplay.SetIcon(MenuButtons.Action_X, "");
+					ButtonDisplay.SetIcon(MenuButtons.MenuActionX, "");
 					ButtonDisplay.ActiveButtons = MenuButtons.Accept | MenuButtons.Cancel;
 					_menu.Focus = null;
 					_lobbyCodeInput.Visible = false;
@@ -2024,7 +2024,7 @@ namespace Paris.Game.Menu
 		{
 			switch (stateStep)
 			{
-				case FSM.StateStep.StartState:
+				case FSM.StateStep.Constructor:
 				{
 					ActiveButtons = 0;
 					_localTimer = SLIDE_IN_DURATION;
@@ -2035,7 +2035,7 @@ namespace Paris.Game.Menu
 					UpdateVisibility();
 					break;
 				}
-				case FSM.StateStep.Update:
+				case FSM.StateStep.Tick:
 				{
 					_localTimer -= deltaTime;
 
@@ -2064,7 +2064,7 @@ namespace Paris.Game.Menu
 		{
 			switch (stateStep)
 			{
-				case FSM.StateStep.StartState:
+				case FSM.StateStep.Constructor:
 				{
 					_jumpToLoginWindow = false;
 					// Avoids starting a second login while one is already in progress.
@@ -2082,7 +2082,7 @@ namespace Paris.Game.Menu
 					UpdateLoginModeDescription();
 					break;
 				}
-				case FSM.StateStep.Update:
+				case FSM.StateStep.Tick:
 				{
 					if (_loginMode.Visible && _loginMode.HasChanged)
 					{
@@ -2095,7 +2095,7 @@ namespace Paris.Game.Menu
 					}
 					break;
 				}
-				case FSM.StateStep.EndState:
+				case FSM.StateStep.Destructor:
 				{
 					// Settings are marked dirty here and written when the panel next reaches
 					// Hidden.

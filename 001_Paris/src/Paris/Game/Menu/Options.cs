@@ -371,7 +371,7 @@ namespace Paris.Game.Menu
     public void Show(MenuController controller, SelectionMenuControl selectionControl)
     {
       // Only show the change button display control if we aren't using a controller that has a specific button layout
-      _buttonDisplayType.Hidden = controller != null ? controller.GetControllerType() == ParisInputType.Ouya : false;
+      _buttonDisplayType.Hidden = controller != null ? controller.GetControllerType() == ParisInputType.Touch : false;
       // Positions are recomputed because hiding an item changes the layout.
       selectionControl.RefreshPositioning();
     }

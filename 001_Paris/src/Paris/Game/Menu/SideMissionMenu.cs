@@ -106,8 +106,8 @@ namespace Paris.Game.Menu
 
             ButtonDisplay.Icons.AnimationSetPath = @"2d\Animations\Menu\Common\Icons\Icons";
             ButtonDisplay.Icons.Init();
-            ButtonDisplay.ActiveButtons = MenuButtons.AButton;
-            ButtonDisplay.SetIcon(MenuButtons.AButton, "OkWhite");
+            ButtonDisplay.ActiveButtons = MenuButtons.Accept;
+            ButtonDisplay.SetIcon(MenuButtons.Accept, "OkWhite");
 
             _backButton = (TouchButtonControl)_menu.GetMenuObjectByName("BackButtonTouch");
             // The touch back button goes through Cancel, so it only closes the panel in Idle or
@@ -254,7 +254,7 @@ namespace Paris.Game.Menu
 
             // The back button is shown only for the SteamCloud controller type. It is also
             // disabled while input is disabled or MultiDash has focus.
-            bool pclMode = _menu.Controller != null && _menu.Controller.GetControllerType() == ParisInputType.SteamCloud;
+            bool pclMode = _menu.Controller != null && _menu.Controller.GetControllerType() == ParisInputType.Touch;
             _backButton.Interactable = pclMode && !DisableInput && !GameContextManager.Singleton.MultiDash.HasFocus;
             _backButton.Visible = pclMode;
         }
@@ -304,16 +304,16 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Init:
+                case FSM.StateStep.Constructor:
                     _currentWaypoint = null;
                     break;
                 case FSM.StateStep.Tick:
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     break;
-                case FSM.StateStep.Pause:
+                case FSM.StateStep.PostTick:
                     break;
-                case FSM.StateStep.Resume:
+                case FSM.StateStep.Render:
                     break;
             }
         }
@@ -322,7 +322,7 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Init:
+                case FSM.StateStep.Constructor:
                     ChangeSideMissionTextVisibility(true);
                     _sideMissionRequestedItemsDesc.OverrideString = string.Format(_sideMissionRequestedItemsDesc.Text.GetString(), _collectibleName);
                     _sideMissionRequestedItemsValue.OverrideString = string.Format("{0}/{1}", _collectiblesCount, _collectiblesCountNeeded);
@@ -344,12 +344,12 @@ namespace Paris.Game.Menu
                         }
                     }
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     ChangeSideMissionTextVisibility(false);
                     break;
-                case FSM.StateStep.Pause:
+                case FSM.StateStep.PostTick:
                     break;
-                case FSM.StateStep.Resume:
+                case FSM.StateStep.Render:
                     break;
             }
         }
@@ -358,7 +358,7 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Init:
+                case FSM.StateStep.Constructor:
                     // _currentCollectiblesCountAnim was zeroed in SetSideMissionInfo, so the count
                     // starts from 0.
                     ChangeSideMissionTextVisibility(true);
@@ -389,11 +389,11 @@ namespace Paris.Game.Menu
                         }
                     }
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     break;
-                case FSM.StateStep.Pause:
+                case FSM.StateStep.PostTick:
                     break;
-                case FSM.StateStep.Resume:
+                case FSM.StateStep.Render:
                     break;
             }
         }
@@ -406,7 +406,7 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Init:
+                case FSM.StateStep.Constructor:
                     _sideMissionCompletedMessage.Visible = true;
                     _sideMissionInfoGroup.Visible = false;
                     _celebrationTimer = CELEBRATION_TIME;
@@ -419,13 +419,13 @@ namespace Paris.Game.Menu
                         _fsm.ChangeState((byte)SideMissionState.Complete);
                     }
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     _sideMissionCompletedMessage.Visible = false;
                     _sideMissionInfoGroup.Visible = true;
                     break;
-                case FSM.StateStep.Pause:
+                case FSM.StateStep.PostTick:
                     break;
-                case FSM.StateStep.Resume:
+                case FSM.StateStep.Render:
                     break;
             }
         }
@@ -438,7 +438,7 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Init:
+                case FSM.StateStep.Constructor:
                     _localTimer = 2f;
                     // Every local player gets the reward points, and each one's save is marked.
                     foreach (var playerInfo in PlayerManager.Singleton.Players)
@@ -465,13 +465,13 @@ namespace Paris.Game.Menu
                         _fsm.ChangeState((byte)SideMissionState.Celebrate);
                     }
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     // Played on Exit so the voice line starts together with the celebration.
                     FindAndPlayVO("SidequestComplete");
                     break;
-                case FSM.StateStep.Pause:
+                case FSM.StateStep.PostTick:
                     break;
-                case FSM.StateStep.Resume:
+                case FSM.StateStep.Render:
                     break;
             }
         }
@@ -482,7 +482,7 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Init:
+                case FSM.StateStep.Constructor:
                     // Shows the target over itself, whatever the actual collected count is.
                     _sideMissionRequestedItemsValue.OverrideString = string.Format("{0}/{1}", _collectiblesCountNeeded, _collectiblesCountNeeded);
                     ChangeSideMissionTextVisibility(true);
@@ -500,11 +500,11 @@ namespace Paris.Game.Menu
                     break;
                 case FSM.StateStep.Tick:
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     break;
-                case FSM.StateStep.Pause:
+                case FSM.StateStep.PostTick:
                     break;
-                case FSM.StateStep.Resume:
+                case FSM.StateStep.Render:
                     break;
             }
         }

@@ -91,7 +91,7 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Init:
+                case FSM.StateStep.Constructor:
                     {
                         // Switches to the survival layout with the dimensions column. The standard
                         // data background is hidden.
@@ -104,7 +104,7 @@ namespace Paris.Game.Menu
                     {
                         break;
                     }
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     {
                         break;
                     }

@@ -145,7 +145,7 @@ namespace Paris.Game.Menu
             GameContextManager.Singleton.MultiDash.Visible = !GameInfo.Singleton.SurvivalInfo.KidsMode;
 
             ButtonDisplay.TextOutlineColor = new Xna.Color(0, 80, 208, 255);
-            ButtonDisplay.SetLocID(MenuButtons.Confirm, TRY_AGAIN);
+            ButtonDisplay.SetLocID(MenuButtons.Accept, TRY_AGAIN);
             ButtonDisplay.SetLocID(MenuButtons.Back, ABANDON);
             ButtonDisplay.TextCase = TextCase.Uppercase;
             ButtonDisplay.Font = new FontID("NutshellNewsOutline");
@@ -293,12 +293,12 @@ namespace Paris.Game.Menu
                         {
                             Assert.Throw(levelRequirement >= 0, "Bad level requirement");
                             SetProgressionCrystalsCount(playerVisible, crystalTotal, levelRequirement);
-                            _progressionCrystalsBar[playerVisible].SetRatio((float)crystalTotal / (float)levelRequirement, 0, AnimatedGaugeBar.AnimationMethod.Instant);
+                            _progressionCrystalsBar[playerVisible].SetRatio((float)crystalTotal / (float)levelRequirement, 0, AnimatedGaugeBar.AnimationMethod.Linear);
                         }
                         else
                         {
                             SetProgressionCrystalsCountMax(playerVisible);
-                            _progressionCrystalsBar[playerVisible].SetRatio(1, 0, AnimatedGaugeBar.AnimationMethod.Instant);
+                            _progressionCrystalsBar[playerVisible].SetRatio(1, 0, AnimatedGaugeBar.AnimationMethod.Linear);
                         }
 
                         _displayedCrystalTotal[playerVisible] = displayCrystalTotal;
@@ -409,7 +409,7 @@ namespace Paris.Game.Menu
             if (NetworkManagerBase.Singleton.IsHost && player != null)
             {
                 Controller = (PlayerController)player.Controller;
-                ActiveButtons = MenuButtons.Confirm | MenuButtons.Back;
+                ActiveButtons = MenuButtons.Accept | MenuButtons.Back;
             }
             else
             {
@@ -427,9 +427,9 @@ namespace Paris.Game.Menu
 
             if(activeButtons != ActiveButtons)
             {
-                if (ActiveButtons == (MenuButtons.Confirm | MenuButtons.Back))
+                if (ActiveButtons == (MenuButtons.Accept | MenuButtons.Back))
                 {
-                    ButtonDisplay.SetLocID(MenuButtons.Confirm, TRY_AGAIN);
+                    ButtonDisplay.SetLocID(MenuButtons.Accept, TRY_AGAIN);
                     ButtonDisplay.SetLocID(MenuButtons.Back, ABANDON);
                 }
                 else
@@ -533,7 +533,7 @@ namespace Paris.Game.Menu
                 {
                     // Skipping is ignored during a screen fade, matching the pause in
                     // StateAnimating's update.
-                    if (ContextManager.Singleton.Fadestate == FadeState.Inactive)
+                    if (ContextManager.Singleton.Fadestate == FadeState.FadedIn)
                     {
                         var writer = CreateContextMessage(NetworkMessages.Skip);
                         // The state is written before Skip() changes it, so receivers get
@@ -565,7 +565,7 @@ namespace Paris.Game.Menu
             {
                 if (_fsm.IsInState((byte)States.Animating))
                 {
-                    if (ContextManager.Singleton.Fadestate == FadeState.Inactive)
+                    if (ContextManager.Singleton.Fadestate == FadeState.FadedIn)
                     {
                         var writer = CreateContextMessage(NetworkMessages.Skip);
                         writer.Write(_fsm.CurrentState);
@@ -809,7 +809,7 @@ namespace Paris.Game.Menu
                             int crystalRequirement = nextLevelRequirement - previousLevelRequirement;
 
                             SetProgressionCrystalsCount(displayIndex, crystalRequirement, crystalRequirement);
-                            _progressionCrystalsBar[displayIndex].SetRatio(1, 0, AnimatedGaugeBar.AnimationMethod.Instant);
+                            _progressionCrystalsBar[displayIndex].SetRatio(1, 0, AnimatedGaugeBar.AnimationMethod.Linear);
 
                             if (skipFX)
                             {
@@ -844,10 +844,10 @@ namespace Paris.Game.Menu
                         // running backward from full.
                         if (crystalTotal == 1)
                         {
-                            _progressionCrystalsBar[displayIndex].SetRatio(0, 0, AnimatedGaugeBar.AnimationMethod.Instant);
+                            _progressionCrystalsBar[displayIndex].SetRatio(0, 0, AnimatedGaugeBar.AnimationMethod.Linear);
                         }
 
-                        _progressionCrystalsBar[displayIndex].SetRatio((float)crystalTotal / (float)levelRequirement, _timer, AnimatedGaugeBar.AnimationMethod.EaseOut);
+                        _progressionCrystalsBar[displayIndex].SetRatio((float)crystalTotal / (float)levelRequirement, _timer, AnimatedGaugeBar.AnimationMethod.Cubic);
 
                         crystalSFX = true;
                         moreUpdates = true;
@@ -876,7 +876,7 @@ namespace Paris.Game.Menu
             if (_displayedPowerLevel[menuItemIndex] == SurvivalPowerLevelList.Singleton.Items.Count)
             {
                 SetProgressionCrystalsCountMax(menuItemIndex);
-                _progressionCrystalsBar[menuItemIndex].SetRatio(1f, 0, AnimatedGaugeBar.AnimationMethod.Instant);
+                _progressionCrystalsBar[menuItemIndex].SetRatio(1f, 0, AnimatedGaugeBar.AnimationMethod.Linear);
             }
         }
 
@@ -955,7 +955,7 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     {
                         if (!GameInfo.Singleton.SurvivalInfo.KidsMode)
                         {
@@ -968,9 +968,9 @@ namespace Paris.Game.Menu
                     }
                     break;
 
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     {
-                        if (ContextManager.Singleton.Fadestate != FadeState.Inactive)
+                        if (ContextManager.Singleton.Fadestate != FadeState.FadedIn)
                             break;
 
                         // While a level-up is queued, counting is paused. Otherwise UpdateProgress
@@ -999,7 +999,7 @@ namespace Paris.Game.Menu
                     }
                     break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     #region palette rewards
                     // Runs when counting ends or is skipped, so palette banners queue after the
                     // level-up banners.
@@ -1019,10 +1019,10 @@ namespace Paris.Game.Menu
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     break;
 
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                     if(_leaderboards != null)
                     {
                         bool done = true;
@@ -1041,7 +1041,7 @@ namespace Paris.Game.Menu
                     }
                     break;
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     break;
             }
         }

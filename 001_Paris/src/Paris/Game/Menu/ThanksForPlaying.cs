@@ -23,7 +23,7 @@ namespace Paris.Game.Menu
             base.Init();
             base.ButtonDisplay.Icons.AnimationSetPath = @"2d\Animations\Menu\Common\Icons\Icons";
             base.ButtonDisplay.Icons.Init();
-            base.ButtonDisplay.SetIcon(MenuButtons.Select, "OkWhite");
+            base.ButtonDisplay.SetIcon(MenuButtons.Accept, "OkWhite");
 
             GameContextManager.Singleton.BuyIAPMenu.Show(false);
         }
@@ -35,7 +35,7 @@ namespace Paris.Game.Menu
             // Stop the current music with a 0.2 fade before the intro-then-loop track starts.
             AudioManager.Singleton.StopMusic(0.2f);
             AudioManager.Singleton.PlayMusic("MISC_How_To_Play_Loop", "MISC_How_To_Play_Intro", false, false, 1f);
-            base.ButtonDisplay.ActiveButtons = MenuButtons.Select;
+            base.ButtonDisplay.ActiveButtons = MenuButtons.Accept;
         }
 
         public override void Tick(float deltaTime)

@@ -140,7 +140,7 @@ namespace Paris.Game.Menu
 		private static readonly LocID FOUND_IN_PLURAL_LOC = new LocID("mnuFoundInPlural");
 
 		public TurtleLair()
-			: base(MenuButtons.ButtonB | MenuButtons.ButtonLB | MenuButtons.ButtonRB, @"Menu\Project\TurtleLair")
+			: base(MenuButtons.Back | MenuButtons.MenuActionLB | MenuButtons.MenuActionRB, @"Menu\Project\TurtleLair")
 		{
 		}
 
@@ -205,9 +205,9 @@ namespace Paris.Game.Menu
 
 			ButtonDisplay.Icons.AnimationSetPath = @"2d\Animations\Menu\Common\Icons\Icons";
 			ButtonDisplay.Icons.Init();
-			ButtonDisplay.SetIcon(MenuButtons.ButtonB, "BackWhite");
+			ButtonDisplay.SetIcon(MenuButtons.Back, "BackWhite");
 
-			ButtonDisplay.TextCase = TextCase.UpperCase;
+			ButtonDisplay.TextCase = TextCase.Uppercase;
 
 			ButtonDisplay.Font = new FontID("NutshellNewsOutline");
 
@@ -302,7 +302,7 @@ namespace Paris.Game.Menu
 		public void LockDojo()
 		{
 			_lockInDojo = true;
-			ActiveButtons &= ~(MenuButtons.ButtonLB | MenuButtons.ButtonRB);
+			ActiveButtons &= ~(MenuButtons.MenuActionLB | MenuButtons.MenuActionRB);
 
 			_navigationArrowLeft.Visible = false;
 			_navigationArrowRight.Visible = false;
@@ -376,10 +376,10 @@ namespace Paris.Game.Menu
 		public void Show()
 		{
 			// Buttons are rebuilt from scratch on each show, because Hidden cleared them to zero.
-			ActiveButtons = MenuButtons.ButtonB;
+			ActiveButtons = MenuButtons.Back;
 			if (_lockInDojo == false)
 			{
-				ActiveButtons |= MenuButtons.ButtonLB | MenuButtons.ButtonRB;
+				ActiveButtons |= MenuButtons.MenuActionLB | MenuButtons.MenuActionRB;
 			}
 
 			// All touch arrows start hidden; Tick makes the relevant ones visible again from the
@@ -424,7 +424,7 @@ namespace Paris.Game.Menu
 			// The general room arrows appear only when the controller is a mouse and the lair is
 			// not locked to the dojo. They are re-evaluated every frame, which overrides the
 			// hiding done in Show.
-			bool mouseCursorVisible = (_menu.Controller != null) && _menu.Controller.GetControllerType() == ParisInputType.Mouse && _lockInDojo == false;
+			bool mouseCursorVisible = (_menu.Controller != null) && _menu.Controller.GetControllerType() == ParisInputType.Keyboard && _lockInDojo == false;
 			
 			_navigationArrowLeft.Visible = mouseCursorVisible;
 			_navigationArrowRight.Visible = mouseCursorVisible;
@@ -435,7 +435,7 @@ namespace Paris.Game.Menu
 			_powerLevelRoomArrowDown.Visible = _powerLevelRoomArrowUp.Visible = _powerLevelMenu.Visible;
 			_livingRoomArrowLeft.Visible = _livingRoomArrowRight.Visible = _livingRoom.Visible;
 
-			_backButtonTouch.Visible = Controller.GetControllerType() == ParisInputType.Mouse;
+			_backButtonTouch.Visible = Controller.GetControllerType() == ParisInputType.Keyboard;
 			// The back button stays visible but cannot be pressed while the multi-dash has focus.
 			_backButtonTouch.Interactable = GameContextManager.Singleton.MultiDash.HasFocus == false;
 		}
@@ -443,7 +443,7 @@ namespace Paris.Game.Menu
 		public override void MenuActionLB()
 		{
 			// No LB if it is not active
-			if((ActiveButtons & MenuButtons.ButtonLB) == 0)
+			if((ActiveButtons & MenuButtons.MenuActionLB) == 0)
 				return;
 
 			// Room cycling depends on the States order Dojo, PowerLevelMenu, LivingRoom, Library,
@@ -461,7 +461,7 @@ namespace Paris.Game.Menu
 		public override void MenuActionRB()
 		{
 			// No RB if it is not active
-			if((ActiveButtons & MenuButtons.ButtonRB) == 0)
+			if((ActiveButtons & MenuButtons.MenuActionRB) == 0)
 				return;
 
 			// RB from Library wraps to Dojo; otherwise it steps forward one value, so Dojo (0)
@@ -732,7 +732,7 @@ namespace Paris.Game.Menu
 		{
 			switch(stateStep)
 			{
-			case FSM.StateStep.OnStart:
+			case FSM.StateStep.Constructor:
 				this.ActiveButtons = 0;
 				break;
 			}
@@ -742,7 +742,7 @@ namespace Paris.Game.Menu
 		{
 			switch(stateStep)
 			{
-			case FSM.StateStep.OnStart:
+			case FSM.StateStep.Constructor:
 				_dojo.Visible = true;
 				_menu.Focus = _dojoSelection;
 				_dojoSelection.ResetSelection();
@@ -765,10 +765,10 @@ namespace Paris.Game.Menu
 				
 				// The labels name the neighbouring rooms in the LB/RB cycle: Library on the left
 				// and PowerLevel on the right.
-				ButtonDisplay.SetLocID(MenuButtons.ButtonLB, _libraryTitle.Title);
-				ButtonDisplay.SetLocID(MenuButtons.ButtonRB, _powerLevelTitle.Title);
+				ButtonDisplay.SetLocID(MenuButtons.MenuActionLB, _libraryTitle.Title);
+				ButtonDisplay.SetLocID(MenuButtons.MenuActionRB, _powerLevelTitle.Title);
 				break;
-			case FSM.StateStep.OnStop:
+			case FSM.StateStep.Destructor:
 				// Focus is released so the next room can take it without the dojo list still
 				// reacting.
 				_menu.Focus = null;
@@ -780,7 +780,7 @@ namespace Paris.Game.Menu
 		{
 			switch(stateStep)
 			{
-			case FSM.StateStep.OnStart:
+			case FSM.StateStep.Constructor:
 				_dojo.Visible = false;
 				_livingRoom.Visible = true;
 				_library.Visible = false;
@@ -790,10 +790,10 @@ namespace Paris.Game.Menu
 				_livingRoomLvlNumber = 1;
 
 				UpdateLivingRoom();
-				ButtonDisplay.SetLocID(MenuButtons.ButtonLB, _powerLevelTitle.Title);
-				ButtonDisplay.SetLocID(MenuButtons.ButtonRB, _libraryTitle.Title);
+				ButtonDisplay.SetLocID(MenuButtons.MenuActionLB, _powerLevelTitle.Title);
+				ButtonDisplay.SetLocID(MenuButtons.MenuActionRB, _libraryTitle.Title);
 				break;
-			case FSM.StateStep.OnUpdate:
+			case FSM.StateStep.Tick:
 				if(_menu.Controller != null)
 				{
 					SaveGame saveData = PlayerManager.Singleton.LocalHostPlayer.Save as SaveGame;
@@ -835,7 +835,7 @@ namespace Paris.Game.Menu
 		{
 			switch(stateStep)
 			{
-			case FSM.StateStep.OnStart:
+			case FSM.StateStep.Constructor:
 				_dojo.Visible = false;
 				_livingRoom.Visible = false;
 				_library.Visible = true;
@@ -846,12 +846,12 @@ namespace Paris.Game.Menu
 				// refreshed right away.
 				_libraryCarousel.SelectedIndex = 0;
 
-				ButtonDisplay.SetLocID(MenuButtons.ButtonLB, _livingRoomTitle.Title);
-				ButtonDisplay.SetLocID(MenuButtons.ButtonRB, _dojoTitle.Title);
+				ButtonDisplay.SetLocID(MenuButtons.MenuActionLB, _livingRoomTitle.Title);
+				ButtonDisplay.SetLocID(MenuButtons.MenuActionRB, _dojoTitle.Title);
 
 				UpdateLibraySelection();
 				break;
-			case FSM.StateStep.OnUpdate:
+			case FSM.StateStep.Tick:
 				// The description is only rebuilt when the carousel reports a selection change.
 				if(_libraryCarousel.SelectionChanged)
 				{
@@ -865,7 +865,7 @@ namespace Paris.Game.Menu
 		{
 			switch(stateStep)
 			{
-			case FSM.StateStep.OnStart:
+			case FSM.StateStep.Constructor:
 				{
 					_dojo.Visible = false;
 					_livingRoom.Visible = false;
@@ -877,8 +877,8 @@ namespace Paris.Game.Menu
 					_powerLevelArrowUp.Visible = false;
 					_powerLevelArrowDown.Visible = true;
 
-					ButtonDisplay.SetLocID(MenuButtons.ButtonLB, _dojoTitle.Title);
-					ButtonDisplay.SetLocID(MenuButtons.ButtonRB, _livingRoomTitle.Title);
+					ButtonDisplay.SetLocID(MenuButtons.MenuActionLB, _dojoTitle.Title);
+					ButtonDisplay.SetLocID(MenuButtons.MenuActionRB, _livingRoomTitle.Title);
 
 					// Counted here once per entry so the render step can centre the hero row
 					// without recounting.
@@ -900,7 +900,7 @@ namespace Paris.Game.Menu
 					}
 				}
 				break;
-			case FSM.StateStep.OnRender:
+			case FSM.StateStep.Render:
 				{
 					Renderer renderer = Renderer.Singleton;
 					PowerLevelList powerLevelList = PowerLevelList.Singleton;
@@ -965,7 +965,7 @@ namespace Paris.Game.Menu
 					}
 				}
 				break;
-			case FSM.StateStep.OnStop:
+			case FSM.StateStep.Destructor:
 				_powerLevelMenu.Visible = false;
 				break;
 			}

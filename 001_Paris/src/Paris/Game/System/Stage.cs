@@ -136,7 +136,7 @@ namespace Paris.Game.System
             // set before anything else here uses it.
             _stageData = GameInfo.Singleton.CurrentStageData;
 
-            if (GameInfo.Singleton.GameMode == GameMode.Campaign)
+            if (GameInfo.Singleton.GameMode == GameMode.Story)
             {
                 GameInfo.Singleton.SetOnlinePresence(OnlineGamePresence.Stage, _stageData.Index, 0f);
             }
@@ -220,7 +220,7 @@ namespace Paris.Game.System
             _scenes.Clear();
             Scene2d.ClearOpenScenes();
 
-            if (GameInfo.Singleton.GameMode == GameMode.Campaign)
+            if (GameInfo.Singleton.GameMode == GameMode.Story)
             {
                 GameInfo.Singleton.SetOnlinePresence(OnlineGamePresence.Unknown, 0, -1f);
             }
@@ -336,7 +336,7 @@ namespace Paris.Game.System
             }
 
             // Trigger a room exit
-            if (messageType == (Int32)MessageType.OnExit && sender is RoomExit)
+            if (messageType == (Int32)MessageType.ExitingLevel && sender is RoomExit)
             {
                 // A stale forced spawn position must not carry into the room this exit leads to.
                 Scene2d.ForcedSpawnPos = Vector3.Zero;
@@ -482,9 +482,9 @@ namespace Paris.Game.System
                     // Progression
                     float progression = 0;
                     GameCamera2d cam = scene.CurrentCamera;
-                    if (cam != null && cam is Paris.Game.Actor.Camera.BeatEmUpCamera)
+                    if (cam != null && cam is global::Paris.Game.Actor.Camera.BeatEmUpCamera)
                     {
-                        Paris.Game.Actor.Camera.BeatEmUpCamera camera = (Paris.Game.Actor.Camera.BeatEmUpCamera)cam;
+                        global::Paris.Game.Actor.Camera.BeatEmUpCamera camera = (global::Paris.Game.Actor.Camera.BeatEmUpCamera)cam;
                         progression = camera.GetLevelProgression();
                         // The camera's progress is scaled to this stage's share of its scenes. For
                         // example, 0.5 progress with 4 scenes gives 0.125.
@@ -509,7 +509,7 @@ namespace Paris.Game.System
                     }
 
                     // Update
-                    if (GameInfo.Singleton.GameMode == GameMode.Campaign)
+                    if (GameInfo.Singleton.GameMode == GameMode.Story)
                     {
                         GameInfo.Singleton.SetOnlinePresence(OnlineGamePresence.Stage, _stageData.Index, progression);
                     }
@@ -690,7 +690,7 @@ namespace Paris.Game.System
             render.ClearColor = Color.Transparent;
             render.Push(true, Vector2.Zero, virtualButtons.Viewport, 1f, false, virtualButtons.Target, virtualButtons.Projection);
 
-            for (int playerAction = 0; playerAction < (int)PlayerActions.Num; ++playerAction)
+            for (int playerAction = 0; playerAction < (int)PlayerActions.Count; ++playerAction)
             {
                 IEnumerable<InputData> inputDatas;
                 // Only inputs bound to the local host's controller with a virtual source are
@@ -699,7 +699,7 @@ namespace Paris.Game.System
                 {
                     foreach (InputData inputData in inputDatas)
                     {
-                        if (inputData.Source == InputSource.TEMP_Virtual)
+                        if (inputData.Source == InputSource.Touch)
                         {
                             GameContextManager.Singleton.VirtualButtonRender?.Render(inputData);
                         }
@@ -712,14 +712,14 @@ namespace Paris.Game.System
 
         private void TickVirtualInputs(float deltaTime)
         {
-            for (int playerAction = 0; playerAction < (int)PlayerActions.Num; ++playerAction)
+            for (int playerAction = 0; playerAction < (int)PlayerActions.Count; ++playerAction)
             {
                 IEnumerable<InputData> inputDatas;
                 if (InputActionManager.Singleton.GetInputsForAction(PlayerManager.Singleton.GetLocalHost()?.Controller, new InputActionID(((PlayerActions)playerAction).ToString()), out inputDatas))
                 {
                     foreach (InputData inputData in inputDatas)
                     {
-                        if (inputData.Source == InputSource.TEMP_Virtual)
+                        if (inputData.Source == InputSource.Touch)
                         {
                             GameContextManager.Singleton.VirtualButtonRender?.TickInput(deltaTime, inputData);
                         }

@@ -137,7 +137,7 @@ namespace Paris.Game.System
 			{
 				// Switch into the intro state so we don't trigger cameras yet since there are none loaded yet
 				Info.ManuallyTriggerCameraBlocks = true;
-				_fsm.ChangeState((byte)SurvivalState.Intro);
+				_fsm.ChangeState((byte)SurvivalStates.Loading);
 				
 				// Clear scenes then load the dimension scene
 				Scene2d.ClearOpenScenes();
@@ -204,7 +204,7 @@ namespace Paris.Game.System
 			// Only the host sends the transition. Clients reach the dimension through that packet.
 			if (NetworkManagerBase.Singleton.IsHost)
 			{
-				NetworkManagerBase.Singleton.PacketMan.Write((byte)NetworkManagerBase.NetworkMessageType.SurvivalTransitionToDimension, dimension);
+				NetworkManagerBase.Singleton.PacketMan.Write((byte)GamePacketType.SwitchToDimension, dimension, true);
 			}
 		}
 		
@@ -298,7 +298,7 @@ namespace Paris.Game.System
 					}
 						
 					// Assign the rank - Enemy has a special sync update function so we'll use a special message for convenience
-					SendMessage(e, (int)EnemyMessageType.SetRank, new IntNetworkMessageExtraInfo(rank));
+					SendMessage(e, (int)GameMessages.EnemySetRank, new IntNetworkMessageExtraInfo(rank));
 				}
 			}	
 		}
@@ -555,12 +555,12 @@ namespace Paris.Game.System
 				if (_stateAfterLoading != 0xFF)
 					_fsm.ChangeState(_stateAfterLoading);
 				
-				if (_stateAfterLoading == (byte)SurvivalState.Intro || _stateAfterLoading == (byte)SurvivalState.TravelDeeper)
+				if (_stateAfterLoading == (byte)SurvivalStates.NewDimensionIntro || _stateAfterLoading == (byte)SurvivalStates.TravelDeeper)
 				{
 					// Do not fade in background -- we want to start faded out for intro / travel deeper
 					_needsToStartFadedOut = true;
 				}
-				else if (_stateAfterLoading != (byte)SurvivalState.BeatEnding)
+				else if (_stateAfterLoading != (byte)SurvivalStates.ReturnHome)
 				{
 					// Starting back up from a pause, etc. Start fading in!!
 					ContextManager.Singleton.RequestFadeIn(0.5F);

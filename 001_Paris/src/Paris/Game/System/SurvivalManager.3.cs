@@ -148,7 +148,7 @@ namespace Paris.Game.System
 
                 // The range pattern relies on every perk reward lying between PerkPlus_Attrition
                 // and PerkPlus_Linked in the enum.
-                case var val when val >= SurvivalRewardType.PerkPlus_Attrition && val <= SurvivalRewardType.PerkPlus_Linked:
+                case var val when val >= SurvivalRewardType.PerkVampire && val <= SurvivalRewardType.PerkHealthier:
 				{
 					return 3;
 				}
@@ -205,7 +205,7 @@ namespace Paris.Game.System
             {
                 // If the BossesAlwaysHard perk starts at the upcoming arena (ArenaCount + 1), the
                 // boss becomes a hard battle and the accumulated chance is dropped.
-                int? isNextArenaPerksStamp = Info.GetPerkStartingArenaStamp((int)REWARD_PERK_STAMP_TYPE.BossesAlwaysHard);
+                int? isNextArenaPerksStamp = Info.GetPerkStartingArenaStamp((int)Player.StatusEffectTypes.AllIn);
                 if (isNextArenaPerksStamp.HasValue && isNextArenaPerksStamp.Value == Info.ArenaCount + 1)
                 {
                     nextWaveType = SurvivalWaveType.HardBattle;
@@ -271,7 +271,7 @@ namespace Paris.Game.System
 
 			// Every peer receives the same scene, spawn positions, portal and background. An empty
 			// name means there is no background group.
-			SendMessageAll((int)SurvivalMessageCommand.NextWaveReady,
+			SendMessageAll((int)GameMessages.SurvivalWaveStart,
 				new SurvivalWaveStartExtraInfo(nextWave.ScenePath,
 					targetSpawnPositions,
 					camBlockInfo.SpawnPortal,
@@ -427,7 +427,7 @@ namespace Paris.Game.System
 				var errorMessage = LocManager.Singleton.GetString("errConnectionLost") +
 					"\n" + LocManager.Singleton.GetString("mnuReturnToMainMenu");
 
-				ContextManager.Singleton.Popup.Show(PopupPriority.High, errorMessage, PopupType.Message,
+				ContextManager.Singleton.Popup.Show(PopupPriority.High, errorMessage, PopupType.Ok,
 					PlayerManager.Singleton.LocalHostPlayer.Controller,
 					(button) =>
 					{
@@ -516,7 +516,7 @@ namespace Paris.Game.System
 						m.Reset();
 						m.Active = true;
 						heateds.Add(m);
-						MessageSystem.Singleton.SendMessageTo(this, m, (int)CoreMessageCommand.GameObjectHeatUp);
+						MessageSystem.Singleton.SendMessageTo(this, m, (int)GameMessages.GameObjectHeatUp, null, false, false);
 					}
 				}
 
@@ -574,7 +574,7 @@ namespace Paris.Game.System
 				}
 				// The host sends a modifier on every wave start outside kids mode, None included,
 				// and applies it through the same message as the clients.
-				SendMessageAll((int)SurvivalMessageCommand.ApplyArenaModifier,
+				SendMessageAll((int)GameMessages.SurvivalModifierActivated,
 					new IntNetworkMessageExtraInfo((int)selectedModifier));
 			}
 
@@ -582,11 +582,11 @@ namespace Paris.Game.System
 			if (_isNewDimension)
             {
 				// A new dimension goes through the boss portal-in state before the intro.
-				_fsm.ChangeState((byte)SurvivalState.WaitingBossAppearPortalIn);
+				_fsm.ChangeState((byte)SurvivalStates.NewDimensionIntro);
 			}
 			else
 			{
-				_fsm.ChangeState((byte)SurvivalState.WaitingForIntroToComplete);
+				_fsm.ChangeState((byte)SurvivalStates.Pending);
 			}
 		}
 
@@ -632,7 +632,7 @@ namespace Paris.Game.System
 				if (_activeCamBlockSequencer == null || _activeCamBlockSequencer.GetLevelProgression() >= 1.0f)
 				{
 					// Trigger reward
-					SendMessageAll((int)SurvivalMessageCommand.SpawnRandomReward);
+					SendMessageAll((int)GameMessages.SurvivalWaveComplete, null);
 				}
 			}
         }
@@ -750,14 +750,14 @@ namespace Paris.Game.System
 
 					if (isAnyPlayerTransformed)
 					{
-						for (int i = (int)SurvivalRewardType.PerkPlus_Attrition;
-							i <= (int)SurvivalRewardType.PerkPlus_Linked;
+						for (int i = (int)SurvivalRewardType.PerkVampire;
+							i <= (int)SurvivalRewardType.PerkHealthier;
 							i++)
 						{
 							if (typeFilteredOut == (SurvivalRewardType)i)
 							{
-								for (int j = (int)SurvivalRewardType.PerkPlus_Attrition;
-									j <= (int)SurvivalRewardType.PerkPlus_Linked;
+								for (int j = (int)SurvivalRewardType.PerkVampire;
+									j <= (int)SurvivalRewardType.PerkHealthier;
 									j++)
 								{
 									rewardList.Remove((SurvivalRewardType)j);
@@ -797,7 +797,7 @@ namespace Paris.Game.System
 				int msgArenaDelta = Info.ArenaCount - (int)Info.LastArenaPerks;
 				if (msgArenaDelta <= GameSettings.Singleton.SurvivalPerksArenaCooldown)
 				{
-					for (int i = (int)SurvivalRewardType.PerkPlus_Attrition; i <= (int)SurvivalRewardType.PerkPlus_Linked; i++)
+					for (int i = (int)SurvivalRewardType.PerkVampire; i <= (int)SurvivalRewardType.PerkHealthier; i++)
 					{
 						rewardList.Remove((SurvivalRewardType)i);
 					}
@@ -807,7 +807,7 @@ namespace Paris.Game.System
 			// Filter out perk active if a player already has a perk.
 			if (Info.IsAnyPerkActive())
 			{
-				for (int i = (int)SurvivalRewardType.PerkPlus_Attrition; i <= (int)SurvivalRewardType.PerkPlus_Linked; i++)
+				for (int i = (int)SurvivalRewardType.PerkVampire; i <= (int)SurvivalRewardType.PerkHealthier; i++)
 				{
 					rewardList.Remove((SurvivalRewardType)i);
 				}

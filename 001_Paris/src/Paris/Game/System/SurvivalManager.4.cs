@@ -34,26 +34,26 @@ public partial class SurvivalManager : ParisObject
     switch (reward)
     {
       case SurvivalRewardType.PartyPizza:
-        SendMessageAll((byte)PariscensionMessageID.SpawnSpecialPickup, null);
+        SendMessageAll((byte)GameMessages.SurvivalNinjaPizza, null);
         break;
 
       case SurvivalRewardType.NinjaPizza:
-        SendMessageAll((byte)PariscensionMessageID.SpawnMutationPickup, null);
+        SendMessageAll((byte)GameMessages.SurvivalPartyPizzaActivated, null);
         break;
 
       case SurvivalRewardType.PowerPizza:
-        SendMessageAll((byte)PariscensionMessageID.SpawnMysteryPickup, null);
+        SendMessageAll((byte)GameMessages.SurvivalPowerPizza, null);
         break;
 
-      case >= SurvivalRewardType.Pickup00 and <= SurvivalRewardType.Pickup07:
+      case >= SurvivalRewardType.PerkVampire and <= SurvivalRewardType.PerkHealthier:
         // Maps Pickup00..Pickup07 onto pickup IDs 3..10, so for example Pickup05 sends ID 8.
-        int pickupID = 3 + (reward - SurvivalRewardType.Pickup00);
-        SendMessageAll((byte)PariscensionMessageID.SpawnPickup, new IntNetworkMessageExtraInfo(pickupID));
+        int pickupID = 3 + (reward - SurvivalRewardType.PerkVampire);
+        SendMessageAll((byte)GameMessages.SurvivalPerkReward, new IntNetworkMessageExtraInfo(pickupID));
         break;
 
-      case >= SurvivalRewardType.Pickup08 and <= SurvivalRewardType.Pickup10:
+      case >= SurvivalRewardType.BossTransformationRocksteady and <= SurvivalRewardType.BossTransformationShredder:
         // Icon index is 0..2 for Pickup08..Pickup10.
-        int iconIndex = (int)reward - (int)SurvivalRewardType.Pickup08;
+        int iconIndex = (int)reward - (int)SurvivalRewardType.BossTransformationRocksteady;
         List<byte> validPlayerIDs = new List<byte>();
         // Only living players with no mutation yet can receive this pickup. Anyone else is dropped
         // from the history, so the history only ever holds eligible players.
@@ -113,7 +113,7 @@ public partial class SurvivalManager : ParisObject
           }
 
           // It's the Chef's Pizza
-          SendMessageAll((byte)PariscensionMessageID.SpawnSpecialMutationPickup, new IntNetworkMessageExtraInfo(iconIndex | (playerID << 8)));
+          SendMessageAll((byte)GameMessages.SurvivalMutation, new IntNetworkMessageExtraInfo(iconIndex | (playerID << 8)));
         }
         break;
     }
@@ -121,12 +121,12 @@ public partial class SurvivalManager : ParisObject
 
   public void RequestReturnHome()
   {
-    _fsm.ChangeState((byte)SurvivalState.PendingReturnHome);
+    _fsm.ChangeState((byte)SurvivalStates.ReturnHome);
   }
 
   public void RequestTravelDeeper()
   {
-    _fsm.ChangeState((byte)SurvivalState.PendingTravelDeeper);
+    _fsm.ChangeState((byte)SurvivalStates.TravelDeeper);
   }
 
   private void GeneratePortals(SurvivalPortalCategory category, bool fromCutscene)
@@ -175,7 +175,7 @@ public partial class SurvivalManager : ParisObject
           // With the CrystalShard perk, PartyPizza turns into shards. A second one in the same
           // roll becomes Med, so two portals never both show Small. The check relies on
           // _currentRewards being cleared above and on the replaced value being added below.
-          if (rewards[i] == SurvivalRewardType.PartyPizza && Info.IsPerkActive(SurvivalPerksInfo.PerkType.CrystalShard))
+          if (rewards[i] == SurvivalRewardType.PartyPizza && Info.IsPerkActive((int)Player.StatusEffectTypes.Chef))
           {
             if (_currentRewards.Contains(SurvivalRewardType.CrystalShardsSmall))
             {
@@ -214,7 +214,7 @@ public partial class SurvivalManager : ParisObject
     }
 
     // ids, types and rewards are parallel arrays indexed by portal.
-    SendMessageAll((byte)PariscensionMessageID.SurvivalSpawnPortals, new SurvivalPortalOpenExtraInfo(category, ids, types, rewards, fromCutscene));
+    SendMessageAll((byte)GameMessages.SurvivalPortalOpen, new SurvivalPortalOpenExtraInfo(category, ids, types, rewards, fromCutscene));
   }
 
   private void StartPortalVote(SurvivalPortalCategory category)
@@ -222,11 +222,11 @@ public partial class SurvivalManager : ParisObject
     switch (category)
     {
       case SurvivalPortalCategory.Reward:
-        _fsm.ChangeState((byte)SurvivalState.WaitingForVotes);
+        _fsm.ChangeState((byte)SurvivalStates.RewardPortal);
         break;
 
       case SurvivalPortalCategory.Dimension:
-        _fsm.ChangeState((byte)SurvivalState.WaitingForVotes2);
+        _fsm.ChangeState((byte)SurvivalStates.DimensionControlPanel);
         break;
 
       default:
@@ -305,11 +305,11 @@ public partial class SurvivalManager : ParisObject
     // hidden.
     if (Info.CrystalShardCount >= Info.CrystalShardsRequired)
     {
-      SendMessageAll((byte)PariscensionMessageID.SurvivalDimensionIntro, null);
+      SendMessageAll((byte)GameMessages.SurvivalCrystalShards, null);
     }
     else
     {
-      SendMessageAll((byte)PariscensionMessageID.HideDimensionPortals, null);
+      SendMessageAll((byte)GameMessages.SurvivalExitRewardPortal, null);
     }
   }
 
@@ -319,7 +319,7 @@ public partial class SurvivalManager : ParisObject
     // play returns to the main menu.
     if (PlayerManager.Singleton.Players.Count > 0)
     {
-      SendMessageAll((byte)PariscensionMessageID.TriggerGameOver, null);
+      SendMessageAll((byte)GameMessages.HUDTargeting, null);
     }
     else
     {
@@ -335,13 +335,13 @@ public partial class SurvivalManager : ParisObject
   {
     switch (stateStep)
     {
-      case FSM.StateStep.Enter:
+      case FSM.StateStep.Constructor:
         break;
 
-      case FSM.StateStep.Update:
+      case FSM.StateStep.Tick:
         break;
 
-      case FSM.StateStep.Exit:
+      case FSM.StateStep.Destructor:
         break;
     }
   }
@@ -350,13 +350,13 @@ public partial class SurvivalManager : ParisObject
   {
     switch (stateStep)
     {
-      case FSM.StateStep.Enter:
+      case FSM.StateStep.Constructor:
         break;
 
-      case FSM.StateStep.Update:
+      case FSM.StateStep.Tick:
         break;
 
-      case FSM.StateStep.Exit:
+      case FSM.StateStep.Destructor:
         break;
     }
   }
@@ -365,17 +365,17 @@ public partial class SurvivalManager : ParisObject
   {
     switch (stateStep)
     {
-      case FSM.StateStep.Update:
+      case FSM.StateStep.Tick:
         if (NetworkManagerBase.Singleton.IsHost)
         {
           OnDimensionLoaded();
         }
         break;
 
-      case FSM.StateStep.Exit:
+      case FSM.StateStep.Destructor:
         // These next states request their own fade-in.
-        if (_fsm.NextState != (byte)SurvivalState.NewDimensionIntro &&
-            _fsm.NextState != (byte)SurvivalState.PendingArena)
+        if (_fsm.NextState != (byte)SurvivalStates.NewDimensionIntro &&
+            _fsm.NextState != (byte)SurvivalStates.Pending)
         {
           ContextManager.Singleton.RequestFadeIn(0.5f);
         }
@@ -389,7 +389,7 @@ public partial class SurvivalManager : ParisObject
   {
     switch (stateStep)
     {
-      case FSM.StateStep.Enter:
+      case FSM.StateStep.Constructor:
         Scene2d.Active.SpawnerEnabled = false;
         _timer = GameSettings.Singleton.SurvivalNewDimensionWaitDuration;
 
@@ -402,7 +402,7 @@ public partial class SurvivalManager : ParisObject
 
       // There are two phases. The first expiry shows the dimension name and restarts the timer for
       // the display time. The second expiry moves on to PendingArena.
-      case FSM.StateStep.Update:
+      case FSM.StateStep.Tick:
         float prevTimer = _timer;
         _timer -= deltaTime;
 
@@ -422,7 +422,7 @@ public partial class SurvivalManager : ParisObject
           }
           else
           {
-            _fsm.ChangeState((byte)SurvivalState.PendingArena);
+            _fsm.ChangeState((byte)SurvivalStates.Pending);
           }
         }
 
@@ -435,7 +435,7 @@ public partial class SurvivalManager : ParisObject
         }
         break;
 
-      case FSM.StateStep.Exit:
+      case FSM.StateStep.Destructor:
         var hudExit = Scene2d.Active.HUD as MainHUD;
         hudExit.ToggleDimensionMessage(false);
         hudExit.IsInSurvivalFade = false;
@@ -448,14 +448,14 @@ public partial class SurvivalManager : ParisObject
   {
     switch (stateStep)
     {
-      case FSM.StateStep.Enter:
+      case FSM.StateStep.Constructor:
         Scene2d.Active.SpawnerEnabled = false;
 
         // The track alternates on each arena.
         _playAltTrack = !_playAltTrack;
 
         // NewDimensionIntro has already requested its own fade-in.
-        if (_fsm.PreviousState != (byte)SurvivalState.NewDimensionIntro)
+        if (_fsm.PreviousState != (byte)SurvivalStates.NewDimensionIntro)
         {
           ContextManager.Singleton.RequestFadeIn(GameSettings.Singleton.SurvivalArenaPendingDuration);
           _needsToStartFadedOut = false;
@@ -496,7 +496,7 @@ public partial class SurvivalManager : ParisObject
         _timer = GameSettings.Singleton.SurvivalArenaPendingDuration;
         break;
 
-      case FSM.StateStep.Update:
+      case FSM.StateStep.Tick:
         // The SurvivalTest1 cheat freezes the countdown.
         if (CheatManager.Singleton.IsActive(CheatType.SurvivalTest1))
         {
@@ -507,11 +507,11 @@ public partial class SurvivalManager : ParisObject
 
         if (_timer <= 0)
         {
-          _fsm.ChangeState((byte)SurvivalState.SpawnIn);
+          _fsm.ChangeState((byte)SurvivalStates.SpawnIn);
         }
         break;
 
-      case FSM.StateStep.Exit:
+      case FSM.StateStep.Destructor:
         var hud = Scene2d.Active.HUD as MainHUD;
         hud.IsInSurvivalFade = false;
         break;
@@ -522,7 +522,7 @@ public partial class SurvivalManager : ParisObject
   {
     switch (stateStep)
     {
-      case FSM.StateStep.Enter:
+      case FSM.StateStep.Constructor:
         Scene2d.Active.SpawnerEnabled = false;
 
         Assert.Throw(_activeSpawnPortal != null, "No active spawn portal");
@@ -543,7 +543,7 @@ public partial class SurvivalManager : ParisObject
         Assert.Throw(_activeCamBlock != null, "No active cam block");
         break;
 
-      case FSM.StateStep.Update:
+      case FSM.StateStep.Tick:
         Assert.Throw(_activeSpawnPortal != null, "No active spawn portal");
 
         if (_activeSpawnPortal == null || _activeCamBlock == null)
@@ -613,18 +613,18 @@ public partial class SurvivalManager : ParisObject
             {
               if (_activeCamBlock.HasSurvivalBoss)
               {
-                _fsm.ChangeState((byte)SurvivalState.Arena);
+                _fsm.ChangeState((byte)SurvivalStates.Arena);
               }
               else
               {
-                _fsm.ChangeState((byte)SurvivalState.PreArena);
+                _fsm.ChangeState((byte)SurvivalStates.PreArena);
               }
             }
           }
         }
         break;
 
-      case FSM.StateStep.Exit:
+      case FSM.StateStep.Destructor:
         // Clears the pending morph player so the next spawn-in does not wait on it.
         Info.SpawningMutationPlayerID = 255;
 
@@ -637,7 +637,7 @@ public partial class SurvivalManager : ParisObject
   {
     switch (stateStep)
     {
-      case FSM.StateStep.Enter:
+      case FSM.StateStep.Constructor:
         Scene2d.Active.SpawnerEnabled = true;
         EnableForegroundFadeIn();
         _timer = 0;
@@ -645,13 +645,13 @@ public partial class SurvivalManager : ParisObject
         _generatedPortalsFromCutscene = false;
         break;
 
-      case FSM.StateStep.Update:
+      case FSM.StateStep.Tick:
         UpdateForegroundFadeIn(deltaTime);
         _timer += deltaTime;
 
         if (_timer >= GameSettings.Singleton.SurvivalPreArenaDuration)
         {
-          _fsm.ChangeState((byte)SurvivalState.Arena);
+          _fsm.ChangeState((byte)SurvivalStates.Arena);
         }
         break;
     }
@@ -661,7 +661,7 @@ public partial class SurvivalManager : ParisObject
   {
     switch (stateStep)
     {
-      case FSM.StateStep.Enter:
+      case FSM.StateStep.Constructor:
         Scene2d.Active.SpawnerEnabled = true;
         EnableForegroundFadeIn();
 
@@ -681,7 +681,7 @@ public partial class SurvivalManager : ParisObject
         MainHUD hud = Scene2d.Active.HUD as MainHUD;
 
         // Start GO
-        if (_fsm.PreviousState == (byte)SurvivalState.PreArena)
+        if (_fsm.PreviousState == (byte)SurvivalStates.PreArena)
         {
           _timer = 1;
           hud.ToggleGoMessage(true);
@@ -711,7 +711,7 @@ public partial class SurvivalManager : ParisObject
         _generatedPortalsFromCutscene = false;
         break;
 
-      case FSM.StateStep.Update:
+      case FSM.StateStep.Tick:
         UpdateForegroundFadeIn(deltaTime);
 
         if (_activeCamBlock != null)
@@ -759,7 +759,7 @@ public partial class SurvivalManager : ParisObject
                     Vector3 dir = Vector3.UnitZ;
 
                     Projectile p = Projectile.Spawn(null, _missileAttack, spawnPos, dir, null);
-                    SendMessageAll((byte)PariscensionMessageID.ProjectileSpawned, new ProjectileSpawnedExtraInfo(p.Id, _missileAttack, spawnPos, dir, p.ObjectsToIgnore, p.Userdata));
+                    SendMessageAll((byte)GameMessages.ProjectileSpawned, new ProjectileSpawnedExtraInfo(p.Id, _missileAttack, spawnPos, dir, p.ObjectsToIgnore, p.Userdata));
 
                     // Adding to the timer rather than assigning keeps the spacing steady when a
                     // frame overshoots.
@@ -821,7 +821,7 @@ public partial class SurvivalManager : ParisObject
         }
         break;
 
-      case FSM.StateStep.Exit:
+      case FSM.StateStep.Destructor:
         // Kill cheats safety and reset cam block 
         if (CheatManager.Singleton.IsActive(CheatType.SurvivalTest1) && _activeCamBlock != null)
         {
@@ -841,14 +841,14 @@ public partial class SurvivalManager : ParisObject
   {
     switch (stateStep)
     {
-      case FSM.StateStep.Enter:
+      case FSM.StateStep.Constructor:
         Scene2d.Active.SpawnerEnabled = true;
         EnableForegroundFadeIn();
         // Portals raised from a cutscene move to CelebrationWait after a short 0.2 s.
         _timer = _generatedPortalsFromCutscene ? 0.2f : GameSettings.Singleton.SurvivalPendingCelebrationDuration;
         break;
 
-      case FSM.StateStep.Update:
+      case FSM.StateStep.Tick:
         UpdateForegroundFadeIn(deltaTime);
 
         if (_timer > 0)
@@ -857,7 +857,7 @@ public partial class SurvivalManager : ParisObject
 
           if (_timer <= 0)
           {
-            _fsm.ChangeState((byte)SurvivalState.CelebrationWait);
+            _fsm.ChangeState((byte)SurvivalStates.Celebration);
           }
         }
         break;

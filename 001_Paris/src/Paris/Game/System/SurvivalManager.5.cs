@@ -22,7 +22,6 @@ using Paris.System.FSM;
 using Paris.System.Helper;
 using Paris.System.Utilities;
 using Color = Microsoft.Xna.Framework.Color;
-using GameContext = Paris.Game.Context.GameContext;
 
 namespace Paris.Game.System;
 
@@ -33,7 +32,7 @@ public partial class SurvivalManager : ParisObject
         switch (stateStep)
         {
             default: return;
-            case FSM.StateStep.Begin:
+            case FSM.StateStep.Constructor:
                 // Enemy spawning stays off through every results and transition state.
                 Scene2d.Active.SpawnerEnabled = false;
 
@@ -42,7 +41,7 @@ public partial class SurvivalManager : ParisObject
                 HideForeground();
             break;
             
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 // There are two phases. The first waits 0.5s and then starts a 1s black fade. The
                 // second waits for FadedOut.
                 if (_timer > 0f)
@@ -73,7 +72,7 @@ public partial class SurvivalManager : ParisObject
                 }
             break;
             
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 _winningPortal = null;
                 ResetPlayfieldTint();
 
@@ -89,7 +88,7 @@ public partial class SurvivalManager : ParisObject
         switch (stateStep)
         {
             default: return;
-            case FSM.StateStep.Begin:
+            case FSM.StateStep.Constructor:
                 Scene2d.Active.SpawnerEnabled = false;
 
                 MainHUD hud = Scene2d.Active.HUD as MainHUD;
@@ -105,7 +104,7 @@ public partial class SurvivalManager : ParisObject
                 _timer = 0.5f;
             break;
             
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 MainHUD mainHUD = Scene2d.Active.HUD as MainHUD;
                 mainHUD.UpdateCrystalSpin(deltaTime);
 
@@ -124,18 +123,18 @@ public partial class SurvivalManager : ParisObject
                             {
                                 if (info.Lives <= 0)
                                 {
-                                    SendMessageAll(ENGINE_SURVIVAL_MESSAGE_TYPE.REQUEST_CRYSTAL_METER_REVIVE, new IntNetworkMessageExtraInfo(1), true, true);
+                                    SendMessageAll((int)GameMessages.RemotePlayerResultPromptComplete, new IntNetworkMessageExtraInfo(1), true, true);
                                     return;
                                 }
                             }
                         }
 
-                        SendMessageAll(ENGINE_SURVIVAL_MESSAGE_TYPE.REQUEST_CRYSTAL_METER_REVIVE, new IntNetworkMessageExtraInfo(0), true, true);
+                        SendMessageAll((int)GameMessages.RemotePlayerResultPromptComplete, new IntNetworkMessageExtraInfo(0), true, true);
                     }
                 }
             break;
             
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 ResetPlayfieldTint();
             break;
         }
@@ -146,7 +145,7 @@ public partial class SurvivalManager : ParisObject
         switch (stateStep)
         {
             default: return;
-            case FSM.StateStep.Begin:
+            case FSM.StateStep.Constructor:
                 Scene2d.Active.SpawnerEnabled = false;
                 _timer = 2f;
 
@@ -162,7 +161,7 @@ public partial class SurvivalManager : ParisObject
                     {
                         info.Lives++;
                         info.HP = GameSettings.Singleton.RevivedHP;
-                        NetworkManagerBase.Singleton.PacketMan.Write(MessageHeader.PLAYER_LIFE_INCREMENT, info, true);
+                        NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketType.PlayerInfo, info, true);
                     }
 
                     hud.PlayReviveVFXOnPlayerHUD(info.PlayerID);
@@ -172,16 +171,16 @@ public partial class SurvivalManager : ParisObject
                 HideForeground();
             break;
             
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 _timer -= deltaTime;
                 if (_timer <= 0f)
                 {
                     // The revive is shown for 2s before the celebration.
-                    _fsm.ChangeState(SURV_STATE.CELEBRATE);
+                    _fsm.ChangeState((byte)SurvivalStates.CrystalMeterCelebration);
                 }
             break;
             
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 ResetPlayfieldTint();
             break;
         }
@@ -192,7 +191,7 @@ public partial class SurvivalManager : ParisObject
         switch (stateStep)
         {
             default: return;
-            case FSM.StateStep.Begin:
+            case FSM.StateStep.Constructor:
             {
                 Scene2d.Active.SpawnerEnabled = false;
                 _activePortals.Clear();
@@ -228,7 +227,7 @@ public partial class SurvivalManager : ParisObject
             break;
             }
             
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 if (ContextManager.Singleton.Fadestate == FadeState.FadedOut)
                 {
                     if (_timer == 0f)
@@ -264,7 +263,7 @@ public partial class SurvivalManager : ParisObject
                 }
             break;
             
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 MainHUD mainHUD = Scene2d.Active.HUD as MainHUD;
                 mainHUD.ToggleCrystalAcquiredMessage(false);
                 mainHUD.FinishLevelComplete();
@@ -282,7 +281,7 @@ public partial class SurvivalManager : ParisObject
         switch (stateStep)
         {
             default: return;
-            case FSM.StateStep.Begin:
+            case FSM.StateStep.Constructor:
             {
                 Scene2d.Active.SpawnerEnabled = true;
 
@@ -316,7 +315,7 @@ public partial class SurvivalManager : ParisObject
             break;
             }
             
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
             {
                 if (_timer > 0f)
                 {
@@ -360,11 +359,11 @@ public partial class SurvivalManager : ParisObject
                 {
                     _winningPortal = _activePortals[0];
                 }
-                SendMessageAll(ENGINE_SURVIVAL_MESSAGE_TYPE.REQUEST_ZOOM_REWARD_PORTAL, new SurvivalPortalWinnerExtraInfo(_winningPortal, SurvivalPortalCategory.Dimension), true, true);
+                SendMessageAll((int)GameMessages.SurvivalPortalWinner, new SurvivalPortalWinnerExtraInfo(_winningPortal, SurvivalPortalCategory.Dimension), true, true);
             break;
             }
             
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
             {
                 foreach (var playerInfo in PlayerManager.Singleton.Players)
                 {
@@ -383,7 +382,7 @@ public partial class SurvivalManager : ParisObject
         switch (stateStep)
         {
             default: return;
-            case FSM.StateStep.Begin:
+            case FSM.StateStep.Constructor:
                 Scene2d.Active.SpawnerEnabled = false;
 
                 // Each machine pulls in only the players it has authority over.
@@ -407,7 +406,7 @@ public partial class SurvivalManager : ParisObject
                 NextWave = null;
             break;
             
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 MainHUD hud = Scene2d.Active.HUD as MainHUD;
                 // The vote timer keeps draining on screen while it is still visible.
                 if (hud.IsVoteTimerVisible)
@@ -430,11 +429,11 @@ public partial class SurvivalManager : ParisObject
 
                 if (allInactive)
                 {
-                    _fsm.ChangeState(SURV_STATE.DIMENSION_CONTROL_PANEL_RESULTS_MOVE);
+                    _fsm.ChangeState((byte)SurvivalStates.DimensionControlPanelResultsMove);
                 }
             break;
             
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 MainHUD mainHUD = Scene2d.Active.HUD as MainHUD;
                 mainHUD.ToggleVoteTimer(false);
             break;
@@ -446,7 +445,7 @@ public partial class SurvivalManager : ParisObject
         switch (stateStep)
         {
             default: return;
-            case FSM.StateStep.Begin:
+            case FSM.StateStep.Constructor:
             {
                 Scene2d.Active.SpawnerEnabled = false;
                 
@@ -458,14 +457,14 @@ public partial class SurvivalManager : ParisObject
             break;
             }
             
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 _timer += deltaTime;
                 // The clamped ratio drives tint and foreground alpha. Easing gets the unclamped
                 // ratio, so End snaps the portal to the exact destination.
                 float timer01 = (_timer / GameSettings.Singleton.SurvivalRewardPortalMoveDuration).Clamp(0f, 1f);
 
                 SetPlayfieldTint(timer01);
-                SetForegroundAlpha(1f - timer01);
+                SetForegroundAlpha(1f - timer01, true);
 
                 switch (GameSettings.Singleton.SurvivalRewardPortalMoveEaseDirection)
                 {
@@ -488,11 +487,11 @@ public partial class SurvivalManager : ParisObject
                 {
                     // The host asks for items to be spawned to players once the move duration has
                     // passed.
-                    SendMessageAll(ENGINE_SURVIVAL_MESSAGE_TYPE.REQUEST_SPAWN_ITEM_TO_PLAYERS, null);
+                    SendMessageAll((int)GameMessages.SurvivalExitDimensionControlPanel, null);
                 }
             break;
             
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 _winningPortal.Position = _rewardPortalMoveDestination;
                 ResetPlayfieldTint();
             break;
@@ -504,7 +503,7 @@ public partial class SurvivalManager : ParisObject
         switch (stateStep)
         {
             default: return;
-            case FSM.StateStep.Begin:
+            case FSM.StateStep.Constructor:
                 Scene2d.Active.SpawnerEnabled = false;
 
                 // Closing waits for the winning portal to become inactive.
@@ -514,14 +513,14 @@ public partial class SurvivalManager : ParisObject
                 HideForeground();
             break;
             
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 if (_winningPortal != null && !_winningPortal.Active)
                 {
-                    _fsm.ChangeState(SURV_STATE.DIMENSION_CONTROL_PANEL_RESULTS_FADE_OUT);
+                    _fsm.ChangeState((byte)SurvivalStates.DimensionControlPanelResultsFadeOut);
                 }
             break;
             
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 ResetPlayfieldTint();
             break;
         }
@@ -532,7 +531,7 @@ public partial class SurvivalManager : ParisObject
         switch (stateStep)
         {
             default: return;
-            case FSM.StateStep.Begin:
+            case FSM.StateStep.Constructor:
                 Scene2d.Active.SpawnerEnabled = false;
 
                 MainHUD hud = Scene2d.Active.HUD as MainHUD;
@@ -545,7 +544,7 @@ public partial class SurvivalManager : ParisObject
                 HideForeground();
             break;
             
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 // The host waits for the transform to leave the portal inactive before choosing
                 // where to go next.
                 if (NetworkManagerBase.Singleton.IsHost && (_winningPortal == null || !_winningPortal.Active))
@@ -558,7 +557,7 @@ public partial class SurvivalManager : ParisObject
                 }
             break;
             
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 MainHUD mainHUD = Scene2d.Active.HUD as MainHUD;
                 mainHUD.FinishLevelComplete();
                 
@@ -572,7 +571,7 @@ public partial class SurvivalManager : ParisObject
         switch (stateStep)
         {
             default: return;
-            case FSM.StateStep.Begin:
+            case FSM.StateStep.Constructor:
                 Scene2d.Active.SpawnerEnabled = false;
                 
                 SetPlayfieldTint(1f);
@@ -583,18 +582,18 @@ public partial class SurvivalManager : ParisObject
                     // The host clears the current dimension before asking every player for the
                     // extra transition.
                     GameInfo.Singleton.SurvivalInfo.CurrentDimension = null;
-                    SendMessageAll(ENGINE_SURVIVAL_MESSAGE_TYPE.REQUEST_ADDITIONAL_TRANSITION, new IntNetworkMessageExtraInfo(0), true, true);
+                    SendMessageAll((int)GameMessages.RemotePlayerResultPromptReady, new IntNetworkMessageExtraInfo(0), true, true);
                 }
             break;
             
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 // The ending cutscene plays first, then the results menu opens.
                 CutsceneContext.NextContext = typeof(SurvivalResultsMenu).AssemblyQualifiedName;
                 CutsceneContext.CutscenesToLoad = ["Cutscenes\\SurvivalStoryEnding"];
                 ContextManager.Singleton.SwitchToContext(typeof(CutsceneContext).AssemblyQualifiedName, 1f, Color.Black);
                 break;
             
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 ResetPlayfieldTint();
             break;
         }
@@ -605,7 +604,7 @@ public partial class SurvivalManager : ParisObject
         switch (stateStep)
         {
             default: return;
-            case FSM.StateStep.Begin:
+            case FSM.StateStep.Constructor:
             {
                 Scene2d.Active.SpawnerEnabled = false;
                 
@@ -632,7 +631,7 @@ public partial class SurvivalManager : ParisObject
             break;
             }
             
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 // Captured before the decrement, so each threshold below fires once, on the frame
                 // the timer crosses it.
                 float oldTimer = _timer;
@@ -687,7 +686,7 @@ public partial class SurvivalManager : ParisObject
                 }
             break;
             
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 MainHUD mainHUD = Scene2d.Active.HUD as MainHUD;
                 mainHUD.ToggleChallengeLevelIncreasedMessage(false);
                 mainHUD.ToggleCrystalAcquiredMessage(false);
@@ -703,7 +702,7 @@ public partial class SurvivalManager : ParisObject
         switch (stateStep)
         {
             default: return;
-            case FSM.StateStep.Begin:
+            case FSM.StateStep.Constructor:
                 Scene2d.Active.SpawnerEnabled = false;
                 Info.IsGameOverDone = false;
                 MainHUD hud = Scene2d.Active.HUD as MainHUD;
@@ -712,7 +711,7 @@ public partial class SurvivalManager : ParisObject
                 _timer = 5f;
             break;
             
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
             {
                 // An empty player list counts as all at rest, so the state moves on at once.
                 bool koAtRestDone = true;
@@ -726,15 +725,133 @@ public partial class SurvivalManager : ParisObject
                 // fallback.
                 if (koAtRestDone || (NetworkManagerBase.Singleton.IsHost && _timer <= 0f))
                 {
-                    _fsm.ChangeState(SURV_STATE.GAME_OVER);
+                    _fsm.ChangeState((byte)SurvivalStates.GameOverMotesMoving);
                 }
             break;
             }
             
-            case FSM.StateStep.End:
+            case FSM.StateStep.Destructor:
                 MainHUD mainHUD = Scene2d.Active.HUD as MainHUD;
                 mainHUD.IsInSurvivalGameOver = false;
             break;
         }
     }
+
+    /// <summary>
+    /// Every player turns into a light mote that flies into the spawn portal. Moves on once no
+    /// mote is flying any more.
+    /// </summary>
+    public void StateGameOverMotesMoving(FSM.StateStep stateStep, float deltaTime)
+    {
+        switch (stateStep)
+        {
+            default: return;
+            case FSM.StateStep.Constructor:
+                foreach (Player player in Scene2d.Active.GetGameObjectsOfType<Player>().Cast<Player>())
+                {
+                    if (!player.IsSurvivalGameOverActive)
+                    {
+                        player.StartSurvivalGameOver();
+                    }
+                }
+            break;
+
+            case FSM.StateStep.Tick:
+            {
+                bool motesMoving = false;
+                if (_activeSpawnPortal != null)
+                {
+                    // The motes aim 16 units along -Z from the portal's spawn position.
+                    Vector3 target = _activeSpawnPortal.SpawnPosition + Vector3.UnitZ * -16f;
+                    foreach (Player player in Scene2d.Active.GetGameObjectsOfType<Player>().Cast<Player>())
+                    {
+                        if (player.UpdateSurvivalGameOver(deltaTime, _activeSpawnPortal, target))
+                        {
+                            motesMoving = true;
+                        }
+                    }
+                }
+
+                if (!motesMoving)
+                {
+                    _fsm.ChangeState((byte)SurvivalStates.GameOverPortalClosing);
+                }
+            break;
+            }
+        }
+    }
+
+    /// <summary>
+    /// The spawn portal closes behind the motes.
+    /// </summary>
+    public void StateGameOverPortalClosing(FSM.StateStep stateStep, float deltaTime)
+    {
+        switch (stateStep)
+        {
+            default: return;
+            case FSM.StateStep.Constructor:
+                foreach (Player player in Scene2d.Active.GetGameObjectsOfType<Player>().Cast<Player>())
+                {
+                    if (player.IsSurvivalGameOverActive)
+                    {
+                        player.StopSurvivalGameOver();
+                    }
+                }
+                _activeSpawnPortal?.Deactivate();
+                _timer = GAME_OVER_PORTAL_CLOSING_DURATION;
+            break;
+
+            case FSM.StateStep.Tick:
+                _timer -= deltaTime;
+                if (_timer <= 0f)
+                {
+                    _fsm.ChangeState((byte)SurvivalStates.GameOverDimensionCollapse);
+                }
+            break;
+        }
+    }
+
+    /// <summary>
+    /// The dimension collapses on the HUD. When it is over, IsGameOverDone lets MainHUD end the
+    /// game.
+    /// </summary>
+    public void StateGameOverDimensionCollapse(FSM.StateStep stateStep, float deltaTime)
+    {
+        switch (stateStep)
+        {
+            default: return;
+            case FSM.StateStep.Constructor:
+            {
+                MainHUD hud = Scene2d.Active.HUD as MainHUD;
+                hud.StartSurvivalPortalCollapse();
+                _timer = GAME_OVER_COLLAPSE_DURATION;
+            break;
+            }
+
+            case FSM.StateStep.Tick:
+            {
+                MainHUD hud = Scene2d.Active.HUD as MainHUD;
+                hud.UpdateSurvivalPortalCollapse();
+                if (_timer > 0f)
+                {
+                    _timer -= deltaTime;
+                    if (_timer <= 0f)
+                    {
+                        Info.IsGameOverDone = true;
+                    }
+                }
+            break;
+            }
+
+            case FSM.StateStep.Destructor:
+            {
+                MainHUD hud = Scene2d.Active.HUD as MainHUD;
+                hud.StopSurvivalPortalCollapse();
+            break;
+            }
+        }
+    }
+
+    private const float GAME_OVER_PORTAL_CLOSING_DURATION = 1f;
+    private const float GAME_OVER_COLLAPSE_DURATION = 2f;
 }

@@ -100,6 +100,12 @@ namespace Paris.Game.System
         private const float PORTAL_RESULTS_DURATION_WITH_POPUP = 0.5f;
         private const float WINNING_PORTAL_PERK_REPOSITION_TARGET_Y = 190;
         private const int RECENT_BACKGROUND_HISTORY_MAX_SIZE = 3;
+        // A leaderboard score packs the dimension count in its last three digits, so both are
+        // capped to fit an int: EncodeLeaderboardScore(1234, 5) gives 1234005.
+        public const int MaxDimensions = 999;
+        public const int MaxScore = int.MaxValue / 1000;
+        // Objects drawn at or below this layer belong to the foreground that fades out.
+        private static readonly CalteRia.Data.RenderPriorityID FOREGROUND_LAYER_PRIORITY = new CalteRia.Data.RenderPriorityID("Foreground");
         private bool _DEBUG_requireWaveWithSpikes = false;
 
         private SurvivalInfo Info => GameInfo.Singleton.SurvivalInfo;
@@ -625,7 +631,7 @@ namespace Paris.Game.System
                 return;
             }
 
-            if (_needsToStartFadedOut && ContextManager.Singleton.Fadestate == FadeState.Out)
+            if (_needsToStartFadedOut && ContextManager.Singleton.Fadestate == FadeState.FadedOut)
             {
                 ContextManager.Singleton.StartImmediatelyFadedOut(Color.Black);
                 _needsToStartFadedOut = false;

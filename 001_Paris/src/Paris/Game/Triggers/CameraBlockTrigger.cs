@@ -34,11 +34,11 @@ namespace Paris.Game.Triggers
     [DirectInstanceAttribute]
     public class CameraBlockTrigger : GameObject2d, ITrigger3DListener
     {
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance, GameObjectAttributes.CopyPastePolicies.Never)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance, GameObjectAttributes.CopyPastePolicies.Excluded)]
         [CategoryAttribute("Instance - Waves"), DescriptionAttribute("Groups to spawn one by one")]
         public List<WaveInfo> Waves { get; set; } = new List<WaveInfo>();
         public List<WaveInfo> WavesFor1Player { get; set; } = new List<WaveInfo>();
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance, GameObjectAttributes.CopyPastePolicies.Never)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance, GameObjectAttributes.CopyPastePolicies.Excluded)]
         [CategoryAttribute("Instance - Waves"), DescriptionAttribute("Activate these groups after camera block sequence")]
         public List<EndBlockInfo> EndOfBlockActivation { get; set; } = new List<EndBlockInfo>();
 
@@ -230,7 +230,7 @@ namespace Paris.Game.Triggers
             get
             {
                 if (NetworkManagerBase.Singleton.IsHost) return NetworkRole.Authority;
-                return NetworkRole.Puppet;
+                return NetworkRole.SimulatedProxy;
             }
         }
 
@@ -246,7 +246,7 @@ namespace Paris.Game.Triggers
                 if (NetworkManagerBase.Singleton.IsConnected)
                 {
                     if (!NetworkManagerBase.Singleton.IsHost) return NetworkRole.Authority;
-                    return NetworkRole.Puppet;
+                    return NetworkRole.SimulatedProxy;
                 }
 
                 return base.RemoteRole;
@@ -490,8 +490,8 @@ namespace Paris.Game.Triggers
             base.AddMessageLinks();
 
             // targeted at CameraBlock
-            LinkMessage((int)MessageType.StartWaveCameraBlock);
-            LinkMessage((int)MessageType.ForceStartIntroWaveCameraBlock);
+            LinkMessage((int)global::Paris.Game.GameNetworkMessageType.WaveStarted);
+            LinkMessage((int)global::Paris.Game.GameNetworkMessageType.IntroWaveStarted);
         }
 
         public override void Render()
@@ -573,20 +573,20 @@ namespace Paris.Game.Triggers
 
             switch (messageType)
             {
-                case (int)MessageType.TriggerCameraBlock:
+                case (int)global::Paris.Game.GameNetworkMessageType.CameraBlockTriggerActivating:
                     if (RemoteRole == NetworkRole.Authority)
                     {
                         _fsm.ChangeState((byte)States.Activating);
                     }
                     break;
-                case (int)MessageType.ForceStartWaveCameraBlock:
+                case (int)global::Paris.Game.GameNetworkMessageType.CameraBlockTriggerDone:
                     if (RemoteRole == NetworkRole.Authority)
                     {
                         _currentWaveIndex = ((IntNetworkMessageExtraInfo)param).Value;
                         _fsm.ChangeState((byte)States.Done);
                     }
                     break;
-                case (int)MessageType.WaveContentSpawnedCameraBlock:
+                case (int)global::Paris.Game.GameNetworkMessageType.CameraBlockTriggerRemoteAddToWave:
                     if (RemoteRole == NetworkRole.Authority)
                     {
                         var ei = (GameObjectNetworkMessageExtraInfo)param;
@@ -599,7 +599,7 @@ namespace Paris.Game.Triggers
                         }
                     }
                     break;
-                case (int)MessageType.StartWaveCameraBlock:
+                case (int)global::Paris.Game.GameNetworkMessageType.WaveStarted:
                     if (RemoteRole == NetworkRole.Authority)
                     {
                         var index = ((IntNetworkMessageExtraInfo)param).Value;
@@ -627,7 +627,7 @@ namespace Paris.Game.Triggers
                         }
                     }
                     break;
-                case (int)MessageType.ForceStartIntroWaveCameraBlock:
+                case (int)global::Paris.Game.GameNetworkMessageType.IntroWaveStarted:
                     if(RemoteRole == NetworkRole.Authority)
                     {
                         _hasPlayedIntroWave = false;
@@ -991,11 +991,11 @@ namespace Paris.Game.Triggers
                     {
                         if (isIntroWave)
                         {
-                            SendMessage(this, MessageType.ForceStartIntroWaveCameraBlock, null, true);
+                            SendMessage(this, global::Paris.Game.GameNetworkMessageType.IntroWaveStarted, null, true);
                         }
                         else
                         {
-                            SendMessage(this, MessageType.StartWaveCameraBlock, new IntNetworkMessageExtraInfo(_currentWaveIndex), true);
+                            SendMessage(this, global::Paris.Game.GameNetworkMessageType.WaveStarted, new IntNetworkMessageExtraInfo(_currentWaveIndex), true);
                         }
                     }
                 }
@@ -1004,14 +1004,14 @@ namespace Paris.Game.Triggers
                     // On the client this message runs CleanupWave, and only the host spawns pooled
                     // content. The loop below sends every entry of _waveContent, including
                     // blockers carried over from the previous wave, so the client's list matches.
-                    SendMessage(this, MessageType.StartWaveCameraBlock, new IntNetworkMessageExtraInfo(_currentWaveIndex), true);
+                    SendMessage(this, global::Paris.Game.GameNetworkMessageType.WaveStarted, new IntNetworkMessageExtraInfo(_currentWaveIndex), true);
 
                     var newContent = new List<GameObject2d>();
                     GameObjectPoolManager.Singleton.SpawnInstancedGroup(group, newContent, true, true);
                     _waveContent.AddRange(newContent);
                     foreach (var go in _waveContent)
                     {
-                        SendMessage(this, MessageType.WaveContentSpawnedCameraBlock, new GameObjectNetworkMessageExtraInfo(go), true);
+                        SendMessage(this, global::Paris.Game.GameNetworkMessageType.CameraBlockTriggerRemoteAddToWave, new GameObjectNetworkMessageExtraInfo(go), true);
                     }
 
                     foreach (var go in newContent)
@@ -1052,7 +1052,7 @@ namespace Paris.Game.Triggers
 
             if (HasAuthority)
             {
-                SendMessage(this, MessageType.WaveContentSpawnedCameraBlock, new GameObjectNetworkMessageExtraInfo(obj), true);
+                SendMessage(this, global::Paris.Game.GameNetworkMessageType.CameraBlockTriggerRemoteAddToWave, new GameObjectNetworkMessageExtraInfo(obj), true);
             }
         }
 
@@ -1266,7 +1266,7 @@ namespace Paris.Game.Triggers
         {
             switch (stateStep)
             {
-                case FSM.StateStep.OnEnter:
+                case FSM.StateStep.Constructor:
                     break;
                 case FSM.StateStep.Tick:
                     {
@@ -1304,7 +1304,7 @@ namespace Paris.Game.Triggers
                         }
                     }
                     break;
-                case FSM.StateStep.OnExit:
+                case FSM.StateStep.Destructor:
                     break;
             }
         }
@@ -1313,7 +1313,7 @@ namespace Paris.Game.Triggers
         {
             switch (stateStep)
             {
-                case FSM.StateStep.OnEnter:
+                case FSM.StateStep.Constructor:
                     // Difficulty is fixed when the block activates. Players joining or leaving
                     // afterwards do not change which waves play.
                     _difficulty = GetCurrentDifficulty();
@@ -1336,7 +1336,7 @@ namespace Paris.Game.Triggers
 
                         if (Role == NetworkRole.Authority)
                         {
-                            SendMessage(this, MessageType.TriggerCameraBlock, null, true); 
+                            SendMessage(this, global::Paris.Game.GameNetworkMessageType.CameraBlockTriggerActivating, null, true); 
                         }
                     }
                     break;
@@ -1391,7 +1391,7 @@ namespace Paris.Game.Triggers
                         }
                     }
                     break;
-                case FSM.StateStep.OnExit:
+                case FSM.StateStep.Destructor:
                     break;
             }
         }
@@ -1400,8 +1400,8 @@ namespace Paris.Game.Triggers
         {
             switch (stateStep)
             {
-                case FSM.StateStep.OnEnter:
-                    SendMessageAll(MessageType.StartWaveTimerCameraBlock);
+                case FSM.StateStep.Constructor:
+                    SendMessageAll(global::Paris.GameMessageType.CameraTriggerWaveStart);
                     break;
                 case FSM.StateStep.Tick:
                     // The timer runs on every peer, but only the authority acts on it.
@@ -1513,8 +1513,8 @@ namespace Paris.Game.Triggers
                         }
                     }
                     break;
-                case FSM.StateStep.OnExit:
-                    SendMessageAll(MessageType.EndWaveTimerCameraBlock);
+                case FSM.StateStep.Destructor:
+                    SendMessageAll(global::Paris.Game.GameNetworkMessageType.CameraBlockEnd);
                     break;
             }
         }
@@ -1523,7 +1523,7 @@ namespace Paris.Game.Triggers
         {
             switch (stateStep)
             {
-                case FSM.StateStep.OnEnter:
+                case FSM.StateStep.Constructor:
                     // The wander offsets are shared static values; clearing them stops this
                     // block's settings from leaking into later groups.
                     GroupHorizontalWanderManager.WanderScreenOffsetPositionTop = 0;
@@ -1543,7 +1543,7 @@ namespace Paris.Game.Triggers
                         // Sending the final index lets clients move to Done through
                         // ForceStartWaveCameraBlock.
                         if(Role == NetworkRole.Authority)
-                            SendMessage(this, MessageType.ForceStartWaveCameraBlock, new IntNetworkMessageExtraInfo(_currentWaveIndex), true);
+                            SendMessage(this, global::Paris.Game.GameNetworkMessageType.CameraBlockTriggerDone, new IntNetworkMessageExtraInfo(_currentWaveIndex), true);
                     }
 
                     // With NeverUnlockCamera the camera stays locked, so the music change is
@@ -1555,7 +1555,7 @@ namespace Paris.Game.Triggers
                     break;
                 case FSM.StateStep.Tick:
                     break;
-                case FSM.StateStep.OnExit:
+                case FSM.StateStep.Destructor:
                     break;
             }
         }

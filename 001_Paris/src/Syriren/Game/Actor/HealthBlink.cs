@@ -1,8 +1,9 @@
 using CalteRia.Effects;
 using CalteRia.Graphics;
-using Syriren.Game.Data;
+using Paris.Game.Data;
+using Paris.Game.Effects;
 
-namespace Syriren.Game.Actor
+namespace Paris.Game.Actor
 {
 	/// <summary>
 	/// Drives a looping low-health flash. Each rate index selects one pulse from an animation table

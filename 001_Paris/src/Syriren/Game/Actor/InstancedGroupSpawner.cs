@@ -8,7 +8,7 @@ using CalteRia.GameObject;
 using CalteRia.Scene;
 using CalteRia.System.Networking;
 
-namespace Syriren.Game.Actor;
+namespace Paris.Game.Actor;
 
 /// <summary>
 /// Repeatedly spawns pooled copies of the listed groups, tracks them, and withholds a spawn when it
@@ -16,27 +16,27 @@ namespace Syriren.Game.Actor;
 /// </summary>
 public class InstancedGroupSpawner : GameObject2d
 {
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Global)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
 	[Category("Instance")]
 	[Description("Groups To Spawn")]
 	public List<GroupID> GroupsToSpawn { get; set; } = new List<GroupID>();
 	
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Global)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
 	[Category("Instance")]
 	[Description("Initial delay before spawning objects")]
 	public float InitialSpawnDelay { get; set; }
 	
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Global)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
 	[Category("Instance")]
 	[Description("Delay between to repeated spawns")]
 	public float RepeatSpawnDelay { get; set; }
 	
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Global)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
 	[Category("Instance")]
 	[Description("Number of extra times to repeat")]
 	public int RepeatLimit { get; set; }
 	
-	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Global)]
+	[GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
 	[Category("Instance")]
 	[Description("Max limit of active instances at once. If above this, stop spawning.")]
 	public int MaxActiveGroupLimit { get; set; } = 3;

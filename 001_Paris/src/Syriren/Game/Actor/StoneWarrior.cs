@@ -1,18 +1,25 @@
+using Engine = CalteRia;
 using Microsoft.Xna.Framework;
+using Paris.System.FSM;
+using Paris.Game.Combat;
+using Paris.Game.Damage;
+using Paris.Game.System;
+using Paris.Game.Actor.Movement;
 using CalteRia;
 using CalteRia.Context;
 using CalteRia.Graphics;
 using CalteRia.Graphics.Animations;
 using CalteRia.Physic;
 using CalteRia.Types;
-using Syriren.Game.Data;
-using Syriren.Game.System;
+using Paris.Game.Data;
+using Paris.Game.System;
+using Paris.Game.Actor.Movement;
 using System;
 using System.ComponentModel;
 using System.IO;
-using Character = Syriren.Game.Actor.Character;
+using Character = Paris.Game.Actor.Character;
 
-namespace Syriren.Game.Actor;
+namespace Paris.Game.Actor;
 
 /// <summary>
 /// Enemy that punches up close, charges at targets beyond ChargeMinimumDistance and, in survival
@@ -40,32 +47,32 @@ public class StoneWarrior : EnemySpawn
     protected override bool CanWallSplat => false;
     protected override bool CanStepJump => false;
     protected override bool CanCharge => true;
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Object)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_STONEWARRIOR)]
     [Description("")]
     public float ChargeMinimumDistance { get; set; } = 128;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Object)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_STONEWARRIOR)]
     [Description("Maximum diagonal charge angle from straight-ahead, in degrees.")]
     public float ChargeMaxAngle { get; set; } = 45;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Object)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_STONEWARRIOR)]
     [Description("Time it takes StoneWarrior to stop after passing the player when charging.")]
     public float ChargeStopDelay { get; set; } = 0.5f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Object)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_STONEWARRIOR)]
     [Description("Survival: teleport")]
     public Engine.Types.Range TeleportCooldownInitial { get; set; } = new(2, 3);
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Object)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_STONEWARRIOR)]
     [Description("Survival: teleport")]
     public Engine.Types.Range TeleportCooldown { get; set; } = new(3, 4);
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Object)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_STONEWARRIOR)]
     [Description("Survival: teleport")]
     public float TeleportInDelay { get; set; } = 1;
@@ -325,7 +332,7 @@ public class StoneWarrior : EnemySpawn
                     {
                         // A run-in charge ignores players until it is fully on screen, where
                         // collision is re-enabled below.
-                        BodyComponent.CollisionMask &= ~CollisionFlag.Player;
+                        BodyComponent.CollisionMask &= ~CollisionFlag.PLAYER;
                     }
 
                     if (!_isRunInCharge)
@@ -366,8 +373,8 @@ public class StoneWarrior : EnemySpawn
                         Face(Target);
                         runDir = Vector2.Normalize(Target.Position2D - Position2D);
 
-                        float angle = SyrirenMath.Angle(runDir);
-                        float maxAngle = SyrirenMath.DegreeToRadian(ChargeMaxAngle);
+                        float angle = ParisMath.Angle(runDir);
+                        float maxAngle = ParisMath.DegreeToRadian(ChargeMaxAngle);
 
                         // Angles are compared as if they lie in [0, 2π). Facing right with 45°,
                         // the direction is clamped to at most 45° or at least 315°.
@@ -385,10 +392,10 @@ public class StoneWarrior : EnemySpawn
                         else
                         {
                             // 180 - maxAngle <= angle and 180 + maxAngle >= angle
-                            angle = SyrirenMath.Clamp(angle, MathHelper.Pi - maxAngle, MathHelper.Pi + maxAngle);
+                            angle = ParisMath.Clamp(angle, MathHelper.Pi - maxAngle, MathHelper.Pi + maxAngle);
                         }
 
-                        runDir = SyrirenMath.Vector2FromAngle(angle);
+                        runDir = ParisMath.Vector2FromAngle(angle);
                     }
 
                     BodyComponent.Displacement.Speed = new(runDir * RunSpeed, 0);
@@ -403,11 +410,11 @@ public class StoneWarrior : EnemySpawn
                 // has been scheduled yet, so it is set only once.
                 if (HasAuthority)
                 {
-                    if ((BodyComponent.CollisionMask & CollisionFlag.Player) == 0)
+                    if ((BodyComponent.CollisionMask & CollisionFlag.PLAYER) == 0)
                     {
                         if (IsFullyOnScreen)
                         {
-                            BodyComponent.CollisionMask |= CollisionFlag.Player;
+                            BodyComponent.CollisionMask |= CollisionFlag.PLAYER;
                         }
                     }
                     else if (_localTimer == 0)
@@ -442,11 +449,11 @@ public class StoneWarrior : EnemySpawn
                 BodyComponent.IsAffectedByPlayfieldPassiveSpeed = CanBeAffectedByPlayfieldPassiveSpeed;
                 if (HasAuthority && GameInfo.Singleton.GameMode != GameMode.Survival)
                 {
-                    BodyComponent.CollisionMask &= ~CollisionFlag.Player;
+                    BodyComponent.CollisionMask &= ~CollisionFlag.PLAYER;
                 }
                 else if (GameInfo.Singleton.GameMode == GameMode.Survival)
                 {
-                    BodyComponent.CollisionMask |= CollisionFlag.Player; // account for succession of chargers without going back to the ground
+                    BodyComponent.CollisionMask |= CollisionFlag.PLAYER; // account for succession of chargers without going back to the ground
                 }
                 StopAttack(false);
                 // Cleared last, so any later charge must set it again before entering.

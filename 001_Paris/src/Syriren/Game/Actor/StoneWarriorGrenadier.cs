@@ -1,11 +1,15 @@
 using Microsoft.Xna.Framework;
+using Paris.System.FSM;
+using Paris.Game.Combat;
+using Paris.Game.Damage;
+using Paris.Game.System;
 using CalteRia;
 using CalteRia.Context;
 using CalteRia.Graphics.Animations;
-using Syriren.Game.System;
+using Paris.Game.System;
 using System.ComponentModel;
 
-namespace Syriren.Game.Actor;
+namespace Paris.Game.Actor;
 
 /// <summary>
 /// Stone warrior whose default attack is a grenade throw. At range it picks between a charge and a
@@ -17,12 +21,12 @@ public class StoneWarriorGrenadier : StoneWarrior
     protected EnemyAttackStats _grenadeThrowAttack = null;
     protected bool _hasThrownGrenade = false;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Object)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_STONEWARRIORGREN)]
     [Description("Weight of the Charge attack when selecting the next ranged attack to do.")]
     public int WeightCharge { get; set; } = 3;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Object)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category(CATEGORY_CLASS_STONEWARRIORGREN)]
     [Description("Weight of the Grenade Throw attack when selecting the next ranged attack to do.")]
     public int WeightThrowGrenade { get; set; } = 7;
@@ -83,7 +87,7 @@ public class StoneWarriorGrenadier : StoneWarrior
     {
         // Aims on the 2D plane from the projectile spawn point to the target, giving zero if they
         // coincide. With no target it throws straight ahead along the facing.
-        var dir = Target is { } ? SyrirenMath.NormalizedOrZero(Target.Position2D - SyrirenMath.ToVector2(GetProjectileSpawnPosition(attack, 0))) : HorizontalValue * Vector2.UnitX;
+        var dir = Target is { } ? ParisMath.NormalizedOrZero(Target.Position2D - ParisMath.ToVector2(GetProjectileSpawnPosition(attack, 0))) : HorizontalValue * Vector2.UnitX;
         return new(dir, 1);
     }
 
@@ -125,7 +129,7 @@ public class StoneWarriorGrenadier : StoneWarrior
             // roll is a float, so WeightCharge / roll is not integer division. With 3 and 7, the
             // charge chance is 3/10 = 0.3. When both weights are 0 it always throws.
             float roll = WeightCharge + WeightThrowGrenade;
-            bool hasCharged = roll > 0 && SyrirenMath.GetRandom() < WeightCharge / roll;
+            bool hasCharged = roll > 0 && ParisMath.GetRandom() < WeightCharge / roll;
             if (hasCharged)
             {
                 _fsm.ChangeState((byte)StoneWarriorState.Charge);
@@ -151,7 +155,7 @@ public class StoneWarriorGrenadier : StoneWarrior
                 if (RequestSlotToken())
                 {
                     float roll = WeightCharge + WeightThrowGrenade;
-                    bool hasCharged = roll > 0 && SyrirenMath.GetRandom() < WeightCharge / roll;
+                    bool hasCharged = roll > 0 && ParisMath.GetRandom() < WeightCharge / roll;
                     if (hasCharged)
                     {
                         _fsm.ChangeState((byte)StoneWarriorState.Charge);

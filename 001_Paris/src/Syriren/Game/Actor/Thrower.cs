@@ -1,4 +1,8 @@
 using Microsoft.Xna.Framework;
+using Paris.System.FSM;
+using Paris.Game.Combat;
+using Paris.Game.Damage;
+using Paris.Game.System;
 using CalteRia;
 using CalteRia.Context;
 using CalteRia.Graphics.Animations;
@@ -6,14 +10,14 @@ using CalteRia.GameObject;
 using CalteRia.Graphics;
 using CalteRia.Messaging;
 using CalteRia.System.Networking;
-using Syriren.Game.System;
+using Paris.Game.System;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using Syriren.Game.Data;
+using Paris.Game.Data;
 using CalteRia.Data;
 
-namespace Syriren.Game.Actor
+namespace Paris.Game.Actor
 {
 	/// <summary>
 	/// Stationary hazard that picks one character inside TargetZone, faces it when an attack begins
@@ -35,7 +39,7 @@ namespace Syriren.Game.Actor
 		/// The zone is relative to Position. The default spans 180 to each side horizontally and 0
 		/// to 120 vertically.
 		/// </summary>
-		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Global)]
+		[GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
 		[Category(CATEGORY_INSTANCE_THROWER)]
 		[Description("Targets' positions must be in that zone to be considered.")]
 		public Rectangle TargetZone { get; set; } = new Rectangle(-180, 0, 360, 120);
@@ -95,15 +99,15 @@ namespace Syriren.Game.Actor
 		protected override void AddMessageLinks()
 		{
 			base.AddMessageLinks();
-			LinkMessage(Messages.ProjectileSpawned);
+			LinkMessage((int)GameNetworkMessageType.ProjectileSpawned);
 		}
 
-		public override void ProcessMessage(SyrirenObject sender, int messageType, MessageExtraInfo param)
+		public override void ProcessMessage(ParisObject sender, int messageType, MessageExtraInfo param)
 		{
 			base.ProcessMessage(sender, messageType, param);
 			// Only clients spawn here. The host already spawned its projectile in
 			// ShootProjectileAttack and must not get a second one.
-			if (messageType == Messages.ProjectileSpawned 
+			if (messageType == (int)GameNetworkMessageType.ProjectileSpawned 
 				&& !NetworkManagerBase.Singleton.IsHost)
 			{
 				ProjectileSpawnedExtraInfo spawnInfo = ((ProjectileSpawnedExtraInfo)param);
@@ -152,7 +156,7 @@ namespace Syriren.Game.Actor
 				Assert.Throw(NetworkManagerBase.Singleton.IsHost, "Non-hosted projectile being replicated.");
 			}
 
-			SendMessage(this, Messages.ProjectileSpawned, new ProjectileSpawnedExtraInfo(projectile.Id, attack, pos, dir, projectile.ObjectsToIgnore));
+			SendMessage(this, (int)GameNetworkMessageType.ProjectileSpawned, new ProjectileSpawnedExtraInfo(projectile.Id, attack, pos, dir, projectile.ObjectsToIgnore));
 		}
 
 		public virtual Vector3 GetProjectileSpawnPosition(ProjectileAttackStats attack, int anchorIndex = 0)
@@ -257,7 +261,7 @@ namespace Syriren.Game.Actor
 				{
 					case TargetSelectionType.Random:
 					{
-						_target = potentialTargets[SyrirenMath.GetRandom(0, potentialTargets.Count - 1)];
+						_target = potentialTargets[ParisMath.GetRandom(0, potentialTargets.Count - 1)];
 						break;
 					}
 					case TargetSelectionType.Nearest:

@@ -2,10 +2,14 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using Microsoft.Xna.Framework;
+using Paris.System.FSM;
+using Paris.Game.Combat;
+using Paris.Game.Damage;
+using Paris.Game.System;
 using CalteRia;
 using CalteRia.Damage;
 
-namespace Syriren.Game.Actor;
+namespace Paris.Game.Actor;
 
 /// <summary>
 /// Armoured enemy whose shield blocks frontal hits and falls to shield-breaking attacks. It shoots
@@ -30,17 +34,17 @@ public class TriceratonEnforcer : Triceraton
 
     protected bool _canSpawnShield;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.NonSpawnSafe)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Class - Triceraton Enforcer")]
     [Description("")]
     public int ShieldHP { get; set; } = 8;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.NonSpawnSafe)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Class - Triceraton Enforcer")]
     [Description("Time to wait when the Triceraton Enforcer wants to turn around and face its target.")]
     public float WaitToTurnDuration { get; set; } = 1f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.NonSpawnSafe)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Class - Triceraton Enforcer")]
     [Description("Distance at which the Triceraton Enforcer will position itself to shoot at the player.")]
     public float ShieldShootDistance { get; set; } = 144f;
@@ -215,7 +219,7 @@ public class TriceratonEnforcer : Triceraton
             {
                 _shield.DestroyShield();
             }
-            else if (SyrirenMath.GetFlipToTarget(Position, attacker.Position) == HorizontalFlipped)
+            else if (ParisMath.GetFlipToTarget(Position, attacker.Position) == HorizontalFlipped)
             {
                 AttackResultEx attackResultEx = CreateDefaultAttackResult(attacker, attackBoxIndex, damageInfoEx, vulnerabilityBoxIndex);
                 // Marks the hit as processed so the same hit is not applied again.
@@ -283,7 +287,7 @@ public class TriceratonEnforcer : Triceraton
                 {
                     _fsm.ChangeState((byte)TriceratonEnforcerState.SpawnShield);
                 }
-                else if (base.HasAuthority && CanFaceTarget && Math.Abs(Target.Position.X - Position.X) >= 8f && SyrirenMath.GetFlipToTarget(Position, Target.Position) != HorizontalFlipped)
+                else if (base.HasAuthority && CanFaceTarget && Math.Abs(Target.Position.X - Position.X) >= 8f && ParisMath.GetFlipToTarget(Position, Target.Position) != HorizontalFlipped)
                 {
                     _fsm.ChangeState((byte)TriceratonEnforcerState.WaitToTurn);
                 }
@@ -308,7 +312,7 @@ public class TriceratonEnforcer : Triceraton
                 {
                     _fsm.ChangeState((byte)TriceratonEnforcerState.SpawnShield);
                 }
-                else if (base.HasAuthority && CanFaceTarget && Math.Abs(Target.Position.X - Position.X) >= 8f && SyrirenMath.GetFlipToTarget(Position, Target.Position) != HorizontalFlipped)
+                else if (base.HasAuthority && CanFaceTarget && Math.Abs(Target.Position.X - Position.X) >= 8f && ParisMath.GetFlipToTarget(Position, Target.Position) != HorizontalFlipped)
                 {
                     _fsm.ChangeState((byte)TriceratonEnforcerState.WaitToTurn);
                 }
@@ -364,7 +368,7 @@ public class TriceratonEnforcer : Triceraton
                         break;
                     }
                     bool stopTurning = false;
-                    bool flipToTarget = SyrirenMath.GetFlipToTarget(Position, Target.Position);
+                    bool flipToTarget = ParisMath.GetFlipToTarget(Position, Target.Position);
                     _localTimer -= deltaTime;
                     if (_localTimer <= 0f)
                     {

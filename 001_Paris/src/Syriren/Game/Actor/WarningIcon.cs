@@ -3,7 +3,7 @@ using CalteRia;
 using CalteRia.Data;
 using CalteRia.Graphics.Animations;
 
-namespace Syriren.Game.Actor;
+namespace Paris.Game.Actor;
 
 /// <summary>
 /// HUD icon that warns of threats from the left or right screen edge.

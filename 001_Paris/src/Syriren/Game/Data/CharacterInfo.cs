@@ -8,13 +8,14 @@ using CalteRia.Graphics.Animations;
 using CalteRia.Scene;
 using CalteRia.System;
 using CalteRia.System.Localisation;
-using Syriren.Game.Actor;
-using Syriren.Game.System;
+using Paris.Game.Actor;
+using Paris.Game.System;
+using Paris.Game.Effects;
 using System.Xml.Serialization;
 
-namespace Syriren.Game.Data;
+namespace Paris.Game.Data;
 
-[SyrirenSerializable]
+[ParisSerializable]
 public class CharacterInfo : CharacterCommonInfo
 {
     private TintedFlashAnimation _infiniteNinjaPowerFlashAnimation;
@@ -178,7 +179,7 @@ public class CharacterInfo : CharacterCommonInfo
                 var hue = GameSettings.Singleton.InfiniteNinjaPowerFlashHueBase + (int) ((time % GameSettings.Singleton.InfiniteNinjaPowerFlashHueCycleDuration) * 360f / GameSettings.Singleton.InfiniteNinjaPowerFlashHueCycleDuration);
                 // Maps sin from [-1, 1] to [0, 1], then clamps the result to the configured min
                 // and max alpha.
-                var alpha = SyrirenMath.Clamp(((float) Math.Sin(time / GameSettings.Singleton.InfiniteNinjaPowerFlashAlphaCycleDuration * MathF.PI * 2f) + 1f) / 2f, GameSettings.Singleton.InfiniteNinjaPowerFlashMinAlpha, GameSettings.Singleton.InfiniteNinjaPowerFlashMaxAlpha);
+                var alpha = ParisMath.Clamp(((float) Math.Sin(time / GameSettings.Singleton.InfiniteNinjaPowerFlashAlphaCycleDuration * MathF.PI * 2f) + 1f) / 2f, GameSettings.Singleton.InfiniteNinjaPowerFlashMinAlpha, GameSettings.Singleton.InfiniteNinjaPowerFlashMaxAlpha);
                 var rgb = ColorHelper.FromHSV(hue, GameSettings.Singleton.InfiniteNinjaPowerFlashSaturation, GameSettings.Singleton.InfiniteNinjaPowerFlashValue);
                 var adjusted = ColorHelper.AddRGB(rgb, GameSettings.Singleton.InfiniteNinjaPowerFlashColorAdjust);
                 colors[i] = adjusted.WithAlpha(alpha);
@@ -383,7 +384,7 @@ public class CharacterInfo : CharacterCommonInfo
     }
 }
 
-[SyrirenSerializable]
+[ParisSerializable]
 public class CharacterVOInfo
 {
     public SoundID Sound { get; set; } = new();
@@ -496,7 +497,7 @@ public class CharacterVORandomizer
             }
         }
         
-        return (_tempSoundIDs.Count > 0) ? _tempSoundIDs[SyrirenMath.GetRandom(0, _tempSoundIDs.Count - 1)] : -1;
+        return (_tempSoundIDs.Count > 0) ? _tempSoundIDs[ParisMath.GetRandom(0, _tempSoundIDs.Count - 1)] : -1;
     }
     
     /// <summary>
@@ -520,7 +521,7 @@ public class CharacterVORandomizer
             }
         }
         
-        return (_tempSoundIDs.Count > 0) ? _tempSoundIDs[SyrirenMath.GetRandom(0, _tempSoundIDs.Count - 1)] : -1;
+        return (_tempSoundIDs.Count > 0) ? _tempSoundIDs[ParisMath.GetRandom(0, _tempSoundIDs.Count - 1)] : -1;
     }
 
     private List<CharacterInfo> _tempCharacters = new();

@@ -1,8 +1,8 @@
-using Syriren;
+using Paris;
 using CalteRia;
 using Microsoft.Xna.Framework;
 
-namespace Syriren.Game.System
+namespace Paris.Game.System
 {
 	// Just a quick data structure to see how many crystals were gained
 	// Store the starting crystals

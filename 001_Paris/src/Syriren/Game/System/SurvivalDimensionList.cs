@@ -5,11 +5,11 @@ using System.Xml.Serialization;
 using CalteRia;
 using CalteRia.Data;
 using CalteRia.Context;
-using Syriren.Game;
+using Paris.Game;
 
-namespace Syriren.Game.System
+namespace Paris.Game.System
 {
-	[SyrirenSerializable]
+	[ParisSerializable]
 	public class SurvivalDimensionList : EditorList<SurvivalDimensionInfo>
 	{
 		public static string PROJECT_PATH = "Survival\\Dimensions";

@@ -4,14 +4,17 @@ using CalteRia.Messaging;
 using CalteRia.Scene;
 using CalteRia.System;
 using CalteRia.System.Networking;
-using Syriren.Game.Actor;
-using Syriren.Game.Data;
+using Paris.Game.Actor;
+using Paris.Game.Data;
+using Paris.Game.HUD;
+using Paris.System.FSM;
+using Paris.System.Helper;
 using System;
 using System.Linq;
 
-namespace Syriren.Game.System
+namespace Paris.Game.System
 {
-    public partial class SurvivalManager : SyrirenObject
+    public partial class SurvivalManager : ParisObject
     {
 		#region FSM
 		public void StateCelebration(FSM.StateStep stateStep, float deltaTime)
@@ -25,7 +28,7 @@ namespace Syriren.Game.System
 					{
                         // Only the host broadcasts the arena exit; non-host peers revive just
                         // their own local players below.
-                        SendMessageAll(SyrirenGameMessageID.ExitSurvivalArena, null, true, true);
+                        SendMessageAll((int)GameMessages.ExitSurvivalArena, null, true, true);
                     }
                     else
                     {
@@ -70,7 +73,7 @@ namespace Syriren.Game.System
                             {
                                 player.Lives++;
                                 player.HP = GameSettings.Singleton.RevivedHP;
-                                NetworkManager.Singleton.PacketMan.Write(SyrirenPacketID.PlayerLifeCount, player);
+                                NetworkManager.Singleton.PacketMan.Write((byte)PacketType.PlayerInfo, player, true);
                                 
                                 hud.PlayReviveVFXOnPlayerHUD(player.PlayerID);
                             }
@@ -91,7 +94,7 @@ namespace Syriren.Game.System
                         foreach(var player in Scene2d.Active.GetGameObjectsOfType<Player>())
                         {
                             if(player.Active == true && player.IsInStateKO_BNO == true)
-                                SendMessage(player, SyrirenGameMessageID.PlayerRevive, new IntNetworkMessageExtraInfo(1), true, true);
+                                SendMessage(player, (int)GameMessages.PlayerRevive, new IntNetworkMessageExtraInfo(1), true, true);
                         }
                     }
 
@@ -113,7 +116,7 @@ namespace Syriren.Game.System
                         // second timer crosses zero.
                         if(_timer <= 0.0f && NetworkManager.Singleton.IsHost)
                         {
-                            var category = Info.CurrentDimension.HasFinalBoss ? SurvivalPortalCategory.Boss : SurvivalPortalCategory.Reward;
+                            var category = Info.CurrentDimension.HasFinalBoss ? SurvivalPortalCategory.Dimension : SurvivalPortalCategory.Reward;
                             if(!_generatedPortals)
                             {
                                 GeneratePortals(category, false);
@@ -121,7 +124,7 @@ namespace Syriren.Game.System
                             else
                             {
                                 SendMessageAll(
-                                    SyrirenGameMessageID.SurvivalPortalStartVote,
+                                    (int)GameMessages.SurvivalPortalBeginVote,
                                     new SurvivalPortalStartVoteExtraInfo(category),
                                     true,
                                     true);
@@ -199,7 +202,7 @@ namespace Syriren.Game.System
                     {
                         // Only the host broadcasts hiding each boss's gauge.
                         if (NetworkManager.Singleton.IsHost)
-                            MessageSystem.Singleton.SendMessage(null, SyrirenGameMessageID.BossStatusUpdate, new BossHUDMessageExtraInfo(BossMessageType.GaugeHide, boss.HUDName, 0.0f, 0), true, true);
+                            MessageSystem.Singleton.SendMessage(null, (int)GameMessages.BossStatusUpdate, new BossHUDMessageExtraInfo(BossMessageType.GaugeHide, boss.HUDName, 0.0f, 0), true, true);
                     }
 
                     // More than one eligible voter makes this a multiplayer vote with a countdown.
@@ -314,9 +317,9 @@ namespace Syriren.Game.System
                         // used; this indexes the list, so at least one active portal must exist
                         // here.
                         if (_winningPortal == null)
-                            _winningPortal = _activePortals[SyrirenMath.GetRandom(0, _activePortals.Count - 1)];
+                            _winningPortal = _activePortals[ParisMath.GetRandom(0, _activePortals.Count - 1)];
 
-                        SendMessageAll(SyrirenGameMessageID.SurvivalPortalWinner, new SurvivalPortalWinnerExtraInfo(_winningPortal, SurvivalPortalCategory.Reward), true, true);
+                        SendMessageAll((int)GameMessages.SurvivalPortalWinner, new SurvivalPortalWinnerExtraInfo(_winningPortal, SurvivalPortalCategory.Reward), true, true);
                     }
 
                     break;
@@ -408,7 +411,7 @@ namespace Syriren.Game.System
                     }
 
                     if(remainingLosingPortals == true)
-                        _fsm.ChangeState(RewardPortalStateMove);
+                        _fsm.ChangeState((byte)SurvivalStates.RewardPortalResultsMove);
 
                     break;
                 }
@@ -443,7 +446,7 @@ namespace Syriren.Game.System
                     _timer += deltaTime;
                     // Tint and foreground fade share one 0..1 ratio. Example: 2s duration, 0.5s
                     // elapsed gives tint 0.25 and foreground alpha 0.75.
-                    float playfieldTintFactor = SyrirenMath.Clamp(_timer / GameSettings.Singleton.SurvivalRewardPortalMoveDuration, 0.0f, 1.0f);
+                    float playfieldTintFactor = ParisMath.Clamp(_timer / GameSettings.Singleton.SurvivalRewardPortalMoveDuration, 0.0f, 1.0f);
                     SetPlayfieldTint(playfieldTintFactor);
                     SetForegroundAlpha(1.0f - playfieldTintFactor, true);
 
@@ -452,18 +455,18 @@ namespace Syriren.Game.System
                         case EasingDirection.In:
                             // The easing ratio is not clamped and can pass 1 on the last frame;
                             // Exit snaps the portal to the destination.
-                            _winningPortal.Position = SyrirenMath.EaseInTo(_rewardPortalMoveOrigin, _rewardPortalMoveDestination,
+                            _winningPortal.Position = ParisMath.EaseInTo(_rewardPortalMoveOrigin, _rewardPortalMoveDestination,
                                 _timer / GameSettings.Singleton.SurvivalRewardPortalMoveDuration,
                                 GameSettings.Singleton.SurvivalRewardPortalMoveEaseType);
                             break;
                         case EasingDirection.Out:
-                            _winningPortal.Position = SyrirenMath.EaseOutTo(_rewardPortalMoveOrigin, _rewardPortalMoveDestination,
+                            _winningPortal.Position = ParisMath.EaseOutTo(_rewardPortalMoveOrigin, _rewardPortalMoveDestination,
                                 _timer / GameSettings.Singleton.SurvivalRewardPortalMoveDuration,
                                 GameSettings.Singleton.SurvivalRewardPortalMoveEaseType);
                             break;
                         case EasingDirection.InOut: //fall through
                         default:
-                            _winningPortal.Position = SyrirenMath.EaseTo(_rewardPortalMoveOrigin, _rewardPortalMoveDestination,
+                            _winningPortal.Position = ParisMath.EaseTo(_rewardPortalMoveOrigin, _rewardPortalMoveDestination,
                                 _timer / GameSettings.Singleton.SurvivalRewardPortalMoveDuration,
                                 GameSettings.Singleton.SurvivalRewardPortalMoveEaseType);
                             break;
@@ -479,18 +482,18 @@ namespace Syriren.Game.System
                             case SurvivalRewardType.CrystalShardsSmall:
                             case SurvivalRewardType.CrystalShardsMed:
                             case SurvivalRewardType.CrystalShardsLarge:
-                                _fsm.ChangeState(RewardPortalStateCrystalShards);
+                                _fsm.ChangeState((byte)SurvivalStates.RewardPortalResultsCrystalShards);
                                 break;
-                            case SurvivalRewardType.Perk:
-                            case SurvivalRewardType.Heart:
-                            case SurvivalRewardType.ExtraLife:
-                            case SurvivalRewardType.RestaurantVoucher:
-                            case SurvivalRewardType.MusicTrackUnlock:
-                            case SurvivalRewardType.OutfitPiece:
-                            case SurvivalRewardType.PerkUpgrade:
-                            case SurvivalRewardType.Berserker:
+                            case SurvivalRewardType.PerkVampire:
+                            case SurvivalRewardType.PerkBrute:
+                            case SurvivalRewardType.PerkAllIn:
+                            case SurvivalRewardType.PerkTrickster:
+                            case SurvivalRewardType.PerkUltraRad:
+                            case SurvivalRewardType.PerkChef:
+                            case SurvivalRewardType.PerkRush:
+                            case SurvivalRewardType.PerkHealthier:
                             {
-                                _fsm.ChangeState(RewardPortalStatePerk);
+                                _fsm.ChangeState((byte)SurvivalStates.RewardPortalResultsPerk);
                                 break;
                             }
                             default:
@@ -502,7 +505,7 @@ namespace Syriren.Game.System
                                     ApplyReward(_winningPortal.RewardType);
                                     if(Info.KidsMode == true)
                                     {
-                                        _fsm.ChangeState(RewardPortalStateCrystalShards);
+                                        _fsm.ChangeState((byte)SurvivalStates.RewardPortalResultsCrystalShards);
                                     }
                                     else
                                     {
@@ -566,8 +569,8 @@ namespace Syriren.Game.System
                         Assert.Throw(PORTAL_RESULTS_DURATION_WITH_POPUP > 0, "Bad PORTAL_RESULTS_DURATION_WITH_POPUP");
                         // Clamped so the portal stops exactly at the target Y once the duration
                         // has passed.
-                        float currentRatio = SyrirenMath.Clamp(_winningPortalPerkRepositionTimer / PORTAL_RESULTS_DURATION_WITH_POPUP);
-                        _winningPortal.Position = SyrirenMath.WithY(_winningPortal.Position, _winningPortalPerkStartingY + _winningPortalPerkRepositionY * Easing.EaseInOut(currentRatio));
+                        float currentRatio = ParisMath.Clamp(_winningPortalPerkRepositionTimer / PORTAL_RESULTS_DURATION_WITH_POPUP, 0f, 1f);
+                        _winningPortal.Position = ParisMath.WithY(_winningPortal.Position, _winningPortalPerkStartingY + _winningPortalPerkRepositionY * Easing.Sine.EaseInOut(currentRatio));
                     }
 
                     if(NetworkManager.Singleton.IsHost == true)
@@ -583,7 +586,7 @@ namespace Syriren.Game.System
                             {
                                 if(Info.KidsMode == true)
                                 {
-                                    _fsm.ChangeState(RewardPortalStateCrystalShards);
+                                    _fsm.ChangeState((byte)SurvivalStates.RewardPortalResultsCrystalShards);
                                 }
                                 else
                                 {
@@ -667,9 +670,9 @@ namespace Syriren.Game.System
                         if(_timer <= 0 && _winningPortal != null && Scene2d.Active != null)
                         {
                             var cameraPos = Scene2d.Active.CurrentCamera.Position2D;
-                            var shardPos = SyrirenMath.To2D(_winningPortal.SpawnPosition);
-                            var shardDirAngle = SyrirenMath.GetRandom() * SyrirenMath.PI + SyrirenMath.PI;
-                            var shardDir = SyrirenMath.Vector2FromAngle(shardDirAngle) * GameSettings.Singleton.SurvivalHUDSpawnCrystalShardInitialSpeed;
+                            var shardPos = ParisMath.To2D(_winningPortal.SpawnPosition);
+                            var shardDirAngle = (float)ParisMath.GetRandom() * MathHelper.Pi + MathHelper.Pi;
+                            var shardDir = ParisMath.Vector2FromAngle(shardDirAngle) * GameSettings.Singleton.SurvivalHUDSpawnCrystalShardInitialSpeed;
 
                             var hud = Scene2d.Active.HUD as MainHUD;
                             // The HUD takes the shard position relative to the camera.
@@ -738,7 +741,7 @@ namespace Syriren.Game.System
                     // The chef pickup state starts only after the deactivated winning portal
                     // reports itself inactive.
                     if(_winningPortal != null && _winningPortal.Active == false)
-                        _fsm.ChangeState(RewardPortalStateGenerateChefPickup);
+                        _fsm.ChangeState((byte)SurvivalStates.RewardPortalResultsFadeOut);
                     break;
                 }
 

@@ -5,6 +5,7 @@ using CalteRia.Context;
 using CalteRia.Data;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
+using Paris;
 
 namespace CalteRia.Graphics.Animations
 {

@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
+using Paris;
 
 namespace CalteRia.Graphics.Animations {
     /// <summary>

@@ -10,6 +10,7 @@ using Paris.System.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
+using Paris;
 
 namespace CalteRia.Graphics.Font
 {

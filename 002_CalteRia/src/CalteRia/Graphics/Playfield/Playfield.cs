@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using static Microsoft.Xna.Framework.Graphics.SpriteBatch;
 using System;
 using CalteRia.Context;
+using Paris;
 
 
 namespace CalteRia.Graphics.Playfield

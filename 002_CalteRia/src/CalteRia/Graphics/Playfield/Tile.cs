@@ -2,6 +2,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using CalteRia.Physic;
 using System.Xml.Serialization;
+using Paris;
 
 namespace CalteRia.Graphics.Playfield;
 

@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Xml.Serialization;
+using Paris;
 
 namespace CalteRia.Graphics.Playfield
 {

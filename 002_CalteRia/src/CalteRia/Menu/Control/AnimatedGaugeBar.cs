@@ -13,6 +13,7 @@ namespace CalteRia.Menu.Control
     using global::System.ComponentModel;
     using CalteRia.Context;
     using CalteRia.Menu.Editor;
+    using Paris;
 
     /// <summary>
     /// Gauge built from seven animators: background left cap, tiled middle and right cap, plus bar

@@ -4,6 +4,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System.ComponentModel;
 using CalteRia.System.Localisation;
+using Paris;
 
 namespace CalteRia.Menu.Control
 {

@@ -11,6 +11,7 @@ using CalteRia.System.Localisation;
 using Paris.System.Utilities;
 using Paris.System.Input;
 using Math = System.Math;
+using Paris;
 
 namespace CalteRia.Menu.Control
 {

@@ -7,6 +7,7 @@ using CalteRia.System.Localisation;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Paris;
 
 namespace CalteRia.Menu.Control
 {

@@ -8,6 +8,7 @@ using Paris.System.Input;
 using CalteRia.Context;
 using static CalteRia.Graphics.Renderer;
 using CalteRia.Types;
+using Paris;
 
 namespace CalteRia.Menu.Control
 {

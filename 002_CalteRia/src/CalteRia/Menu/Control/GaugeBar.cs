@@ -6,6 +6,7 @@ using CalteRia.Graphics.Font;
 using CalteRia.Menu;
 using System;
 using System.ComponentModel;
+using Paris;
 
 namespace CalteRia.Menu.Control
 {

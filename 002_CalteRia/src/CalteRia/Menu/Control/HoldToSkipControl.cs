@@ -9,6 +9,7 @@ using System.Text;
 using System.Xml.Serialization;
 using Microsoft.Xna.Framework;
 using CalteRia.System.Networking;
+using Paris;
 
 namespace CalteRia.Menu.Control
 {

@@ -1095,7 +1095,7 @@ namespace CalteRia.Menu.Control
             for (int i = 0; i < itemsToDraw; i++)
             {
                 renderer.DrawTextAligned(renderer.DebugFontID, cursor, "Item " + (i + 1).ToString(),
-                    Color.White, Color.Transparent, Centered ? Renderer.Alignment.Center : Renderer.Alignment.Left);
+                    Color.White, Color.Transparent, Centered ? Renderer.Alignment.Centered : Renderer.Alignment.Left);
                 cursor += Offset;
             }
             if (CursorIsConfirmButton)

@@ -114,7 +114,7 @@ namespace CalteRia.Scene.HUD {
 		protected override void AddMessageLinks()
 		{
 			base.AddMessageLinks();
-			LinkMessage((int)MessageType.LanguageChanged);
+			LinkMessage((int)MessageType.LanguageChange);
 		}
 
 		public override void ProcessMessage( ParisObject sender, int messageType, MessageExtraInfo param)
@@ -122,7 +122,7 @@ namespace CalteRia.Scene.HUD {
 			base.ProcessMessage(sender, messageType, param);
 			switch((MessageType)messageType)
 			{
-				case MessageType.LanguageChanged:
+				case MessageType.LanguageChange:
 					OnLanguageChanged();
 					break;
 			}
@@ -208,7 +208,7 @@ namespace CalteRia.Scene.HUD {
 			{
                 // With no current controller the old type falls back to MenuRGB, so the first
                 // press from a device of another type causes a reassign.
-                GamePadButtonType oldType = (Renderer.Singleton.ButtonRender.CurrentController != null) ? Renderer.Singleton.ButtonRender.CurrentController.GetButtonType() : GamePadButtonType.MenuRGB;
+                GamePadButtonType oldType = (Renderer.Singleton.ButtonRender.CurrentController != null) ? Renderer.Singleton.ButtonRender.CurrentController.GetButtonType() : GamePadButtonType.XBOX;
                 GamePadButtonType newType = InputManagerBase.Singleton.GetButtonType(inputType);
 				// Only a change of button type reassigns. A press from another device of the same
 				// type leaves assignments as they are.

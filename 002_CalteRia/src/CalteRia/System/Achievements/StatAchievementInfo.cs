@@ -1,4 +1,5 @@
 using CalteRia.Save;
+using Paris;
 
 namespace CalteRia.System.Achievements
 {

@@ -1,4 +1,5 @@
 using System;
+using Paris;
 
 namespace CalteRia.System.Helper
 {

@@ -10,6 +10,7 @@ using CalteRia.System.Utilities;
 using Paris.System;
 using Paris.System.Input;
 using Paris.System.Utilities;
+using Paris;
 
 namespace CalteRia.System.Helper
 {

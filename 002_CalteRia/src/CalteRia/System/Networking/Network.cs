@@ -76,22 +76,22 @@ namespace CalteRia.System.Networking
 
     public static class VariableDataHelper
     {
-        public static Epic.OnlineServices.Lobby.AttributeDataValue AsAttributeDataValue(this CalteRia.System.Networking.VariableData data)
+        public static Epic.OnlineServices.Lobby.AttributeDataValue AsAttributeDataValue(this VariableData data)
         {
             Epic.OnlineServices.Lobby.AttributeDataValue ret = new Epic.OnlineServices.Lobby.AttributeDataValue();
 
             switch (data.Type)
             {
-                case Networking.VariableData.VariableType.Bool:
+                case VariableData.VariableType.Bool:
                     ret.AsBool = data.AsBool;
                     break;
-                case Networking.VariableData.VariableType.Double:
+                case VariableData.VariableType.Double:
                     ret.AsDouble = data.AsDouble;
                     break;
-                case Networking.VariableData.VariableType.Int64:
+                case VariableData.VariableType.Int64:
                     ret.AsInt64 = data.AsInt64;
                     break;
-                case Networking.VariableData.VariableType.String:
+                case VariableData.VariableType.String:
                     ret.AsUtf8 = (Epic.OnlineServices.Utf8String)data.AsString;
                     break;
             }

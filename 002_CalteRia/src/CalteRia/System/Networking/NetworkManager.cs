@@ -436,7 +436,7 @@ namespace CalteRia.System.Networking
 	    void AddSearchRule(LobbySearch search, NetworkFindRules rule)
 	    {
 		    LobbySearchSetParameterOptions options = new LobbySearchSetParameterOptions();
-		    options.ComparisonOp = rule.Comparion;
+		    options.ComparisonOp = (ComparisonOp)rule.Comparion;
 		    AttributeData data = new AttributeData();
 		    data.Key = rule.RuleName;
 		    if (rule.IsStringRule)
@@ -974,7 +974,7 @@ namespace CalteRia.System.Networking
 		    CreateLobbyOptions options = new CreateLobbyOptions();
 		    options.MaxLobbyMembers = _maxPlayers;
 		    options.LocalUserId = EpicHelper.LocalUserId;
-		    options.PresenceEnabled = _gameType != NetworkGameType.LAN;
+		    options.PresenceEnabled = _gameType != NetworkGameType.Private;
 		    options.PermissionLevel = GetPermissionLevel(_gameType);
 		    options.AllowInvites = true;
 		    options.LobbyId = GetLobbyID();
@@ -1188,7 +1188,7 @@ namespace CalteRia.System.Networking
 		    {
 		    // LAN and Friends share one permission level. The difference between them is carried
 		    // by GAMETYPE and by presence being disabled for LAN.
-		    case NetworkGameType.LAN:
+		    case NetworkGameType.Private:
 		    case NetworkGameType.Friends:
 			    return LobbyPermissionLevel.Joinviapresence;
 		    case NetworkGameType.Public:
@@ -1615,7 +1615,7 @@ namespace CalteRia.System.Networking
 		    CreatePresenceModificationOptions cpmOptions = new CreatePresenceModificationOptions();
 		    cpmOptions.LocalUserId = EpicHelper.EpicUserId;
 
-		    bool joinable = _gameType != NetworkGameType.LAN;
+		    bool joinable = _gameType != NetworkGameType.Private;
 		    PresenceModificationSetDataOptions setDataOptions = new PresenceModificationSetDataOptions();
 		    // LAN lobbies publish an empty LOBBY_ID so friends' presence never points at them.
 		    setDataOptions.Records = new DataRecord[]{ new DataRecord() { Key = LOBBYID_PRESENCE_KEY, Value = joinable ? _currentLobbyId : "" } };

@@ -11,6 +11,7 @@ using System.Linq;
 #if EPIC
 using Epic.OnlineServices;
 using Epic.OnlineServices.UserGeneratedContent;
+using Paris;
 #endif
 
 namespace CalteRia.System.UGC
@@ -228,7 +229,7 @@ namespace CalteRia.System.UGC
                         continue;
 
 
-                    if (item.WebState != UGCWebState.Unknown && item.WebState != CurrentServiceUsed)
+                    if (item.WebState != UGCWebState.Offline && item.WebState != CurrentServiceUsed)
                         continue;
 
                     if (item.Valid)

@@ -529,10 +529,10 @@ namespace Paris.System.Input
             {
                 case ParisButton.LeftStick:
                 case ParisButton.RightStick:
-                case ParisButton.LeftStickX:
-                case ParisButton.LeftStickY:
-                case ParisButton.RightStickX:
-                case ParisButton.RightStickY:
+                case ParisButton.LeftStickRight:
+                case ParisButton.LeftStickUp:
+                case ParisButton.RightStickRight:
+                case ParisButton.RightStickUp:
                 case ParisButton.LeftTrigger:
                 case ParisButton.RightTrigger:
                     return true;

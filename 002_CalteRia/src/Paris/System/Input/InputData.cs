@@ -211,7 +211,7 @@ namespace Paris.System.Input
 
                 // Relies on the ParisVirtualButton order: every pad direction must lie between
                 // PadUp and PadLeft, or it gets the action-button offset and scale.
-                if (ParisVirtualButton.PadUp <= inputId && inputId <= ParisVirtualButton.PadLeft)
+                if (ParisVirtualButton.DPadUp <= inputId && inputId <= ParisVirtualButton.Stick)
                 {
                     drawOffset = new Vector2(PadXAxis, PadYAxis);
                     sizeScale = PadScale;

@@ -270,7 +270,7 @@ namespace Paris.System.Input
 						if (gamePadRumbleTimer[i] > 0)
 						{
 							gamePadRumbleTimer[i] = 0.0f;
-							ApplyRumble(ParisInputType.First + i, 0, 0);
+							ApplyRumble(ParisInputType.ControllerMin + i, 0, 0);
 						}
 					}
 					else
@@ -290,11 +290,11 @@ namespace Paris.System.Input
 
 							if (gamePadRumbleTimer[i] <= 0.0f)
 							{
-								ApplyRumble(ParisInputType.First + i, 0, 0);
+								ApplyRumble(ParisInputType.ControllerMin + i, 0, 0);
 							}
 							else
 							{
-								ApplyRumble(ParisInputType.First + i, gamePadRumbleLeftForce[i], gamePadRumbleRightForce[i]);
+								ApplyRumble(ParisInputType.ControllerMin + i, gamePadRumbleLeftForce[i], gamePadRumbleRightForce[i]);
 							}
 						}
 					}
@@ -306,7 +306,7 @@ namespace Paris.System.Input
 					gamePadState[i] = new GamePadState();
 					gamePadRumbleTimer[i] = 0.0f;
 
-					ApplyRumble(ParisInputType.First + i, 0, 0);
+					ApplyRumble(ParisInputType.ControllerMin + i, 0, 0);
 				}
 			}
 
@@ -554,7 +554,7 @@ namespace Paris.System.Input
 		{
 			// Touch and None are never disconnected, and while the game is inactive pads report
 			// connected.
-			if (input > ParisInputType.LastController)
+			if (input > ParisInputType.ControllerMax)
 				return false; // touch and None arent disconnected :)
 
 			if (!GameActive)
@@ -1111,7 +1111,7 @@ namespace Paris.System.Input
 			{
 				// A zero force is always sent, even when rumble is disallowed or the game is
 				// inactive, so motors can always be stopped.
-				if ((AllowRumble[controllerType - ParisInputType.First] && GameActive) || (leftMotor == 0.0f && rightMotor == 0.0f))
+				if ((AllowRumble[controllerType - ParisInputType.ControllerMin] && GameActive) || (leftMotor == 0.0f && rightMotor == 0.0f))
 				{
 					int playerIndex = (int)controllerType;
 
@@ -1160,9 +1160,9 @@ namespace Paris.System.Input
 
 			if (IsInputTypeController(controllerType))
 			{
-				if (AllowRumble[controllerType - ParisInputType.First] && GameActive)
+				if (AllowRumble[controllerType - ParisInputType.ControllerMin] && GameActive)
 				{
-					int playerIndex = (controllerType - ParisInputType.First);
+					int playerIndex = (controllerType - ParisInputType.ControllerMin);
 
 					// Tick reapplies these forces every frame and counts the timer down. A
 					// disallowed request is dropped, not queued.
@@ -1296,7 +1296,7 @@ namespace Paris.System.Input
 
 		public virtual bool IsPressingSomething(ParisInputType parisInput, ulong handle)
 		{
-			if (parisInput >= ParisInputType.First && parisInput <= ParisInputType.LastController)
+			if (parisInput >= ParisInputType.ControllerMin && parisInput <= ParisInputType.ControllerMax)
 			{
 				if (IsButtonPressed(parisInput, Buttons.A) ||
 					IsButtonPressed(parisInput, Buttons.B) ||
@@ -1345,16 +1345,16 @@ namespace Paris.System.Input
 					IsButtonJustPressed(i, Buttons.Back) ||
 					IsButtonJustPressed(i, Buttons.Start))
 				{
-					return (ParisInputType.First + i);
+					return (ParisInputType.ControllerMin + i);
 				}
 
 				if (allowMoving)
 				{
 					// The direction checks use held, not just-pressed, so a held stick or D-pad
 					// reports every frame.
-					if (GetGamePadDirection(ParisInputType.First + i, ParisButton.DPad, false, true) != Vector2.Zero ||
-						GetGamePadDirection(ParisInputType.First + i, ParisButton.LeftStick, false, true) != Vector2.Zero ||
-						GetGamePadDirection(ParisInputType.First + i, ParisButton.RightStick, false, true) != Vector2.Zero ||
+					if (GetGamePadDirection(ParisInputType.ControllerMin + i, ParisButton.DPad, false, true) != Vector2.Zero ||
+						GetGamePadDirection(ParisInputType.ControllerMin + i, ParisButton.LeftStick, false, true) != Vector2.Zero ||
+						GetGamePadDirection(ParisInputType.ControllerMin + i, ParisButton.RightStick, false, true) != Vector2.Zero ||
 						IsButtonJustPressed(i, Buttons.DPadLeft) ||
 						IsButtonJustPressed(i, Buttons.DPadRight) ||
 						IsButtonJustPressed(i, Buttons.DPadUp) ||
@@ -1366,7 +1366,7 @@ namespace Paris.System.Input
 						IsButtonJustPressed(i, Buttons.LeftStick) ||
 						IsButtonJustPressed(i, Buttons.RightStick))
 					{
-						return (ParisInputType.First + i);
+						return (ParisInputType.ControllerMin + i);
 					}
 				}
 			}
@@ -1592,12 +1592,12 @@ namespace Paris.System.Input
 
 		public static bool IsInputTypeController(ParisInputType type)
 		{
-			return (type >= ParisInputType.First && type <= ParisInputType.LastController);
+			return (type >= ParisInputType.ControllerMin && type <= ParisInputType.ControllerMax);
 		}
 
 		public static bool IsInputTypeController(int type)
 		{
-			return (type >= (int)ParisInputType.First && type <= (int)ParisInputType.LastController);
+			return (type >= (int)ParisInputType.ControllerMin && type <= (int)ParisInputType.ControllerMax);
 		}
 
 		public static bool IsInputTypeController()

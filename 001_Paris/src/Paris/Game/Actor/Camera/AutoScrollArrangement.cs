@@ -86,73 +86,73 @@ public class AutoScrollArrangement : GameObject2d, GameObject.ICameraBlockWaveOb
     protected const string CATEGORY_INSTANCE_COLOR_FLASH = "Instance - Color Flash";
     protected const string CATEGORY_INSTANCE_CAMERA_FADE = "Instance - Camera Fade";
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.EditorAndGame)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
     [Category(CATEGORY_INSTANCE_MOVEMENT)]
     [Description("Speed change to apply to the auto-scroll controller.")]
     public bool SpeedChangeEnabled { get; set; }
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.EditorAndGame)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
     [Category(CATEGORY_INSTANCE_MOVEMENT)]
     [Description("The max speed to apply to the auto-scroll.")]
     public Vector2 MaxSpeed { get; set; }
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.EditorAndGame)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
     [Category(CATEGORY_INSTANCE_MOVEMENT)]
     [Description("The acceleration to apply to the auto-scroll.")]
     public Vector2 Acceleration { get; set; }
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.EditorAndGame)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
     [Category(CATEGORY_INSTANCE)]
     [Description("Duration to wait before becoming inactive.")]
     public float PostWaitDuration { get; set; }
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.EditorAndGame)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
     [Category(CATEGORY_INSTANCE)]
     [Description("List of all layer changes to apply.")]
     public List<AutoScrollLayerChange> LayerChanges { get; set; } = [];
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.EditorAndGame)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
     [Category(CATEGORY_INSTANCE_COLOR_FLASH)]
     [Description("Enable color flash effect?")]
     public bool ColorFlashEnabled { get; set; }
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.EditorAndGame)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
     [Category(CATEGORY_INSTANCE_COLOR_FLASH)]
     [Description("Start color for the color flash.")]
     public Color ColorFlashStartColor { get; set; } = Color.Transparent;
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.EditorAndGame)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
     [Category(CATEGORY_INSTANCE_COLOR_FLASH)]
     [Description("End color for the color flash.")]
     public Color ColorFlashEndColor { get; set; } = Color.Transparent;
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.EditorAndGame)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
     [Category(CATEGORY_INSTANCE_COLOR_FLASH)]
     [Description("Starting alpha of the color flash.")]
     public float ColorFlashAlpha { get; set; } = 1f;
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.EditorAndGame)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
     [Category(CATEGORY_INSTANCE_COLOR_FLASH)]
     [Description("Duration to color blend during the color flash.")]
     public float ColorFlashColorBlendDuration { get; set; }  = 0.3f;
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.EditorAndGame)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
     [Category(CATEGORY_INSTANCE_COLOR_FLASH)]
     [Description("Duration of the color flash.")]
     public float ColorFlashTotalDuration { get; set; } = 0.3f;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.EditorAndGame)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
     [Category(CATEGORY_INSTANCE_CAMERA_FADE)]
     [Description("Enable camera fade effect?")]
     public bool CameraFadeEnabled { get; set; }
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.EditorAndGame)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
     [Category(CATEGORY_INSTANCE_CAMERA_FADE)]
     [Description("Duration of the camera fade out.")]
     public float CameraFadeOutDuration { get; set; } = 0.5f;
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.EditorAndGame)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
     [Category(CATEGORY_INSTANCE_CAMERA_FADE)]
     [Description("Duration to hold the camera fade out.")]
     public float CameraFadeHoldDuration { get; set; }  = 1.2f;
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.EditorAndGame)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
     [Category(CATEGORY_INSTANCE_CAMERA_FADE)]
     [Description("Duration of the camera fade in.")]
     public float CameraFadeInDuration { get; set; } = 0.5f;
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.EditorAndGame)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
     [Category(CATEGORY_INSTANCE_CAMERA_FADE)]
     [Description("Color to fade during the camera fade.")]
     public Color CameraFadeColor { get; set; } = Color.Black;
@@ -252,7 +252,7 @@ public class AutoScrollArrangement : GameObject2d, GameObject.ICameraBlockWaveOb
                 break;
             case States.FadingOut:
                 // Polls the fader. If it never reaches Black, the trigger stays in this state.
-                if (Scene2d.Active.CurrentCamera.Fader.Fadestate == FadeState.Black)
+                if (Scene2d.Active.CurrentCamera.Fader.Fadestate == FadeState.FadedOut)
                 {
                     SwitchState(States.FadedOut);
                 }
@@ -265,7 +265,7 @@ public class AutoScrollArrangement : GameObject2d, GameObject.ICameraBlockWaveOb
                 }
                 break;
             case States.FadingIn:
-                if (Scene2d.Active.CurrentCamera.Fader.Fadestate == FadeState.Transparent)
+                if (Scene2d.Active.CurrentCamera.Fader.Fadestate == FadeState.FadedIn)
                 {
                     SwitchState(States.PostWait);
                 }

@@ -52,12 +52,12 @@ public class AutoScrollController : GameObject2d
         _scrollDisplacement = new Vector3Displacement(this);
     }
     
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.EditorAndGame)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
     [Category("Instance")]
     [Description("Can this apply passive speed to actors in the scene?")]
     public bool CanApplyPassiveSpeed { get; set; } = true;
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.EditorAndGame, GameObjectAttributes.CopyPastePolicies.PerInstance)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance, GameObjectAttributes.CopyPastePolicies.Excluded)]
     [Category("Instance")]
     [Description("")]
     public List<AutoScrollLayerInfo> LayerInfos
@@ -81,17 +81,17 @@ public class AutoScrollController : GameObject2d
         }
     }
     
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.EditorAndGame)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
     [Category("Instance")]
     [Description("Initial acceleration to apply during auto-scrolling, set to 0 to immediately jump to max speed.")]
     public Vector3 InitialAcceleration { get; set; }
 
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.EditorAndGame)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
     [Category("Instance")]
     [Description("Initial speed to apply during auto-scrolling")]
     public Vector3 InitialSpeed { get; set; }
     
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.EditorAndGame)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
     [Category("Instance")]
     [Description("Initial maximum speed to apply during auto-scrolling")]
     public Vector3 InitialMaxSpeed { get; set; }
@@ -102,7 +102,7 @@ public class AutoScrollController : GameObject2d
     public List<AutoScrollLayer> Layers => _layers;
     public Dictionary<string, AutoScrollLayer> LayersByName => _layersByName;
     
-    [GameObjectAttributes(GameObjectAttributes.PropertyScope.EditorAndGame)]
+    [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
     [Category("Instance - Sound")]
     [Description("")]
     public SoundID RoomExitSound { get; set; } = new SoundID("");

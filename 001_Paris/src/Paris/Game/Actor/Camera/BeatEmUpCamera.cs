@@ -56,7 +56,7 @@ public class BeatEmUpCamera : GameCamera2d
     #region IGameObject Interface 
     public BeatEmUpCamera() : base()
     {
-        CameraType = CameraStyle.Static; // The BeatEmUpCamera will never move on its own.
+        CameraType = CameraStyle.Horizontal; // The BeatEmUpCamera will never move on its own.
     }
     #endregion
 
@@ -78,9 +78,9 @@ public class BeatEmUpCamera : GameCamera2d
     /// remote client. RemoteRole is the mirror of this.
     /// </summary>
     public override NetworkRole Role => !NetworkManagerBase.Singleton.IsConnected ? base.Role :
-        NetworkManagerBase.Singleton.IsHost ? NetworkRole.Authority : NetworkRole.RemoteClient;
+        NetworkManagerBase.Singleton.IsHost ? NetworkRole.Authority : NetworkRole.SimulatedProxy;
     public override NetworkRole RemoteRole => !NetworkManagerBase.Singleton.IsConnected ? base.RemoteRole :
-        !NetworkManagerBase.Singleton.IsHost ? NetworkRole.Authority : NetworkRole.RemoteClient; 
+        !NetworkManagerBase.Singleton.IsHost ? NetworkRole.Authority : NetworkRole.SimulatedProxy; 
     public float PathPosRatio => _pathRatio;
     /// <summary>
     /// This is re-read from the cheat value on every access, so it can change mid-level.

@@ -49,7 +49,7 @@ public class WorldMapCamera : GameCamera2d
 
     public WorldMapCamera()
     {
-        CameraType = CameraStyle.FixPositioWithoutDeadZone;
+        CameraType = CameraStyle.Vertical;
     }
 
     protected override Vector3 ClampPositionToBoundaries(Vector3 position, Vector3 previousPosition)

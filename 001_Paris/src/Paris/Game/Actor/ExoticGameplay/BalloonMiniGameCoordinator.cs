@@ -49,9 +49,9 @@ namespace Paris.Game.Actor.ExoticGameplay
             get
             {
                 if (!NetworkManagerBase.Singleton.IsHost)
-                    return NetworkRole.NetRoleAutonomous;
+                    return NetworkRole.AutonomousProxy;
 
-                return NetworkRole.NetRoleAuthority;
+                return NetworkRole.Authority;
             }
         }
 
@@ -107,7 +107,7 @@ namespace Paris.Game.Actor.ExoticGameplay
             // A client that syncs straight into Playing gets the same stage message the host
             // sends.
             if (nextState == (byte)States.Playing)
-                SendMessageAll((int)GameMessageType.MiniGameSetStage, new IntNetworkMessageExtraInfo(4));
+                SendMessageAll((int)GameMessageType.UpdateBalloonMiniGame, new IntNetworkMessageExtraInfo(4));
             else if (nextState == (byte)States.End)
             {
                 // A client that syncs straight into End still gets its pumps marked as started.
@@ -122,7 +122,7 @@ namespace Paris.Game.Actor.ExoticGameplay
         {
             base.AddMessageLinks();
 
-            LinkMessage((int)GameMessageType.MiniGameSetStage);
+            LinkMessage((int)GameMessageType.UpdateBalloonMiniGame);
         }
 
         public override void Reset()
@@ -155,13 +155,13 @@ namespace Paris.Game.Actor.ExoticGameplay
 
             switch ((GameMessageType)messageType)
             {
-                case GameMessageType.CameraSetupWave:
+                case GameMessageType.CameraTriggerWaveStart:
                 {
                     if (HasAuthority)
-                        SendMessageAll((int)GameMessageType.MiniGameSetStage, new IntNetworkMessageExtraInfo(4), true, true);
+                        SendMessageAll((int)GameMessageType.UpdateBalloonMiniGame, new IntNetworkMessageExtraInfo(4), true, true);
                 }
                 break;
-                case GameMessageType.MiniGameSetStage:
+                case GameMessageType.UpdateBalloonMiniGame:
                 {
                     IntNetworkMessageExtraInfo param2 = param as IntNetworkMessageExtraInfo;
                     // Stage values: 0 starts play, but only from Start. -1 ends with no winner.
@@ -207,7 +207,7 @@ namespace Paris.Game.Actor.ExoticGameplay
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                 {
                     _localTimer = 1;
                     // The countdown sends 3, 2, 1, 0 once a second. Reaching 0 moves everyone to
@@ -215,7 +215,7 @@ namespace Paris.Game.Actor.ExoticGameplay
                     _countDown = 4;
                 }
                 break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                 {
                     if (HasAuthority)
                     {
@@ -226,7 +226,7 @@ namespace Paris.Game.Actor.ExoticGameplay
                             _localTimer = 1;
                             _countDown--;
 
-                            SendMessageAll((int)GameMessageType.MiniGameSetStage, new IntNetworkMessageExtraInfo(_countDown), true, true);
+                            SendMessageAll((int)GameMessageType.UpdateBalloonMiniGame, new IntNetworkMessageExtraInfo(_countDown), true, true);
                         }
                     }
                 }               
@@ -238,7 +238,7 @@ namespace Paris.Game.Actor.ExoticGameplay
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                 {
                     _localTimer = 1;
 
@@ -248,7 +248,7 @@ namespace Paris.Game.Actor.ExoticGameplay
                     }
                 }
                 break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                 {
                     if (HasAuthority)
                     {
@@ -259,7 +259,7 @@ namespace Paris.Game.Actor.ExoticGameplay
                             _localTimer -= deltaTime;
                             if (_localTimer <= 0)
                             {
-                                SendMessageAll((int)GameMessageType.MiniGameSetStage, new IntNetworkMessageExtraInfo(4), true, true);
+                                SendMessageAll((int)GameMessageType.UpdateBalloonMiniGame, new IntNetworkMessageExtraInfo(4), true, true);
                             }
                         }
 
@@ -286,7 +286,7 @@ namespace Paris.Game.Actor.ExoticGameplay
                                         pickup.ThrowItem(new Vector3(0, 0, GameSettings.Singleton.GravityAcceleration), Vector3.Zero, new Vector3(0, 0, GameSettings.Singleton.GravityMaxSpeed));
                                 }
 
-                                SendMessageAll((int)GameMessageType.MiniGameSetStage, new IntNetworkMessageExtraInfo(playerID), true, true);
+                                SendMessageAll((int)GameMessageType.UpdateBalloonMiniGame, new IntNetworkMessageExtraInfo(playerID), true, true);
                                 // Only the first dead pump found counts, so a single tick gives
                                 // one pickup and one end message.
                                 break;
@@ -302,11 +302,11 @@ namespace Paris.Game.Actor.ExoticGameplay
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                 {
                 }
                 break;
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                 {
                 }               
                 break;

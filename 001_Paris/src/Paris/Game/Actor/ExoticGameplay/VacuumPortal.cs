@@ -103,7 +103,7 @@ namespace Paris.Game.Actor.ExoticGameplay
 
             switch ((GameMessageType)messageType)
             {
-                case GameMessageType.GamePhaseShutDown:
+                case GameMessageType.SurvivalMiniGameFailed:
                 {
                     // Only the authority forces a sync of the closed state, and other peers take
                     // it from that sync.

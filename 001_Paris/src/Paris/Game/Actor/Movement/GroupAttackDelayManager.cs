@@ -9,8 +9,8 @@ namespace Paris.Game.Actor.Movement
     /// </summary>
     public class GroupAttackDelayManager
     {
-        private static float[] _delays = new float[(int)AttackDelayGroup.COUNT];
-        private static List<PlayerTimer>[] _timers = new List<PlayerTimer>[(int)AttackDelayGroup.COUNT];
+        private static float[] _delays = new float[(int)AttackDelayGroup.Count];
+        private static List<PlayerTimer>[] _timers = new List<PlayerTimer>[(int)AttackDelayGroup.Count];
 
         internal class PlayerTimer
         {
@@ -37,7 +37,7 @@ namespace Paris.Game.Actor.Movement
         {
             _delays[(int)group] = delay;
 
-            for (int i = 0; i < (int)AttackDelayGroup.COUNT; i++)
+            for (int i = 0; i < (int)AttackDelayGroup.Count; i++)
             {
                 _timers[i] = new List<PlayerTimer>();
             }
@@ -45,7 +45,7 @@ namespace Paris.Game.Actor.Movement
 
         public void Reset()
         {
-            for (int i = 0; i < (int)AttackDelayGroup.COUNT; i++)
+            for (int i = 0; i < (int)AttackDelayGroup.Count; i++)
             {
                 _timers[i].Clear();
             }
@@ -53,7 +53,7 @@ namespace Paris.Game.Actor.Movement
 
         public void Tick(float deltaTime)
         {
-            for (int i = 0; i < (int)AttackDelayGroup.COUNT; i++)
+            for (int i = 0; i < (int)AttackDelayGroup.Count; i++)
             {
                 for (int j = 0; j < _timers[i].Count; j++)
                 {

@@ -147,7 +147,7 @@ namespace Paris.Game.Actor.Movement
         private const float WANDER_SPOT_SCREEN_OFFSET_VERTICAL_MIDDLE_DEFAULT = 208;
         private const float WANDER_SPOT_SCREEN_OFFSET_VERTICAL_BOTTOM_DEFAULT = 232;
 
-        public static bool[,] _wanderSpotTokens = new bool[(int)WanderSpotSide.COUNT, (int)WanderSpotHeight.COUNT];
+        public static bool[,] _wanderSpotTokens = new bool[(int)WanderSpotSide.Count, (int)WanderSpotHeight.Count];
 
         GroupHorizontalWanderToken AcquireToken(WanderSpotSide side, WanderSpotHeight height)
         {
@@ -176,7 +176,7 @@ namespace Paris.Game.Actor.Movement
             // Randomly pick whether to search from the top or from the bottom
             if (ParisMath.GetRandom() < 0.5)
             {
-                for (int i = 0; i < (int)WanderSpotHeight.COUNT; i++)
+                for (int i = 0; i < (int)WanderSpotHeight.Count; i++)
                 {
                     WanderSpotHeight height = (WanderSpotHeight)i;
 
@@ -194,7 +194,7 @@ namespace Paris.Game.Actor.Movement
             else
             {
                 // Look for a valid spot starting from the bottom
-                for (int i = (int)WanderSpotHeight.COUNT - 1; i >= 0; i--)
+                for (int i = (int)WanderSpotHeight.Count - 1; i >= 0; i--)
                 {
                     if (_wanderSpotTokens[(int)side, i] == false)
                     {

@@ -671,7 +671,7 @@ namespace Paris.Game.Actor.Movement
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Constructor:
                     {
                         // Leaves only the vertical gravity cap, so the enemy cannot move sideways
                         // while vanishing.
@@ -702,7 +702,7 @@ namespace Paris.Game.Actor.Movement
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Constructor:
                     {
                         // While hidden, the enemy can neither be hurt nor deal damage. The End
                         // step restores both.
@@ -722,7 +722,7 @@ namespace Paris.Game.Actor.Movement
                         }
                     }
                     break;
-                case FSM.StateStep.End:
+                case FSM.StateStep.Destructor:
                     {
                         Owner.CanBeHurt = true;
                         Owner.CanDoDamage = true;
@@ -735,7 +735,7 @@ namespace Paris.Game.Actor.Movement
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Begin:
+                case FSM.StateStep.Constructor:
                     {
                         // Only the authority peer picks the arrival point. Other peers just
                         // restore the shadow and play the in animation.

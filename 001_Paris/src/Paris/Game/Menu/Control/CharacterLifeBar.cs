@@ -321,8 +321,8 @@ public class CharacterLifeBar
             }
 
             // And finally, update ratio.
-            _lifeBar.SetRatio(hpRatio, 0, AnimatedGaugeBar.AnimationMethod.ScaleUpDown);
-            _lifeBarLow.SetRatio(hpRatio, 0, AnimatedGaugeBar.AnimationMethod.ScaleUpDown);
+            _lifeBar.SetRatio(hpRatio, 0, AnimatedGaugeBar.AnimationMethod.Cubic);
+            _lifeBarLow.SetRatio(hpRatio, 0, AnimatedGaugeBar.AnimationMethod.Cubic);
         }
 
         // A transition starts when the bar first appears, or when primary status flips while it

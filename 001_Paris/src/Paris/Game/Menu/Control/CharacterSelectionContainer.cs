@@ -694,7 +694,7 @@ namespace Paris.Game.Menu.Control
 			BinaryWriter packet = null;
 			if (_messageFromHUD)
 			{
-				packet = Scene2d.Active.CreateContextMessage(Scene2d.Scene2dMessages.CONTINUE_MAIN_MENU);
+				packet = Scene2d.Active.CreateContextMessage(Scene2d.Scene2dMessages.HUD);
 			}
 			else
 			{

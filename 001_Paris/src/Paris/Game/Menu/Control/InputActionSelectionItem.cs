@@ -49,7 +49,7 @@ namespace Paris.Game.Menu.Control
             this.ActionID = actionID;
             this._dotOffsetX = dotOffsetX;
             this._mappingOffsetX = mappingOffsetX;
-            Case = TextCase.UPPER;
+            Case = TextCase.Uppercase;
             UnselectedFont = MainMenu.MENU_UNSELECTED_FONT;
             DisabledFont = MainMenu.MENU_DISABLED_FONT;
             OutlineSelectedColor = Color.Black;
@@ -100,7 +100,7 @@ namespace Paris.Game.Menu.Control
                         // A width of 1 makes minDots 0, so the full leader is drawn during the
                         // countdown.
                         buttonsDim = Vector2.UnitX;
-                        Renderer.Singleton.DrawTextAligned(fontId, countPos, text, Color.White, Color.Black, Renderer.Alignment.CENTER);
+                        Renderer.Singleton.DrawTextAligned(fontId, countPos, text, Color.White, Color.Black, Renderer.Alignment.Centered);
                     }
                     else
                     {
@@ -109,7 +109,7 @@ namespace Paris.Game.Menu.Control
                         if (controller.GetDefaultButtonsForAction(_actionID, out GamePadButtonType joyType, _buttonList))
                         {
                             buttonsDim = Renderer.Singleton.ButtonRender.MeasureButtonCombo(joyType, _buttonList, fontId);
-                            Renderer.Singleton.ButtonRender.RenderButtonCombo(joyType, _buttonList, fontId, pos + Position2D + new Vector2(_mappingOffsetX, buttonsDim.Y / 4), Renderer.Alignment.CENTER, Color.White, 0f);
+                            Renderer.Singleton.ButtonRender.RenderButtonCombo(joyType, _buttonList, fontId, pos + Position2D + new Vector2(_mappingOffsetX, buttonsDim.Y / 4), Renderer.Alignment.Centered, Color.White, 0f);
                         }
                     }
                     Vector2 nameDim = Renderer.Singleton.MeasureString(fontId, this.ToString());

@@ -47,7 +47,7 @@ namespace Paris.Game.Menu.Control
         /// </summary>
         public Color CurrentColor => _effectTimer < _flashDuration ? _flashColor : ParisMath.Lerp(_startColor, _endColor, Progress);
         public Color CurrentOutline => _effectTimer < _flashDuration ? _flashOutline : ParisMath.Lerp(_startOutline, _endOutline, Progress);
-        public float CurrentScale => Easing.EaseIn((double)_startScale, (double)_endScale, (double)ScaleProgress, EasingType.EXPONENTIAL);
+        public float CurrentScale => Easing.EaseIn((double)_startScale, (double)_endScale, (double)ScaleProgress, EasingType.Quintic);
         public void Add(FloatTextControl control)
         {
             FloatTextControls.Add(control);

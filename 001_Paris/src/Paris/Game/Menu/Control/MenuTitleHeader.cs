@@ -61,7 +61,7 @@ namespace Paris.Game.Menu.Control
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
         [Category("Instance")]
         [Description("Title text alignment")]
-        public Renderer.Alignment Alignment { get; set; } = Renderer.Alignment.CenterH;
+        public Renderer.Alignment Alignment { get; set; } = Renderer.Alignment.Centered;
 
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
         [Category("Instance")]
@@ -248,7 +248,7 @@ namespace Paris.Game.Menu.Control
             Vector2 size = GetSize();
             if (size == Vector2.Zero) return Rectangle.Empty;
             Rectangle selectionZone = new Rectangle((int)Position.X, (int)(Position.Y - size.Y), (int)size.X, (int)size.Y);
-            if(Alignment == Renderer.Alignment.CenterH)
+            if(Alignment == Renderer.Alignment.Centered)
             {
                 selectionZone.X -= (int)(size.X / 2f);
             }

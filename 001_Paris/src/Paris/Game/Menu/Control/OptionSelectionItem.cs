@@ -46,7 +46,7 @@ namespace Paris.Game.Menu.Control
 
 		static readonly Color TEXT_COLOR = new Color(255, 255, 255);
 
-		public Alignment AlignOptions { get; set; } = Alignment.Center;
+		public Alignment AlignOptions { get; set; } = Alignment.Centered;
 
 		/// <summary>
 		/// Minimum width, in pixels, the option text is given on touch input, which keeps the two
@@ -164,7 +164,7 @@ namespace Paris.Game.Menu.Control
 			get
 			{
 				var controller = (BaseController)PlayerManager.Singleton.LocalHostPlayer.Controller;
-				return controller != null && controller.GetControllerType() == ParisInputType.TOUCH;
+				return controller != null && controller.GetControllerType() == ParisInputType.Touch;
 			}
 		}
 
@@ -391,8 +391,8 @@ namespace Paris.Game.Menu.Control
 				_mouseArrowHoldTimer = 0f;
 				_mouseArrowHolding = false;
 
-				_arrowLeftTouchState = TouchZone.PressState.None;
-				_arrowRightTouchState = TouchZone.PressState.None;
+				_arrowLeftTouchState = TouchZone.PressState.Idle;
+				_arrowRightTouchState = TouchZone.PressState.Idle;
 			}
 		}
 
@@ -415,7 +415,7 @@ namespace Paris.Game.Menu.Control
 			// The anchor follows AlignOptions. Centred text starts half its width left of the
 			// anchor, and right-aligned text starts its full width left.
 			Vector2 offsetPos = pos + Position2D + _optionOffset * Vector2.UnitX;
-			if (AlignOptions == Alignment.Center)
+			if (AlignOptions == Alignment.Centered)
 			{
 				offsetPos.X -= size.X / 2;
 			}
@@ -461,8 +461,8 @@ namespace Paris.Game.Menu.Control
 			// the arrows return.
 			if (!ShowArrows)
 			{
-				_arrowLeftTouchState = TouchZone.PressState.None;
-				_arrowRightTouchState = TouchZone.PressState.None;
+				_arrowLeftTouchState = TouchZone.PressState.Idle;
+				_arrowRightTouchState = TouchZone.PressState.Idle;
 				return;
 			}
 
@@ -475,14 +475,14 @@ namespace Paris.Game.Menu.Control
 				// TouchZone.Tick takes the previous state, so each arrow keeps its own state field
 				// across frames.
 				_arrowLeftTouchState = TouchZone.Tick(inflatedButtonRect, _arrowLeftTouchState);
-				MouseHoveringLeftArrow = _arrowLeftTouchState != TouchZone.PressState.None && _arrowRightTouchState != TouchZone.PressState.Released;
-				MouseClickingLeftArrow = _arrowLeftTouchState == TouchZone.PressState.Pressed;
+				MouseHoveringLeftArrow = _arrowLeftTouchState != TouchZone.PressState.Idle && _arrowRightTouchState != TouchZone.PressState.JustTriggered;
+				MouseClickingLeftArrow = _arrowLeftTouchState == TouchZone.PressState.BeingPressed;
 			}
 			{
 				Rectangle inflatedButtonRect = _arrowRightZone.InflateExt(ARROW_TOUCH_ZONE_INFLATE);
 				_arrowRightTouchState = TouchZone.Tick(inflatedButtonRect, _arrowRightTouchState);
-				MouseHoveringRightArrow = _arrowRightTouchState != TouchZone.PressState.None && _arrowRightTouchState != TouchZone.PressState.Released;
-				MouseClickingRightArrow = _arrowRightTouchState == TouchZone.PressState.Pressed;
+				MouseHoveringRightArrow = _arrowRightTouchState != TouchZone.PressState.Idle && _arrowRightTouchState != TouchZone.PressState.JustTriggered;
+				MouseClickingRightArrow = _arrowRightTouchState == TouchZone.PressState.BeingPressed;
 			}
 
 			// We expect the mouse to have been moved over this frame,
@@ -491,8 +491,8 @@ namespace Paris.Game.Menu.Control
 			{
 				MouseClickingLeftArrow = false;
 				MouseClickingRightArrow = false;
-				_arrowLeftTouchState = TouchZone.PressState.Released;
-				_arrowRightTouchState = TouchZone.PressState.Released;
+				_arrowLeftTouchState = TouchZone.PressState.JustTriggered;
+				_arrowRightTouchState = TouchZone.PressState.JustTriggered;
 			}
 		}
 
@@ -528,11 +528,11 @@ namespace Paris.Game.Menu.Control
 				{
 					switch (Case)
 					{
-						case TextCase.Lower:
+						case TextCase.Lowercase:
 							option = option.ToLower();
 							break;
 						
-						case TextCase.Upper:
+						case TextCase.Uppercase:
 							option = option.ToUpper();
 							break;
 					}

@@ -118,7 +118,7 @@ public class GameDLCManager : Engine.System.DLC.DLCManager
 	{
 		base.StateMissingDLC(stateStep, deltaTime);
 
-		if (stateStep == FSM.StateStep.Enter) {
+		if (stateStep == FSM.StateStep.Constructor) {
 			// prevents buttons from being pressed
 			ActiveButtons = MenuButtons.None;
 
@@ -164,7 +164,7 @@ public class GameDLCManager : Engine.System.DLC.DLCManager
 				}
 			}
 		}
-		if (stateStep == FSM.StateStep.Execute) {
+		if (stateStep == FSM.StateStep.Tick) {
 			// Animate the content background
 			var displayAt = 0.6f;
 			var displayDuration = 0.5f;
@@ -194,7 +194,7 @@ public class GameDLCManager : Engine.System.DLC.DLCManager
 				}
 			}
 		}
-		if (stateStep == FSM.StateStep.Leave) {
+		if (stateStep == FSM.StateStep.Destructor) {
 			_coloredBoxControl.OverrideColor = Color.Transparent;
 
 			// reset the dialogs to their original values

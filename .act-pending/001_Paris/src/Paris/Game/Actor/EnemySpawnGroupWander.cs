@@ -1,0 +1,50 @@
+using System.IO;
+using Paris.Game.Actor.Movement;
+
+namespace Paris.Game.Actor
+{
+    /// <summary>
+    /// An enemy that wanders between the spots near the screen edges handed out by a
+    /// GroupHorizontalWanderManager, one enemy per spot. Subclasses pick a spot when
+    /// _selectNewWanderSpot is set or when they hold none, and release it when they stop wandering.
+    /// </summary>
+    public abstract class EnemySpawnGroupWander : EnemySpawn
+    {
+        protected GroupHorizontalWanderManager _wanderSpotManager = new GroupHorizontalWanderManager();
+        protected GroupHorizontalWanderUser _wanderSpotUser;
+        protected bool _selectNewWanderSpot = true;
+
+        public EnemySpawnGroupWander() : base()
+        {
+            _wanderSpotUser = new GroupHorizontalWanderUser(this);
+        }
+
+        public override void Reset()
+        {
+            base.Reset();
+            // The spot held before the reset is freed for the other enemies.
+            _wanderSpotManager.ReleaseToken(_wanderSpotUser);
+            _wanderSpotUser.Reset();
+            _selectNewWanderSpot = true;
+        }
+
+        public override void Uninit()
+        {
+            _wanderSpotManager.ReleaseToken(_wanderSpotUser);
+            _wanderSpotUser.Reset();
+            base.Uninit();
+        }
+
+        protected override void WritePacketInternal(BinaryWriter packetWriter, bool forGameSync)
+        {
+            base.WritePacketInternal(packetWriter, forGameSync);
+            _wanderSpotUser.WritePacket(packetWriter);
+        }
+
+        protected override void ReadPacketInternal(BinaryReader packetReader, bool forGameSync)
+        {
+            base.ReadPacketInternal(packetReader, forGameSync);
+            _wanderSpotUser.ReadPacket(packetReader);
+        }
+    }
+}

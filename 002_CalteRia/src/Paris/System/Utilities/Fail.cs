@@ -1,0 +1,20 @@
+using System;
+
+namespace Paris.System.Utilities
+{
+    /// <summary>
+    /// Reached code that must never run. Throws in debug builds; other builds report the message
+    /// and return to the caller, which then takes its fallback path.
+    /// </summary>
+    public static class Fail
+    {
+        public static void Throw(string message)
+        {
+#if DEBUG
+            throw new InvalidOperationException(message);
+#else
+            Console.WriteLine("FAIL : " + message);
+#endif
+        }
+    }
+}
