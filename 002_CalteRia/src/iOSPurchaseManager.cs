@@ -13,6 +13,7 @@ public class iOSPurchaseManager : SKPaymentTransactionObserver
 		Ok = 0,
 		CannotMakePayments,
 		CannotPurchaseOffline,
+		ErrorAlreadyInPurchaseFlow,
 	};
 
 	// When adding new IAP products to the app, register them here as well.

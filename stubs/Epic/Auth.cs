@@ -70,7 +70,6 @@ namespace Epic.OnlineServices.Auth
     public struct Token
     {
         public Utf8String AccessToken { get; set; }
-        public EpicAccountId AccountId { get; set; }
     }
 
     public delegate void OnLogoutCallback(ref LogoutCallbackInfo data);
@@ -151,7 +150,7 @@ namespace Epic.OnlineServices.Auth
                 {
                     if (pair.Value == localUserId)
                     {
-                        outUserAuthToken = new Token() { AccessToken = pair.Key, AccountId = localUserId };
+                        outUserAuthToken = new Token() { AccessToken = pair.Key };
                         return Result.Success;
                     }
                 }

@@ -35,7 +35,7 @@ namespace Epic.OnlineServices
     {
         private readonly string _value;
 
-        public Utf8String(string value)
+        internal Utf8String(string value)
         {
             _value = value ?? "";
         }
@@ -115,12 +115,10 @@ namespace Epic.OnlineServices
             return new EpicAccountId(accountIdString);
         }
 
-        public bool IsValid() => Id.Length > 0;
-
         public Result ToString(out Utf8String outBuffer)
         {
             outBuffer = Id;
-            return IsValid() ? Result.Success : Result.InvalidUser;
+            return Id.Length > 0 ? Result.Success : Result.InvalidUser;
         }
     }
 
@@ -133,7 +131,6 @@ namespace Epic.OnlineServices
     public enum LoginStatus
     {
         NotLoggedIn,
-        UsingLocalProfile,
         LoggedIn
     }
 

@@ -17,8 +17,7 @@ namespace Epic.OnlineServices.Lobby
 
     public enum LobbyAttributeVisibility
     {
-        Public,
-        Private
+        Public
     }
 
     public enum LobbyMemberStatus
@@ -74,9 +73,6 @@ namespace Epic.OnlineServices.Lobby
         }
 
         public static implicit operator AttributeDataValue(long value) => new AttributeDataValue() { AsInt64 = value };
-        public static implicit operator AttributeDataValue(double value) => new AttributeDataValue() { AsDouble = value };
-        public static implicit operator AttributeDataValue(bool value) => new AttributeDataValue() { AsBool = value };
-        public static implicit operator AttributeDataValue(Utf8String value) => new AttributeDataValue() { AsUtf8 = value };
         public static implicit operator AttributeDataValue(string value) => new AttributeDataValue() { AsUtf8 = value };
     }
 

@@ -10,7 +10,6 @@ namespace Epic.OnlineServices.Logging
         Error = 200,
         Warning = 300,
         Info = 400,
-        Verbose = 500,
         VeryVerbose = 600
     }
 

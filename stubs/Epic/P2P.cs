@@ -9,7 +9,6 @@ namespace Epic.OnlineServices.P2P
 {
     public enum RelayControl
     {
-        NoRelays,
         AllowRelays,
         ForceRelays
     }
@@ -17,14 +16,11 @@ namespace Epic.OnlineServices.P2P
     public enum PacketReliability
     {
         UnreliableUnordered,
-        ReliableUnordered,
         ReliableOrdered
     }
 
     public enum NetworkConnectionType
     {
-        NoConnection,
-        DirectConnection,
         RelayedConnection
     }
 

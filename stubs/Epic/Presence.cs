@@ -8,10 +8,7 @@ namespace Epic.OnlineServices.Presence
     public enum Status
     {
         Offline,
-        Online,
-        Away,
-        ExtendedAway,
-        DoNotDisturb
+        Online
     }
 
     public struct DataRecord

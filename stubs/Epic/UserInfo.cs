@@ -6,7 +6,6 @@ namespace Epic.OnlineServices.UserInfo
 {
     public struct UserInfoData
     {
-        public EpicAccountId UserId { get; set; }
         public Utf8String DisplayName { get; set; }
         public Utf8String Nickname { get; set; }
     }
@@ -59,7 +58,7 @@ namespace Epic.OnlineServices.UserInfo
             {
                 if (!Accounts.EpicNames.TryGetValue(options.TargetUserId, out string name))
                     return Result.NotFound;
-                outUserInfo = new UserInfoData() { UserId = options.TargetUserId, DisplayName = name };
+                outUserInfo = new UserInfoData() { DisplayName = name };
             }
             return Result.Success;
         }

@@ -6,7 +6,7 @@ using Paris.System;
 
 namespace CalteRia
 {
-    public class CalteRia : Game
+    public class CalteRia : Microsoft.Xna.Framework.Game
     {
         public delegate void UpdateDelegate(float gameTime);
         public delegate void DrawDelegate();

@@ -16,7 +16,7 @@ namespace CalteRia
     [XmlInclude(typeof(List<Vector2>))]
     [XmlInclude(typeof(List<Vector3>))]
     [XmlInclude(typeof(List<Rectangle>))]
-    [XmlInclude(typeof(List<CalteRia.Types.PropertyVector2>))]
+    [XmlInclude(typeof(List<global::CalteRia.Types.PropertyVector2>))]
     public class ClassPropertyInfo
     {
         [XmlElement("ClassOptions")]

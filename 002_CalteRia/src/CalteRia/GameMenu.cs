@@ -2,7 +2,6 @@ using CalteRia.Controller;
 using Paris.System.Input;
 using System;
 using System.IO;
-using Buffer = CalteRia.System.Raw.Buffer;
 using CalteRia.Data;
 using CalteRia.System.Helper;
 using CalteRia.System;
@@ -19,7 +18,7 @@ namespace CalteRia
     [XmlInclude(typeof(List<Vector2>))]
     [XmlInclude(typeof(List<Vector3>))]
     [XmlInclude(typeof(List<Rectangle>))]
-    [XmlInclude(typeof(List<CalteRia.Types.PropertyVector2>))]
+    [XmlInclude(typeof(List<global::CalteRia.Types.PropertyVector2>))]
     [ParisSerializable]
     public class GameMenu
     {
@@ -166,7 +165,7 @@ namespace CalteRia
         /// </summary>
         public static MenuObject CreateObject(string fullName, Vector2 pos, bool shouldInitialize)
         {
-            Type type = CalteRia.System.Helper.Helpers.GetType(fullName);
+            Type type = global::CalteRia.System.Helper.Helpers.GetType(fullName);
             if (type == null) return null;
             MenuObject newObject = (MenuObject)Activator.CreateInstance(type);
             if (newObject != null)
@@ -365,7 +364,7 @@ namespace CalteRia
             }
 
             // Editor overlays are drawn after every object, so they sit on top.
-            if(CalteRia.Context.ContextManager.Singleton.EditorMode)
+            if(global::CalteRia.Context.ContextManager.Singleton.EditorMode)
             {
                 foreach(MenuObject obj in ObjectList)
                 {

@@ -27,6 +27,7 @@ using Newtonsoft.Json;
 using CalteRia.Graphics.Playfield;
 using CalteRia.GameObject;
 using Paris;
+using CalteRia.System.Serializer;
 
 namespace CalteRia
 {
@@ -561,7 +562,7 @@ namespace CalteRia
 
         public virtual void WritePacket(BinaryWriter packetWriter, bool forGameSync)
         {
-            Assert.Throw(packetWriter is CalteRia.System.Networking.ParisBinaryWriter, "Wrong BinaryWriter class.");
+            Assert.Throw(packetWriter is global::CalteRia.System.Networking.ParisBinaryWriter, "Wrong BinaryWriter class.");
 
             // Wire layout is X, Y, a bool for 3D, then Z only when that bool is true. ReadPacket
             // consumes exactly this sequence, so the two must change together.
@@ -587,7 +588,7 @@ namespace CalteRia
 
         public virtual bool ReadPacket(BinaryReader packetReader, bool forGameSync)
         {
-            Assert.Throw(packetReader is CalteRia.System.Networking.ParisBinaryReader, "Wrong BinaryReader class.");
+            Assert.Throw(packetReader is global::CalteRia.System.Networking.ParisBinaryReader, "Wrong BinaryReader class.");
 
             if (ReplicatePosition)
             {
@@ -1342,9 +1343,9 @@ namespace CalteRia
             return null;
         }
 
-        public virtual CalteRia.Types.Range Get3DAttackBoxDepth(int index)
+        public virtual global::CalteRia.Types.Range Get3DAttackBoxDepth(int index)
         {
-            return CalteRia.Types.Range.Zero;
+            return global::CalteRia.Types.Range.Zero;
         }
 
         public virtual CollisionFlag GetAttackBoxType(int index)
@@ -1377,9 +1378,9 @@ namespace CalteRia
             return "";
         }
 
-        public virtual CalteRia.Types.Range Get3DVulnerabilityBoxDepth(int index)
+        public virtual global::CalteRia.Types.Range Get3DVulnerabilityBoxDepth(int index)
         {
-            return CalteRia.Types.Range.Zero;
+            return global::CalteRia.Types.Range.Zero;
         }
 
         public virtual CollisionFlag GetVulnerabilityBoxType(int index)
@@ -1402,7 +1403,7 @@ namespace CalteRia
             return Position2D;
         }
 
-        public virtual void OnAttackOutcome(CalteRia.Damage.AttackResult attackResult, int attackBoxIndex, int vulnerabilityBoxIndex)
+        public virtual void OnAttackOutcome(global::CalteRia.Damage.AttackResult attackResult, int attackBoxIndex, int vulnerabilityBoxIndex)
         {
         }
         #endregion
@@ -1630,7 +1631,7 @@ namespace CalteRia
 
                         // Null values are never applied. This also keeps the compiled setter from
                         // unboxing null into a value type.
-                        if (propertyValue == null || !CalteRia.System.TypeConverters.Utils.CanConvert(propertyValue, field.PropertyType))
+                        if (propertyValue == null || !global::CalteRia.System.TypeConverters.Utils.CanConvert(propertyValue, field.PropertyType))
                         {
                             continue;
                         }

@@ -54,7 +54,7 @@ namespace CalteRia
         private Vector2 _renderOffset = Vector2.Zero;
 
         public MenuObject Parent { get => _parent; }
-        public CalteRia.Controller.MenuController Controller { get; set; }
+        public global::CalteRia.Controller.MenuController Controller { get; set; }
         /// <summary>
         /// Moves this object alone; its children keep their positions.
         /// </summary>

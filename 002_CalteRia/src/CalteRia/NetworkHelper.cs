@@ -374,7 +374,7 @@ namespace CalteRia
                         bool objHasData = reader.ReadBoolean();
                         if (objHasData)
                         {
-                            CalteRia.System.PlayerInfo playerInfo = CalteRia.System.PlayerManager.Singleton.GetPlayerByNetInfo(playerID);
+                            global::CalteRia.System.PlayerInfo playerInfo = global::CalteRia.System.PlayerManager.Singleton.GetPlayerByNetInfo(playerID);
 
                             Paris.System.Utilities.Assert.Throw(playerInfo != null, "This should never happen; skipping.");
                             if (playerInfo != null)

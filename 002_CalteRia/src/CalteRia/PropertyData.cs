@@ -2,7 +2,7 @@ namespace CalteRia
 {
     using Newtonsoft.Json;
     using global::System;
-    using CalteRia.System.Serializer;
+    using global::CalteRia.System.Serializer;
     /// <summary>
     /// Name/value pair; its JSON form comes from PropertyDataConverter, not default member
     /// serialization.

@@ -380,7 +380,7 @@ namespace CalteRia
                 throw new FileNotFoundException("File not found in UGC Item.");
             } else
             {
-                return ContextManager.Singleton.LoadContent<T>(InstallPath + Path.DirectorySeparatorChar + filename, allowCached: true, discardBinary: true);
+                return ContextManager.Singleton.LoadContent<T>(InstallPath + Path.DirectorySeparatorChar + filename);
             }
         }
 

@@ -1141,6 +1141,15 @@ namespace Paris
             return value;
         }
         /// <summary>
+        /// Clamp the given value between 0 and 1, as for a ratio
+        /// </summary>
+        /// <param name="value"></param>
+        /// <returns></returns>
+        public static float Clamp(this float value)
+        {
+            return Clamp(value, 0f, 1f);
+        }
+        /// <summary>
         /// Clamp the given value using the given range
         /// </summary>
         /// <param name="value"></param>

@@ -624,14 +624,14 @@ namespace CalteRia.Audio
             // _muteMusic mirrors the MuteMusic cheat. When the cheat goes off, the song volume is
             // restored once. While it is on, the volume is forced to 0 every tick, which also
             // silences songs started or resumed in the meantime.
-            if (_muteMusic && !CheatManager.Singleton.IsActive(CheatManager.Cheat.MuteMusic))
+            if (_muteMusic && !CheatManager.Singleton.IsActive(Syriren.Cheats.MuteMusic))
             {
                 _muteMusic = false;
 
                 if (_currentSong != null && _currentSong.IsPlaying && !_currentSong.IsStopping)
                     _currentSong.Volume = FinalMusicVolume * AppVolume;
             }
-            else if (_muteMusic || CheatManager.Singleton.IsActive(CheatManager.Cheat.MuteMusic))
+            else if (_muteMusic || CheatManager.Singleton.IsActive(Syriren.Cheats.MuteMusic))
             {
                 if (_currentSong != null && _currentSong.IsPlaying && !_currentSong.IsStopping)
                     _currentSong.Volume = 0.0f;
@@ -896,7 +896,7 @@ namespace CalteRia.Audio
                 bool playNewSong = (finalSongName != CurrentMusicName || !allowResume);
                 if (playNewSong)
                 {
-                    if (_muteMusic || CheatManager.Singleton.IsActive(CheatManager.Cheat.MuteMusic))
+                    if (_muteMusic || CheatManager.Singleton.IsActive(Syriren.Cheats.MuteMusic))
                     {
                         finalVolume = 0.0f;
                     }

@@ -1,11 +1,11 @@
 namespace CalteRia.Audio
 {
-    using CalteRia.Context;
-    using CalteRia.Types;
+    using global::CalteRia.Context;
+    using global::CalteRia.Types;
     using global::System;
     using global::System.IO;
     using Microsoft.Xna.Framework.Audio;
-    using Range = CalteRia.Types.Range;
+    using Range = global::CalteRia.Types.Range;
 
     /// <summary>
     /// One sound asset with a pool of playback instances, registered with every channel in
@@ -30,8 +30,8 @@ namespace CalteRia.Audio
         private float _mutedVolume = 1.0f;
         private int _playerIdRequest = -1;
 
-        private Audio.SoundCutOffType _cutOffType = SoundCutOffType.CutOff;
-        private Audio.SoundLoopType _loopType = SoundLoopType.NoLoop;
+        private SoundCutOffType _cutOffType = SoundCutOffType.CutOff;
+        private SoundLoopType _loopType = SoundLoopType.NoLoop;
         private Range? _pitch = null;
 
         public DateTime LastPlayed { get; private set; } = DateTime.MinValue;
@@ -57,7 +57,7 @@ namespace CalteRia.Audio
             _cooldown = cooldown;
         }
 
-        public SFX(string filename, float volume, int poolSize, Audio.SoundLoopType loopType, SFXChannel[] channels, Audio.SoundCutOffType cutOffType, Range randomPitch, bool isVO, float cooldown)
+        public SFX(string filename, float volume, int poolSize, SoundLoopType loopType, SFXChannel[] channels, SoundCutOffType cutOffType, Range randomPitch, bool isVO, float cooldown)
             : this(Path.GetFileNameWithoutExtension(filename), cooldown)
         {
                 _soundEffectInstance = new SoundEffectInstance[poolSize];

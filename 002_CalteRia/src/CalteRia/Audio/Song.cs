@@ -8,6 +8,7 @@ using Foundation;
 using AVFoundation;
 using Microsoft.Xna.Framework.Audio;
 using Paris;
+using Paris.System.Helper;
 
 namespace CalteRia.Audio
 {

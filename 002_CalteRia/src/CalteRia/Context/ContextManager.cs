@@ -38,6 +38,7 @@ using System.Reflection;
 using System.Globalization;
 using Microsoft.Xna.Framework.Graphics.PackedVector;
 using System.IO;
+using Paris;
 
 namespace CalteRia.Context
 {
@@ -65,7 +66,7 @@ namespace CalteRia.Context
         ///<summary>Game that ContextManager is currently running in.
         /// LEAVE AS NULL IF RUNNING AS GAME SERVER.
         /// LEAVE AS NOT NULL IF RUNNING AS GAME CLIENT.</summary>
-        private Game _game = null;
+        private Microsoft.Xna.Framework.Game _game = null;
 
         ///<summary>Services that ContextManager is running in.
         /// USED FOR GAME SERVER.
@@ -297,7 +298,7 @@ namespace CalteRia.Context
         private List<IPreloadable> preloadCustoms = new List<IPreloadable>();
 
         private static ContextManager _singleton = null;
-        public ContextManager(Game game)
+        public ContextManager(Microsoft.Xna.Framework.Game game)
         {
             // The last ContextManager constructed becomes the singleton.
             _singleton = this;
@@ -1348,7 +1349,7 @@ namespace CalteRia.Context
 
                 var nextContext = preload ? preloadContext : _nextContext;
 
-                var gameSceneType = CalteRia.System.Helper.Helpers.GetType(nextContext);
+                var gameSceneType = global::CalteRia.System.Helper.Helpers.GetType(nextContext);
 
                 // The wait for the pool manager applies only when the name does not resolve to a
                 // type, meaning the context has to be loaded as an asset. Context classes that
@@ -1501,7 +1502,7 @@ namespace CalteRia.Context
             _fadeFX.StartFade(fadeDuration, fadeColor);
 
             if(fadeOutMusic)
-                CalteRia.Audio.AudioManager.Singleton.StopMusic(fadeDuration);
+                global::CalteRia.Audio.AudioManager.Singleton.StopMusic(fadeDuration);
             _requestFadeOut = true;
         }
         public void StartImmediatelyFadedOut(Color fadeColor)
@@ -1814,7 +1815,7 @@ namespace CalteRia.Context
         /// Can be used to identify a context is the same...
         public string CurrentContextNameStripped { get {
 
-                var result = CalteRia.System.Helper.Helpers.SimplifyContextName(CurrentContextPath);
+                var result = global::CalteRia.System.Helper.Helpers.SimplifyContextName(CurrentContextPath);
 
                 return result;
             } }

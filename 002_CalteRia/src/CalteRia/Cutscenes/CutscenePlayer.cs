@@ -120,7 +120,7 @@ namespace CalteRia.Cutscenes
             {
                 foreach (var cs in _cutscene.Actions())
                 {
-                    if (cs is EasingTranslationAction || cs is CalteRia.Cutscenes.TeleportCutsceneAction)
+                    if (cs is EasingTranslationAction || cs is global::CalteRia.Cutscenes.TeleportCutsceneAction)
                     {
                         if (_cutscene.GetCastInstance(cs.Cast) is GameObjectCutsceneCast c && c.GameObject != null && c.GameObject is GameCamera2d)
                             return true;
@@ -139,7 +139,7 @@ namespace CalteRia.Cutscenes
             get
             {
                 // The host always owns cutscene progress, and every other peer is a proxy.
-                return CalteRia.System.Networking.NetworkManagerBase.Singleton.IsHost ? NetworkRole.Authority : NetworkRole.SimulatedProxy;
+                return global::CalteRia.System.Networking.NetworkManagerBase.Singleton.IsHost ? NetworkRole.Authority : NetworkRole.SimulatedProxy;
             }
         }
 
@@ -148,8 +148,8 @@ namespace CalteRia.Cutscenes
             get
             {
                 // When not connected, the base remote role is used.
-                if (CalteRia.System.Networking.NetworkManagerBase.Singleton.IsConnected)
-                    return CalteRia.System.Networking.NetworkManagerBase.Singleton.IsHost ? NetworkRole.SimulatedProxy : NetworkRole.Authority;
+                if (global::CalteRia.System.Networking.NetworkManagerBase.Singleton.IsConnected)
+                    return global::CalteRia.System.Networking.NetworkManagerBase.Singleton.IsHost ? NetworkRole.SimulatedProxy : NetworkRole.Authority;
                 return base.RemoteRole;
             }
         }

@@ -23,7 +23,7 @@ namespace CalteRia.Cutscenes
     /// Plays every path in VideoPathes in order, then switches to NextContext. A skip ends the
     /// whole queue, not just the current video.
     /// </summary>
-    public class VideoContext : CalteRia.Context.Context
+    public class VideoContext : global::CalteRia.Context.Context
     {
         SuperVideoPlayer _videoPlayer = null;
         string _video = string.Empty;

@@ -3,6 +3,7 @@ using CalteRia.Game.Data;
 using Microsoft.Xna.Framework;
 
 using System;
+using Range = CalteRia.Types.Range;
 using CalteRia.Game;
 using CalteRia.Types;
 

@@ -8,6 +8,8 @@ using Microsoft.Xna.Framework.Graphics;
 using System.ComponentModel;
 using System.Xml.Serialization;
 using Paris;
+using System;
+using System.IO;
 
 namespace CalteRia.GameObject;
 

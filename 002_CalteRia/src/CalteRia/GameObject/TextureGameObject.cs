@@ -225,7 +225,7 @@ namespace CalteRia.GameObject
                 // the speed is (0.5, 0), giving an offset of (30, 0). A zero speed skips the
                 // camera lookup.
                 if (ParallaxSpeed != Vector2.Zero) {
-                    var scene = Scene.Scene2d.Active;
+                    var scene = global::CalteRia.Scene.Scene2d.Active;
                     Vector2 cameraPosition = scene.CurrentCamera.CenterPos;
                     Vector2 thisPosition = Position2D + Origin;
                     Vector2 diff = thisPosition - cameraPosition;

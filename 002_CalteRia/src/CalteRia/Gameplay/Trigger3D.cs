@@ -219,7 +219,7 @@ public class Trigger3D : GameObject2d
                 (int)Depth.Min);
             // The back face is shifted down by Depth.Min. With fake perspective it is also shifted
             // left by the same amount, so it sits diagonally from vZone.
-            Renderer.Singleton.DrawRectangle(bZone, bgColor, layerDepth: 0, filled: false);
+            Renderer.Singleton.DrawRectangle(bZone, bgColor, priority: 0, filled: false);
 
             // A positive height means the zone reaches the floor, so the shaded footprint is
             // drawn. Otherwise the zone floats above the floor, and lines drop from its corners to
@@ -229,51 +229,51 @@ public class Trigger3D : GameObject2d
                 Rectangle b2Zone = fZone.OffsetExt(Scene2d.Active.EditorRenderWithFakePerspective ? -(int)Depth.Min : 0,
                     (int)Depth.Min);
                 Renderer.Singleton.DrawBox(b2Zone, Color.FromNonPremultiplied(bgColor.R, bgColor.G, bgColor.B, shadowAlpha),
-                    layerDepth: 0);
+                    priority: 0);
                 Renderer.Singleton.DrawLine(new Vector2(b2Zone.Left, b2Zone.Top), new Vector2(b2Zone.Right, b2Zone.Top),
-                    bgColor, layerDepth: 0);
+                    bgColor, priority: 0);
                 Renderer.Singleton.DrawBresenhamLine(new Vector2(b2Zone.Left, b2Zone.Top),
-                    new Vector2(fZone.Left, fZone.Top), bgColor, layerDepth: 0);
+                    new Vector2(fZone.Left, fZone.Top), bgColor, priority: 0);
                 Renderer.Singleton.DrawBresenhamLine(new Vector2(b2Zone.Right, b2Zone.Top),
-                    new Vector2(fZone.Right, fZone.Top), bgColor, layerDepth: 0);
+                    new Vector2(fZone.Right, fZone.Top), bgColor, priority: 0);
             }
             else
             {
                 Renderer.Singleton.DrawLine(new Vector2(bZone.Left, bZone.Bottom),
                     new Vector2(bZone.Left, floorY + Depth.Min),
-                    Color.FromNonPremultiplied(bgColor.R, bgColor.G, bgColor.B, shadowAlpha), layerDepth: 0);
+                    Color.FromNonPremultiplied(bgColor.R, bgColor.G, bgColor.B, shadowAlpha), priority: 0);
                 Renderer.Singleton.DrawLine(new Vector2(bZone.Right, bZone.Bottom),
                     new Vector2(bZone.Right, floorY + Depth.Min),
-                    Color.FromNonPremultiplied(bgColor.R, bgColor.G, bgColor.B, shadowAlpha), layerDepth: 0);
+                    Color.FromNonPremultiplied(bgColor.R, bgColor.G, bgColor.B, shadowAlpha), priority: 0);
             }
 
             // Connects back-face corners to vZone corners to form the box edges.
             Renderer.Singleton.DrawBresenhamLine(new Vector2(bZone.Left, bZone.Top), new Vector2(vZone.Left, vZone.Top),
-                bgColor, layerDepth: 0);
+                bgColor, priority: 0);
             Renderer.Singleton.DrawBresenhamLine(new Vector2(bZone.Right, bZone.Top),
-                new Vector2(vZone.Right, vZone.Top), bgColor, layerDepth: 0);
+                new Vector2(vZone.Right, vZone.Top), bgColor, priority: 0);
             Renderer.Singleton.DrawBresenhamLine(new Vector2(bZone.Left, bZone.Bottom),
-                new Vector2(vZone.Left, vZone.Bottom), bgColor, layerDepth: 0);
+                new Vector2(vZone.Left, vZone.Bottom), bgColor, priority: 0);
             Renderer.Singleton.DrawBresenhamLine(new Vector2(bZone.Right, bZone.Bottom),
-                new Vector2(vZone.Right, vZone.Bottom), bgColor, layerDepth: 0);
+                new Vector2(vZone.Right, vZone.Bottom), bgColor, priority: 0);
 
 
             // Render vertical zone (the projection one)
-            Renderer.Singleton.DrawRectangle(vZone, c, layerDepth: 0, filled: false);
+            Renderer.Singleton.DrawRectangle(vZone, c, priority: 0, filled: false);
             if (fZone.Height > 0)
             {
-                Renderer.Singleton.DrawBox(fZone, Color.FromNonPremultiplied(c.R, c.G, c.B, shadowAlpha), layerDepth: 0);
+                Renderer.Singleton.DrawBox(fZone, Color.FromNonPremultiplied(c.R, c.G, c.B, shadowAlpha), priority: 0);
                 Renderer.Singleton.DrawLine(new Vector2(fZone.Left, fZone.Top), new Vector2(fZone.Right, fZone.Top), c,
-                    layerDepth: 0);
+                    priority: 0);
             }
             else
             {
                 Renderer.Singleton.DrawBresenhamLine(new Vector2(vZone.Left, vZone.Bottom),
                     new Vector2(vZone.Left, floorY), Color.FromNonPremultiplied(c.R, c.G, c.B, shadowAlpha),
-                    layerDepth: 0);
+                    priority: 0);
                 Renderer.Singleton.DrawBresenhamLine(new Vector2(vZone.Right, vZone.Bottom),
                     new Vector2(vZone.Right, floorY), Color.FromNonPremultiplied(c.R, c.G, c.B, shadowAlpha),
-                    layerDepth: 0);
+                    priority: 0);
             }
 
             // The front face mirrors the back one, using Depth.Max.
@@ -281,38 +281,38 @@ public class Trigger3D : GameObject2d
             // Render front zone (depth = max) -- white
             Rectangle fZone2 = vZone.OffsetExt(Scene2d.Active.EditorRenderWithFakePerspective ? -(int)Depth.Max : 0,
                 (int)Depth.Max);
-            Renderer.Singleton.DrawRectangle(fZone2, fgColor, layerDepth: 0, filled: false);
+            Renderer.Singleton.DrawRectangle(fZone2, fgColor, priority: 0, filled: false);
             if (fZone.Height > 0)
             {
                 Rectangle d2Zone = fZone.OffsetExt(Scene2d.Active.EditorRenderWithFakePerspective ? -(int)Depth.Max : 0,
                     (int)Depth.Max);
                 Renderer.Singleton.DrawBox(d2Zone, Color.FromNonPremultiplied(fgColor.R, fgColor.G, fgColor.B, shadowAlpha),
-                    layerDepth: 0);
+                    priority: 0);
                 Renderer.Singleton.DrawLine(new Vector2(d2Zone.Left, d2Zone.Top), new Vector2(d2Zone.Right, d2Zone.Top),
-                    fgColor, layerDepth: 0);
+                    fgColor, priority: 0);
                 Renderer.Singleton.DrawBresenhamLine(new Vector2(d2Zone.Left, d2Zone.Top),
-                    new Vector2(fZone.Left, fZone.Top), fgColor, layerDepth: 0);
+                    new Vector2(fZone.Left, fZone.Top), fgColor, priority: 0);
                 Renderer.Singleton.DrawBresenhamLine(new Vector2(d2Zone.Right, d2Zone.Top),
-                    new Vector2(fZone.Right, fZone.Top), fgColor, layerDepth: 0);
+                    new Vector2(fZone.Right, fZone.Top), fgColor, priority: 0);
             }
             else
             {
                 Renderer.Singleton.DrawLine(new Vector2(fZone2.Left, fZone2.Bottom),
                     new Vector2(fZone2.Left, floorY + Depth.Max),
-                    Color.FromNonPremultiplied(fgColor.R, fgColor.G, fgColor.B, shadowAlpha), layerDepth: 0);
+                    Color.FromNonPremultiplied(fgColor.R, fgColor.G, fgColor.B, shadowAlpha), priority: 0);
                 Renderer.Singleton.DrawLine(new Vector2(fZone2.Right, fZone2.Bottom),
                     new Vector2(fZone2.Right, floorY + Depth.Max),
-                    Color.FromNonPremultiplied(fgColor.R, fgColor.G, fgColor.B, shadowAlpha), layerDepth: 0);
+                    Color.FromNonPremultiplied(fgColor.R, fgColor.G, fgColor.B, shadowAlpha), priority: 0);
             }
 
             Renderer.Singleton.DrawBresenhamLine(new Vector2(fZone2.Left, fZone2.Top), new Vector2(vZone.Left, vZone.Top),
-                fgColor, layerDepth: 0);
+                fgColor, priority: 0);
             Renderer.Singleton.DrawBresenhamLine(new Vector2(fZone2.Right, fZone2.Top),
-                new Vector2(vZone.Right, vZone.Top), fgColor, layerDepth: 0);
+                new Vector2(vZone.Right, vZone.Top), fgColor, priority: 0);
             Renderer.Singleton.DrawBresenhamLine(new Vector2(fZone2.Left, fZone2.Bottom),
-                new Vector2(vZone.Left, vZone.Bottom), fgColor, layerDepth: 0);
+                new Vector2(vZone.Left, vZone.Bottom), fgColor, priority: 0);
             Renderer.Singleton.DrawBresenhamLine(new Vector2(fZone2.Right, fZone2.Bottom),
-                new Vector2(vZone.Right, vZone.Bottom), fgColor, layerDepth: 0);
+                new Vector2(vZone.Right, vZone.Bottom), fgColor, priority: 0);
 
             // Render targets
             for (int i = 0; i < Targets.Count; ++i) RenderTarget(Targets[i].Object, Color.White);
@@ -322,7 +322,7 @@ public class Trigger3D : GameObject2d
         else
         {
             // Render vertical zone (the projection one)
-            Renderer.Singleton.DrawRectangle(ZoneAtWorldPos, Color.FromNonPremultiplied(c.R, c.G, c.B, 160), layerDepth: 0,
+            Renderer.Singleton.DrawRectangle(ZoneAtWorldPos, Color.FromNonPremultiplied(c.R, c.G, c.B, 160), priority: 0,
                 filled: false);
         }
     }
@@ -332,7 +332,7 @@ public class Trigger3D : GameObject2d
         base.RenderDebug();
 
         Color c = InstanceZone.IsEmpty ? Color.Magenta : Color.Cyan;
-        Renderer.Singleton.DrawRectangle(ZoneAtWorldPos, c, layerDepth: 0, filled: false);
+        Renderer.Singleton.DrawRectangle(ZoneAtWorldPos, c, priority: 0, filled: false);
         Renderer.Singleton.DrawText(Renderer.Singleton.DebugFontID, ZoneAtWorldPos.Origin2D(),
             this.GetType().Name, Color.White, Color.Black);
     }
@@ -346,10 +346,10 @@ public class Trigger3D : GameObject2d
         Rectangle tr = obj.GetSelectionZone();
         Renderer renderer = Renderer.Singleton;
 
-        renderer.DrawRectangle(tr, color, layerDepth: 0.0f, filled: false);
-        renderer.DrawLine(ParisMath.To2D(Position), ParisMath.To2D(obj.Position), color, layerDepth: 0.0f);
-        renderer.DrawBox(new Rectangle(r.Center.X - 2, r.Center.Y - 2, 4, 4), color, layerDepth: 0.0f);
-        renderer.DrawBox(new Rectangle(tr.Center.X - 2, tr.Center.Y - 2, 4, 4), color, layerDepth: 0.0f);
+        renderer.DrawRectangle(tr, color, priority: 0.0f, filled: false);
+        renderer.DrawLine(ParisMath.To2D(Position), ParisMath.To2D(obj.Position), color, priority: 0.0f);
+        renderer.DrawBox(new Rectangle(r.Center.X - 2, r.Center.Y - 2, 4, 4), color, priority: 0.0f);
+        renderer.DrawBox(new Rectangle(tr.Center.X - 2, tr.Center.Y - 2, 4, 4), color, priority: 0.0f);
     }
 
     /// <summary>

@@ -5,6 +5,7 @@ using CalteRia.Graphics;
 using CalteRia.GameObject;
 using CalteRia.System.Attributes;
 using Paris;
+using System;
 
 namespace CalteRia.Gameplay;
 

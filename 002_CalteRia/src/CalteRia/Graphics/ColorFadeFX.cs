@@ -22,7 +22,7 @@ namespace CalteRia.Graphics
 
                 // end is passed as the rectangle's width and height, so it acts as a size rather
                 // than a corner.
-                Renderer.Renderer.Singleton.DrawBox(new Rectangle((int)start.X, (int)start.Y, (int)end.X, (int)end.Y), drawColor, Priority);
+                Renderer.Singleton.DrawBox(new Rectangle((int)start.X, (int)start.Y, (int)end.X, (int)end.Y), drawColor, Priority);
             }
         }
     }

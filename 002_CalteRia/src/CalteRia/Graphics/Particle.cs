@@ -374,7 +374,7 @@ namespace CalteRia.Graphics
 
                 var ratio = scene.GetRenderPositionRatio3D(pos.Y);
 
-                var step = Renderer.Renderer.Singleton.PriorityManager.PriorityStep;
+                var step = Renderer.Singleton.PriorityManager.PriorityStep;
                 // For example, ratio 0 adds half a priority step and ratio 1 adds nothing.
                 return boundPriority + ((0.5f - (ratio / 2)) * step);
             }

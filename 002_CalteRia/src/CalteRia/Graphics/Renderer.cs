@@ -77,10 +77,10 @@ namespace CalteRia.Graphics
 
         // Font manager
         private FontManager _fontManager = new FontManager();
-        private CalteRia.Data.RenderPriorityManager _priorityManager = new RenderPriorityManager();
+        private global::CalteRia.Data.RenderPriorityManager _priorityManager = new RenderPriorityManager();
 
         //
-        private Game _game = null;
+        private Microsoft.Xna.Framework.Game _game = null;
 
         // Mouse
         private bool _mouseVisible = false;
@@ -170,12 +170,12 @@ namespace CalteRia.Graphics
         private Texture2D _pixel = null;
         private Texture2D _circle = null;
 
-        public Renderer(Game game, WindowDisplayMode startDisplayMode) : this(game, startDisplayMode, Renderer.DefaultScale)
+        public Renderer(Microsoft.Xna.Framework.Game game, WindowDisplayMode startDisplayMode) : this(game, startDisplayMode, Renderer.DefaultScale)
         {
 
         }
 
-        public Renderer(Game game, WindowDisplayMode startDisplayMode, float startScale)
+        public Renderer(Microsoft.Xna.Framework.Game game, WindowDisplayMode startDisplayMode, float startScale)
         {
             _game = game;
 
@@ -323,7 +323,7 @@ namespace CalteRia.Graphics
         {
             get
             {
-                return CalteRia.Data.EngineSettings.Singleton.GameResolution;
+                return global::CalteRia.Data.EngineSettings.Singleton.GameResolution;
             }
         }
 
@@ -405,7 +405,7 @@ namespace CalteRia.Graphics
             get { return _fontManager.LoadingProgress; }
         }
 
-        public static Renderer CreateSingleton(Game game, WindowDisplayMode startDisplayMode, float startScale)
+        public static Renderer CreateSingleton(Microsoft.Xna.Framework.Game game, WindowDisplayMode startDisplayMode, float startScale)
         {
             // The first call creates the instance. Later calls return it and ignore their
             // arguments.
@@ -949,7 +949,7 @@ namespace CalteRia.Graphics
         /// <summary>
         /// Start a new rendering state over a render target
         /// </summary>
-        public void Push(bool clear, Vector2 pos, Viewport viewport, float scale, bool depthEnabled, RenderTarget2D target, Matrix? targetProjection, IShader shader, IShaderData shaderData)
+        public void Push(bool clear, Vector2 pos, Viewport viewport, float scale, bool depthEnabled, RenderTarget2D target, Matrix? targetProjection, IShader shader = null, IShaderData shaderData = null)
         {
             Push();
             SetRenderTarget(target, targetProjection);
@@ -1433,7 +1433,7 @@ namespace CalteRia.Graphics
         /// <summary>
         /// Draw text.
         /// </summary>
-        public void DrawText(int fontIndex, Vector2 pos, string text, Color color, Color outline, float scale, float priority)
+        public void DrawText(int fontIndex, Vector2 pos, string text, Color color, Color outline, float scale, float priority = 0f)
         {
             // Text positions snap to whole pixels. ForcedTextColor overrides the caller's colour.
             pos.X = (float)global::System.Math.Round(pos.X);

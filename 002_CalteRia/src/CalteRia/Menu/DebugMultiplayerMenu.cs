@@ -9,6 +9,7 @@ using CalteRia.Messaging;
 using CalteRia.System;
 using CalteRia.System.Networking;
 using Paris.System.Input;
+using Paris;
 
 namespace CalteRia.Menu
 {

@@ -131,7 +131,7 @@ namespace CalteRia.Menu
                         PlayerInfo host = PlayerManager.Singleton.GetLocalHost();
                         // Input comes from the local host's controller, or the default menu
                         // controller when there is no host.
-                        Controller = host == null ? CalteRia.Controller.MenuController.DefaultController : host.Controller;
+                        Controller = host == null ? global::CalteRia.Controller.MenuController.DefaultController : host.Controller;
                     }
                     else
                     {
@@ -145,12 +145,12 @@ namespace CalteRia.Menu
                 }
             }
         }
-        public CalteRia.Save.PlayerSave CurrentSave { get; private set; } = null;
+        public global::CalteRia.Save.PlayerSave CurrentSave { get; private set; } = null;
 
         public override void Init()
         {
-            HeadingFont = CalteRia.Graphics.Renderer.Singleton.DebugFontID;
-            MainFont = CalteRia.Graphics.Renderer.Singleton.DebugFontID;
+            HeadingFont = global::CalteRia.Graphics.Renderer.Singleton.DebugFontID;
+            MainFont = global::CalteRia.Graphics.Renderer.Singleton.DebugFontID;
 
             Focus = _selection;
 

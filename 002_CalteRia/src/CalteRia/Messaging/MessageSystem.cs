@@ -70,7 +70,7 @@ namespace CalteRia.Messaging
         /// <param name="sender">The ParisObject sending the object. Null if none.</param>
         /// <param name="messageType">The message type. See MessageTypes.cs for constants.</param>
         /// <param name="param">The parameter info for this message.</param>
-        public void SendMessage(ParisObject sender, int messageType, MessageExtraInfo param, bool sendOverNetwork, bool reliable)
+        public void SendMessage(ParisObject sender, int messageType, MessageExtraInfo param = null, bool sendOverNetwork = false, bool reliable = true)
         {
             // Notify all objects
             if (messageType < _links.Count)
@@ -116,7 +116,7 @@ namespace CalteRia.Messaging
         /// SendMessage applies. A null or uninitialized recipient gets nothing, and nothing goes
         /// over the network either.
         /// </summary>
-        public void SendMessageTo(ParisObject sender, ParisObject recipient, int messageType, MessageExtraInfo param, bool sendOverNetwork, bool reliable)
+        public void SendMessageTo(ParisObject sender, ParisObject recipient, int messageType, MessageExtraInfo param = null, bool sendOverNetwork = false, bool reliable = true)
         {
             if (recipient != null)
             {

@@ -32,8 +32,8 @@ namespace CalteRia.Physic
             for (int i = 0; i <= MAX_ITERATIONS; ++i)
             {
                 int temp = 4 << i;
-                innerPolygonCoef[i] = 0.5f / System.Math.Cos(4 * System.Math.Acos(0.0f) / temp);
-                outerPolygonCoef[i] = 0.5f / (System.Math.Cos(2 * System.Math.Acos(0.0f) / temp) * System.Math.Cos(2 * System.Math.Acos(0.0f) / temp));
+                innerPolygonCoef[i] = 0.5f / global::System.Math.Cos(4 * global::System.Math.Acos(0.0f) / temp);
+                outerPolygonCoef[i] = 0.5f / (global::System.Math.Cos(2 * global::System.Math.Acos(0.0f) / temp) * global::System.Math.Cos(2 * global::System.Math.Acos(0.0f) / temp));
             }
         }
 

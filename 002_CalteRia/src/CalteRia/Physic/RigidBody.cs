@@ -8,14 +8,14 @@ namespace CalteRia.Physic
 
     using Microsoft.Xna.Framework;
 
-    using CalteRia.Data;
-    using CalteRia.GameObject;
-    using CalteRia.GameObject.Collision;
-    using CalteRia.Graphics;
-    using CalteRia.Graphics.Actor;
-    using CalteRia.Graphics.Playfield;
-    using CalteRia.Scene;
-    using CalteRia.Types;
+    using global::CalteRia.Data;
+    using global::CalteRia.GameObject;
+    using global::CalteRia.GameObject.Collision;
+    using global::CalteRia.Graphics;
+    using global::CalteRia.Graphics.Actor;
+    using global::CalteRia.Graphics.Playfield;
+    using global::CalteRia.Scene;
+    using global::CalteRia.Types;
     using Paris.System.Utilities;
     using Paris;
 
@@ -1072,14 +1072,14 @@ namespace CalteRia.Physic
             if (collisionLayer != null &&
                 (bounds.Width > collisionLayer.TileScale ||
                 bounds.Height > collisionLayer.TileScale))
-                info = playfield.GetHeightAtPos(new Vector2(bounds.Center.X, bounds.Center.Y) + pos, useBilinearFiltering: true);
+                info = playfield.GetHeightAtPos(new Vector2(bounds.Center.X, bounds.Center.Y) + pos, handlePits: true);
 
             // Right - 1 and Bottom - 1 keep the samples on the last pixels inside the rect,
             // because Rectangle's Right and Bottom are exclusive.
-            HeightmapInfo tl = playfield.GetHeightAtPos(new Vector2(bounds.Left,      bounds.Top)       + pos, useBilinearFiltering: true);
-            HeightmapInfo tr = playfield.GetHeightAtPos(new Vector2(bounds.Right - 1, bounds.Top)       + pos, useBilinearFiltering: true);
-            HeightmapInfo bl = playfield.GetHeightAtPos(new Vector2(bounds.Left,      bounds.Bottom - 1) + pos, useBilinearFiltering: true);
-            HeightmapInfo br = playfield.GetHeightAtPos(new Vector2(bounds.Right - 1, bounds.Bottom - 1) + pos, useBilinearFiltering: true);
+            HeightmapInfo tl = playfield.GetHeightAtPos(new Vector2(bounds.Left,      bounds.Top)       + pos, handlePits: true);
+            HeightmapInfo tr = playfield.GetHeightAtPos(new Vector2(bounds.Right - 1, bounds.Top)       + pos, handlePits: true);
+            HeightmapInfo bl = playfield.GetHeightAtPos(new Vector2(bounds.Left,      bounds.Bottom - 1) + pos, handlePits: true);
+            HeightmapInfo br = playfield.GetHeightAtPos(new Vector2(bounds.Right - 1, bounds.Bottom - 1) + pos, handlePits: true);
 
             // Highest sample wins; ties keep the earlier one.
             info = tl.Height > info.Height ? tl : info;
@@ -1291,7 +1291,7 @@ namespace CalteRia.Physic
                                         heightLookupPos.Y = origin.Y + box.Y + box.Height;
                                 }
 
-                                HeightmapInfo info = playfield.GetHeightAtPos(heightLookupPos, useBilinearFiltering: true);
+                                HeightmapInfo info = playfield.GetHeightAtPos(heightLookupPos, handlePits: true);
 
                                 float tileHeight = info.Height;
 
@@ -1521,7 +1521,7 @@ namespace CalteRia.Physic
             int adjustedCollisionX = (int)(box.X + box.Width / 2 + origin.X) / collisionLayer.TileScale;
             int adjustedCollisionY = (int)(box.Y + box.Height / 2 + origin.Y) / collisionLayer.TileScale;
             Vector2 heightMapLookup = new Vector2(adjustedCollisionX * collisionLayer.TileScale + collisionLayer.TileScale / 2, adjustedCollisionY * collisionLayer.TileScale + collisionLayer.TileScale / 2);
-            HeightmapInfo atPosition = playfield.GetHeightAtPos(heightMapLookup, useBilinearFiltering: true);
+            HeightmapInfo atPosition = playfield.GetHeightAtPos(heightMapLookup, handlePits: true);
 
             //
             // Get the tile we're standing on

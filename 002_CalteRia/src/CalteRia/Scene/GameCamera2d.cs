@@ -11,6 +11,7 @@ using CalteRia.Scene.HUD;
 using System;
 using System.Collections.Generic;
 using Paris;
+using Syriren;
 
 namespace CalteRia.Scene
 {

@@ -112,7 +112,7 @@ namespace CalteRia.Scene
 				{
 					_playfieldPath = value;
 					LoadPlayfield();
-					if (CalteRia.Context.ContextManager.Singleton.EditorMode && _initialized && Playfield != null)
+					if (global::CalteRia.Context.ContextManager.Singleton.EditorMode && _initialized && Playfield != null)
 						Playfield.Init();
 				}
 			}
@@ -139,7 +139,7 @@ namespace CalteRia.Scene
 		public List<GameObjectGroup> Groups { get; set; } = new List<GameObjectGroup>();
 
 		[Browsable(false), XmlIgnore]
-		public CalteRia.GameObject.GameObjectRegistry Registry { get; private set; } = new CalteRia.GameObject.GameObjectRegistry();
+		public global::CalteRia.GameObject.GameObjectRegistry Registry { get; private set; } = new global::CalteRia.GameObject.GameObjectRegistry();
 
 		[Browsable(false), XmlIgnore]
 		public HashSet<GameObjectData> UntaggedObjects { get; private set; } = new HashSet<GameObjectData>();
@@ -251,7 +251,7 @@ namespace CalteRia.Scene
 		[Browsable(false), XmlIgnore]
 		public Playfield Playfield { get; set; } = null;
 		[Browsable(false), XmlIgnore]
-		public CalteRia.Scene.HUD.GameHUD HUD { get; private set; } = null;
+		public global::CalteRia.Scene.HUD.GameHUD HUD { get; private set; } = null;
 
 		[Browsable(false), XmlIgnore]
 		public bool ShouldReset { get; set; } = false;
@@ -611,7 +611,7 @@ namespace CalteRia.Scene
 
 			Playfield.Init();
 
-			if (CalteRia.Context.ContextManager.Singleton.EditorMode && GameObject2dList.Count == 0)
+			if (global::CalteRia.Context.ContextManager.Singleton.EditorMode && GameObject2dList.Count == 0)
 			{
 				// if we're in the editor and we have no objects, add a camera
 				CreateObject("2d\\Actor2d\\" + EngineSettings.Singleton.DefaultCameraTemplate, Vector2.Zero);
@@ -638,7 +638,7 @@ namespace CalteRia.Scene
 			// current difficulty. Objects in a game-mode group whose name lacks the current mode
 			// name are removed. Removal happens after the loop so the list is not changed while
 			// enumerated.
-			if (!CalteRia.Context.ContextManager.Singleton.EditorMode)
+			if (!global::CalteRia.Context.ContextManager.Singleton.EditorMode)
 			{
 				List<GameObjectData> toDelete = new List<GameObjectData>();
 
@@ -862,7 +862,7 @@ namespace CalteRia.Scene
 		{
 			for (int i = 0; i < Playfield.LayerList.Count; i++)
 			{
-				CalteRia.Graphics.Playfield.TileLayer layer = Playfield.LayerList[i] as CalteRia.Graphics.Playfield.TileLayer;
+				global::CalteRia.Graphics.Playfield.TileLayer layer = Playfield.LayerList[i] as global::CalteRia.Graphics.Playfield.TileLayer;
 				if (layer != null)
 				{
 					if (layer.TilesetFilename == find)
@@ -946,7 +946,7 @@ namespace CalteRia.Scene
 								// also match, so a single matching row is not enough.
 								if ((upperFlags & blocking) != 0 && (lowerFlags & blocking) != 0)
 								{
-									int height = Math.Max(Playfield.GetHeightAtPos(checkPos, true).Height, 0);
+									int height = Math.Max((int)Playfield.GetHeightAtPos(checkPos, true).Height, 0);
 
 									// we found an empty grid
 									if (height < short.MaxValue)
@@ -973,7 +973,7 @@ namespace CalteRia.Scene
 			// for a non-spawnpoint, ensure 3d positioning works
 			if (!atSpawnPoint)
 			{
-				spawnPos.Z = Math.Max(Playfield.GetHeightAtPos(spawnPos.ToVector2(), true).Height, 0);
+				spawnPos.Z = Math.Max((int)Playfield.GetHeightAtPos(spawnPos.ToVector2(), true).Height, 0);
 				spawnPos.Z += EngineSettings.Singleton.GameResolution.Y;
 			}
 			return spawnPos;
@@ -1316,7 +1316,7 @@ namespace CalteRia.Scene
 			// Frame-rate cheat: 1 doubles speed, 2 to 5 cut it to a half, a fifth, a tenth and a
 			// twentieth, and 6 stops time. With SpeedRatio 1 and value 3, a 16 ms frame advances
 			// 3.2 ms.
-			switch (CheatManager.Singleton.GetValue(CheatManager.CheatType.FrameRate))
+			switch (CheatManager.Singleton.GetValue(Syriren.Cheats.GameSpeed))
 			{
 				case 1:
 					effectiveSpeedRatio *= 2;
@@ -1818,7 +1818,7 @@ namespace CalteRia.Scene
 				}
 
 
-				if (!HideHUD && CheatManager.Singleton.GetValue(CheatManager.CheatType.HideHUD) < 2)
+				if (!HideHUD && CheatManager.Singleton.GetValue(Syriren.Cheats.HideUI) < 2)
 				{
 					renderer.Push(false, Vector2.Zero, CurrentCamera.RenderViewport, 1, false);
 					CurrentCamera.RenderHUD();
@@ -1944,7 +1944,7 @@ namespace CalteRia.Scene
 			// render HUD
 			_currentCameraIndex = 0;
 			if (this.HUD != null && !ContextManager.Singleton.EditorMode && !HideHUD &&
-				CheatManager.Singleton.GetValue(CheatManager.CheatType.HideHUD) < 2)
+				CheatManager.Singleton.GetValue(Syriren.Cheats.HideUI) < 2)
 			{
 				this.HUD.Render();
 			}

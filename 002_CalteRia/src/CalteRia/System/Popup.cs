@@ -105,7 +105,7 @@ namespace CalteRia.System
 			_cancelTouchStandardIconPressed = _cancelTouch.BackgroundPressedTexturePath;
 		}
 
-		public void SetupButtonDisplayBackground(CalteRia.Menu.Control.NinePatchControl background, Point backgroundPositionOffset, Point backgroundSizeOffset)
+		public void SetupButtonDisplayBackground(global::CalteRia.Menu.Control.NinePatchControl background, Point backgroundPositionOffset, Point backgroundSizeOffset)
 		{
 			ButtonDisplay.Background = background;
 			ButtonDisplay.BackgroundPositionOffset = backgroundPositionOffset;

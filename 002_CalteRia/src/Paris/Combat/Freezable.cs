@@ -73,7 +73,7 @@ namespace Paris.Combat
         {
             // The cheat scales the duration before the timers are set, so the ignore window scales
             // with it. Values outside 1 to 4 leave the duration unchanged.
-            switch (CheatManager.Singleton.GetValue(CheatManager.Cheats.ve_FreezeDurationFactor))
+            switch (CheatManager.Singleton.GetValue(Syriren.Cheats.FreezeMultiplier))
             {
                 case 0:
                     break;

@@ -124,7 +124,7 @@ namespace Paris.Game.Actor
                         // Only one victim is held at a time. The slot is cleared at "BigImpact",
                         // "DizzyImpact" and when the state ends, so a later hit in the same kick
                         // can catch again.
-                        if (_fsm.IsInState((byte)PlayerState.SuperFlyingKick) && _superFlyingKickVictim == null
+                        if (_fsm.IsInState((byte)PlayerStates.SuperFlyingKick) && _superFlyingKickVictim == null
                             && victim.CanKnockdown && victim.CanBeGrabbed && victim.IsOnGround && !victim.IsInStateKO && !victim.IsCurrentlyArmored)
                         {
                             Assert.Throw(attackResult is AttackResultEx, "bad AttackResult");
@@ -365,7 +365,7 @@ namespace Paris.Game.Actor
                             {
                                 HorizontalFlipped = direction.X < 0;
                             }
-                            else if (_fsm.PreviousState == (byte)PlayerState.MaxSpeedDiveKick)
+                            else if (_fsm.PreviousState == (byte)PlayerStates.RoundOff)
                             {
                                 HorizontalFlipped = !HorizontalFlipped;
                             }
@@ -483,7 +483,7 @@ namespace Paris.Game.Actor
                                     {
                                         // enter into moving or stationary state
                                         CheckChangeDirection();
-                                        _fsm.ChangeState((byte)(isIncomingDirectionStationary ? PlayerState.StationaryAttack : PlayerState.MovingAttack));
+                                        _fsm.ChangeState((byte)(isIncomingDirectionStationary ? (byte)PlayerStates.StationaryAttack : (byte)PlayerStates.MovingAttack));
                                     }
 
                                     // Returns whether or not the follow-up started, so the launch,
@@ -529,7 +529,7 @@ namespace Paris.Game.Actor
                             }
                             else
                             {
-                                _fsm.ChangeState((byte)PlayerState.Sprint);
+                                _fsm.ChangeState((byte)PlayerStates.Sprint);
                             }
                         }
 

@@ -64,15 +64,15 @@ namespace Paris.Game.Actor
             base.StateIdle(stateStep, deltaTime);
             switch (stateStep)
             {
-                case Paris.System.FSM.FSM.StateStep.Enter:
+                case Paris.System.FSM.FSM.StateStep.Constructor:
                     break;
                 case Paris.System.FSM.FSM.StateStep.Tick:
                     break;
-                case Paris.System.FSM.FSM.StateStep.LateTick:
+                case Paris.System.FSM.FSM.StateStep.PostTick:
                     break;
                 case Paris.System.FSM.FSM.StateStep.Render:
                     break;
-                case Paris.System.FSM.FSM.StateStep.Exit:
+                case Paris.System.FSM.FSM.StateStep.Destructor:
                     break;
             }
         }

@@ -1,4 +1,6 @@
 using Microsoft.Xna.Framework;
+using CalteRia;
+using static CalteRia.GameObjectAttributes;
 using CalteRia.Graphics.Animations;
 using CalteRia.GameObject;
 using CalteRia.Scene;

@@ -152,7 +152,7 @@ namespace Paris.Game.Actor
 				// With Y collision off and pits not allowed, Z is never stored below zero.
 				if(value.Z<0
 					&&BodyComponent!=null
-					&&(BodyComponent.CollisionMask&Physic.CollisionFlag.Y)==0
+					&&(BodyComponent.CollisionMask&Physic.CollisionFlag.PLAYFIELD)==0
 					&&Scene!=null
 					&&!Scene.AllowSpawningOverPits
 				){
@@ -168,7 +168,7 @@ namespace Paris.Game.Actor
 				// Matches the Position clamp: under the same conditions, Z at or below zero counts
 				// as grounded.
 				if(BodyComponent!=null
-					&&(BodyComponent.CollisionMask&Physic.CollisionFlag.Y)==0
+					&&(BodyComponent.CollisionMask&Physic.CollisionFlag.PLAYFIELD)==0
 					&&Scene!=null
 					&&!Scene.AllowSpawningOverPits
 					&&Position.Z<=0
@@ -213,7 +213,7 @@ namespace Paris.Game.Actor
 				ToggleShadow(false);
 				// U-turn buzzers drop Y collision and ignore the playfield's passive speed, so
 				// only the U-turn states drive their path.
-				BodyComponent.CollisionMask&=~Physic.CollisionFlag.Y;
+				BodyComponent.CollisionMask&=~Physic.CollisionFlag.PLAYFIELD;
 				BodyComponent.IsAffectedByPlayfieldPassiveSpeed=false;
 			}
 		}
@@ -493,10 +493,10 @@ namespace Paris.Game.Actor
 						// Restart from idle
 						_fsm.ChangeState((byte)State.Idle);
 					}else{
-						if(((int)BodyComponent.CollisionMask&(int)Physic.CollisionFlag.Ignore_Player_Y)==0){
+						if(((int)BodyComponent.CollisionMask&(int)Physic.CollisionFlag.CAMERA)==0){
 							// Only when we're in, we want to be hit by player
 							if(IsFullyOnScreen){
-								BodyComponent.CollisionMask|=Physic.CollisionFlag.Ignore_Player_Y;
+								BodyComponent.CollisionMask|=Physic.CollisionFlag.CAMERA;
 							}
 						}
 						Vector2 wander_dir=_wanderSpotUser.GetWanderDir();
@@ -534,7 +534,7 @@ namespace Paris.Game.Actor
 						Animator.Resume();
 						_shadow.Visible=HasShadow;
 					}
-					BodyComponent.CollisionMask&=~Physic.CollisionFlag.Ignore_Player_Y;
+					BodyComponent.CollisionMask&=~Physic.CollisionFlag.CAMERA;
 				break;
 			}
 		}

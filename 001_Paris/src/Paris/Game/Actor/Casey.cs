@@ -50,11 +50,11 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.FSM.StateStep.Entry:
+                case FSM.FSM.StateStep.Constructor:
                 {
                     // Leaving KickSonic turns the player around first. A horizontal input below
                     // then overrides that, so the stick wins over the flip.
-                    if (_fsm.PreviousState == (byte)PlayerStates.FlyingKick)
+                    if (_fsm.PreviousState == (byte)PlayerStates.RoundOff)
                     {
                         HorizontalFlipped = !HorizontalFlipped;
                     }
@@ -222,7 +222,7 @@ namespace Paris.Game.Actor
                     }
                     break;
                 }
-                case FSM.FSM.StateStep.Leave:
+                case FSM.FSM.StateStep.Destructor:
                 {
                     // Leave always ends the sparks, the VFX layer and the trail, whatever state
                     // follows.

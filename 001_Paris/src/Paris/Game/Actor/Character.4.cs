@@ -262,8 +262,8 @@ namespace Paris.Game.Actor
                                  dir,
                                  projectile.ObjectsToIgnore,
                                  projectile.Userdata),
-                             isFullySynced: true,
-                             applyLocally: true);
+                             true,
+                             true);
         }
 
         ///
@@ -294,8 +294,8 @@ namespace Paris.Game.Actor
                                  maxSpeed,
                                  objectsToIgnore,
                                  projectile.Userdata),
-                             isFullySynced: true,
-                             applyLocally: true);
+                             true,
+                             true);
         }
 
         #endregion

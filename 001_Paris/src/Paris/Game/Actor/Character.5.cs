@@ -489,7 +489,7 @@ public abstract partial class Character : Actor2d, CalteRia.Scene.IAutoScrollObj
 		_currentAttackState = AttackStates.Recovery;
 	}
 
-	protected virtual void StopAttack(bool isContinuingAttack)
+	protected virtual void StopAttack(bool isContinuingAttack = false)
 	{
 		// A continuing attack keeps CurrentAttack but clears its damage info, phase, loop timer
 		// and both homing slots.
@@ -569,7 +569,7 @@ public abstract partial class Character : Actor2d, CalteRia.Scene.IAutoScrollObj
 		AddHitToProcessed(dmg);
 		LastAttacker = dmg?.Owner;
 		// Damage is truncated to int, so damage below 1 hurts only when the hit is PoseOnly.
-		bool flag = (int)damageInfoEx?.GetDamage(this) > 0 || (dmg.DamageProperties & DamageFlag.PoseOnly) != 0;
+		bool flag = (int)damageInfoEx?.GetDamage(this) > 0 || (dmg.DamageProperties & DamageFlag.CustomHurt) != 0;
 		bool flag2 = CurrentAttack?.IsInvincible != true;
 		if (dmg?.Owner is Projectile projectile && projectile.CurrentAttack != null)
 		{
@@ -753,7 +753,7 @@ public abstract partial class Character : Actor2d, CalteRia.Scene.IAutoScrollObj
 		AddHitToProcessed(dmg);
 		// NoHurt suppresses the hurt unless the hit is PoseOnly. Damage is truncated to int here,
 		// so 0.9 counts as no damage.
-		bool flag = ((int)damageInfoEx?.GetDamage(this) > 0 && (dmg.DamageProperties & DamageFlag.NoHurt) == 0) || (dmg.DamageProperties & DamageFlag.PoseOnly) != 0;
+		bool flag = ((int)damageInfoEx?.GetDamage(this) > 0 && (dmg.DamageProperties & DamageFlag.NoImmediateDamage) == 0) || (dmg.DamageProperties & DamageFlag.CustomHurt) != 0;
 		bool flag2 = CurrentAttack?.IsInvincible != true;
 		if (flag && flag2)
 		{

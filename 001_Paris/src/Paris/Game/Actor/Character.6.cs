@@ -176,7 +176,7 @@ namespace Paris.Game.Actor
                     }
                     else
                     {
-                        attackResult.Result = (int)AttackResultTypeEx.HitLight;
+                        attackResult.Result = (int)AttackResultTypeEx.PokeHurt;
                     }
                 }
 
@@ -672,7 +672,7 @@ namespace Paris.Game.Actor
                 {
                     // The victim faces away from the instigator's facing rather than toward its
                     // position. This path requires Attack to be non-null.
-                    if (damageInfoExKD != null && damageInfoExKD.Attack.HitDirectionType == HitDirectionReaction.ProportionalFromAttackDirection && _currentHitReceivedResult.Instigator != null)
+                    if (damageInfoExKD != null && damageInfoExKD.Attack.HitDirectionType == HitDirectionReaction.RelativeToPivot && _currentHitReceivedResult.Instigator != null)
                     {
                         // Victim is flipped in direction opposite to the attack direction.
                         HorizontalFlipped = !_currentHitReceivedResult.Instigator.HorizontalFlipped;

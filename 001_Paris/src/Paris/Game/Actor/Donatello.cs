@@ -279,10 +279,10 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.FSM.StateStep.Entry:
+                case FSM.FSM.StateStep.Constructor:
                 {
                     // Target correct way
-                    if (_fsm.PreviousState == (byte)PlayerStates.FlyingKick)
+                    if (_fsm.PreviousState == (byte)PlayerStates.RoundOff)
                     {
                         HorizontalFlipped = !HorizontalFlipped;
                     }
@@ -508,7 +508,7 @@ namespace Paris.Game.Actor
                     }
                     break;
                 }
-                case FSM.FSM.StateStep.Leave:
+                case FSM.FSM.StateStep.Destructor:
                 {
                     StopAttack(IsNextStateAnAttackState);
                     SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint, VehicleSparkPhase.End);

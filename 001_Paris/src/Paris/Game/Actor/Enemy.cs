@@ -2414,7 +2414,7 @@ namespace Paris.Game.Actor
             _attackCooldownTimer = AttackCooldownOverride ?? AttackCooldown.Get(GameInfo.Singleton.DifficultySetting) * CurrentAttackCooldownFactor;
         }
 
-        protected override void StopAttack(bool isContinuingAttack)
+        protected override void StopAttack(bool isContinuingAttack = false)
         {
             base.StopAttack(isContinuingAttack);
 
@@ -2784,7 +2784,7 @@ namespace Paris.Game.Actor
 
                 TickIdleMovement(deltaTime);
             }
-            else if (stateStep == FSM.StateStep.Finalize)
+            else if (stateStep == FSM.StateStep.Destructor)
             {
                 EndHandleRunToIdle();
 
@@ -2827,7 +2827,7 @@ namespace Paris.Game.Actor
                     OnAttackEnd();
                 }
             }
-            else if (stateStep == FSM.StateStep.Finalize)
+            else if (stateStep == FSM.StateStep.Destructor)
             {
                 // The cooldown is skipped when the next state is another attack.
                 StopAttack(IsNextStateAnAttackState);
@@ -2859,7 +2859,7 @@ namespace Paris.Game.Actor
                     _fsm.ChangeState((byte)EnemyState.Idle);
                 }
             }
-            else if (stateStep == FSM.StateStep.Finalize)
+            else if (stateStep == FSM.StateStep.Destructor)
             {
             }
         }
@@ -2877,7 +2877,7 @@ namespace Paris.Game.Actor
                     _fsm.ChangeState((byte)EnemyState.Land);
                 }
             }
-            else if (stateStep == FSM.StateStep.Finalize)
+            else if (stateStep == FSM.StateStep.Destructor)
             {
             }
         }
@@ -2981,7 +2981,7 @@ namespace Paris.Game.Actor
                     UpdateThrown(deltaTime);
                 }
             }
-            else if (stateStep == FSM.StateStep.Finalize)
+            else if (stateStep == FSM.StateStep.Destructor)
             {
                 StopThrown();
             }
@@ -3053,7 +3053,7 @@ namespace Paris.Game.Actor
                     }
                 }
             }
-            else if (stateStep == FSM.StateStep.Finalize)
+            else if (stateStep == FSM.StateStep.Destructor)
             {
                 if (!HasAuthority && IsKO) // This avoids falling off  the playfield through the floor
                 {
@@ -3135,7 +3135,7 @@ namespace Paris.Game.Actor
                     }
                 }
             }
-            else if (stateStep == FSM.StateStep.Finalize)
+            else if (stateStep == FSM.StateStep.Destructor)
             {
                 BodyComponent.Enabled = true;
 
@@ -3184,7 +3184,7 @@ namespace Paris.Game.Actor
                     OnTossedEnd();
                 }
             }
-            else if (stateStep == FSM.StateStep.Finalize)
+            else if (stateStep == FSM.StateStep.Destructor)
             {
                 StopTossed();
 
@@ -3275,7 +3275,7 @@ namespace Paris.Game.Actor
                     }
                 }
             }
-            else if (stateStep == FSM.StateStep.Finalize)
+            else if (stateStep == FSM.StateStep.Destructor)
             {
                 StopSuplexed();
 
@@ -3351,7 +3351,7 @@ namespace Paris.Game.Actor
                     }
                 }
             }
-            else if (stateStep == FSM.StateStep.Finalize)
+            else if (stateStep == FSM.StateStep.Destructor)
             {
                 if (_grabInstigator != null && _grabInstigator.Active)
                 {
@@ -3419,7 +3419,7 @@ namespace Paris.Game.Actor
                     }
                 }
             }
-            else if (stateStep == FSM.StateStep.Finalize)
+            else if (stateStep == FSM.StateStep.Destructor)
             {
                 StopNormalHit(false);
             }
@@ -3480,7 +3480,7 @@ namespace Paris.Game.Actor
                     }
                 }
             }
-            else if (stateStep == FSM.StateStep.Finalize)
+            else if (stateStep == FSM.StateStep.Destructor)
             {
                 EndWallSplat();
             }
@@ -3511,7 +3511,7 @@ namespace Paris.Game.Actor
                     }
                 }
             }
-            else if (stateStep == FSM.StateStep.Finalize)
+            else if (stateStep == FSM.StateStep.Destructor)
             {
             }
         }
@@ -3677,7 +3677,7 @@ namespace Paris.Game.Actor
             {
                 PostUpdateKnockdownHit(deltaTime);
             }
-            else if (stateStep == FSM.StateStep.Finalize)
+            else if (stateStep == FSM.StateStep.Destructor)
             {
                 // An enemy dead when the fall ends finishes predeath and, by default, stops
                 // blocking the wave.
@@ -3745,7 +3745,7 @@ namespace Paris.Game.Actor
                     OnHurtEnd();
                 }
             }
-            else if (stateStep == FSM.StateStep.Finalize)
+            else if (stateStep == FSM.StateStep.Destructor)
             {
             }
         }
@@ -3845,7 +3845,7 @@ namespace Paris.Game.Actor
 
                 PlayAnimation(KOAnim.ID);
             }
-            else if (stateStep == FSM.StateStep.Finalize)
+            else if (stateStep == FSM.StateStep.Destructor)
             {
                 _enemyDeathFlashState = EnemyDeathFlashState.NotStarted;
 
@@ -3934,7 +3934,7 @@ namespace Paris.Game.Actor
                     }
                 }
             }
-            else if (stateStep == FSM.StateStep.Finalize)
+            else if (stateStep == FSM.StateStep.Destructor)
             {
                 BodyComponent.IsAffectedByPlayfieldPassiveSpeed = CanBeAffectedByPlayfieldPassiveSpeed;
             }

@@ -556,7 +556,7 @@ public abstract class EnemySpawn : Enemy
     /// Unless a combo continues, the authority returns the target's token. The run-in flag is
     /// cleared either way, so later attacks need tokens again.
     /// </summary>
-    protected override void StopAttack(bool isContinuingAttack)
+    protected override void StopAttack(bool isContinuingAttack = false)
     {
         base.StopAttack(isContinuingAttack);
         if (!isContinuingAttack && Target != null && HasAuthority)
@@ -609,7 +609,7 @@ public abstract class EnemySpawn : Enemy
             // state to the caller.
             if (reason == StopGrabReason.VictimInterrupted)
             {
-                _fsm.ChangeState((byte)CharacterState.Idle);
+                _fsm.ChangeState((byte)EnemyState.Idle);
             }
         }
     }
@@ -837,7 +837,7 @@ public abstract class EnemySpawn : Enemy
                 }
                 else
                 {
-                    _fsm.ChangeState((byte)CharacterState.Idle);
+                    _fsm.ChangeState((byte)EnemyState.Idle);
                     return;
                 }
             }
@@ -1734,7 +1734,7 @@ public abstract class EnemySpawn : Enemy
                             }
                             else
                             {
-                                _fsm.ChangeState((byte)CharacterState.Idle);
+                                _fsm.ChangeState((byte)EnemyState.Idle);
                             }
                             break;
                     }
@@ -1931,7 +1931,7 @@ public abstract class EnemySpawn : Enemy
                         case SpawnStrategy.MouserHooked:
                             {
                                 BodyComponent.Displacement.Enabled = true;
-                                _fsm.ChangeState((byte)CharacterState.Fall);
+                                _fsm.ChangeState((byte)EnemyState.Fall);
                             }
                             break;
                         case SpawnStrategy.FallInPlaceBlimp:
@@ -1957,13 +1957,13 @@ public abstract class EnemySpawn : Enemy
                                 }
                                 else
                                 {
-                                    _fsm.ChangeState((byte)CharacterState.Fall);
+                                    _fsm.ChangeState((byte)EnemyState.Fall);
                                 }
                             }
                             break;
                         case SpawnStrategy.Jump:
                             JumpDir = Vector2.UnitX * HorizontalValue;
-                            _fsm.ChangeState((byte)CharacterState.JumpStart);
+                            _fsm.ChangeState((byte)EnemyState.Jump);
                             break;
                         case SpawnStrategy.JumpToPosition:
                         case SpawnStrategy.JumpToPositionAndAttack:
@@ -1976,7 +1976,7 @@ public abstract class EnemySpawn : Enemy
                             if (Animator.Finished)
                             {
                                 _fsmSpawn.ChangeState((byte)EnemySpawnState.Combat);
-                                _fsm.ChangeState((byte)CharacterState.Idle);
+                                _fsm.ChangeState((byte)EnemyState.Idle);
                             }
                             break;
                         case SpawnStrategy.WaitAndWalkInDownwards:
@@ -2426,7 +2426,7 @@ public abstract class EnemySpawn : Enemy
                     }
                     if (returnIdle)
                     {
-                        _fsm.ChangeState((byte)CharacterState.Idle);
+                        _fsm.ChangeState((byte)EnemyState.Idle);
                     }
                     break;
                 }
@@ -2797,7 +2797,7 @@ public abstract class EnemySpawn : Enemy
                             {
                                 // Delivery that has stopped horizontally in the air turns into a
                                 // Fall on the authority.
-                                _fsm.ChangeState((byte)CharacterState.Fall);
+                                _fsm.ChangeState((byte)EnemyState.Fall);
                             }
                         }
                         if (Animator.Finished && _currentAttackState == AttackStates.Recovery)
@@ -2945,7 +2945,7 @@ public abstract class EnemySpawn : Enemy
                             }
                             else
                             {
-                                _fsm.ChangeState((byte)CharacterState.Idle);
+                                _fsm.ChangeState((byte)EnemyState.Idle);
                             }
                             return;
                         }
@@ -3031,7 +3031,7 @@ public abstract class EnemySpawn : Enemy
 
                         if (!IsFrozen && !OnGround && CanFall)
                         {
-                            _fsm.ChangeState((byte)CharacterState.Fall);
+                            _fsm.ChangeState((byte)EnemyState.Fall);
                             break;
                         }
 
@@ -3308,12 +3308,12 @@ public abstract class EnemySpawn : Enemy
                                     // expires and the enemy is ready to attack.
                                     _hasReachedBuzzPosition = true;
                                 }
-                                _fsm.ChangeState((byte)CharacterState.Idle);
+                                _fsm.ChangeState((byte)EnemyState.Idle);
                                 return;
                             }
                             else
                             {
-                                _fsm.ChangeState((byte)CharacterState.Idle);
+                                _fsm.ChangeState((byte)EnemyState.Idle);
                                 return;
                             }
                         }
@@ -3335,7 +3335,7 @@ public abstract class EnemySpawn : Enemy
                             if (Math.Abs(deltaAngle) > ParisMath.Pi_Over_4)
                             {
                                 _strictlyWaitToSeekAgain = true;
-                                _fsm.ChangeState((byte)CharacterState.Idle);
+                                _fsm.ChangeState((byte)EnemyState.Idle);
                             }
                             else
                             {
@@ -3365,7 +3365,7 @@ public abstract class EnemySpawn : Enemy
                         if (dir != Vector2.Zero && !IsFlying && DetectStep(out float height) && height > GameSettings.Singleton.MaxHopStepSize && (Position.Z + GameSettings.Singleton.EnemyReachableHeight) >= height)
                         {
                             JumpDir = dir;
-                            _fsm.ChangeState((byte)CharacterState.JumpStart);
+                            _fsm.ChangeState((byte)EnemyState.Jump);
                             return;
                         }
                     }
@@ -3561,7 +3561,7 @@ public abstract class EnemySpawn : Enemy
                         _localTimer -= deltaTime;
                         if (Target == null || _localTimer <= 0f)
                         {
-                            _fsm.ChangeState((byte)CharacterState.Idle);
+                            _fsm.ChangeState((byte)EnemyState.Idle);
                             break;
                         }
                     }
@@ -3629,7 +3629,7 @@ public abstract class EnemySpawn : Enemy
                         }
                         else
                         {
-                            _fsm.ChangeState((byte)CharacterState.GetUp);
+                            _fsm.ChangeState((byte)EnemyState.GetUp);
                         }
                         break;
                     }
@@ -3694,7 +3694,7 @@ public abstract class EnemySpawn : Enemy
                         }
                         else if (Animator.Finished && Animator.CurrentAnimationName == "RetreatLanding")
                         {
-                            _fsm.ChangeState((byte)CharacterState.Idle);
+                            _fsm.ChangeState((byte)EnemyState.Idle);
                         }
                     }
                 }
@@ -3767,7 +3767,7 @@ public abstract class EnemySpawn : Enemy
                                 {
                                     if (Animator.Finished)
                                     {
-                                        _fsm.ChangeState((byte)CharacterState.Idle);
+                                        _fsm.ChangeState((byte)EnemyState.Idle);
                                     }
                                 }
                                 else
@@ -3779,7 +3779,7 @@ public abstract class EnemySpawn : Enemy
                                 break;
 
                             default:
-                                _fsm.ChangeState((byte)CharacterState.Land);
+                                _fsm.ChangeState((byte)EnemyState.Land);
                                 break;
                         }
                         return;
@@ -3843,7 +3843,7 @@ public abstract class EnemySpawn : Enemy
                     _vehicleOffset = _vehicleOffset.WithY(answer);
                     if (answer == 0f)
                     {
-                        _fsm.ChangeState((byte)CharacterState.Fall);
+                        _fsm.ChangeState((byte)EnemyState.Fall);
                     }
                     break;
                 }

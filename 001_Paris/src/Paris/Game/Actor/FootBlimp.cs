@@ -461,7 +461,7 @@ namespace Paris.Game.Actor
                         if (_stateProgress >= 1f)
                         {
                             // Arrival hands over to Idle, where the drops happen.
-                            _fsm.ChangeState((byte)CharacterState.Idle);
+                            _fsm.ChangeState((byte)EnemyState.Idle);
                         }
                         else
                         {

@@ -165,7 +165,7 @@ namespace Paris.Game.Actor
 					// The return skips the base idle update on the frame the block starts.
 					if (CanBlock && HasAuthority && IsAboutToGetHit())
 					{
-						_fsm.ChangeState((byte)FootBasicState.Block);
+						_fsm.ChangeState((byte)EnemySpawnCombatState.Blocking);
 						return;
 					}
 					break;
@@ -205,7 +205,7 @@ namespace Paris.Game.Actor
 				case FSM.StateStep.Tick:
 					if (CanBlock && HasAuthority && IsAboutToGetHit())
 					{
-						_fsm.ChangeState((byte)FootBasicState.Block);
+						_fsm.ChangeState((byte)EnemySpawnCombatState.Blocking);
 						return;
 					}
 					break;

@@ -1,3 +1,4 @@
+using Range = CalteRia.Types.Range;
 using System;
 using System.ComponentModel;
 using System.Linq;
@@ -160,7 +161,7 @@ namespace Paris.Game.Actor
                     // In Idle, CanDoBlockReaction lets subclasses turn off blocking.
                     if (HasAuthority && CanDoBlockReaction && IsAboutToGetHit())
                     {
-                        _fsm.ChangeState((byte)FootBasicState.BlockReaction);
+                        _fsm.ChangeState((byte)EnemySpawnCombatState.Blocking);
                         break;
                     }
 
@@ -195,7 +196,7 @@ namespace Paris.Game.Actor
                 case FSM.StateStep.Tick:
                     if (HasAuthority && IsAboutToGetHit())
                     {
-                        _fsm.ChangeState((byte)FootBasicState.BlockReaction);
+                        _fsm.ChangeState((byte)EnemySpawnCombatState.Blocking);
                         break;
                     }
 
@@ -264,7 +265,7 @@ namespace Paris.Game.Actor
 
                         if (hmi != null && (hmi.Flag & HeightFlag.NO_WALK) != 0)
                         {
-                            _fsm.ChangeState((byte)FootBasicState.Idle);
+                            _fsm.ChangeState((byte)EnemyState.Idle);
                             break;
                         }
                     }

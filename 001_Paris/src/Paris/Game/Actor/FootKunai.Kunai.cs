@@ -166,7 +166,7 @@ namespace Paris.Game.Actor
             _fsm.AddState(new FSM.State(StateRunInJumpThrow));
         }
 
-        protected override void StopAttack(bool isContinuingAttack)
+        protected override void StopAttack(bool isContinuingAttack = false)
         {
             base.StopAttack(isContinuingAttack);
 

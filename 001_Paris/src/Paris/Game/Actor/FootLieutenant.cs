@@ -89,7 +89,7 @@ namespace Paris.Game.Actor
                         IsFacing(LastAttacker))
                     {
                         SetTarget(LastAttacker as Player, true);
-                        _fsm.ChangeState((byte)FootBasicState.CounterPunch);
+                        _fsm.ChangeState((byte)EnemySpawnCombatState.CounterAttack);
                         // The state has already changed, so base blocking is skipped.
                         break;
                     }

@@ -420,7 +420,7 @@ namespace Paris.Game.Actor
                     {
                         // Run-in charges skip the wind-up and loop the run animation at once, so
                         // Execute moves them from the first frame.
-                        PlayAnimation(CurrentAttack.AnimLoop, loop: false);
+                        PlayAnimation(CurrentAttack.AnimLoop, false);
                     }
                     _attackLoopTimer = null;
                     break;

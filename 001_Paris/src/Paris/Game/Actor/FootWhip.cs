@@ -84,8 +84,8 @@ public class FootWhip : FootBasic, ISpecialGrabInstigator {
 			base.Init();
 
 			if (!ContextManager.Singleton.EditorMode) {
-				_meleeAttack	= AttackList.Singleton.GetAttack("FootBasicAttack");
-				_whipGrabAttack	= AttackList.Singleton.GetAttack("FootWhipGrabAttack");
+				_meleeAttack	= (EnemyAttackStats)AttackList.Singleton.GetAttack("FootBasicAttack");
+				_whipGrabAttack	= (EnemyAttackStats)AttackList.Singleton.GetAttack("FootWhipGrabAttack");
 			}
 		}
 
@@ -243,7 +243,7 @@ public class FootWhip : FootBasic, ISpecialGrabInstigator {
 			switch (stateStep) {
 				case FSM.StateStep.Tick:
 					if (TryQuickMeleeAttack(Target)) {
-						_fsm.ChangeState((byte)FootBasicState.Attack);
+						_fsm.ChangeState((byte)EnemySpawnCombatState.QuickMeleeAttack);
 					} else {
 						base.StateIdle(stateStep, deltaTime);
 					}
@@ -258,7 +258,7 @@ public class FootWhip : FootBasic, ISpecialGrabInstigator {
 			switch (stateStep) {
 				case FSM.StateStep.Tick:
 					if (TryQuickMeleeAttack(Target)) {
-						_fsm.ChangeState((byte)FootBasicState.Attack);
+						_fsm.ChangeState((byte)EnemySpawnCombatState.QuickMeleeAttack);
 					} else {
 						base.StateSeeking(stateStep, deltaTime);
 					}

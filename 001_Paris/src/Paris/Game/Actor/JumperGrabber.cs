@@ -1,3 +1,4 @@
+using Range = CalteRia.Types.Range;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

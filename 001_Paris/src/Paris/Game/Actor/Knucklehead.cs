@@ -210,7 +210,7 @@ public class Knucklehead : EnemySpawn
 
     protected override byte KnockdownKOState
     {
-        get { return (byte)CharacterState.KO; }
+        get { return (byte)EnemyState.KO; }
     }
 
     protected override bool EquipmentRenderInFront

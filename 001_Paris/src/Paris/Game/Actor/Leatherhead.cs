@@ -1093,7 +1093,7 @@ namespace Paris.Game.Actor
             break;
           }
           break;
-        case FSM.StateStep.Finalize:
+        case FSM.StateStep.Destructor:
           StopWalk();
           // Zeroes X and Y max speed and keeps Z, so gravity still applies.
           BodyComponent.Displacement.MaxSpeed *= Vector3.UnitZ;
@@ -1113,7 +1113,7 @@ namespace Paris.Game.Actor
           // The retreat goes opposite to the way the boss faces.
           _retreatDirection = -HorizontalValue;
           MoveInDirection(_retreatDirection * Vector2.UnitX, RunSpeed, RunAcceleration);
-          PlayAnimation("WalkBack", noLoop: false, 1f);
+          PlayAnimation("WalkBack", false, 1f);
           SetAnimationSpeed(1.5f);
           _localTimer = 0f;
           break;
@@ -1151,7 +1151,7 @@ namespace Paris.Game.Actor
               _fsm.ChangeState((byte)FSM.ROOT_STATE);
           }
           break;
-        case FSM.StateStep.Finalize:
+        case FSM.StateStep.Destructor:
           StopWalk();
           BodyComponent.Displacement.MaxSpeed *= Vector3.UnitZ;
           break;
@@ -1176,7 +1176,7 @@ namespace Paris.Game.Actor
           Face(Target);
           SetAnimationSpeed(IsEnraged ? EnragedMovementSpeedFactor : 1f);
           break;
-        case FSM.StateStep.Finalize:
+        case FSM.StateStep.Destructor:
           SetAnimationSpeed(1f);
           HasArmor = false;
           break;
@@ -1208,7 +1208,7 @@ namespace Paris.Game.Actor
         case FSM.StateStep.Tick:
           SetAnimationSpeed(IsEnraged ? EnragedMovementSpeedFactor : 1f);
           break;
-        case FSM.StateStep.Finalize:
+        case FSM.StateStep.Destructor:
           SetAnimationSpeed(1f);
           break;
         default:
@@ -1228,7 +1228,7 @@ namespace Paris.Game.Actor
           BodyComponent.Displacement.Acceleration = BodyComponent.Displacement.Acceleration.WithZ(GravityAcceleration);
           BodyComponent.Displacement.MaxSpeed = new Vector3(0f, 0f, GravityMaxSpeed);
           CurrentAttack = _bigBiteGrabAttack;
-          PlayAnimation(_bigBiteGrabAttack.Anim, noLoop: false, 1f);
+          PlayAnimation(_bigBiteGrabAttack.Anim, false, 1f);
 
           if (GameInfo.DebugEnemyCombat)
             Assert.Throw(Target != null, "No target to bite grab.");
@@ -1241,13 +1241,13 @@ namespace Paris.Game.Actor
           break;
         case FSM.StateStep.Tick:
           if (Animator.Finished && Animator.CurrentAnimationName == _bigBiteGrabAttack.Anim)
-            PlayAnimation(_bigBiteGrabAttack.AnimLoop, noLoop: false, 1f);
+            PlayAnimation(_bigBiteGrabAttack.AnimLoop, false, 1f);
 
           // A pending grudge reaction breaks the grab from this side.
           if (IsGrudgeReactionAvailable && Target != null)
             Target.InterruptBigBiteGrab();
           break;
-        case FSM.StateStep.Finalize:
+        case FSM.StateStep.Destructor:
           if (_wasStateInterrupted && Target != null && Target.HasAuthority)
             Target.InterruptBigBiteGrab();
 
@@ -1264,18 +1264,18 @@ namespace Paris.Game.Actor
       switch (stateStep)
       {
         case FSM.StateStep.Constructor:
-          PlayAnimation(_bigBiteGrabAttack.AnimRecovery, noLoop: false, 1f);
+          PlayAnimation(_bigBiteGrabAttack.AnimRecovery, false, 1f);
           break;
         case FSM.StateStep.Tick:
           if (Animator.Finished)
           {
-            PlayAnimation(GetIdleAnim(), noLoop: false, 1f);
+            PlayAnimation(GetIdleAnim(), false, 1f);
 
             if (HasAuthority)
               _fsm.ChangeState((byte)LeatherheadState.Retreating);
           }
           break;
-        case FSM.StateStep.Finalize:
+        case FSM.StateStep.Destructor:
           // Clears the grab attack set in StateBigBiteGrab.
           CurrentAttack = null;
           break;
@@ -1371,7 +1371,7 @@ namespace Paris.Game.Actor
                 Position = _whackAMoleTargetCurrent.Position.WithZ(Scene2d.Active.Playfield.GetHeightAtPos(_whackAMoleTargetCurrent.Position2D).Height);
                 BodyComponent.Displacement.Speed *= Vector3.UnitZ;
                 BodyComponent.Displacement.MaxSpeed *= Vector3.UnitZ;
-                PlayAnimation(GetIdleAnim(), noLoop: false, 1f);
+                PlayAnimation(GetIdleAnim(), false, 1f);
 
                 if (_whackAMoleTargetCurrent.IsOpen)
                 {
@@ -1384,7 +1384,7 @@ namespace Paris.Game.Actor
             _whackAMolePreviousFramePosition = Position;
           }
           break;
-        case FSM.StateStep.Finalize:
+        case FSM.StateStep.Destructor:
           HasArmor = false;
           CanBeMovedByClientAttack = true;
           _pushback.CanBePushedBack = true;
@@ -1413,7 +1413,7 @@ namespace Paris.Game.Actor
           // for the entire whack-a-mole sequence.
           HasArmor = true;
           CanBeMovedByClientAttack = false;
-          PlayAnimation("EnterTrap", noLoop: false, 1f);
+          PlayAnimation("EnterTrap", false, 1f);
           SetAnimationSpeed(IsEnraged ? EnragedMovementSpeedFactor : 1f);
           // Worked numbers: with the enraged factor 1.75, the first burrow lasts 1.5 / 1.75 ≈ 0.86
           // s and the later ones 1 / 1.75 ≈ 0.57 s. A factor of zero or less gives no wait.
@@ -1445,7 +1445,7 @@ namespace Paris.Game.Actor
               _fsm.ChangeState((byte)LeatherheadState.WhackAMoleAttack);
           }
           break;
-        case FSM.StateStep.Finalize:
+        case FSM.StateStep.Destructor:
           SetAnimationSpeed(1f);
           _whackAMoleTargetBurrowInto = null;
 
@@ -1519,7 +1519,7 @@ namespace Paris.Game.Actor
           }
 
           MoveInDirection(jumpDirection, WhackAMoleJumpSpeed, WhackAMoleJumpAcceleration, force: true);
-          PlayAnimation("HeadbuttUp", noLoop: false, 1f);
+          PlayAnimation("HeadbuttUp", false, 1f);
           AudioManager.Singleton.PlaySound(WhackAMoleJumpOutSound);
           HasShadow = true;
           HasArmor = true;
@@ -1552,12 +1552,12 @@ namespace Paris.Game.Actor
             else if (Animator.CurrentAnimationName != "HeadbuttFall")
             {
               // Once the boss starts falling, the trap it came out of closes.
-              PlayAnimation("HeadbuttFall", noLoop: false, 1f);
+              PlayAnimation("HeadbuttFall", false, 1f);
               _whackAMoleTargetCurrent?.Close();
             }
           }
           break;
-        case FSM.StateStep.Finalize:
+        case FSM.StateStep.Destructor:
           HasShadow = true;
           // Lets the next attack be requested right after the sequence.
           _attackCooldownTimer = 0f;

@@ -42,7 +42,7 @@ public class Leonardo : Player
             case FSM.StateStep.Constructor:
                 // Coming from SpecialRecovery flips facing first, but any horizontal input below
                 // still overrides it.
-                if (_fsm.PreviousState == (byte)States.SpecialRecovery)
+                if (_fsm.PreviousState == (byte)PlayerStates.RoundOff)
                 {
                     HorizontalFlipped = !HorizontalFlipped;
                 }
@@ -118,8 +118,8 @@ public class Leonardo : Player
                                 {
                                     CheckChangeDirection();
                                     _fsm.ChangeState((byte)(moving
-                                        ? States.StationaryAttack
-                                        : States.MovingAttack));
+                                        ? (byte)PlayerStates.StationaryAttack
+                                        : (byte)PlayerStates.MovingAttack));
                                 }
 
                                 return;
@@ -192,7 +192,7 @@ public class Leonardo : Player
                             }
                             else //Vroom vroom!
                             {
-                                _fsm.ChangeState((byte)States.Sprint);
+                                _fsm.ChangeState((byte)PlayerStates.Sprint);
                             }
                         }
                     }

@@ -149,7 +149,7 @@ public class Michelangelo : Player
                 // Only one enemy is caught per kick. While a victim is held, later hits don't
                 // re-catch. The enemy must be grounded, grabbable, knockdown-able, not KO and not
                 // armored.
-                if (enemy != null && _fsm.IsInState((byte)States.SuperFlyingKick) && _superFlyingKickVictim == null &&
+                if (enemy != null && _fsm.IsInState((byte)PlayerStates.SuperFlyingKick) && _superFlyingKickVictim == null &&
                     enemy.CanKnockdown && enemy.CanBeGrabbed && enemy.IsOnGround && !enemy.IsInStateKO &&
                     !enemy.IsCurrentlyArmored)
                 {
@@ -257,7 +257,7 @@ public class Michelangelo : Player
         switch (stateStep)
         {
             case FSM.StateStep.Constructor:
-                if (_fsm.PreviousState == (byte)States.SpecialRecovery)
+                if (_fsm.PreviousState == (byte)PlayerStates.RoundOff)
                 {
                     HorizontalFlipped = !HorizontalFlipped;
                 }
@@ -354,8 +354,8 @@ public class Michelangelo : Player
                                 {
                                     CheckChangeDirection();
                                     _fsm.ChangeState((byte)(moving
-                                        ? States.StationaryAttack
-                                        : States.MovingAttack));
+                                        ? (byte)PlayerStates.StationaryAttack
+                                        : (byte)PlayerStates.MovingAttack));
                                 }
 
                                 return;
@@ -470,7 +470,7 @@ public class Michelangelo : Player
                         }
                         else //Sprint state
                         {
-                            _fsm.ChangeState((byte)States.Sprint);
+                            _fsm.ChangeState((byte)PlayerStates.Sprint);
                         }
                     }
 

@@ -332,7 +332,7 @@ namespace Paris.Game.Actor
 						{
 							HorizontalFlipped = currentDir.X < 0;
 						}
-						else if (_fsm.PreviousState == (byte)State.SUPER_FLYING_KICK) // Mostly for the spin jump
+						else if (_fsm.PreviousState == (byte)PlayerStates.RoundOff) // Mostly for the spin jump
 						{
 							HorizontalFlipped = !HorizontalFlipped;
 						}
@@ -404,7 +404,7 @@ namespace Paris.Game.Actor
 									if (TryStartAttack(hasHorizontalInput ? _stationaryAttack : _movingAttack))
 									{
 										CheckChangeDirection();
-										_fsm.ChangeState(hasHorizontalInput ? (byte)State.AIRBORNE_ATTACK : (byte)State.MOVING_AIRBORNE_ATTACK);
+										_fsm.ChangeState(hasHorizontalInput ? (byte)PlayerStates.StationaryAttack : (byte)PlayerStates.MovingAttack);
 									}
 									return;
 								}
@@ -419,7 +419,7 @@ namespace Paris.Game.Actor
 							}
 							else
 							{
-								_fsm.ChangeState((byte)State.RUNNING);
+								_fsm.ChangeState((byte)PlayerStates.Sprint);
 							}
 						}
 

@@ -221,7 +221,7 @@ namespace Paris.Game.Actor
 
             // Only records the hit. StateDiveKick's Update performs the bounce once the state can
             // change.
-            if (_currentAttackDamageInfo != null && _currentAttackDamageInfo.HasHit && _fsm.IsInState((byte)PlayerState.DiveKick))
+            if (_currentAttackDamageInfo != null && _currentAttackDamageInfo.HasHit && _fsm.IsInState((byte)PlayerStates.DiveKick))
             {
                 _wantsToJumpAfterDiveKick = true;
             }
@@ -231,7 +231,7 @@ namespace Paris.Game.Actor
         {
             _hasAirDodged = true;
 
-            _fsm.ChangeState((byte)PlayerState.Backflip);
+            _fsm.ChangeState((byte)PlayerStates.Backflip);
         }
 
         public override void AnimationMessageReceived(AnimatedObject2d animator, string messageName)
@@ -243,7 +243,7 @@ namespace Paris.Game.Actor
                 case "Landed":
                     // A "Landed" message while still airborne in a backflip puts gravity back on
                     // Z, so the character keeps falling.
-                    if (_fsm.CurrentState == (byte)PlayerState.Backflip && !OnGround)
+                    if (_fsm.CurrentState == (byte)PlayerStates.Backflip && !OnGround)
                         BodyComponent.Displacement.Acceleration = BodyComponent.Displacement.Acceleration.WithZ(GravityAcceleration);
                     break;
                 case "OverlayStart":
@@ -318,7 +318,7 @@ namespace Paris.Game.Actor
                     // changes apply to both.
                     _skateUnderlay.Animator.AnimColor = Animator.AnimColor;
                     break;
-                case FSM.StateStep.Finalize:
+                case FSM.StateStep.Destructor:
                     _skateUnderlay.Animator.AnimColor = Animator.AnimColor;
                     break;
             }
@@ -371,7 +371,7 @@ namespace Paris.Game.Actor
                         // Flipped before the speed is computed, so HorizontalValue sends the
                         // bounce away from the kicked foe.
                         HorizontalFlipped = !HorizontalFlipped;
-                        _fsm.ChangeState((byte)PlayerState.Jump);
+                        _fsm.ChangeState((byte)PlayerStates.Jump);
 
                         BodyComponent.Displacement.Speed = new Vector3(DiveKickJumpHorizontalSpeed * HorizontalValue, 0f, DiveKickJumpVerticalSpeed);
                         // Caps the planar speed at the launch values but keeps the existing
@@ -382,7 +382,7 @@ namespace Paris.Game.Actor
 
                     }
                     break;
-                case FSM.StateStep.Finalize:
+                case FSM.StateStep.Destructor:
                     // Cleared on every exit so a hit from this dive kick cannot trigger a bounce
                     // in a later one.
                     _wantsToJumpAfterDiveKick = false;
@@ -436,9 +436,9 @@ namespace Paris.Game.Actor
                     _wallJumpMovementDelayTimer -= deltaTime;
                     _diveKickBounceMovementDelayTimer -= deltaTime;
                     break;
-                case FSM.StateStep.Finalize:
+                case FSM.StateStep.Destructor:
                     // Prevent others situations from interacting with this delay
-                    if (_fsm.NextState != (byte)PlayerState.Fall)
+                    if (_fsm.NextState != (byte)PlayerStates.Fall)
                     {
                         // Going from Jump to Fall keeps both delays, so one delay spans the whole
                         // arc. Any other exit clears them.
@@ -482,9 +482,9 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case FSM.StateStep.Finalize:
+                case FSM.StateStep.Destructor:
                     // Prevent others situations from interacting with this delay
-                    if (_fsm.NextState != (byte)PlayerState.Fall)
+                    if (_fsm.NextState != (byte)PlayerStates.Fall)
                     {
                         // The bounce flag also survives into Fall; StateFall clears it on every
                         // exit.
@@ -510,7 +510,7 @@ namespace Paris.Game.Actor
                     _wallJumpMovementDelayTimer -= deltaTime;
                     _diveKickBounceMovementDelayTimer -= deltaTime;
                     break;
-                case FSM.StateStep.Finalize:
+                case FSM.StateStep.Destructor:
                     _wallJumpMovementDelayTimer = 0f;
                     _diveKickBounceMovementDelayTimer = 0f;
                     break;
@@ -539,7 +539,7 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case FSM.StateStep.Finalize:
+                case FSM.StateStep.Destructor:
                     _isJumpAfterDiveKick = false;
                     break;
             }
@@ -571,7 +571,7 @@ namespace Paris.Game.Actor
                         _canSpawnVehicleFX = false;
                     }
                     break;
-                case FSM.StateStep.Finalize:
+                case FSM.StateStep.Destructor:
                     if (!IsMutationApplied && VehicleType != VehicleType.None)
                     {
                         _isCustomVehicleAnimatorAnim = false;
@@ -624,7 +624,7 @@ namespace Paris.Game.Actor
                         _vehicleBrakeTime = 0f;
                     }
                     break;
-                case FSM.StateStep.Finalize:
+                case FSM.StateStep.Destructor:
                     if (!IsMutationApplied && VehicleType != VehicleType.None)
                     {
                         _isCustomVehicleAnimatorAnim = false;
@@ -655,7 +655,7 @@ namespace Paris.Game.Actor
                     // its signed horizontal speed is kept and must be read before ResetSpeed
                     // clears it.
                     _superDiveKickHorizontalSpeedOverride = default;
-                    if (_fsm.PreviousState == (byte)PlayerState.Backflip)
+                    if (_fsm.PreviousState == (byte)PlayerStates.Backflip)
                     {
                         _superDiveKickHorizontalSpeedOverride = BodyComponent.Displacement.Speed.X;
                     }
@@ -694,7 +694,7 @@ namespace Paris.Game.Actor
 
                     if (attackEnded)
                     {
-                        _fsm.ChangeState((byte)PlayerState.Fall);
+                        _fsm.ChangeState((byte)PlayerStates.Fall);
                     }
                     else if (_currentAttackState == Character.AttackStates.Delivery && prevAttackState != Character.AttackStates.Delivery)
                     {
@@ -705,7 +705,7 @@ namespace Paris.Game.Actor
                         BodyComponent.Displacement.Acceleration = BodyComponent.Displacement.Acceleration.WithZ(SuperDiveKickGravity);
                     }
                     break;
-                case FSM.StateStep.Finalize:
+                case FSM.StateStep.Destructor:
                     StopAttack();
 
                     // Runs after StopAttack, on every exit from the dive.
@@ -742,7 +742,7 @@ namespace Paris.Game.Actor
                         // whatever entering Jump does to facing, the wall jump leaves facing away
                         // from the wall.
                         bool nextHorizontalFlippedState = HorizontalFlipped;
-                        _fsm.ChangeState((byte)PlayerState.Jump);
+                        _fsm.ChangeState((byte)PlayerStates.Jump);
                         HorizontalFlipped = nextHorizontalFlippedState;
 
                         // Set after the state change: horizontal push away from the wall, plus the
@@ -762,7 +762,7 @@ namespace Paris.Game.Actor
                         _wallJumpMovementDelayTimer = WallJumpMovementDelay;
                     }
                     break;
-                case FSM.StateStep.Finalize:
+                case FSM.StateStep.Destructor:
                     AnimationOffset = Vector3.Zero;
                     break;
             }
@@ -778,7 +778,7 @@ namespace Paris.Game.Actor
             {
                 case FSM.StateStep.Constructor:
                     // Flip the right way before doing the attack
-                    if (_fsm.PreviousState == (byte)PlayerState.SuperFlyingKick)
+                    if (_fsm.PreviousState == (byte)PlayerStates.SuperFlyingKick)
                     {
                         HorizontalFlipped = !HorizontalFlipped;
                     }
@@ -854,7 +854,7 @@ namespace Paris.Game.Actor
                                 if (TryStartAttack(stationary ? _stationaryAttack : _movingAttack))
                                 {
                                     CheckChangeDirection();
-                                    _fsm.ChangeState((byte)(stationary ? PlayerState.Idle : PlayerState.Walk));
+                                    _fsm.ChangeState((byte)(stationary ? (byte)PlayerStates.Idle : (byte)PlayerStates.Walk));
                                 }
 
                                 break;
@@ -936,7 +936,7 @@ namespace Paris.Game.Actor
                         if (IsOnGround)
                         {
                             if (DoSprintCheck(hasMoved))
-                                _fsm.ChangeState((byte)PlayerState.Fall);
+                                _fsm.ChangeState((byte)PlayerStates.Fall);
                             else
                                 SelectMovementState(true);
                         }
@@ -947,7 +947,7 @@ namespace Paris.Game.Actor
                             SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint, VehicleSparkPhase.Loop);
                     }
                     break;
-                case FSM.StateStep.Finalize:
+                case FSM.StateStep.Destructor:
                     // The attack may carry into the next state if that state is an attack.
                     StopAttack(IsNextStateAnAttackState);
                     SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint, VehicleSparkPhase.End);

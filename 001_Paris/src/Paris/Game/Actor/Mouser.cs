@@ -76,9 +76,9 @@ public class Mouser : JumperGrabber
         base.Init();
 
         if (!ContextManager.Singleton.EditorMode) {
-            _meleeAttack = AttackList.Singleton.GetAttack("MouserAttack");
-            _chargeAttack = AttackList.Singleton.GetAttack("MouserCharge");
-            _grabAttack = AttackList.Singleton.GetAttack("MouserGrab");   
+            _meleeAttack = (EnemyAttackStats)AttackList.Singleton.GetAttack("MouserAttack");
+            _chargeAttack = (EnemyAttackStats)AttackList.Singleton.GetAttack("MouserCharge");
+            _grabAttack = (EnemyAttackStats)AttackList.Singleton.GetAttack("MouserGrab");   
         }
     }
 

@@ -1,3 +1,4 @@
+using Range = CalteRia.Types.Range;
 using Helpshift;
 using Microsoft.Xna.Framework;
 using CalteRia;
@@ -130,16 +131,16 @@ namespace Paris.Game.Actor
                 // Survival kids mode skips KO even when a reviver exists.
                 if (GameInfo.Singleton.GameMode != ParisGame.GameMode.Survival || !GameInfo.Singleton.SurvivalInfo.KidsMode)
                 {
-                    _fsm.ChangeState((byte)PlayerState.Ko);
+                    _fsm.ChangeState((byte)PlayerStates.KO);
                 }
                 else
                 {
-                    _fsm.ChangeState((byte)PlayerState.Dead);
+                    _fsm.ChangeState((byte)PlayerStates.KO_BNO);
                 }
             }
             else
             {
-                _fsm.ChangeState((byte)PlayerState.Dead);
+                _fsm.ChangeState((byte)PlayerStates.KO_BNO);
             }
         }
 
@@ -147,16 +148,16 @@ namespace Paris.Game.Actor
         {
             // The state is only changed when different, so the current state is not restarted
             // every tick.
-            if (HandleMovement(_fsm.CurrentState == (byte)PlayerState.Idle))
+            if (HandleMovement(_fsm.CurrentState == (byte)PlayerStates.Idle))
             {
-                if (_fsm.CurrentState != (byte)PlayerState.Walking)
+                if (_fsm.CurrentState != (byte)PlayerStates.Walk)
                 {
-                    _fsm.ChangeState((byte)PlayerState.Walking);
+                    _fsm.ChangeState((byte)PlayerStates.Walk);
                 }
             }
-            else if (canGoIdle && _fsm.CurrentState != (byte)PlayerState.Idle)
+            else if (canGoIdle && _fsm.CurrentState != (byte)PlayerStates.Idle)
             {
-                _fsm.ChangeState((byte)PlayerState.Idle);
+                _fsm.ChangeState((byte)PlayerStates.Idle);
             }
         }
 
@@ -264,7 +265,7 @@ namespace Paris.Game.Actor
             base.ProcessAttackBoxCollisionsDetected(victim, vulnerabilityBoxIndexes);
             if (_currentSandwichAttackInfo != null)
             {
-                if (_fsm.IsInState((byte)PlayerState.SandwichAttack))
+                if (_fsm.IsInState((byte)PlayerStates.SandwichAttack))
                 {
                     if (_currentSandwichAttackInfo.Victim != victim)
                     {
@@ -419,7 +420,7 @@ namespace Paris.Game.Actor
             }
         }
 
-        protected override void StopAttack(bool isContinuingAttack)
+        protected override void StopAttack(bool isContinuingAttack = false)
         {
             base.StopAttack(isContinuingAttack);
         }
@@ -527,7 +528,7 @@ namespace Paris.Game.Actor
             _heavyAttackTriggerTimer = 0f;
         }
 
-        public bool CheckHeavyAttack(float deltaTime, bool onlyTestRiseKick, bool inRecoveryOnly = false)
+        public bool CheckHeavyAttack(float deltaTime, bool onlyTestRiseKick = false, bool inRecoveryOnly = false)
         {
             if (!HasAuthority)
             {
@@ -555,7 +556,7 @@ namespace Paris.Game.Actor
                 bool shouldRiseKick = ShouldRiseKick();
                 // The rising kick takes priority over the heavy attack and is allowed once per
                 // aerial sequence.
-                if (!IsFrozen && shouldRiseKick && canHitInRecoveryOrNotAttacking && !_isSuperJump && !_hasDoneAerialRisingKick && !_fsm.IsInState((byte)PlayerState.RisingKick))
+                if (!IsFrozen && shouldRiseKick && canHitInRecoveryOrNotAttacking && !_isSuperJump && !_hasDoneAerialRisingKick && !_fsm.IsInState((byte)PlayerStates.RisingKick))
                 {
                     /// First check for rising kick
                     Vector2 dir = GetDirection();
@@ -570,7 +571,7 @@ namespace Paris.Game.Actor
                         {
                             HorizontalFlipped = dir.X < 0f;
                         }
-                        _fsm.ChangeState((byte)PlayerState.RisingKick);
+                        _fsm.ChangeState((byte)PlayerStates.RisingKick);
                     }
                 }
                 else if (!onlyTestRiseKick)
@@ -599,7 +600,7 @@ namespace Paris.Game.Actor
                                     {
                                         HorizontalFlipped = dir.X < 0f;
                                     }
-                                    _fsm.ChangeState((byte)PlayerState.HeavyAttack);
+                                    _fsm.ChangeState((byte)PlayerStates.HeavySwingCharging);
                                 }
                             }
                         }
@@ -684,7 +685,7 @@ namespace Paris.Game.Actor
                     {
                         if (TryStartAttack(_specialAttack))
                         {
-                            _fsm.ChangeState((byte)PlayerState.SpecialAttack);
+                            _fsm.ChangeState((byte)PlayerStates.SpecialAttack);
                             return true;
                         }
                         return false;
@@ -702,7 +703,7 @@ namespace Paris.Game.Actor
                 if (!IsFrozen && IsOnGround && canHitInRecoveryOrNotAttacking)
                 {
                     // Radical mode is entered through the Taunt state.
-                    _fsm.ChangeState((byte)PlayerState.Taunt);
+                    _fsm.ChangeState((byte)PlayerStates.Taunt);
                     return true;
                 }
             }
@@ -730,7 +731,7 @@ namespace Paris.Game.Actor
             return FindStatusEffect(effectType) != null;
         }
 
-        public void AddStatusEffect(StatusEffectTypes effectType, float? duration)
+        public void AddStatusEffect(StatusEffectTypes effectType, float? duration = null)
         {
             // Mid-change KO is let through so an effect added while the FSM is switching is not
             // lost.
@@ -835,7 +836,7 @@ namespace Paris.Game.Actor
                     // While Whirlwind is active only Whirlwind counts down, and nothing counts
                     // down during KO or the SlayerWhirlwind state. Expiry is still checked every
                     // tick.
-                    if ((!HasStatusEffect(StatusEffectTypes.Whirlwind) || effect.Type == StatusEffectTypes.Whirlwind) && !IsKO && !_fsm.IsInState((byte)PlayerState.SlayerWhirlwind))
+                    if ((!HasStatusEffect(StatusEffectTypes.Whirlwind) || effect.Type == StatusEffectTypes.Whirlwind) && !IsKO && !_fsm.IsInState((byte)PlayerStates.WhirlwindAttack))
                     {
                         effect.TimeRemaining -= deltaTime;
                     }
@@ -869,11 +870,11 @@ namespace Paris.Game.Actor
                 // With zero HP to give, the exhausted variant plays instead.
                 if (_cheerUpHPTransfered > 0)
                 {
-                    _fsm.ChangeState((byte)PlayerState.CheerUp);
+                    _fsm.ChangeState((byte)PlayerStates.CheerUp);
                 }
                 else
                 {
-                    _fsm.ChangeState((byte)PlayerState.CheerUpExhausted);
+                    _fsm.ChangeState((byte)PlayerStates.CheeredUpNoEffect);
                 }
             }
         }

@@ -305,7 +305,7 @@ namespace Paris.Game.Actor
             // Sprinting is refused during an aerial attack even when the input qualifies.
             if (TrySprint(checkInMovement) && !IsInAerialAttack)
             {
-                _fsm.ChangeState(StateEnum.Sprint);
+                _fsm.ChangeState((byte)PlayerStates.Sprint);
                 return true;
             }
 
@@ -350,7 +350,7 @@ namespace Paris.Game.Actor
 
         public void ForceIdle()
         {
-            _fsm.ChangeState(StateEnum.Idle);
+            _fsm.ChangeState((byte)PlayerStates.Idle);
         }
 
         public void StartHowToPlayHop(Vector3 start, Vector3 end, Vector3 control, float duration, bool restoreCollisions)
@@ -380,7 +380,7 @@ namespace Paris.Game.Actor
             {
                 if (TryStartAttack(_whirlwindAttack))
                 {
-                    _fsm.ChangeState(StateEnum.GroundAttack);
+                    _fsm.ChangeState((byte)PlayerStates.WhirlwindAttack);
                     return;
                 }
             }
@@ -391,11 +391,11 @@ namespace Paris.Game.Actor
             }
             else if (ShouldJump())
             {
-                _fsm.ChangeState(StateEnum.Jump);
+                _fsm.ChangeState((byte)PlayerStates.Jump);
             }
             else if (!IsFrozen && !OnGround)
             {
-                _fsm.ChangeState(StateEnum.Drop);
+                _fsm.ChangeState((byte)PlayerStates.Fall);
             }
             else if (ShouldAttack())
             {
@@ -424,7 +424,7 @@ namespace Paris.Game.Actor
                             {
                                 #region It's time for sandwich attack
                                 _currentSandwichAttackInfo.OtherPlayer.DoSandwichAttack();
-                                _fsm.ChangeState(StateEnum.SandwichAttack);
+                                _fsm.ChangeState((byte)PlayerStates.SandwichAttack);
                                 #endregion
                             }
                             else
@@ -438,7 +438,7 @@ namespace Paris.Game.Actor
                                     // The throw target is replicated only when this player can
                                     // replicate.
                                     _replicateTubularSpinPlayerToThrow = CanReplicate;
-                                    _fsm.ChangeState(StateEnum.TubularSpin);
+                                    _fsm.ChangeState((byte)PlayerStates.TubularSpinThrower);
                                     #endregion
                                 }
                                 else
@@ -449,7 +449,7 @@ namespace Paris.Game.Actor
                                     {
                                         #region It's time for homerun attack
                                         _currentSandwichAttackInfo = null;
-                                        _fsm.ChangeState(StateEnum.HomerunAttack);
+                                        _fsm.ChangeState((byte)PlayerStates.HomerunAttack);
                                         #endregion
                                     }
                                     else
@@ -457,14 +457,14 @@ namespace Paris.Game.Actor
                                         // The victim is shared with the partner so a later attack
                                         // from them can complete the sandwich.
                                         _currentSandwichAttackInfo?.OtherPlayer?.SetSandwichAttackInfo(this, _currentSandwichAttackInfo);
-                                        _fsm.ChangeState(StateEnum.GroundAttack);
+                                        _fsm.ChangeState((byte)PlayerStates.WhirlwindAttack);
                                     }
                                 }
                             }
                         }
                         else
                         {
-                            _fsm.ChangeState(StateEnum.AirAttack);
+                            _fsm.ChangeState((byte)PlayerStates.AerialAttack);
                         }
                     }
                 }
@@ -475,22 +475,22 @@ namespace Paris.Game.Actor
                 // happens.
                 if (CanUseRadicalMode)
                 {
-                    _fsm.ChangeState(StateEnum.RadicalMode);
+                    _fsm.ChangeState((byte)PlayerStates.RadicalModeStart);
                 }
                 else if (CanUseTaunt)
                 {
-                    _fsm.ChangeState(StateEnum.Taunt);
+                    _fsm.ChangeState((byte)PlayerStates.Taunt);
                 }
             }
             else if (ShouldRevive())
             {
-                _fsm.ChangeState(StateEnum.ReviveInstigator);
+                _fsm.ChangeState((byte)PlayerStates.Revive);
             }
             else if (ShouldCheerUp())
             {
-                _fsm.ChangeState(StateEnum.CheerUpInstigator);
+                _fsm.ChangeState((byte)PlayerStates.CheerUp);
             }
-            else if (CheckHeavyAttack(deltaTime, checkAerialDir: false, checkNeutral: false))
+            else if (CheckHeavyAttack(deltaTime, false, false))
             {
                 // NOP
             }
@@ -510,7 +510,7 @@ namespace Paris.Game.Actor
                         HorizontalFlipped = (stickDir.X < 0);
                     }
 
-                    _fsm.ChangeState(StateEnum.SuperDiveKickStart);
+                    _fsm.ChangeState((byte)PlayerStates.RisingKick);
                 }
 
                 // This falls back to movement if the rising kick did not start.

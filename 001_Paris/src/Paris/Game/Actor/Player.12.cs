@@ -80,14 +80,14 @@ namespace Paris.Game.Actor
 
             // Warping in, fidgeting and room exits can move the player outside the scene on
             // purpose, so they are ignored here.
-            if (_fsm.IsInState((int)StateIndex.WarpIn) || _fsm.IsInState((int)StateIndex.Fidget) || IsDoingRoomExit)
+            if (_fsm.IsInState((byte)PlayerStates.Cutscene) || _fsm.IsInState((byte)PlayerStates.LevelCelebration) || IsDoingRoomExit)
             {
                 return;
             }
 
             // A Z of -128 or below means the player dropped into a hole. The FallInHole check
             // keeps an ongoing fall from being restarted.
-            if (Position.Z <= -128f && !_fsm.IsInState((int)StateIndex.FallInHole))
+            if (Position.Z <= -128f && !_fsm.IsInState((byte)PlayerStates.FallInHole))
             {
                 // Fall damage is armed only outside auto-scroll sections, while not KO, and when
                 // GamePInfo.CanVote is false.
@@ -97,14 +97,14 @@ namespace Paris.Game.Actor
                 }
                 // A player already climbing out is put back on the climb-out point with speed
                 // cleared, rather than falling again.
-                if (_fsm.IsInState((int)StateIndex.ClimbOut))
+                if (_fsm.IsInState((byte)PlayerStates.FallInHole))
                 {
                     TeleportToClimbOutPosition(true);
                     BodyComponent.Displacement.ResetSpeed();
                 }
                 else
                 {
-                    _fsm.ChangeState((int)StateIndex.FallInHole);
+                    _fsm.ChangeState((byte)PlayerStates.FallInHole);
                 }
             }
         }
@@ -154,12 +154,12 @@ namespace Paris.Game.Actor
             {
                 // In the tutorial the move goes through a dramatic pause, and the pause then moves
                 // on to the stored state.
-                _howToPlayDramaticPauseNextState = (byte)StateIndex.RollAction;
-                _fsm.ChangeState((int)StateIndex.HowToPlayDramaticPause);
+                _howToPlayDramaticPauseNextState = (byte)PlayerStates.GetUp;
+                _fsm.ChangeState((byte)PlayerStates.HowToPlayDramaticPause);
             }
             else
             {
-                _fsm.ChangeState((int)StateIndex.RollAction);
+                _fsm.ChangeState((byte)PlayerStates.GetUp);
             }
         }
 
@@ -172,12 +172,12 @@ namespace Paris.Game.Actor
             MessageSystem.Singleton.SendMessage(null, (int)GameMessageType.PlayerAction, new PlayerActionMessageExtraInfo("EscapeRoll"));
             if (howToPlayFlag)
             {
-                _howToPlayDramaticPauseNextState = (byte)StateIndex.Hit;
-                _fsm.ChangeState((int)StateIndex.HowToPlayDramaticPause);
+                _howToPlayDramaticPauseNextState = (byte)PlayerStates.Roll;
+                _fsm.ChangeState((byte)PlayerStates.HowToPlayDramaticPause);
             }
             else
             {
-                _fsm.ChangeState((int)StateIndex.Hit);
+                _fsm.ChangeState((byte)PlayerStates.Roll);
             }
         }
 
@@ -343,12 +343,12 @@ namespace Paris.Game.Actor
             {
                 // The morph state takes over completion. Otherwise the mutation is applied at once
                 // and the player returns to Idle.
-                _fsm.ChangeState(StateIndex.MutationMorph);
+                _fsm.ChangeState((byte)PlayerStates.MutationMorph);
             }
             else
             {
                 OnActivateMutationComplete(keepOldMutationHP);
-                _fsm.ChangeState(StateIndex.Idle);
+                _fsm.ChangeState((byte)PlayerStates.Idle);
             }
         }
 
@@ -433,7 +433,7 @@ namespace Paris.Game.Actor
             // OnDeactivateMutationComplete already requests Idle. The RollAction request below is
             // issued after it.
             OnDeactivateMutationComplete();
-            _fsm.ChangeState(StateIndex.RollAction);
+            _fsm.ChangeState((byte)PlayerStates.MutationMorph);
         }
 
         void OnDeactivateMutationComplete()
@@ -457,7 +457,7 @@ namespace Paris.Game.Actor
             SendMessageAll((int)GameMessageType.PlayerMutationEnd, new PlayerLocalMutationMessageInfo(this, _mutation.Info));
             UnloadMutation();
             StartTintedFlashEffect(CharacterInfo.ReviveFlash, TintedFlashFX.LoopType.PlayOnce);
-            _fsm.ChangeState(StateIndex.Idle);
+            _fsm.ChangeState((byte)PlayerStates.Idle);
         }
 
         public void StartMutationAttack(PlayerAttackStats attack)
@@ -470,7 +470,7 @@ namespace Paris.Game.Actor
             _mutationNextAttack = attack;
             // Only the authority marks the chosen attack for replication.
             _replicateMutationNextAttack = HasAuthority;
-            _fsm.ChangeState(StateIndex.MutationAttack);
+            _fsm.ChangeState((byte)PlayerStates.MutationAttack);
         }
 
         public void StartMutationPose(string animationName)
@@ -480,7 +480,7 @@ namespace Paris.Game.Actor
                 return;
             }
             _mutation.PoseAnimation = animationName;
-            _fsm.ChangeState(StateIndex.MutationPose);
+            _fsm.ChangeState((byte)PlayerStates.MutationPose);
         }
 
         public override void LogDump()
@@ -500,7 +500,7 @@ namespace Paris.Game.Actor
             {
                 case FSM.StateStep.Constructor:
                     StartHandleRunToIdle();
-                    if (_fsm.PreviousState == (int)StateIndex.Sprint)
+                    if (_fsm.PreviousState == (byte)PlayerStates.Sprint)
                     {
                         BodyComponent.Displacement.Acceleration = new Vector3(SprintDeceleration, SprintDeceleration, GravityAcceleration);
 
@@ -637,14 +637,14 @@ namespace Paris.Game.Actor
                     }
                     if (IsKO)
                     {
-                        _fsm.ChangeState(StateIndex.Fall);
+                        _fsm.ChangeState((byte)PlayerStates.Fall);
                         return;
                     }
                     if (HasStatusEffect(StatusEffectTypes.Whirlwind))
                     {
                         if (TryStartAttack(_whirlwindAttack))
                         {
-                            _fsm.ChangeState(StateIndex.WhirlwindAttack);
+                            _fsm.ChangeState((byte)PlayerStates.WhirlwindAttack);
                             return;
                         }
                     }
@@ -655,7 +655,7 @@ namespace Paris.Game.Actor
                     }
                     else if (ShouldJump())
                     {
-                        _fsm.ChangeState(StateIndex.Jump);
+                        _fsm.ChangeState((byte)PlayerStates.Jump);
                         return;
                     }
                     else if (ShouldTaunt())
@@ -664,18 +664,18 @@ namespace Paris.Game.Actor
                         // neither is possible, so later checks are skipped this frame.
                         if (CanUseRadicalMode)
                         {
-                            _fsm.ChangeState(StateIndex.Trans_Touch);
+                            _fsm.ChangeState((byte)PlayerStates.RadicalModeStart);
                             return;
                         }
                         else if (CanUseTaunt)
                         {
-                            _fsm.ChangeState(StateIndex.Taunt);
+                            _fsm.ChangeState((byte)PlayerStates.Taunt);
                         }
                         return;
                     }
                     else if (!OnGround)
                     {
-                        _fsm.ChangeState(StateIndex.InAir);
+                        _fsm.ChangeState((byte)PlayerStates.Fall);
                         return;
                     }
                     else if (ShouldAttack())
@@ -705,7 +705,7 @@ namespace Paris.Game.Actor
                                     _currentSandwichAttackInfo.OtherPlayer.CanOtherStartSandwichAttack)
                                 {
                                     _currentSandwichAttackInfo.OtherPlayer.DoSandwichAttack();
-                                    _fsm.ChangeState(StateIndex.SandwichAttack);
+                                    _fsm.ChangeState((byte)PlayerStates.SandwichAttack);
                                 }
                                 else
                                 {
@@ -715,19 +715,19 @@ namespace Paris.Game.Actor
                                         // A homerun replaces the sandwich, so the pending sandwich
                                         // info is dropped.
                                         _currentSandwichAttackInfo = null;
-                                        _fsm.ChangeState(StateIndex.HomerunAttack);
+                                        _fsm.ChangeState((byte)PlayerStates.HomerunAttack);
                                         return;
                                     }
                                     // Shares the found victim with the other player so that their
                                     // next attack can pair up with this one.
                                     _currentSandwichAttackInfo?.OtherPlayer?.SetSandwichAttackInfo(this, _currentSandwichAttackInfo);
-                                    _fsm.ChangeState(StateIndex.Attack);
+                                    _fsm.ChangeState((byte)PlayerStates.SandwichAttack);
                                     return;
                                 }
                             }
                             else
                             {
-                                _fsm.ChangeState(StateIndex.BackKickAttack);
+                                _fsm.ChangeState((byte)PlayerStates.BackKickAttack);
                                 return;
                             }
 
@@ -746,7 +746,7 @@ namespace Paris.Game.Actor
                         {
                             if (TryStartAttack(_specialAttack))
                             {
-                                _fsm.ChangeState(StateIndex.SpecialAttack);
+                                _fsm.ChangeState((byte)PlayerStates.SpecialAttack);
                             }
                         }
                         // Returns even when TryStartAttack fails, so a refused special blocks the
@@ -755,12 +755,12 @@ namespace Paris.Game.Actor
                     }
                     else if (ShouldRevive())
                     {
-                        _fsm.ChangeState(StateIndex.Revive);
+                        _fsm.ChangeState((byte)PlayerStates.Revive);
                         return;
                     }
                     else if (ShouldCheerUp())
                     {
-                        _fsm.ChangeState(StateIndex.CheerUp);
+                        _fsm.ChangeState((byte)PlayerStates.CheerUp);
                         return;
                     }
                     else if (DoSprintCheck(true))
@@ -775,7 +775,7 @@ namespace Paris.Game.Actor
                         }
                         else if (_sprintDigitalDoubleTapTimer <= 0.0f && (SettingsSaveGame.StaticSprintOnAnalogFlick || _sprintAnalogDoubleTapTimer <= 0.0f))
                         {
-                            _fsm.ChangeState(StateIndex.Idle);
+                            _fsm.ChangeState((byte)PlayerStates.Idle);
                             return;
                         }
                     }
@@ -797,7 +797,7 @@ namespace Paris.Game.Actor
                                         // reach here, and a zero X keeps the current facing.
                                         HorizontalFlipped = dir.X < 0.0f;
                                     }
-                                    _fsm.ChangeState(StateIndex.HeavyAttack);
+                                    _fsm.ChangeState((byte)PlayerStates.HeavySwingCharging);
                                     return;
                                 }
                             }
@@ -829,7 +829,7 @@ namespace Paris.Game.Actor
                                 {
                                     _grabTarget = grabVictim;
                                     _replicateGrabTarget = true;
-                                    _fsm.ChangeState(StateIndex.GrabWalk);
+                                    _fsm.ChangeState((byte)PlayerStates.Grab);
                                     return;
                                 }
                             }
@@ -840,7 +840,7 @@ namespace Paris.Game.Actor
                     EndWalking();
                     // A turn still in progress is completed by flipping the facing, unless the
                     // next state is Idle, which keeps the turn flag.
-                    if (IsTurningAround && _fsm.NextState != (int)StateIndex.Idle)
+                    if (IsTurningAround && _fsm.NextState != (byte)PlayerStates.Idle)
                     {
                         HorizontalFlipped = !HorizontalFlipped;
                         IsTurningAround = false;

@@ -114,7 +114,7 @@ namespace Paris.Game.Actor
 							DoBackflipOrRoundoff(direction);
 							return;
 						}
-						else if (ShouldSpecialAttack(onGroundOnly: true))
+						else if (ShouldSpecialAttack(true))
 						{
 							if (IsMutationApplied)
 							{
@@ -380,7 +380,7 @@ namespace Paris.Game.Actor
 						{
 							if (Animator.CurrentAnimationName == "JumpUp")
 							{
-								PlayAnimation("JumpRoll", loop: false);
+								PlayAnimation("JumpRoll", false);
 							}
 						}
 
@@ -430,7 +430,7 @@ namespace Paris.Game.Actor
 						{
 							_fsm.ChangeState((byte)5);
 						}
-						else if (ShouldSpecialAttack(onGroundOnly: true))
+						else if (ShouldSpecialAttack(true))
 						{
 							if (IsMutationApplied)
 							{
@@ -609,7 +609,7 @@ namespace Paris.Game.Actor
 							_fsm.ChangeState((byte)5);
 						}
 					}
-					else if (ShouldSpecialAttack(onGroundOnly: true))
+					else if (ShouldSpecialAttack(true))
 					{
 						if (IsMutationApplied)
 						{

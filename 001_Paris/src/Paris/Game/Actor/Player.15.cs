@@ -41,7 +41,7 @@ namespace Paris.Game.Actor
                         if (_currentSandwichAttackInfo.CanStartAttack)
                         {
                             _wasStateInterrupted = false;
-                            _fsm.ChangeState((byte)PlayerState.SandwichAttack);
+                            _fsm.ChangeState((byte)PlayerStates.SandwichAttack);
                             // This return also skips BaseStateAttack for this frame.
                             return;
                         }
@@ -177,7 +177,7 @@ namespace Paris.Game.Actor
                         bool joystickDirectionNotZero = GetDirection() != Vector2.Zero;
                         if (!DoSprintCheck(joystickDirectionNotZero))
                         {
-                            _fsm.ChangeState((byte)PlayerState.MoveLand);
+                            _fsm.ChangeState((byte)PlayerStates.Land);
                             return;
                         }
                     }
@@ -204,7 +204,7 @@ namespace Paris.Game.Actor
                         bool joystickDirectionNotZero = GetDirection() != Vector2.Zero;
                         if (!DoSprintCheck(joystickDirectionNotZero))
                         {
-                            _fsm.ChangeState((byte)PlayerState.MoveLand);
+                            _fsm.ChangeState((byte)PlayerStates.Land);
                             return;
                         }
                     }
@@ -231,7 +231,7 @@ namespace Paris.Game.Actor
                         bool joystickDirectionNotZero = GetDirection() != Vector2.Zero;
                         if (!DoSprintCheck(joystickDirectionNotZero))
                         {
-                            _fsm.ChangeState((byte)PlayerState.MoveLand);
+                            _fsm.ChangeState((byte)PlayerStates.Land);
                             return;
                         }
                     }
@@ -264,7 +264,7 @@ namespace Paris.Game.Actor
                         bool joystickDirectionNotZero = GetDirection() != Vector2.Zero;
                         if (!DoSprintCheck(joystickDirectionNotZero))
                         {
-                            _fsm.ChangeState((byte)PlayerState.MoveLand);
+                            _fsm.ChangeState((byte)PlayerStates.Land);
                             return;
                         }
                     }
@@ -481,7 +481,7 @@ namespace Paris.Game.Actor
                     if (_tubularSpinPlayerToThrow == null || (Animator.Finished && isReadying) || _localTimer <= 0)
                     {
                         _wasStateInterrupted = false;
-                        _fsm.ChangeState((byte)PlayerState.MoveStepDash);
+                        _fsm.ChangeState((byte)PlayerStates.Idle);
                         return;
                     }
                     break;
@@ -534,7 +534,7 @@ namespace Paris.Game.Actor
 
                     if (HasAuthority && (_tubularSpinThrownPartner == null || _localTimer <= 0))
                     {
-                        _fsm.ChangeState((byte)PlayerState.MoveStepDash);
+                        _fsm.ChangeState((byte)PlayerStates.Idle);
                         return;
                     }
                     

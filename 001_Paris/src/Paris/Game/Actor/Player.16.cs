@@ -214,7 +214,7 @@ public partial class Player : Character, IPlayer
                     }
                     else if (ShouldJump())
                     {
-                        _fsm.ChangeState((byte)StateType.JUMP);
+                        _fsm.ChangeState((byte)PlayerStates.Jump);
                     }
                     else
                     {

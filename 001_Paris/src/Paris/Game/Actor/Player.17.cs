@@ -83,7 +83,7 @@ namespace Paris.Game.Actor
 
                             if (IsDead && wasAlive)
                             {
-                                _fsm.ChangeState((byte)PlayerState.KO);
+                                _fsm.ChangeState((byte)PlayerStates.KO);
                                 // This break leaves the state switch, so the grab-damage update
                                 // below doesn't run after the KO change.
                                 break;
@@ -93,7 +93,7 @@ namespace Paris.Game.Actor
                         switch (UpdateGrabReactionRecurringDamage(deltaTime))
                         {
                             case GrabReactionRecurringDamageResult.KO:
-                                _fsm.ChangeState((byte)PlayerState.KO);
+                                _fsm.ChangeState((byte)PlayerStates.KO);
                                 break;
 
                             case GrabReactionRecurringDamageResult.EndedByPlayer:
@@ -332,7 +332,7 @@ namespace Paris.Game.Actor
                     // When the next state is SuperShredderRelease, the recurring grab damage is
                     // left running so the release state carries it on. Every other exit ends it
                     // here.
-                    if (_fsm.NextState != (byte)PlayerState.SuperShredderRelease)
+                    if (_fsm.NextState != (byte)PlayerStates.Thrown)
                     {
                         EndGrabReactionRecurringDamage();
                     }
@@ -571,7 +571,7 @@ namespace Paris.Game.Actor
                                 ? "HitstunFrozenCrystalEndVfx"
                                 : "HitstunFrozenEndVfx";
                             fxAnim.HorizontalFlipped = HorizontalFlipped;
-                            _fsm.ChangeState((byte)PlayerState.KO);
+                            _fsm.ChangeState((byte)PlayerStates.KO);
                         }
                     }
 
@@ -667,7 +667,7 @@ namespace Paris.Game.Actor
                         {
                             if (IsKO)
                             {
-                                _fsm.ChangeState((byte)PlayerState.KO);
+                                _fsm.ChangeState((byte)PlayerStates.KO);
                                 break;
                             }
                             
@@ -698,7 +698,7 @@ namespace Paris.Game.Actor
                             {
                                 if (IsKO)
                                 {
-                                    _fsm.ChangeState((byte)PlayerState.KO);
+                                    _fsm.ChangeState((byte)PlayerStates.KO);
                                     break;
                                 }
                                 
@@ -941,16 +941,16 @@ namespace Paris.Game.Actor
                                         else if (HasOtherPlayerToReviveMe(true) &&
                                                  (GameInfo.Singleton.GameMode != GameMode.Survival || !GameInfo.Singleton.SurvivalInfo.KidsMode))
                                         {
-                                            _fsm.ChangeState((byte)PlayerState.KO_IN_KNOCKDOWN);
+                                            _fsm.ChangeState((byte)PlayerStates.KO);
                                         }
                                         else
                                         {
-                                            _fsm.ChangeState((byte)PlayerState.KONoTransition);
+                                            _fsm.ChangeState((byte)PlayerStates.KO_BNO);
                                         }
                                     }
                                     else
                                     {
-                                        _fsm.ChangeState((byte)PlayerState.MoveAndAttackNoTransition);
+                                        _fsm.ChangeState((byte)PlayerStates.GetUp);
                                     }
                                     break;
                                 }

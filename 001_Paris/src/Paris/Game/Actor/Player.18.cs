@@ -52,9 +52,9 @@ namespace Paris.Game.Actor
                         // acts, so the player drops straight down.
                         if ( IsOnGround == false )
                         {
-                            _bodyComponent.Displacement.Speed = Vector3.Zero;
-                            _bodyComponent.Displacement.Acceleration = new Vector3( 0.0f, 0.0f, GravityAcceleration );
-                            _bodyComponent.Displacement.MaxSpeed = new Vector3( 0.0f, 0.0f, GravityMaxSpeed );
+                            BodyComponent.Displacement.Speed = Vector3.Zero;
+                            BodyComponent.Displacement.Acceleration = new Vector3( 0.0f, 0.0f, GravityAcceleration );
+                            BodyComponent.Displacement.MaxSpeed = new Vector3( 0.0f, 0.0f, GravityMaxSpeed );
                         }
 
                         _isSprintJump = false;
@@ -68,9 +68,9 @@ namespace Paris.Game.Actor
                         // While grounded, motion is pinned to gravity alone on every update.
                         if ( IsOnGround )
                         {
-                            _bodyComponent.Displacement.Speed = Vector3.Zero;
-                            _bodyComponent.Displacement.Acceleration = new Vector3( 0.0f, 0.0f, GravityAcceleration );
-                            _bodyComponent.Displacement.MaxSpeed = new Vector3( 0.0f, 0.0f, GravityMaxSpeed );
+                            BodyComponent.Displacement.Speed = Vector3.Zero;
+                            BodyComponent.Displacement.Acceleration = new Vector3( 0.0f, 0.0f, GravityAcceleration );
+                            BodyComponent.Displacement.MaxSpeed = new Vector3( 0.0f, 0.0f, GravityMaxSpeed );
                         }
 
                         UpdateNormalHit( delta );
@@ -131,7 +131,7 @@ namespace Paris.Game.Actor
                 case FSM.StateStep.Constructor:
                     {
                         // Stop all movement during grab.
-                        _bodyComponent.Displacement.ResetSpeed();
+                        BodyComponent.Displacement.ResetSpeed();
 
                         // Start animation.
                         PlayAnimation( "Held", false );
@@ -224,7 +224,7 @@ namespace Paris.Game.Actor
                         {
                             PlayAnimation( "FacegrabbedKnockdownUp", false );
                         }
-                        else if ( _bodyComponent.Displacement.Speed.Z > 0 )
+                        else if ( BodyComponent.Displacement.Speed.Z > 0 )
                         {
                             PlayAnimation( "KnockdownUp", false );
                         }
@@ -281,7 +281,7 @@ namespace Paris.Game.Actor
 
                                 // The KO bounce animation is used only when KO with no other
                                 // player able to revive.
-                                if ( IsKO && !HasOtherPlayerToReviveMe() )
+                                if ( IsKO && !HasOtherPlayerToReviveMe(true) )
                                 {
                                     PlayAnimation( "KnockdownKoBounce", false );
                                 }
@@ -306,7 +306,7 @@ namespace Paris.Game.Actor
                                     {
                                         NotifyDeactivateMutation();
                                     }
-                                    else if ( HasOtherPlayerToReviveMe() && (GameInfo.Singleton.GameMode != GameMode.Survival || !GameInfo.Singleton.SurvivalInfo.KidsMode) )
+                                    else if ( HasOtherPlayerToReviveMe(true) && (GameInfo.Singleton.GameMode != GameMode.Survival || !GameInfo.Singleton.SurvivalInfo.KidsMode) )
                                     {
                                         _fsm.ChangeState( 63 );
                                     }
@@ -321,7 +321,7 @@ namespace Paris.Game.Actor
                                 }
                             }
                         }
-                        else if ( _bodyComponent.Displacement.Speed.Z <= 0 && Animator.CurrentAnimationName == "FacegrabbedKnockdownUp" )
+                        else if ( BodyComponent.Displacement.Speed.Z <= 0 && Animator.CurrentAnimationName == "FacegrabbedKnockdownUp" )
                         {
                             // Start the falling portion of the facegrabbed knockdown.
                             PlayAnimation( "FacegrabbedKnockdownFall", false );
@@ -352,9 +352,9 @@ namespace Paris.Game.Actor
                 case FSM.StateStep.Constructor:
                     {
                         // Pin movement to a stationary position during getup.
-                        _bodyComponent.Displacement.Speed = Vector3.Zero;
-                        _bodyComponent.Displacement.Acceleration = new Vector3( 0.0f, 0.0f, GravityAcceleration );
-                        _bodyComponent.Displacement.MaxSpeed = new Vector3( 0.0f, 0.0f, GravityMaxSpeed );
+                        BodyComponent.Displacement.Speed = Vector3.Zero;
+                        BodyComponent.Displacement.Acceleration = new Vector3( 0.0f, 0.0f, GravityAcceleration );
+                        BodyComponent.Displacement.MaxSpeed = new Vector3( 0.0f, 0.0f, GravityMaxSpeed );
 
                         var animator = IsMutationApplied ? _mutation.Animator : Animator;
 
@@ -479,12 +479,12 @@ namespace Paris.Game.Actor
                             // momentum. Only the authoritative instance sets the speeds.
                             if ( !CanAerialBackflip || OnGround )
                             {
-                                _bodyComponent.Displacement.Speed = Vector3.Zero;
+                                BodyComponent.Displacement.Speed = Vector3.Zero;
                                 // X max speed is set against the facing. With HorizontalValue 1 it
                                 // becomes -BackflipSpeed, and speed builds toward it from zero at
                                 // BackflipAcceleration.
-                                _bodyComponent.Displacement.MaxSpeed = new Vector3( GameSettings.Singleton.BackflipSpeed * -HorizontalValue, 0.0f, GravityMaxSpeed );
-                                _bodyComponent.Displacement.Acceleration = new Vector3( GameSettings.Singleton.BackflipAcceleration, 0.0f, GravityAcceleration );
+                                BodyComponent.Displacement.MaxSpeed = new Vector3( GameSettings.Singleton.BackflipSpeed * -HorizontalValue, 0.0f, GravityMaxSpeed );
+                                BodyComponent.Displacement.Acceleration = new Vector3( GameSettings.Singleton.BackflipAcceleration, 0.0f, GravityAcceleration );
                             }
                         }
 
@@ -597,7 +597,7 @@ namespace Paris.Game.Actor
                             {
                                 // The Z max speed is restored to gravity before falling, since the
                                 // Enter step may have kept the aerial momentum's limits.
-                                _bodyComponent.Displacement.MaxSpeed = ParisMath.WithZ( _bodyComponent.Displacement.MaxSpeed, GravityMaxSpeed );
+                                BodyComponent.Displacement.MaxSpeed = ParisMath.WithZ( BodyComponent.Displacement.MaxSpeed, GravityMaxSpeed );
                                 _fsm.ChangeState( 4 );
                             }
                             else if ( !DoSprintCheck( isDirectionPressed ) )
@@ -648,8 +648,8 @@ namespace Paris.Game.Actor
                         CurrentPlayerAttack = _flyingKickAttack;
 
                         // Only use Z motion during flying kick startup.
-                        _bodyComponent.Displacement.MaxSpeed *= Vector3.UnitZ;
-                        _bodyComponent.Displacement.Acceleration = new Vector3( CurrentWalkAcceleration, 0.0f );
+                        BodyComponent.Displacement.MaxSpeed *= Vector3.UnitZ;
+                        BodyComponent.Displacement.Acceleration = new Vector3( CurrentWalkAcceleration, 0.0f );
 
                         PlayAnimation( "FlyingkickStartup", false );
 
@@ -736,12 +736,12 @@ namespace Paris.Game.Actor
                             // backflip started. It runs only once, on the frame the startup
                             // animation finishes.
                             var impulse = StartAttackAndAimAtHomingTarget( HomingDataType.Normal, FlyingKickImpulse.Speed );
-                            _bodyComponent.Displacement.Speed = impulse * FlyingKickImpulse.Speed;
+                            BodyComponent.Displacement.Speed = impulse * FlyingKickImpulse.Speed;
                             // A zero max speed with the deceleration as acceleration winds the
                             // burst down until X speed reaches 0, which the recovery check below
                             // waits for.
-                            _bodyComponent.Displacement.MaxSpeed = Vector3.Zero;
-                            _bodyComponent.Displacement.Acceleration = Vector3.One * FlyingKickImpulse.Deceleration;
+                            BodyComponent.Displacement.MaxSpeed = Vector3.Zero;
+                            BodyComponent.Displacement.Acceleration = Vector3.One * FlyingKickImpulse.Deceleration;
 
                             // Spawn a trail from our ground position.
                             if ( VehicleType == VehicleType.None )
@@ -759,7 +759,7 @@ namespace Paris.Game.Actor
                         }
 
                         // Recovering from burst (animation is playing, but we've stopped moving)
-                        if ( Animator.CurrentAnimationName == "FlyingkickLoop" && _bodyComponent.Displacement.Speed.X == 0.0f )
+                        if ( Animator.CurrentAnimationName == "FlyingkickLoop" && BodyComponent.Displacement.Speed.X == 0.0f )
                         {
                             // While frozen, the recovery is held back and the loop keeps playing.
                             if ( !IsFrozen )
@@ -772,8 +772,8 @@ namespace Paris.Game.Actor
                         {
                             // Recovery brings back walk acceleration and gravity with no
                             // horizontal max speed, so the player slides to a stop.
-                            _bodyComponent.Displacement.Acceleration = new Vector3( CurrentWalkAcceleration, GravityAcceleration );
-                            _bodyComponent.Displacement.MaxSpeed = new Vector3( 0.0f, 0.0f, GravityMaxSpeed );
+                            BodyComponent.Displacement.Acceleration = new Vector3( CurrentWalkAcceleration, GravityAcceleration );
+                            BodyComponent.Displacement.MaxSpeed = new Vector3( 0.0f, 0.0f, GravityMaxSpeed );
                         }
 
                         if ( isAttacking )
@@ -870,11 +870,11 @@ namespace Paris.Game.Actor
 
                         // Speed is the attack's displacement speed scaled per axis by the
                         // direction. Max speed matches it, with the gravity limit on Z.
-                        _bodyComponent.Displacement.Speed = CurrentPlayerAttack.Displacement.Speed * direction;
-                        _bodyComponent.Displacement.MaxSpeed = ParisMath.WithZ( _bodyComponent.Displacement.Speed, GravityMaxSpeed );
+                        BodyComponent.Displacement.Speed = CurrentPlayerAttack.Displacement.Speed * direction;
+                        BodyComponent.Displacement.MaxSpeed = ParisMath.WithZ( BodyComponent.Displacement.Speed, GravityMaxSpeed );
                         // Only Z acceleration is set, so horizontal speed stays fixed until
                         // landing.
-                        _bodyComponent.Displacement.Acceleration = new Vector3( 0, 0, FlyingGuillotineGravityAcceleration );
+                        BodyComponent.Displacement.Acceleration = new Vector3( 0, 0, FlyingGuillotineGravityAcceleration );
 
                         SetupCheckHeavyAttack();
                     }
@@ -896,8 +896,8 @@ namespace Paris.Game.Actor
                         // Launched style: Transition to the "burst" graphics and begin movement as we land.
                         if ( IsOnGround && Animator.CurrentAnimationName == "FlyingguillotineLoop" )
                         {
-                            _bodyComponent.Displacement.MaxSpeed = Vector3.UnitZ * GravityMaxSpeed;
-                            _bodyComponent.Displacement.Acceleration = new Vector3( CurrentWalkAcceleration, GravityAcceleration );
+                            BodyComponent.Displacement.MaxSpeed = Vector3.UnitZ * GravityMaxSpeed;
+                            BodyComponent.Displacement.Acceleration = new Vector3( CurrentWalkAcceleration, GravityAcceleration );
 
                             PlayAnimation( "FlyingguillotineRecovery", false );
                             _currentAttackState = AttackStates.Recovery;

@@ -77,7 +77,7 @@ namespace Paris.Game.Actor {
 
           // Follow-ups are only accepted in Recovery, which starts at the apex.
           if(_currentAttackState == AttackStates.Recovery && ShouldSpecialAttack(false) && _hasUnlockedSpecialAttackAir && TryStartAttack(_superDiveKickAttack)) {
-            _fsm.ChangeState((byte)StateType.AttackSuperDiveKick);
+            _fsm.ChangeState((byte)PlayerStates.SuperDiveKick);
             break;
           }
 
@@ -93,13 +93,13 @@ namespace Paris.Game.Actor {
             } else if(CanDoubleJump) {
               if(TryStartAttack(_aerialAttack)) {
                 CheckChangeDirection();
-                _fsm.ChangeState((byte)StateType.AttackAerial);
+                _fsm.ChangeState((byte)PlayerStates.AerialAttack);
 
                 break;
               }
             } else if(TryStartAttack(_diveKickAttack)) {
               CheckChangeDirection();
-              _fsm.ChangeState((byte)StateType.AttackDiveKick);
+              _fsm.ChangeState((byte)PlayerStates.DiveKick);
 
               break;
             }
@@ -247,7 +247,7 @@ namespace Paris.Game.Actor {
 
           // Coming out of an electric shock, only the facing changes. The animation and
           // _localTimer stay as the electrocuted state left them.
-          if(_fsm.PreviousState == (byte)StateType.ReactionElectrocuted) {
+          if(_fsm.PreviousState == (byte)PlayerStates.ElectrocutedReaction) {
             Face(_currentHitReceivedResult?.Instigator);
           } else if(_currentHitReceivedResult?.Instigator != null) {
             var damageInfoEx = _currentHitReceivedResult.DamageInfo as DamageInfoEx;
@@ -293,16 +293,16 @@ namespace Paris.Game.Actor {
             } else {
               if(ShouldEscapeRoll()) {
                 StartEscapeRoll();
-              } else if(ShouldSpecialAttack(reactionState: true)) {
+              } else if(ShouldSpecialAttack(true)) {
                 if(IsMutationApplied) {
                   if(TryStartAttack(_mutation.SpecialAttack)) {
                     StartMutationAttack(_mutation.SpecialAttack);
                   }
                 } else if(TryStartAttack(_specialAttack)) {
-                  _fsm.ChangeState((byte)StateType.AttackSpecial);
+                  _fsm.ChangeState((byte)PlayerStates.SpecialAttack);
                 }
               } else if(ShouldTaunt() && CanUseRadicalMode) {
-                _fsm.ChangeState((byte)StateType.Taunt);
+                _fsm.ChangeState((byte)PlayerStates.Taunt);
               }
             }
           }
@@ -372,7 +372,7 @@ namespace Paris.Game.Actor {
             // and taunt are only accepted while that end animation is still running.
             if(Animator.CurrentAnimationName != "HitstunElectrifiedEnd") {
               if(IsKO) {
-                _fsm.ChangeState((byte)StateType.KO);
+                _fsm.ChangeState((byte)PlayerStates.KO);
               } else {
                 PlayAnimation("HitstunElectrifiedEnd");
               }
@@ -382,16 +382,16 @@ namespace Paris.Game.Actor {
             } else if(!IsKO) {
               if(ShouldEscapeRoll()) {
                 StartEscapeRoll();
-              } else if(ShouldSpecialAttack(reactionState: true)) {
+              } else if(ShouldSpecialAttack(true)) {
                 // Unlike Hurt, a mutation special that cannot start falls back to the normal
                 // special attack.
                 if(IsMutationApplied && TryStartAttack(_mutation.SpecialAttack)) {
                   StartMutationAttack(_mutation.SpecialAttack);
                 } else if(TryStartAttack(_specialAttack)) {
-                  _fsm.ChangeState((byte)StateType.AttackSpecial);
+                  _fsm.ChangeState((byte)PlayerStates.SpecialAttack);
                 }
               } else if(ShouldTaunt() && CanUseRadicalMode) {
-                _fsm.ChangeState((byte)StateType.Taunt);
+                _fsm.ChangeState((byte)PlayerStates.Taunt);
               }
             }
           }
@@ -407,7 +407,7 @@ namespace Paris.Game.Actor {
     public void StateLassoGrabReaction(FSM.StateStep stateStep, float deltaTime) {
       switch(stateStep) {
         case FSM.StateStep.Constructor:
-          StartGrabReactionRecurringDamage(Character.GrabType.RoadkillRodneyLassoGrab, previousStateInterrupt: true);
+          StartGrabReactionRecurringDamage(Character.GrabType.RoadkillRodneyLassoGrab, true);
           PlayAnimation("HeldLasso");
           AudioManager.Singleton.PlaySound(StartLassoGrabSound);
           _specialGrabInstigator = _grabInstigator as ISpecialGrabInstigator;
@@ -421,7 +421,7 @@ namespace Paris.Game.Actor {
           if(HasAuthority) {
             var result = UpdateGrabReactionRecurringDamage(deltaTime);
             if(result == GrabReactionRecurringDamageResult.KO) {
-              _fsm.ChangeState((byte)StateType.KO);
+              _fsm.ChangeState((byte)PlayerStates.KO);
             } else if(result == GrabReactionRecurringDamageResult.EndedByPlayer) {
               SelectMovementState(true);
             }
@@ -445,7 +445,7 @@ namespace Paris.Game.Actor {
     public void StateWhipGrabReaction(FSM.StateStep stateStep, float deltaTime) {
       switch(stateStep) {
         case FSM.StateStep.Constructor:
-          StartGrabReactionRecurringDamage(Character.GrabType.FootWhipGrab, previousStateInterrupt: true);
+          StartGrabReactionRecurringDamage(Character.GrabType.FootWhipGrab, true);
           PlayAnimation("HeldLasso");
           AudioManager.Singleton.PlaySound(StartLassoGrabSound);
           _specialGrabInstigator = _grabInstigator as ISpecialGrabInstigator;
@@ -464,7 +464,7 @@ namespace Paris.Game.Actor {
           if(HasAuthority) {
             var result = UpdateGrabReactionRecurringDamage(deltaTime);
             if(result == GrabReactionRecurringDamageResult.KO) {
-              _fsm.ChangeState((byte)StateType.KO);
+              _fsm.ChangeState((byte)PlayerStates.KO);
             } else if(result == GrabReactionRecurringDamageResult.EndedByPlayer) {
               SelectMovementState(true);
             }
@@ -488,7 +488,7 @@ namespace Paris.Game.Actor {
       switch(stateStep) {
         case FSM.StateStep.Constructor:
           // Unlike the other grabs, this one does not mark the previous state as interrupted.
-          StartGrabReactionRecurringDamage(_smallBiteGrabType, previousStateInterrupt: false);
+          StartGrabReactionRecurringDamage(_smallBiteGrabType, false);
           PlayAnimation("GrabbedMauser");
 
           _specialGrabInstigator = _grabInstigator as ISpecialGrabInstigator;
@@ -501,7 +501,7 @@ namespace Paris.Game.Actor {
           if(HasAuthority) {
             var result = UpdateGrabReactionRecurringDamage(deltaTime);
             if(result == GrabReactionRecurringDamageResult.KO) {
-              _fsm.ChangeState((byte)StateType.KO);
+              _fsm.ChangeState((byte)PlayerStates.KO);
             } else if(result == GrabReactionRecurringDamageResult.EndedByPlayer) {
               SelectMovementState(true);
             }
@@ -535,7 +535,7 @@ namespace Paris.Game.Actor {
     public void StateBigBiteGrabReaction(FSM.StateStep stateStep, float deltaTime) {
       switch(stateStep) {
         case FSM.StateStep.Constructor:
-          StartGrabReactionRecurringDamage(Character.GrabType.BigBite, previousStateInterrupt: true);
+          StartGrabReactionRecurringDamage(Character.GrabType.BigBite, true);
           PlayAnimation("GrabbedMothermauserStart");
           // Stays false for the whole grab. Exit sets it back.
           CanBeHurt = false;
@@ -606,7 +606,7 @@ namespace Paris.Game.Actor {
               CanBeHurt = false;
 
               if(IsDead && isAlive) {
-                _fsm.ChangeState((byte)StateType.KO);
+                _fsm.ChangeState((byte)PlayerStates.KO);
                 break;
               }
             }
@@ -615,7 +615,7 @@ namespace Paris.Game.Actor {
             // state directly.
             var result = UpdateGrabReactionRecurringDamage(deltaTime, allowLeft: false);
             if(result == GrabReactionRecurringDamageResult.KO) {
-              _fsm.ChangeState((byte)StateType.KO);
+              _fsm.ChangeState((byte)PlayerStates.KO);
             } else if(result == GrabReactionRecurringDamageResult.EndedByPlayer) {
               InterruptBigBiteGrab();
             }

@@ -255,8 +255,8 @@ public partial class Player : Character, IPlayer, IHealthBlink
 
     private void PreventPitFalloff()
     {
-        Vector2 prevPos = ParisMath.ToVector2(_bodyComponent.PreviousPosition);
-        Vector2 pos = ParisMath.ToVector2(_bodyComponent.Position);
+        Vector2 prevPos = ParisMath.ToVector2(BodyComponent.PreviousPosition);
+        Vector2 pos = ParisMath.ToVector2(BodyComponent.Position);
         Vector2 direction = pos - prevPos;
         // When the body has not moved, the heightmap is not queried and nothing changes.
         if (direction != Vector2.Zero)
@@ -273,7 +273,7 @@ public partial class Player : Character, IPlayer, IHealthBlink
                 if (!info2.Flag.HasFlag(PlayfieldFlag.PIT))
                 {
                     // If I'm going to go into the pit, stop here
-                    _bodyComponent.Position = _bodyComponent.PreviousPosition;
+                    BodyComponent.Position = BodyComponent.PreviousPosition;
                 }
             }
         }

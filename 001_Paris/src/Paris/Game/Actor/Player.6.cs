@@ -436,7 +436,7 @@ namespace Paris.Game.Actor
                 {
                     bool facingLeft = direction.X < 0.0f;
                     _lastMovementFlip = facingLeft;
-                    if (!_fsm.IsInState((byte)StatesID.VehicleDiveKick))
+                    if (!_fsm.IsInState((byte)PlayerStates.DiveKick))
                     {
                         // The vehicle can only be flipped for the start of the ride anim clips or while the vehicle is idle.
                         if (HorizontalFlipped != facingLeft && VehicleType != VehicleType.NotInVehicle &&
@@ -700,9 +700,9 @@ namespace Paris.Game.Actor
             _tubularSpinPlayerToThrow = null;
             // Returns to idle only if the throw state was actually entered. The partner is dropped
             // either way.
-            if (_fsm.IsInState((byte)StatesID.TubularSpinThrow))
+            if (_fsm.IsInState((byte)PlayerStates.TubularSpinThrower))
             {
-                _fsm.ChangeState((byte)StatesID.Idle);
+                _fsm.ChangeState((byte)PlayerStates.Idle);
             }
         }
 

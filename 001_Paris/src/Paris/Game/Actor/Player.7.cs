@@ -1,3 +1,4 @@
+using Range = CalteRia.Types.Range;
 using System;
 using System.Linq;
 using System.Xml.Linq;
@@ -299,7 +300,7 @@ namespace Paris.Game.Actor
             if (attackResult.DidDamage)
             {
                 // Victims hit during AerialDive are collected for the ground impact.
-                if (_fsm.IsInState(MutationStates.AerialDive))
+                if (_fsm.IsInState((byte)PlayerStates.SuperDiveKick))
                     _groundImpactVictims.Add(attackResult.Victim);
             }
 
@@ -329,11 +330,11 @@ namespace Paris.Game.Actor
                         // off the ground.
                         if (OnGround || IsInStateGrabReaction)
                         {
-                            _fsm.ChangeState(MutationStates.HurtByHit);
+                            _fsm.ChangeState((byte)PlayerStates.Hurt);
                         } 
                         else 
                         { 
-                            _fsm.ChangeState(MutationStates.HurtByHitInAir); 
+                            _fsm.ChangeState((byte)PlayerStates.KnockdownFall); 
                         }
                     }
                     break;
@@ -354,12 +355,12 @@ namespace Paris.Game.Actor
                     break;
                 case AttackResults.Throw:
                     {
-                        _fsm.ChangeState(MutationStates.HurtByHitInAir);
+                        _fsm.ChangeState((byte)PlayerStates.KnockdownFall);
                     }
                     break;
                 case AttackResults.KnockDown:
                     {
-                        _fsm.ChangeState(MutationStates.HurtByKnockDown);
+                        _fsm.ChangeState((byte)PlayerStates.KnockdownFall);
                     }
                     break;
                 case AttackResults.Stun:
@@ -369,19 +370,19 @@ namespace Paris.Game.Actor
                         // is none.
                         if (IsMutationApplied)
                         {
-                            _fsm.ChangeState(MutationStates.HurtByHit);
+                            _fsm.ChangeState((byte)PlayerStates.Hurt);
                         }
                         else
                         {
                             _dizzyDuration = dmgInfo?.DizzyDuration ?? GameSettings.Singleton.DefaultDizzyDuration;
 
-                            _fsm.ChangeState(MutationStates.HurtInState);
+                            _fsm.ChangeState((byte)PlayerStates.Dizzy);
                         }
                     }
                     break;
                 case AttackResults.CounteredThroughParry:
                     {
-                        _fsm.ChangeState(MutationStates.HurtCounteredThroughParry);
+                        _fsm.ChangeState((byte)PlayerStates.Hurt);
                     }
                     break;
                 case AttackResults.Frozen:
@@ -389,7 +390,7 @@ namespace Paris.Game.Actor
                         // While already frozen, a local hit does not start the frozen reaction
                         // over. Hits from a network actor or network message always start it, so
                         // this copy follows the remote outcome.
-                        if (_fsm.IsInState(MutationStates.HurtInStateByFrozenAttack) && processType != AttackResultProcessType.NetworkActor && processType != AttackResultProcessType.NetworkMessage)
+                        if (_fsm.IsInState((byte)PlayerStates.FrozenReaction) && processType != AttackResultProcessType.NetworkActor && processType != AttackResultProcessType.NetworkMessage)
                             break;
 
                         StartFrozenReaction(attackResult.Instigator, dmgInfo.Attack, GameSettings.Singleton.FrozenDamageDelay, GameSettings.Singleton.FrozenDamageRepetitions, false);
@@ -399,7 +400,7 @@ namespace Paris.Game.Actor
                     {
                         // Uses the same rule as Frozen; the final true marks the paradox crystal
                         // variant.
-                        if (_fsm.IsInState(MutationStates.HurtInStateByFrozenAttack) && processType != AttackResultProcessType.NetworkActor && processType != AttackResultProcessType.NetworkMessage)
+                        if (_fsm.IsInState((byte)PlayerStates.FrozenReaction) && processType != AttackResultProcessType.NetworkActor && processType != AttackResultProcessType.NetworkMessage)
                             break;
 
                         StartFrozenReaction(attackResult.Instigator, dmgInfo.Attack, GameSettings.Singleton.FrozenDamageDelay, GameSettings.Singleton.FrozenDamageRepetitions, true);
@@ -407,12 +408,12 @@ namespace Paris.Game.Actor
                     break;
                 case AttackResults.WatchNyx:
                     {
-                        _fsm.ChangeState(MutationStates.HurtInWatchNyx);
+                        _fsm.ChangeState((byte)PlayerStates.Hurt);
                     }
                     break;
                 case AttackResults.Monkeyrang:
                     {
-                        _fsm.ChangeState(MutationStates.HurtByMonkerang);
+                        _fsm.ChangeState((byte)PlayerStates.Hurt);
                     }
                     break;
 
@@ -465,7 +466,7 @@ namespace Paris.Game.Actor
 
             //Whirlwinds also need to grant the player invincibility
             if (HasStatusEffect(StatusEffectTypes.Whirlwind) ||
-                _fsm.IsInState(MutationStates.ChaarnaHurt) ||
+                _fsm.IsInState((byte)PlayerStates.ReviveReaction) ||
                 _fsm.IsInState(PlayerSindelStates.Veil) ||
                 _fsm.IsInState(PlayerSindelStates.Unravel))
             {
@@ -504,7 +505,7 @@ namespace Paris.Game.Actor
                     PInfo.Controller.SetRumble(RumbleLevel.Big, 0.3f);
                 }
 
-                if (_fsm.IsInState(MutationStates.HurtInStateFrozen))
+                if (_fsm.IsInState((byte)PlayerStates.FrozenReaction))
                 {
                     AchievementManager.Singleton.UnlockAchievement(AchievementId.WeHaveItFrozen, CurrentSave);
                 }
@@ -604,7 +605,7 @@ namespace Paris.Game.Actor
         public override void StopGrab(StopGrabReason reason)
         {
 
-	        if (_fsm.IsInState(MutationStates.GroundGrabAttack))
+	        if (_fsm.IsInState((byte)PlayerStates.Grab))
 	        {
                 if (reason == StopGrabReason.VictimInterrupted ||
                         reason == StopGrabReason.SimultaneousGrabArbitration)
@@ -615,7 +616,7 @@ namespace Paris.Game.Actor
                         // should be replicated.
                         _grabAbortTarget = _grabTarget;
                         _replicateGrabAbortTarget = CanReplicate;
-                        _fsm.ChangeState(MutationStates.GroundGrabAbort);
+                        _fsm.ChangeState((byte)PlayerStates.GrabAbort);
                     }
                 }
 
@@ -636,14 +637,14 @@ namespace Paris.Game.Actor
 
             SendMessageAll((int)MessageId.OnGrabbedByEnemy);
 
-            _fsm.ChangeState(MutationStates.HurtInStateLiftOff);
+            _fsm.ChangeState((byte)PlayerStates.GrabReaction);
         }
 
         public override void StopGrabReaction(StopGrabReason reason)
         {
             // The base reaction stops only from LiftOff. The player returns to Standard only with
             // reaction authority and only when the attacker was interrupted or disappeared.
-            if (_fsm.IsInState(MutationStates.HurtInStateLiftOff))
+            if (_fsm.IsInState((byte)PlayerStates.GrabReaction))
             {
                 base.StopGrabReaction(reason);
 
@@ -652,7 +653,7 @@ namespace Paris.Game.Actor
                     if (reason == StopGrabReason.AttackerInterrupted ||
                         reason == StopGrabReason.AttackerDisappeared)
                     {
-                        _fsm.ChangeState(MutationStates.Standard);
+                        _fsm.ChangeState((byte)PlayerStates.Idle);
                     }
                 }
             }
@@ -683,9 +684,9 @@ namespace Paris.Game.Actor
             // forward; (0.7, 0.7) counts as horizontal. No input, or any other direction, gives a
             // backflip.
             if (dir.LengthSquared() > 0.0f && Math.Abs(dir.X) >= Math.Abs(dir.Y) && Math.Sign(dir.X) == forwardHorValue)
-                _fsm.ChangeState(MutationStates.Roundoff);
+                _fsm.ChangeState((byte)PlayerStates.RoundOff);
             else
-                _fsm.ChangeState(MutationStates.Backflip);
+                _fsm.ChangeState((byte)PlayerStates.Backflip);
         }
 
         public void DetectCutsceneLock()
@@ -728,12 +729,12 @@ namespace Paris.Game.Actor
                     _recurringDamageHitsBeforeCleared = 1;
                     _frozenCanBeHurtFromOutside = true;
                     _frozenParadoxCrystal = true;
-                    _fsm.ChangeState(MutationStates.HurtInStateByFrozenAttack);
+                    _fsm.ChangeState((byte)PlayerStates.FrozenReaction);
                 }
             }
             else
             {
-                _fsm.ChangeState(MutationStates.HurtThrown);
+                _fsm.ChangeState((byte)PlayerStates.Thrown);
             }
         }
         #endregion

@@ -78,13 +78,13 @@ public partial class Player : Character, IPlayer, IHealthBlink
                 }
             }
 
-            if (Active && !_fsm.IsInState(FsmState.Dead))
+            if (Active && !_fsm.IsInState((byte)PlayerStates.KO_BNO))
             {
                 // Check if the game is currently in the middle of a smooth scene transition.
                 // If so, skip rendering this object's Revive HUD.
                 if ((ContextManager.Singleton.CurrentContext as Stage)?.IsSwitchingScene != true)
                 {
-                    if (!_fsm.IsInState(FsmState.Knockdown) && !_fsm.IsInState(FsmState.ReOmochao) && _reviveAnim.Visible)
+                    if (!_fsm.IsInState((byte)PlayerStates.KnockdownFall) && !_fsm.IsInState((byte)PlayerStates.Revive) && _reviveAnim.Visible)
                     {
                         _reviveAnim.SetPosition(screenDrawPos + ReviveAnimOffset);
                         _reviveAnim.Render(_hudRenderPriority.GetRenderPriority());

@@ -382,7 +382,7 @@ namespace Paris.Game.Actor
                             thrownCharacter.StartThrown(this, extraInfo.ThrowStart, extraInfo.ThrowDir.X, extraInfo.Attack.KnockdownHorizontalImpulse, extraInfo.Attack.KnockdownVerticalImpulse, ImpulseFactors, new Impulse(0f, 0f), damageInfo);
                         }
 
-                        _fsm.ChangeState((int)StateIds.ShoulderThrow);
+                        _fsm.ChangeState((byte)PlayerStates.Throw);
                         break;
                     }
                 case (int)MessageTypes.FLING_SLAM:
@@ -421,7 +421,7 @@ namespace Paris.Game.Actor
 
                         _grabTarget = slammedCharacter;
                         SyncedReactionTarget = _grabTarget;
-                        _fsm.ChangeState((int)StateIds.FlingSlam);
+                        _fsm.ChangeState((byte)PlayerStates.Slam);
                         break;
                     }
                 case (int)MessageTypes.TOSS:
@@ -438,7 +438,7 @@ namespace Paris.Game.Actor
                             tossedCharacter.StartTossed(this);
                         }
 
-                        _fsm.ChangeState((int)StateIds.Toss);
+                        _fsm.ChangeState((byte)PlayerStates.Toss);
                         break;
                     }
                 case (int)MessageTypes.SUPLEX:
@@ -464,7 +464,7 @@ namespace Paris.Game.Actor
                         // _grabTarget is not assigned in this case, so the synced reaction target
                         // is whatever grab target the player already holds.
                         SyncedReactionTarget = _grabTarget;
-                        _fsm.ChangeState((int)StateIds.Suplex);
+                        _fsm.ChangeState((byte)PlayerStates.Suplex);
                         break;
                     }
                 case (int)MessageTypes.CHEERED_UP:
@@ -597,7 +597,7 @@ namespace Paris.Game.Actor
                             break;
                         }
 
-                        _fsm.ChangeState((int)StateIds.Idle);
+                        _fsm.ChangeState((byte)PlayerStates.Idle);
                         break;
                     }
                 case (int)MessageTypes.TUBULAR_SPIN_THROWN:
@@ -659,7 +659,7 @@ namespace Paris.Game.Actor
                         // Only the server copy accepts a revive request, only while becoming KO,
                         // only from a player, and only from the first one; later requests are
                         // dropped until the instigator is cleared.
-                        if (Role != NetworkRole.Authority || !_fsm.IsInState((int)StateIds.BecomingKO) || !(sender is Player) || _myReviveInstigator != null)
+                        if (Role != NetworkRole.Authority || !_fsm.IsInState((byte)PlayerStates.KO) || !(sender is Player) || _myReviveInstigator != null)
                         {
                             break;
                         }
@@ -683,7 +683,7 @@ namespace Paris.Game.Actor
                     }
                 case (int)MessageTypes.REVIVE_IN_PROGRESS_START:
                     {
-                        if (!_fsm.IsInState((int)StateIds.PreRevive) || !(sender is Player))
+                        if (!_fsm.IsInState((byte)PlayerStates.KO) || !(sender is Player))
                         {
                             break;
                         }
@@ -715,7 +715,7 @@ namespace Paris.Game.Actor
                     }
                 case (int)MessageTypes.REVIVE_ANIMATE:
                     {
-                        if (!_fsm.IsInState((int)StateIds.BecomingKO))
+                        if (!_fsm.IsInState((byte)PlayerStates.KO))
                         {
                             break;
                         }
@@ -728,7 +728,7 @@ namespace Paris.Game.Actor
                     }
                 case (int)MessageTypes.REVIVE_ANIMATE_VISIBLE:
                     {
-                        if (!_fsm.IsInState((int)StateIds.BecomingKO))
+                        if (!_fsm.IsInState((byte)PlayerStates.KO))
                         {
                             break;
                         }
@@ -827,7 +827,7 @@ namespace Paris.Game.Actor
                 {
                     // Only non-server copies replay the somersault attack, and only while still in
                     // the Somersault state.
-                    if (Role == NetworkRole.Authority || !_fsm.IsInState((int)StateIds.Somersault))
+                    if (Role == NetworkRole.Authority || !_fsm.IsInState((byte)PlayerStates.SomersaultAttack))
                     {
                         break;
                     }
@@ -838,7 +838,7 @@ namespace Paris.Game.Actor
                 }
                 case (int)MessageTypes.SUPER_JUMP_CLIENT:
                 {
-                    if (Role == NetworkRole.Authority || !_fsm.IsInState((int)StateIds.Fall))
+                    if (Role == NetworkRole.Authority || !_fsm.IsInState((byte)PlayerStates.Fall))
                     {
                         break;
                     }
@@ -907,7 +907,7 @@ namespace Paris.Game.Actor
                     _portalSuckEnd = extraInfo.SuckDestination;
                     _portalSucker = extraInfo.GameObject as SurvivalPortal;
                     
-                    _fsm.ChangeState((int)StateIds.EnterSurvivalPortal);
+                    _fsm.ChangeState((byte)PlayerStates.SuckedInSurvivalPortal);
                     
                     break;
                 }
@@ -987,7 +987,7 @@ namespace Paris.Game.Actor
                     {
                         BodyComponent.Displacement.MaxSpeed = BodyComponent.Displacement.MaxSpeed.WithX(0f);
 
-                        if (_fsm.CurrentState == (int)StateIds.Backflip)
+                        if (_fsm.CurrentState == (byte)PlayerStates.Backflip)
                         {
                             BodyComponent.Displacement.Acceleration = BodyComponent.Displacement.Acceleration.WithX(GameSettings.Singleton.BackflipDeceleration);
                             // Landing dust spawns only without a vehicle and faces the same way as
@@ -1003,7 +1003,7 @@ namespace Paris.Game.Actor
                                 }
                             }
                         }
-                        else if (_fsm.CurrentState == (int)StateIds.FrontRoll)
+                        else if (_fsm.CurrentState == (byte)PlayerStates.RoundOff)
                         {
                             BodyComponent.Displacement.Acceleration = BodyComponent.Displacement.Acceleration.WithX(GameSettings.Singleton.RoundOffDeceleration);
                             switch (VehicleType)
@@ -1017,11 +1017,11 @@ namespace Paris.Game.Actor
                                 }
                             }
                         }
-                        else if (_fsm.CurrentState == (int)StateIds.Roll)
+                        else if (_fsm.CurrentState == (byte)PlayerStates.Roll)
                         {
                             BodyComponent.Displacement.Acceleration = BodyComponent.Displacement.Acceleration.WithX(GameSettings.Singleton.RollDeceleration);
                         }
-                        else if (_fsm.CurrentState == (int)StateIds.SlidingKick)
+                        else if (_fsm.CurrentState == (byte)PlayerStates.SlidingKick)
                         {
                             BodyComponent.Displacement.Acceleration = BodyComponent.Displacement.Acceleration.WithX(GameSettings.Singleton.SlidingKickDeceleration);
                         }

@@ -36,12 +36,12 @@ public partial class Player :
     public bool IsReviving(Player player)
     {
         // This is true only while reviving this particular player.
-        return _fsm.IsInState(State.Revive) && _reviveTarget == player;
+        return _fsm.IsInState((byte)PlayerStates.Revive) && _reviveTarget == player;
     }
 
     public void OnRevived()
     {
-        _fsm.ChangeState(State.Revived);
+        _fsm.ChangeState((byte)PlayerStates.ReviveRecovery);
     }
 
     public void StartReviveFlashFX()
@@ -100,11 +100,11 @@ public partial class Player :
         // The next state depends on whether the player is grounded when radical mode starts.
         if (IsOnGround)
         {
-            _fsm.ChangeState(State.Run);
+            _fsm.ChangeState((byte)PlayerStates.Idle);
         }
         else
         {
-            _fsm.ChangeState(State.RadicalFall);
+            _fsm.ChangeState((byte)PlayerStates.Fall);
         }
     }
 
@@ -115,12 +115,12 @@ public partial class Player :
         _pendingHitReceivedResult = new AttackResultEx(this, attack.GenerateDamageInfo(attacker));
         _recurringDamageDelay = delayBetweenApplyDamage;
         _recurringDamageCount = damageApplicationCount;
-        _fsm.ChangeState(State.HeldLasso);
+        _fsm.ChangeState((byte)PlayerStates.LassoGrabReaction);
     }
 
     public void InterruptLassoGrab()
     {
-        if (_fsm.IsInState(State.HeldLasso))
+        if (_fsm.IsInState((byte)PlayerStates.LassoGrabReaction))
         {
             // The flag is reset before leaving the held state so the exit does not inherit an
             // interrupted mark.
@@ -150,12 +150,12 @@ public partial class Player :
             _frozenParadoxCrystal = true;
         }
 
-        _fsm.ChangeState(State.Frozen);
+        _fsm.ChangeState((byte)PlayerStates.FrozenReaction);
     }
 
     public void InterruptFrozenReaction()
     {
-        if (_fsm.IsInState(State.Frozen))
+        if (_fsm.IsInState((byte)PlayerStates.FrozenReaction))
         {
             _wasStateInterrupted = false;
             SelectMovementState();
@@ -169,12 +169,12 @@ public partial class Player :
         _pendingHitReceivedResult = new AttackResultEx(this, attack.GenerateDamageInfo(attacker));
         _recurringDamageDelay = delayBetweenApplyDamage;
         _recurringDamageCount = damageApplicationCount;
-        _fsm.ChangeState(State.GrabbedFromBehind);
+        _fsm.ChangeState((byte)PlayerStates.WhipGrabReaction);
     }
 
     public void InterruptWhipGrab()
     {
-        if (_fsm.IsInState(State.GrabbedFromBehind))
+        if (_fsm.IsInState((byte)PlayerStates.WhipGrabReaction))
         {
             _wasStateInterrupted = false;
             SelectMovementState();
@@ -192,12 +192,12 @@ public partial class Player :
         // Bites that start straight from a spawn are tagged separately; their instigator is not
         // replicated.
         _smallBiteGrabType = isImmediateFromSpawn ? GrabType.SmallBiteImmediateFromSpawn : GrabType.SmallBite;
-        _fsm.ChangeState(State.GrabbedByMouser);
+        _fsm.ChangeState((byte)PlayerStates.SmallBiteGrabReaction);
     }
 
     public void InterruptSmallBiteGrab()
     {
-        if (_fsm.IsInState(State.GrabbedByMouser))
+        if (_fsm.IsInState((byte)PlayerStates.SmallBiteGrabReaction))
         {
             SelectMovementState();
         }
@@ -210,7 +210,7 @@ public partial class Player :
         _pendingHitReceivedResult = new AttackResultEx(this, attack.GenerateDamageInfo(attacker));
         _recurringDamageDelay = delayBetweenApplyDamage;
         _recurringDamageCount = damageApplicationCount;
-        _fsm.ChangeState(State.GrabbedByMothermouser);
+        _fsm.ChangeState((byte)PlayerStates.BigBiteGrabReaction);
         if (CharacterInfo != null)
         {
             AudioManager.Singleton.PlaySound(CharacterInfo.BittenSound);
@@ -222,9 +222,9 @@ public partial class Player :
     /// </summary>
     public void InterruptBigBiteGrab()
     {
-        if (_fsm.IsInState(State.GrabbedByMothermouser))
+        if (_fsm.IsInState((byte)PlayerStates.BigBiteGrabReaction))
         {
-            _fsm.ChangeState(State.Fall);
+            _fsm.ChangeState((byte)PlayerStates.Fall);
         }
     }
 
@@ -235,14 +235,14 @@ public partial class Player :
         _pendingHitReceivedResult = new AttackResultEx(this, attack.GenerateDamageInfo(attacker));
         _recurringDamageDelay = delayBetweenApplyDamage;
         _recurringDamageCount = damageApplicationCount;
-        _fsm.ChangeState(State.GrabbedByPizzaMonster);
+        _fsm.ChangeState((byte)PlayerStates.PizzaMonsterBiteGrabReaction);
     }
 
     public void InterruptPizzaMonsterBiteGrab()
     {
-        if (_fsm.IsInState(State.GrabbedByPizzaMonster))
+        if (_fsm.IsInState((byte)PlayerStates.PizzaMonsterBiteGrabReaction))
         {
-            _fsm.ChangeState(State.Fall);
+            _fsm.ChangeState((byte)PlayerStates.Fall);
         }
     }
 
@@ -263,7 +263,7 @@ public partial class Player :
         // End...Grab call.
         _recurringDamageDelay = float.PositiveInfinity;
         _recurringDamageCount = int.MaxValue;
-        _fsm.ChangeState(State.SwangAroundNormal);
+        _fsm.ChangeState((byte)PlayerStates.RatKingGrabReaction);
         if (CharacterInfo != null)
         {
             AudioManager.Singleton.PlaySound(CharacterInfo.SwangAroundSound);
@@ -272,9 +272,9 @@ public partial class Player :
 
     public void InterruptRatKingGrab()
     {
-        if (_fsm.IsInState(State.SwangAroundNormal))
+        if (_fsm.IsInState((byte)PlayerStates.RatKingGrabReaction))
         {
-            _fsm.ChangeState(State.Run);
+            _fsm.ChangeState((byte)PlayerStates.Idle);
         }
     }
 
@@ -282,7 +282,7 @@ public partial class Player :
     {
         // The end-of-swing transition is a normal finish, not an interruption.
         _wasStateInterrupted = false;
-        _fsm.ChangeState(State.SwangAroundEnd);
+        _fsm.ChangeState((byte)PlayerStates.RatKingGrabReactionEnd);
     }
 
     public void EndRatKingGrab(DamageInfoEx dmg)
@@ -299,7 +299,7 @@ public partial class Player :
         _pendingHitReceivedResult = new AttackResultEx(this, attack.GenerateDamageInfo(attacker));
         _recurringDamageDelay = float.PositiveInfinity;
         _recurringDamageCount = int.MaxValue;
-        _fsm.ChangeState(State.SwangAroundEasy);
+        _fsm.ChangeState((byte)PlayerStates.SuperShredderGrabReaction);
         if (CharacterInfo != null)
         {
             AudioManager.Singleton.PlaySound(CharacterInfo.SwangAroundSound);
@@ -308,9 +308,9 @@ public partial class Player :
 
     public void InterruptSuperShredderGrab()
     {
-        if (_fsm.IsInState(State.SwangAroundEasy))
+        if (_fsm.IsInState((byte)PlayerStates.SuperShredderGrabReaction))
         {
-            _fsm.ChangeState(State.Run);
+            _fsm.ChangeState((byte)PlayerStates.Idle);
         }
     }
 
@@ -334,7 +334,7 @@ public partial class Player :
         _pendingHitReceivedResult = new AttackResultEx(this, attack.GenerateDamageInfo(attacker));
         _recurringDamageDelay = float.PositiveInfinity;
         _recurringDamageCount = int.MaxValue;
-        _fsm.ChangeState(State.SwangAroundGoodCharge);
+        _fsm.ChangeState((byte)PlayerStates.MouserModel3GrabReaction);
         if (CharacterInfo != null)
         {
             AudioManager.Singleton.PlaySound(CharacterInfo.SwangAroundSound);
@@ -345,7 +345,7 @@ public partial class Player :
     {
         // Applied only while this grab is active and its grabber exists. The player is placed
         // offset in Y from the grabber.
-        if (_grabInstigator != null && _fsm.IsInState(State.SwangAroundGoodCharge))
+        if (_grabInstigator != null && _fsm.IsInState((byte)PlayerStates.MouserModel3GrabReaction))
         {
             Position = _grabInstigator.Position - Vector3.UnitY * SCORE_POPUP_BLINK_DELAY;
             PlayAnimation("SwingingChargeGrabAntic");
@@ -354,16 +354,16 @@ public partial class Player :
 
     public void InterruptMouserModel3Grab()
     {
-        if (_fsm.IsInState(State.SwangAroundGoodCharge))
+        if (_fsm.IsInState((byte)PlayerStates.MouserModel3GrabReaction))
         {
-            _fsm.ChangeState(State.Run);
+            _fsm.ChangeState((byte)PlayerStates.Idle);
         }
     }
 
     public void PreEndMouserModel3Grab()
     {
         _wasStateInterrupted = false;
-        _fsm.ChangeState(State.SwangAroundEndGoodCharge);
+        _fsm.ChangeState((byte)PlayerStates.MouserModel3GrabReactionEnd);
     }
 
     public void EndMouserModel3Grab(DamageInfoEx dmg)

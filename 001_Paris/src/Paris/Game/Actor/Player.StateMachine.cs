@@ -186,22 +186,22 @@ namespace Paris.Game.Actor
                     if (ShouldAttack())
                     {
                         if (TryStartAttack(_flyingKickAttack))
-                            _fsm.ChangeState((byte)States.FlyingKickAttack);
+                            _fsm.ChangeState((byte)PlayerStates.FlyingKick);
                     }
                     else if (ShouldSpecialAttack(true))
                     {
                         if ((_hasUnlockedSpecialAttackDodge || HowToPlayActive) && TryStartAttack(_superFlyingKickAttack))
-                            _fsm.ChangeState((byte)States.SuperFlyingKickAttack);
+                            _fsm.ChangeState((byte)PlayerStates.SuperFlyingKick);
                     }
                     else if (ShouldTaunt())
                     {
                         if (CanUseRadicalMode)
                         {
-                            _fsm.ChangeState((byte)States.RadicalMode);
+                            _fsm.ChangeState((byte)PlayerStates.RadicalModeStart);
                         }
                     }
                     else if (!OnGround)
-                        _fsm.ChangeState((byte)States.Falling);
+                        _fsm.ChangeState((byte)PlayerStates.Fall);
                     else if (Animator.Finished)
                     {
                         if (!DoSprintCheck(isMoving))
@@ -286,7 +286,7 @@ namespace Paris.Game.Actor
                     // Leaving the ground ends the slide before any cancel check can run.
                     if (!IsOnGround)
                     {
-                        _fsm.ChangeState((byte)States.Falling);
+                        _fsm.ChangeState((byte)PlayerStates.Fall);
                         break;
                     }
 
@@ -371,7 +371,7 @@ namespace Paris.Game.Actor
                                     SelectMovementState();
                             }
                             else
-                                _fsm.ChangeState((byte)States.Falling);
+                                _fsm.ChangeState((byte)PlayerStates.Fall);
                         }
                         if (!_fsm.HasChanged)
                             SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint, VehicleSparkPhase.Loop);
@@ -414,7 +414,7 @@ namespace Paris.Game.Actor
 
                     if (!OnGround)
                     {
-                        _fsm.ChangeState((byte)States.Falling);
+                        _fsm.ChangeState((byte)PlayerStates.Fall);
                     }
                     else if (HasStatusEffect(StatusEffectTypes.Trickster) )
                     {
@@ -491,7 +491,7 @@ namespace Paris.Game.Actor
 
                     if (HasFlyingVehicle)
                         PlayAnimation("KnockdownFall");
-                    else if (_fsm.PreviousState == (byte)States.FallingGravity)
+                    else if (_fsm.PreviousState == (byte)PlayerStates.KnockdownFall)
                         PlayAnimation("KnockdownKoBounce");
                     else
                         PlayAnimation("KnockdownKo");
@@ -566,14 +566,14 @@ namespace Paris.Game.Actor
                             else if(_currentCutscene != null)
                             {
                                 if (HasFlyingVehicle)
-                                    TeleportToClimbOutPosition();    
+                                    TeleportToClimbOutPosition(true);    
                                 _fsm.ChangeState((byte)Character.States.Cutscene);
                                 break;
                             }
                             else if(_shouldCelebrate)
                             {
                                 if (HasFlyingVehicle)
-                                    TeleportToClimbOutPosition();
+                                    TeleportToClimbOutPosition(true);
                                 _fsm.ChangeState((byte)Character.States.Celebrating);
 
                                 break;
@@ -716,7 +716,7 @@ namespace Paris.Game.Actor
                         // whenever any cutscene is set.
                         if(!HasOtherPlayerToReviveMe(false) || (LifeCount <= 0 && Active) || (_currentCutscene != null))
                         {
-                            _fsm.ChangeState((byte)States.KO);
+                            _fsm.ChangeState((byte)PlayerStates.KO);
                             break;
                         }
 
@@ -733,7 +733,7 @@ namespace Paris.Game.Actor
 
                         if(_localTimer <= 0f)
                         {
-                            _fsm.ChangeState((byte)States.KO);
+                            _fsm.ChangeState((byte)PlayerStates.KO);
                             break;
                         }
                     }

@@ -239,7 +239,7 @@ namespace Paris.Game.Actor
 				
 				BodyComponent.Displacement.ResetSpeed();
 				enemy.BodyComponent.Displacement.ResetSpeed();
-				enemy.PlayAnimation(enemy.HitstunAnim.ID, loop : false);
+				enemy.PlayAnimation(enemy.HitstunAnim.ID, false);
 
 				// The victim turns to face us.
 				enemy.HorizontalFlipped = !HorizontalFlipped;
@@ -290,7 +290,7 @@ namespace Paris.Game.Actor
 			switch (stateStep)
 			{
 				// Setup initial parameters
-				case FSM.FSM.StateStep.ENTER:
+				case FSM.FSM.StateStep.Constructor:
 					
 					// Leaving the stairs hop with the reversed facing is corrected here.
 					if (_fsm.PreviousState == (byte) CharacterStates.STATE_STAIRSHOP) HorizontalFlipped = !HorizontalFlipped;
@@ -331,7 +331,7 @@ namespace Paris.Game.Actor
 					break;
 				
 				// Checks Update
-				case FSM.FSM.StateStep.DO:
+				case FSM.FSM.StateStep.Tick:
 					TimeInAir += deltaTime;
 					StartSprintCheck();
 					bool facingShoved = (GetDirection() != Vector2.Zero);
@@ -604,7 +604,7 @@ namespace Paris.Game.Actor
 									// -> should really do an ascending KO but knockdown is better for the physics and the bounce scenario we have going on
 									if (isFinisher)
 									{
-										enemy.PlayAnimation(enemy.KnockdownAscendingAnim.ID, loop : false);
+										enemy.PlayAnimation(enemy.KnockdownAscendingAnim.ID, false);
 										enemy.SetCustomKnockdownImpulses(SuperFlyingKickRollFinisherKnockdownHorizontalImpulse, SuperFlyingKickRollFinisherKnockdownVerticalImpulse);
 										
 										// Without this reset, the custom knockdown impulses would
@@ -645,7 +645,7 @@ namespace Paris.Game.Actor
 									else if (!isBounce)
 									{
 										// if it isn't a finisher but it isn't a bounce either we only change that but let's hurt ;)
-										enemy.PlayAnimation(enemy.HitstunAnim.ID, loop : false);
+										enemy.PlayAnimation(enemy.HitstunAnim.ID, false);
 										// Restarting the timer returns the victim to idle one
 										// HurtDuration after this contact.
 										_superFlyingKickVictim.HurtTimer = CurrentAttack.HurtDuration;
@@ -678,7 +678,7 @@ namespace Paris.Game.Actor
 								_superFlyingKickVictim.HurtTimer -= deltaTime;
 								if (_superFlyingKickVictim.HurtTimer <= 0.0f)
 								{
-									enemy.PlayAnimation(enemy.IdleAnim.ID, loop : false);
+									enemy.PlayAnimation(enemy.IdleAnim.ID, false);
 								}
 							}
 						}
@@ -700,7 +700,7 @@ namespace Paris.Game.Actor
 							if (enemy != null)
 							{
 								// change to the knockdown ascending anim
-								enemy.PlayAnimation(enemy.KnockdownAscendingAnim.ID, loop : false);
+								enemy.PlayAnimation(enemy.KnockdownAscendingAnim.ID, false);
 
 								// move to highlight it to the player
 								enemy.Position += new Vector3(
@@ -790,7 +790,7 @@ namespace Paris.Game.Actor
 					break;
 				
 				// ChangeStateExit
-				case FSM.FSM.StateStep.EXIT:
+				case FSM.FSM.StateStep.Destructor:
 					// End attack anyway if not already
 					StopAttack(IsNextStateAnAttackState);
 					

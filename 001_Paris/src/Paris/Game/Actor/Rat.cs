@@ -42,7 +42,7 @@ namespace Paris.Game.Actor
         /// Stampeding and spawning rats have to cross the screen edge, so the camera must not hold
         /// them in.
         /// </summary>
-        protected override bool ShouldCollideWithCamera => base.ShouldCollideWithCamera && !_fsm.IsInState((byte)RatState.InStampede) && !_fsm.IsInState((byte)CharacterState.Spawn);
+        protected override bool ShouldCollideWithCamera => base.ShouldCollideWithCamera && !_fsm.IsInState((byte)RatState.InStampede) && !_fsm.IsInState((byte)RatState.Spawn);
         protected override bool CanCharge => false;
 
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance), Category("Class - Stampede"), Description("Speed of rat when in a stampede")]
@@ -115,14 +115,14 @@ namespace Paris.Game.Actor
         {
             // The spawn FSM is parked first. If it reached its combat state, its Enter would
             // switch _fsm to RatState.Spawn and override the stampede.
-            _fsmSpawn.ChangeState((byte)CharacterState.Custom);
+            _fsmSpawn.ChangeState((byte)EnemySpawnState.Count);
             _fsm.ChangeState((byte)RatState.InStampede);
         }
 
         public void BiteGrabPlayer(Player player)
         {
             SetTarget(player);
-            _fsmSpawn.ChangeState((byte)CharacterState.Custom);
+            _fsmSpawn.ChangeState((byte)EnemySpawnState.Count);
             // Set before the state change so the Enter step of GroundGrabStart sees it.
             _isBiteGrabImmediateFromSpawn = true;
             _fsm.ChangeState((byte)GroundState.GroundGrabStart);

@@ -1,5 +1,6 @@
 using Microsoft.Xna.Framework;
 using CalteRia;
+using static CalteRia.GameObjectAttributes;
 using CalteRia.Audio;
 using CalteRia.Context;
 using CalteRia.Damage;
@@ -181,7 +182,7 @@ public class Splinter : Player
             case FSM.StateStep.Constructor:
                 // Entering from SuperFlyingKickAttack turns him round first; any horizontal input
                 // then sets the facing, and zero X keeps it.
-                if (_fsm.PreviousState == (byte) CharacterState.SuperFlyingKickAttack)
+                if (_fsm.PreviousState == (byte) PlayerStates.RoundOff)
                 {
                     //Flip mesh
                     HorizontalFlipped = !HorizontalFlipped;
@@ -247,11 +248,11 @@ public class Splinter : Player
                                 CheckChangeDirection();
                                 if (hasMovementDirection)
                                 {
-                                    _fsm.ChangeState((byte) CharacterState.MovingAttack);
+                                    _fsm.ChangeState((byte) PlayerStates.MovingAttack);
                                 }
                                 else
                                 {
-                                    _fsm.ChangeState((byte) CharacterState.StationaryAttack);
+                                    _fsm.ChangeState((byte) PlayerStates.StationaryAttack);
                                 }
                             }
                             return;
@@ -327,7 +328,7 @@ public class Splinter : Player
                     {
                         if (DoSprintCheck(hasMovementInput))
                         {
-                            _fsm.ChangeState((byte) CharacterState.Sprint);
+                            _fsm.ChangeState((byte) PlayerStates.Sprint);
                         }
                         else
                         {

@@ -1,3 +1,4 @@
+using Range = CalteRia.Types.Range;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -21,6 +22,8 @@ using CalteRia.Types;
 using Paris.Game.System;
 using Paris.System.FSM;
 using Paris.System.Helper;
+using static Paris.System.FSM.FSM;
+using static Paris.System.Helper.Easing;
 using Paris.System.Input;
 using GameSettings = Paris.Game.Data.GameSettings;
 
@@ -1483,7 +1486,7 @@ public class StatueOfTyranny : Boss {
 
 	protected override void StateKO(StateStep stateStep, float deltaTime) {
 		switch(stateStep) {
-			case StateStep.Start:
+			case StateStep.Constructor:
 				{
 					_specialFXAnim.Visible = false;
 					_deathWasBallistic = false;
@@ -1522,7 +1525,7 @@ public class StatueOfTyranny : Boss {
 
 	protected override void BossDeathStateStaggering(StateStep stateStep, float deltaTime) {
 		switch ( stateStep ) {
-			case StateStep.Start:
+			case StateStep.Constructor:
 				// The animation plays at triple speed while staggering.
 				Animator.PlaySpeed = 3.0f;
 				BodyComponent.CollisionMask &= ~CollisionFlag.ENEMY;
@@ -1550,7 +1553,7 @@ public class StatueOfTyranny : Boss {
 				_localTimer = 0.0f;
 				break;
 
-			case StateStep.Update:
+			case StateStep.Tick:
 
 				_localTimer += deltaTime;
 
@@ -1604,7 +1607,7 @@ public class StatueOfTyranny : Boss {
 				}
 				break;
 
-			case StateStep.End:
+			case StateStep.Destructor:
 				StopShake();
 				break;
 		}
@@ -1614,7 +1617,7 @@ public class StatueOfTyranny : Boss {
 		base.StateIdle(stateStep, deltaTime);
 
 		switch(stateStep) {
-			case StateStep.Start:
+			case StateStep.Constructor:
 				BodyComponent.Displacement.ResetSpeed();
 				break;
 		}
@@ -1622,7 +1625,7 @@ public class StatueOfTyranny : Boss {
 
 	private void StatePoundWave(StateStep stateStep, float deltaTime) {
 		switch(stateStep) {
-			case StateStep.Start:
+			case StateStep.Constructor:
 				CanFriendlyFire = true;
 				CurrentEnemyAttack = _poundWaveAttack;
 				// Custom time override end of this state
@@ -1633,7 +1636,7 @@ public class StatueOfTyranny : Boss {
 				_specialFXAnim.Replay( false );
 				break;
 
-			case StateStep.Update:
+			case StateStep.Tick:
 				SetAnimationSpeed(IsEnraged ? EnragedMovementSpeedFactor : 1.0f);
 
 				if(_specialFXAnim.Finished) {
@@ -1641,10 +1644,10 @@ public class StatueOfTyranny : Boss {
 				}
 				break;
 
-			case StateStep.Fixed:
+			case StateStep.PostTick:
 				break;
 
-			case StateStep.End:
+			case StateStep.Destructor:
 				CanFriendlyFire = false;
 				SetAnimationSpeed(1.0f);
 				_specialFXAnim.Visible = false;
@@ -1656,7 +1659,7 @@ public class StatueOfTyranny : Boss {
 
 	private void StateMoveToAttackPosition(StateStep stateStep, float deltaTime) {
 		switch(stateStep) {
-			case StateStep.Start:
+			case StateStep.Constructor:
 				if(HasAuthority) {
 					// Only the authority sets the source and timer. Other peers receive them
 					// through the slide block of the packet.
@@ -1681,7 +1684,7 @@ public class StatueOfTyranny : Boss {
 				}
 				break;
 
-			case StateStep.Update:
+			case StateStep.Tick:
 				_localTimer += deltaTime;
 				// The movement distance of the slide offset is from a fixed point called the "origin" that is
 				// our base X Position. The offset goes a bit to the left without touching the play field and then back to its destination.
@@ -1708,7 +1711,7 @@ public class StatueOfTyranny : Boss {
 				}
 				break;
 
-			case StateStep.End:
+			case StateStep.Destructor:
 				// The snap removes easing residue. It is skipped on KO so death staggering starts
 				// from wherever the slide was interrupted.
 				if(_fsm.NextState != (byte) ActorState.KO) {
@@ -1720,24 +1723,24 @@ public class StatueOfTyranny : Boss {
 
 	private void StateTiaraLaser(StateStep stateStep, float deltaTime) {
 		switch(stateStep) {
-			case StateStep.Start:
+			case StateStep.Constructor:
 				CanFriendlyFire = true;
 				CurrentEnemyAttack = _tiaraLaserAttack;
 				_attackLoopTimer = Animator.GetAnimationDuration(Animator.GetAnimationByName(CurrentEnemyAttack.AnimLoop));
 				break;
 
-			case StateStep.Update:
+			case StateStep.Tick:
 				if(_specialFXAnim.Visible && _specialFXAnim.Finished) {
 					_specialFXAnim.Visible = false;
 				}
 
 				break;
 
-			case StateStep.Fixed:
+			case StateStep.PostTick:
 
 				break;
 
-			case StateStep.End:
+			case StateStep.Destructor:
 
 				CanFriendlyFire = false;
 				_specialFXAnim.Visible = false;
@@ -1749,7 +1752,7 @@ public class StatueOfTyranny : Boss {
 
 	private void StateReturnFromAttackPosition(StateStep stateStep, float deltaTime) {
 		switch(stateStep) {
-			case StateStep.Start:
+			case StateStep.Constructor:
 				if(HasAuthority) {
 					_localTimer = 0.0f;
 					Position = _attackPosition;
@@ -1764,7 +1767,7 @@ public class StatueOfTyranny : Boss {
 				break;
 
 
-			case StateStep.Update:
+			case StateStep.Tick:
 				// Once the tiara end animation finishes, the body falls back to idle while the
 				// slide continues.
 				if(Animator.Finished && Animator.CurrentAnimationID != IdleAnim.GetAnimID()) {
@@ -1786,7 +1789,7 @@ public class StatueOfTyranny : Boss {
 				}
 				break;
 
-			case StateStep.End:
+			case StateStep.Destructor:
 				if(_fsm.NextState != (byte) ActorState.KO) {
 					Position = AttackOriginPosition;
 				}
@@ -1798,18 +1801,18 @@ public class StatueOfTyranny : Boss {
 
 	private void StateMaraPalms(StateStep stateStep, float deltaTime) {
 		switch(stateStep) {
-			case StateStep.Start:
+			case StateStep.Constructor:
 				CurrentEnemyAttack = _maraPalmsAttack;
 				// Custom time override end of this state
 				_attackLoopTimer = Animator.GetAnimationDuration(Animator.GetAnimationByName(CurrentEnemyAttack.AnimLoop)) * MaraPalmsRepeatCountCurrent;
 				SetAnimationSpeed(IsEnraged ? EnragedMovementSpeedFactor : 1.0f);
 				break;
 
-			case StateStep.Update:
+			case StateStep.Tick:
 				SetAnimationSpeed(IsEnraged ? EnragedMovementSpeedFactor : 1.0f);
 				break;
 
-			case StateStep.End:
+			case StateStep.Destructor:
 				SetAnimationSpeed(1.0f);
 				break;
 		}
@@ -1819,7 +1822,7 @@ public class StatueOfTyranny : Boss {
 
 	private void StatePreBallisticScream( StateStep stateStep, float deltaTime ) {
 		switch ( stateStep ) {
-			case StateStep.Start:
+			case StateStep.Constructor:
 				PlayAnimation( BallisticScreamMoveOutAnim.ID );
 
 				if ( HasAuthority ) {
@@ -1834,7 +1837,7 @@ public class StatueOfTyranny : Boss {
 				}
 				break;
 
-			case StateStep.Update:
+			case StateStep.Tick:
 				_localTimer += deltaTime;
 
 				// Slide out screen
@@ -1870,7 +1873,7 @@ public class StatueOfTyranny : Boss {
 				Position = ParisMath.Lerp( src, target, slideOutInterp ) - BALLISTIC_SLIDE_OUT_ANTIC_OFFSET * ( 1.0f - t );
 				break;
 
-			case StateStep.End:
+			case StateStep.Destructor:
 				// Snaps to the scream spot unless the next state is KO, so a death slide starts
 				// where the body actually was.
 				if ( _fsm.NextState != (byte) ActorState.KO ) {
@@ -1882,7 +1885,7 @@ public class StatueOfTyranny : Boss {
 
 	private void StateBallisticScream(StateStep stateStep, float deltaTime) {
 		switch(stateStep) {
-			case StateStep.Start:
+			case StateStep.Constructor:
 				CanFriendlyFire = true;
 				CurrentEnemyAttack = _ballisticScreamAttack;
 				// Releases the pause set while sliding in.
@@ -1896,7 +1899,7 @@ public class StatueOfTyranny : Boss {
 				}
 				break;
 
-			case StateStep.Update:
+			case StateStep.Tick:
 				// The kickback clock only runs after the special FX sends its Kickback message.
 				// Until then the body stays on _attackPosition.
 				if(_kickbackActive) {
@@ -1933,7 +1936,7 @@ public class StatueOfTyranny : Boss {
 				}
 				break;
 
-			case StateStep.End:
+			case StateStep.Destructor:
 				CanFriendlyFire = false;
 				SetAnimationSpeed(1.0f);
 				_specialFXAnim.Visible = false;
@@ -1945,14 +1948,14 @@ public class StatueOfTyranny : Boss {
 
 	private void StatePreSleepMode( StateStep stateStep, float deltaTime ) {
 		switch ( stateStep ) {
-			case StateStep.Start:
+			case StateStep.Constructor:
 				// Shutdown plays on the body and antenna together. Sleep begins when the body
 				// animation finishes.
 				PlayAnimation( BallisticScreamShutDownAnim.ID );
 				_antennaAnim.CurrentAnimationID = AntennaShutDownAnim.GetAnimID();
 				break;
 
-			case StateStep.Update:
+			case StateStep.Tick:
 				if ( Animator.Finished && HasAuthority ) {
 					_fsm.ChangeState( (byte) StatueState.SleepMode );
 				}
@@ -1962,7 +1965,7 @@ public class StatueOfTyranny : Boss {
 
 	private void StateSleepMode( StateStep stateStep, float deltaTime ) {
 		switch ( stateStep ) {
-			case StateStep.Start:
+			case StateStep.Constructor:
 				_summonCooldownTimer = 0.0f;
 				PlayAnimation( BallisticScreamSleepAnim.ID );
 
@@ -1974,7 +1977,7 @@ public class StatueOfTyranny : Boss {
 				}
 				break;
 
-			case StateStep.Update:
+			case StateStep.Tick:
 				_localTimer += deltaTime;
 
 				Vector3 src				= _attackPosition;
@@ -1990,7 +1993,7 @@ public class StatueOfTyranny : Boss {
 
 				break;
 
-			case StateStep.End:
+			case StateStep.Destructor:
 				if ( _fsm.NextState != (byte) ActorState.KO ) {
 					Position = AttackOriginPosition + SleepModeOffset;
 				}
@@ -2000,7 +2003,7 @@ public class StatueOfTyranny : Boss {
 
 	private void StatePostSleepMode( StateStep stateStep, float deltaTime ) {
 		switch ( stateStep ) {
-			case StateStep.Start:
+			case StateStep.Constructor:
 				PlayAnimation( BallisticScreamStartOverAnim.ID );
 				_antennaAnim.CurrentAnimationID = AntennaStartOverAnim.GetAnimID();
 
@@ -2013,7 +2016,7 @@ public class StatueOfTyranny : Boss {
 				}
 				break;
 
-			case StateStep.Update:
+			case StateStep.Tick:
 				// Wait for the anim
 				if(Animator.Finished) {
 					// Once the start-over animation ends, the slide begins. The authority raises
@@ -2056,7 +2059,7 @@ public class StatueOfTyranny : Boss {
 
 				break;
 
-			case StateStep.End:
+			case StateStep.Destructor:
 				// Skipped on KO so the death slide begins from the current spot.
 				if ( _fsm.NextState != (byte) ActorState.KO ) {
 					Position = AttackOriginPosition;

@@ -241,7 +241,7 @@ public class Throwable : Projectile, ITrigger3DListener, ICameraBlockWaveObject
         // null and Throw keeps the attack it is given.
         if (!ContextManager.Singleton.EditorMode && !string.IsNullOrEmpty(TriggeredAttack))
         {
-            _triggeredAttack = AttackList.Singleton.GetAttack(TriggeredAttack);
+            _triggeredAttack = (ProjectileAttackStats)AttackList.Singleton.GetAttack(TriggeredAttack);
         }
 
         _warningMarker.AnimationSetPath = "2d\\Animations\\HUD\\Warning\\Warning";

@@ -3,6 +3,10 @@ namespace Paris.Game.Actor
     using Damage;
     using Microsoft.Xna.Framework;
     using global::Paris.AI;
+    using CalteRia;
+    using CalteRia.Context;
+    using CalteRia.Damage;
+    using CalteRia.Physic;
     using CalteRia.Data;
     using CalteRia.Graphics;
     using global::Paris.Game.Network;
@@ -121,8 +125,8 @@ namespace Paris.Game.Actor
 
             if (!ContextManager.Singleton.EditorMode)
             {
-                _standardAttack = AttackList.Singleton.GetAttack("TokkaSlash");
-                _chargeAttack = AttackList.Singleton.GetAttack("TokkaSpinningShell");
+                _standardAttack = (EnemyAttackStats)AttackList.Singleton.GetAttack("TokkaSlash");
+                _chargeAttack = (EnemyAttackStats)AttackList.Singleton.GetAttack("TokkaSpinningShell");
             }
         }
 
@@ -206,7 +210,7 @@ namespace Paris.Game.Actor
             // Attack boxes also knock back during SpecialActionBegin, but only on the authority.
             if (_fsm.IsInState((byte)SharedStates.SpecialActionBegin) && HasAuthority)
             {
-                return CollisionFlag.Knockback | base.GetAttackBoxDefaultType();
+                return CollisionFlag.PROJECTILE | base.GetAttackBoxDefaultType();
             }
 
             return base.GetAttackBoxDefaultType();
@@ -270,7 +274,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     if (GameInfo.Singleton.GameMode == GameMode.Survival)
                     {
                         PlayAnimation(IdleAnim.ID, false);
@@ -283,7 +287,7 @@ namespace Paris.Game.Actor
                     // Exit.
                     CanBeHurt = false;
                     break;
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Tick:
                     if (GameInfo.Singleton.GameMode == GameMode.Survival)
                     {
                         // Idle is played non-looping, so it is restarted only when some other
@@ -306,7 +310,7 @@ namespace Paris.Game.Actor
                         _fsm.ChangeState((byte)MobBossState.Reveal);
                     }
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     // Max HP is computed on the first Birth exit only. Reset sends Tokka back to
                     // Birth, but later exits only Revive.
                     if (!_hasComputedMaxHP)
@@ -335,7 +339,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     // Horizontal and Y motion stop during the stun, while Z keeps gravity's
                     // maximum.
                     BodyComponent.Displacement.Speed = Vector3.Zero;
@@ -344,7 +348,7 @@ namespace Paris.Game.Actor
 
                     _smellyStunTimer = SmellyStunDuration;
                     break;
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Tick:
                     // With a duration of 0 or less, the stun ends on the first Execute.
                     _smellyStunTimer -= deltaTime;
                     if (_smellyStunTimer <= 0)
@@ -352,7 +356,7 @@ namespace Paris.Game.Actor
                         _fsm.ChangeState((byte)MobBossState.Roaming);
                     }
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     // StopAction runs on every way out of the stun, not only when the timer
                     // expires.
                     StopAction();
@@ -366,7 +370,7 @@ namespace Paris.Game.Actor
             base.StateRoaming(stateStep, deltaTime);
             switch (stateStep)
             {
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Tick:
                     // Skipped when the base roaming step has already changed state this tick. Only
                     // the authority counts down, and the timer is refilled before the special
                     // starts.
@@ -383,7 +387,7 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     // Armor is dropped whenever Tokka leaves roaming.
                     HasArmor = false;
                     break;
@@ -396,7 +400,7 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     HorizontalFlipped = AttackPositionCenter.X < Position.X;
                     _chargeFaceUp = AttackPositionCenter.Y < Position.Y;
                     _chargeTimer = 0;
@@ -404,7 +408,7 @@ namespace Paris.Game.Actor
                     // Assume this gets interupted
                     _wasStateInterrupted = true;
                     break;
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Tick:
                     _chargeTimer += deltaTime;
 
                     // Once the impact animation finishes, Tokka flips and returns to the attack's
@@ -438,7 +442,7 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     if (_wasStateInterrupted)
                     {
                         StopAction();
@@ -451,19 +455,19 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     Animator.CurrentAnimationName = "Spinningshellend";
                     // Stops horizontal and Y motion while the end animation plays.
                     BodyComponent.Displacement.MaxSpeed = new Vector3(0, 0, GravityMaxSpeed);
                     OnAttackRecoveryStart();
                     break;
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Tick:
                     if (Animator.Finished)
                     {
                         _fsm.ChangeState((byte)MobBossState.Roaming);
                     }
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     StopAction();
                     break;
             }
@@ -482,10 +486,10 @@ namespace Paris.Game.Actor
 
             switch (stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                     AudioManager.Singleton.PlaySound(KOVOSound);
                     break;
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Tick:
                     if (Animator.Finished)
                     {
                         // Reset puts Tokka back in Birth outside editor mode, and then it is
@@ -495,7 +499,7 @@ namespace Paris.Game.Actor
                         _bossDeathWaitTimer = PostDeathWaitDuration;
                     }
                     break;
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                     break;
             }
         }
@@ -511,7 +515,7 @@ namespace Paris.Game.Actor
             // to KO.
             switch (stateStep)
             {
-                case FSM.StateStep.Execute:
+                case FSM.StateStep.Tick:
                     _bossDeathFSM.ChangeState((byte)BossDeathState.Falling);
                     break;
             }

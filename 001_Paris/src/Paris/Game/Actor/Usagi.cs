@@ -1,5 +1,6 @@
 using Microsoft.Xna.Framework;
 using CalteRia;
+using static CalteRia.GameObjectAttributes;
 using CalteRia.Audio;
 using CalteRia.Context;
 using CalteRia.Damage;
@@ -90,7 +91,7 @@ public class Usagi : Donatello
         base.OnAttackOutcome(attackResult, attackBoxIndex, vulnerabilityBoxIndex);
 
         // Only a hit landed during the shoulder bash arms the jump.
-        if (_currentAttackDamageInfo != null && _currentAttackDamageInfo.HasHit && _fsm.IsInState((byte) CharacterState.ShoulderBashAttack))
+        if (_currentAttackDamageInfo != null && _currentAttackDamageInfo.HasHit && _fsm.IsInState((byte) PlayerStates.ShoulderBashAttack))
         {
             _wantsToJumpAfterShoulderBash = true;
         }
@@ -107,7 +108,7 @@ public class Usagi : Donatello
                 // from being overridden.
                 if (_wantsToJumpAfterShoulderBash && !IsFrozen && !_fsm.HasChanged)
                 {
-                    _fsm.ChangeState((byte) CharacterState.JumpRolling);
+                    _fsm.ChangeState((byte) PlayerStates.Jump);
                     // Horizontal speed follows HorizontalValue; vertical is positive, the opposite
                     // sign to the dive's -450.
                     BodyComponent.Displacement.Speed = new Vector3(ShoulderBashJumpHorizontalSpeed * HorizontalValue,

@@ -493,7 +493,7 @@ namespace Paris.Game.Actor
 
                 if (_stampedeShakeIntervalTimer <= 0)
                 {
-                    Scene2d.Active.ApplyGeneralCameraShake(STAMPEDE_SHAKE_INTENSITY, STAMPEDE_SHAKE_INTERVAL, Paris.System.Input.RumbleLevel.None, Paris.System.Input.ParisInputType.Tag);
+                    Scene2d.Active.ApplyGeneralCameraShake(STAMPEDE_SHAKE_INTENSITY, STAMPEDE_SHAKE_INTERVAL, Paris.System.Input.RumbleLevel.None, Paris.System.Input.ParisInputType.All);
                     _stampedeShakeIntervalTimer = STAMPEDE_SHAKE_INTERVAL;
                 }
             }

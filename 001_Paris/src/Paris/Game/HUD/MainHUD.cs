@@ -6,6 +6,7 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 
 using CalteRia;
+using Engine = CalteRia;
 using CalteRia.Audio;
 using CalteRia.Data;
 using CalteRia.System;

@@ -7,6 +7,7 @@ using Paris.System.FSM;
 using Paris.System.Input;
 using Paris.Game.Actor.Camera;
 using CalteRia;
+using Engine = CalteRia;
 using CalteRia.Data;
 using CalteRia.Context;
 using CalteRia.Save;
@@ -858,7 +859,7 @@ namespace Paris.Game.HUD
             {
                 ContextManager.Singleton.Popup.SetButtonDisplayOrigin(ButtonDisplay.Origin);
                 ContextManager.Singleton.Popup.SetupButtonDisplayBackground(ButtonDisplay.Background, new Point(0, 2), new Point(0, -1));
-                ContextManager.Singleton.Popup.Show(PopupPriority.Urgent, LocManager.Singleton.GetString("mnuConfirmExitWorldMap"), Engine.System.Popup.PopupType.ConfirmCancel, _menu.Controller, ConfirmedExitPopup);
+                ContextManager.Singleton.Popup.Show(PopupPriority.Urgent, LocManager.Singleton.GetString("mnuConfirmExitWorldMap"), Engine.System.Popup.PopupType.OkBack, _menu.Controller, ConfirmedExitPopup);
                 _fsm.ChangeState((byte)States.WaitForPopup);
             }
 

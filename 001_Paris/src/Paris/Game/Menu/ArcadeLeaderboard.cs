@@ -125,7 +125,7 @@ namespace Paris.Game.Menu
         {
             switch (i_stateStep)
             {
-                case global::Paris.System.FSM.FSM.StateStep.Enter:
+                case global::Paris.System.FSM.FSM.StateStep.Constructor:
                     // The label is refreshed on entry so it shows the current filter when the
                     // screen is reopened. Arcade uses DataBackground and hides the survival and
                     // dimensions elements.
@@ -135,13 +135,13 @@ namespace Paris.Game.Menu
                     _menu.GetMenuObjectByName("DataBackgroundSurvival").Visible = false;
                     _menu.GetMenuObjectByName("DataBackground").Visible = true;
                     break;
-                case global::Paris.System.FSM.FSM.StateStep.Update:
+                case global::Paris.System.FSM.FSM.StateStep.Tick:
                     break;
-                case global::Paris.System.FSM.FSM.StateStep.TransitionIn:
+                case global::Paris.System.FSM.FSM.StateStep.PostTick:
                     break;
-                case global::Paris.System.FSM.FSM.StateStep.TransitionOut:
+                case global::Paris.System.FSM.FSM.StateStep.Render:
                     break;
-                case global::Paris.System.FSM.FSM.StateStep.Exit:
+                case global::Paris.System.FSM.FSM.StateStep.Destructor:
                     break;
             }
 
@@ -155,14 +155,14 @@ namespace Paris.Game.Menu
             base.StateIdle(i_stateStep, i_fDeltaTime);
             switch (i_stateStep)
             {
-                case global::Paris.System.FSM.FSM.StateStep.Enter:
+                case global::Paris.System.FSM.FSM.StateStep.Constructor:
                     // Buttons
                     ActiveButtons |= MenuButtons.MenuActionX;
                     break;
-                case global::Paris.System.FSM.FSM.StateStep.TransitionIn:
-                case global::Paris.System.FSM.FSM.StateStep.TransitionOut:
-                case global::Paris.System.FSM.FSM.StateStep.Exit:
-                case global::Paris.System.FSM.FSM.StateStep.Update:
+                case global::Paris.System.FSM.FSM.StateStep.PostTick:
+                case global::Paris.System.FSM.FSM.StateStep.Render:
+                case global::Paris.System.FSM.FSM.StateStep.Destructor:
+                case global::Paris.System.FSM.FSM.StateStep.Tick:
                     break;
             }
         }

@@ -4,6 +4,7 @@ using System.IO;
 using Microsoft.Xna.Framework;
 using Paris;
 using CalteRia;
+using Engine = CalteRia;
 using CalteRia.Audio;
 using CalteRia.Graphics;
 using CalteRia.Graphics.Animations;

@@ -4,6 +4,7 @@ using Microsoft.Xna.Framework;
 using Paris.Game.Data;
 using static CalteRia.Graphics.Renderer;
 using CalteRia;
+using Engine = CalteRia;
 using CalteRia.Context;
 using CalteRia.Data;
 
@@ -205,7 +206,7 @@ namespace Paris.Game.Menu
             _blimp.Position = this._blimp.Position.WithX(_blimp.Position.X + (deltaTime * _blimpSpeed));
 
             // The on-screen fast-forward button is shown only for touchscreen input.
-            _fastForwardButton.Visible = Controller != null && Controller.GetControllerType() == Paris.System.Input.ParisInputType.TOUCHSCREEN;
+            _fastForwardButton.Visible = Controller != null && Controller.GetControllerType() == Paris.System.Input.ParisInputType.Touch;
 
             // Once the stop position is reached, the group is pinned there and only the switch
             // countdown runs.

@@ -1,4 +1,5 @@
 using CalteRia;
+using Engine = CalteRia;
 using CalteRia.Audio;
 using CalteRia.Context;
 using CalteRia.Graphics.Font;

@@ -1,5 +1,6 @@
 using Microsoft.Xna.Framework;
 using CalteRia;
+using Engine = CalteRia;
 using CalteRia.Audio;
 using CalteRia.Context;
 using CalteRia.Controller;
@@ -144,7 +145,7 @@ namespace Paris.Game.Menu
       ButtonDisplay.OverrideMenuButtonOrder = LEADERBOARD_MENU_BUTTONS_ORDER;
 
       //Mention the filter button
-      ButtonDisplay.TextCase = Engine.Menu.TextCase.Upper;
+      ButtonDisplay.TextCase = Engine.Menu.TextCase.Uppercase;
       ButtonDisplay.SetLocID(MenuButtons.MenuActionY, new LocID("mnuFilter"));
       ButtonDisplay.DropShadowColor = Color.Black;
       ButtonDisplay.Font = new FontID("NutshellNewsOutline");

@@ -178,7 +178,7 @@ namespace Paris.Game.Menu
 				// Example: 0.05 s into the slide, the timer reads 0.15, so ratio = 1 - 0.15 / 0.2
 				// = 0.25.
 				float ratio = 1f - (_timer / PORTRAIT_SLIDE_IN_DURATION);
-				_object.Position = _object.Position.WithX(global::Paris.System.Helper.Easing.EaseOut(-300f, 0f, ratio, global::Paris.System.Helper.EasingType.CUBIC));
+				_object.Position = _object.Position.WithX(global::Paris.System.Helper.Easing.EaseOut(-300f, 0f, ratio, global::Paris.System.Helper.EasingType.Cubic));
 
 				return _timer <= 0f;
 			}
@@ -1744,11 +1744,11 @@ namespace Paris.Game.Menu
 		{
 			switch (stateStep)
 			{
-				case global::Paris.System.FSM.FSM.StateStep.BEGIN:
+				case global::Paris.System.FSM.FSM.StateStep.Constructor:
 					ContextManager.Singleton.RequestFadeOut();
 					_localTimer = 0f;
 					break;
-				case global::Paris.System.FSM.FSM.StateStep.TICK:
+				case global::Paris.System.FSM.FSM.StateStep.Tick:
 					_menusBackTouchButton.Visible = false;
 
 					//the press any button is moving only on the title screen
@@ -1788,7 +1788,7 @@ namespace Paris.Game.Menu
 						_fsm.ChangeState((byte)_nextState);
 					}
 					break;
-				case global::Paris.System.FSM.FSM.StateStep.RENDER:
+				case global::Paris.System.FSM.FSM.StateStep.Render:
 					if (_turtleLairVisible)
 					{
 						_turtleLair.Render();
@@ -1805,7 +1805,7 @@ namespace Paris.Game.Menu
 		{
 			switch (stateStep)
 			{
-				case global::Paris.System.FSM.FSM.StateStep.BEGIN:
+				case global::Paris.System.FSM.FSM.StateStep.Constructor:
 					ToggleMenuActions(false);
 					_titleScreen.Visible = true;
 					_pressStartLabel.Visible = true;
@@ -1825,7 +1825,7 @@ namespace Paris.Game.Menu
 					_playedTitleScreenVO = false;
 					AchievementManagerBase.Singleton.UpdateAchievements(typeof(CompleteCastAchievementInfo));
 					break;
-				case global::Paris.System.FSM.FSM.StateStep.TICK:
+				case global::Paris.System.FSM.FSM.StateStep.Tick:
 					_menusBackTouchButton.Visible = false;
 					if (!_playedTitleScreenVO)
 					{
@@ -1876,9 +1876,9 @@ namespace Paris.Game.Menu
 						}
 					}
 					break;
-				case global::Paris.System.FSM.FSM.StateStep.RENDER:
+				case global::Paris.System.FSM.FSM.StateStep.Render:
 					break;
-				case global::Paris.System.FSM.FSM.StateStep.END:
+				case global::Paris.System.FSM.FSM.StateStep.Destructor:
 					_versionNumber.Visible = false;
 					break;
 			}
@@ -1888,7 +1888,7 @@ namespace Paris.Game.Menu
 		{
 			switch (stateStep)
 			{
-				case global::Paris.System.FSM.FSM.StateStep.BEGIN:
+				case global::Paris.System.FSM.FSM.StateStep.Constructor:
 					// Music is started only when it is not already playing, so returning from a
 					// sub-menu does not restart the track.
 					if (AudioManager.Singleton.CurrentMusicName != "MISC_Menu_Loop")
@@ -1909,14 +1909,14 @@ namespace Paris.Game.Menu
 					_mainMenuSelection.Parent.Visible = true;
 					_mainMenuSelection.CursorColor = GameColors.GetMenuSelectionColor(_mainMenuSelection.Selection);
 					break;
-				case global::Paris.System.FSM.FSM.StateStep.TICK:
+				case global::Paris.System.FSM.FSM.StateStep.Tick:
 					_menusBackTouchButton.Visible = false;
 					if (AudioManager.Singleton.CurrentMusicName != "MISC_Menu_Loop")
 					{
 						AudioManager.Singleton.PlayMusic("MISC_Menu_Loop", "MISC_Menu_Intro", true, true, 1f);
 					}
 					break;
-				case global::Paris.System.FSM.FSM.StateStep.END:
+				case global::Paris.System.FSM.FSM.StateStep.Destructor:
 					_mainMenuSelection.Parent.Visible = false;
 					_menu.Focus = null;
 					ButtonDisplay.ApplyShiftLeftOffset = false;
@@ -1929,7 +1929,7 @@ namespace Paris.Game.Menu
 		{
 			switch (stateStep)
 			{
-				case global::Paris.System.FSM.FSM.StateStep.BEGIN:
+				case global::Paris.System.FSM.FSM.StateStep.Constructor:
 					_mainTitle.Title.ID = "mnuStoryMode";
 					_menu.Focus = _startGameSelection;
 					_startGameSelection.Parent.Visible = true;
@@ -1942,13 +1942,13 @@ namespace Paris.Game.Menu
 					_startGameSelection.ResetSelection();
 					_startGameSelection.CursorColor = GameColors.GetMenuSelectionColor(_startGameSelection.Selection);
 					break;
-				case global::Paris.System.FSM.FSM.StateStep.TICK:
+				case global::Paris.System.FSM.FSM.StateStep.Tick:
 					_menusBackTouchButton.Visible = true;
 					// All sub-menus place the back button at the same screen position, (435, 225).
 					_menusBackTouchButton.Position2D = new Microsoft.Xna.Framework.Vector2(435, 225);
 					_menusBackTouchButton.Interactable = !GameContextManager.Singleton.MultiDash.HasFocus;
 					break;
-				case global::Paris.System.FSM.FSM.StateStep.END:
+				case global::Paris.System.FSM.FSM.StateStep.Destructor:
 					_startGameSelection.Parent.Visible = false;
 					_menu.Focus = null;
 					break;
@@ -1959,14 +1959,14 @@ namespace Paris.Game.Menu
 		{
 			switch (stateStep)
 			{
-				case global::Paris.System.FSM.FSM.StateStep.BEGIN:
+				case global::Paris.System.FSM.FSM.StateStep.Constructor:
 					_mainTitle.Title.ID = "mnuResetGane";
 					_menu.Focus = _resetGameSelection;
 					_resetGameSelection.Parent.Visible = true;
 					_resetGameSelection.ResetSelection();
 					_resetGameSelection.CursorColor = GameColors.GetMenuSelectionColor(_resetGameSelection.Selection);
 					break;
-				case global::Paris.System.FSM.FSM.StateStep.END:
+				case global::Paris.System.FSM.FSM.StateStep.Destructor:
 					_resetGameSelection.Parent.Visible = false;
 					_menu.Focus = null;
 					break;
@@ -1978,7 +1978,7 @@ namespace Paris.Game.Menu
 		{
 			switch (stateStep)
 			{
-				case global::Paris.System.FSM.FSM.StateStep.BEGIN:
+				case global::Paris.System.FSM.FSM.StateStep.Constructor:
 					_mainTitle.Title.ID = "mnuArcadeMode";
 					_menu.Focus = _arcadeGameSelection;
 					_arcadeGameSelection.Parent.Visible = true;
@@ -1986,12 +1986,12 @@ namespace Paris.Game.Menu
 					_arcadeGameSelection.CursorColor = GameColors.GetMenuSelectionColor(_arcadeGameSelection.Selection);
 					_mainMenuSelection.Parent.Visible = false;
 					break;
-				case global::Paris.System.FSM.FSM.StateStep.TICK:
+				case global::Paris.System.FSM.FSM.StateStep.Tick:
 					_menusBackTouchButton.Visible = true;
 					_menusBackTouchButton.Position2D = new Microsoft.Xna.Framework.Vector2(435, 225);
 					_menusBackTouchButton.Interactable = !GameContextManager.Singleton.MultiDash.HasFocus;
 					break;
-				case global::Paris.System.FSM.FSM.StateStep.END:
+				case global::Paris.System.FSM.FSM.StateStep.Destructor:
 					_arcadeGameSelection.Parent.Visible = false;
 					_menu.Focus = null;
 					break;
@@ -2002,7 +2002,7 @@ namespace Paris.Game.Menu
 		{
 			switch (stateStep)
 			{
-				case global::Paris.System.FSM.FSM.StateStep.BEGIN:
+				case global::Paris.System.FSM.FSM.StateStep.Constructor:
 					_mainTitle.Title.ID = "mnuSurvivalMode";
 					_menu.Focus = _survivalGameSelection;
 					_survivalGameSelection.Parent.Visible = true;
@@ -2010,12 +2010,12 @@ namespace Paris.Game.Menu
 					_survivalGameSelection.CursorColor = GameColors.GetMenuSelectionColor(_survivalGameSelection.Selection);
 					_mainMenuSelection.Parent.Visible = false;
 					break;
-				case global::Paris.System.FSM.FSM.StateStep.TICK:
+				case global::Paris.System.FSM.FSM.StateStep.Tick:
 					_menusBackTouchButton.Visible = true;
 					_menusBackTouchButton.Position2D = new Microsoft.Xna.Framework.Vector2(435, 225);
 					_menusBackTouchButton.Interactable = !GameContextManager.Singleton.MultiDash.HasFocus;
 					break;
-				case global::Paris.System.FSM.FSM.StateStep.END:
+				case global::Paris.System.FSM.FSM.StateStep.Destructor:
 					_survivalGameSelection.Parent.Visible = false;
 					_menu.Focus = null;
 					break;
@@ -2026,18 +2026,18 @@ namespace Paris.Game.Menu
 		{
 			switch (stateStep)
 			{
-				case global::Paris.System.FSM.FSM.StateStep.BEGIN:
+				case global::Paris.System.FSM.FSM.StateStep.Constructor:
 					_mainTitle.Title.ID = "mnuDifficulty";
 					_menu.Focus = _difficultySelection;
 					_difficultySelection.Parent.Visible = true;
 					_difficultySelection.CursorColor = GameColors.GetMenuSelectionColor(_difficultySelection.Selection);
 					break;
-				case global::Paris.System.FSM.FSM.StateStep.TICK:
+				case global::Paris.System.FSM.FSM.StateStep.Tick:
 					_menusBackTouchButton.Visible = true;
 					_menusBackTouchButton.Position2D = new Microsoft.Xna.Framework.Vector2(435, 225);
 					_menusBackTouchButton.Interactable = !GameContextManager.Singleton.MultiDash.HasFocus;
 					break;
-				case global::Paris.System.FSM.FSM.StateStep.END:
+				case global::Paris.System.FSM.FSM.StateStep.Destructor:
 					_difficultySelection.Parent.Visible = false;
 					_menu.Focus = null;
 					break;
@@ -2053,7 +2053,7 @@ namespace Paris.Game.Menu
 		{
 			switch (stateStep)
 			{
-				case global::Paris.System.FSM.FSM.StateStep.BEGIN:
+				case global::Paris.System.FSM.FSM.StateStep.Constructor:
 					_portrait.Visible = false;
 					ButtonDisplay.ActiveButtons = MenuButtons.Back;
 					_menu.Focus = _optionsSelection;
@@ -2075,7 +2075,7 @@ namespace Paris.Game.Menu
 					_optionsPreviousLanguageID = LocManager.Singleton.CurrentLanguage;
 					_optionsPreviousVOLanguageName = LocManager.Singleton.VoiceOverLanguageName;
 					break;
-				case global::Paris.System.FSM.FSM.StateStep.TICK:
+				case global::Paris.System.FSM.FSM.StateStep.Tick:
 					_menusBackTouchButton.Visible = true;
 					_menusBackTouchButton.Position2D = new Microsoft.Xna.Framework.Vector2(435, 225);
 					_menusBackTouchButton.Interactable = !GameContextManager.Singleton.MultiDash.HasFocus;
@@ -2094,7 +2094,7 @@ namespace Paris.Game.Menu
 						}
 					}
 					break;
-				case global::Paris.System.FSM.FSM.StateStep.END:
+				case global::Paris.System.FSM.FSM.StateStep.Destructor:
 					if (_fsm.NextState != (int)MainMenuStates.ButtonConfig && _fsm.NextState != (int)MainMenuStates.WaitForPopup)
 					{
 						SaveOptionChanges();
@@ -2173,7 +2173,7 @@ namespace Paris.Game.Menu
 
 			renderer.Push(true, Vector2.Zero, GameContextManager.Singleton.VirtualButtonRender.Viewport, 1, false, GameContextManager.Singleton.VirtualButtonRender.Target, GameContextManager.Singleton.VirtualButtonRender.Projection);
 
-			for (var action = global::Paris.System.Input.PlayerActions.Travel; action <= global::Paris.System.Input.PlayerActions.SelectRight; ++action)
+			for (var action = global::Paris.System.Input.PlayerActions.PlayerJump; action <= global::Paris.System.Input.PlayerActions.PlayerJumpAttack; ++action)
 			{
 				IEnumerable<InputData> inputs;
 				if (InputActionManager.Singleton.GetInputsForAction(PlayerManager.Singleton.GetLocalHost()?.Controller, new InputActionID(action.ToString()), out inputs))
@@ -2199,15 +2199,15 @@ namespace Paris.Game.Menu
 		{
 			switch (stateStep)
 			{
-				case global::Paris.System.FSM.FSM.StateStep.BEGIN:
+				case global::Paris.System.FSM.FSM.StateStep.Constructor:
 					_menu.Focus = null;
 					ActiveButtons = MenuButtons.None;
 					ButtonDisplay.RefreshLayout();
 					break;
-				case global::Paris.System.FSM.FSM.StateStep.TICK:
+				case global::Paris.System.FSM.FSM.StateStep.Tick:
 					_menusBackTouchButton.Visible = false;
 					break;
-				case global::Paris.System.FSM.FSM.StateStep.END:
+				case global::Paris.System.FSM.FSM.StateStep.Destructor:
 					ButtonDisplay.RefreshLayout();
 					break;
 			}
@@ -2220,7 +2220,7 @@ namespace Paris.Game.Menu
 		{
 			switch (stateStep)
 			{
-				case global::Paris.System.FSM.FSM.StateStep.TICK:
+				case global::Paris.System.FSM.FSM.StateStep.Tick:
 					_turtleLair.Tick(deltaTime);
 					if (_turtleLair.Hidden)
 					{
@@ -2228,7 +2228,7 @@ namespace Paris.Game.Menu
 						_fsm.ChangeState((int)MainMenuStates.FadeToSection);
 					}
 					break;
-				case global::Paris.System.FSM.FSM.StateStep.RENDER:
+				case global::Paris.System.FSM.FSM.StateStep.Render:
 					_turtleLair.Render();
 					break;
 			}
@@ -2241,7 +2241,7 @@ namespace Paris.Game.Menu
 		{
 			switch (stateStep)
 			{
-				case global::Paris.System.FSM.FSM.StateStep.TICK:
+				case global::Paris.System.FSM.FSM.StateStep.Tick:
 					_crystalCollection.Tick(deltaTime);
 					if (_crystalCollection.Hidden)
 					{
@@ -2249,7 +2249,7 @@ namespace Paris.Game.Menu
 						_fsm.ChangeState((int)MainMenuStates.FadeToSection);
 					}
 					break;
-				case global::Paris.System.FSM.FSM.StateStep.RENDER:
+				case global::Paris.System.FSM.FSM.StateStep.Render:
 					_crystalCollection.Render();
 					break;
 			}

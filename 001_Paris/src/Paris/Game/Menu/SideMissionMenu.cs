@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 
 using CalteRia;
+using Engine = CalteRia;
 using CalteRia.Audio;
 using CalteRia.Context;
 using CalteRia.Graphics;

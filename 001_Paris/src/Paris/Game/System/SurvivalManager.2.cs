@@ -298,7 +298,7 @@ namespace Paris.Game.System
 					}
 						
 					// Assign the rank - Enemy has a special sync update function so we'll use a special message for convenience
-					SendMessage(e, (int)GameMessages.EnemySetRank, new IntNetworkMessageExtraInfo(rank));
+					SendMessage(e, (int)GameNetworkMessageType.EnemyRankSet, new IntNetworkMessageExtraInfo(rank));
 				}
 			}	
 		}

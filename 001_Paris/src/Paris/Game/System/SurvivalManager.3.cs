@@ -271,7 +271,7 @@ namespace Paris.Game.System
 
 			// Every peer receives the same scene, spawn positions, portal and background. An empty
 			// name means there is no background group.
-			SendMessageAll((int)GameMessages.SurvivalWaveStart,
+			SendMessageAll((int)GameNetworkMessageType.SurvivalWaveStart,
 				new SurvivalWaveStartExtraInfo(nextWave.ScenePath,
 					targetSpawnPositions,
 					camBlockInfo.SpawnPortal,
@@ -574,7 +574,7 @@ namespace Paris.Game.System
 				}
 				// The host sends a modifier on every wave start outside kids mode, None included,
 				// and applies it through the same message as the clients.
-				SendMessageAll((int)GameMessages.SurvivalModifierActivated,
+				SendMessageAll((int)GameNetworkMessageType.SurvivalModifierSet,
 					new IntNetworkMessageExtraInfo((int)selectedModifier));
 			}
 
@@ -632,7 +632,7 @@ namespace Paris.Game.System
 				if (_activeCamBlockSequencer == null || _activeCamBlockSequencer.GetLevelProgression() >= 1.0f)
 				{
 					// Trigger reward
-					SendMessageAll((int)GameMessages.SurvivalWaveComplete, null);
+					SendMessageAll((int)GameNetworkMessageType.SurvivalWaveClear, null);
 				}
 			}
         }

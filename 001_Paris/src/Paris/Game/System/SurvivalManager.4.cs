@@ -34,21 +34,21 @@ public partial class SurvivalManager : ParisObject
     switch (reward)
     {
       case SurvivalRewardType.PartyPizza:
-        SendMessageAll((byte)GameMessages.SurvivalNinjaPizza, null);
+        SendMessageAll((byte)GameNetworkMessageType.SurvivalPartyPizza, null);
         break;
 
       case SurvivalRewardType.NinjaPizza:
-        SendMessageAll((byte)GameMessages.SurvivalPartyPizzaActivated, null);
+        SendMessageAll((byte)GameNetworkMessageType.SurvivalNinjaPizza, null);
         break;
 
       case SurvivalRewardType.PowerPizza:
-        SendMessageAll((byte)GameMessages.SurvivalPowerPizza, null);
+        SendMessageAll((byte)GameNetworkMessageType.SurvivalPowerPizza, null);
         break;
 
       case >= SurvivalRewardType.PerkVampire and <= SurvivalRewardType.PerkHealthier:
         // Maps Pickup00..Pickup07 onto pickup IDs 3..10, so for example Pickup05 sends ID 8.
         int pickupID = 3 + (reward - SurvivalRewardType.PerkVampire);
-        SendMessageAll((byte)GameMessages.SurvivalPerkReward, new IntNetworkMessageExtraInfo(pickupID));
+        SendMessageAll((byte)GameNetworkMessageType.SurvivalPerk, new IntNetworkMessageExtraInfo(pickupID));
         break;
 
       case >= SurvivalRewardType.BossTransformationRocksteady and <= SurvivalRewardType.BossTransformationShredder:
@@ -113,7 +113,7 @@ public partial class SurvivalManager : ParisObject
           }
 
           // It's the Chef's Pizza
-          SendMessageAll((byte)GameMessages.SurvivalMutation, new IntNetworkMessageExtraInfo(iconIndex | (playerID << 8)));
+          SendMessageAll((byte)GameNetworkMessageType.SurvivalMutation, new IntNetworkMessageExtraInfo(iconIndex | (playerID << 8)));
         }
         break;
     }
@@ -214,7 +214,7 @@ public partial class SurvivalManager : ParisObject
     }
 
     // ids, types and rewards are parallel arrays indexed by portal.
-    SendMessageAll((byte)GameMessages.SurvivalPortalOpen, new SurvivalPortalOpenExtraInfo(category, ids, types, rewards, fromCutscene));
+    SendMessageAll((byte)GameNetworkMessageType.SurvivalPortalOpen, new SurvivalPortalOpenExtraInfo(category, ids, types, rewards, fromCutscene));
   }
 
   private void StartPortalVote(SurvivalPortalCategory category)
@@ -305,11 +305,11 @@ public partial class SurvivalManager : ParisObject
     // hidden.
     if (Info.CrystalShardCount >= Info.CrystalShardsRequired)
     {
-      SendMessageAll((byte)GameMessages.SurvivalCrystalShards, null);
+      SendMessageAll((byte)GameNetworkMessageType.SurvivalCrystalAcquired, null);
     }
     else
     {
-      SendMessageAll((byte)GameMessages.SurvivalExitRewardPortal, null);
+      SendMessageAll((byte)GameNetworkMessageType.SurvivalRewardPortalClose, null);
     }
   }
 
@@ -319,7 +319,7 @@ public partial class SurvivalManager : ParisObject
     // play returns to the main menu.
     if (PlayerManager.Singleton.Players.Count > 0)
     {
-      SendMessageAll((byte)GameMessages.HUDTargeting, null);
+      SendMessageAll((byte)GameNetworkMessageType.SurvivalStartGameOver, null);
     }
     else
     {
@@ -759,7 +759,7 @@ public partial class SurvivalManager : ParisObject
                     Vector3 dir = Vector3.UnitZ;
 
                     Projectile p = Projectile.Spawn(null, _missileAttack, spawnPos, dir, null);
-                    SendMessageAll((byte)GameMessages.ProjectileSpawned, new ProjectileSpawnedExtraInfo(p.Id, _missileAttack, spawnPos, dir, p.ObjectsToIgnore, p.Userdata));
+                    SendMessageAll((byte)GameNetworkMessageType.SurvivalMissileSpawned, new ProjectileSpawnedExtraInfo(p.Id, _missileAttack, spawnPos, dir, p.ObjectsToIgnore, p.Userdata));
 
                     // Adding to the timer rather than assigning keeps the spacing steady when a
                     // frame overshoots.

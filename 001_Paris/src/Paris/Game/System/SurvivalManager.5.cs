@@ -123,13 +123,13 @@ public partial class SurvivalManager : ParisObject
                             {
                                 if (info.Lives <= 0)
                                 {
-                                    SendMessageAll((int)GameMessages.RemotePlayerResultPromptComplete, new IntNetworkMessageExtraInfo(1), true, true);
+                                    SendMessageAll((int)GameNetworkMessageType.SurvivalFinishCrystalMeterAcquisition, new IntNetworkMessageExtraInfo(1), true, true);
                                     return;
                                 }
                             }
                         }
 
-                        SendMessageAll((int)GameMessages.RemotePlayerResultPromptComplete, new IntNetworkMessageExtraInfo(0), true, true);
+                        SendMessageAll((int)GameNetworkMessageType.SurvivalFinishCrystalMeterAcquisition, new IntNetworkMessageExtraInfo(0), true, true);
                     }
                 }
             break;
@@ -359,7 +359,7 @@ public partial class SurvivalManager : ParisObject
                 {
                     _winningPortal = _activePortals[0];
                 }
-                SendMessageAll((int)GameMessages.SurvivalPortalWinner, new SurvivalPortalWinnerExtraInfo(_winningPortal, SurvivalPortalCategory.Dimension), true, true);
+                SendMessageAll((int)GameNetworkMessageType.SurvivalPortalWinner, new SurvivalPortalWinnerExtraInfo(_winningPortal, SurvivalPortalCategory.Dimension), true, true);
             break;
             }
             
@@ -487,7 +487,7 @@ public partial class SurvivalManager : ParisObject
                 {
                     // The host asks for items to be spawned to players once the move duration has
                     // passed.
-                    SendMessageAll((int)GameMessages.SurvivalExitDimensionControlPanel, null);
+                    SendMessageAll((int)GameNetworkMessageType.SurvivalDimensionControlPortalClose, null);
                 }
             break;
             
@@ -582,7 +582,7 @@ public partial class SurvivalManager : ParisObject
                     // The host clears the current dimension before asking every player for the
                     // extra transition.
                     GameInfo.Singleton.SurvivalInfo.CurrentDimension = null;
-                    SendMessageAll((int)GameMessages.RemotePlayerResultPromptReady, new IntNetworkMessageExtraInfo(0), true, true);
+                    SendMessageAll((int)GameNetworkMessageType.SurvivalSuccess, new IntNetworkMessageExtraInfo(0), true, true);
                 }
             break;
             

@@ -217,32 +217,32 @@ namespace Paris.Game.System
         protected override void AddMessageLinks()
         {
             base.AddMessageLinks();
-            LinkMessage((int)GameMessages.LoadingComplete);
-            LinkMessage((int)GameMessages.JoinLeaveGame);
-            LinkMessage((int)GameMessages.CheatMessage);
-            LinkMessage((int)GameMessages.SurvivalWaveStart);
-            LinkMessage((int)GameMessages.SurvivalWaveComplete);
-            LinkMessage((int)GameMessages.SurvivalPortalOpen);
-            LinkMessage((int)GameMessages.SurvivalPortalWinner);
-            LinkMessage((int)GameMessages.SurvivalCrystalShardAcquisition);
-            LinkMessage((int)GameMessages.SurvivalCrystalShards);
-            LinkMessage((int)GameMessages.SurvivalNinjaPizza);
-            LinkMessage((int)GameMessages.SurvivalPartyPizzaActivated);
-            LinkMessage((int)GameMessages.SurvivalPowerPizza);
-            LinkMessage((int)GameMessages.SurvivalPerkReward);
-            LinkMessage((int)GameMessages.SurvivalMutation);
-            LinkMessage((int)GameMessages.SurvivalModifierActivated);
-            LinkMessage((int)GameMessages.SurvivalExitRewardPortal);
-            LinkMessage((int)GameMessages.AttackPlayer);
-            LinkMessage((int)GameMessages.AttackEnemy);
-            LinkMessage((int)GameMessages.SurvivalExitDimensionControlPanel);
-            LinkMessage((int)GameMessages.RemotePlayerResultPromptReady);
-            LinkMessage((int)GameMessages.AttackWorld);
-            LinkMessage((int)GameMessages.HUDTargeting);
-            LinkMessage((int)GameMessages.RemotePlayerResultPromptComplete);
-            LinkMessage((int)GameMessages.ProjectileSpawned);
-            LinkMessage((int)GameMessages.SurvivalGeneratePortals);
-            LinkMessage((int)GameMessages.SurvivalPortalBeginVote);
+            LinkMessage((int)MessageType.ContextLoaded);
+            LinkMessage((int)MessageType.LeaveGame);
+            LinkMessage((int)MessageType.Cheat);
+            LinkMessage((int)GameNetworkMessageType.SurvivalWaveStart);
+            LinkMessage((int)GameNetworkMessageType.SurvivalWaveClear);
+            LinkMessage((int)GameNetworkMessageType.SurvivalPortalOpen);
+            LinkMessage((int)GameNetworkMessageType.SurvivalPortalWinner);
+            LinkMessage((int)GameNetworkMessageType.SurvivalCrystalShardsCountChanged);
+            LinkMessage((int)GameNetworkMessageType.SurvivalCrystalAcquired);
+            LinkMessage((int)GameNetworkMessageType.SurvivalPartyPizza);
+            LinkMessage((int)GameNetworkMessageType.SurvivalNinjaPizza);
+            LinkMessage((int)GameNetworkMessageType.SurvivalPowerPizza);
+            LinkMessage((int)GameNetworkMessageType.SurvivalPerk);
+            LinkMessage((int)GameNetworkMessageType.SurvivalMutation);
+            LinkMessage((int)GameNetworkMessageType.SurvivalModifierSet);
+            LinkMessage((int)GameNetworkMessageType.SurvivalRewardPortalClose);
+            LinkMessage((int)GameNetworkMessageType.PlayerRevived);
+            LinkMessage((int)GameNetworkMessageType.PlayerMutationDeactivated);
+            LinkMessage((int)GameNetworkMessageType.SurvivalDimensionControlPortalClose);
+            LinkMessage((int)GameNetworkMessageType.SurvivalSuccess);
+            LinkMessage((int)GameMessageType.CharacterAttacked);
+            LinkMessage((int)GameNetworkMessageType.SurvivalStartGameOver);
+            LinkMessage((int)GameNetworkMessageType.SurvivalFinishCrystalMeterAcquisition);
+            LinkMessage((int)GameNetworkMessageType.SurvivalMissileSpawned);
+            LinkMessage((int)GameNetworkMessageType.SurvivalDimensionControlPortalGenerate);
+            LinkMessage((int)GameNetworkMessageType.SurvivalPortalStartVote);
         }
 
         public override void Reset()
@@ -365,7 +365,7 @@ namespace Paris.Game.System
             base.ProcessMessage(sender, messageType, param);
             switch (messageType)
             {
-                case (int)GameMessages.LoadingComplete:
+                case (int)MessageType.ContextLoaded:
                     if (_startedFromGameSync)
                     {
                         OnDimensionLoaded();
@@ -375,7 +375,7 @@ namespace Paris.Game.System
                         _fsm.ChangeState((byte)SurvivalStates.Syncing);
                     }
                     break;
-                case (int)GameMessages.JoinLeaveGame:
+                case (int)MessageType.LeaveGame:
                     JoinLeaveGameExtraInfo joinLeaveInfo = (JoinLeaveGameExtraInfo)param;
                     if (_fsm.IsInState((byte)SurvivalStates.RewardPortal) || _fsm.IsInState((byte)SurvivalStates.DimensionControlPanel))
                     {
@@ -386,7 +386,7 @@ namespace Paris.Game.System
                     }
                     _pastPlayerMutationSelectedIDs.Remove(joinLeaveInfo.PlayerInfo.PlayerID);
                     break;
-                case (int)GameMessages.CheatMessage: 
+                case (int)MessageType.Cheat: 
                     if (param is CheatMessageExtraInfo cheatExtraInfo)
                     {
                         if (cheatExtraInfo.ID == 57
@@ -404,7 +404,7 @@ namespace Paris.Game.System
                         }
                     }
                     break;
-                case (int)GameMessages.SurvivalWaveStart:
+                case (int)GameNetworkMessageType.SurvivalWaveStart:
                 {
                     SurvivalWaveStartExtraInfo info = (SurvivalWaveStartExtraInfo)param;
                     
@@ -417,22 +417,22 @@ namespace Paris.Game.System
                     StartWave(wave, backgroundGroup);
                     break;
                 }
-                case (int)GameMessages.SurvivalWaveComplete:
+                case (int)GameNetworkMessageType.SurvivalWaveClear:
                 {
                     _fsm.ChangeState((byte)SurvivalStates.CelebrationPending);
                     break;
                 }
-                case (int)GameMessages.SurvivalCrystalShards:
+                case (int)GameNetworkMessageType.SurvivalCrystalAcquired:
                 {
                     _fsm.ChangeState((byte)SurvivalStates.CrystalMeterAcquisition);
                     break;
                 }
-                case (int)GameMessages.SurvivalGeneratePortals:
+                case (int)GameNetworkMessageType.SurvivalDimensionControlPortalGenerate:
                 {
                     GeneratePortals(SurvivalPortalCategory.Dimension, true);
                     break;
                 }
-                case (int)GameMessages.SurvivalPortalOpen:
+                case (int)GameNetworkMessageType.SurvivalPortalOpen:
                 {
                     SurvivalPortalOpenExtraInfo portalOpenInfo = (SurvivalPortalOpenExtraInfo)param;
                     _generatedPortals = true;
@@ -473,13 +473,13 @@ namespace Paris.Game.System
                     
                     break;
                 }
-                case (int)GameMessages.SurvivalPortalBeginVote:
+                case (int)GameNetworkMessageType.SurvivalPortalStartVote:
                 {
                     SurvivalPortalStartVoteExtraInfo portalStartVoteInfo = (SurvivalPortalStartVoteExtraInfo)param;
                     StartPortalVote(portalStartVoteInfo.Category);
                     break;
                 }
-                case (int)GameMessages.SurvivalPortalWinner:
+                case (int)GameNetworkMessageType.SurvivalPortalWinner:
                 {
                     SurvivalPortalWinnerExtraInfo info = (SurvivalPortalWinnerExtraInfo)param;
                     _winningPortal = info.GameObject as SurvivalPortal;
@@ -496,7 +496,7 @@ namespace Paris.Game.System
                     
                     break;
                 }
-                case (int)GameMessages.SurvivalCrystalShardAcquisition:
+                case (int)GameNetworkMessageType.SurvivalCrystalShardsCountChanged:
                 {
                     int encoded = ((IntNetworkMessageExtraInfo)param).Value;
                     int count = (byte)(encoded & 0xFF);
@@ -511,7 +511,7 @@ namespace Paris.Game.System
                     }
                     break;
                 }
-                case (int)GameMessages.SurvivalNinjaPizza: {
+                case (int)GameNetworkMessageType.SurvivalPartyPizza: {
                     foreach (Player player in Scene2d.Active.GetGameObjectsOfType<Player>())
                     {
                         if (!player.IsDead)
@@ -523,16 +523,16 @@ namespace Paris.Game.System
                     Info.StampLastArenaPartyPizza();
                     break;
                 }
-                case (int)GameMessages.SurvivalPartyPizzaActivated:
+                case (int)GameNetworkMessageType.SurvivalNinjaPizza:
                 {
                     Info.PendingNinjaPizza = true;
                     break;
                 }
-                case (int)GameMessages.SurvivalPowerPizza: {
+                case (int)GameNetworkMessageType.SurvivalPowerPizza: {
                     Info.PendingPowerPizza = true;
                     break;
                 }
-                case (int)GameMessages.SurvivalPerkReward: {
+                case (int)GameNetworkMessageType.SurvivalPerk: {
                     int encoded = ((IntNetworkMessageExtraInfo)param).Value; 
                     Info.StampPerk(encoded);
                     if (encoded == (int)Player.StatusEffectTypes.UltraRad)
@@ -546,45 +546,45 @@ namespace Paris.Game.System
                             }
                         }
                     }
-                    SendMessageAll((int)GameMessages.SurvivalPerkChanged, new SurvivalPerkRewardMessageExtraInfo((Player.StatusEffectTypes)encoded, Info.GetPerkDuration(encoded)));
+                    SendMessageAll((int)GameMessageType.SurvivalShowPerkReward, new SurvivalPerkRewardMessageExtraInfo((Player.StatusEffectTypes)encoded, Info.GetPerkDuration(encoded)));
                     break;
                 }
-                case (int)GameMessages.SurvivalMutation: {
+                case (int)GameNetworkMessageType.SurvivalMutation: {
                     int encoded = ((IntNetworkMessageExtraInfo)param).Value; 
                     Info.PendingMutationMutationIndex = (byte)(encoded & 0xFF);
                     Info.PendingMutationPlayerID = (byte)(encoded >> 8 & 0xFF);
                     break;
                 }
-                case (int)GameMessages.SurvivalModifierActivated: {
+                case (int)GameNetworkMessageType.SurvivalModifierSet: {
                     int encoded = ((IntNetworkMessageExtraInfo)param).Value; 
                     Info.SetActiveModifier((SurvivalInfo.ArenaModifier)encoded);
                     break;
                 }
-                case (int)GameMessages.SurvivalExitRewardPortal: {
+                case (int)GameNetworkMessageType.SurvivalRewardPortalClose: {
                     _fsm.ChangeState((byte)SurvivalStates.RewardPortalResultsClose);
                     break;
                 }
-                case (int)GameMessages.SurvivalExitDimensionControlPanel: {
+                case (int)GameNetworkMessageType.SurvivalDimensionControlPortalClose: {
                     _fsm.ChangeState((byte)SurvivalStates.DimensionControlPanelResultsClose);
                     break;
                 }
-                case (int)GameMessages.ProjectileSpawned:
+                case (int)GameNetworkMessageType.SurvivalMissileSpawned:
                     if (!NetworkManagerBase.Singleton.IsHost)
                     {
                         Projectile.SpawnFromNetwork((GameObject2d)null, (ProjectileSpawnedExtraInfo)param);
                     }
                     break;
-                case (int)GameMessages.AttackPlayer:
-                case (int)GameMessages.AttackEnemy:
+                case (int)GameNetworkMessageType.PlayerRevived:
+                case (int)GameNetworkMessageType.PlayerMutationDeactivated:
                     Info.ReapplyPerksTo(sender as Player);
                     break;
-                case (int)GameMessages.RemotePlayerResultPromptReady:
+                case (int)GameNetworkMessageType.SurvivalSuccess:
                 {
                     bool readyThisCheckpoint = ((IntNetworkMessageExtraInfo)param).Value == 0;
                     Info.IsSuccess = readyThisCheckpoint;
                     break;
                 }
-                case (int)GameMessages.AttackWorld:
+                case (int)GameMessageType.CharacterAttacked:
                 {
                     if (!NetworkManagerBase.Singleton.IsHost || param == null)
                     {
@@ -598,12 +598,12 @@ namespace Paris.Game.System
                     OnEnemyKO(dataInfo.Result.Victim as Enemy);
                     break; 
                 }
-                case (int)GameMessages.HUDTargeting:
+                case (int)GameNetworkMessageType.SurvivalStartGameOver:
                 {
                     _fsm.ChangeState((byte)SurvivalStates.GameOverPending);
                     break;
                 }
-                case (int)GameMessages.RemotePlayerResultPromptComplete:
+                case (int)GameNetworkMessageType.SurvivalFinishCrystalMeterAcquisition:
                 {
                     bool isRevive = ((IntNetworkMessageExtraInfo)param).Value == 1;
                     if (isRevive)

@@ -161,7 +161,7 @@ public class StoneWarrior : EnemySpawn
     public override bool CanNetworkChangeToState(byte newState)
     {
         // TeleportIn will end on its own next update, no need to send network packet for this
-        if (_fsm.CurrentState == (byte)StoneWarriorState.TeleportIn && newState == (byte)EnemyState.Roaming)
+        if (_fsm.CurrentState == (byte)StoneWarriorState.TeleportIn && newState == (byte)EnemySpawnCombatState.Roaming)
         {
             return false;
         }
@@ -281,7 +281,7 @@ public class StoneWarrior : EnemySpawn
         base.StateIdle(stateStep, deltaTime);
         switch (stateStep)
         {
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 // A ranged attack takes priority. Survival teleport is checked only when no charge
                 // was started.
                 if (!_fsm.HasChanged && TryRangedAttack()) { }
@@ -295,7 +295,7 @@ public class StoneWarrior : EnemySpawn
         base.StateSeeking(stateStep, deltaTime);
         switch (stateStep)
         {
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 if (!_fsm.HasChanged && TryRangedAttack()) { }
                 else { CheckSurvivalBehaviors(deltaTime); }
                 break;
@@ -306,7 +306,7 @@ public class StoneWarrior : EnemySpawn
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 CheckSurvivalBehaviors(deltaTime);
                 break;
         }
@@ -318,7 +318,7 @@ public class StoneWarrior : EnemySpawn
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Enter:
+            case FSM.StateStep.Constructor:
                 {
                     CanBeMovedByClientAttack = false;
 
@@ -349,7 +349,7 @@ public class StoneWarrior : EnemySpawn
                     _localTimer = 0;
                 }
                 break;
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 // An aimed charge only moves once the wind-up animation has finished. A run-in
                 // charge moves at once.
                 if ((Animator.Finished && Animator.CurrentAnimationName == CurrentAttack.Anim) || _isRunInCharge)
@@ -444,7 +444,7 @@ public class StoneWarrior : EnemySpawn
                     }
                 }
                 break;
-            case FSM.StateStep.Exit:
+            case FSM.StateStep.Destructor:
                 CanBeMovedByClientAttack = true;
                 BodyComponent.IsAffectedByPlayfieldPassiveSpeed = CanBeAffectedByPlayfieldPassiveSpeed;
                 if (HasAuthority && GameInfo.Singleton.GameMode != GameMode.Survival)
@@ -466,7 +466,7 @@ public class StoneWarrior : EnemySpawn
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Enter:
+            case FSM.StateStep.Constructor:
                 PlayAnimation("Chargestop", false);
 
                 if (BodyComponent.CameraCollision.X != 0)
@@ -476,10 +476,10 @@ public class StoneWarrior : EnemySpawn
                 }
                 BodyComponent.Displacement.MaxSpeed = Vector3.Zero;
                 break;
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 if (Animator.Finished)
                 {
-                    _fsm.ChangeState((byte)CharacterState.Idle);
+                    _fsm.ChangeState((byte)EnemyState.Idle);
                 }
                 break;
         }
@@ -491,13 +491,13 @@ public class StoneWarrior : EnemySpawn
 
         switch (stateStep)
         {
-            case FSM.StateStep.Enter:
+            case FSM.StateStep.Constructor:
                 StopAnimation();
 
                 // The body stays disabled for the whole KO and is re-enabled on exit.
                 BodyComponent.Enabled = false;
                 break;
-            case FSM.StateStep.Exit:
+            case FSM.StateStep.Destructor:
                 BodyComponent.Enabled = true;
                 break;
         }
@@ -508,7 +508,7 @@ public class StoneWarrior : EnemySpawn
         base.StateJumpToPosition(stateStep, deltaTime);
         switch (stateStep)
         {
-            case FSM.StateStep.Enter:
+            case FSM.StateStep.Constructor:
                 if (Strategy == SpawnStrategy.StoneWarriorJumpFromPit)
                 {
                     // Squared distances are enough to pick the nearest active, still-closed pit.
@@ -542,11 +542,11 @@ public class StoneWarrior : EnemySpawn
         base.StateGetUp(stateStep, deltaTime);
         switch (stateStep)
         {
-            case FSM.StateStep.Enter:
+            case FSM.StateStep.Constructor:
                 // Armor applies only while getting up.
                 HasArmor = true;
                 break;
-            case FSM.StateStep.Exit:
+            case FSM.StateStep.Destructor:
                 HasArmor = false;
                 break;
         }
@@ -557,7 +557,7 @@ public class StoneWarrior : EnemySpawn
         _teleporter.StateTeleportOut(stateStep, deltaTime);
         switch (stateStep)
         {
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 // Only the authority advances the teleport states. Other peers follow through
                 // network state changes.
                 if (HasAuthority && _teleporter.IsStateTeleportOutDone)
@@ -573,7 +573,7 @@ public class StoneWarrior : EnemySpawn
         _teleporter.StateTeleportWait(stateStep, deltaTime);
         switch (stateStep)
         {
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 if (HasAuthority && _teleporter.IsStateTeleportWaitDone)
                 {
                     _fsm.ChangeState((byte)StoneWarriorState.TeleportIn);
@@ -587,18 +587,18 @@ public class StoneWarrior : EnemySpawn
         _teleporter.StateTeleportIn(stateStep, deltaTime);
         switch (stateStep)
         {
-            case FSM.StateStep.Enter:
+            case FSM.StateStep.Constructor:
                 // Only the authority turns to face the target. Its position reaches other peers
                 // through the TeleportIn packet data.
                 if (!HasAuthority)
                     break;
                 Face(Target);
                 break;
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 // TeleportIn lasts a single update.
-                _fsm.ChangeState((byte)EnemyState.Roaming);
+                _fsm.ChangeState((byte)EnemySpawnCombatState.Roaming);
                 break;
-            case FSM.StateStep.Exit:
+            case FSM.StateStep.Destructor:
                 // The next cooldown is set on exit, so any way of leaving TeleportIn re-arms the
                 // teleport.
                 _teleporter.SetTimer(TeleportCooldown.GetRandomFloat());

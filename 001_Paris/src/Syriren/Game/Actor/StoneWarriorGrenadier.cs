@@ -175,12 +175,12 @@ public class StoneWarriorGrenadier : StoneWarrior
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 // A quick melee is tried before the base idle logic, and None hands control to the
                 // attack it started.
                 if (TryQuickMeleeAttack(Target))
                 {
-                    _fsm.ChangeState((byte)EnemyState.None);
+                    _fsm.ChangeState((byte)EnemySpawnCombatState.QuickMeleeAttack);
                 }
                 else
                 {
@@ -197,10 +197,10 @@ public class StoneWarriorGrenadier : StoneWarrior
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Update:
+            case FSM.StateStep.Tick:
                 if (TryQuickMeleeAttack(Target))
                 {
-                    _fsm.ChangeState((byte)EnemyState.None);
+                    _fsm.ChangeState((byte)EnemySpawnCombatState.QuickMeleeAttack);
                 }
                 else
                 {
@@ -219,11 +219,11 @@ public class StoneWarriorGrenadier : StoneWarrior
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Enter:
+            case FSM.StateStep.Constructor:
                 CurrentEnemyAttack = _grenadeThrowAttack;
                 _hasThrownGrenade = false;
                 break;
-            case FSM.StateStep.Exit:
+            case FSM.StateStep.Destructor:
                 // If interrupted before the throw, the token, slot and target are released first.
                 // The forced shoot then aims along the facing, since Target is now null.
                 if (HasAuthority && _wasStateInterrupted && !_hasThrownGrenade)

@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework;
 using Paris.System.FSM;
 using Paris.Game.Combat;
 using Paris.Game.Damage;
-using Paris.Game.System;
 using CalteRia;
 using CalteRia.Context;
 using CalteRia.Graphics.Animations;
@@ -15,6 +14,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Paris.Game.Data;
+using Paris.System.Utilities;
 using CalteRia.Data;
 
 namespace Paris.Game.Actor
@@ -228,7 +228,7 @@ namespace Paris.Game.Actor
 			// Cleared first, so a failed search leaves no stale target for Face or the throw.
 			_target = null;
 			List<Character> potentialTargets = new List<Character>();
-			if (AttackTargets == AttackTargetType.Everything
+			if (AttackTargets == AttackTargetType.PlayersAndEnemies
 				|| AttackTargets == AttackTargetType.Players)
 			{
 				foreach (var player in Scene.Players)
@@ -238,7 +238,7 @@ namespace Paris.Game.Actor
 				}
 			}
 
-			if (AttackTargets == AttackTargetType.Everything
+			if (AttackTargets == AttackTargetType.PlayersAndEnemies
 				|| AttackTargets == AttackTargetType.Enemies)
 			{
 				foreach (var enemy in Scene.GetGameObjectsOfType<Enemy>())
@@ -301,7 +301,7 @@ namespace Paris.Game.Actor
 			base.StateAttack(stateStep, deltaTime);
 			switch (stateStep)
 			{
-				case FSM.StateStep.Begin:
+				case FSM.StateStep.Constructor:
 				{
 					// Faces the target chosen by TryAttack for this attack.
 					Face(_target);

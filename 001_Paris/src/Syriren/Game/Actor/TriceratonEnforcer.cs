@@ -279,7 +279,7 @@ public class TriceratonEnforcer : Triceraton
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Execute:
+            case FSM.StateStep.Tick:
                 // The shield spawns before anything else. After that, a target at least 8 units
                 // away horizontally on the side it is not facing starts the delayed turn. The
                 // 8-unit gap avoids turning for targets nearly level in X.
@@ -306,7 +306,7 @@ public class TriceratonEnforcer : Triceraton
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Execute:
+            case FSM.StateStep.Tick:
                 // Same shield-first and delayed-turn rules as StateIdle.
                 if (base.HasAuthority && _canSpawnShield)
                 {
@@ -331,7 +331,7 @@ public class TriceratonEnforcer : Triceraton
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Init:
+            case FSM.StateStep.Constructor:
                 PlayAnimation("Shieldcreate");
                 _shield.CreateShield();
                 _canSpawnShield = false;
@@ -339,7 +339,7 @@ public class TriceratonEnforcer : Triceraton
                 // 1, so it holds position at shooting range.
                 _currentAttackReach = new Rectangle(0, 0, (int)ShieldShootDistance, 1);
                 break;
-            case FSM.StateStep.Execute:
+            case FSM.StateStep.Tick:
                 if (base.Animator.Finished)
                 {
                     _fsm.ChangeState(0);
@@ -352,7 +352,7 @@ public class TriceratonEnforcer : Triceraton
     {
         switch (stateStep)
         {
-            case FSM.StateStep.Init:
+            case FSM.StateStep.Constructor:
                 // Component-wise product with UnitZ keeps only Z, so (3, 0, 5) becomes (0, 0, 5).
                 // This stops horizontal movement during the wait.
                 base.BodyComponent.Displacement.Speed *= Vector3.UnitZ;
@@ -360,7 +360,7 @@ public class TriceratonEnforcer : Triceraton
                 PlayAnimation(GetIdleAnim());
                 _localTimer = WaitToTurnDuration;
                 break;
-            case FSM.StateStep.Execute:
+            case FSM.StateStep.Tick:
                 {
                     if (Target == null)
                     {

@@ -11,6 +11,7 @@ using CalteRia.System.Localisation;
 using Paris.Game.Actor;
 using Paris.Game.System;
 using Paris.Game.Effects;
+using Paris.System.Utilities;
 using System.Xml.Serialization;
 
 namespace Paris.Game.Data;

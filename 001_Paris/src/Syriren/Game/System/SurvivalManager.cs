@@ -21,7 +21,7 @@ namespace Paris.Game.System
 		{
             switch(stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                 {
 					Scene2d.Active.SpawnerEnabled = true;
 					if (NetworkManager.Singleton.IsHost) 
@@ -85,7 +85,7 @@ namespace Paris.Game.System
                     break;
                 }
 
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                 {
                     if(NetworkManager.Singleton.IsHost == true)
                     {
@@ -94,7 +94,7 @@ namespace Paris.Game.System
                         foreach(var player in Scene2d.Active.GetGameObjectsOfType<Player>())
                         {
                             if(player.Active == true && player.IsInStateKO_BNO == true)
-                                SendMessage(player, (int)GameMessages.PlayerRevive, new IntNetworkMessageExtraInfo(1), true, true);
+                                SendMessage(player, (int)GameNetworkMessageType.PlayerRevived, new IntNetworkMessageExtraInfo(1), true, true);
                         }
                     }
 
@@ -124,7 +124,7 @@ namespace Paris.Game.System
                             else
                             {
                                 SendMessageAll(
-                                    (int)GameMessages.SurvivalPortalBeginVote,
+                                    (int)GameNetworkMessageType.SurvivalPortalStartVote,
                                     new SurvivalPortalStartVoteExtraInfo(category),
                                     true,
                                     true);
@@ -135,7 +135,7 @@ namespace Paris.Game.System
                     break;
                 }
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                 {
                     foreach(var player in Scene2d.Active.GetGameObjectsOfType<Player>())
                     {
@@ -158,7 +158,7 @@ namespace Paris.Game.System
         {
             switch(stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                 {
                     Scene2d.Active.SpawnerEnabled = true;
                     _activeSpawnPortal = null;
@@ -202,7 +202,7 @@ namespace Paris.Game.System
                     {
                         // Only the host broadcasts hiding each boss's gauge.
                         if (NetworkManager.Singleton.IsHost)
-                            MessageSystem.Singleton.SendMessage(null, (int)GameMessages.BossStatusUpdate, new BossHUDMessageExtraInfo(BossMessageType.GaugeHide, boss.HUDName, 0.0f, 0), true, true);
+                            MessageSystem.Singleton.SendMessage(null, (int)GameNetworkMessageType.BossHUD, new BossHUDMessageExtraInfo(BossMessageType.GaugeHide, boss.HUDName, 0.0f, 0), true, true);
                     }
 
                     // More than one eligible voter makes this a multiplayer vote with a countdown.
@@ -228,7 +228,7 @@ namespace Paris.Game.System
                     break;
                 }
 
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                 {
                     foreach(GamePlayerInfo playerInfo in PlayerManager.Singleton.Players)
                     {
@@ -319,13 +319,13 @@ namespace Paris.Game.System
                         if (_winningPortal == null)
                             _winningPortal = _activePortals[ParisMath.GetRandom(0, _activePortals.Count - 1)];
 
-                        SendMessageAll((int)GameMessages.SurvivalPortalWinner, new SurvivalPortalWinnerExtraInfo(_winningPortal, SurvivalPortalCategory.Reward), true, true);
+                        SendMessageAll((int)GameNetworkMessageType.SurvivalPortalWinner, new SurvivalPortalWinnerExtraInfo(_winningPortal, SurvivalPortalCategory.Reward), true, true);
                     }
 
                     break;
                 }
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                 {
                     foreach(GamePlayerInfo playerInfo in PlayerManager.Singleton.Players)
                     {
@@ -357,7 +357,7 @@ namespace Paris.Game.System
         {
             switch(stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                 {
                     Scene2d.Active.SpawnerEnabled = false;
 
@@ -387,7 +387,7 @@ namespace Paris.Game.System
                     break;
                 }
 
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                 {
                     var hud = Scene2d.Active.HUD as MainHUD;
                     if(hud.IsVoteTimerVisible)
@@ -416,7 +416,7 @@ namespace Paris.Game.System
                     break;
                 }
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                 {
                     var hud = Scene2d.Active.HUD as MainHUD;
                     hud.ToggleVoteTimer(false);
@@ -429,7 +429,7 @@ namespace Paris.Game.System
         {
             switch(stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                 {
                     Scene2d.Active.SpawnerEnabled = false;
                     var cameraPosition = Scene2d.Active.CurrentCamera.CenterPos;
@@ -441,7 +441,7 @@ namespace Paris.Game.System
                     break;
                 }
 
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                 {
                     _timer += deltaTime;
                     // Tint and foreground fade share one 0..1 ratio. Example: 2s duration, 0.5s
@@ -519,7 +519,7 @@ namespace Paris.Game.System
                     break;
                 }
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                 {
                     // Snaps to the exact destination, since the last eased frame may stop short or
                     // overshoot.
@@ -534,7 +534,7 @@ namespace Paris.Game.System
         {
             switch(stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                 {
                     Scene2d.Active.SpawnerEnabled = false;
                     if(NetworkManager.Singleton.IsHost == true)
@@ -561,7 +561,7 @@ namespace Paris.Game.System
                     break;
                 }
 
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                 {
                     if(_winningPortal != null)
                     {
@@ -598,7 +598,7 @@ namespace Paris.Game.System
                     break;
                 }
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                 {
                     ResetPlayfieldTint();
                     break;
@@ -610,7 +610,7 @@ namespace Paris.Game.System
         {
             switch(stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                 {
                     Scene2d.Active.SpawnerEnabled = false;
                     // Finished unless shards have to be spawned; every shard branch below clears
@@ -660,7 +660,7 @@ namespace Paris.Game.System
                     break;
                 }
 
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                 {
                     // Shards are spawned on every peer's HUD, but only the host decides when the
                     // state finishes.
@@ -713,7 +713,7 @@ namespace Paris.Game.System
                     break;
                 }
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                 {
                     ResetPlayfieldTint();
                     break;
@@ -725,7 +725,7 @@ namespace Paris.Game.System
         {
             switch(stateStep)
             {
-                case FSM.StateStep.Enter:
+                case FSM.StateStep.Constructor:
                 {
                     Scene2d.Active.SpawnerEnabled = false;
 
@@ -736,7 +736,7 @@ namespace Paris.Game.System
                     break;
                 }
 
-                case FSM.StateStep.Update:
+                case FSM.StateStep.Tick:
                 {
                     // The chef pickup state starts only after the deactivated winning portal
                     // reports itself inactive.
@@ -745,7 +745,7 @@ namespace Paris.Game.System
                     break;
                 }
 
-                case FSM.StateStep.Exit:
+                case FSM.StateStep.Destructor:
                 {
                     ResetPlayfieldTint();
                     break;

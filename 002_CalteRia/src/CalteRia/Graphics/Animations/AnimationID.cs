@@ -90,7 +90,7 @@ namespace CalteRia.Graphics.Animations {
 
         public bool CacheList => false;
 
-        public System.Type IDType => typeof(AnimationID);
+        public global::System.Type IDType => typeof(AnimationID);
 
         /// <summary>
         /// Source is assigned before SourceData, and the SourceData setter clears Source. The copy

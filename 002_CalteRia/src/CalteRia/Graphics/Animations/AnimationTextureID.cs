@@ -90,7 +90,7 @@ namespace CalteRia.Graphics.Animations {
 
         public bool CacheList => false;
 
-        public System.Type IDType => typeof(AnimationTextureID);
+        public global::System.Type IDType => typeof(AnimationTextureID);
 
         public CollectionID CreateID(CollectionID source, string id) {
             AnimationTextureID collectionID = new AnimationTextureID(id);

@@ -74,7 +74,7 @@ namespace CalteRia.Graphics.Animations {
 
         public bool CacheList => false;
 
-        public System.Type IDType => typeof(PaletteID);
+        public global::System.Type IDType => typeof(PaletteID);
 
         public CollectionID CreateID(CollectionID source, string id) {
             PaletteID collectionID = new PaletteID(id);

@@ -163,7 +163,7 @@ namespace CalteRia.Graphics.Font
             return AddFont(font, path);
         }
 
-        public void DrawText(Vector2 pos, int fontIndex, CalteRia.Controller.BaseController controller, string text, Color color, Color outline, float scale, float priority)
+        public void DrawText(Vector2 pos, int fontIndex, global::CalteRia.Controller.BaseController controller, string text, Color color, Color outline, float scale, float priority)
         {
             if (text == null)
                 return;
@@ -171,14 +171,14 @@ namespace CalteRia.Graphics.Font
             GetFontInfo(fontIndex).DrawText(pos,  fontIndex, controller, text, color, outline, scale, priority);
         }
 
-        public Vector2 MeasureString(int fontIndex, CalteRia.Controller.BaseController controller, string text, int start, int end)
+        public Vector2 MeasureString(int fontIndex, global::CalteRia.Controller.BaseController controller, string text, int start, int end)
         {
             return string.IsNullOrEmpty(text) 
                 ? Vector2.Zero 
                 : GetFontInfo(fontIndex).MeasureString(fontIndex, controller, text, start, end);
         }
 
-        public Vector2 MeasureString(int fontIndex, CalteRia.Controller.BaseController controller, string text)
+        public Vector2 MeasureString(int fontIndex, global::CalteRia.Controller.BaseController controller, string text)
         {
             return string.IsNullOrEmpty(text)
                 ? Vector2.Zero

@@ -117,7 +117,7 @@ namespace CalteRia.Graphics.Font
          * 
          */
 
-        public void Render(Vector2 pos, int fontIndex, CalteRia.Controller.BaseController controller, string text, 
+        public void Render(Vector2 pos, int fontIndex, global::CalteRia.Controller.BaseController controller, string text, 
             Color color, Color outline, float scale, float priority)
         {
             // Draws text one character at a time from pos, consuming tags as it goes. A newline
@@ -127,8 +127,8 @@ namespace CalteRia.Graphics.Font
             Vector2 curPos = pos;
             Color textColor = color;
             Renderer renderer = Renderer.Singleton;
-            CalteRia.Graphics.Shaders.IFontShader fontShader = null;
-            CalteRia.Graphics.Shaders.IFontShaderData fontShaderData = null;
+            global::CalteRia.Graphics.Shaders.IFontShader fontShader = null;
+            global::CalteRia.Graphics.Shaders.IFontShaderData fontShaderData = null;
             // The shader path needs both the shader and its data. It then draws ShaderZone in
             // white, takes the texture size from texture 0, and pops the pushed state at the end.
             if (renderer.CurrentFontShader != null && renderer.CurrentFontShaderData != null)
@@ -172,8 +172,8 @@ namespace CalteRia.Graphics.Font
                             GamePadButtonType buttonType;
 
 
-                            Controller.BaseController controllerToUse = controller != null ? controller : CalteRia.Controller.MenuController.DefaultController;
-                            CalteRia.Controller.BaseController.GetDefaultButtonsForAction(controllerToUse, actionID, out buttonType, _tempButtonList);
+                            Controller.BaseController controllerToUse = controller != null ? controller : global::CalteRia.Controller.MenuController.DefaultController;
+                            global::CalteRia.Controller.BaseController.GetDefaultButtonsForAction(controllerToUse, actionID, out buttonType, _tempButtonList);
 
                             // Get the size of the button image
                             Vector2 buttonSize = renderer.ButtonRender.MeasureButtonCombo(buttonType, _tempButtonList, fontIndex);
@@ -329,7 +329,7 @@ namespace CalteRia.Graphics.Font
         /// and no middle-dot fallback applies. A tag that starts before end is consumed whole, even
         /// if it runs past end.
         /// </summary>
-        public Vector2 MeasureString(int fontIndex, CalteRia.Controller.BaseController controller, string text, int start, int end)
+        public Vector2 MeasureString(int fontIndex, global::CalteRia.Controller.BaseController controller, string text, int start, int end)
         {
             Renderer renderer = Renderer.Singleton;
             Vector2 measure = Vector2.Zero;
@@ -358,8 +358,8 @@ namespace CalteRia.Graphics.Font
                             InputActionID actionID = GetActionID(actionName);
                             GamePadButtonType buttonType;
 
-                            CalteRia.Controller.BaseController controllerToUse = controller != null ? controller : CalteRia.Controller.MenuController.DefaultController;
-                            CalteRia.Controller.BaseController.GetDefaultButtonsForAction(controllerToUse, actionID, out buttonType, _tempButtonList);
+                            global::CalteRia.Controller.BaseController controllerToUse = controller != null ? controller : global::CalteRia.Controller.MenuController.DefaultController;
+                            global::CalteRia.Controller.BaseController.GetDefaultButtonsForAction(controllerToUse, actionID, out buttonType, _tempButtonList);
 
                             // Get the size of the button image
                             Vector2 buttonSize = renderer.ButtonRender.MeasureButtonCombo(buttonType, _tempButtonList, fontIndex);

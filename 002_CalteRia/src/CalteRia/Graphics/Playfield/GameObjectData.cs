@@ -102,7 +102,7 @@ namespace CalteRia.Graphics.Playfield
                 {
                     if (ContextManager.Singleton != null)
                     {
-                        var type = CalteRia.System.Helper.Helpers.GetType(_goTemplate);
+                        var type = global::CalteRia.System.Helper.Helpers.GetType(_goTemplate);
 
                         if (type == null)
                         {

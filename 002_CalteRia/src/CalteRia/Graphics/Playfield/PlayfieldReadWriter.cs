@@ -13,7 +13,7 @@ namespace CalteRia.Graphics.Playfield
 
         public override void Read(BinaryReader reader, ref object obj)
         {
-            CalteRia.Graphics.Playfield.Playfield playfield = new Playfield();
+            global::CalteRia.Graphics.Playfield.Playfield playfield = new Playfield();
 
             var version = reader.ReadInt32();
 
@@ -24,7 +24,7 @@ namespace CalteRia.Graphics.Playfield
 
             for (int i = 0; i < layerCount; i++)
             {
-                var tempReader = CalteRia.Graphics.BinaryContentManager.Singleton.ReadTypeReader(reader);
+                var tempReader = global::CalteRia.Graphics.BinaryContentManager.Singleton.ReadTypeReader(reader);
                 object tempObj = null;
                 tempReader.Read(reader, ref tempObj);
 
@@ -37,7 +37,7 @@ namespace CalteRia.Graphics.Playfield
                         continue;
                 }
 
-                playfield.LayerList.Add((CalteRia.Graphics.Playfield.Layer)tempObj);
+                playfield.LayerList.Add((global::CalteRia.Graphics.Playfield.Layer)tempObj);
             }
 
             // Stored row-major with the row count first; a row count of 0 or less leaves Heightmap
@@ -72,7 +72,7 @@ namespace CalteRia.Graphics.Playfield
 
             writer.Write(PLAYFIELDVERSION);
 
-            var playfield = (CalteRia.Graphics.Playfield.Playfield)obj;
+            var playfield = (global::CalteRia.Graphics.Playfield.Playfield)obj;
 
             writer.Write(playfield.HasMiniMap);
             writer.Write(playfield.Is3D);
@@ -81,7 +81,7 @@ namespace CalteRia.Graphics.Playfield
 
             foreach (var layer in playfield.LayerList)
             {
-                var tempReader = CalteRia.Graphics.BinaryContentManager.Singleton.FindCreateReadWriter(layer.ContentType);
+                var tempReader = global::CalteRia.Graphics.BinaryContentManager.Singleton.FindCreateReadWriter(layer.ContentType);
                 tempReader.Write(writer, layer, writeType);
             }
         }

@@ -8,11 +8,11 @@ namespace CalteRia.Menu.Control
     using global::System.Xml;
     using Microsoft.Xna.Framework;
     using Paris.System.Utilities;
-    using CalteRia.Graphics;
-    using CalteRia.Graphics.Animations;
+    using global::CalteRia.Graphics;
+    using global::CalteRia.Graphics.Animations;
     using global::System.ComponentModel;
-    using CalteRia.Context;
-    using CalteRia.Menu.Editor;
+    using global::CalteRia.Context;
+    using global::CalteRia.Menu.Editor;
     using Paris;
 
     /// <summary>

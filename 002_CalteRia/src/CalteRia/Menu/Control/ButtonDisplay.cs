@@ -504,7 +504,7 @@ namespace CalteRia.Menu.Control
 						color = FlashColor;
 					}
 					
-					r.ButtonRender.RenderButtonCombo(type, _tempButtonList, _font.GetFontIndex(), offset + buttonOffset, Renderer.Alignment.Left, color, RenderPriority, forceShadow: true);
+					r.ButtonRender.RenderButtonCombo(type, _tempButtonList, _font.GetFontIndex(), offset + buttonOffset, Renderer.Alignment.Left, color, RenderPriority, forceTint: true);
 					
 					Color tcolor = (buttonIndex == _hoverButtonIndex) ? HoverColor : TextColor;
 

@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Paris;
+using CalteRia.Graphics;
 
 namespace CalteRia.Menu.Control
 {
@@ -24,24 +25,24 @@ namespace CalteRia.Menu.Control
         string _overlayAnimPath;
 
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
-        [System.ComponentModel.Category("Editor")]
-        [System.ComponentModel.Description("Selected Background animation ID. Only for Editor preview.")]
+        [global::System.ComponentModel.Category("Editor")]
+        [global::System.ComponentModel.Description("Selected Background animation ID. Only for Editor preview.")]
         public AnimationID BackgroundSelectedAnim { get; set; } = new AnimationID();
 
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
-        [System.ComponentModel.Category("Instance")]
-        [System.ComponentModel.Description("When the item is not selected render the overlay text")]
+        [global::System.ComponentModel.Category("Instance")]
+        [global::System.ComponentModel.Description("When the item is not selected render the overlay text")]
         public bool DrawOverlayTextWhenUnselected { get; set; } = true;
 
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
-        [System.ComponentModel.Category("Editor")]
-        [System.ComponentModel.Description("Unselected Background animation ID. Only for Editor preview.")]
+        [global::System.ComponentModel.Category("Editor")]
+        [global::System.ComponentModel.Description("Unselected Background animation ID. Only for Editor preview.")]
         public AnimationID BackgroundUnselectedAnim { get; set; } = new AnimationID();
 
         [AnimationPath]
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
-        [System.ComponentModel.Category("Instance")]
-        [System.ComponentModel.Description("Background animation path")]
+        [global::System.ComponentModel.Category("Instance")]
+        [global::System.ComponentModel.Description("Background animation path")]
         public string BackgroundAnimPath
         {
             get
@@ -60,8 +61,8 @@ namespace CalteRia.Menu.Control
 
         [AnimationPath]
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
-        [System.ComponentModel.Category("Instance")]
-        [System.ComponentModel.Description("Overlay animation path")]
+        [global::System.ComponentModel.Category("Instance")]
+        [global::System.ComponentModel.Description("Overlay animation path")]
         public string OverlayAnimPath
         {
             get
@@ -85,8 +86,8 @@ namespace CalteRia.Menu.Control
         }
 
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
-        [System.ComponentModel.Category("Editor")]
-        [System.ComponentModel.Description("Simulates how many items there are in the carousel. Only for Editor preview.")]
+        [global::System.ComponentModel.Category("Editor")]
+        [global::System.ComponentModel.Description("Simulates how many items there are in the carousel. Only for Editor preview.")]
         public int NumberOfItemsToSimulate
         {
             get
@@ -102,33 +103,33 @@ namespace CalteRia.Menu.Control
         }
 
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
-        [System.ComponentModel.Category("Instance")]
-        [System.ComponentModel.Description("Does the overlay use an Anchor in the Background anim (anchor 0) or does it use the offset?")]
+        [global::System.ComponentModel.Category("Instance")]
+        [global::System.ComponentModel.Description("Does the overlay use an Anchor in the Background anim (anchor 0) or does it use the offset?")]
         public bool OverlayUseAnchor { get; set; }
 
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
-        [System.ComponentModel.Category("Instance")]
-        [System.ComponentModel.Description("Case of Overlay text 1")]
+        [global::System.ComponentModel.Category("Instance")]
+        [global::System.ComponentModel.Description("Case of Overlay text 1")]
         public TextCase OverlayTextCase1 { get; set; }
 
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
-        [System.ComponentModel.Category("Instance")]
-        [System.ComponentModel.Description("Case of Overlay text 2")]
+        [global::System.ComponentModel.Category("Instance")]
+        [global::System.ComponentModel.Description("Case of Overlay text 2")]
         public TextCase OverlayTextCase2 { get; set; }
 
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
-        [System.ComponentModel.Category("Editor")]
-        [System.ComponentModel.Description("Text alignement for overlay text 1.")]
+        [global::System.ComponentModel.Category("Editor")]
+        [global::System.ComponentModel.Description("Text alignement for overlay text 1.")]
         public Alignment OverlayText1Alignement { get; set; } = Alignment.Left;
 
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
-        [System.ComponentModel.Category("Editor")]
-        [System.ComponentModel.Description("Text alignement for overlay text 2.")]
+        [global::System.ComponentModel.Category("Editor")]
+        [global::System.ComponentModel.Description("Text alignement for overlay text 2.")]
         public Alignment OverlayText2Alignement { get; set; } = Alignment.Left;
 
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
-        [System.ComponentModel.Category("Instance")]
-        [System.ComponentModel.Description("How many carousel items it takes to become an actual carousel that moves parts when selection changes + shows repeated items on either side; below that threshold, there is no movement.")]
+        [global::System.ComponentModel.Category("Instance")]
+        [global::System.ComponentModel.Description("How many carousel items it takes to become an actual carousel that moves parts when selection changes + shows repeated items on either side; below that threshold, there is no movement.")]
         public int CarouselItemThreshold
         {
             get
@@ -148,8 +149,8 @@ namespace CalteRia.Menu.Control
         }
 
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
-        [System.ComponentModel.Category("Instance")]
-        [System.ComponentModel.Description("How many parts are shown on the carousel.")]
+        [global::System.ComponentModel.Category("Instance")]
+        [global::System.ComponentModel.Description("How many parts are shown on the carousel.")]
         public int CarouselPartsShownMinimum
         {
             get
@@ -166,8 +167,8 @@ namespace CalteRia.Menu.Control
         }
 
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
-        [System.ComponentModel.Category("Instance")]
-        [System.ComponentModel.Description("Bounds outside which we assume the carousel parts will not be visible.")]
+        [global::System.ComponentModel.Category("Instance")]
+        [global::System.ComponentModel.Description("Bounds outside which we assume the carousel parts will not be visible.")]
         public Microsoft.Xna.Framework.Rectangle CarouselBounds { get => _carouselBounds; set => _carouselBounds = value; }
 
         List<CarouselPart> _parts = new List<CarouselPart>();
@@ -182,14 +183,14 @@ namespace CalteRia.Menu.Control
         int _scrollingDir = 0;
 
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
-        [System.ComponentModel.Category("Instance")]
-        [System.ComponentModel.Description("Speed of the scrolling")]
+        [global::System.ComponentModel.Category("Instance")]
+        [global::System.ComponentModel.Description("Speed of the scrolling")]
         public float MovementSpeed { get; set; } = 100;
 
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
-        [System.ComponentModel.Category("Instance")]
-        [System.ComponentModel.Description("Sound to play when scrolling.")]
-        public CalteRia.Audio.SoundID MoveSound { get; set; } = new CalteRia.Audio.SoundID();
+        [global::System.ComponentModel.Category("Instance")]
+        [global::System.ComponentModel.Description("Sound to play when scrolling.")]
+        public global::CalteRia.Audio.SoundID MoveSound { get; set; } = new global::CalteRia.Audio.SoundID();
 
         /// <summary>
         /// Holds one slot per part, in the same order as _parts; Add grows both lists together.
@@ -197,84 +198,84 @@ namespace CalteRia.Menu.Control
         List<Microsoft.Xna.Framework.Vector2> _desiredPartPositions = new List<Vector2>();
 
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
-        [System.ComponentModel.Category("Instance")]
-        [System.ComponentModel.Description("Overlay offset position relative to Background. See OverlayUseAnchor.")]
+        [global::System.ComponentModel.Category("Instance")]
+        [global::System.ComponentModel.Description("Overlay offset position relative to Background. See OverlayUseAnchor.")]
         public Microsoft.Xna.Framework.Vector2 OverlayOffset { get; set; } = Microsoft.Xna.Framework.Vector2.Zero;
 
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
-        [System.ComponentModel.Category("Instance")]
-        [System.ComponentModel.Description("Overlay text 1 offset position relative to Overlay.")]
+        [global::System.ComponentModel.Category("Instance")]
+        [global::System.ComponentModel.Description("Overlay text 1 offset position relative to Overlay.")]
         public Microsoft.Xna.Framework.Vector2 OverlayTextOffset1 { get; set; } = Microsoft.Xna.Framework.Vector2.Zero;
 
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
-        [System.ComponentModel.Category("Instance")]
-        [System.ComponentModel.Description("Overlay text 2 offset position relative to Overlay.")]
+        [global::System.ComponentModel.Category("Instance")]
+        [global::System.ComponentModel.Description("Overlay text 2 offset position relative to Overlay.")]
         public Microsoft.Xna.Framework.Vector2 OverlayTextOffset2 { get; set; } = Microsoft.Xna.Framework.Vector2.Zero;
 
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
-        [System.ComponentModel.Category("Instance")]
-        [System.ComponentModel.Description("Hide the background.")]
+        [global::System.ComponentModel.Category("Instance")]
+        [global::System.ComponentModel.Description("Hide the background.")]
         public bool HideOverlayBackground { get; set; } = false;
 
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
-        [System.ComponentModel.Category("Instance")]
-        [System.ComponentModel.Description("Draw Overlay text 1 with this font.")]
-        public CalteRia.Graphics.Font.FontID OverlayTextFont1 { get; set; } = new CalteRia.Graphics.Font.FontID();
+        [global::System.ComponentModel.Category("Instance")]
+        [global::System.ComponentModel.Description("Draw Overlay text 1 with this font.")]
+        public global::CalteRia.Graphics.Font.FontID OverlayTextFont1 { get; set; } = new global::CalteRia.Graphics.Font.FontID();
 
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
-        [System.ComponentModel.Category("Instance")]
-        [System.ComponentModel.Description("Overlay text 1 color.")]
+        [global::System.ComponentModel.Category("Instance")]
+        [global::System.ComponentModel.Description("Overlay text 1 color.")]
         public Microsoft.Xna.Framework.Color OverlayTextColor1 { get; set; } = Microsoft.Xna.Framework.Color.White;
 
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
-        [System.ComponentModel.Category("Instance")]
-        [System.ComponentModel.Description("Overlay text 1 color, unselected.")]
+        [global::System.ComponentModel.Category("Instance")]
+        [global::System.ComponentModel.Description("Overlay text 1 color, unselected.")]
         public Microsoft.Xna.Framework.Color OverlayTextUnselectedColor1 { get; set; } = Microsoft.Xna.Framework.Color.White;
 
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
-        [System.ComponentModel.Category("Instance")]
-        [System.ComponentModel.Description("Overlay text 1 color.")]
+        [global::System.ComponentModel.Category("Instance")]
+        [global::System.ComponentModel.Description("Overlay text 1 color.")]
         public Microsoft.Xna.Framework.Color OverlayOutlineTextColor1 { get; set; } = Microsoft.Xna.Framework.Color.Black;
 
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
-        [System.ComponentModel.Category("Instance")]
-        [System.ComponentModel.Description("Overlay text 1 color, unselected.")]
+        [global::System.ComponentModel.Category("Instance")]
+        [global::System.ComponentModel.Description("Overlay text 1 color, unselected.")]
         public Microsoft.Xna.Framework.Color OverlayOutlineTextUnselectedColor1 { get; set; } = Microsoft.Xna.Framework.Color.Black;
 
 
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
-        [System.ComponentModel.Category("Instance")]
-        [System.ComponentModel.Description("Draw Overlay text 2 with this font.")]
-        public CalteRia.Graphics.Font.FontID OverlayTextFont2 { get; set; } = new CalteRia.Graphics.Font.FontID();
+        [global::System.ComponentModel.Category("Instance")]
+        [global::System.ComponentModel.Description("Draw Overlay text 2 with this font.")]
+        public global::CalteRia.Graphics.Font.FontID OverlayTextFont2 { get; set; } = new global::CalteRia.Graphics.Font.FontID();
 
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
-        [System.ComponentModel.Category("Instance")]
-        [System.ComponentModel.Description("Overlay text 2 color.")]
+        [global::System.ComponentModel.Category("Instance")]
+        [global::System.ComponentModel.Description("Overlay text 2 color.")]
         public Microsoft.Xna.Framework.Color OverlayTextColor2 { get; set; } = Microsoft.Xna.Framework.Color.White;
 
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
-        [System.ComponentModel.Category("Instance")]
-        [System.ComponentModel.Description("Overlay text 2 color, unselected.")]
+        [global::System.ComponentModel.Category("Instance")]
+        [global::System.ComponentModel.Description("Overlay text 2 color, unselected.")]
         public Microsoft.Xna.Framework.Color OverlayTextUnselectedColor2 { get; set; } = Microsoft.Xna.Framework.Color.White;
 
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
-        [System.ComponentModel.Category("Instance")]
-        [System.ComponentModel.Description("Overlay text 2 color.")]
+        [global::System.ComponentModel.Category("Instance")]
+        [global::System.ComponentModel.Description("Overlay text 2 color.")]
         public Microsoft.Xna.Framework.Color OverlayOutlineTextColor2 { get; set; } = Microsoft.Xna.Framework.Color.Black;
 
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
-        [System.ComponentModel.Category("Instance")]
-        [System.ComponentModel.Description("Overlay text 2 color, unselected.")]
+        [global::System.ComponentModel.Category("Instance")]
+        [global::System.ComponentModel.Description("Overlay text 2 color, unselected.")]
         public Microsoft.Xna.Framework.Color OverlayOutlineTextUnselectedColor2 { get; set; } = Microsoft.Xna.Framework.Color.Black;
 
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
-        [System.ComponentModel.Category("Instance")]
-        [System.ComponentModel.Description("Distance between carousel parts.")]
+        [global::System.ComponentModel.Category("Instance")]
+        [global::System.ComponentModel.Description("Distance between carousel parts.")]
         public Microsoft.Xna.Framework.Vector2 DistanceBetweenParts { get; set; } = Microsoft.Xna.Framework.Vector2.Zero;
 
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
-        [System.ComponentModel.Category("Instance")]
-        [System.ComponentModel.Description("Orientation of the carousel's selection, ")]
+        [global::System.ComponentModel.Category("Instance")]
+        [global::System.ComponentModel.Description("Orientation of the carousel's selection, ")]
         public bool IsHorizontal { get; set; } = true;
 
         private int _carouselItemThreshold = 3;
@@ -286,7 +287,7 @@ namespace CalteRia.Menu.Control
         /// </summary>
         private bool _hasShiftedParts = false;
 
-        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+        [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
         private Microsoft.Xna.Framework.Rectangle _carouselBounds = new Microsoft.Xna.Framework.Rectangle();
 
         public List<CarouselPart> AnimatedElements => _parts;

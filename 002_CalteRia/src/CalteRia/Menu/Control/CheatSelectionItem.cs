@@ -4,6 +4,7 @@ using CalteRia.Data;
 using CalteRia.Graphics;
 using CalteRia.Messaging;
 using Paris.System.Input;
+using Paris;
 
 namespace CalteRia.Menu.Control
 {

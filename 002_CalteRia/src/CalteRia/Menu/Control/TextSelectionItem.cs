@@ -7,6 +7,7 @@ using static CalteRia.Graphics.Renderer;
 using CalteRia.System.Localisation;
 using Paris.System.Utilities;
 using System;
+using CalteRia.Graphics;
 
 namespace CalteRia.Menu.Control
 {

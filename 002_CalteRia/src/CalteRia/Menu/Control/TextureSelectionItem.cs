@@ -3,6 +3,7 @@ using Microsoft.Xna.Framework.Graphics;
 using CalteRia.Context;
 using static CalteRia.Graphics.Renderer;
 using CalteRia.System.Localisation;
+using CalteRia.Graphics;
 
 namespace CalteRia.Menu.Control
 {

@@ -9,6 +9,7 @@ using CalteRia.Scene;
 using CalteRia.System.Localisation;
 using Paris.System.Utilities;
 using System.Collections.Concurrent;
+using CalteRia.Graphics;
 
 namespace CalteRia.Menu.Control
 {

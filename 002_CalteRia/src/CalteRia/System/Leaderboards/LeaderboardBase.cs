@@ -29,7 +29,8 @@ namespace CalteRia.System.Leaderboards
         }
         public enum PostResult
         {
-            Success, FailedToPost, FailedLogin
+            Success, FailedToPost, FailedLogin,
+            None // no post result yet
         };
         #endregion
         LocID _name = null;

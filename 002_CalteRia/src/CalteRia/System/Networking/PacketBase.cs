@@ -3,6 +3,7 @@ using System.IO;
 
 using CalteRia.Context;
 using Paris.System.Utilities;
+using Paris;
 
 
 namespace CalteRia.System.Networking
@@ -131,7 +132,7 @@ namespace CalteRia.System.Networking
 
 			// The size has already been read at this point, so a packet from another channel can
 			// still be passed over with Skip. The IGNORE_CHANNELS cheat turns this check off.
-			if (IsChannelSensitive && !CheatManager.Singleton.IsActive(CheatActivity.CheatType.IGNORE_CHANNELS))
+			if (IsChannelSensitive && !CheatManager.Singleton.IsActive(Syriren.Cheats.DisableNetworkChannels))
 			{
                 if (NetworkManagerBase.Singleton.CurrentSender.Channel != NetworkManagerBase.Singleton.Channel)
                 {

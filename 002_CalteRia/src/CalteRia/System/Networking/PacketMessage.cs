@@ -85,14 +85,14 @@ namespace CalteRia.System.Networking
                     MessageSystem.Singleton.SendMessageTo(
                         sender,
                         sendTo,
-                        messageType, extraInfo, noNetwork: false, isNetworkRerouted: false);
+                        messageType, extraInfo, false, false);
             }
             else
             {
                 // A message with no target goes through SendMessage.
                 MessageSystem.Singleton.SendMessage(
                     sender,
-                    messageType, extraInfo, noNetwork: false, isNetworkRerouted: false);
+                    messageType, extraInfo, false, false);
             }
 
             return true;

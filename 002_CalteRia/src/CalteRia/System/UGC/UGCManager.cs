@@ -503,12 +503,12 @@ namespace CalteRia.System.UGC
                             }
 
                             Fetching = true;
-                            _ = UGCWebAPI.Singleton.FetchItemsByUserAsync(UserInfo.EnvID, id, requiredTags, OnFetchComplete);
+                            UGCWebAPI.Singleton.FetchItemsByUserAsync(UserInfo.EnvID, id, requiredTags, OnFetchComplete);
                         }
                         break;
                     case FetchType.Random:
                         Fetching = true;
-                        _ = UGCWebAPI.Singleton.FetchItemsRandomAsync(UserInfo.EnvID, requiredTags, OnFetchComplete);
+                        UGCWebAPI.Singleton.FetchItemsRandomAsync(UserInfo.EnvID, requiredTags, OnFetchComplete);
                         break;
                     case FetchType.ItemIDs:
                         {
@@ -525,7 +525,7 @@ namespace CalteRia.System.UGC
                             }
 
                             Fetching = true;
-                            _ = UGCWebAPI.Singleton.FetchItemsByIDs(idsToQuery, OnFetchComplete);
+                            UGCWebAPI.Singleton.FetchItemsByIDs(idsToQuery, OnFetchComplete);
                         }
                         break;
                 }

@@ -17,9 +17,9 @@ namespace Microsoft.Xna.Framework
             return WithAlphaByte(color, (byte)Math.Round(Math.Clamp(alpha, 0f, 1f) * 255f));
         }
 
-        public static Color WithAlphaByte(this Color color, byte alpha)
+        public static Color WithAlphaByte(this Color color, int alpha)
         {
-            return new Color(color.R, color.G, color.B, alpha);
+            return new Color((int)color.R, (int)color.G, (int)color.B, Math.Clamp(alpha, 0, 255));
         }
 
         /// <summary>

@@ -37,7 +37,7 @@ namespace Paris.System.Helper
         {
             // Every "PLATFORM" gets the separator and the platform name appended, then alternate
             // separators are normalized.
-            return NormalizePath(filename.Replace("PLATFORM", "PLATFORM" + Path.DirectorySeparatorChar + Paris.Constants.PlatformName));
+            return NormalizePath(filename.Replace("PLATFORM", "PLATFORM" + Path.DirectorySeparatorChar + global::Paris.Constants.PlatformName));
         }
 
         public static string GetFilename(string path, bool removeExtension)

@@ -759,7 +759,7 @@ namespace Paris.System.Input
 			return false;
 		}
 
-		public Vector2 GetMouseDeltaPosition(int playerId)
+		public Vector2 GetMouseDeltaPosition(int playerId = 0)
 		{
 			foreach (TouchLocation touchLocation in touchState)
 			{
@@ -888,7 +888,7 @@ namespace Paris.System.Input
 			return 0.0f;
 		}
 
-		public float GetGamePadAxis(ParisInputType i_controllerType, ParisButton axis, float deadzone, bool justPressed, bool analog, bool smooth = false)
+		public float GetGamePadAxis(ParisInputType i_controllerType, ParisButton axis, float deadzone, bool justPressed = false, bool analog = false, bool smooth = false)
 		{
 			int playerID = (int)i_controllerType;
 			ParisButton button = ParisButton.Count; // temp to get the type of axis

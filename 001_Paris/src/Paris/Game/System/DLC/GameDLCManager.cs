@@ -1,4 +1,5 @@
 using CalteRia;
+using Engine = CalteRia;
 using CalteRia.Controller;
 using CalteRia.Data;
 using CalteRia.Menu.Control;
