@@ -1,56 +1,22 @@
-using CalteRia.Messaging;
-
 namespace Paris
 {
     /// <summary>
-    /// Message ids of the survival mode and of the other game systems that send through
-    /// ParisObject.SendMessage. Ids that mean a message the engine (MessageType) or GameMessageType
-    /// already has take that value, so the same message is not sent under two ids. The others
-    /// start at FIRST_ID, above every id used by number in the game (the highest is 151), and must
-    /// stay below 256, as some senders pass the id as a byte.
+    /// Message ids that GameNetworkMessageType lacks, numbered from its Count (155) up, plus the
+    /// names under which Tenderizer sends two of its ids. The other game messages go by
+    /// GameNetworkMessageType, GameMessageType and the engine's MessageType.
     /// </summary>
     public enum GameMessages
     {
-        // Ids shared with the engine and GameMessageType.
-        JoinLeaveGame = (int)MessageType.LeaveGame,
-        CheatMessage = (int)MessageType.Cheat,
-        LoadingComplete = (int)MessageType.ContextLoaded,
-        AttackWorld = (int)GameMessageType.CharacterAttacked,
-        SurvivalPerkChanged = (int)GameMessageType.SurvivalShowPerkReward,
-        PlayerRevive = (int)GameMessageType.PlayerRevived,
         /// <summary>
-        /// Enemy handles it by this number (IntNetworkMessageExtraInfo with the rank).
+        /// The host ends the survival arena at the start of the celebration.
         /// </summary>
-        EnemySetRank = 140,
-
-        // Ids of their own.
-        FIRST_ID = 160,
-        SurvivalWaveStart = FIRST_ID,
-        SurvivalWaveComplete,
-        SurvivalPortalOpen,
-        SurvivalPortalBeginVote,
-        SurvivalPortalWinner,
-        SurvivalCrystalShardAcquisition,
-        SurvivalCrystalShards,
-        SurvivalNinjaPizza,
-        SurvivalPartyPizzaActivated,
-        SurvivalPowerPizza,
-        SurvivalPerkReward,
-        SurvivalMutation,
-        SurvivalModifierActivated,
-        SurvivalExitRewardPortal,
-        SurvivalExitDimensionControlPanel,
-        SurvivalGeneratePortals,
-        AttackPlayer,
-        AttackEnemy,
-        RemotePlayerResultPromptReady,
-        RemotePlayerResultPromptComplete,
-        HUDTargeting,
-        ProjectileSpawned,
-        ExitSurvivalArena,
-        BossStatusUpdate,
+        ExitSurvivalArena = Game.GameNetworkMessageType.Count,
+        /// <summary>
+        /// Sent to each member of a survival boss wave as the wave is activated.
+        /// </summary>
         GameObjectHeatUp,
-        StartTut,
-        StopTut,
+
+        StartTut = Game.GameNetworkMessageType.PlayerStartBoss,
+        StopTut = Game.GameNetworkMessageType.PlayerEndBoss,
     }
 }

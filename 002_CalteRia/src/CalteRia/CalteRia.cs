@@ -75,6 +75,16 @@ namespace CalteRia
             _drawing += draw;
         }
 
+        /// <summary>
+        /// Runs the actions that other threads queued for the main thread and wait on
+        /// (Threading.BlockOnUIThread). The main thread calls it while it waits for a lock such a
+        /// thread may hold, so neither waits for the other forever.
+        /// </summary>
+        public void ProcessThreadingBlockedActions()
+        {
+            Microsoft.Xna.Framework.Threading.Run();
+        }
+
         public virtual void InitSaves()
         {
 

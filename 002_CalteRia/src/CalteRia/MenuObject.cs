@@ -8,6 +8,7 @@ using System.Diagnostics;
 using System.Xml.Serialization;
 using CalteRia.Menu.Control;
 using System;
+using Paris;
 
 namespace CalteRia
 {

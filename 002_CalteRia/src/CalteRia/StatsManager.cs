@@ -137,7 +137,7 @@ namespace CalteRia
             if (playerSave != null)
             {
                 playerSave.Stats[statID].Increment(increment);
-                MessageSystem.Singleton.SendMessage(null, MessageType.StatUpdate, new StatUpdatedMessageExtraInfo(playerSave, (StatID)statID));
+                MessageSystem.Singleton.SendMessage(null, (int)MessageType.StatUpdate, new StatUpdatedMessageExtraInfo(playerSave, (StatID)statID));
 
                 return playerSave.Stats[statID].GetValue();
             }

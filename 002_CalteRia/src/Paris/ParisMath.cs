@@ -1811,7 +1811,7 @@ namespace Paris
             }
         }
         
-        public static void SetItem(ref Vector2 v, int index, float value)
+        public static void SetItem(this ref Vector2 v, int index, float value)
         {
             switch (index)
             {
@@ -1895,7 +1895,7 @@ namespace Paris
         /// <param name="v"></param>
         /// <param name="index"></param>
         /// <param name="value"></param>
-        public static void SetItem(ref Vector3 v, int index, float value)
+        public static void SetItem(this ref Vector3 v, int index, float value)
         {
             switch (index)
             {

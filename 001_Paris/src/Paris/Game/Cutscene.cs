@@ -1,3 +1,4 @@
+using CalteRia.Audio;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -269,7 +269,7 @@
              var gameMode = GameMode;
              if (gameMode == GameMode.Survival)
              {
-                 superFlags += DLCManager.Singleton.ConvertDLCIdToFlag((byte)DLCId.Survival);
+                 superFlags += DLCManager.Singleton.ConvertDLCIdToFlag((byte)DLCIds.DimensionShellshock);
              }
  
              return superFlags;
@@ -422,10 +422,10 @@
                                      // viewed, not incremented by one, so replaying a seen ending
                                      // adds nothing. With 3 viewed and the stat at 2 it adds 1;
                                      // with 2 viewed and the stat at 2 it adds 0.
-                                     var unreportedEndings = endingViewedCount - (int)save.Stats[(int)StatsType.CharacterEndingsSeen].GetValue();
+                                     var unreportedEndings = endingViewedCount - (int)save.Stats[(int)GameStatsID.EndingsViewed].GetValue();
                                      if (unreportedEndings > 0)
                                      {
-                                         StatsManager.Singleton.IncrementStatForSave(save, (int)StatsType.CharacterEndingsSeen, unreportedEndings);
+                                         StatsManager.Singleton.IncrementStatForSave(save, (int)GameStatsID.EndingsViewed, unreportedEndings);
                                      }
                                  }
                                  AchievementManager.Singleton.UpdateAchievements(typeof(CompleteCastAchievementInfo));

@@ -214,7 +214,7 @@ namespace Paris.Game
             }
         }
 
-        public void Render(InputData inputData, float priority)
+        public void Render(InputData inputData, float priority = 0f)
         {
             if (!ShouldRender)
                 return;

@@ -872,7 +872,7 @@ namespace CalteRia.Audio
         {
         }
 
-        public void PlayMusic(string songName, string introName, bool loop, bool allowResume, float volume = 1f)
+        public void PlayMusic(string songName, string introName, bool loop = true, bool allowResume = false, float volume = 1f)
         {
             string finalSongName = songName;
             string finalIntroName = introName;

@@ -5,6 +5,7 @@ using Microsoft.Xna.Framework;
 using CalteRia.Context;
 using CalteRia.Graphics;
 using CalteRia.Graphics.Animations;
+using Paris;
 
 namespace CalteRia.Cutscenes;
 

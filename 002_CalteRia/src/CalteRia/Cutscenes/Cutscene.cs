@@ -19,6 +19,7 @@ using CalteRia.Scene;
 
 using CalteRia.System.Helper;
 using Color = Microsoft.Xna.Framework.Color;
+using Paris;
 
 namespace CalteRia.Cutscenes
 {

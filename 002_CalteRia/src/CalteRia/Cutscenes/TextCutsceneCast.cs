@@ -5,6 +5,7 @@ using Microsoft.Xna.Framework;
 using CalteRia.Graphics;
 using CalteRia.Graphics.Font;
 using CalteRia.System.Localisation;
+using Paris;
 
 namespace CalteRia.Cutscenes;
 

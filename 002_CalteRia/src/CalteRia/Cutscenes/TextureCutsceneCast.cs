@@ -5,6 +5,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using CalteRia.Context;
 using CalteRia.Graphics;
+using Paris;
 
 namespace CalteRia.Cutscenes;
 

@@ -12,6 +12,7 @@ using Microsoft.Xna.Framework.Graphics;
 
 using CalteRia.Effects;
 using System.Diagnostics.CodeAnalysis;
+using Paris;
 
 namespace CalteRia.Damage
 {

@@ -155,7 +155,7 @@ public class Trigger : GameObject2d, IObjectWithBodyComponent, IGameObject
     protected virtual void DoTrigger(GameObject2d obj)
     {
         if (obj != null)
-            SendMessage(obj, Message.MessageType.TRIGGERED);
+            SendMessage(obj, (int)MessageType.TRIGGERED, null);
     }
 
     protected void SetupTriggerables()
@@ -242,7 +242,7 @@ public class Trigger : GameObject2d, IObjectWithBodyComponent, IGameObject
         Color c = (InstanceZone.IsEmpty) ? Color.Magenta : Color.Cyan;
         if (Selected)
         {
-            Renderer.Singleton.DrawRectangle(ZoneAtWorldPos, c, priority: 0, filled: false);
+            Renderer.Singleton.DrawRectangle(ZoneAtWorldPos, c, priority: 0);
             for (int i = 0; i < Targets.Count; ++i)
                 RenderTarget(Targets[i].Object, Color.White);
 
@@ -253,7 +253,7 @@ public class Trigger : GameObject2d, IObjectWithBodyComponent, IGameObject
         else
         {
             // Unselected zones are drawn at alpha 160 of 255.
-            Renderer.Singleton.DrawRectangle(ZoneAtWorldPos, Color.FromNonPremultiplied(c.R, c.G, c.B, 160), priority: 0, filled: false);
+            Renderer.Singleton.DrawRectangle(ZoneAtWorldPos, Color.FromNonPremultiplied(c.R, c.G, c.B, 160), priority: 0);
         }
     }
 
@@ -262,7 +262,7 @@ public class Trigger : GameObject2d, IObjectWithBodyComponent, IGameObject
         base.RenderDebug();
 
         Color c = (InstanceZone.IsEmpty) ? Color.Magenta : Color.Cyan;
-        Renderer.Singleton.DrawRectangle(ZoneAtWorldPos, c, priority: 0, filled: false);
+        Renderer.Singleton.DrawRectangle(ZoneAtWorldPos, c, priority: 0);
         Renderer.Singleton.DrawText(Renderer.Singleton.DebugFontID, ZoneAtWorldPos.Origin2D(), this.GetType().Name, Color.White, Color.Black);
     }
 
@@ -275,7 +275,7 @@ public class Trigger : GameObject2d, IObjectWithBodyComponent, IGameObject
         Rectangle tr = obj.GetSelectionZone();
         Renderer renderer = Renderer.Singleton;
 
-        renderer.DrawRectangle(tr, color, priority: 0.0f, filled: false);
+        renderer.DrawRectangle(tr, color, priority: 0.0f);
         renderer.DrawLine(Position2D, obj.Position2D, color, priority: 0.0f);
         // 4x4 markers centred on each selection zone: centre minus 2, width 4.
         renderer.DrawBox(new Rectangle(r.Center.X - 2, r.Center.Y - 2, 4, 4), color, priority: 0.0f);

@@ -219,7 +219,7 @@ public class Trigger3D : GameObject2d
                 (int)Depth.Min);
             // The back face is shifted down by Depth.Min. With fake perspective it is also shifted
             // left by the same amount, so it sits diagonally from vZone.
-            Renderer.Singleton.DrawRectangle(bZone, bgColor, priority: 0, filled: false);
+            Renderer.Singleton.DrawRectangle(bZone, bgColor, priority: 0);
 
             // A positive height means the zone reaches the floor, so the shaded footprint is
             // drawn. Otherwise the zone floats above the floor, and lines drop from its corners to
@@ -259,7 +259,7 @@ public class Trigger3D : GameObject2d
 
 
             // Render vertical zone (the projection one)
-            Renderer.Singleton.DrawRectangle(vZone, c, priority: 0, filled: false);
+            Renderer.Singleton.DrawRectangle(vZone, c, priority: 0);
             if (fZone.Height > 0)
             {
                 Renderer.Singleton.DrawBox(fZone, Color.FromNonPremultiplied(c.R, c.G, c.B, shadowAlpha), priority: 0);
@@ -281,7 +281,7 @@ public class Trigger3D : GameObject2d
             // Render front zone (depth = max) -- white
             Rectangle fZone2 = vZone.OffsetExt(Scene2d.Active.EditorRenderWithFakePerspective ? -(int)Depth.Max : 0,
                 (int)Depth.Max);
-            Renderer.Singleton.DrawRectangle(fZone2, fgColor, priority: 0, filled: false);
+            Renderer.Singleton.DrawRectangle(fZone2, fgColor, priority: 0);
             if (fZone.Height > 0)
             {
                 Rectangle d2Zone = fZone.OffsetExt(Scene2d.Active.EditorRenderWithFakePerspective ? -(int)Depth.Max : 0,
@@ -322,8 +322,7 @@ public class Trigger3D : GameObject2d
         else
         {
             // Render vertical zone (the projection one)
-            Renderer.Singleton.DrawRectangle(ZoneAtWorldPos, Color.FromNonPremultiplied(c.R, c.G, c.B, 160), priority: 0,
-                filled: false);
+            Renderer.Singleton.DrawRectangle(ZoneAtWorldPos, Color.FromNonPremultiplied(c.R, c.G, c.B, 160), priority: 0);
         }
     }
 
@@ -332,7 +331,7 @@ public class Trigger3D : GameObject2d
         base.RenderDebug();
 
         Color c = InstanceZone.IsEmpty ? Color.Magenta : Color.Cyan;
-        Renderer.Singleton.DrawRectangle(ZoneAtWorldPos, c, priority: 0, filled: false);
+        Renderer.Singleton.DrawRectangle(ZoneAtWorldPos, c, priority: 0);
         Renderer.Singleton.DrawText(Renderer.Singleton.DebugFontID, ZoneAtWorldPos.Origin2D(),
             this.GetType().Name, Color.White, Color.Black);
     }
@@ -346,7 +345,7 @@ public class Trigger3D : GameObject2d
         Rectangle tr = obj.GetSelectionZone();
         Renderer renderer = Renderer.Singleton;
 
-        renderer.DrawRectangle(tr, color, priority: 0.0f, filled: false);
+        renderer.DrawRectangle(tr, color, priority: 0.0f);
         renderer.DrawLine(ParisMath.To2D(Position), ParisMath.To2D(obj.Position), color, priority: 0.0f);
         renderer.DrawBox(new Rectangle(r.Center.X - 2, r.Center.Y - 2, 4, 4), color, priority: 0.0f);
         renderer.DrawBox(new Rectangle(tr.Center.X - 2, tr.Center.Y - 2, 4, 4), color, priority: 0.0f);

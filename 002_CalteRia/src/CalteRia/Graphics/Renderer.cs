@@ -1140,7 +1140,7 @@ namespace CalteRia.Graphics
         /// <summary>
         /// Draw a texture
         /// </summary>
-        public void DrawTexture(Texture2D texture, Rectangle sourceRect, Vector2 destTopLeftCorner, Vector2 origin, float rotation, float scale, SpriteEffects effects, Color color, float priority)
+        public void DrawTexture(Texture2D texture, Rectangle sourceRect, Vector2 destTopLeftCorner, Vector2 origin, float rotation, float scale, SpriteEffects effects, Color color, float priority = 0f)
         {
             if (texture == null)
                 return;

@@ -1,6 +1,7 @@
 using Microsoft.Xna.Framework;
 using Paris.Combat;
 using Paris;
+using Syriren.Combat;
 
 namespace CalteRia.Menu;
 

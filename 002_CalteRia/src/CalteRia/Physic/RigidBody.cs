@@ -10,9 +10,7 @@ namespace CalteRia.Physic
 
     using global::CalteRia.Data;
     using global::CalteRia.GameObject;
-    using global::CalteRia.GameObject.Collision;
     using global::CalteRia.Graphics;
-    using global::CalteRia.Graphics.Actor;
     using global::CalteRia.Graphics.Playfield;
     using global::CalteRia.Scene;
     using global::CalteRia.Types;

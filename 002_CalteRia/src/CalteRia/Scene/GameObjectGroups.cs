@@ -43,7 +43,7 @@ namespace CalteRia.Scene
     }
 
     [ParisSerializable]
-    public class GroupID : Engine.System.CollectionID
+    public class GroupID : global::CalteRia.System.CollectionID
     {
         public GroupID() { }
         public GroupID(string id) { ID = id; }

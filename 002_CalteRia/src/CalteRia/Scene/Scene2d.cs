@@ -1002,7 +1002,7 @@ namespace CalteRia.Scene
 			_players.Add(playerInfo, player);
 
 			player.SpawnIn(playerInfo, atSpawnPoint, forceSpawn);
-			MessageSystem.Singleton.SendMessage(null, MessageType.PlayerSpawned, new PlayerSpawnedExtraInfo(playerInfo));
+			MessageSystem.Singleton.SendMessage(null, (int)MessageType.PlayerSpawned, new PlayerSpawnedExtraInfo(playerInfo));
 			return true;
 		}
 		public void SpawnPlayers(bool atSpawnPoint, Vector3 atPos)

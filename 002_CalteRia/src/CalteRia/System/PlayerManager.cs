@@ -356,7 +356,7 @@ namespace CalteRia.System
 				if ( !requestedSave )
 				{
 					if (EngineSettings.Singleton.HasOnlineMultiplayer)
-						NetworkManager.Singleton.PacketMan.Write( (byte)PacketType.Message, new PacketMessageInfo( null, null, (int)RequestSaveFlags.AllSaves, null ), true, null );
+						NetworkManager.Singleton.PacketMan.Write( (byte)PacketType.Message, new PacketMessageInfo( null, null, (int)MessageType.RequestNetworkSave, null ), true, null );
 					requestedSave = true;
 				}
 			}
@@ -776,7 +776,7 @@ namespace CalteRia.System
 				if ( delayRequestSave <= 0 )
 				{
 					if (EngineSettings.Singleton.HasOnlineMultiplayer)
-						NetworkManager.Singleton.PacketMan.Write( (byte)PacketType.Message, new PacketMessageInfo( null, null, (int)RequestSaveFlags.AllSaves ), false, null );
+						NetworkManager.Singleton.PacketMan.Write( (byte)PacketType.Message, new PacketMessageInfo( null, null, (int)MessageType.RequestNetworkSave ), false, null );
 					delayRequestSave = msDelayRequestSave;
 				}
 			}

@@ -181,7 +181,7 @@ namespace CalteRia.System
 
 		public delegate void PopupChoiceCallback(MenuButtons button);
 
-		public void Show(PopupPriority priority, string text, PopupType popupType, MenuController controller, PopupChoiceCallback callback, bool tickBaseContext = false, bool customPrompt = false, bool resetStandardTouchButtonIcons = true)
+		public void Show(PopupPriority priority, string text, PopupType popupType, MenuController controller, PopupChoiceCallback callback = null, bool tickBaseContext = false, bool customPrompt = false, bool resetStandardTouchButtonIcons = true)
 		{
 			Show(priority, "", text, popupType, controller, callback, tickBaseContext, customPrompt, resetStandardTouchButtonIcons);
 		}

@@ -3,6 +3,7 @@ using CalteRia.Context;
 using CalteRia.Data;
 using CalteRia.GameObject;
 using Paris.System.Utilities;
+using Syriren.Combat;
 
 namespace Paris.Combat
 {

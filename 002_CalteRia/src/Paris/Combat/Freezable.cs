@@ -4,6 +4,7 @@ using System.Runtime.CompilerServices;
 using CalteRia;
 using CalteRia.GameObject;
 using CalteRia.Physic;
+using Syriren.Combat;
 
 namespace Paris.Combat
 {

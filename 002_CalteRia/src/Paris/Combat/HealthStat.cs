@@ -1,4 +1,5 @@
 using System;
+using Syriren.Combat;
 
 namespace Paris.Combat
 {

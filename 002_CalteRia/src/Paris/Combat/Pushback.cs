@@ -5,6 +5,7 @@ using CalteRia.Game.Data;
 using System;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using Syriren.Combat;
 
 namespace Paris.Combat
 {

@@ -2,6 +2,7 @@ using Microsoft.Xna.Framework;
 using CalteRia;
 using CalteRia.GameObject;
 using CalteRia.Physic;
+using Syriren.Combat;
 
 namespace Paris.Combat
 {

@@ -116,7 +116,7 @@ namespace Paris.Game.Actor
 
             if (attackResult != null && attackResult.Victim != null)
             {
-                if (attackResult.DidDamage || (DamageResult)attackResult.Result == DamageResult.Knockdown)
+                if (attackResult.DidDamage || attackResult.Result == (int)AttackResultTypeEx.Knockdown)
                 {
                     Enemy victim = attackResult.Victim as Enemy;
                     if (victim != null)
@@ -135,7 +135,7 @@ namespace Paris.Game.Actor
                             return;
                         }
 
-                        if ((DamageResult)attackResult.Result != DamageResult.Miss && victim != null && victim.IsKO && !victim.IsInStateKnockdown && victim.CanKnockdown)
+                        if (attackResult.Result != (int)CalteRia.Damage.AttackResultType.Unaffected && victim != null && victim.IsKO && !victim.IsInStateKnockdown && victim.CanKnockdown)
                         {
                             // force victim to be in knockdown state so that ground based attacks can hit victim
                             victim.ForceKnockdown();

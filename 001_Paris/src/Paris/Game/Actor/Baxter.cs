@@ -432,7 +432,7 @@ namespace Paris.Game.Actor
                 // Facing is sent as UnitX times HorizontalValue. The client handler reads a
                 // negative X as flipped.
                 if (HasAuthority && replicate)
-                    SendMessage(this, (int)ActorMessages.ActorSpawned, new ActorSpawnedExtraInfo(mouser.Id, mouser.Position, Vector3.UnitX * mouser.HorizontalValue), true);
+                    SendMessage(this, (int)GameNetworkMessageType.ActorSpawned, new ActorSpawnedExtraInfo(mouser.Id, mouser.Position, Vector3.UnitX * mouser.HorizontalValue), true);
 
                 mouser.Creator = this;
                 // Summons added here count toward SummonMaxCount in StartSuperSpecial.
@@ -705,7 +705,7 @@ namespace Paris.Game.Actor
             base.ProcessMessage(sender, messageType, param);
             switch (messageType)
             {
-                case (int)ActorMessages.ActorSpawned:
+                case (int)GameNetworkMessageType.ActorSpawned:
                     // Only when RemoteRole is Client is the host's spawn re-created here, without
                     // replicating it back.
                     if (RemoteRole != NetworkRole.Authority)

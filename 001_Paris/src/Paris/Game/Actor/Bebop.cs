@@ -191,16 +191,16 @@ public class Bebop : BossHenchman
         // Charge. Blast 3 and Charge 1 give 0.75.
         float blastChancePercent = ((float)SpecialBlastRandomWeight) / Math.Max(totalWeight, 1);
 
-        _specialCurrent = rand < blastChancePercent ? (byte)BebopAction.Blast : (byte)HenchmanAction.Charge;
+        _specialCurrent = rand < blastChancePercent ? (byte)BebopAction.Blast : (byte)BossHenchmanAction.Charge;
 
         // Flips the pick once the same special has repeated SpecialMaxRandomDuplicates times.
         if (_specialRandomPrevious == _specialCurrent && _specialRandomDuplicateCounter >= SpecialMaxRandomDuplicates)
         {
-            _specialCurrent = _specialCurrent == (byte)HenchmanAction.Charge ? (byte)BebopAction.Blast : (byte)HenchmanAction.Charge;
+            _specialCurrent = _specialCurrent == (byte)BossHenchmanAction.Charge ? (byte)BebopAction.Blast : (byte)BossHenchmanAction.Charge;
         }
 
         // Runs last, so a busy partner forces Blast even over the duplicate flip.
-        if(_specialCurrent == (byte)HenchmanAction.Charge && !IsChargeReady())
+        if(_specialCurrent == (byte)BossHenchmanAction.Charge && !IsChargeReady())
         {
             _specialCurrent = (byte)BebopAction.Blast;
         }
@@ -238,10 +238,10 @@ public class Bebop : BossHenchman
                     SetTarget(_rocksteady.Target);
                 }
                 _chargePreventUpdateTarget = true;
-                base.StartAction((byte)HenchmanAction.Charge);
+                base.StartAction((byte)BossHenchmanAction.Charge);
 
                 break;
-            case (byte)HenchmanAction.Charge:
+            case (byte)BossHenchmanAction.Charge:
                 // Bebop does not charge here. He picks a target near the camera centre and hands
                 // the charge to the partner.
                 if (_rocksteady != null && _rocksteady.GetCurrentActionTimeEstimate() < TeamUpWaitForPartnerDuration)
@@ -257,7 +257,7 @@ public class Bebop : BossHenchman
 
 
                     //Request Rocksteady to do the assist, and wait for TeamUpWaitForPartnerDuration
-                    StartTeamUpRequest((byte)HenchmanAction.Empty, _rocksteady, (byte)BebopAction.BebopRocksteadyCharge, TeamUpWaitForPartnerDuration, (byte)HenchmanAction.Empty);
+                    StartTeamUpRequest((byte)BossHenchmanAction.None, _rocksteady, (byte)BebopAction.BebopRocksteadyCharge, TeamUpWaitForPartnerDuration, (byte)BossHenchmanAction.None);
                 }
                 else
                 {
@@ -282,7 +282,7 @@ public class Bebop : BossHenchman
     public override bool IsAvailableForTeamAssist(byte action)
     {
         // Roaming or idle always counts as available, before the base rules.
-        if (IsInRoamingState || _fsm.IsInState((byte)DefaultState.Idle))
+        if (IsInRoamingState || _fsm.IsInState((byte)EnemyState.Idle))
             return true;
 
         return base.IsAvailableForTeamAssist(action);
@@ -382,7 +382,7 @@ public class Bebop : BossHenchman
             // StateBlast reads this to choose the facing.
             _blastStartPosition = Position2D;
             if (IsChargeReady()) {
-                _hopNextAction = (byte)HenchmanAction.Charge;
+                _hopNextAction = (byte)BossHenchmanAction.Charge;
             } else {
                 _hopNextAction = (byte)HenchmanAction.SpecialCharge;
             }
@@ -422,31 +422,31 @@ public class Bebop : BossHenchman
                 base.AnimationMessageReceived(animator, ANIMATION_MESSAGE_SHOOT);
                 break;
             case "ShootDR":
-                _lazerFrenzyShotDirection = ParisMath.HalfPI * 0.5f;
+                _lazerFrenzyShotDirection = ParisMath.QuarterTau * 0.5f;
                 base.AnimationMessageReceived(animator, ANIMATION_MESSAGE_SHOOT);
                 break;                          
             case "ShootD":                      
-                _lazerFrenzyShotDirection = ParisMath.HalfPI * 1;
+                _lazerFrenzyShotDirection = ParisMath.QuarterTau * 1;
                 base.AnimationMessageReceived(animator, ANIMATION_MESSAGE_SHOOT);
                 break;                          
             case "ShootDL":                     
-                _lazerFrenzyShotDirection = ParisMath.HalfPI * 1.5f;
+                _lazerFrenzyShotDirection = ParisMath.QuarterTau * 1.5f;
                 base.AnimationMessageReceived(animator, ANIMATION_MESSAGE_SHOOT);
                 break;                          
             case "ShootL":                      
-                _lazerFrenzyShotDirection = ParisMath.HalfPI * 2;
+                _lazerFrenzyShotDirection = ParisMath.QuarterTau * 2;
                 base.AnimationMessageReceived(animator, ANIMATION_MESSAGE_SHOOT);
                 break;                          
             case "ShootUL":                     
-                _lazerFrenzyShotDirection = ParisMath.HalfPI * 2.5f;
+                _lazerFrenzyShotDirection = ParisMath.QuarterTau * 2.5f;
                 base.AnimationMessageReceived(animator, ANIMATION_MESSAGE_SHOOT);
                 break;                          
             case "ShootU":                      
-                _lazerFrenzyShotDirection = ParisMath.HalfPI * 3;
+                _lazerFrenzyShotDirection = ParisMath.QuarterTau * 3;
                 base.AnimationMessageReceived(animator, ANIMATION_MESSAGE_SHOOT);
                 break;                          
             case "ShootUR":                     
-                _lazerFrenzyShotDirection = ParisMath.HalfPI * 3.5f;
+                _lazerFrenzyShotDirection = ParisMath.QuarterTau * 3.5f;
                 base.AnimationMessageReceived(animator, ANIMATION_MESSAGE_SHOOT);
                 break;                          
             case "ShowChargeFX":

@@ -64,15 +64,15 @@ namespace Paris.Game.Actor
             base.StateIdle(stateStep, deltaTime);
             switch (stateStep)
             {
-                case Paris.System.FSM.FSM.StateStep.Constructor:
+                case global::Paris.System.FSM.FSM.StateStep.Constructor:
                     break;
-                case Paris.System.FSM.FSM.StateStep.Tick:
+                case global::Paris.System.FSM.FSM.StateStep.Tick:
                     break;
-                case Paris.System.FSM.FSM.StateStep.PostTick:
+                case global::Paris.System.FSM.FSM.StateStep.PostTick:
                     break;
-                case Paris.System.FSM.FSM.StateStep.Render:
+                case global::Paris.System.FSM.FSM.StateStep.Render:
                     break;
-                case Paris.System.FSM.FSM.StateStep.Destructor:
+                case global::Paris.System.FSM.FSM.StateStep.Destructor:
                     break;
             }
         }

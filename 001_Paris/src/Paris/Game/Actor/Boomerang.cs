@@ -57,7 +57,7 @@ public class Boomerang : Projectile
                 if (_isComingBack || WasDeflected)
                 {
                     _wasDestroyed = true;
-                    _fsm.ChangeState((byte) Projectile.State.Dead);
+                    _fsm.ChangeState((byte)ProjectileState.Dead);
                 }
                 else
                 {
@@ -74,7 +74,7 @@ public class Boomerang : Projectile
                 // start point on that side ends it. && binds tighter than ||.
                 if (HorizontalFlipped && Position.X <= InitialPosition.X || !HorizontalFlipped && Position.X >= InitialPosition.X)
                 {
-                    _fsm.ChangeState((byte) Projectile.State.Dead);
+                    _fsm.ChangeState((byte)ProjectileState.Dead);
                 }
             }
         }
@@ -127,7 +127,7 @@ public class Boomerang : Projectile
 
     protected override void OnHitWall(bool hasHitGround)
     {
-        if (!Active || _fsm.IsInState((byte) State.Dead))
+        if (!Active || _fsm.IsInState((byte)ProjectileState.Dead))
         {
             return;
         }
@@ -156,7 +156,7 @@ public class Boomerang : Projectile
         // Hitting its own owner ends it, like a catch.
         if (DieOnHitTarget || attackResult.Victim == Owner)
         {
-            _fsm.ChangeState((byte) Projectile.State.Dead);
+            _fsm.ChangeState((byte)ProjectileState.Dead);
         }
 
         SendMessage(Owner, ProjectileHitSomethingMsg, new ProjectileHitMessageInfo(this, attackResult));

@@ -545,8 +545,8 @@ namespace Paris.Game.Actor
         {
             base.AddMessageLinks();
             LinkMessage(MessageType.GameObject_TryAttack);
-            LinkMessage(global::Paris.Game.GameNetworkMessageType.BossHenchmanCharge);
-            LinkMessage(global::Paris.Game.GameNetworkMessageType.BossGrudgeReactionAvailable);
+            LinkMessage((int)global::Paris.Game.GameNetworkMessageType.BossHenchmanCharge);
+            LinkMessage((int)global::Paris.Game.GameNetworkMessageType.BossGrudgeReactionAvailable);
         }
 
         public override void ProcessMessage(ParisObject sender, int messageType, MessageExtraInfo param)
@@ -556,7 +556,7 @@ namespace Paris.Game.Actor
             {
                 // Charge velocity and grudge availability are accepted only when the remote side
                 // holds authority, so a proxy never overrides the authority's own values.
-                case global::Paris.Game.GameNetworkMessageType.BossHenchmanCharge:
+                case (int)global::Paris.Game.GameNetworkMessageType.BossHenchmanCharge:
                     if (RemoteRole == NetworkRole.Authority)
                     {
                         Vector2NetworkMessageExtraInfo p = (Vector2NetworkMessageExtraInfo) param;
@@ -564,7 +564,7 @@ namespace Paris.Game.Actor
                         BodyComponent.Displacement.MaxSpeed = BodyComponent.Displacement.Speed;
                     }
                     break;
-                case global::Paris.Game.GameNetworkMessageType.BossGrudgeReactionAvailable:
+                case (int)global::Paris.Game.GameNetworkMessageType.BossGrudgeReactionAvailable:
                     if (RemoteRole == NetworkRole.Authority)
                     {
                         IntNetworkMessageExtraInfo p = (IntNetworkMessageExtraInfo) param;
@@ -799,7 +799,7 @@ namespace Paris.Game.Actor
                 _tauntCooldownTimer -= deltaTime;
 
                 // The grudge window does not run down while attacking, knocked down or hurt.
-                if (!_fsm.IsInState((byte) States.Attack) && !_fsm.IsInState((byte) States.Knockdown) && !_fsm.IsInState((byte) States.Hurt))
+                if (!_fsm.IsInState((byte)BossHenchmanState.StandardAttack) && !_fsm.IsInState((byte)EnemyState.KnockdownFall) && !_fsm.IsInState((byte)EnemyState.Hurt))
                     _grudgeTimer -= deltaTime;
 
                 // The grudge state is pushed to remotes only when it changes. Remotes read it
@@ -807,7 +807,7 @@ namespace Paris.Game.Actor
                 // IsGrudgeReactionAvailable, IsCurrentlyArmored and CanBeFrozen on their side.
                 if (_lastIsGrudgeReactionAvailable != IsGrudgeReactionAvailable && Role == NetworkRole.Authority)
                 {
-                    SendMessage(this, global::Paris.Game.GameNetworkMessageType.BossGrudgeReactionAvailable, new IntNetworkMessageExtraInfo(IsGrudgeReactionAvailable ? 0 : 1));
+                    SendMessage(this, (int)global::Paris.Game.GameNetworkMessageType.BossGrudgeReactionAvailable, new IntNetworkMessageExtraInfo(IsGrudgeReactionAvailable ? 0 : 1));
                 }
                 _lastIsGrudgeReactionAvailable = IsGrudgeReactionAvailable;
             }
@@ -1096,7 +1096,7 @@ namespace Paris.Game.Actor
                     // which apply it in ProcessMessage.
                     BodyComponent.Displacement.Speed = (CurrentEnemyAttack.Displacement.Speed * (IsEnraged ? EnragedMovementSpeedFactor : 1)) * chargeDirection.ToVector3();
                     BodyComponent.Displacement.MaxSpeed = BodyComponent.Displacement.Speed;
-                    SendMessage(this, global::Paris.Game.GameNetworkMessageType.BossHenchmanCharge, new Vector2NetworkMessageExtraInfo(BodyComponent.Displacement.Speed.ToVector2()));
+                    SendMessage(this, (int)global::Paris.Game.GameNetworkMessageType.BossHenchmanCharge, new Vector2NetworkMessageExtraInfo(BodyComponent.Displacement.Speed.ToVector2()));
                 }
             }
             base.OnAttackAnticEnd();
@@ -1153,7 +1153,7 @@ namespace Paris.Game.Actor
                     }
                     else
                     {
-                        _fsm.ChangeState((byte) States.Idle);
+                        _fsm.ChangeState((byte)EnemyState.Idle);
                     }
                     ApplyInterruptedAttackCooldown();
                     return;
@@ -1567,7 +1567,7 @@ namespace Paris.Game.Actor
                 default:
                     if (!_fsm.HasChanged)
                     {
-                        _fsm.ChangeState((byte) States.Idle);
+                        _fsm.ChangeState((byte)EnemyState.Idle);
                     }
                     break;
             }
@@ -1668,7 +1668,7 @@ namespace Paris.Game.Actor
                     // unknown
                     return 0;
 
-                case (byte) States.Idle:
+                case (byte)EnemyState.Idle:
                     return 0;
 
                 default:
@@ -1962,7 +1962,7 @@ namespace Paris.Game.Actor
 
                     if (Animator.Finished) // exit taunt
                     {
-                        _fsm.ChangeState((byte) States.Idle);
+                        _fsm.ChangeState((byte)EnemyState.Idle);
                         break;
                     }
 
@@ -2255,7 +2255,7 @@ namespace Paris.Game.Actor
                         _localTimer += deltaTime;
 
                         if (_localTimer >= ChargeRecoveryLoopDuration && Animator.Finished)
-                            _fsm.ChangeState((byte) States.Idle);
+                            _fsm.ChangeState((byte)EnemyState.Idle);
                     }
                     break;
 
@@ -2289,7 +2289,7 @@ namespace Paris.Game.Actor
                     _localTimer += deltaTime;
 
                     if (_localTimer >= ChargeBackfireStunDuration)
-                        _fsm.ChangeState((byte) States.Idle);
+                        _fsm.ChangeState((byte)EnemyState.Idle);
                     break;
             }
         }
@@ -2300,7 +2300,7 @@ namespace Paris.Game.Actor
             {
                 case FSM.StateStep.Tick:
                     if (Animator.Finished)
-                        _fsm.ChangeState((byte) States.Idle);
+                        _fsm.ChangeState((byte)EnemyState.Idle);
                     break;
 
                 case FSM.StateStep.Destructor:

@@ -152,7 +152,7 @@ namespace Paris.Game.Actor
 				// With Y collision off and pits not allowed, Z is never stored below zero.
 				if(value.Z<0
 					&&BodyComponent!=null
-					&&(BodyComponent.CollisionMask&Physic.CollisionFlag.PLAYFIELD)==0
+					&&(BodyComponent.CollisionMask&CalteRia.Physic.CollisionFlag.PLAYFIELD)==0
 					&&Scene!=null
 					&&!Scene.AllowSpawningOverPits
 				){
@@ -168,7 +168,7 @@ namespace Paris.Game.Actor
 				// Matches the Position clamp: under the same conditions, Z at or below zero counts
 				// as grounded.
 				if(BodyComponent!=null
-					&&(BodyComponent.CollisionMask&Physic.CollisionFlag.PLAYFIELD)==0
+					&&(BodyComponent.CollisionMask&CalteRia.Physic.CollisionFlag.PLAYFIELD)==0
 					&&Scene!=null
 					&&!Scene.AllowSpawningOverPits
 					&&Position.Z<=0
@@ -213,7 +213,7 @@ namespace Paris.Game.Actor
 				ToggleShadow(false);
 				// U-turn buzzers drop Y collision and ignore the playfield's passive speed, so
 				// only the U-turn states drive their path.
-				BodyComponent.CollisionMask&=~Physic.CollisionFlag.PLAYFIELD;
+				BodyComponent.CollisionMask&=~CalteRia.Physic.CollisionFlag.PLAYFIELD;
 				BodyComponent.IsAffectedByPlayfieldPassiveSpeed=false;
 			}
 		}
@@ -356,7 +356,7 @@ namespace Paris.Game.Actor
 				if(TryStartAttack(false)){
 					// True tells the caller the state already changed, so it skips its own
 					// transition this frame.
-					_fsm.ChangeState((byte)State.AttackDefault);
+					_fsm.ChangeState((byte)EnemySpawnCombatState.AttackDefault);
 					return true;
 				}
 			}
@@ -418,11 +418,11 @@ namespace Paris.Game.Actor
 								if(_wanderSpotUser.IsValid){
 									_replicateWanderSpot=true;
 									_selectNewWanderSpot=false;
-									_fsm.ChangeState((byte)State.Roaming);
+									_fsm.ChangeState((byte)EnemySpawnCombatState.Roaming);
 								}
 								#endregion
 							}else{
-								_fsm.ChangeState((byte)State.Roaming);
+								_fsm.ChangeState((byte)EnemySpawnCombatState.Roaming);
 							}
 						}
 					}
@@ -491,12 +491,12 @@ namespace Paris.Game.Actor
 					else if(!_wanderSpotUser.IsValid)
 					{
 						// Restart from idle
-						_fsm.ChangeState((byte)State.Idle);
+						_fsm.ChangeState((byte)EnemyState.Idle);
 					}else{
-						if(((int)BodyComponent.CollisionMask&(int)Physic.CollisionFlag.CAMERA)==0){
+						if(((int)BodyComponent.CollisionMask&(int)CalteRia.Physic.CollisionFlag.CAMERA)==0){
 							// Only when we're in, we want to be hit by player
 							if(IsFullyOnScreen){
-								BodyComponent.CollisionMask|=Physic.CollisionFlag.CAMERA;
+								BodyComponent.CollisionMask|=CalteRia.Physic.CollisionFlag.CAMERA;
 							}
 						}
 						Vector2 wander_dir=_wanderSpotUser.GetWanderDir();
@@ -534,7 +534,7 @@ namespace Paris.Game.Actor
 						Animator.Resume();
 						_shadow.Visible=HasShadow;
 					}
-					BodyComponent.CollisionMask&=~Physic.CollisionFlag.CAMERA;
+					BodyComponent.CollisionMask&=~CalteRia.Physic.CollisionFlag.CAMERA;
 				break;
 			}
 		}
@@ -574,7 +574,7 @@ namespace Paris.Game.Actor
 					BodyComponent.Displacement.MaxSpeed=ParisMath.WithZ(BodyComponent.Displacement.MaxSpeed,(f*MotionRange));
 					if(Animator.Finished){
 						_wasStateInterrupted=false;
-						_fsm.ChangeState((byte)State.Idle);
+						_fsm.ChangeState((byte)EnemyState.Idle);
 					}
 				break;
 				case FSM.StateStep.Destructor:

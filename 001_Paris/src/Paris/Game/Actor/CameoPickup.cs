@@ -1,3 +1,4 @@
+using Microsoft.Xna.Framework;
 using System.ComponentModel;
 using CalteRia.Context;
 using CalteRia.Data;

@@ -46,11 +46,11 @@ namespace Paris.Game.Actor
             }
         }
 
-        protected override void StateSuperFlyingKick(FSM.FSM.StateStep stateStep, float deltaTime)
+        protected override void StateSuperFlyingKick(FSM.StateStep stateStep, float deltaTime)
         {
             switch (stateStep)
             {
-                case FSM.FSM.StateStep.Constructor:
+                case FSM.StateStep.Constructor:
                 {
                     // Leaving KickSonic turns the player around first. A horizontal input below
                     // then overrides that, so the stick wins over the flip.
@@ -90,7 +90,7 @@ namespace Paris.Game.Actor
                     SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint, VehicleSparkPhase.Start);
                     break;
                 }
-                case FSM.FSM.StateStep.Tick:
+                case FSM.StateStep.Tick:
                 {
                     TimeInAir += deltaTime;
                     
@@ -222,7 +222,7 @@ namespace Paris.Game.Actor
                     }
                     break;
                 }
-                case FSM.FSM.StateStep.Destructor:
+                case FSM.StateStep.Destructor:
                 {
                     // Leave always ends the sparks, the VFX layer and the trail, whatever state
                     // follows.

@@ -233,7 +233,7 @@ namespace Paris.Game.Actor
                     }
 
                     break;
-                case (int)Paris.Game.MessageType.DeathPlane:
+                case (int)global::Paris.GameMessageType.PlayerFellInPit:
 					if (Type == ChallengeType.LevelNoFallingInPit)
 					{
 						Failed = true;
@@ -394,8 +394,8 @@ namespace Paris.Game.Actor
 						}
 					}
 					break;
-				case (int)Paris.Game.MessageType.PlayerAction:
-					var actionExraInfo = (global::Paris.Game.PlayerActionMessageExtraInfo)param;
+				case (int)global::Paris.GameMessageType.PlayerAction:
+					var actionExraInfo = (PlayerActionMessageExtraInfo)param;
 
 					if (Type == ChallengeType.LevelNoSpecial)
 					{
@@ -597,7 +597,7 @@ namespace Paris.Game.Actor
 			if (SHOW_UPDATE)
 			{
 				var challengeExtraInfo = new ChallengeUpdateMessageExtraInfo(false, false, LOCID_CHALLENGE_UPDATE_TITLE, GetChallengeUpdateTitle());
-				MessageSystem.Singleton.SendMessage(null, (int)Paris.Game.MessageType.ChallengeUpdated, challengeExtraInfo);
+				MessageSystem.Singleton.SendMessage(null, (int)global::Paris.GameMessageType.ChallengeUpdate, challengeExtraInfo);
 			}
 		}
 
@@ -630,7 +630,7 @@ namespace Paris.Game.Actor
 
 
 			var challengeExtraInfo = new ChallengeUpdateMessageExtraInfo(true, false, LOCID_CHALLENGE_COMPLETED_TITLE, GetChallengeCompleteTitle());
-			MessageSystem.Singleton.SendMessage(null, (int)Paris.Game.MessageType.ChallengeUpdated, challengeExtraInfo);
+			MessageSystem.Singleton.SendMessage(null, (int)global::Paris.GameMessageType.ChallengeUpdate, challengeExtraInfo);
 		}
 
 		protected virtual void OnChallengeFailed()
@@ -638,7 +638,7 @@ namespace Paris.Game.Actor
 			if (!GameInfo.Singleton.GameMode.Equals(GameInfo.GameModeType.Normal_Play)) return;
 
 			var challengeExtraInfo = new ChallengeUpdateMessageExtraInfo(false, true, LOCID_CHALLENGE_FAILED_TITLE, GetChallengeFailTitle());
-			MessageSystem.Singleton.SendMessage(null, (int)Paris.Game.MessageType.ChallengeUpdated, challengeExtraInfo);
+			MessageSystem.Singleton.SendMessage(null, (int)global::Paris.GameMessageType.ChallengeUpdate, challengeExtraInfo);
 		}
 
 		public override string ToString()

@@ -190,7 +190,7 @@ public class Dirtbag : BossHenchman
         // There is no special super move. Dirtbag goes back to roaming and restarts its state
         // machine.
         ChangePattern(BossHenchmanPattern.Roam);
-        _fsm.ChangeState((byte)FSM.StateType.Begin);
+        _fsm.ChangeState((byte)EnemyState.Idle);
     }
 
     protected override void StartAction(byte action)
@@ -326,7 +326,7 @@ public class Dirtbag : BossHenchman
     {
         // DigNPoke can be offered as an assist only while roaming or in Begin. Every other case is
         // decided by the base.
-        if (IsInRoamingState || _fsm.IsInState((byte)FSM.StateType.Begin))
+        if (IsInRoamingState || _fsm.IsInState((byte)EnemyState.Idle))
         {
             // Roaming or starting -- dig-n-poke available for team assist
             if (action == (byte)DirtbagAction.DigNPoke)
@@ -554,7 +554,7 @@ public class Dirtbag : BossHenchman
                 _stateTimeElapsed += deltaTime;
 
                 if (Animator.Finished)
-                    _fsm.ChangeState((byte)FSM.StateType.Begin);
+                    _fsm.ChangeState((byte)EnemyState.Idle);
                 break;
             case FSM.StateStep.Destructor:
                 SetAnimationSpeed(1.0F);

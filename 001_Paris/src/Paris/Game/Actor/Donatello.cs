@@ -219,7 +219,7 @@ namespace Paris.Game.Actor
             {
                 // A Miss with a victim also counts, so an enemy can be suspended without taking
                 // damage.
-                if (attackResult.DidDamage || attackResult.Result == (int)Combat.AttackResult.Miss)
+                if (attackResult.DidDamage || attackResult.Result == (int)CalteRia.Damage.AttackResultType.Unaffected)
                 {
                     if (attackResult.Victim is Enemy && _fsm.IsInState((byte)PlayerStates.SuperFlyingKick) && _superFlyingKickVictims.Find(x => x.Victim == (attackResult.Victim as Enemy)) == null)
                     {
@@ -275,11 +275,11 @@ namespace Paris.Game.Actor
             }
         }
 
-        protected override void StateSuperFlyingKick(FSM.FSM.StateStep stateStep, float deltaTime)
+        protected override void StateSuperFlyingKick(FSM.StateStep stateStep, float deltaTime)
         {
             switch (stateStep)
             {
-                case FSM.FSM.StateStep.Constructor:
+                case FSM.StateStep.Constructor:
                 {
                     // Target correct way
                     if (_fsm.PreviousState == (byte)PlayerStates.RoundOff)
@@ -320,7 +320,7 @@ namespace Paris.Game.Actor
                     SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint, VehicleSparkPhase.Start);
                     break;
                 }
-                case FSM.FSM.StateStep.Tick:
+                case FSM.StateStep.Tick:
                 {
                     TimeInAir += deltaTime;
                     
@@ -508,7 +508,7 @@ namespace Paris.Game.Actor
                     }
                     break;
                 }
-                case FSM.FSM.StateStep.Destructor:
+                case FSM.StateStep.Destructor:
                 {
                     StopAttack(IsNextStateAnAttackState);
                     SpawnVehicleSparkFX(HorizontalFlipped ? VehicleSparkType.HardBrake : VehicleSparkType.Sprint, VehicleSparkPhase.End);

@@ -1790,7 +1790,7 @@ namespace Paris.Game.Actor
 
             switch (attackResult.Result)
             {
-                case (int)AttackResult.Kind.HitButNotDamaged:
+                case (int)CalteRia.Damage.AttackResultType.Hit:
                     if (FlashOnHurt)
                     {
                         StartTintedFlashEffect(TintedFlashAnimation.HURT, TintedFlashFX.LoopType.PlayOnce);
@@ -1813,19 +1813,19 @@ namespace Paris.Game.Actor
                     _fsm.ChangeState((byte)EnemyState.KnockdownFall);
                     break;
 
-                case (int)AttackResult.Kind.SoftHit:
+                case (int)AttackResultTypeEx.Armored:
                     StartNormalHit(true);
                     StartTintedFlashEffect(TintedFlashAnimation.HURT, TintedFlashFX.LoopType.PlayOnce);
                     StopNormalHit(true);
                     break;
 
-                case (int)AttackResult.Kind.Blocked:
+                case (int)AttackResultTypeEx.Blocked:
                     StartNormalHit(true);
                     StartBlockShake();
                     StopNormalHit(true);
                     break;
 
-                case (int)AttackResult.Kind.JuggleHit:
+                case (int)AttackResultTypeEx.Juggle:
                     var damageInfoEx = (DamageInfoEx)attackResult.DamageInfo;
                     // Inside the post-recovery window a knockdown juggle does not knock down
                     // again.
@@ -1841,7 +1841,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case (int)AttackResult.Kind.KnockdownHit:
+                case (int)AttackResultTypeEx.Knockdown:
                     if (IsKO)
                     {
                         // An enemy already in KO re-enters the KO knockdown only when
@@ -1858,7 +1858,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case (int)AttackResult.Kind.Slipped:
+                case (int)AttackResultTypeEx.Slipped:
                     // Without a slip animation the hit has no reaction.
                     if (SlipAnim.IsValid)
                     {
@@ -2186,7 +2186,7 @@ namespace Paris.Game.Actor
             {
                 _koInstigator.EnemiesDefeated++;
                 // The defeat count is sent to peers in a player-info packet.
-                NetworkManagerBase.Singleton.PacketMan.Write((byte)Paris.Game.System.Network.PacketType.UpdatePlayerInfo, new global::Paris.Game.System.Network.Packets.PacketUpdatePlayerInfo.UpdatePlayerInfo(_koInstigator.GamePInfo, Paris.Game.System.Network.Packets.PlayerInfoToUpdate.EnemiesDefeated), false, null);
+                NetworkManagerBase.Singleton.PacketMan.Write((byte)global::Paris.Game.System.Network.PacketType.UpdatePlayerInfo, new global::Paris.Game.System.Network.Packets.PacketUpdatePlayerInfo.UpdatePlayerInfo(_koInstigator.GamePInfo, global::Paris.Game.System.Network.Packets.PlayerInfoToUpdate.EnemiesDefeated), false, null);
             }
 
             if(instigator != null && instigator.HasStatusEffect(Player.StatusEffectTypes.Vampire))
@@ -3225,7 +3225,7 @@ namespace Paris.Game.Actor
             // _reactionDamage.
             _pendingHitReceivedResult = new AttackResultEx(this, _reactionDamage)
             {
-                Result = (int)AttackResult.Kind.KnockdownHit
+                Result = (int)AttackResultTypeEx.Knockdown
             };
             // Marks the current state as completed; StateSuplexed Finalize relies on this to make
             // the body a thrown item.

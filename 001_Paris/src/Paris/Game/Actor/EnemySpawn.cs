@@ -1318,8 +1318,8 @@ public abstract class EnemySpawn : Enemy
     protected override void AddMessageLinks()
     {
         base.AddMessageLinks();
-        LinkMessage((int)Messages.CombatRingSlotReleased);
-        LinkMessage((int)Messages.SpawnTriggered);
+        LinkMessage((int)GameMessageType.CombatRingSlotReleased);
+        LinkMessage((int)CalteRia.Messaging.MessageType.Activate);
     }
 
     public override void ProcessMessage(ParisObject sender, int messageType, MessageExtraInfo param)
@@ -1327,7 +1327,7 @@ public abstract class EnemySpawn : Enemy
         base.ProcessMessage(sender, messageType, param);
         switch (messageType)
         {
-            case (int)Messages.CombatRingSlotReleased:
+            case (int)GameMessageType.CombatRingSlotReleased:
                 {
                     CombatRingSlotReleasedMessageInfo info = (CombatRingSlotReleasedMessageInfo)param;
                     // A freed slot on this enemy's own target zeroes the slot timer, so the next
@@ -1338,7 +1338,7 @@ public abstract class EnemySpawn : Enemy
                     }
                 }
                 break;
-            case (int)Messages.CameraBlockTriggered:
+            case (int)CalteRia.Messaging.MessageType.Activate:
                 if (_fsmSpawn.IsInState((byte)EnemySpawnState.WaitForCamBlock) && Trigger == SpawnTrigger.CamBlockTrigger)
                 {
                     // If an animation named after the current one plus "Start" exists, it plays
@@ -1359,7 +1359,7 @@ public abstract class EnemySpawn : Enemy
                 // spawn state.
                 _spawnCoordinator?.StartSpawning();
                 break;
-            case (int)Messages.UnpauseAnimatedObject:
+            case (int)GameNetworkMessageType.EnemySpawningAnimUnpaused:
                 // Unpausing applies only while waiting, so a late message cannot unpause another
                 // spawn step.
                 if (_fsmSpawn.IsInState((byte)EnemySpawnState.WaitingToSpawn))
@@ -1367,7 +1367,7 @@ public abstract class EnemySpawn : Enemy
                     Paused = false;
                 }
                 break;
-            case (int)Messages.ForceSpawn:
+            case (int)GameNetworkMessageType.EnemyForceSpawn:
                 // Only a peer whose remote side is the authority acts on this. Its ForceSpawn call
                 // does not resend, because it lacks authority.
                 if (RemoteRole == NetworkRole.Authority)
@@ -1477,7 +1477,7 @@ public abstract class EnemySpawn : Enemy
             }
             if (NetworkManagerBase.Singleton.IsConnected)
             {
-                SendMessage(this, (int)Messages.ForceSpawn, null, true, true);
+                SendMessage(this, (int)GameNetworkMessageType.EnemyForceSpawn, null, true, true);
             }
         }
     }
@@ -1833,7 +1833,7 @@ public abstract class EnemySpawn : Enemy
                                     // well, since it only acts while waiting.
                                     if (Paused && IsVisibleOnScreen)
                                     {
-                                        SendMessage(this, (int)Messages.UnpauseAnimatedObject, null, true, true);
+                                        SendMessage(this, (int)GameNetworkMessageType.EnemySpawningAnimUnpaused, null, true, true);
                                     }
 
                                     if (!Paused && Animator.Finished)

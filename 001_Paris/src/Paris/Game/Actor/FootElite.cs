@@ -262,7 +262,7 @@ namespace Paris.Game.Actor
 					}
 					else if (Animator.Finished)
 					{
-						_fsm.ChangeState((byte)FSM.DefaultState.Idle);
+						_fsm.ChangeState((byte)EnemyState.Idle);
 					}
 					break;
 			}
@@ -340,7 +340,7 @@ namespace Paris.Game.Actor
 							}
 						}
 
-						_fsm.ChangeState((byte)FSM.DefaultState.Land);
+						_fsm.ChangeState((byte)EnemyState.Land);
 					}
 					break;
 

@@ -1,6 +1,7 @@
 using CalteRia;
 using CalteRia.Context;
 using CalteRia.Damage;
+using Paris.Game.Combat;
 using CalteRia.Graphics.Animations;
 using Paris.Game.System;
 using Paris.System.FSM;
@@ -122,9 +123,9 @@ namespace Paris.Game.Actor
 			if (attackResult != null)
 			{
 				// Any connection clears the miss flag. Other results leave it set.
-				if (attackResult.Result == AttackResult.ResultType.Block ||
-					attackResult.Result == AttackResult.ResultType.Hurt ||
-					attackResult.Result == AttackResult.ResultType.Knockdown)
+				if (attackResult.Result == (int)AttackResultTypeEx.Blocked ||
+					attackResult.Result == (int)AttackResultType.Hit ||
+					attackResult.Result == (int)AttackResultTypeEx.Knockdown)
 				{
 					_hasAttackMissed = false;
 				}

@@ -2,6 +2,7 @@
 using System;
 using CalteRia;
 using CalteRia.Damage;
+using Paris.Game.Combat;
 using CalteRia.Data;
 using CalteRia.GameObject;
 using CalteRia.Physic;
@@ -59,7 +60,7 @@ namespace Paris.Game.Actor
         /// <param name="processType">Type of attack result process.</param>
         protected override void ProcessAttackResult(AttackResult attackResult, Character.AttackResultProcessType processType)
         {
-            if (attackResult.Result == (byte)AttackResult.ResultType.Blocked)
+            if (attackResult.Result == (int)AttackResultTypeEx.Blocked)
             {
                 // A blocked attack starts the normal cooldown, and the distance check waits just
                 // as long before base processing runs.

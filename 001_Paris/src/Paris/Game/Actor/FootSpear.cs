@@ -7,6 +7,7 @@ using CalteRia.Effects;
 using CalteRia.Game.Data;
 using CalteRia.GameObject;
 using Paris.Game.System;
+using Paris.Game.Combat;
 using CalteRia.Scene;
 using CalteRia.System;
 using Paris.System.FSM;
@@ -172,7 +173,7 @@ namespace Paris.Game.Actor
             base.OnAttackOutcome(attackResult, attackBoxIndex, vulnerabilityBoxIndex);
             // Base handling runs first; only a deflected hit with a victim triggers the poke
             // counter.
-            if (attackResult != null && attackResult.Victim != null && attackResult.Result == AttackResult.ResultType.Deflected)
+            if (attackResult != null && attackResult.Victim != null && attackResult.Result == (int)AttackResultTypeEx.PokeTriggered)
             {
                 _fsm.ChangeState((byte)FootSpearState.PokeAttack);
             }

@@ -34,35 +34,35 @@ namespace Paris.Game.Actor
         protected Throwable _editorThrowable;
 
         protected string _throwablePath = "Throwable\\PCmonitor";
-        [GameObjectAttribute(GameObjectAttributes.PropertyScope.Instance), Category("Instance - Spawn"), Description("")]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance), Category("Instance - Spawn"), Description("")]
         [ActorPath("Throwable", typeof(Throwable))]
         public string ThrowablePath { get => _throwablePath; set => _throwablePath = value; }
 
-        [GameObjectAttribute(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_THROWER), Description("")]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_THROWER), Description("")]
         public int ThrowRange { get; set; } = 120;
 
-        [GameObjectAttribute(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_THROWER), Description("")]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_THROWER), Description("")]
         public float ThrowHorizontalSpeed { get; set; } = 250;
 
-        [GameObjectAttribute(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_THROWER), Description("")]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category(CATEGORY_CLASS_THROWER), Description("")]
         public float ThrowVerticalSpeed { get; set; } = 50;
 
-        [GameObjectAttribute(GameObjectAttributes.PropertyScope.Instance), Category("Instance - Spawn"), Description("")]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance), Category("Instance - Spawn"), Description("")]
         public Vector3 ThrowableSpawnOffset { get; set; } = Vector3.Zero;
 
-        [GameObjectAttribute(GameObjectAttributes.PropertyScope.Instance), Category("Instance - Spawn"), Description("")]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance), Category("Instance - Spawn"), Description("")]
         public bool ThrowableUseGravity { get; set; } = true;
 
-        [GameObjectAttribute(GameObjectAttributes.PropertyScope.Instance), Category("Instance - Spawn"), Description("")]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance), Category("Instance - Spawn"), Description("")]
         public string ThrowAttackName { get; set; } = "FootThrowerThrow";
 
-        [GameObjectAttribute(GameObjectAttributes.PropertyScope.Class), Category("Class - Animation"), Description("")]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category("Class - Animation"), Description("")]
         public AnimationID IdleHoldAnim { get; set; } = new AnimationID("AboveholdIdle");
 
-        [GameObjectAttribute(GameObjectAttributes.PropertyScope.Class), Category("Class - Animation"), Description("")]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category("Class - Animation"), Description("")]
         public AnimationID WalkHoldAnim { get; set; } = new AnimationID("AboveholdWalk");
 
-        [GameObjectAttribute(GameObjectAttributes.PropertyScope.Class), Category("Class - Animation"), Description("")]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class), Category("Class - Animation"), Description("")]
         public AnimationID RunHoldAnim { get; set; } = new AnimationID("Aboveholdrun");
 
         /// <summary>
@@ -123,7 +123,7 @@ namespace Paris.Game.Actor
             // before base.Tick runs.
             if (_isPendingObjectDrop)
             {
-                SendMessage(this, Message.DROP_OBJECT);
+                SendMessage(this, (int)GameNetworkMessageType.ObjectDropped);
                 _isPendingObjectDrop = false;
             }
 
@@ -173,7 +173,7 @@ namespace Paris.Game.Actor
             // While holding, any attack other than the throw is cancelled back to idle.
             if (_throwable != null && attack != _throwableThrowAttack)
             {
-                _fsm.ChangeState((byte)BasicState.IdleGeneric);
+                _fsm.ChangeState((byte)EnemyState.Idle);
             }
             else
             {
@@ -189,7 +189,7 @@ namespace Paris.Game.Actor
             {
                 CombatRingSlot?.Ring.ReleaseToken(this);
                 ReleaseCurrentSlot();
-                _fsm.ChangeState((byte)BasicState.IdleGeneric);
+                _fsm.ChangeState((byte)EnemyState.Idle);
                 return false;
             }
             else
@@ -202,9 +202,9 @@ namespace Paris.Game.Actor
         {
             base.AddMessageLinks();
 
-            LinkMessage(Message.THROW_OBJECT);
-            LinkMessage(Message.DROP_OBJECT);
-            LinkMessage(Message.SPAWN_ACTOR);
+            LinkMessage((int)GameNetworkMessageType.ObjectThrown);
+            LinkMessage((int)GameNetworkMessageType.ObjectDropped);
+            LinkMessage((int)GameNetworkMessageType.ActorSpawned);
         }
 
         public override void ProcessMessage(ParisObject sender, int messageType, MessageExtraInfo param)
@@ -213,11 +213,11 @@ namespace Paris.Game.Actor
 
             switch (messageType)
             {
-                case Message.DROP_OBJECT:
+                case (int)GameNetworkMessageType.ObjectDropped:
                     DropThrowable();
                     break;
 
-                case Message.THROW_OBJECT:
+                case (int)GameNetworkMessageType.ObjectThrown:
                     {
                         // The sign of the authority's HorizontalValue is sent, so copies face the
                         // same way before they throw.
@@ -227,7 +227,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case Message.SPAWN_ACTOR:
+                case (int)GameNetworkMessageType.ActorSpawned:
                     {
                         // Only client-side copies spawn from this message. The authority has
                         // already spawned the object and sends its Id so both sides share one
@@ -277,7 +277,7 @@ namespace Paris.Game.Actor
 
                 if (HasAuthority)
                 {
-                    SendMessage(this, Message.SPAWN_ACTOR, new ActorSpawnedExtraInfo(_throwable.Id, _throwable.Position, Vector3.Zero), true);
+                    SendMessage(this, (int)GameNetworkMessageType.ActorSpawned, new ActorSpawnedExtraInfo(_throwable.Id, _throwable.Position, Vector3.Zero), true);
                 }
             }
         }
@@ -296,7 +296,7 @@ namespace Paris.Game.Actor
             // the message arrives.
             if (messageName == "Throw" && HasAuthority)
             {
-                SendMessage(this, Message.THROW_OBJECT, new IntNetworkMessageExtraInfo(HorizontalValue));
+                SendMessage(this, (int)GameNetworkMessageType.ObjectThrown, new IntNetworkMessageExtraInfo(HorizontalValue));
             }
         }
 
@@ -325,7 +325,7 @@ namespace Paris.Game.Actor
         {
             // Only the authority drops the object, only while holding one, and only for results
             // that did not miss.
-            if (HasAuthority && _throwable != null && attackResult.Result != AttackResult.ATTACK_MISSED)
+            if (HasAuthority && _throwable != null && attackResult.Result != (int)CalteRia.Damage.AttackResultType.Unaffected)
             {
                 if (processType == AttackResultProcessType.NetworkMessage)
                 {
@@ -333,7 +333,7 @@ namespace Paris.Game.Actor
                 }
                 else
                 {
-                    SendMessage(this, Message.DROP_OBJECT);
+                    SendMessage(this, (int)GameNetworkMessageType.ObjectDropped);
                 }
             }
 
@@ -344,7 +344,7 @@ namespace Paris.Game.Actor
         {
             // The drop is sent before the base grab reaction starts, so the object is already
             // released when the grab begins.
-            SendMessage(this, Message.DROP_OBJECT);
+            SendMessage(this, (int)GameNetworkMessageType.ObjectDropped);
             base.StartGrabReaction(attacker);
         }
 
@@ -504,7 +504,7 @@ namespace Paris.Game.Actor
                     // A knocked-out enemy drops its object, sent only from the authority.
                     if (HasAuthority)
                     {
-                        SendMessage(this, Message.DROP_OBJECT);
+                        SendMessage(this, (int)GameNetworkMessageType.ObjectDropped);
                     }
                     break;
             }

@@ -682,7 +682,7 @@ namespace Paris.Game.Actor
 			{
 				if (DieOnHitTarget)
 				{
-					if (attackResult.DidDamage || attackResult.Result == AttackResult.eResult.Hit)
+					if (attackResult.DidDamage || attackResult.Result == (int)CalteRia.Damage.AttackResultType.Hit)
 					{
 						// The delay is counted down only in Idle's Execute. Leaving Idle, for
 						// example switching Off, holds the remaining delay until Idle resumes.
@@ -726,7 +726,7 @@ namespace Paris.Game.Actor
 				AudioManager.Singleton.PlaySound(HitTargetSound, -1);
 			}
 
-			if (attackResult.Result != AttackResult.eResult.Nullify && attackResult is AttackResultEx result)
+			if (attackResult.Result != (int)CalteRia.Damage.AttackResultType.Unaffected && attackResult is AttackResultEx result)
 			{
 				result.SpawnHitFX();
 			}
@@ -772,7 +772,7 @@ namespace Paris.Game.Actor
 			}
 		}
 
-		protected static Character.Character CharacterOnly(VictimInfo info)
+		protected static Character CharacterOnly(VictimInfo info)
 		{
 			return info.Victim;
 		}
@@ -942,27 +942,27 @@ namespace Paris.Game.Actor
 									// are excluded. A character standing in the radius is
 									// therefore hit at most about once per second rather than
 									// every frame.
-									List<Character.Character> exclusionList = _recentExplosionVictimsInfo.ConvertAll(ExclusionListConverter);
-									var victims = new List<Character.Character>();
+									List<Character> exclusionList = _recentExplosionVictimsInfo.ConvertAll(ExclusionListConverter);
+									var victims = new List<Character>();
 
 									if (AttackRadiusPlayer > 0)
 									{
 										if (AttackTargets == AttackTargetType.PlayersAndEnemies || AttackTargets == AttackTargetType.Players)
 										{
-											var playerVictims = Character.Character.ExplodeOnCharacters(this, _currentAttack, Position + AttackRadiusOffset,
+											var playerVictims = Character.ExplodeOnCharacters(this, _currentAttack, Position + AttackRadiusOffset,
 												AttackRadiusPlayer > 0 ? AttackRadiusPlayer : AttackRadius, AttackTargetType.Players, exclusionList, _currentDamageInfo);
 											victims.AddRange(playerVictims);
 										}
 										if (AttackTargets == AttackTargetType.PlayersAndEnemies || AttackTargets == AttackTargetType.Enemies)
 										{
-											var enemyVictims = Character.Character.ExplodeOnCharacters(this, _currentAttack, Position + AttackRadiusOffset,
+											var enemyVictims = Character.ExplodeOnCharacters(this, _currentAttack, Position + AttackRadiusOffset,
 												AttackRadius, AttackTargetType.Enemies, exclusionList, _currentDamageInfo);
 											victims.AddRange(enemyVictims);
 										}
 									}
 									else
 									{
-										victims = Character.Character.ExplodeOnCharacters(this, _currentAttack, Position + AttackRadiusOffset, AttackRadius, 
+										victims = Character.ExplodeOnCharacters(this, _currentAttack, Position + AttackRadiusOffset, AttackRadius, 
 											AttackTargets, exclusionList, _currentDamageInfo);
 									}
 
@@ -1174,13 +1174,13 @@ namespace Paris.Game.Actor
 
 		protected class VictimInfo
 		{
-			public VictimInfo(Character.Character victim, float time)
+			public VictimInfo(Character victim, float time)
 			{
 				Victim = victim;
 				GracePeriodTimer = time;
 			}
 
-			public Character.Character Victim;
+			public Character Victim;
 			public float GracePeriodTimer;
 
 			/// <summary>
@@ -1194,7 +1194,7 @@ namespace Paris.Game.Actor
 			}
 		}
 
-		protected static Converter<VictimInfo, Character.Character> ExclusionListConverter = new Converter<VictimInfo, Character.Character>(CharacterOnly);
+		protected static Converter<VictimInfo, Character> ExclusionListConverter = new Converter<VictimInfo, Character>(CharacterOnly);
 		protected List<VictimInfo> _recentExplosionVictimsInfo = new List<VictimInfo>();
 		protected MeleeAttackStats _currentAttack;
 		protected DamageInfoEx _currentDamageInfo = null;

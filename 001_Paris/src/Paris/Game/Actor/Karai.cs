@@ -598,7 +598,7 @@ namespace Paris.Game.Actor
         protected override void AddMessageLinks()
         {
             base.AddMessageLinks();
-            LinkMessage(MessageTypes.ProjectileHit);
+            LinkMessage((int)GameMessageType.ProjectileHit);
             LinkMessage(MessageTypes.KaraiComboPointsValueReplication);
         }
 
@@ -608,7 +608,7 @@ namespace Paris.Game.Actor
 
             switch (messageType)
             {
-                case MessageTypes.ProjectileHit:
+                case (int)GameMessageType.ProjectileHit:
                     {
                         if (!IsMutationApplied)
                         {

@@ -92,7 +92,7 @@ public class KaraiSuperFlyingKick : Projectile, IFreezable
                 {
                     if (HasAuthority)
                     {
-                        _fsm.ChangeState((byte) Projectile.State.Dead);
+                        _fsm.ChangeState((byte)ProjectileState.Dead);
                     }
                     else
                     {

@@ -607,7 +607,7 @@ public class Krang : BossHenchman
                     _hideGaugeTimer -= deltaTime;
                     if (_hideGaugeTimer <= 0.0f)
                     {
-                        MessageSystem.Singleton.SendMessage(null, (byte)SystemMessages.HUD, new BossHUDMessageExtraInfo(
+                        MessageSystem.Singleton.SendMessage(null, (int)GameNetworkMessageType.BossHUD, new BossHUDMessageExtraInfo(
                             BossMessageType.GaugeHide, HUDName, HPRatio, (byte)0));
                     }
                 }

@@ -79,7 +79,7 @@ namespace Paris.Game.Actor
 			base.StateWaitingForTrigger(stateStep, deltaTime);
 			switch(stateStep)
 			{
-				case FSM.S_STEP_ENTER:
+				case FSM.StateStep.Constructor:
 					Paused = true;
 					break;
 			}
@@ -89,10 +89,10 @@ namespace Paris.Game.Actor
 			base.StateIdle(stateStep, deltaTime);
 			switch(stateStep)
 			{
-				case FSM.S_STEP_ENTER:
+				case FSM.StateStep.Constructor:
 					Animator.Replay(false);
 					break;
-				case FSM.S_STEP_TICK:
+				case FSM.StateStep.Tick:
 					// The animation is paused while off screen, so it resumes where it stopped.
 					Paused = !IsVisibleOnScreen;
 					break;
@@ -105,7 +105,7 @@ namespace Paris.Game.Actor
 				// ===========
 				//  TICK
 				// ===========
-				case FSM.S_STEP_TICK:
+				case FSM.StateStep.Tick:
 					// Process rendering raycast
 					_renderingCollidingCharacters.Clear();
 					foreach(var i in Scene.GetGameObjectsOfType<Character>())
@@ -168,7 +168,7 @@ namespace Paris.Game.Actor
 						}
 					}
 					break;
-				case FSM.S_STEP_POST_TICK:
+				case FSM.StateStep.PostTick:
 					#region Process rendering
 					if(Animator.AnimationData != null)
 					{
@@ -201,7 +201,7 @@ namespace Paris.Game.Actor
 					}
 					#endregion
 					break;
-				case FSM.S_STEP_EXIT:
+				case FSM.StateStep.Destructor:
 					// Both lists are cleared so the next attack starts with no one marked as
 					// already hit.
 					_renderingCollidingCharacters.Clear();

@@ -231,7 +231,7 @@ namespace Paris.Game.Actor
 		{
 			switch(stateStep)
 			{
-				case FSM.S_STEP_ENTER:
+				case FSM.StateStep.Constructor:
 					// Update state
 					_isOpen = true;
 					// Set animations
@@ -276,7 +276,7 @@ namespace Paris.Game.Actor
 				// ===========
 				//  TICK
 				// ===========
-				case FSM.S_STEP_TICK:
+				case FSM.StateStep.Tick:
 					// Check end of animation
 					if(_overlayAnimator.Finished)
 					{
@@ -284,7 +284,7 @@ namespace Paris.Game.Actor
 						_fsm.ChangeState((byte)StateID.Idle);
 					}
 					break;
-				case FSM.S_STEP_EXIT:
+				case FSM.StateStep.Destructor:
 					_overlayAnimator.Stop();
 					break;
 			}

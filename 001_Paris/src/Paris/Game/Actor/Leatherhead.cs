@@ -806,7 +806,7 @@ namespace Paris.Game.Actor
         if (IsGrudgeReactionAvailable)
           StartGrudgeReaction();
         else
-          _fsm.ChangeState((byte)FSM.ROOT_STATE);
+          _fsm.ChangeState((byte)EnemyState.Idle);
       }
       else
       {
@@ -985,7 +985,7 @@ namespace Paris.Game.Actor
             // The authority falls whenever it leaves the ground while not frozen.
             if (!IsFrozen && !OnGround)
             {
-              _fsm.ChangeState((byte)Character.CharacterState.Falling);
+              _fsm.ChangeState((byte)EnemyState.Fall);
               break;
             }
 
@@ -1011,7 +1011,7 @@ namespace Paris.Game.Actor
 
             if (CombatRingSlot == null)
             {
-              _fsm.ChangeState((byte)FSM.ROOT_STATE);
+              _fsm.ChangeState((byte)EnemyState.Idle);
               break;
             }
           }
@@ -1089,7 +1089,7 @@ namespace Paris.Game.Actor
               break;
             }
 
-            _fsm.ChangeState((byte)FSM.ROOT_STATE);
+            _fsm.ChangeState((byte)EnemyState.Idle);
             break;
           }
           break;
@@ -1139,7 +1139,7 @@ namespace Paris.Game.Actor
 
             if (HasAuthority)
             {
-              _fsm.ChangeState((byte)FSM.ROOT_STATE);
+              _fsm.ChangeState((byte)EnemyState.Idle);
               break;
             }
           }
@@ -1148,7 +1148,7 @@ namespace Paris.Game.Actor
           if (_localTimer >= 0.1f)
           {
             if ((BodyComponent.HasCollidedWithPlayfieldOnX || BodyComponent.CameraCollision.X != 0) && HasAuthority)
-              _fsm.ChangeState((byte)FSM.ROOT_STATE);
+              _fsm.ChangeState((byte)EnemyState.Idle);
           }
           break;
         case FSM.StateStep.Destructor:
@@ -1542,7 +1542,7 @@ namespace Paris.Game.Actor
               if (_whackAMoleRepeatCounter >= _whackAMoleRepeatTotal)
               {
                 SpawnDustFX("Dustjumplanding", "DustjumplandingBigcharacters", -0.1f, true);
-                _fsm.ChangeState((byte)FSM.ROOT_STATE);
+                _fsm.ChangeState((byte)EnemyState.Idle);
               }
               else
               {

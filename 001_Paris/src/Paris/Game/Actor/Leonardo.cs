@@ -17,8 +17,6 @@ using CalteRia.Graphics.Animations;
 using static System.Runtime.CompilerServices.RuntimeHelpers;
 using Paris.System;
 using static Paris.Game.Actor.Enemy;
-using static Paris.Game.Combat.AttackResult;
-using static Paris.Game.PlayerSelection;
 using System.Xml.Linq;
 using static Paris.Game.Actor.Character.ZOrderMotion;
 using static Paris.Game.Data.GameSettings;

@@ -189,15 +189,15 @@ namespace Paris.Game.Actor
         protected override void AddMessageLinks()
         {
             base.AddMessageLinks();
-            LinkMessage((int)Message.MetalheadMissileRain);
-            LinkMessage((int)Message.MetalheadExtendedPunch);
+            LinkMessage((int)GameNetworkMessageType.MetalheadMissileRain);
+            LinkMessage((int)GameNetworkMessageType.MetalheadExtendedPunch);
         }
         public override void ProcessMessage(ParisObject sender, int messageType, MessageExtraInfo param)
         {
             base.ProcessMessage(sender, messageType, param);
             switch (messageType)
             {
-                case (int)Message.MetalheadMissileRain:
+                case (int)GameNetworkMessageType.MetalheadMissileRain:
                     // Only the side whose remote role is the authority applies these messages. It
                     // takes the value the authority chose and then enters the state itself.
                     if (RemoteRole == NetworkRole.Authority)
@@ -207,7 +207,7 @@ namespace Paris.Game.Actor
                         _fsm.ChangeState((byte)MetalheadState.MissileRain);
                     }
                     break;
-                case (int)Message.MetalheadExtendedPunch:
+                case (int)GameNetworkMessageType.MetalheadExtendedPunch:
                     if (RemoteRole == NetworkRole.Authority)
                     {
                         IntNetworkMessageExtraInfo info2 = (IntNetworkMessageExtraInfo)param;
@@ -361,7 +361,7 @@ namespace Paris.Game.Actor
             // A deflected dud never counts as a hit, whichever path delivered it.
             if (damageInfo.Attack.Name == @"MetalheadDeflectedDudProjectile")
             {
-                attackResult.Result = AttackResult.ResultValue.DidNotHit;
+                attackResult.Result = (int)CalteRia.Damage.AttackResultType.Unaffected;
             }
             base.ProcessAttackResult(attackResult, processType);
         }
@@ -517,7 +517,7 @@ namespace Paris.Game.Actor
                             {
                                 AttackResultEx attackResult = new AttackResultEx(player, damageInfo)
                                 {
-                                    Result = AttackResult.ResultValue.Hit,
+                                    Result = (int)CalteRia.Damage.AttackResultType.Hit,
                                     Overlap = new Rectangle(
                                         (int)(begin.X + intersectLength * ray.Direction.X),
                                         (int)(begin.Y + intersectLength * ray.Direction.Y - begin.Z),
@@ -642,7 +642,7 @@ namespace Paris.Game.Actor
                     {
                         // Tells the other machines which punch was chosen; see the decoding in
                         // ProcessMessage.
-                        SendMessage(this, (int)Message.MetalheadExtendedPunch, new IntNetworkMessageExtraInfo(_extendedPunchDiagonal ? 0 : 1));
+                        SendMessage(this, (int)GameNetworkMessageType.MetalheadExtendedPunch, new IntNetworkMessageExtraInfo(_extendedPunchDiagonal ? 0 : 1));
                     }
                     _extendedPunchActive = false;
                     break;
@@ -674,7 +674,7 @@ namespace Paris.Game.Actor
                         _missileRainCount = ParisMath.GetRandom(MissileRainCountMin, MissileRainCountMax);
                         //SHOOT DUD EARLY ON
                         _missileRainDudIndex = ParisMath.GetRandom(1, 2);
-                        SendMessage(this, (int)Message.MetalheadMissileRain, new IntNetworkMessageExtraInfo(_missileRainCount));
+                        SendMessage(this, (int)GameNetworkMessageType.MetalheadMissileRain, new IntNetworkMessageExtraInfo(_missileRainCount));
                     }
                     CurrentEnemyAttack = _missileRainAttack;
                     // The first shot waits for whatever animation is playing on entry to finish.

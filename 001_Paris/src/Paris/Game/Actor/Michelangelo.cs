@@ -19,8 +19,6 @@ using System.ComponentModel;
 using Paris.System;
 using Paris.System.Utilities;
 using static Paris.Game.Actor.Enemy;
-using static Paris.Game.Combat.AttackResult;
-using static Paris.Game.PlayerSelection;
 using System.Xml.Linq;
 using static Paris.Game.Actor.Character.ZOrderMotion;
 using static Paris.Game.Data.GameSettings;
@@ -114,7 +112,7 @@ public class Michelangelo : Player
     protected override void AddMessageLinks()
     {
         base.AddMessageLinks();
-        LinkMessage((int)MessageTypes.Player_Mikey_SuperFlyingKickHit);
+        LinkMessage((int)GameNetworkMessageType.SuperFlyingKickHit);
     }
 
     public override void ProcessMessage(ParisObject sender, int messageType, MessageExtraInfo param)
@@ -123,7 +121,7 @@ public class Michelangelo : Player
         // A relayed impact is applied only on copies whose remote side is the authority. The
         // authority itself catches the enemy through OnAttackOutcome and is the only one that
         // sends the message.
-        if (messageType == (int)MessageTypes.Player_Mikey_SuperFlyingKickHit && RemoteRole == NetworkRole.Authority)
+        if (messageType == (int)GameNetworkMessageType.SuperFlyingKickHit && RemoteRole == NetworkRole.Authority)
         {
             var sfkInfo = (SuperFlyingKickHitExtraInfo)param;
             var enemy = (Enemy)sfkInfo.GameObject;
@@ -143,7 +141,7 @@ public class Michelangelo : Player
         if (attackResult != null && attackResult.Victim != null)
         {
             // Unstoppable results can start a catch even when they did no damage.
-            if (attackResult.DidDamage || attackResult.Result == AttackResult.ResultType.Unstoppable)
+            if (attackResult.DidDamage || attackResult.Result == (int)AttackResultTypeEx.Armored)
             {
                 var enemy = attackResult.Victim as Enemy;
                 // Only one enemy is caught per kick. While a victim is held, later hits don't
@@ -192,7 +190,7 @@ public class Michelangelo : Player
         // Only the authority relays the catch, and only while connected.
         if (NetworkManagerBase.Singleton.IsConnected && (Role == NetworkRole.Authority))
         {
-            SendMessage(this, (int)MessageTypes.Player_Mikey_SuperFlyingKickHit,
+            SendMessage(this, (int)GameNetworkMessageType.SuperFlyingKickHit,
                 new SuperFlyingKickHitExtraInfo(enemy, attackResult), true, true);
         }
     }

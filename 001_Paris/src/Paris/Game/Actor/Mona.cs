@@ -203,7 +203,7 @@ namespace Paris.Game.Actor
 					float zSpeed = ParisMath.GetRandom(0.8f, 1.2f);
 					Vector3 dir3d = ParisMath.WithZ(ParisMath.Vector3FromAngle(angle) * angularSpeed, zSpeed);
 					Projectile.Spawn(this, attack, position: pos, speed: dir3d, objectsToIgnore: DefaultProjectileObjectsToIgnore);
-					angle += ParisMath.GetRandom(ParisMath.Pi / 4, ParisMath.PiOver2);
+					angle += ParisMath.GetRandom(ParisMath.HalfTau / 4, ParisMath.QuarterTau);
 				}
 			}
 
@@ -460,7 +460,7 @@ namespace Paris.Game.Actor
 					}
 					CurrentPlayerAttack = _flingSlamAttack;
 					PlayAnimation(_flingSlamAttack.Anim);
-					MessageSystem.Singleton.SendMessage(null, (int)Message.PLAYER_ACTION, new PlayerActionMessageExtraInfo("FlingSlam"));
+					MessageSystem.Singleton.SendMessage(null, (int)GameMessageType.PlayerAction, new PlayerActionMessageExtraInfo("FlingSlam"));
 					break;
 
 				case FSM.StateStep.Tick:

@@ -317,7 +317,7 @@ public class MotherMouser : Mouser
                     }
                     else
                     {
-                        _fsm.ChangeState((byte)States.IDLE);
+                        _fsm.ChangeState((byte)EnemyState.Idle);
                     }
                 }
                 break;
@@ -388,7 +388,7 @@ public class MotherMouser : Mouser
                 if (HasAuthority)
                 {
                     // Only the authority leaves recovery, and it goes straight to idle.
-                    _fsm.ChangeState((byte)States.IDLE);
+                    _fsm.ChangeState((byte)EnemyState.Idle);
                 }
                 break;
         }

@@ -424,11 +424,11 @@ namespace Paris.Game.Actor
         {
             base.AddMessageLinks();
 
-            LinkMessage((int)GameActor.GameActorMessage.GrabAttempted);
+            LinkMessage((int)GameNetworkMessageType.GrabMiss);
 
-            LinkMessage((int)GameActor.GameActorMessage.CharacterThrown);
+            LinkMessage((int)GameNetworkMessageType.CharacterThrown);
 
-            LinkMessage((int)GameActor.GameActorMessage.Pounce);
+            LinkMessage((int)GameNetworkMessageType.MouserModel3Pounce);
         }
 
         /// <summary>
@@ -471,7 +471,7 @@ namespace Paris.Game.Actor
 
             if (
                 attackResult?.Victim != null
-                && attackResult.Result == AttackResult.eResult.Hit
+                && attackResult.Result == (int)CalteRia.Damage.AttackResultType.Hit
                 && CurrentAttack == _grabAnticAttack
             )
             {
@@ -617,7 +617,7 @@ namespace Paris.Game.Actor
                 {
                     SendMessage(
                         this,
-                        (int)GameActorMessage.MiscSpawn,
+                        (int)GameNetworkMessageType.ActorSpawned,
                         new ActorSpawnedExtraInfo(
                             mouser.Id,
                             mouser.Position,
@@ -704,7 +704,7 @@ namespace Paris.Game.Actor
             {
                 SendMessage(
                     this,
-                    (int)GameActorMessage.CharacterThrown,
+                    (int)GameNetworkMessageType.CharacterThrown,
                     new CharacterThrownExtraInfo(
                         _grabTarget,
                         direction,
@@ -758,7 +758,7 @@ namespace Paris.Game.Actor
                             // StateJumpAdjustToGrab.
                             SendMessage(
                                 this,
-                                (int)GameActorMessage.Pounce,
+                                (int)GameNetworkMessageType.MouserModel3Pounce,
                                 new MouserModel3PounceExtraInfo(
                                     moveDir,
                                     _currentVerticalJumpSpeed
@@ -825,7 +825,7 @@ namespace Paris.Game.Actor
                 && Animator.CurrentAnimationName == "Pounceloop"
             )
             {
-                _fsm.ChangeState((byte)Actor2d.ReservedStates.AttackDefault);
+                _fsm.ChangeState((byte)EnemySpawnCombatState.AttackDefault);
             }
 
             return moveDir;
@@ -837,7 +837,7 @@ namespace Paris.Game.Actor
 
             switch (messageType)
             {
-                case (int)GameActor.GameActorMessage.CharacterThrown:
+                case (int)GameNetworkMessageType.CharacterThrown:
 
                     CharacterThrownExtraInfo throwInfo = (CharacterThrownExtraInfo)param;
 
@@ -873,13 +873,13 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case (int)GameActor.GameActorMessage.GrabAttempted:
+                case (int)GameNetworkMessageType.GrabMiss:
                     // GrabAnticRecovery is entered through this message rather than a replicated
                     // state change.
                     _fsm.ChangeState((byte)MouserModel3State.GrabAnticRecovery);
                     break;
 
-                case (int)GameActor.GameActorMessage.Pounce:
+                case (int)GameNetworkMessageType.MouserModel3Pounce:
                     // Velocity is cleared and gravity restored. The actual launch waits for
                     // Pouncestart to finish in HandleSeekMovement.
                     BodyComponent.Displacement.Speed = Vector3.Zero;
@@ -901,7 +901,7 @@ namespace Paris.Game.Actor
 
                     break;
 
-                case (int)GameActor.GameActorMessage.MiscSpawn:
+                case (int)GameNetworkMessageType.ActorSpawned:
                     {
                         // Only a copy of a robot controlled elsewhere replays the spawn. It uses
                         // the message ID so both peers refer to the same minion.
@@ -999,7 +999,7 @@ namespace Paris.Game.Actor
                         // A knocked-out robot is left in its KO handling.
                         if (!IsKO)
                         {
-                            _fsm.ChangeState((byte)Actor2d.ReservedStates.Idle);
+                            _fsm.ChangeState((byte)EnemyState.Idle);
                         }
                     }
                 }
@@ -1142,7 +1142,7 @@ namespace Paris.Game.Actor
                         {
                             // With nobody in grab range, seeking starts only once a combat ring
                             // slot is held.
-                            _fsm.ChangeState((byte)Actor2d.ReservedStates.Seeking);
+                            _fsm.ChangeState((byte)EnemySpawnCombatState.Seeking);
                         }
                     }
                     break;
@@ -1369,7 +1369,7 @@ namespace Paris.Game.Actor
                         // state.
                         if (_localTimer <= 0)
                         {
-                            _fsm.ChangeState((byte)Actor2d.ReservedStates.Idle);
+                            _fsm.ChangeState((byte)EnemyState.Idle);
                             return;
                         }
                     }
@@ -1442,7 +1442,7 @@ namespace Paris.Game.Actor
                                     {
                                         SendMessage(
                                             this,
-                                            (int)GameActorMessage.GrabAttempted,
+                                            (int)GameNetworkMessageType.GrabMiss,
                                             null,
                                             true
                                         );
@@ -1472,7 +1472,7 @@ namespace Paris.Game.Actor
                         // Losing the target aborts through the same GrabAttempted path as a miss.
                         SendMessage(
                             this,
-                            (int)GameActorMessage.GrabAttempted,
+                            (int)GameNetworkMessageType.GrabMiss,
                             null,
                             true
                         );
@@ -1573,7 +1573,7 @@ namespace Paris.Game.Actor
                                     {
                                         SendMessage(
                                             this,
-                                            (int)GameActorMessage.GrabAttempted,
+                                            (int)GameNetworkMessageType.GrabMiss,
                                             null,
                                             true
                                         );
@@ -1593,7 +1593,7 @@ namespace Paris.Game.Actor
                         // A lost target also returns the authority to Idle, besides the timeout.
                         if (Target == null || _localTimer <= 0)
                         {
-                            _fsm.ChangeState((byte)Actor2d.ReservedStates.Idle);
+                            _fsm.ChangeState((byte)EnemyState.Idle);
                             return;
                         }
                     }
@@ -1612,7 +1612,7 @@ namespace Paris.Game.Actor
                     {
                         SendMessage(
                             this,
-                            (int)GameActorMessage.GrabAttempted,
+                            (int)GameNetworkMessageType.GrabMiss,
                             null,
                             true
                         );
@@ -1668,7 +1668,7 @@ namespace Paris.Game.Actor
 
                             if (CombatRingSlot != null)
                             {
-                                _fsm.ChangeState((byte)Actor2d.ReservedStates.Seeking);
+                                _fsm.ChangeState((byte)EnemySpawnCombatState.Seeking);
                             }
 
                             return;

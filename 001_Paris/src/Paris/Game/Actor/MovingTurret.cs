@@ -63,7 +63,7 @@ namespace Paris.Game.Actor
             {
                 // Both components have magnitude sin(HalfPI / 2), so X and Y speeds are equal
                 // (about 0.707 each). The default is -X while moving +Y.
-                _movementDir = new Vector2(-(float)Math.Sin(ParisMath.HalfPI / 2f), (float)Math.Sin(ParisMath.HalfPI / 2f));
+                _movementDir = new Vector2(-(float)Math.Sin(ParisMath.QuarterTau / 2f), (float)Math.Sin(ParisMath.QuarterTau / 2f));
 
                 // MovementLeft flips only X, giving +X while moving +Y, which is the other
                 // diagonal.

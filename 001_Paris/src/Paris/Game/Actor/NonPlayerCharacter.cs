@@ -12,6 +12,7 @@ using CalteRia.System;
 using CalteRia.System.Networking;
 using CalteRia.Data;
 using Paris.Game.Damage;
+using Paris.Game.Combat;
 using static Paris.Game.GameMode;
 using Paris.Game.System;
 using Paris.Game.System.Network;
@@ -19,7 +20,6 @@ using Paris.Game.System.Network.Packets;
 using Paris.System.FSM;
 using Paris.System.Input;
 using Paris.System.Utilities;
-using PlatformType = Paris.PlatformType;
 
 namespace Paris.Game.Actor
 {
@@ -301,7 +301,7 @@ namespace Paris.Game.Actor
                     {
                         // using ((int)X) due to referencing conflict between game and engine level enums
                         // this is supposed to be "if (_currentHitReceivedResult.Result != DamageResult.KOKill) return false;"
-                        if (_currentHitReceivedResult.Result != ((int)DamageResult.KOKill))
+                        if (_currentHitReceivedResult.Result != ((int)AttackResultTypeEx.Knockdown))
                             return false;
                     }
                 }

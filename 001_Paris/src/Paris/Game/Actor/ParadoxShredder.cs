@@ -43,21 +43,21 @@ namespace Paris.Game.Actor
         private bool _comboAttackHitTarget;
 
         /// <summary>
-        /// Values continue after DefaultState.Count_Boss_Roaming so they never overlap the base
+        /// Values continue after SuperShredderState.Custom so they never overlap the base
         /// states.
         /// </summary>
         protected enum ParadoxShredderState
         {
-            ComboAttack1Grudge = DefaultState.Count_Boss_Roaming + 0,
-            ComboAttack2 = DefaultState.Count_Boss_Roaming + 1,
-            ComboAttack3 = DefaultState.Count_Boss_Roaming + 2,
+            ComboAttack1Grudge = SuperShredderState.Custom + 0,
+            ComboAttack2 = SuperShredderState.Custom + 1,
+            ComboAttack3 = SuperShredderState.Custom + 2,
 
-            LethalRift = DefaultState.Count_Boss_Roaming + 3,
+            LethalRift = SuperShredderState.Custom + 3,
 
             /// <summary>
             /// DO NOT USE THIS STATE.
             /// </summary>
-            Custom = DefaultState.Count_Boss_Roaming + 4
+            Custom = SuperShredderState.Custom + 4
         }
 
         #endregion
@@ -97,7 +97,7 @@ namespace Paris.Game.Actor
         /// Mirrors OnAttackEnd. Only the standard attack and combo stage 2 chain forward, and only
         /// after one of them damaged a target.
         /// </summary>
-        protected override bool IsNextStateAnAttackState => (_fsm.IsInState((byte)State.StandardAttack) || _fsm.IsInState((byte)ParadoxShredderState.ComboAttack2)) && _comboAttackHitTarget;
+        protected override bool IsNextStateAnAttackState => (_fsm.IsInState((byte)BossHenchmanState.StandardAttack) || _fsm.IsInState((byte)ParadoxShredderState.ComboAttack2)) && _comboAttackHitTarget;
 
         protected override bool AllowOutroInSurvival => true;
 
@@ -277,7 +277,7 @@ namespace Paris.Game.Actor
             // base, as does any stage that missed.
             if (HasAuthority && _comboAttackHitTarget)
             {
-                if (_fsm.IsInState((byte)State.StandardAttack))
+                if (_fsm.IsInState((byte)BossHenchmanState.StandardAttack))
                 {
                     _fsm.ChangeState((byte)ParadoxShredderState.ComboAttack2);
                     return;
@@ -316,7 +316,7 @@ namespace Paris.Game.Actor
         {
             var position = this.Position;
             var target = FindRandomTarget();
-            var direction = target != null ? ParisMath.NormalizedOrZero(target.Position2D - Position2D).ToVector3() : ParisMath.Vector3FromAngle((float)ParisMath.GetRandom() * ParisMath.PiF * 2);
+            var direction = target != null ? ParisMath.NormalizedOrZero(target.Position2D - Position2D).ToVector3() : ParisMath.Vector3FromAngle((float)ParisMath.GetRandom() * ParisMath.HalfTau * 2);
 
             int variant = SelectLethalRiftProjectileVariantIndex();
 
@@ -389,7 +389,7 @@ namespace Paris.Game.Actor
                 case FSM.StateStep.Destructor:
                     // Leaving for another combo stage keeps the current action alive. Any other
                     // next state ends it.
-                    if (_fsm.NextState != (byte)State.StandardAttack && _fsm.NextState != (byte)ParadoxShredderState.ComboAttack1Grudge && _fsm.NextState != (byte)ParadoxShredderState.ComboAttack2 && _fsm.NextState != (byte)ParadoxShredderState.ComboAttack3)
+                    if (_fsm.NextState != (byte)BossHenchmanState.StandardAttack && _fsm.NextState != (byte)ParadoxShredderState.ComboAttack1Grudge && _fsm.NextState != (byte)ParadoxShredderState.ComboAttack2 && _fsm.NextState != (byte)ParadoxShredderState.ComboAttack3)
                     {
                         StopAction();
                     }

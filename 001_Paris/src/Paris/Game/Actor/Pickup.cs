@@ -536,9 +536,9 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case Paris.System.FSM.FSM.StateStep.Constructor:
+                case global::Paris.System.FSM.FSM.StateStep.Constructor:
                     break;
-                case Paris.System.FSM.FSM.StateStep.Tick:
+                case global::Paris.System.FSM.FSM.StateStep.Tick:
                 {
                     // Keeps running while pickup is disabled, so the idle flash continues.
                     _flashIdleTimer += deltaTime;
@@ -666,9 +666,9 @@ namespace Paris.Game.Actor
 
                     break;
                 }
-                case Paris.System.FSM.FSM.StateStep.Render:
+                case global::Paris.System.FSM.FSM.StateStep.Render:
                     break;
-                case Paris.System.FSM.FSM.StateStep.Destructor:
+                case global::Paris.System.FSM.FSM.StateStep.Destructor:
                 {
                     // Clears any shake offset left over when leaving Idle.
                     _flashIdleTimer = 0.0f;
@@ -685,7 +685,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case Paris.System.FSM.FSM.StateStep.Constructor:
+                case global::Paris.System.FSM.FSM.StateStep.Constructor:
                     // Freezes the body and drops tile collision so the pickup stays in place
                     // during the collect flash.
                     _localTimer = 0.0f;
@@ -700,7 +700,7 @@ namespace Paris.Game.Actor
                         _targetPlayer.CharacterInfo.PlayPickupVO(PickupVO);
                     }
                     break;
-                case Paris.System.FSM.FSM.StateStep.Tick:
+                case global::Paris.System.FSM.FSM.StateStep.Tick:
                     // The bound check makes the message go out once. Only the authority sends it.
                     if (HasAuthority && _localTimer < FLASH_COLLECT_DURATION)
                     {
@@ -711,9 +711,9 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case Paris.System.FSM.FSM.StateStep.Render:
+                case global::Paris.System.FSM.FSM.StateStep.Render:
                     break;
-                case Paris.System.FSM.FSM.StateStep.Destructor:
+                case global::Paris.System.FSM.FSM.StateStep.Destructor:
                     break;
                 default:
                     break;
@@ -724,13 +724,13 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case Paris.System.FSM.FSM.StateStep.Constructor:
+                case global::Paris.System.FSM.FSM.StateStep.Constructor:
                     break;
-                case Paris.System.FSM.FSM.StateStep.Tick:
+                case global::Paris.System.FSM.FSM.StateStep.Tick:
                     break;
-                case Paris.System.FSM.FSM.StateStep.Render:
+                case global::Paris.System.FSM.FSM.StateStep.Render:
                     break;
-                case Paris.System.FSM.FSM.StateStep.Destructor:
+                case global::Paris.System.FSM.FSM.StateStep.Destructor:
                     break;
                 default:
                     break;

@@ -195,7 +195,7 @@ namespace Paris.Game.Actor
             {
                 // Only these attack and recovery states sink back underground. A taunt that
                 // arrives in any other state is ignored.
-                if (_fsm.IsInState((byte)Character.CharacterState.AttackDefault) || _fsm.IsInState((byte)PizzaMonsterState.StretchedMeleeAttack) || _fsm.IsInState((byte)JumperGrabberState.BiteGrabRecovery))
+                if (_fsm.IsInState((byte)EnemySpawnCombatState.AttackDefault) || _fsm.IsInState((byte)PizzaMonsterState.StretchedMeleeAttack) || _fsm.IsInState((byte)JumperGrabberState.BiteGrabRecovery))
                 {
                     _fsm.ChangeState((byte)PizzaMonsterState.DisappearInGround);
                 }
@@ -299,7 +299,7 @@ namespace Paris.Game.Actor
             bool wasEnabled = base.ReadPacket(packetReader, forGameSync);
 
             // Only on the packet that switched this copy into the default attack.
-            if (_fsm.HasChanged && _fsm.IsInState((byte)Character.CharacterState.AttackDefault))
+            if (_fsm.HasChanged && _fsm.IsInState((byte)EnemySpawnCombatState.AttackDefault))
             {
                 // Scene is not ticked when the object is replicated, and calling tick on the animator skips some frames of the first one
                 _groundInOutTransitionAnimator.HorizontalFlipped = HorizontalFlipped;
@@ -529,7 +529,7 @@ namespace Paris.Game.Actor
 
                         if (CombatRingSlot != null)
                         {
-                            _fsm.ChangeState((byte)Character.CharacterState.Seeking);
+                            _fsm.ChangeState((byte)EnemySpawnCombatState.Seeking);
                         }
                         else
                         {
@@ -595,7 +595,7 @@ namespace Paris.Game.Actor
 
                         if (CombatRingSlot != null)
                         {
-                            _fsm.ChangeState((byte)Character.CharacterState.Seeking);
+                            _fsm.ChangeState((byte)EnemySpawnCombatState.Seeking);
                         }
                     }
                     break;
@@ -625,7 +625,7 @@ namespace Paris.Game.Actor
                         CheckCombatRingSlot(deltaTime);
                         if (CombatRingSlot == null)
                         {
-                            _fsm.ChangeState((byte)Character.CharacterState.Roaming);
+                            _fsm.ChangeState((byte)EnemySpawnCombatState.Roaming);
                             return;
                         }
                     }
@@ -832,7 +832,7 @@ namespace Paris.Game.Actor
         {
             switch (stateStep)
             {
-                case Paris.System.FSM.FSM.StateStep.Constructor:
+                case global::Paris.System.FSM.FSM.StateStep.Constructor:
                     // Must be set before BaseStateAttack runs its Enter step.
                     CurrentEnemyAttack = _stretchedMeleeAttack;
                     break;
@@ -863,7 +863,7 @@ namespace Paris.Game.Actor
                     {
                         if (HasAuthority)
                         {
-                            _fsm.ChangeState((byte)Character.CharacterState.Seeking);
+                            _fsm.ChangeState((byte)EnemySpawnCombatState.Seeking);
                         }
                         else
                         {

@@ -28,7 +28,7 @@ namespace Paris.Game.Actor
         {
             switch (GameInfo.Singleton.GameMode)
             {
-                case ParisGame.GameMode.Story:
+                case GameMode.Story:
                     {
                         if (!CheatManager.Singleton.IsActive(Cheats.GodNoScore))
                         {
@@ -38,14 +38,14 @@ namespace Paris.Game.Actor
                         }
                         break;
                     }
-                case ParisGame.GameMode.Arcade:
+                case GameMode.Arcade:
                     {
                         // Arcade: a flat reward that depends only on difficulty. Survival gives
                         // nothing.
                         IncrementScore(GameSettings.Singleton.ArcadeLevelCompleteScoreReward.Get(GameInfo.Singleton.DifficultySetting), false);
                         break;
                     }
-                case ParisGame.GameMode.Survival:
+                case GameMode.Survival:
                     {
                         break;
                     }
@@ -129,7 +129,7 @@ namespace Paris.Game.Actor
             if (HasOtherPlayerToReviveMe(true))
             {
                 // Survival kids mode skips KO even when a reviver exists.
-                if (GameInfo.Singleton.GameMode != ParisGame.GameMode.Survival || !GameInfo.Singleton.SurvivalInfo.KidsMode)
+                if (GameInfo.Singleton.GameMode != GameMode.Survival || !GameInfo.Singleton.SurvivalInfo.KidsMode)
                 {
                     _fsm.ChangeState((byte)PlayerStates.KO);
                 }
@@ -256,7 +256,7 @@ namespace Paris.Game.Actor
             {
                 // The target is the portal spawn point flattened to Z = 0, raised by
                 // ONE_UP_SCROLL_MAX_HEIGHT.
-                SendMessage(this, global::Paris.Game.GameNetworkMessageType.PlayerSuckedInSurvivalPortal, new PlayerSuckedInSurvivalPortalExtraInfo(portal, ParisMath.WithZ(portal.SpawnPosition, 0f) + (Vector3.UnitY * ONE_UP_SCROLL_MAX_HEIGHT)), true, true);
+                SendMessage(this, (int)global::Paris.Game.GameNetworkMessageType.PlayerSuckedInSurvivalPortal, new PlayerSuckedInSurvivalPortalExtraInfo(portal, ParisMath.WithZ(portal.SpawnPosition, 0f) + (Vector3.UnitY * ONE_UP_SCROLL_MAX_HEIGHT)), true, true);
             }
         }
 
@@ -860,7 +860,7 @@ namespace Paris.Game.Actor
             if (NetworkManager.Singleton.IsConnected && instigator.Role == NetworkRole.Authority && RemoteRole == NetworkRole.Authority)
             {
                 /// Replicate ourselves a message to remotely process instigator revive
-                SendMessage(this, global::Paris.Game.GameNetworkMessageType.PlayerCheeredUp, new CheeredUpExtraInfo(_cheerUpTarget, hpToGive), true, true);
+                SendMessage(this, (int)global::Paris.Game.GameNetworkMessageType.PlayerCheeredUp, new CheeredUpExtraInfo(_cheerUpTarget, hpToGive), true, true);
             }
             else
             {

@@ -24,7 +24,6 @@ using Paris.System.Utilities;
 using Paris.Game.System;
 using SystemDebug = System.Diagnostics.Debug;
 using System.Linq;
-using static Paris.Game.Actor.Player;
 
 namespace Paris.Game.Actor
 {

@@ -24,7 +24,7 @@ namespace Paris.Game.Actor
 		{
 			switch (stateStep)
 			{
-				case FSM.StateInitializing:
+				case FSM.StateStep.Constructor:
 					{
 						// A mutation can give the sprint its own starting speed. Without that, the
 						// current speed is left as it is and only acceleration and the cap are
@@ -47,7 +47,7 @@ namespace Paris.Game.Actor
 						break;
 					}
 
-				case FSM.UpdatingState:
+				case FSM.StateStep.Tick:
 					{
 						UpdateRunning();
 						TimeSprinting += deltaTime;
@@ -224,7 +224,7 @@ namespace Paris.Game.Actor
 					}
 					break;
 
-				case FSM.StateExiting:
+				case FSM.StateStep.Destructor:
 					{
 						// Clears the sprint direction and the flick and sprint-check state, so
 						// nothing carries into the next state.
@@ -249,7 +249,7 @@ namespace Paris.Game.Actor
 		{
 			switch (stateStep)
 			{
-				case FSM.StateInitializing:
+				case FSM.StateStep.Constructor:
 					{
 						PlayAnimation("JumpUp");
 						if (ShouldHandleMovementJump)
@@ -334,7 +334,7 @@ namespace Paris.Game.Actor
 						break;
 					}
 
-				case FSM.UpdatingState:
+				case FSM.StateStep.Tick:
 					{
 						TimeInAir += deltaTime;
 						if (!_isFullJump)
@@ -502,7 +502,7 @@ namespace Paris.Game.Actor
 					}
 					break;
 
-				case FSM.StateExiting:
+				case FSM.StateStep.Destructor:
 					{
 						if (CharacterInfo != null
 							&& TintedFlashEffect.Animation != null
@@ -525,7 +525,7 @@ namespace Paris.Game.Actor
 		{
 			switch (stateStep)
 			{
-				case FSM.StateInitializing:
+				case FSM.StateStep.Constructor:
 					{
 						// Coming from state 3, the sprint and super-jump flags and the current
 						// animation carry over. The fall then still offers the super-jump attacks.
@@ -545,7 +545,7 @@ namespace Paris.Game.Actor
 						}
 					}
 					break;
-				case FSM.UpdatingState:
+				case FSM.StateStep.Tick:
 					TimeInAir += deltaTime;
 					if (Animator.Finished && Animator.CurrentAnimationName == "JumpRoll")
 					{
@@ -688,7 +688,7 @@ namespace Paris.Game.Actor
 					}
 					break;
 
-				case FSM.StateExiting:
+				case FSM.StateStep.Destructor:
 					{
 						if (CharacterInfo != null
 							&& TintedFlashEffect.Animation != null
@@ -713,7 +713,7 @@ namespace Paris.Game.Actor
 		{
 			switch (stateStep)
 			{
-				case FSM.StateInitializing:
+				case FSM.StateStep.Constructor:
 					{
 						// Landing stops all movement and leaves only gravity acting.
 						BodyComponent.Displacement.Speed = Vector3.Zero;
@@ -730,7 +730,7 @@ namespace Paris.Game.Actor
 						}
 					}
 					break;
-				case FSM.UpdatingState:
+				case FSM.StateStep.Tick:
 					{
 						var isInputPressed = (GetDirection() != Vector2.Zero);
 						UpdateSprintCheck(deltaTime, isInputPressed);
@@ -742,11 +742,11 @@ namespace Paris.Game.Actor
 						}
 						break;
 					}
-				case FSM.StateResuming:
+				case FSM.StateStep.PostTick:
 					break;
-				case FSM.StatePausing:
+				case FSM.StateStep.Render:
 					break;
-				case FSM.StateExiting:
+				case FSM.StateStep.Destructor:
 					break;
 			}
 

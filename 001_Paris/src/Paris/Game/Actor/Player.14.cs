@@ -11,19 +11,14 @@ using Paris.System.FSM;
 using Newtonsoft.Json;
 using CalteRia.Gameplay;
 using Paris.Game.HUD;
-using PlayerHealthBlink = Paris.Game.HUD.PlayerHealthBlink;
 using Paris.Game.Damage;
 using Paris.Game.Data;
 using CalteRia.Damage;
 using Paris.Game.System;
 using CalteRia.Audio;
 using Paris.Game.Combat;
-using static CalteRia.Graphics2D.Animation.Animator;
 using Helpshift;
 using System.Security.Cryptography;
-using static FarseerPhysics.Extensions.DebugViewBase;
-using static Paris.Game.System.AchievementManager;
-using static Paris.Game.System.FPSCounter;
 
 namespace Paris.Game.Actor
 {
@@ -71,7 +66,7 @@ namespace Paris.Game.Actor
                                     // and the inactive-target check below is skipped this frame.
                                     _grabAbortTarget = _grabTarget;
                                     _replicateGrabAbortTarget = CanReplicate;
-                                    _fsm.ChangeState(STATE_GRAB_ABORT);
+                                    _fsm.ChangeState((byte)PlayerStates.GrabAbort);
                                     break;
                                 }
 
@@ -128,16 +123,16 @@ namespace Paris.Game.Actor
                                 {
                                     if (HasSuplex)
                                     {
-                                        SendMessage(this, MessageSystem.MSG_NET_PLAYER_SUPLEX_THROW_VICTIM, new CharacterThrownExtraInfo(_grabTarget, new Vector2(throwDirection, 0), new Vector3(Position.X, Position.Y - SCORE_POPUP_BLINK_DELAY, Position.Z), _suplexAttack), true);
+                                        SendMessage(this, (int)GameNetworkMessageType.CharacterSuplexed, new CharacterThrownExtraInfo(_grabTarget, new Vector2(throwDirection, 0), new Vector3(Position.X, Position.Y - SCORE_POPUP_BLINK_DELAY, Position.Z), _suplexAttack), true);
                                     }
                                     else
                                     {
-                                        SendMessage(this, MessageSystem.MSG_NET_PLAYER_SHOULDER_THROW_VICTIM, new CharacterThrownExtraInfo(_grabTarget, new Vector2(throwDirection, 0), new Vector3(Position.X, Position.Y - SCORE_POPUP_BLINK_DELAY, Position.Z), _shoulderThrowAttack), true);
+                                        SendMessage(this, (int)GameNetworkMessageType.CharacterThrown, new CharacterThrownExtraInfo(_grabTarget, new Vector2(throwDirection, 0), new Vector3(Position.X, Position.Y - SCORE_POPUP_BLINK_DELAY, Position.Z), _shoulderThrowAttack), true);
                                     }
                                 }
 
                                 // Send throw message
-                                MessageSystem.Singleton.SendMessage(null, MessageSystem.MSG_PLAYER_THREW_ENEMY, new CharacterThrownExtraInfo(_grabTarget, new Vector2(throwDirection, 0), new Vector3(Position.X, Position.Y - SCORE_POPUP_BLINK_DELAY, Position.Z), _shoulderThrowAttack), false);
+                                MessageSystem.Singleton.SendMessage(null, (int)GameMessageType.CharacterThrown, new CharacterThrownExtraInfo(_grabTarget, new Vector2(throwDirection, 0), new Vector3(Position.X, Position.Y - SCORE_POPUP_BLINK_DELAY, Position.Z), _shoulderThrowAttack), false);
 
                                 // A suplex or slam hands the victim to SyncedReactionTarget, which
                                 // the suplex and slam states clear on exit. Throw and toss do not
@@ -145,11 +140,11 @@ namespace Paris.Game.Actor
                                 if (HasSuplex)
                                 {
                                     SyncedReactionTarget = _grabTarget;
-                                    _fsm.ChangeState(STATE_SUPLEX_QTE);
+                                    _fsm.ChangeState((byte)PlayerStates.Suplex);
                                 }
                                 else
                                 {
-                                    _fsm.ChangeState(STATE_THROW);
+                                    _fsm.ChangeState((byte)PlayerStates.Throw);
                                 }
                                 // Leaving after any throw skips the inactive-target check below
                                 // for this frame.
@@ -165,7 +160,7 @@ namespace Paris.Game.Actor
                                     {
                                         _grabAbortTarget = _grabTarget;
                                         _replicateGrabAbortTarget = CanReplicate;
-                                        _fsm.ChangeState(STATE_GRAB_ABORT);
+                                        _fsm.ChangeState((byte)PlayerStates.GrabAbort);
                                         break;
                                     }
 
@@ -191,13 +186,13 @@ namespace Paris.Game.Actor
 
                                     if (NetworkManagerBase.Singleton.IsConnected)
                                     {
-                                        SendMessage(this, MessageSystem.MSG_NET_PLAYER_SLAM_VICTIM, new GameObjectNetworkMessageExtraInfo(_grabTarget), true);
+                                        SendMessage(this, (int)GameNetworkMessageType.CharacterSlammed, new GameObjectNetworkMessageExtraInfo(_grabTarget), true);
                                     }
 
                                     // The slam sets SyncedReactionTarget for the QTE state; the
                                     // toss below does not.
                                     SyncedReactionTarget = _grabTarget;
-                                    _fsm.ChangeState(STATE_SLAM_QTE);
+                                    _fsm.ChangeState((byte)PlayerStates.Slam);
                                     break;
                                 }
                                 // Down
@@ -208,7 +203,7 @@ namespace Paris.Game.Actor
                                     {
                                         _grabAbortTarget = _grabTarget;
                                         _replicateGrabAbortTarget = CanReplicate;
-                                        _fsm.ChangeState(STATE_GRAB_ABORT);
+                                        _fsm.ChangeState((byte)PlayerStates.GrabAbort);
                                         break;
                                     }
 
@@ -217,10 +212,10 @@ namespace Paris.Game.Actor
 
                                     if (NetworkManagerBase.Singleton.IsConnected)
                                     {
-                                        SendMessage(this, MessageSystem.MSG_NET_PLAYER_TOSS_VICTIM, new GameObjectNetworkMessageExtraInfo(_grabTarget), true);
+                                        SendMessage(this, (int)GameNetworkMessageType.CharacterTossed, new GameObjectNetworkMessageExtraInfo(_grabTarget), true);
                                     }
 
-                                    _fsm.ChangeState(STATE_TOSS_QTE);
+                                    _fsm.ChangeState((byte)PlayerStates.Toss);
                                     break;
                                 }
                             }
@@ -242,7 +237,7 @@ namespace Paris.Game.Actor
                                 {
                                     if (TryStartAttack(_specialAttack))
                                     {
-                                        _fsm.ChangeState(STATE_SPECIAL_ATTACK);
+                                        _fsm.ChangeState((byte)PlayerStates.SpecialAttack);
                                     }
                                 }
                                 // The grab is kept if TryStartAttack refuses the special attack,
@@ -262,7 +257,7 @@ namespace Paris.Game.Actor
                         // ignored here.
                         if (_grabTarget != null && !_grabTarget.Active)
                         {
-                            _fsm.ChangeState(STATE_IDLE);
+                            _fsm.ChangeState((byte)PlayerStates.Idle);
                         }
                     }
                     break;
@@ -271,7 +266,7 @@ namespace Paris.Game.Actor
                         // Only the four victim follow-up states end the grab as a normal reaction.
                         // Every other exit, such as abort, special attack, backflip or idle,
                         // counts as the attacker interrupting.
-                        if (_fsm.NextState == STATE_THROW || _fsm.NextState == STATE_SLAM_QTE || _fsm.NextState == STATE_TOSS_QTE || _fsm.NextState == STATE_SUPLEX_QTE)
+                        if (_fsm.NextState == (byte)PlayerStates.Throw || _fsm.NextState == (byte)PlayerStates.Slam || _fsm.NextState == (byte)PlayerStates.Toss || _fsm.NextState == (byte)PlayerStates.Suplex)
                         {
                             StopGrab(StopGrabReason.VictimNormalReaction);
                         }
@@ -562,12 +557,12 @@ namespace Paris.Game.Actor
                         {
                             HandleDeflect();
 
-                            if (!IsInAerialAttack && CheckHeavyAttack(deltaTime, false, _fsm.IsInState(STATE_SPECIAL_ATTACK)))
+                            if (!IsInAerialAttack && CheckHeavyAttack(deltaTime, false, _fsm.IsInState((byte)PlayerStates.SpecialAttack)))
                             {
                                 // Reaching a heavy attack right after any finisher state forces it
                                 // to count as fully charged. Returning skips UpdateAttack and
                                 // every cancel this frame.
-                                _forceHeavyAttackFullyCharged = _fsm.PreviousState == STATE_MOVING_ATTACK_FINISHER || _fsm.PreviousState == STATE_STATIONARY_ATTACK_FINISHER || _fsm.PreviousState == STATE_AERIAL_ATTACK_FINISHER;
+                                _forceHeavyAttackFullyCharged = _fsm.PreviousState == (byte)PlayerStates.MovingAttackFinisher || _fsm.PreviousState == (byte)PlayerStates.StationaryAttackFinisher || _fsm.PreviousState == (byte)PlayerStates.AerialAttackFinisher;
                                 return;
                             }
 
@@ -607,7 +602,7 @@ namespace Paris.Game.Actor
                             // authority, not frozen, not the special attack, and Delivery or
                             // Recovery phase. The current damage info must have hit, and a null
                             // damage info counts as hit.
-                            bool isAttackOver = HasAuthority && !IsFrozen && (_currentAttackDamageInfo?.HasHit ?? true) && !_fsm.IsInState(STATE_SPECIAL_ATTACK) && (_currentAttackState == AttackStates.Delivery || _currentAttackState == AttackStates.Recovery);
+                            bool isAttackOver = HasAuthority && !IsFrozen && (_currentAttackDamageInfo?.HasHit ?? true) && !_fsm.IsInState((byte)PlayerStates.SpecialAttack) && (_currentAttackState == AttackStates.Delivery || _currentAttackState == AttackStates.Recovery);
 
                             // First test recoveryleft
                             bool attackFollowupAvailable = isAttackOver && nextAttack != null;
@@ -625,7 +620,7 @@ namespace Paris.Game.Actor
                             // double jump in progress.
                             if (isAttackOver && CurrentPlayerAttack.IsJumpCancellable && !_isDoubleJump && ShouldJump())
                             {
-                                _fsm.ChangeState(STATE_JUMP);
+                                _fsm.ChangeState((byte)PlayerStates.Jump);
                                 break;
                             }
 
@@ -660,64 +655,64 @@ namespace Paris.Game.Actor
                                     }
                                     else if (nextAttack.Name.EndsWith("StationaryAttack1"))
                                     {
-                                        _fsm.ChangeState(STATE_STATIONARY_ATTACK_1);
+                                        _fsm.ChangeState((byte)PlayerStates.StationaryAttack);
                                     }
                                     else if (nextAttack.Name.EndsWith("StationaryAttack2"))
                                     {
-                                        _fsm.ChangeState(STATE_STATIONARY_ATTACK_2);
+                                        _fsm.ChangeState((byte)PlayerStates.StationaryAttack2);
                                     }
                                     else if (nextAttack.Name.EndsWith("StationaryAttack3"))
                                     {
-                                        _fsm.ChangeState(STATE_STATIONARY_ATTACK_3);
+                                        _fsm.ChangeState((byte)PlayerStates.StationaryAttack3);
                                     }
                                     else if (nextAttack.Name.EndsWith("StationaryAttack4"))
                                     {
-                                        _fsm.ChangeState(STATE_STATIONARY_ATTACK_4);
+                                        _fsm.ChangeState((byte)PlayerStates.StationaryAttack4);
                                     }
                                     else if (nextAttack.Name.EndsWith("StationaryAttackFinisher"))
                                     {
-                                        _fsm.ChangeState(STATE_STATIONARY_ATTACK_FINISHER);
+                                        _fsm.ChangeState((byte)PlayerStates.StationaryAttackFinisher);
                                     }
                                     else if (nextAttack.Name.EndsWith("MovingAttack1"))
                                     {
-                                        _fsm.ChangeState(STATE_MOVING_ATTACK_1);
+                                        _fsm.ChangeState((byte)PlayerStates.MovingAttack);
                                     }
                                     else if (nextAttack.Name.EndsWith("MovingAttack2"))
                                     {
-                                        _fsm.ChangeState(STATE_MOVING_ATTACK_2);
+                                        _fsm.ChangeState((byte)PlayerStates.MovingAttack2);
                                     }
                                     else if (nextAttack.Name.EndsWith("MovingAttack3"))
                                     {
-                                        _fsm.ChangeState(STATE_MOVING_ATTACK_3);
+                                        _fsm.ChangeState((byte)PlayerStates.MovingAttack3);
                                     }
                                     else if (nextAttack.Name.EndsWith("MovingAttack4"))
                                     {
-                                        _fsm.ChangeState(STATE_MOVING_ATTACK_4);
+                                        _fsm.ChangeState((byte)PlayerStates.MovingAttack4);
                                     }
                                     else if (nextAttack.Name.EndsWith("MovingAttackFinisher"))
                                     {
-                                        _fsm.ChangeState(STATE_MOVING_ATTACK_FINISHER);
+                                        _fsm.ChangeState((byte)PlayerStates.MovingAttackFinisher);
                                     }
                                     else if (nextAttack.Name.EndsWith("AerialAttack1"))
                                     {
-                                        _fsm.ChangeState(STATE_AERIAL_ATTACK_1);
+                                        _fsm.ChangeState((byte)PlayerStates.AerialAttack);
                                     }
                                     else if (nextAttack.Name.EndsWith("AerialAttack2"))
                                     {
-                                        _fsm.ChangeState(STATE_AERIAL_ATTACK_2);
+                                        _fsm.ChangeState((byte)PlayerStates.AerialAttack2);
                                     }
                                     else if (nextAttack.Name.EndsWith("AerialAttack3"))
                                     {
-                                        _fsm.ChangeState(STATE_AERIAL_ATTACK_3);
+                                        _fsm.ChangeState((byte)PlayerStates.AerialAttack3);
                                     }
                                     else if (nextAttack.Name.EndsWith("AerialAttackFinisher"))
                                     {
-                                        _fsm.ChangeState(STATE_AERIAL_ATTACK_FINISHER);
+                                        _fsm.ChangeState((byte)PlayerStates.AerialAttackFinisher);
                                     }
                                     else if (nextAttack.Name.EndsWith("PlayerBackKick"))
                                     {
                                         // Back attack
-                                        _fsm.ChangeState(STATE_BACK_ATTACK);
+                                        _fsm.ChangeState((byte)PlayerStates.BackKickAttack);
                                     }
                                 }
                                 // Leaving here even when TryStartAttack fails means no taunt,
@@ -733,7 +728,7 @@ namespace Paris.Game.Actor
                                 // Taunt cancellation
                                 if (canCancelGroundAttack && isAttackOver && ShouldTaunt() && CanUseRadicalMode)
                                 {
-                                    _fsm.ChangeState(STATE_TAUNT);
+                                    _fsm.ChangeState((byte)PlayerStates.Taunt);
                                     break;
                                 }
 
@@ -751,7 +746,7 @@ namespace Paris.Game.Actor
                                     }
                                     else if (TryStartAttack(_specialAttack))
                                     {
-                                        _fsm.ChangeState(STATE_SPECIAL_ATTACK);
+                                        _fsm.ChangeState((byte)PlayerStates.SpecialAttack);
                                     }
                                     break;
                                 }
@@ -782,7 +777,7 @@ namespace Paris.Game.Actor
                                 {
                                     if (TryStartAttack(_superDiveKickAttack))
                                     {
-                                        _fsm.ChangeState(STATE_SUPER_DIVE_KICK);
+                                        _fsm.ChangeState((byte)PlayerStates.SuperDiveKick);
                                     }
                                     break;
                                 }
@@ -869,7 +864,7 @@ namespace Paris.Game.Actor
                             {
                                 // An attack that ends off the ground always drops into the falling
                                 // state, without a sprint check.
-                                _fsm.ChangeState(STATE_JUMP_FALL);
+                                _fsm.ChangeState((byte)PlayerStates.Fall);
                             }
                             // Do normal attack end
                             else
@@ -931,7 +926,7 @@ namespace Paris.Game.Actor
                             if (_currentSandwichAttackInfo.CanStartAttack)
                             {
                                 _wasStateInterrupted = false;
-                                _fsm.ChangeState(STATE_SANDWICH_COMBO);
+                                _fsm.ChangeState((byte)PlayerStates.SandwichAttack);
                                 // Returning here keeps BaseStateAttack's update from running for
                                 // this frame after the switch to the sandwich combo.
                                 return;
@@ -944,7 +939,7 @@ namespace Paris.Game.Actor
                         {
                             if (TryStartAttack(_risingKickAttack))
                             {
-                                _fsm.ChangeState(STATE_RISING_KICK);
+                                _fsm.ChangeState((byte)PlayerStates.RisingKick);
                             }
                         }
                     }

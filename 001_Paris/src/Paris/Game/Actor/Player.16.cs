@@ -199,7 +199,7 @@ public partial class Player : Character, IPlayer
                             }
                             else
                             {
-                                _fsm.ChangeState((byte)STATE_HEAVYSWINGATTACK);
+                                _fsm.ChangeState((byte)PlayerStates.HeavySwingAttack);
                             }
                             break;
                         }
@@ -229,7 +229,7 @@ public partial class Player : Character, IPlayer
                     // them over. That is the heavy swing for the normal variant, or the whirlwind
                     // counter for the special variant with a mutation. Otherwise the FX is
                     // deactivated and the attack stopped here.
-                    if (!isSpecial && _fsm.NextState != (byte)STATE_HEAVYSWINGATTACK || isSpecial && IsMutationApplied && _fsm.NextState != (byte)STATE_SPECIALWHIRLWINDCOUNTERATTACK)
+                    if (!isSpecial && _fsm.NextState != (byte)PlayerStates.HeavySwingAttack || isSpecial && IsMutationApplied && _fsm.NextState != (byte)STATE_SPECIALWHIRLWINDCOUNTERATTACK)
                     {
                         if (_heavySwingChargeFX != null)
                         {
@@ -325,12 +325,12 @@ public partial class Player : Character, IPlayer
                             // mutation there is never a second swing.
                             if (CurrentPlayerAttack == HeavySwingAttackCharged && _heavySwingSecondAttackCharged != null)
                             {
-                                _fsm.ChangeState((byte)STATE_HEAVYSWINGSECONDATTACK);
+                                _fsm.ChangeState((byte)PlayerStates.HeavySwingSecondAttack);
                                 break;
                             }
                             if (CurrentPlayerAttack == HeavySwingAttack && _heavySwingSecondAttack != null)
                             {
-                                _fsm.ChangeState((byte)STATE_HEAVYSWINGSECONDATTACK);
+                                _fsm.ChangeState((byte)PlayerStates.HeavySwingSecondAttack);
                                 break;
                             }
                         }

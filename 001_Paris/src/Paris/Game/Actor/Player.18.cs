@@ -13,7 +13,6 @@ using Paris.Game;
 using Paris.Game.Actor;
 using static Paris.Game.Actor.Enemy;
 using Paris.Game.Data;
-using Paris.Game.GameMode.Online;
 using Paris.Game.System;
 using Paris.System;
 using Paris.System.FSM;

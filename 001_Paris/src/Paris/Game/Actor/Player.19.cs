@@ -284,7 +284,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                 {
                     // 28 units forward and 77 up, mirrored to follow facing.
                     Vector3 fxPosition = ((GameObject2d)this).Position + ParisMath.InvertFacing(new Vector3(28f, 0f, 77f), this.IsFacingRight);
-                    Singleton<GameObjectPoolManager>.Singleton.SpawnObject(GameSettings.Singleton.CheerUpFXPath, fxPosition, false, false, true);
+                    GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.CheerUpFXPath, fxPosition, false, false, true);
                     _cheerUpFXHasPlayed = true;
                     _cheerUpTarget.Paused = false;
                 }
@@ -343,7 +343,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                     // false for every peer.
                     _reviveTarget?.SetReviveInstigator(this);
                 }
-                if (((NetworkManagerBase)Singleton<NetworkManager>.Singleton).IsConnected && Role == NetworkRole.Authority)
+                if (NetworkManagerBase.Singleton.IsConnected && Role == NetworkRole.Authority)
                 {
                     SendMessage((ParisObject)_reviveTarget, (MessageType)95);
                 }
@@ -482,7 +482,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                 base.BodyComponent.Displacement.Acceleration = new Vector3(0f, 0f, GravityAcceleration);
                 base.BodyComponent.Displacement.MaxSpeed = new Vector3(0f, 0f, GravityMaxSpeed);
                 base.BodyComponent.IsAffectedByPlayfieldPassiveSpeed = false;
-                Singleton<GameObjectPoolManager>.Singleton.SpawnObject(GameSettings.Singleton.ReviveFXPath, ((GameObject2d)this).Position + ParisMath.InvertFacing(ReviveFXOffset, this.IsFacingRight), false, false, true);
+                GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.ReviveFXPath, ((GameObject2d)this).Position + ParisMath.InvertFacing(ReviveFXOffset, this.IsFacingRight), false, false, true);
                 StartReviveFlashFX();
                 _localTimer = ReviveAnimDelay;
                 break;
@@ -553,7 +553,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                         // The landing dust shows only for hops of at least 8 units.
                         if (Vector3.Distance(_howToPlayHopTween.CurveStart, _howToPlayHopTween.CurveEnd) >= 8f)
                         {
-                            FX landingFX = (FX)Singleton<GameObjectPoolManager>.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(((GameObject2d)this).Position.X, ((GameObject2d)this).Position.Y - 0.1f, ((GameObject2d)this).Position.Z), false, false, true);
+                            FX landingFX = (FX)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(((GameObject2d)this).Position.X, ((GameObject2d)this).Position.Y - 0.1f, ((GameObject2d)this).Position.Z), false, false, true);
                             ((AnimatedGameObject)landingFX).PlayAnimation("Dustjumplanding");
                             ((AnimatedGameObject)landingFX).Animator.Replay();
                             ((GameObject2d)landingFX).HorizontalFlipped = ((GameObject2d)this).HorizontalFlipped;

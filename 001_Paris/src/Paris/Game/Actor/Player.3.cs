@@ -15,9 +15,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Security.Cryptography;
-using static Paris.Game.Actor.Attack.Attack;
-using static Paris.Game.Actor.Player;
-using static Paris.Game.Actor.Player.ScorePopup;
 
 namespace Paris.Game.Actor
 {

@@ -226,7 +226,7 @@ namespace Paris.Game.Actor
 
             if (ContextManager.Singleton.EditorMode)
             {
-                _fsm.ChangeState(State_Idle);
+                _fsm.ChangeState((byte)PlayerStates.Idle);
                 return;
             }
 
@@ -250,18 +250,18 @@ namespace Paris.Game.Actor
 
             if (_currentCutscene != null)
             {
-                _fsm.ChangeState(State_Cutscene);
+                _fsm.ChangeState((byte)PlayerStates.Cutscene);
                 return;
             }
 
             HeightmapInfo playfieldHeightInfo = Scene2d.Active.Playfield.GetHeightAtPos(Position2D, true);
             if (Position.Z > playfieldHeightInfo.Height)
             {
-                _fsm.ChangeState(State_Air);
+                _fsm.ChangeState((byte)PlayerStates.Fall);
                 return;
             }
 
-            _fsm.ChangeState(State_Idle);
+            _fsm.ChangeState((byte)PlayerStates.Idle);
         }
 
         public void SpawnIn(PlayerInfo playerInfo, bool spawnAtStart, bool forced)
@@ -419,7 +419,7 @@ namespace Paris.Game.Actor
             if (IsAttackState(_fsm.CurrentState)
                 && Animator.CurrentAnimationName == GetIdleAnim())
             {
-                _fsm.ChangeState(State_Idle);
+                _fsm.ChangeState((byte)PlayerStates.Idle);
             }
         }
 
@@ -462,7 +462,7 @@ namespace Paris.Game.Actor
                         TeleportToClimbOutPosition(true, EngineSettings.Singleton.GameResolution.Y);
                         BodyComponent.CameraCollision = Vector3.Zero;
                         BodyComponent.PlayfieldCollision = Vector3.Zero;
-                        _fsm.ChangeState(State_Air);
+                        _fsm.ChangeState((byte)PlayerStates.Fall);
                         _crushedTimer = 0.0f;
                     }
                 }
@@ -480,8 +480,8 @@ namespace Paris.Game.Actor
             if (CheatManager.Singleton.IsActive(CheatId.AllowFallingIntoPits))
             {
                 if (IsInsidePit &&
-                    !_fsm.IsInState(State_Cutscene) &&
-                    !_fsm.IsInState(State_FallInHole))
+                    !_fsm.IsInState((byte)PlayerStates.Cutscene) &&
+                    !_fsm.IsInState((byte)PlayerStates.FallInHole))
                 {
                     BodyComponent.PlayfieldCollision = BodyComponent.PlayfieldCollision.WithZ(Position.Z);
                     Position = Position.WithZ(0.0f);
@@ -511,16 +511,16 @@ namespace Paris.Game.Actor
             if (_reviveAnim.Visible)
                 _reviveAnim.Tick(deltaTime);
 
-            _showReviveInstigatorHUD = (_fsm.IsInState(State_Idle) ||
-                _fsm.IsInState(State_Move)) && (FindPlayerToRevive() != null) ||
-                (_fsm.IsInState(State_CheerUp) && _reviveTarget != null);
+            _showReviveInstigatorHUD = (_fsm.IsInState((byte)PlayerStates.Idle) ||
+                _fsm.IsInState((byte)PlayerStates.Walk)) && (FindPlayerToRevive() != null) ||
+                (_fsm.IsInState((byte)PlayerStates.CheerUp) && _reviveTarget != null);
 
             if (HasAuthority)
             {
                 UpdateSpecialAttackReminder(deltaTime);
             }
 
-            if ((HasControl && !_fsm.IsInState(State_Knockdown)) ||
+            if ((HasControl && !_fsm.IsInState((byte)PlayerStates.KnockdownFall)) ||
                 (_fsm.IsInState(State_Grounded) && BodyComponent.PlayfieldPassiveSpeed != Vector3.Zero))
             {
                 UpdateClimbOutPosition(deltaTime);
@@ -531,9 +531,9 @@ namespace Paris.Game.Actor
             if (camera != null)
             {
                 if (_fsm.IsInState(State_Scroll) ||
-                    _fsm.IsInState(State_Cutscene) ||
-                    _fsm.IsInState(State_Knockdown) ||
-                    ((_fsm.IsInState(State_Air) || _fsm.IsInState(State_Airborne)) &&
+                    _fsm.IsInState((byte)PlayerStates.Cutscene) ||
+                    _fsm.IsInState((byte)PlayerStates.KnockdownFall) ||
+                    ((_fsm.IsInState((byte)PlayerStates.Fall) || _fsm.IsInState(State_Airborne)) &&
                     (Position.Z < 0.0f && BodyComponent.Displacement.Speed.Z < 0.0f)) ||
                     (IsDoingRoomExit))
                 {
@@ -725,13 +725,13 @@ namespace Paris.Game.Actor
 
             if(IsOnGround && !IsKO && !IsInStateKO)
             {
-                if(_currentCutscene != null && !_fsm.IsInState(State_Cutscene))
+                if(_currentCutscene != null && !_fsm.IsInState((byte)PlayerStates.Cutscene))
                 {
-                    _fsm.ChangeState(State_Cutscene);
+                    _fsm.ChangeState((byte)PlayerStates.Cutscene);
                 }
                 else if (_shouldCelebrate)
                 {
-                    _fsm.ChangeState(State_Celebrate);
+                    _fsm.ChangeState((byte)PlayerStates.LevelCelebration);
                 }
                 _hasDoneAerialRisingKick = false;
                 _isFullJump = false;
@@ -910,7 +910,7 @@ namespace Paris.Game.Actor
                 false, false, true);
 
             HP += GameSettings.Singleton.RevivedHP;
-            _fsm.ChangeState( State_Idle );
+            _fsm.ChangeState( (byte)PlayerStates.Idle );
         }
 
         public void StartPerk(StatusEffectTypes perk)

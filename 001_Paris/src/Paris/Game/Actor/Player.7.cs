@@ -25,6 +25,7 @@ using CalteRia.System;
 using CalteRia.Types;
 using Paris.Game.Controller;
 using Paris.Game.Damage;
+using Paris.Game.Combat;
 using Paris.Game.Data;
 using Paris.Game.Effects;
 using Paris.Game.System.Network.Packets;
@@ -289,7 +290,7 @@ namespace Paris.Game.Actor
                 BodyComponent.Displacement.MaxSpeed = BodyComponent.Displacement.MaxSpeed.WithX(-BodyComponent.Displacement.MaxSpeed.X);
             }
 
-            if (attackResult.Result == AttackResults.Blocked && !IsOnGround)
+            if (attackResult.Result == (int)AttackResultTypeEx.Blocked && !IsOnGround)
             {
                 // A blocked attack in the air stops horizontal travel, so the player does not
                 // slide past the blocker.
@@ -323,8 +324,8 @@ namespace Paris.Game.Actor
 
             switch (attackResult.Result)
             {
-                case AttackResults.Regular:
-                case AttackResults.Parried:
+                case (int)CalteRia.Damage.AttackResultType.Hit:
+                case (int)AttackResultTypeEx.Parried:
                     {
                         // A player held in a grab reaction takes the ground hurt state even while
                         // off the ground.
@@ -338,7 +339,7 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case AttackResults.Kill:
+                case (int)AttackResultTypeEx.Armored:
                     {
                         // The hurt flash starts between starting and stopping the hit reaction, so
                         // it plays without the state changing.
@@ -347,23 +348,23 @@ namespace Paris.Game.Actor
                         StopNormalHit(true);
                     }
                     break;
-                case AttackResults.Blocked:
+                case (int)AttackResultTypeEx.Blocked:
                     {
                         StartNormalHit(true);
                         StopNormalHit(true);
                     }
                     break;
-                case AttackResults.Throw:
+                case (int)AttackResultTypeEx.Juggle:
                     {
                         _fsm.ChangeState((byte)PlayerStates.KnockdownFall);
                     }
                     break;
-                case AttackResults.KnockDown:
+                case (int)AttackResultTypeEx.Knockdown:
                     {
                         _fsm.ChangeState((byte)PlayerStates.KnockdownFall);
                     }
                     break;
-                case AttackResults.Stun:
+                case (int)AttackResultTypeEx.Dizzy:
                     {
                         // A mutated player takes a plain hit instead of the dizzy state. Otherwise
                         // the dizzy length comes from the damage info, or the default when there
@@ -380,12 +381,12 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case AttackResults.CounteredThroughParry:
+                case (int)AttackResultTypeEx.CounteredThroughParry:
                     {
                         _fsm.ChangeState((byte)PlayerStates.Hurt);
                     }
                     break;
-                case AttackResults.Frozen:
+                case (int)AttackResultTypeEx.Frozen:
                     {
                         // While already frozen, a local hit does not start the frozen reaction
                         // over. Hits from a network actor or network message always start it, so
@@ -396,7 +397,7 @@ namespace Paris.Game.Actor
                         StartFrozenReaction(attackResult.Instigator, dmgInfo.Attack, GameSettings.Singleton.FrozenDamageDelay, GameSettings.Singleton.FrozenDamageRepetitions, false);
                     }
                     break;
-                case AttackResults.FrozenParadoxCrystal:
+                case (int)AttackResultTypeEx.ParadoxCrystalFrozen:
                     {
                         // Uses the same rule as Frozen; the final true marks the paradox crystal
                         // variant.
@@ -406,20 +407,20 @@ namespace Paris.Game.Actor
                         StartFrozenReaction(attackResult.Instigator, dmgInfo.Attack, GameSettings.Singleton.FrozenDamageDelay, GameSettings.Singleton.FrozenDamageRepetitions, true);
                     }
                     break;
-                case AttackResults.WatchNyx:
+                case (int)AttackResultTypeEx.WatchNyx:
                     {
                         _fsm.ChangeState((byte)PlayerStates.Hurt);
                     }
                     break;
-                case AttackResults.Monkeyrang:
+                case (int)AttackResultTypeEx.Monkeyrang:
                     {
                         _fsm.ChangeState((byte)PlayerStates.Hurt);
                     }
                     break;
 
-                case AttackResults.HitRetaliation:
-                case AttackResults.BlockRetaliation:
-                case AttackResults.DestructibleHitResult:
+                case (int)AttackResultTypeEx.HitRetaliation:
+                case (int)AttackResultTypeEx.BlockRetaliation:
+                case (int)AttackResultTypeEx.DestructibleHitResult:
                     break;
 
                 // Unlisted results only fail when DebugEnemyCombat is on; otherwise they are

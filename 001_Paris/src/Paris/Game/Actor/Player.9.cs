@@ -10,6 +10,7 @@ using CalteRia.Menu.Control;
 using CalteRia.Messaging;
 using CalteRia.Scene;
 using CalteRia.System;
+using CalteRia.System.Networking;
 using Paris.Game.Damage;
 using Paris.Game.Data;
 using Paris.Game.Effects;
@@ -33,7 +34,7 @@ namespace Paris.Game.Actor
 
             switch (messageType)
             {
-                case (int)GameMessageTypes.SCENE_INIT:
+                case (int)CalteRia.Messaging.MessageType.ContextLoaded:
                     {
                         if (HasAuthority)
                         {
@@ -42,17 +43,17 @@ namespace Paris.Game.Actor
 
                         break;
                     }
-                case (int)GameMessageTypes.CUTSCENE_STARTED:
+                case (int)CalteRia.Messaging.MessageType.CutsceneStart:
                     {
                         _playerSpawnIDShowTimer = 0.0f;
                         break;
                     }
-                case (int)GameMessageTypes.CUTSCENE_ENDED:
+                case (int)CalteRia.Messaging.MessageType.CutsceneStop:
                     {
                         _currentCutscene = null;
                         break;
                     }
-                case (int)MessageTypes.CHEAT_TRIGGER:
+                case (int)CalteRia.Messaging.MessageType.Cheat:
                     {
                         // The cheat applies only to players in the active scene.
                         if (Scene != Scene2d.Active)
@@ -279,7 +280,7 @@ namespace Paris.Game.Actor
                                 {
                                     // Completion is broadcast to everyone first, then the
                                     // completion HUD is shown.
-                                    SendMessageAll((int)MessageTypes.LEVEL_COMPLETED, GameInfo.Singleton.CreateLevelCompleteInfo(), true, true);
+                                    SendMessageAll((int)GameNetworkMessageType.LevelCompleted, GameInfo.Singleton.CreateLevelCompleteInfo(), true, true);
 
                                     MainHUD mainHUD = Scene2d.Active.HUD as MainHUD;
                                     mainHUD.ShowCompletionHUD();
@@ -323,7 +324,7 @@ namespace Paris.Game.Actor
                         }
                         break;
                     }
-                case (int)MessageTypes.CUTSCENE_UNLOCK:
+                case (int)GameNetworkMessageType.PlayerMutationDeactivated:
                     {
                         IntNetworkMessageExtraInfo unlockInfo = param as IntNetworkMessageExtraInfo;
                         bool goodCutsceneBlendOut = unlockInfo.Value == 1;
@@ -339,7 +340,7 @@ namespace Paris.Game.Actor
                         
                         break;
                     }
-                case (int)MessageTypes.ATTACK_RESULT:
+                case (int)GameMessageType.CharacterAttacked:
                     {
                         AttackResultExtraInfo extraInfo = (AttackResultExtraInfo)param;
                         // Reacts only when this player landed the killing blow on a Breakable that
@@ -358,7 +359,7 @@ namespace Paris.Game.Actor
                         AudioManager.Singleton.PlaySound(CharacterCommonInfo.ActivateTrap);
                         break;
                     }
-                case (int)MessageTypes.SHOULDER_THROW:
+                case (int)GameNetworkMessageType.CharacterThrown:
                     {
                         // Throws, slams, tosses and suplexes are acted on only when RemoteRole is
                         // Server; every other copy ignores them.
@@ -385,7 +386,7 @@ namespace Paris.Game.Actor
                         _fsm.ChangeState((byte)PlayerStates.Throw);
                         break;
                     }
-                case (int)MessageTypes.FLING_SLAM:
+                case (int)GameNetworkMessageType.CharacterSlammed:
                     {
                         if (RemoteRole != NetworkRole.Authority)
                         {
@@ -424,7 +425,7 @@ namespace Paris.Game.Actor
                         _fsm.ChangeState((byte)PlayerStates.Slam);
                         break;
                     }
-                case (int)MessageTypes.TOSS:
+                case (int)GameNetworkMessageType.CharacterTossed:
                     {
                         if (RemoteRole != NetworkRole.Authority)
                         {
@@ -441,7 +442,7 @@ namespace Paris.Game.Actor
                         _fsm.ChangeState((byte)PlayerStates.Toss);
                         break;
                     }
-                case (int)MessageTypes.SUPLEX:
+                case (int)GameNetworkMessageType.CharacterSuplexed:
                     {
                         if (RemoteRole != NetworkRole.Authority)
                         {
@@ -467,7 +468,7 @@ namespace Paris.Game.Actor
                         _fsm.ChangeState((byte)PlayerStates.Suplex);
                         break;
                     }
-                case (int)MessageTypes.CHEERED_UP:
+                case (int)GameNetworkMessageType.PlayerCheeredUp:
                     {
                         CheeredUpExtraInfo extraInfo = (CheeredUpExtraInfo)param;
                         Player cheeringPlayer = extraInfo.GameObject as Player;
@@ -485,7 +486,7 @@ namespace Paris.Game.Actor
                         OnCheeredUp(cheeringPlayer, extraInfo.HPToGive);
                         break;
                     }
-                case (int)MessageTypes.REVIVED:
+                case (int)GameNetworkMessageType.PlayerRevived:
                     {
                         // A null payload means a normal revive through OnRevived; any payload at
                         // all revives instantly.
@@ -500,7 +501,7 @@ namespace Paris.Game.Actor
 
                         break;
                     }
-                case (int)MessageTypes.SUPER_DIVE_KICK_IMPACT:
+                case (int)GameNetworkMessageType.PlayerSuperDiveKickImpact:
                     {
                         IntNetworkMessageExtraInfo extraInfo = (IntNetworkMessageExtraInfo)param;
                         if (extraInfo == null)
@@ -541,7 +542,7 @@ namespace Paris.Game.Actor
                         Scene.ApplyGeneralCameraShake(GameSettings.Singleton.SuperDiveKickGroundImpactShakeIntensity, GameSettings.Singleton.SuperDiveKickGroundImpactShakeDuration, RumbleLevel.Light, ControllerType, ControllerHandle);
                         break;
                     }
-                case (int)MessageTypes.LEVEL_COMPLETED:
+                case (int)GameNetworkMessageType.LevelCompleted:
                     {
                         // In Survival, a KO'd player is revived before the completion is
                         // processed, so no one finishes the level while down.
@@ -553,18 +554,18 @@ namespace Paris.Game.Actor
                         OnLevelCompleted(param as LevelCompletedExtraInfo);
                         break;
                     }
-                case (int)GameMessageTypes.ACTIVATE_TRIGGER:
+                case (int)CalteRia.Messaging.MessageType.Trigger:
                     {
                         CanActivateTrigger.ToString();
                         break;
                     }
-                case (int)GameMessageTypes.CLIENT_CONNECT:
+                case (int)CalteRia.Messaging.MessageType.JoinGame:
                     {
                         IsLeavingGame = false;
 
                         break;
                     }
-                case (int)GameMessageTypes.CLIENT_DISCONNECT:
+                case (int)CalteRia.Messaging.MessageType.LeaveGame:
                     {
                         JoinLeaveGameExtraInfo extraInfo = param as JoinLeaveGameExtraInfo;
                         if (extraInfo.PlayerInfo != PInfo)
@@ -574,7 +575,7 @@ namespace Paris.Game.Actor
 
                         // Only the host clears every grab kind on the leaving player and flags it
                         // as leaving.
-                        if (Networking!.IsHost)
+                        if (NetworkManagerBase.Singleton.IsHost)
                         {
                             IsLeavingGame = true;
 
@@ -592,7 +593,7 @@ namespace Paris.Game.Actor
                         // already changed this frame, when this is the authority copy on the host,
                         // or when no attack is in progress. Only a copy caught mid-attack is
                         // dropped back to Idle.
-                        if (_fsm.HasChanged || base.HasAuthority && Networking!.IsHost || _currentAttackState == AttackState.NONE)
+                        if (_fsm.HasChanged || base.HasAuthority && NetworkManagerBase.Singleton.IsHost || _currentAttackState == AttackStates.None)
                         {
                             break;
                         }
@@ -600,7 +601,7 @@ namespace Paris.Game.Actor
                         _fsm.ChangeState((byte)PlayerStates.Idle);
                         break;
                     }
-                case (int)MessageTypes.TUBULAR_SPIN_THROWN:
+                case (int)GameNetworkMessageType.PlayerSetTubularSpinThrown:
                     {
                         GameObjectNetworkMessageExtraInfo extraInfo = param as GameObjectNetworkMessageExtraInfo;
                         Player targetPlayer = extraInfo.GameObject as Player;
@@ -612,7 +613,7 @@ namespace Paris.Game.Actor
                         DoTubularSpinThrown(targetPlayer);
                         break;
                     }
-                case (int)MessageTypes.TUBULAR_SPIN_RESUME_THROWER:
+                case (int)GameNetworkMessageType.PlayerStartTubularSpin:
                     {
                         GameObjectNetworkMessageExtraInfo extraInfo = param as GameObjectNetworkMessageExtraInfo;
                         Player targetPlayer = extraInfo.GameObject as Player;
@@ -624,7 +625,7 @@ namespace Paris.Game.Actor
                         DoTubularSpinThrower(targetPlayer);
                         break;
                     }
-                case (int)MessageTypes.TUBULAR_SPIN_CANCEL_THROWN:
+                case (int)GameNetworkMessageType.PlayerCancelTubularSpinThrown:
                     {
                         GameObjectNetworkMessageExtraInfo extraInfo = param as GameObjectNetworkMessageExtraInfo;
                         Player targetPlayer = extraInfo.GameObject as Player;
@@ -637,7 +638,7 @@ namespace Paris.Game.Actor
                         DoTubularSpinThrown(null);
                         break;
                     }
-                case (int)MessageTypes.TUBULAR_SPIN_CANCEL_THROWER:
+                case (int)GameNetworkMessageType.PlayerCancelTubularSpinThrower:
                     {
                         GameObjectNetworkMessageExtraInfo extraInfo = param as GameObjectNetworkMessageExtraInfo;
                         if (extraInfo == null)
@@ -654,7 +655,7 @@ namespace Paris.Game.Actor
                         CancelTubularSpinThrower(targetPlayer);
                         break;
                     }
-                case (int)MessageTypes.REVIVE_REQUEST:
+                case (int)GameNetworkMessageType.PlayerReviveRequest:
                     {
                         // Only the server copy accepts a revive request, only while becoming KO,
                         // only from a player, and only from the first one; later requests are
@@ -668,7 +669,7 @@ namespace Paris.Game.Actor
 
                         break;
                     }
-                case (int)MessageTypes.REVIVE_ASK_CANCEL:
+                case (int)GameNetworkMessageType.PlayerReviveCancelled:
                     {
                         // Only the current instigator can cancel; a cancel from any other sender
                         // is ignored.
@@ -681,7 +682,7 @@ namespace Paris.Game.Actor
 
                         break;
                     }
-                case (int)MessageTypes.REVIVE_IN_PROGRESS_START:
+                case (int)GameNetworkMessageType.PlayerReviveAcknowledge:
                     {
                         if (!_fsm.IsInState((byte)PlayerStates.KO) || !(sender is Player))
                         {
@@ -713,7 +714,7 @@ namespace Paris.Game.Actor
 
                         break;
                     }
-                case (int)MessageTypes.REVIVE_ANIMATE:
+                case (int)GameNetworkMessageType.PlayerReviveAnimPauseChange:
                     {
                         if (!_fsm.IsInState((byte)PlayerStates.KO))
                         {
@@ -726,7 +727,7 @@ namespace Paris.Game.Actor
 
                         break;
                     }
-                case (int)MessageTypes.REVIVE_ANIMATE_VISIBLE:
+                case (int)GameNetworkMessageType.PlayerReviveAnimVisible:
                     {
                         if (!_fsm.IsInState((byte)PlayerStates.KO))
                         {
@@ -740,7 +741,7 @@ namespace Paris.Game.Actor
 
                         break;
                     }
-                case (int)MessageTypes.PROJECTILE_SPAWNED:
+                case (int)GameNetworkMessageType.PlayerAuthoritativeProjectileSpawned:
                     {
                         // The authority copy already spawned this projectile locally; only
                         // non-authority copies rebuild it from the network data.
@@ -754,7 +755,7 @@ namespace Paris.Game.Actor
                         OnProjectileSpawnedFromNetwork(newProjectile);
                         break;
                     }
-                case (int)MessageTypes.PROJECTILE_EX_SPAWNED:
+                case (int)GameNetworkMessageType.PlayerAuthoritativeProjectileSpawnedEx:
                     {
                         if (HasAuthority)
                         {
@@ -767,7 +768,7 @@ namespace Paris.Game.Actor
                         break;
                     }
 
-                case (int)MessageTypes.RAT_KING_SWANG_MESSAGE:
+                case (int)GameNetworkMessageType.PlayerReplicatedRatKingSwingCount:
                 {
                     if (RemoteRole != NetworkRole.Authority)
                     {
@@ -784,11 +785,11 @@ namespace Paris.Game.Actor
 
                     break;
                 }
-                case (int)MessageTypes.BREAKABLE_HIT:
+                case (int)GameNetworkMessageType.IncreasePlayerCombo:
                 {
                     // The host skips this; other copies count the breakable hit toward combo
                     // points themselves.
-                    if (Networking!.IsHost)
+                    if (NetworkManagerBase.Singleton.IsHost)
                     {
                         break;
                     }
@@ -798,7 +799,7 @@ namespace Paris.Game.Actor
 
                     break;
                 }
-                case (int)MessageTypes.INCREMENT_SCORE:
+                case (int)GameNetworkMessageType.IncrementScore:
                 {
                     // Score is applied only on the server copy, which keeps the total counted in
                     // one place.
@@ -812,7 +813,7 @@ namespace Paris.Game.Actor
 
                     break;
                 }
-                case (int)MessageTypes.SPAWN_SCORE_POPUP:
+                case (int)GameNetworkMessageType.RemotePopupIncrementScore:
                 {
                     if (RemoteRole != NetworkRole.Authority)
                     {
@@ -823,7 +824,7 @@ namespace Paris.Game.Actor
                     SpawnScorePopup(ScorePopupType.Score, string.Format(SCORE_POPUP_FORMAT.GetString(), extraInfo.Value));
                     break;
                 }
-                case (int)MessageTypes.SOMERSAULT_ATTACK_CLIENT:
+                case (int)GameNetworkMessageType.PlayerSomersaultAdditionalAttack:
                 {
                     // Only non-server copies replay the somersault attack, and only while still in
                     // the Somersault state.
@@ -836,7 +837,7 @@ namespace Paris.Game.Actor
 
                     break;
                 }
-                case (int)MessageTypes.SUPER_JUMP_CLIENT:
+                case (int)GameNetworkMessageType.PlayerSuperJump:
                 {
                     if (Role == NetworkRole.Authority || !_fsm.IsInState((byte)PlayerStates.Fall))
                     {
@@ -856,7 +857,7 @@ namespace Paris.Game.Actor
                         
                     break;
                 }
-                case (int)MessageTypes.POST_BOSS_INVINCIBILITY_DISABLE:
+                case (int)GameNetworkMessageType.PlayerStartBoss:
                 {
                     Boss boss = (param as GameObjectNetworkMessageExtraInfo)?.GameObject as Boss;
                     // Invincibility toggles only for a boss in this player's own scene.
@@ -868,7 +869,7 @@ namespace Paris.Game.Actor
                     _postBossInvincibility = false;
                     break;
                 }
-                case (int)MessageTypes.POST_BOSS_INVINCIBILITY_ENABLE:
+                case (int)GameNetworkMessageType.PlayerEndBoss:
                 {
                     Boss boss = (param as GameObjectNetworkMessageExtraInfo)?.GameObject as Boss;
                     if (boss == null || boss.Scene != Scene)
@@ -879,7 +880,7 @@ namespace Paris.Game.Actor
                     _postBossInvincibility = true;
                     break;
                 }
-                case (int)MessageTypes.STATUS_EFFECT_REMOVED:
+                case (int)GameNetworkMessageType.PlayerStopStatusEffect:
                 {
                     StatusEffectTypes effectType = (StatusEffectTypes)(param as IntNetworkMessageExtraInfo).Value;
                     
@@ -901,7 +902,7 @@ namespace Paris.Game.Actor
                     
                     break;
                 }
-                case (int)MessageTypes.PLAYER_SUCKED_IN_SURVIVAL_PORTAL:
+                case (int)GameNetworkMessageType.PlayerSuckedInSurvivalPortal:
                 {
                     PlayerSuckedInSurvivalPortalExtraInfo extraInfo = (PlayerSuckedInSurvivalPortalExtraInfo)param;
                     _portalSuckEnd = extraInfo.SuckDestination;
@@ -911,7 +912,7 @@ namespace Paris.Game.Actor
                     
                     break;
                 }
-                case (int)MessageTypes.DIVE_BOUNCE:
+                case (int)GameNetworkMessageType.PlayerDiveKickBounce:
                 {
                     // With a mutation applied, the mutation handles the bounce and the JumpRoll
                     // animation is not played.
@@ -924,7 +925,7 @@ namespace Paris.Game.Actor
                     PlayAnimation("JumpRoll");
                     break;
                 }
-                case (int)MessageTypes.ROOM_EXIT:
+                case (int)GameNetworkMessageType.RoomExit:
                 {
                     RoomExit roomExit = sender as RoomExit;
                     if (roomExit == null)
@@ -962,7 +963,7 @@ namespace Paris.Game.Actor
                     BodyComponent.CollideWithBoundaryX = false;
                     break;
                 }
-                case (int)MessageTypes.KO_AT_REST:
+                case (int)GameNetworkMessageType.PlayerIsKOAtRest:
                 {
                     IsKOAtRest = true;
                     break;
@@ -994,7 +995,7 @@ namespace Paris.Game.Actor
                             // the player.
                             switch (VehicleType)
                             {
-                                case PlayerVehicleType.None:
+                                case VehicleType.None:
                                 {
                                     FX fx = (FX)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y - SCORE_POPUP_BLINK_DELAY, Position.Z), false);
                                     fx.PlayAnimation("Backfliplandingdust");
@@ -1008,7 +1009,7 @@ namespace Paris.Game.Actor
                             BodyComponent.Displacement.Acceleration = BodyComponent.Displacement.Acceleration.WithX(GameSettings.Singleton.RoundOffDeceleration);
                             switch (VehicleType)
                             {
-                                case PlayerVehicleType.None:
+                                case VehicleType.None:
                                 {
                                     FX fx = (FX)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y - SCORE_POPUP_BLINK_DELAY, Position.Z), false);
                                     fx.PlayAnimation("Dustjumplanding");

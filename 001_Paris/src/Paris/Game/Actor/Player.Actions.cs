@@ -20,7 +20,6 @@ using Paris.Game.Triggers;
 using Paris.System.Input;
 using System;
 using System.IO;
-using Action = CalteRia.Controller.Action;
 
 namespace Paris.Game.Actor;
 

@@ -427,7 +427,7 @@ namespace Paris.Game.Actor
                             if (!IsInRadicalMode && !CustomGameConfig.Singleton.IsActive(CustomGameSetting.OldSchoolSuper) && NinjaPowerStackCount == 0)
                                 NP = MaxNP;
 
-                            _fsm.ChangeState((byte)Character.States.CancelTrickster);
+                            _fsm.ChangeState((byte)PlayerStates.CancelTrickster);
                         }
                     }
                     else if (Animator.Finished)
@@ -442,7 +442,7 @@ namespace Paris.Game.Actor
                 case FSM.StateStep.Destructor:
                     // In Survival a taunt that ends in celebration still earns the refill, even
                     // though the animation never finished.
-                    if (GameInfo.Singleton.GameMode == GameMode.Survival && _fsm.NextState == (byte)Character.States.Celebrating)
+                    if (GameInfo.Singleton.GameMode == GameMode.Survival && _fsm.NextState == (byte)PlayerStates.Celebrating)
                     {
                         if (!IsInRadicalMode && !CustomGameConfig.Singleton.IsActive(CustomGameSetting.OldSchoolSuper) && NinjaPowerStackCount == 0) 
                             NP = MaxNP;
@@ -567,14 +567,14 @@ namespace Paris.Game.Actor
                             {
                                 if (HasFlyingVehicle)
                                     TeleportToClimbOutPosition(true);    
-                                _fsm.ChangeState((byte)Character.States.Cutscene);
+                                _fsm.ChangeState((byte)PlayerStates.Cutscene);
                                 break;
                             }
                             else if(_shouldCelebrate)
                             {
                                 if (HasFlyingVehicle)
                                     TeleportToClimbOutPosition(true);
-                                _fsm.ChangeState((byte)Character.States.Celebrating);
+                                _fsm.ChangeState((byte)PlayerStates.Celebrating);
 
                                 break;
                             }
@@ -607,7 +607,7 @@ namespace Paris.Game.Actor
                                 AudioManager.Singleton.PlaySound(CharacterCommonInfo.SpawnSound);
                                 PInfo.Controller?.SetRumble(RumbleLevel.Light, PLAYER_SPAWN_ID_FLASH_INTERVAL);
 
-                                _fsm.ChangeState((byte)Character.States.Falling);
+                                _fsm.ChangeState((byte)PlayerStates.Falling);
                             }
                         }
                     }
@@ -727,7 +727,7 @@ namespace Paris.Game.Actor
 
                         if (_shouldCelebrate)
                         {
-                            _fsm.ChangeState((byte)Character.States.Celebrating);
+                            _fsm.ChangeState((byte)PlayerStates.Celebrating);
                             break;
                         }
 
@@ -743,7 +743,7 @@ namespace Paris.Game.Actor
                 {
                     // When moving on to full KO the bottom boundary is left as it is, and KO's End
                     // restores it.
-                    if (_fsm.NextState != (byte)Character.States.KO)
+                    if (_fsm.NextState != (byte)PlayerStates.KO)
                         BodyComponent.CollideWithCameraBoundaryBottom = true;
 
                     CanBeHurt = true;
@@ -779,7 +779,7 @@ namespace Paris.Game.Actor
                 case FSM.StateStep.Destructor:
                     // When going straight into a cutscene the body stays disabled. Otherwise
                     // collision caches are invalidated so the re-enabled body is registered again.
-                    if (_fsm.NextState != (byte)Character.States.Cutscene)
+                    if (_fsm.NextState != (byte)PlayerStates.Cutscene)
                     {
                         BodyComponent.Enabled = true;
                         CalteRia.Scene.Scene2d.Active.CollisionManager.InvalidateGameObject(this);

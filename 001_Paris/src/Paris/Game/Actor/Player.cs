@@ -336,7 +336,7 @@ namespace Paris.Game.Actor
             }
         }
 
-        public int MaxNP => (Paris.Game.Data.GameSettings.Singleton.MaxNP);
+        public int MaxNP => (global::Paris.Game.Data.GameSettings.Singleton.MaxNP);
 
         public int NinjaPowerStackCount
         {
@@ -367,7 +367,7 @@ namespace Paris.Game.Actor
                 // The special attack reminder delay restarts whenever stacks go down, or whenever
                 // the count lands on exactly 1. This includes writes of 1 that change nothing.
                 if ((flag || this.NinjaPowerStackCount == 1))
-                    this._specialAttackReminderDelayTimer = Paris.Game.Data.GameSettings.Singleton.SpecialAttackReminderInitialDelay;
+                    this._specialAttackReminderDelayTimer = global::Paris.Game.Data.GameSettings.Singleton.SpecialAttackReminderInitialDelay;
             }
             get
             {
@@ -451,7 +451,7 @@ namespace Paris.Game.Actor
 
                 // Cheat 50, Freeplay and Kids Mode survival keep the stored lives untouched. The
                 // getter reports 99 in these modes, so nothing is saved or replicated here.
-                if (Paris.CheatManager.Singleton.IsActive(50) ||
+                if (global::Paris.CheatManager.Singleton.IsActive(50) ||
                     CustomGameConfig.Singleton.IsActive(CustomGameSetting.Freeplay) ||
                     (GameInfo.Singleton.GameMode == GameMode.Survival && GameInfo.Singleton.SurvivalInfo.KidsMode))
                 {
@@ -522,9 +522,9 @@ namespace Paris.Game.Actor
                     // ArcadeScoreForLife = 10000, going from 9500 to 10200 moves the index 0 -> 1
                     // and awards one life. Going from 9500 to 21000 moves it 0 -> 2 but still
                     // awards only one life per call.
-                    int num1 = (int)((float)score / (float)Paris.Game.Data.GameSettings.Singleton.ArcadeScoreForLife);
+                    int num1 = (int)((float)score / (float)global::Paris.Game.Data.GameSettings.Singleton.ArcadeScoreForLife);
                     // The new index uses the incoming value, not the clamped stored score.
-                    int num2 = (int)((float)value / (float)Paris.Game.Data.GameSettings.Singleton.ArcadeScoreForLife);
+                    int num2 = (int)((float)value / (float)global::Paris.Game.Data.GameSettings.Singleton.ArcadeScoreForLife);
                     if (num2 <= num1)
                         return;
                     this.IncreaseLifeCount();
@@ -786,7 +786,7 @@ namespace Paris.Game.Actor
 
         protected virtual bool HasSuperDiveKickGroundImpact => true;
 
-        protected virtual float SprintDeceleration => Paris.Game.Data.GameSettings.Singleton.SprintDeceleration;
+        protected virtual float SprintDeceleration => global::Paris.Game.Data.GameSettings.Singleton.SprintDeceleration;
 
         protected virtual float WalkDeceleration => 0.0f;
 

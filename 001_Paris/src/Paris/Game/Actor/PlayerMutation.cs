@@ -805,7 +805,7 @@ namespace Paris.Game.Actor
 
                     if (SprintAttack != null)
                     {
-                        Owner.Scene.ApplyGeneralCameraShake(new Vector2(3, 3), 0.15f, Paris.System.Input.RumbleLevel.Light, Paris.System.Input.ParisInputType.All, 0);
+                        Owner.Scene.ApplyGeneralCameraShake(new Vector2(3, 3), 0.15f, global::Paris.System.Input.RumbleLevel.Light, global::Paris.System.Input.ParisInputType.All, 0);
 
                         Rectangle collisionRect = Owner.BodyComponent.GetCollisionAtWorldPos();
                         var hitsparkWall = (Engine.Effects.FX)Engine.Scene.GameObjectPoolManager.Singleton.SpawnObject(

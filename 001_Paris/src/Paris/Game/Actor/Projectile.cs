@@ -23,7 +23,6 @@ using Paris.System.FSM;
 using Paris.System.Utilities;
 using System;
 using System.ComponentModel;
-using static Paris.Sample.SOLRALIO.EnemyAttackStats;
 using Range = CalteRia.Types.Range;
 
 namespace Paris.Game.Actor
@@ -1362,7 +1361,7 @@ namespace Paris.Game.Actor
 
             if (HasAuthority)
             {
-                SendMessage(Owner, (int)MessageTypes.ProjectileHit, new ProjectileHitMessageInfo(this, attackResult));
+                SendMessage(Owner, (int)GameMessageType.ProjectileHit, new ProjectileHitMessageInfo(this, attackResult));
             }
         }
 
@@ -1407,7 +1406,7 @@ namespace Paris.Game.Actor
         {
             base.ProcessMessage(sender, messageType, param);
 
-            if (messageType == (int)MessageTypes.Deflect)
+            if (messageType == (int)GameNetworkMessageType.ProjectileDeflected)
             {
                 GameObjectNetworkMessageExtraInfo info = (GameObjectNetworkMessageExtraInfo)param;
                 Assert.Throw(info.GameObject != null, "No matching GameObject found for Deflect.");
@@ -1425,7 +1424,7 @@ namespace Paris.Game.Actor
             if (replicate && NetworkManager.Singleton.IsConnected)
             {
                 WasDeflected = true;
-                SendMessage(this, (int)MessageTypes.Deflect, new GameObjectNetworkMessageExtraInfo(instigator), true, true);
+                SendMessage(this, (int)GameNetworkMessageType.ProjectileDeflected, new GameObjectNetworkMessageExtraInfo(instigator), true, true);
                 return;
             }
 

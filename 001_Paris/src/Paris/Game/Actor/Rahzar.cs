@@ -23,21 +23,21 @@ namespace Paris.Game.Actor
 
         protected enum RahzarState
         {
-            Birth = DefaultState.Count_Boss,
-            Burp = DefaultState.Count_Boss + 1,
+            Birth = BossHenchmanState.Custom,
+            Burp = BossHenchmanState.Custom + 1,
 
             /// <summary>
             /// DO NOT USE THIS STATE.
             /// </summary>
-            Custom = DefaultState.Count_Boss + 2
+            Custom = BossHenchmanState.Custom + 2
         }
 
         private enum RahzarAction
         {
-            Burp = DefaultAction.Count_Boss,
+            Burp = BossHenchmanAction.End,
 
-            Start = DefaultAction.Count_Boss,
-            End = DefaultAction.Count_Boss + 1
+            Start = BossHenchmanAction.End,
+            End = BossHenchmanAction.End + 1
         }
 
         #endregion
@@ -61,7 +61,7 @@ namespace Paris.Game.Actor
 
         private EnemyAttackStats _burpAttack;
 
-        protected override byte KnockdownKOState => (byte)DefaultState.KO;
+        protected override byte KnockdownKOState => (byte)EnemyState.KO;
 
         /// <summary>
         /// True while in knockdown state.
@@ -135,7 +135,7 @@ namespace Paris.Game.Actor
         {
             // Specials are replaced by going back to roaming, so the burp timer drives the only
             // extra attack.
-            _fsm.ChangeState((byte)DefaultState.Roaming);
+            _fsm.ChangeState((byte)BossHenchmanState.Roaming);
 
             _currentPattern = BossHenchmanPattern.Roam;
         }
@@ -169,7 +169,7 @@ namespace Paris.Game.Actor
                 HP += (int)damageInfo.Damage; // Make tokka rolling not tickle scary old rahzar
                 attackResult.VictimHasJustDied = false; // Don't die from it, inflate his ego instead
 
-                _fsm.ChangeState((byte)DefaultState.HitStun);
+                _fsm.ChangeState((byte)EnemyState.Hurt);
 
                 return;
             }
@@ -231,7 +231,7 @@ namespace Paris.Game.Actor
                         // Get out of this state when the arena is closed
                         if (ContextManager.Singleton.CurrentContext is SurvivalContext context && context.Manager.IsInArena)
                         {
-                            _fsm.ChangeState((byte)DefaultState.Active);
+                            _fsm.ChangeState((byte)EnemyState.Idle);
                         }
                     } else
                     {
@@ -240,7 +240,7 @@ namespace Paris.Game.Actor
                             break;
                         }
 
-                        _fsm.ChangeState((byte)DefaultState.Active);
+                        _fsm.ChangeState((byte)EnemyState.Idle);
                     }
                     break;
                 case FSM.StateStep.Render:

@@ -145,7 +145,7 @@ namespace Paris.Game.Actor
 		{
 			base.AddMessageLinks();
 			
-			LinkMessage((int)CMD.SUPER_FLYING_KICK_HIT);
+			LinkMessage((int)GameNetworkMessageType.SuperFlyingKickHit);
 		}
 		
 		public override void ProcessMessage(ParisObject sender, int messageType, MessageExtraInfo param)
@@ -153,7 +153,7 @@ namespace Paris.Game.Actor
 			base.ProcessMessage(sender, messageType, param);
 
 			// Raphael's adjustements for server->client authority event regarding enemy hitting
-			if (messageType == (int) CMD.SUPER_FLYING_KICK_HIT && RemoteRole == NetworkRole.Authority)
+			if (messageType == (int)GameNetworkMessageType.SuperFlyingKickHit && RemoteRole == NetworkRole.Authority)
 			{
 				SuperFlyingKickHitExtraInfo info = (SuperFlyingKickHitExtraInfo) param;
 				Enemy enemy = (Enemy) info.GameObject;
@@ -255,7 +255,7 @@ namespace Paris.Game.Actor
 			{
 				// Only the connected authority sends this. Receivers call OnSuperFlyingKickImpact
 				// again with force set to true.
-				SendMessage(this, (int) CMD.SUPER_FLYING_KICK_HIT, new SuperFlyingKickHitExtraInfo(enemy, attackResult), true, true);
+				SendMessage(this, (int)GameNetworkMessageType.SuperFlyingKickHit, new SuperFlyingKickHitExtraInfo(enemy, attackResult), true, true);
 			}
 		}
 		
@@ -266,7 +266,7 @@ namespace Paris.Game.Actor
 			// need a victim, and check if dealt damage or that's a block/armored/indestructible (options or dealt damage)
 			if (attackResult != null && attackResult.Victim != null)
 			{
-				if (attackResult.DidDamage || attackResult.Result == AttackResult.Outcome.BLOCKED)
+				if (attackResult.DidDamage || attackResult.Result == (int)AttackResultTypeEx.Blocked)
 				{
 					// NOTE: if you change these checks, check the `!` alternative because it doesn't get called in some condition !!
 					Enemy enemy = attackResult.Victim as Enemy;
@@ -282,7 +282,7 @@ namespace Paris.Game.Actor
 			}
 		}
 		
-		protected override void StateSuperFlyingKick( FSM.FSM.StateStep stateStep, float deltaTime)
+		protected override void StateSuperFlyingKick( FSM.StateStep stateStep, float deltaTime)
 		{
 			bool isCancelable, hasAdvanced;
 			bool isCombo;
@@ -290,7 +290,7 @@ namespace Paris.Game.Actor
 			switch (stateStep)
 			{
 				// Setup initial parameters
-				case FSM.FSM.StateStep.Constructor:
+				case FSM.StateStep.Constructor:
 					
 					// Leaving the stairs hop with the reversed facing is corrected here.
 					if (_fsm.PreviousState == (byte) CharacterStates.STATE_STAIRSHOP) HorizontalFlipped = !HorizontalFlipped;
@@ -331,7 +331,7 @@ namespace Paris.Game.Actor
 					break;
 				
 				// Checks Update
-				case FSM.FSM.StateStep.Tick:
+				case FSM.StateStep.Tick:
 					TimeInAir += deltaTime;
 					StartSprintCheck();
 					bool facingShoved = (GetDirection() != Vector2.Zero);
@@ -790,7 +790,7 @@ namespace Paris.Game.Actor
 					break;
 				
 				// ChangeStateExit
-				case FSM.FSM.StateStep.Destructor:
+				case FSM.StateStep.Destructor:
 					// End attack anyway if not already
 					StopAttack(IsNextStateAnAttackState);
 					

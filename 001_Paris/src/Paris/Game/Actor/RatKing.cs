@@ -16,6 +16,7 @@ using CalteRia.System;
 using CalteRia.System.Achievements;
 using CalteRia.System.Networking;
 using Paris.Game.Damage;
+using Paris.Game.Combat;
 using Paris.Game.System;
 using Paris.System.FSM;
 using Paris.System.Utilities;
@@ -337,9 +338,9 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
     {
         base.AddMessageLinks();
 
-        LinkMessage((int)CharacterMessage.SpawnedObject);
-        LinkMessage((int)CharacterMessage.SpawnedObjectToGrab);
-        LinkMessage((int)CharacterMessage.Thrown);
+        LinkMessage((int)GameNetworkMessageType.ActorSpawned);
+        LinkMessage((int)GameNetworkMessageType.ActorSpawnedToGrab);
+        LinkMessage((int)GameNetworkMessageType.CharacterThrown);
         LinkMessage((int)CharacterMessage.ChangeToGrabAntic);
 
         LinkMessage((int)BossMessage.StampedeStart);
@@ -463,7 +464,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
     {
         if (_grudgeReactionActive)
         {
-            _specialCurrent = (byte)BossAction.Charge;
+            _specialCurrent = (byte)BossHenchmanAction.Charge;
             return;
         }
 
@@ -479,7 +480,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
         if ((rand < blastRat)
             || _piedPiperCooldownTimer > 0.0f)
         {
-            _specialCurrent = (byte)BossAction.Charge;
+            _specialCurrent = (byte)BossHenchmanAction.Charge;
         }
         else
         {
@@ -561,7 +562,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
         if (attackResult != null
             && attackResult.Victim != null)
         {
-            if (attackResult.Result == AttackResult.Outcome.Hit
+            if (attackResult.Result == (int)CalteRia.Damage.AttackResultType.Hit
                 && CurrentAttack == _grabAnticAttack)
             {
                 Player playerHit = attackResult.Victim as Player;
@@ -579,8 +580,8 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
                 }
             }
 
-            if ((attackResult.Result == AttackResult.Outcome.Hit)
-                || (attackResult.Result == AttackResult.Outcome.Block))
+            if ((attackResult.Result == (int)CalteRia.Damage.AttackResultType.Hit)
+                || (attackResult.Result == (int)AttackResultTypeEx.Blocked))
             {
                 // A swing that hits or is blocked freezes the boss and the held player together.
                 // The held player also takes the attack's damage directly, but only while the
@@ -820,7 +821,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
         // the message.
         if (NetworkManagerBase.Singleton.IsConnected && _grabTarget.HasAuthority)
         {
-            SendMessage(this, (int)CharacterMessage.Thrown,
+            SendMessage(this, (int)GameNetworkMessageType.CharacterThrown,
                            new CharacterThrownExtraInfo(_grabTarget,
                                direction,
                                Position + delta,
@@ -834,7 +835,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
 
         switch (messageType)
         {
-            case (int)CharacterMessage.SpawnedObject:
+            case (int)GameNetworkMessageType.ActorSpawned:
                 {
                     // Replays the authority's spawn with the same id. Passing false keeps it from
                     // being sent again.
@@ -847,7 +848,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
                     break;
                 }
 
-            case (int)CharacterMessage.SpawnedObjectToGrab:
+            case (int)GameNetworkMessageType.ActorSpawnedToGrab:
                 {
                     OwnedActorSpawnedExtraInfo ep = (OwnedActorSpawnedExtraInfo)param;
 
@@ -876,7 +877,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
                     break;
                 }
 
-            case (int)CharacterMessage.Thrown:
+            case (int)GameNetworkMessageType.CharacterThrown:
                 {
                     CharacterThrownExtraInfo ep = (CharacterThrownExtraInfo)param;
                     Character attacker = (Character)ep.GameObject;
@@ -974,7 +975,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
 
             if (HasAuthority && replicate)
             {
-                SendMessage(this, (int)CharacterMessage.SpawnedObject,
+                SendMessage(this, (int)GameNetworkMessageType.ActorSpawned,
                     new ActorSpawnedExtraInfo(
                         rat.Id, rat.Position, Vector3.UnitX * rat.HorizontalValue, 0));
             }
@@ -1009,7 +1010,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
 
             rat.BiteGrabPlayer(player);
 
-            SendMessage(this, (int)CharacterMessage.SpawnedObjectToGrab,
+            SendMessage(this, (int)GameNetworkMessageType.ActorSpawnedToGrab,
                 new OwnedActorSpawnedExtraInfo(player.PInfo.PlayerID, rat.Id, player.Position, Vector3.UnitX * HorizontalValue)
             );
 
@@ -2009,7 +2010,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
                                 if ((gInfo.SelectedCharacter <= CharacterManager.Singleton.Characters.Count)
                                     && CharacterManager.Singleton.Characters[(int)gInfo.SelectedCharacter].InternalName == "Splinter")
                                 {
-                                    AchievementManagerBase.Singleton.UnlockAchievement((int)Paris.AchievementID.SplinterOnSquizzedTail,
+                                    AchievementManagerBase.Singleton.UnlockAchievement((int)global::Paris.AchievementID.SplinterOnSquizzedTail,
                                         gInfo.Save as StatsAchievementsSave);
                                 }
                             }

@@ -228,7 +228,7 @@ namespace Paris.Game.Actor
       int totalWeight = SpecialBlastRandomWeight + SpecialChargeRandomWeight;
       float blastWeight = (float)SpecialBlastRandomWeight / Math.Max(totalWeight, 1);
 
-      byte chargeAction = (byte)EnemyAction.Charge;
+      byte chargeAction = (byte)BossHenchmanAction.Charge;
       if (DisableCharge)
       {
         chargeAction = (byte)RocksteadyAction.GrenadeRain; // use other action
@@ -245,7 +245,7 @@ namespace Paris.Game.Actor
 
       // This only applies to a real charge. With DisableCharge set, chargeAction is already
       // GrenadeRain.
-      if (_specialCurrent == (byte)EnemyAction.Charge && !IsChargeReady())
+      if (_specialCurrent == (byte)BossHenchmanAction.Charge && !IsChargeReady())
       {
         _specialCurrent = (byte)RocksteadyAction.GrenadeRain;
       }
@@ -278,10 +278,10 @@ namespace Paris.Game.Actor
           // Assist path: charge at Bebop's target and set _chargePreventUpdateTarget before the
           // base charge starts.
           _chargePreventUpdateTarget = true;
-          base.StartAction((byte)EnemyAction.Charge);
+          base.StartAction((byte)BossHenchmanAction.Charge);
           break;
 
-        case (byte)EnemyAction.Charge:
+        case (byte)BossHenchmanAction.Charge:
           // If Bebop will be free soon enough, target the player closest to the camera center and
           // ask Bebop to join instead of charging alone.
           if (_bebop is not null && _bebop.GetCurrentActionTimeEstimate() < TeamUpWaitForPartnerDuration)
@@ -368,7 +368,7 @@ namespace Paris.Game.Actor
           && _bebop != null
           && _bebop.GetCurrentActionTimeEstimate() < TeamUpWaitForPartnerDuration)
         {
-          StartTeamUpRequest(Messages.BebopRocksteadyKick, _bebop, (byte)EnemyAction.Standard, TeamUpWaitForPartnerDuration, Messages.BebopRocksteadyKick);
+          StartTeamUpRequest(Messages.BebopRocksteadyKick, _bebop, (byte)BossHenchmanAction.StandardAttack, TeamUpWaitForPartnerDuration, Messages.BebopRocksteadyKick);
         }
         else if (IsInChargeAttack && attackResult.Victim is BossHenchman otherBoss && otherBoss.IsInChargeAttack)
         { // Clashing with another charging boss
@@ -384,7 +384,7 @@ namespace Paris.Game.Actor
     {
       // Team-up actions go through this class's StartAction so BebopRocksteadyCharge is handled
       // here.
-      if (action == (byte)RocksteadyAction.BebopRocksteadyCharge || action == (byte)EnemyAction.Standard)
+      if (action == (byte)RocksteadyAction.BebopRocksteadyCharge || action == (byte)BossHenchmanAction.StandardAttack)
       {
         StartAction(action);
       }

@@ -774,7 +774,7 @@ namespace Paris.Game.Actor
 
             switch ((Message)messageType)
             {
-                case Message.ActorSpawned:
+                case (int)GameNetworkMessageType.ActorSpawned:
                     // On a client this mirrors a clone the server spawned, using the server's ID
                     // and position so both sides refer to the same object.
                     if (RemoteRole == NetworkRole.Authority)
@@ -822,7 +822,7 @@ namespace Paris.Game.Actor
 
                 int syncFloats = clone.HorizontalFlipped ? 1 : 0;
                 ActorSpawnedExtraInfo extraInfo = new ActorSpawnedExtraInfo(clone.Id, clone.Position, Vector3.Zero, syncFloats);
-                SendMessage(this, Message.ActorSpawned, extraInfo, true, true);
+                SendMessage(this, (int)GameNetworkMessageType.ActorSpawned, extraInfo, true, true);
             }
 
             return clone;

@@ -262,8 +262,8 @@ namespace Paris.Game.Actor
 
             LinkMessage((int)ENetworkMessage.EForceHorizontalFlipDirection);
             LinkMessage((int)ENetworkMessage.ECancelDelayedAction);
-            LinkMessage((int)ENetworkMessage.EActorThrown);
-            LinkMessage((int)ENetworkMessage.EActorSpawned);
+            LinkMessage((int)GameNetworkMessageType.CharacterThrown);
+            LinkMessage((int)GameNetworkMessageType.ActorSpawned);
         }
 
         protected override void AddStates()
@@ -354,7 +354,7 @@ namespace Paris.Game.Actor
                 {
                     // Only the authority announces the boulder. Proxies spawn theirs from the
                     // EActorSpawned message at 1539.
-                    SendMessage(this, (int)ENetworkMessage.EActorSpawned, new ActorSpawnedExtraInfo(_throwable.Id, _throwable.Position), true);
+                    SendMessage(this, (int)GameNetworkMessageType.ActorSpawned, new ActorSpawnedExtraInfo(_throwable.Id, _throwable.Position), true);
                 }
             }
         }
@@ -862,7 +862,7 @@ namespace Paris.Game.Actor
             {
                 if (_grabTarget.HasAuthority)
                 {
-                    SendMessage(this, (int)ENetworkMessage.EActorThrown, new CharacterThrownExtraInfo(_grabTarget, direction, Position + offset, _playerThrowAttack), true);
+                    SendMessage(this, (int)GameNetworkMessageType.CharacterThrown, new CharacterThrownExtraInfo(_grabTarget, direction, Position + offset, _playerThrowAttack), true);
                 }
             }
         }
@@ -1697,7 +1697,7 @@ namespace Paris.Game.Actor
                         ThrowBoulder();
                     }
                     break;
-                case (int)ENetworkMessage.EActorThrown:
+                case (int)GameNetworkMessageType.CharacterThrown:
                     {
                         var grabMsg = (CharacterThrownExtraInfo)param;
                         var character = (Character)grabMsg.GameObject;
@@ -1719,7 +1719,7 @@ namespace Paris.Game.Actor
 
                         break;
                     }
-                case (int)ENetworkMessage.EActorSpawned:
+                case (int)GameNetworkMessageType.ActorSpawned:
                     {
                         // The authority already spawned its boulder in SpawnThrowable and must not
                         // create a second one.

@@ -16,7 +16,6 @@ using Paris.System.FSM;
 using Paris.System.Utilities;
 using System.Collections.Generic;
 using System.ComponentModel;
-using static CalteRia.Results.EngineResults;
 using BlendState = Microsoft.Xna.Framework.Graphics.BlendState;
 using Vector4 = Microsoft.Xna.Framework.Vector4;
 

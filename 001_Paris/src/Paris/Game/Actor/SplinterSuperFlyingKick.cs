@@ -146,7 +146,7 @@ public class SplinterSuperFlyingKick : Projectile, IFreezable
                         // Only the authority moves to Dead. Other copies just stop animating and
                         // wait for the authority's state.
                         if (HasAuthority)
-                            _fsm.ChangeState((byte)States.ProjectileState.Dead);
+                            _fsm.ChangeState((byte)ProjectileState.Dead);
                         else
                             StopAnimation();
                     }

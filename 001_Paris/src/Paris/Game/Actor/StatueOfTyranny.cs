@@ -514,7 +514,7 @@ public class StatueOfTyranny : Boss {
 		}
 	}
 
-	protected override byte KnockdownKOState => (byte) ActorState.KO;
+	protected override byte KnockdownKOState => (byte)EnemyState.KO;
 
 	/// <summary>
 	/// The boss counts as fully dead once the death FSM reaches Boosting, which
@@ -1714,7 +1714,7 @@ public class StatueOfTyranny : Boss {
 			case StateStep.Destructor:
 				// The snap removes easing residue. It is skipped on KO so death staggering starts
 				// from wherever the slide was interrupted.
-				if(_fsm.NextState != (byte) ActorState.KO) {
+				if(_fsm.NextState != (byte)EnemyState.KO) {
 					Position = _attackPosition;
 				}
 				break;
@@ -1785,12 +1785,12 @@ public class StatueOfTyranny : Boss {
 
 				Position				= ParisMath.Lerp( attackSrc, attackTarget, slideInterp ) - TIARA_SLIDE_ANTIC_OFFSET_LENGTH * attackDir * ( 1.0f - anticT ) - TIARA_SLIDE_BOUNCE_OFFSET_LENGTH * attackDir * bounceInterp;
 				if(bounceInterp >= 1.0f && HasAuthority) {
-					_fsm.ChangeState((byte) ActorState.Idle);
+					_fsm.ChangeState((byte)EnemyState.Idle);
 				}
 				break;
 
 			case StateStep.Destructor:
-				if(_fsm.NextState != (byte) ActorState.KO) {
+				if(_fsm.NextState != (byte)EnemyState.KO) {
 					Position = AttackOriginPosition;
 				}
 				SetAnimationSpeed(1.0f);
@@ -1876,7 +1876,7 @@ public class StatueOfTyranny : Boss {
 			case StateStep.Destructor:
 				// Snaps to the scream spot unless the next state is KO, so a death slide starts
 				// where the body actually was.
-				if ( _fsm.NextState != (byte) ActorState.KO ) {
+				if ( _fsm.NextState != (byte)EnemyState.KO ) {
 					Position = _attackPosition;
 				}
 				break;
@@ -1994,7 +1994,7 @@ public class StatueOfTyranny : Boss {
 				break;
 
 			case StateStep.Destructor:
-				if ( _fsm.NextState != (byte) ActorState.KO ) {
+				if ( _fsm.NextState != (byte)EnemyState.KO ) {
 					Position = AttackOriginPosition + SleepModeOffset;
 				}
 				break;
@@ -2047,7 +2047,7 @@ public class StatueOfTyranny : Boss {
 						Position				= ParisMath.Lerp( inTargetSrc, inSrc, slideInInterp ) - BALLISTIC_SLIDE_IN_BRAKE_OFFSET * releasingLoopOffset;
 
 						if ( releasingLoopOffset >= 1.0f && HasAuthority ) {
-							_fsm.ChangeState( (byte) ActorState.Idle );
+							_fsm.ChangeState( (byte)EnemyState.Idle );
 						}
 					}
 					else {
@@ -2061,7 +2061,7 @@ public class StatueOfTyranny : Boss {
 
 			case StateStep.Destructor:
 				// Skipped on KO so the death slide begins from the current spot.
-				if ( _fsm.NextState != (byte) ActorState.KO ) {
+				if ( _fsm.NextState != (byte)EnemyState.KO ) {
 					Position = AttackOriginPosition;
 				}
 				break;

@@ -532,7 +532,7 @@ namespace Paris.Game.Actor
 		{
 			base.AddMessageLinks();
 
-			LinkMessage((int)eEnemyState._BEHAVIOR_STATE_COOLDOWN);
+			LinkMessage((int)GameNetworkMessageType.GrabMiss);
 			LinkMessage((int)eAttackState._ATTACK_STATE_DAMAGE_BLOCK);
 		}
 		public override void Reset()
@@ -772,7 +772,7 @@ namespace Paris.Game.Actor
 		}
 		protected virtual bool ShouldCounterOnHurt()
 		{
-			return (_fsm.IsInState((byte)eEnemyState._ROAMER_STATE_IDLE) || IsInRoamingState || _fsm.IsInState((byte)eEnemyState._BEHAVIOR_STATE_BLOCKING_PROJECTILES));
+			return (_fsm.IsInState((byte)EnemyState.Idle) || IsInRoamingState || _fsm.IsInState((byte)eEnemyState._BEHAVIOR_STATE_BLOCKING_PROJECTILES));
 		}
 		protected virtual void StartCounterOnHurt()
 		{
@@ -1120,7 +1120,7 @@ namespace Paris.Game.Actor
 			//forward the thrown event to clients
 			if(NetworkManagerBase.Singleton.IsConnected && _grabTarget.HasAuthority)
 			{
-				SendMessage(this, (int)eAttackState._ATTACK_STATE_THROW_SUCCESS, 
+				SendMessage(this, (int)GameNetworkMessageType.CharacterThrown, 
 					new CharacterThrownExtraInfo(_grabTarget, direction, Position + throwOffset, throwAttack),
 					true);
 			}
@@ -1162,7 +1162,7 @@ namespace Paris.Game.Actor
 				var extraInfo = (cloneIndex & 0x0F) << 24 |
 				        (seconds & 0x0FF) << 16 | (ms & 0x0FFFF);
 				var spawnParams = new ActorSpawnedExtraInfo(clone.Id, clone.Position, Vector3.Zero, extraInfo);
-				SendMessage(this, (int)eAttackState._ATTACK_STATE_SPAWN_RANGE, spawnParams, true);
+				SendMessage(this, (int)GameNetworkMessageType.ActorSpawned, spawnParams, true);
 			}
 
 			return clone;
@@ -1172,7 +1172,7 @@ namespace Paris.Game.Actor
 			base.ProcessMessage(sender, messageType, param);
 			switch(messageType)
 			{
-				case (int)eEnemyState._BEHAVIOR_STATE_COOLDOWN:
+				case (int)GameNetworkMessageType.GrabMiss:
 					if(HasAuthority)
 					{
 						ChangePattern(BossHenchmanPattern.Roam);
@@ -1182,7 +1182,7 @@ namespace Paris.Game.Actor
 					_fsm.ChangeState((byte)SuperShredderState.GrabAnticRecovery);
 					break;
 
-				case (int)eAttackState._ATTACK_STATE_SPAWN_RANGE:
+				case (int)GameNetworkMessageType.ActorSpawned:
 					if(RemoteRole == NetworkRole.Authority)
 					{
 						var spawnParams = (ActorSpawnedExtraInfo)param;
@@ -1204,7 +1204,7 @@ namespace Paris.Game.Actor
 					_didDamage = true;
 					break;
 
-				case (int)eAttackState._ATTACK_STATE_THROW_SUCCESS:
+				case (int)GameNetworkMessageType.CharacterThrown:
 					{
 						var throwInfo = (CharacterThrownExtraInfo)param;
 						var t = (Character)throwInfo.GameObject;
@@ -1479,7 +1479,7 @@ namespace Paris.Game.Actor
 						else
 						{
 							ChangePattern(BossHenchmanPattern.Roam);
-							_fsm.ChangeState((byte)eEnemyState._ROAMER_STATE_IDLE);
+							_fsm.ChangeState((byte)EnemyState.Idle);
 						}
 					}
 					break;
@@ -1488,7 +1488,7 @@ namespace Paris.Game.Actor
 						//avoid starting the action if the move is disallowed
 						if(!CanShadowLink)
 						{
-							_fsm.ChangeState((byte)eEnemyState._ROAMER_STATE_IDLE);
+							_fsm.ChangeState((byte)EnemyState.Idle);
 							return;
 						}
 
@@ -1630,7 +1630,7 @@ namespace Paris.Game.Actor
 						if (!IsKO)
 						{
 							StopAction();
-							_fsm.ChangeState((byte)eEnemyState._ROAMER_STATE_IDLE);
+							_fsm.ChangeState((byte)EnemyState.Idle);
 						}
 					}
 				}
@@ -1855,7 +1855,7 @@ namespace Paris.Game.Actor
 				case FSM.StateStep.Tick:
 					if(Animator.Finished)
 					{
-						_fsm.ChangeState((int)eEnemyState._ROAMER_STATE_IDLE);
+						_fsm.ChangeState((byte)EnemyState.Idle);
 					}
 					break;
 			}
@@ -2551,7 +2551,7 @@ namespace Paris.Game.Actor
 								//the dash stopped without grabbing, recover
 								if(!_hasGrabbedPlayer)
 								{
-									SendMessage(this, (int)eEnemyState._BEHAVIOR_STATE_COOLDOWN);
+									SendMessage(this, (int)GameNetworkMessageType.GrabMiss);
 									return;
 								}
 							}
@@ -2573,7 +2573,7 @@ namespace Paris.Game.Actor
 						else
 						{
 							//boss doesn't have a target, so let him go back to wherever he need to be
-							SendMessage(this, (int)eEnemyState._BEHAVIOR_STATE_COOLDOWN);
+							SendMessage(this, (int)GameNetworkMessageType.GrabMiss);
 							return;
 						}
 					}
@@ -2602,7 +2602,7 @@ namespace Paris.Game.Actor
 					{
 						//now start the roaming state
 						ChangePattern(BossHenchmanPattern.Roam);
-						_fsm.ChangeState((byte)eEnemyState._ROAMER_STATE_IDLE);
+						_fsm.ChangeState((byte)EnemyState.Idle);
 					}
 					break;
 				case FSM.StateStep.Destructor:
@@ -2638,7 +2638,7 @@ namespace Paris.Game.Actor
 						if(Target == null || _localTimer <= 0.0f)
 						{
 							ChangePattern(BossHenchmanPattern.Roam);
-							_fsm.ChangeState((byte)eEnemyState._ROAMER_STATE_IDLE);
+							_fsm.ChangeState((byte)EnemyState.Idle);
 							return;
 						}
 					}
@@ -2655,7 +2655,7 @@ namespace Paris.Game.Actor
 					//the authority of the target restarts with another approach when nothing was grabbed
 					if(Target == null || (Target.HasAuthority && !_hasGrabbedPlayer))
 					{
-						SendMessage(this, (int)eEnemyState._BEHAVIOR_STATE_COOLDOWN);
+						SendMessage(this, (int)GameNetworkMessageType.GrabMiss);
 					}
 					break;
 				case FSM.StateStep.Destructor:
@@ -2686,7 +2686,7 @@ namespace Paris.Game.Actor
 					{
 						//end move
 						ChangePattern(BossHenchmanPattern.Roam);
-						_fsm.ChangeState((byte)eEnemyState._ROAMER_STATE_IDLE);
+						_fsm.ChangeState((byte)EnemyState.Idle);
 					}
 					break;
 				case FSM.StateStep.Destructor:

@@ -24,7 +24,6 @@ using CalteRia.Context;
 using Vector2 = Microsoft.Xna.Framework.Vector2;
 using Vector3 = Microsoft.Xna.Framework.Vector3;
 
-using ParisMath = Paris.System.Math;
 using Renderer = CalteRia.Graphics.Renderer;
 using CalteRia.Graphics;
 using Microsoft.Xna.Framework.Audio;

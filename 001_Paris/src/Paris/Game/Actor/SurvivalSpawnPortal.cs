@@ -16,7 +16,7 @@ namespace Paris.Game.Actor
 		{
 			base.Reset();
 			// Set as spawn
-			PortalType = Paris.Game.System.SurvivalPortalType.Spawn;
+			PortalType = global::Paris.Game.System.SurvivalPortalType.Spawn;
 		}
 	}
 }

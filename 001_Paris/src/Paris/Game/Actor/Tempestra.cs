@@ -204,7 +204,7 @@ namespace Paris.Game.Actor
 
 		protected override void StartGrudgeReaction()
 		{
-			Paris.System.Utilities.Assert.Throw(HasAuthority, "Non-authoritative behavior change.");
+			global::Paris.System.Utilities.Assert.Throw(HasAuthority, "Non-authoritative behavior change.");
 
 			// Forces replication so peers see the zap start promptly.
 			_forcePacketReplication = true;

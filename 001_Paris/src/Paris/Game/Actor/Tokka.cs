@@ -2,14 +2,12 @@ namespace Paris.Game.Actor
 {
     using Damage;
     using Microsoft.Xna.Framework;
-    using global::Paris.AI;
     using CalteRia;
     using CalteRia.Context;
     using CalteRia.Damage;
     using CalteRia.Physic;
     using CalteRia.Data;
     using CalteRia.Graphics;
-    using global::Paris.Game.Network;
     using global::Paris.System;
     using global::Paris.System.FSM;
     using global::Paris.Game.System;
@@ -84,7 +82,7 @@ namespace Paris.Game.Actor
         [Description("Duration of the Spinning Shell charge attack.")]
         public float SmellyStunDuration { get; set; } = 3f;
 
-        protected override byte KnockdownKOState => (byte)SharedStates.KO;
+        protected override byte KnockdownKOState => (byte)EnemyState.KO;
 
         /// <summary>
         /// Never reports being in knockdown.
@@ -353,7 +351,7 @@ namespace Paris.Game.Actor
                     _smellyStunTimer -= deltaTime;
                     if (_smellyStunTimer <= 0)
                     {
-                        _fsm.ChangeState((byte)MobBossState.Roaming);
+                        _fsm.ChangeState((byte)BossHenchmanState.Roaming);
                     }
                     break;
                 case FSM.StateStep.Destructor:
@@ -464,7 +462,7 @@ namespace Paris.Game.Actor
                 case FSM.StateStep.Tick:
                     if (Animator.Finished)
                     {
-                        _fsm.ChangeState((byte)MobBossState.Roaming);
+                        _fsm.ChangeState((byte)BossHenchmanState.Roaming);
                     }
                     break;
                 case FSM.StateStep.Destructor:

@@ -10,6 +10,7 @@ using CalteRia.Physic;
 using CalteRia.Scene;
 using CalteRia.Types;
 using Paris.Game.Actor.Movement;
+using Paris.Game.Combat;
 using Paris.Game.System;
 using Paris.System.FSM;
 using System;
@@ -27,7 +28,7 @@ namespace Paris.Game.Actor
             /// Numbering continues after the base enemy states so ids don't collide. Custom stays
             /// last for further subclasses.
             /// </summary>
-            PokeAttack = CommonEnemyState.Custom,
+            PokeAttack = EnemySpawnCombatState.Custom,
             Charge,
             RunInCharge,
             ChargeRecovery,
@@ -89,11 +90,11 @@ namespace Paris.Game.Actor
         /// The attack cooldown is paused while charging, so the charge doesn't shorten the next
         /// attack's wait.
         /// </summary>
-        protected override bool CanProcessAttackCooldown => base.CanProcessAttackCooldown && !_fsm.IsInState(TriceratonState.Charge, TriceratonState.RunInCharge);
+        protected override bool CanProcessAttackCooldown => base.CanProcessAttackCooldown && !(_fsm.IsInState((byte)TriceratonState.Charge) || _fsm.IsInState((byte)TriceratonState.RunInCharge));
         /// <summary>
         /// A run-in and a jab start without a combat slot token.
         /// </summary>
-        protected override bool NeedsTokenToAttack => base.NeedsTokenToAttack && !_fsm.IsInState(TriceratonState.RunInCharge, TriceratonState.PokeAttack);
+        protected override bool NeedsTokenToAttack => base.NeedsTokenToAttack && !(_fsm.IsInState((byte)TriceratonState.RunInCharge) || _fsm.IsInState((byte)TriceratonState.PokeAttack));
         protected override bool BuzzOnAttackNotReady => false;
         protected override bool ShouldFaceSeekMovement => false;
         protected override bool CanWallSplat => false;
@@ -194,7 +195,7 @@ namespace Paris.Game.Actor
             {
                 if ( _teleporter.ShouldTeleport )
                 {
-                    _fsm.ChangeState(TriceratonState.TeleportOut); return;
+                    _fsm.ChangeState((byte)TriceratonState.TeleportOut); return;
                 }
             }
         }
@@ -204,12 +205,12 @@ namespace Paris.Game.Actor
             base.OnAttackOutcome(attackResult, attackBoxIndex, vulnerabilityBoxIndex);
             if ( attackResult is not null && attackResult.Victim is not null )
             {
-                if ( attackResult.Result == DamageResult.Impact )
+                if ( attackResult.Result == (int)AttackResultTypeEx.PokeTriggered )
                 {
                     // Jabbing a jumping victim only happens from idle, seeking or roaming, so it
                     // never interrupts another attack. A player victim becomes the forced target
                     // and is faced first.
-                    if ( _fsm.IsInState(CommonEnemyState.Seeking, CommonEnemyState.Roaming, CommonEnemyState.Idle) )
+                    if ( _fsm.IsInState((byte)EnemySpawnCombatState.Seeking) || _fsm.IsInState((byte)EnemySpawnCombatState.Roaming) || _fsm.IsInState((byte)EnemyState.Idle) )
                     {
                         if ( attackResult.Victim is Character victim && victim.IsJumping )
                         {
@@ -218,11 +219,11 @@ namespace Paris.Game.Actor
                                 SetTarget(targetPlayer, true);
                                 Face(Target);
                             }
-                            _fsm.ChangeState(TriceratonState.PokeAttack);
+                            _fsm.ChangeState((byte)TriceratonState.PokeAttack);
                         }
                     }
                 }
-                else if ( attackResult.Result == DamageResult.Graze )
+                else if ( attackResult.Result == (int)AttackResultTypeEx.PokeHurt )
                 {
                     // Position.Y is depth here. The FX sits at the nearer of the two depths, and
                     // the overlap rectangle's Y is mirrored around that depth into a height. The
@@ -241,13 +242,13 @@ namespace Paris.Game.Actor
         public override void DoRunInCharge()
         {
             // The state switches first, so the base call runs while already in RunInCharge.
-            _fsm.ChangeState(TriceratonState.RunInCharge);
+            _fsm.ChangeState((byte)TriceratonState.RunInCharge);
             base.DoRunInCharge();
         }
 
         protected override void SelectDefaultShootState()
         {
-            _fsm.ChangeState(TriceratonState.Shoot);
+            _fsm.ChangeState((byte)TriceratonState.Shoot);
         }
 
         private void SetupHornsAlwaysHurt()
@@ -272,12 +273,12 @@ namespace Paris.Game.Actor
                 // charge if the shoot request failed.
                 if ( _shootAttack!.Depth.IsWithin(depth) && distSqr > _shootMinDistSqr && RequestSlotToken(false) )
                 {
-                    _fsm.ChangeState(TriceratonState.Shoot);
+                    _fsm.ChangeState((byte)TriceratonState.Shoot);
                     return true;
                 }
                 else if ( distSqr > _chargeMinDistSqr && RequestSlotToken(false) )
                 {
-                    _fsm.ChangeState(TriceratonState.Charge);
+                    _fsm.ChangeState((byte)TriceratonState.Charge);
                     return true;
                 }
             }
@@ -291,8 +292,8 @@ namespace Paris.Game.Actor
             // Outside an active encounter, the stampede despawns once it has crossed the screen
             // instead of staying to fight.
             _despawnAfterStampede = !isActiveEncounter;
-            _fsmSpawn.SetState(CommonEnemyState.Custom);
-            _fsm.ChangeState(TriceratonState.Charge);
+            _fsmSpawn.SetState((byte)EnemySpawnState.Count);
+            _fsm.ChangeState((byte)TriceratonState.Charge);
         }
 
         public override void Tick(float deltaTime)
@@ -301,7 +302,7 @@ namespace Paris.Game.Actor
             // Once the charge of a stampede Triceraton made by a boss ends, the body is removed
             // unless it is still one of the boss's active summons. Off screen it despawns quietly;
             // on screen it is killed.
-            if ( _wasStampedeCharge && !_fsm.IsInState(TriceratonState.Charge) && !IsKO && !IsInStateKO && Creator is Boss boss && !boss.ActiveSummons.Contains(this) )
+            if ( _wasStampedeCharge && !_fsm.IsInState((byte)TriceratonState.Charge) && !IsKO && !IsInStateKO && Creator is Boss boss && !boss.ActiveSummons.Contains(this) )
             {
                 if ( !IsVisibleOnScreen )
                 {
@@ -406,7 +407,7 @@ namespace Paris.Game.Actor
                         // always run straight ahead.
                         if ( !_isStampedeCharge && ( Target is null || Target.Position2D == Position2D ) )
                         {
-                            _fsm.ChangeState(TriceratonState.ChargeRecovery);
+                            _fsm.ChangeState((byte)TriceratonState.ChargeRecovery);
                             break;
                         }
                         Face(Target);
@@ -486,7 +487,7 @@ namespace Paris.Game.Actor
                             // has entered the screen and then left it again.
                             if ( _localTimer <= 0.0f && !_despawnAfterStampede )
                             {
-                                _fsm.ChangeState(TriceratonState.ChargeRecovery);
+                                _fsm.ChangeState((byte)TriceratonState.ChargeRecovery);
                                 break;
                             }
                         }
@@ -569,7 +570,7 @@ namespace Paris.Game.Actor
 
                         if ( BodyComponent.HasCollidedWithPlayfieldOnX || BodyComponent.HasCollidedWithPlayfieldOnY || BodyComponent.CameraCollision.X != 0.0f )
                         {
-                            _fsm.ChangeState(TriceratonState.ChargeRecovery);
+                            _fsm.ChangeState((byte)TriceratonState.ChargeRecovery);
                         }
                     }
 
@@ -612,7 +613,7 @@ namespace Paris.Game.Actor
 
                     if ( Animator.Finished )
                     {
-                        _fsm.ChangeState(CommonEnemyState.Idle);
+                        _fsm.ChangeState((byte)EnemyState.Idle);
                     }
 
                     break;
@@ -675,7 +676,7 @@ namespace Paris.Game.Actor
             // Only the authority moves the teleport sequence forward.
             if ( stateStep == FSM.StateStep.Tick && HasAuthority && _teleporter.IsStateTeleportOutDone )
             {
-                _fsm.ChangeState(TriceratonState.TeleportWait);
+                _fsm.ChangeState((byte)TriceratonState.TeleportWait);
             }
         }
 
@@ -684,7 +685,7 @@ namespace Paris.Game.Actor
             _teleporter.StateTeleportWait(stateStep, deltaTime);
             if ( stateStep == FSM.StateStep.Tick && HasAuthority && _teleporter.IsStateTeleportWaitDone )
             {
-                _fsm.ChangeState(TriceratonState.TeleportIn);
+                _fsm.ChangeState((byte)TriceratonState.TeleportIn);
             }
         }
 
@@ -703,7 +704,7 @@ namespace Paris.Game.Actor
                 case FSM.StateStep.Tick:
                     if ( Animator.Finished )
                     {
-                        _fsm.ChangeState(CommonEnemyState.Idle);
+                        _fsm.ChangeState((byte)EnemyState.Idle);
                     }
                     break;
 

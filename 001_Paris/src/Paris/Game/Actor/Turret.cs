@@ -29,7 +29,7 @@ namespace Paris.Game.Actor
             /// The values start at the base State.Custom so they cannot collide with base states.
             /// The trailing Custom leaves room for subclasses to add their own.
             /// </summary>
-            PreAttack = State.Custom,
+            PreAttack = BreakableState.Custom,
             Attack,
             PostAttack,
 
@@ -153,7 +153,7 @@ namespace Paris.Game.Actor
             if (!ContextManager.Singleton.EditorMode && ShouldSurivivalHide)
                 _fsm.SetState((byte)TurretState.SurvivalHidden);
             else
-                _fsm.SetState((byte)State.Idle);
+                _fsm.SetState((byte)BreakableState.Idle);
         }
 
         protected override void AddStates()
@@ -299,7 +299,7 @@ namespace Paris.Game.Actor
                     // With no post-attack animation the turret goes straight back to Idle, which
                     // restarts the AttackDelay countdown.
                     if (Animator.Finished || PostAttackAnimation.IsEmpty)
-                        _fsm.ChangeState((byte)State.Idle);
+                        _fsm.ChangeState((byte)BreakableState.Idle);
                     break;
             }
         }

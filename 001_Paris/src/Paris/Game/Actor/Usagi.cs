@@ -12,7 +12,6 @@ using Paris.Game.System;
 using Paris.System;
 using Paris.System.FSM;
 using System.ComponentModel;
-using static CalteRia.Results.EngineResults;
 
 namespace Paris.Game.Actor;
 

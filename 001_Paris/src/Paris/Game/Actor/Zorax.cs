@@ -493,7 +493,7 @@ namespace Paris.Game.Actor
 
                 if (_stampedeShakeIntervalTimer <= 0)
                 {
-                    Scene2d.Active.ApplyGeneralCameraShake(STAMPEDE_SHAKE_INTENSITY, STAMPEDE_SHAKE_INTERVAL, Paris.System.Input.RumbleLevel.None, Paris.System.Input.ParisInputType.All);
+                    Scene2d.Active.ApplyGeneralCameraShake(STAMPEDE_SHAKE_INTENSITY, STAMPEDE_SHAKE_INTERVAL, global::Paris.System.Input.RumbleLevel.None, global::Paris.System.Input.ParisInputType.All);
                     _stampedeShakeIntervalTimer = STAMPEDE_SHAKE_INTERVAL;
                 }
             }
@@ -1047,7 +1047,7 @@ namespace Paris.Game.Actor
         {
             base.ProcessMessage(sender, messageType, param);
 
-            if (messageType == EnemyActorMessageType.SPAWN_TRICERATON && RemoteRole == Engine.NetworkRole.Authority)
+            if (messageType == (int)GameNetworkMessageType.ActorSpawned && RemoteRole == Engine.NetworkRole.Authority)
             {
                 ActorSpawnedExtraInfo info = (ActorSpawnedExtraInfo)param;
                 SpawnTriceraton(info.ID, info.Position, (info.Direction.X < 0), info.Userdata == 1);
@@ -1065,7 +1065,7 @@ namespace Paris.Game.Actor
             // but its role is not Server, so there is no echo.
             if (Role == Engine.NetworkRole.Authority)
             {
-                SendMessage(this, EnemyActorMessageType.SPAWN_TRICERATON,
+                SendMessage(this, (int)GameNetworkMessageType.ActorSpawned,
                     new ActorSpawnedExtraInfo(spawn.Id, spawn.Position, Vector3.UnitX * spawn.HorizontalValue, isActiveEncounter ? 1 : 0), true, true);
             }
 
@@ -1244,7 +1244,7 @@ namespace Paris.Game.Actor
             base.OnAttackOutcome(attackResult, attackBoxIndex, vulnerabilityBoxIndex);
 
             // If Zorax ends up jumping on a player, he turns around and floats above the player until the player moves away.
-            if (attackResult != null && attackResult.Victim != null && attackResult.Result == AttackResult.CollisionResult.HoppedOn)
+            if (attackResult != null && attackResult.Victim != null && attackResult.Result == (int)AttackResultTypeEx.PokeTriggered)
             {
                 // The poke fires only when Zorax lands on a jumping character while idle or
                 // roaming.
@@ -1265,7 +1265,7 @@ namespace Paris.Game.Actor
                 }
             }
 
-            if (attackResult != null && attackResult.Victim != null && attackResult.Result == AttackResult.CollisionResult.HitBehindBlock)
+            if (attackResult != null && attackResult.Victim != null && attackResult.Result == (int)AttackResultTypeEx.PokeHurt)
             {
                 float attackPosZ = Math.Max(attackResult.Victim.Position.Y, Position.Y);
                 var attackSize = attackResult.Overlap;

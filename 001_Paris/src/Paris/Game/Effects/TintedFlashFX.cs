@@ -73,7 +73,7 @@ namespace Paris.Game.Effects
             _duration = (LoopSetting == LoopType.Loop) ? 0 : _animation.Delay * _animation.Colors.Length;
         }
 
-        public void Start(TintedFlashMode mode, Color color, float? duration, float? interval = null, float? intervalTimeVisible = null)
+        public void Start(TintedFlashMode mode, Color color, float? duration = null, float? interval = null, float? intervalTimeVisible = null)
         {
             if (!Interruptible)
             {
@@ -131,7 +131,7 @@ namespace Paris.Game.Effects
                 if (_duration > 0)
                 {
                     // Example: timer 0.45, Delay 0.1, 4 colours gives 4, clamped to 3.
-                    colorIndex = Paris.ParisMath.Clamp((int)(_timer / _animation.Delay), 0, _animation.Colors.Length - 1);
+                    colorIndex = global::Paris.ParisMath.Clamp((int)(_timer / _animation.Delay), 0, _animation.Colors.Length - 1);
                 }
                 else
                 {

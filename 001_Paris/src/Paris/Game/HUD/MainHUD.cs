@@ -737,7 +737,7 @@ namespace Paris.Game.HUD
             // label refreshes.
             if (m_Hud != null)
             {
-                List<GameObject2d> objects = m_Hud.RecursiveObjectList;
+                List<GameObject2d> objects = m_Hud.RecursiveObjectList.ToList();
 
                 for (int i = 0; i < objects.Count; ++i)
                     objects[i].OnLanguageChanged();
@@ -745,7 +745,7 @@ namespace Paris.Game.HUD
 
             if (m_PauseMenu != null)
             {
-                List<GameObject2d> objects = m_PauseMenu.RecursiveChildren;
+                List<GameObject2d> objects = m_PauseMenu.RecursiveChildren.ToList();
 
                 for (int i = 0; i < objects.Count; ++i)
                     objects[i].OnLanguageChanged();
@@ -877,16 +877,16 @@ namespace Paris.Game.HUD
         {
             base.AddMessageLinks();
 
-            LinkMessage(Message.CutsceneStart);
-            LinkMessage(Message.CutsceneEnd);
-            LinkMessage(Message.CheatApplied);
-            LinkMessage(Message.BossHealth);
-            LinkMessage(Message.LevelComplete);
-            LinkMessage(Message.BalloonMiniGameRestartCount);
-            LinkMessage(Message.EndStage);
-            LinkMessage(Message.ChallengeUpdate);
-            LinkMessage(Message.PowerLevelUp);
-            LinkMessage(Message.SurvivalPerkReward);
+            LinkMessage((int)MessageType.CutsceneStart);
+            LinkMessage((int)MessageType.CutsceneStop);
+            LinkMessage((int)MessageType.Cheat);
+            LinkMessage((int)GameNetworkMessageType.BossHUD);
+            LinkMessage((int)GameNetworkMessageType.LevelCompleted);
+            LinkMessage((int)GameMessageType.UpdateBalloonMiniGame);
+            LinkMessage((int)GameNetworkMessageType.EndStage);
+            LinkMessage((int)GameMessageType.ChallengeUpdate);
+            LinkMessage((int)GameMessageType.PowerLevelUp);
+            LinkMessage((int)GameMessageType.SurvivalShowPerkReward);
             LinkMessage(44);
             LinkMessage(45);
             LinkMessage(107);
@@ -1664,7 +1664,7 @@ namespace Paris.Game.HUD
             if (NetworkManagerBase.Singleton.IsHost)
             {
                 BinaryWriter writer = m_CharContainer.CreateContextMessage((CharacterSelectionContextMessage)ContextMessages.GameOver);
-                NetworkManagerBase.Singleton.PacketMan.Write((byte)NetworkPacketHeader.ContextMessage, writer, true, null);
+                NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketType.ContextMessage, writer, true, null);
             }
         }
 
@@ -1961,7 +1961,7 @@ namespace Paris.Game.HUD
             if (NetworkManagerBase.Singleton.IsHost)
             {
                 BinaryWriter writer = m_CharContainer.CreateContextMessage((CharacterSelectionContextMessage)ContextMessages.ReturnToMap);
-                NetworkManagerBase.Singleton.PacketMan.Write((byte)NetworkPacketHeader.ContextMessage, writer, true, null);
+                NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketType.ContextMessage, writer, true, null);
             }
 
             GameInfo.Singleton.CurrentStageData = null;
@@ -2357,7 +2357,7 @@ namespace Paris.Game.HUD
                 if (NetworkManagerBase.Singleton.IsHost)
                 {
                     BinaryWriter writer = m_CharContainer.CreateContextMessage(CharacterSelectionContextMessage.Custom);
-                    NetworkManagerBase.Singleton.PacketMan.Write((byte)NetworkPacketHeader.ContextMessage, writer, true, null);
+                    NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketType.ContextMessage, writer, true, null);
                 }
             }
         }
@@ -2927,7 +2927,7 @@ namespace Paris.Game.HUD
                     else
                     {
                         if (NetworkManagerBase.Singleton.IsHost)
-                            MessageSystem.Singleton.SendMessage(null, Message.EndStage, null, true, true);
+                            MessageSystem.Singleton.SendMessage(null, (int)GameNetworkMessageType.EndStage, null, true, true);
 
                         m_SentEndStageRequest = true;
                         break;
@@ -3170,7 +3170,7 @@ namespace Paris.Game.HUD
 
             switch (messageType)
             {
-                case Message.CheatApplied:
+                case (int)MessageType.Cheat:
                     {
                         if (param is CheatMessageExtraInfo info)
                         {
@@ -3208,7 +3208,7 @@ namespace Paris.Game.HUD
                         }
                         break;
                     }
-                case Message.BossHealth:
+                case (int)GameNetworkMessageType.BossHUD:
                     {
                         BossHUDMessageExtraInfo info = param as BossHUDMessageExtraInfo;
                         // The gauges react only when BossHUDEnabled and the BossHealthBarOff cheat
@@ -3291,7 +3291,7 @@ namespace Paris.Game.HUD
                         }
                     }
                     break;
-                case Message.ChallengeUpdate:
+                case (int)GameMessageType.ChallengeUpdate:
                     {
                         ChallengeUpdateMessageExtraInfo updateInfo = param as ChallengeUpdateMessageExtraInfo;
 
@@ -3304,7 +3304,7 @@ namespace Paris.Game.HUD
                     }
                     break;
 
-                case Message.PowerLevelUp:
+                case (int)GameMessageType.PowerLevelUp:
                     {
                         LocID description = null;
                         LocID details = null;
@@ -3369,7 +3369,7 @@ namespace Paris.Game.HUD
                         }
                     }
                     break;
-                case Message.SurvivalPerkReward:
+                case (int)GameMessageType.SurvivalShowPerkReward:
                     {
                         SurvivalPerkRewardMessageExtraInfo info = param as SurvivalPerkRewardMessageExtraInfo;
 
@@ -3385,7 +3385,7 @@ namespace Paris.Game.HUD
                         }
                         break;
                     }
-                case Message.LevelComplete:
+                case (int)GameNetworkMessageType.LevelCompleted:
                     m_LevelCompleted = true;
 
                     m_CompletionHUD.CompletionInfo = (LevelCompletedExtraInfo)param;
@@ -3429,7 +3429,7 @@ namespace Paris.Game.HUD
                     }
                     break;
 
-                case Message.BalloonMiniGameRestartCount:
+                case (int)GameMessageType.UpdateBalloonMiniGame:
                     IntNetworkMessageExtraInfo IM = (IntNetworkMessageExtraInfo)param;
 
                     // A negative value hides the title. Values 4 and above show it without a
@@ -3453,14 +3453,14 @@ namespace Paris.Game.HUD
                     }
                     break;
 
-                case Message.EndStage:
+                case (int)GameNetworkMessageType.EndStage:
                     GameInfo.Singleton.OnEndStage();
                     break;
 
-                case Message.CutsceneStart:
+                case (int)MessageType.CutsceneStart:
                     m_CutsceneActive = true;
                     break;
-                case Message.CutsceneEnd:
+                case (int)MessageType.CutsceneStop:
                     m_CutsceneActive = false;
                     break;
             }

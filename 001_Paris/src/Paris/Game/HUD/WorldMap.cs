@@ -1,3 +1,4 @@
+using Paris.Game.Actor;
 using System;
 using System.Linq;
 using System.Diagnostics;
@@ -600,8 +601,8 @@ namespace Paris.Game.HUD
     protected override void AddMessageLinks()
     {
       base.AddMessageLinks();
-      LinkMessage((int) Message.CheatRequest);
-            LinkMessage((int)Message.SideMissionMenu);
+      LinkMessage((int)MessageType.Cheat);
+            LinkMessage((int)GameMessageType.GoToSideMissionMenu);
         }
 
         public override void ProcessMessage(ParisObject sender, int messageType, MessageExtraInfo param)
@@ -609,7 +610,7 @@ namespace Paris.Game.HUD
       base.ProcessMessage(sender, messageType, param);
       switch (messageType)
       {
-        case (int) Message.CheatRequest:
+        case (int)MessageType.Cheat:
           CheatMessageExtraInfo cheatInfo = param as CheatMessageExtraInfo;
           if (cheatInfo != null)
           {
@@ -670,7 +671,7 @@ namespace Paris.Game.HUD
             }
           }
           break;
-        case (int) Message.SideMissionMenu:
+        case (int)GameMessageType.GoToSideMissionMenu:
           // The sender must be a side-mission waypoint; the cast throws otherwise. The menu is
           // filled now and shown after the fade, via _nextState.
           _sideMissionMenuInstigator = (WorldMapSideMissionWaypoint) sender;
@@ -915,7 +916,7 @@ namespace Paris.Game.HUD
                 if (NetworkManagerBase.Singleton.IsHost)
                 {
                     BinaryWriter writer = _charContainer.CreateContextMessage((CharacterSelectionContextMessage)ContextMessages.GoToCharacterSelect);
-                    NetworkManagerBase.Singleton.PacketMan.Write((byte)NetPacket.Type.ContextMessage, writer);
+                    NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketType.ContextMessage, writer, true);
                 }
                 else
                 {
@@ -961,7 +962,7 @@ namespace Paris.Game.HUD
             {
                 BinaryWriter writer = _charContainer.CreateContextMessage((CharacterSelectionContextMessage)ContextMessages.GoToDimensionX);
                 NetworkHelper.WriteGORef(writer, destination);
-                NetworkManagerBase.Singleton.PacketMan.Write((byte)NetPacket.Type.ContextMessage, writer);
+                NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketType.ContextMessage, writer, true);
             }
         }
 
@@ -976,7 +977,7 @@ namespace Paris.Game.HUD
             {
                 BinaryWriter writer = _charContainer.CreateContextMessage((CharacterSelectionContextMessage)ContextMessages.GoToCity);
                 NetworkHelper.WriteGORef(writer, destination);
-                NetworkManagerBase.Singleton.PacketMan.Write((byte)NetPacket.Type.ContextMessage, writer);
+                NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketType.ContextMessage, writer, true);
             }
         }
 
@@ -2817,7 +2818,7 @@ namespace Paris.Game.HUD
                                                     {
                                                         var writer = _charContainer.CreateContextMessage(CharacterSelectionContextMessage.Custom);
                                                         NetworkHelper.Write(writer, menuMove);
-                                                        NetworkManagerBase.Singleton.PacketMan.Write((byte)NetPacket.Type.ContextMessage, writer);
+                                                        NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketType.ContextMessage, writer, true);
                                                     }
                                                 }
                                                 break;
@@ -2832,7 +2833,7 @@ namespace Paris.Game.HUD
                                             {
                                                 var writer = _charContainer.CreateContextMessage(CharacterSelectionContextMessage.Custom);
                                                 NetworkHelper.Write(writer, menuMove);
-                                                NetworkManagerBase.Singleton.PacketMan.Write((byte)NetPacket.Type.ContextMessage, writer);
+                                                NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketType.ContextMessage, writer, true);
                                             }
 
                                             UpdateWaypointInfo();

@@ -115,8 +115,8 @@ public class CharacterSelect : MultiplayerMenuBase
             {
                 NetworkManagerBase.Singleton.Disconnect(false);
                 // We go to first page of main menu cause we got back out of character select
-                GameInfo.Singleton.MainMenuSaveState = (byte) MainMenuLayout.MAIN_MENU_NORMAL;
-                ContextManager.Singleton.SwitchToContext(GameSettings.Singleton.GameContextMainMenu, 1f);
+                GameInfo.Singleton.MainMenuSaveState = (byte)MainMenu.MainMenuStates.MainMenu;
+                ContextManager.Singleton.SwitchToContext(GameSettings.Singleton.GameContextMainMenu, 1f, Color.Black, false, true);
             }
             
             base.Cancel();
@@ -653,9 +653,9 @@ public class CharacterSelect : MultiplayerMenuBase
                         // The main menu page is reset only when the IAP is unlocked.
                         if (BuyIAP.HasUnlockedIAP())
                         {
-                            GameInfo.Singleton.MainMenuSaveState = (byte) MainMenuLayout.MAIN_MENU_NORMAL;
+                            GameInfo.Singleton.MainMenuSaveState = (byte)MainMenu.MainMenuStates.MainMenu;
                         }
-                        ContextManager.Singleton.SwitchToContext(GameSettings.Singleton.GameContextMainMenu, 1f);
+                        ContextManager.Singleton.SwitchToContext(GameSettings.Singleton.GameContextMainMenu, 1f, Color.Black, false, true);
                     }
                 }
                 break;
@@ -687,7 +687,7 @@ public class CharacterSelect : MultiplayerMenuBase
             BinaryWriter writer = _charContainer.CreateContextMessage((CharacterSelectionContextMessage)ContextMessages.MaxPlayersChanged);
             writer.Write((byte)max);
             NetworkManagerBase.Singleton.PacketMan.Write(
-                (byte) CharacterSelectionContainer.ContextMessages.CharacterSelectionMessage, writer);
+                (byte)PacketType.ContextMessage, writer, true);
         }
     }
 
@@ -711,7 +711,7 @@ public class CharacterSelect : MultiplayerMenuBase
             // Received when launching SP. Just start the game.
             case ContextMessages.GoToWorldMap:
             {
-                ContextManager.Singleton.SwitchToContext(GameSettings.Singleton.GameContextWorldMap, 1f);
+                ContextManager.Singleton.SwitchToContext(GameSettings.Singleton.GameContextWorldMap, 1f, Color.Black, false, true);
                 break;
             }
             
@@ -868,7 +868,7 @@ public class CharacterSelect : MultiplayerMenuBase
                     // Written as Int32 to match ReadInt32 on the receiving side.
                     writer1.Write(0);
                     NetworkManagerBase.Singleton.PacketMan.Write(
-                        (byte)CharacterSelectionContainer.ContextMessages.CharacterSelectionMessage, writer1);
+                        (byte)PacketType.ContextMessage, writer1, true);
                     return base.Accept(mouseClick);
                 }
 
@@ -910,7 +910,7 @@ public class CharacterSelect : MultiplayerMenuBase
                                     _charContainer.CreateContextMessage((CharacterSelectionContextMessage)ContextMessages.GoToDimensionSkip);
                                 writer.Write(save.HighestSurvivalLevel);
                                 NetworkManagerBase.Singleton.PacketMan.Write(
-                                    (byte)CharacterSelectionContainer.ContextMessages.CharacterSelectionMessage, writer);
+                                    (byte)PacketType.ContextMessage, writer, true);
                                 return base.Accept(mouseClick);
                             }
                         }
@@ -932,7 +932,7 @@ public class CharacterSelect : MultiplayerMenuBase
         var writer = _charContainer.CreateContextMessage((CharacterSelectionContextMessage)ContextMessages.DimensionLevelChanged);
         writer.Write(level);
         NetworkManagerBase.Singleton.PacketMan.Write(
-            (byte)CharacterSelectionContainer.ContextMessages.CharacterSelectionMessage, writer);
+            (byte)PacketType.ContextMessage, writer, true);
     }
 
     #region LaunchGame
@@ -960,17 +960,17 @@ public class CharacterSelect : MultiplayerMenuBase
             writer5.Write(GameInfo.Singleton.SurvivalInfo.CurrentDimension.Name);
             writer5.Write(playIntro);
             NetworkManagerBase.Singleton.PacketMan.Write(
-                (byte)CharacterSelectionContainer.ContextMessages.CharacterSelectionMessage, writer5);
+                (byte)PacketType.ContextMessage, writer5, true);
         }
         // If we have loaded a save, make sure to go to the WorldMap.
         else if (savecontainsprogress && GameInfo.Singleton.GameMode == GameMode.Story)
         {
-            ContextManager.Singleton.SwitchToContext(GameSettings.Singleton.GameContextWorldMap, 1f);
+            ContextManager.Singleton.SwitchToContext(GameSettings.Singleton.GameContextWorldMap, 1f, Color.Black, false, true);
             
             // This message carries no payload beyond its id.
             var writer2 = _charContainer.CreateContextMessage(CharacterSelectionContextMessage.Custom);
             NetworkManagerBase.Singleton.PacketMan.Write(
-                (byte)CharacterSelectionContainer.ContextMessages.CharacterSelectionMessage, writer2);
+                (byte)PacketType.ContextMessage, writer2, true);
         }
         else
         {
@@ -981,7 +981,7 @@ public class CharacterSelect : MultiplayerMenuBase
             var writer = _charContainer.CreateContextMessage((CharacterSelectionContextMessage)ContextMessages.GoToLevel);
             writer.Write(path);
             NetworkManagerBase.Singleton.PacketMan.Write(
-                (byte) CharacterSelectionContainer.ContextMessages.CharacterSelectionMessage, writer);
+                (byte)PacketType.ContextMessage, writer, true);
         }
     }
 
@@ -1208,7 +1208,7 @@ public class CharacterSelect : MultiplayerMenuBase
             case FSM.StateStep.Constructor:
                 // Character input is off for the whole fade. Exit turns it back on.
                 _charContainer.SetInputEnabled(false);
-                ContextManager.Singleton.RequestFadeOut(0.5f);
+                ContextManager.Singleton.RequestFadeOut(0.5f, Color.Black);
                 _localTimer = 0;
                 break;
             case FSM.StateStep.Tick:

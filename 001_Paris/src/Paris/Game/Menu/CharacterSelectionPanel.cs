@@ -1,3 +1,4 @@
+using CalteRia.Controller;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -741,7 +742,7 @@ namespace Paris.Game.Menu
         {   
             switch (messageType)
             {
-                case Engine.Messaging.MessageTypes.ParisOwner.GOTO_NEXT_MENU:
+                case (int)MessageType.PlayerSpawned:
                     // The score set aside by UseContinue is given back on the next menu step. A
                     // zero score is not restored.
                     if (PlayerInfo != null
@@ -753,7 +754,7 @@ namespace Paris.Game.Menu
                     break;
                 // Only the panel whose player ran short of special points shakes its meter.
                 // Tutorial play skips the sound.
-                case MessageTypes.World.NOT_ENOUGH_NINJA_POWER_POINTS_AVAILABLE:
+                case (int)GameMessageType.NotEnoughNinjaPowerPoints:
                     if ((param == null)
                         || (PlayerInfo != (param as NotEnoughNinjaPowerPointsExtraInfo).PlayerInfo))
                         break;
@@ -761,15 +762,15 @@ namespace Paris.Game.Menu
                     if (!_howToPlayActive)
                         AudioManager.Singleton.PlaySound(_ninjaPowerPointsWarningSound);
                     break;
-                case Engine.Messaging.MessageTypes.ParisOwner.LEVEL_UP:
-                case PlayerHP.RESTORED:
-                case PlayerHP.MAX_CHANGED:
+                case (int)GameMessageType.PowerLevelUp:
+                case (int)GameMessageType.PlayerMutationStart:
+                case (int)GameMessageType.PlayerMutationEnd:
                     if ((_playerInfo == null)
                         || (_player == null))
                         break;
                     // A level-up refreshes the life bar only when it unlocks extra HP. The HP
                     // messages always refresh it.
-                    if ((messageType == Engine.Messaging.MessageTypes.ParisOwner.LEVEL_UP)
+                    if ((messageType == (int)GameMessageType.PowerLevelUp)
                         && ((param == null)
                             || ((param as PowerLevelUpMessageExtraInfo).Type != PowerLevelUnlockType.ExtraHP)))
                         break;

@@ -196,7 +196,7 @@ namespace Paris.Game.Menu
                         // Peers take this byte as their new continue count, so it is the count
                         // after one is spent (3 left sends 2). It is written for either choice.
                         bw.Write((byte)(GameInfo.Singleton.ArcadeContinuesLeft - 1));
-                        NetworkManagerBase.Singleton.PacketMan.Write(PacketType.ContextMessage, bw, true);
+                        NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketType.ContextMessage, bw, true);
                         switch (_continueMenuSelection.Selection)
                         {
                             // Continue
@@ -236,7 +236,7 @@ namespace Paris.Game.Menu
                         {
                             BinaryWriter bw = CreateContextMessage(NetworkMessages.SelectionChange);
                             bw.Write((byte)_continueMenuSelection.Selection);
-                            NetworkManagerBase.Singleton.PacketMan.Write(PacketType.ContextMessage, bw, true);
+                            NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketType.ContextMessage, bw, true);
                         }
                     }
                     break;

@@ -1,3 +1,4 @@
+using CalteRia.Graphics;
 using CalteRia.Menu;
 using CalteRia.Menu.Control;
 using Microsoft.Xna.Framework;
@@ -206,7 +207,7 @@ namespace Paris.Game.Menu
             _blimp.Position = this._blimp.Position.WithX(_blimp.Position.X + (deltaTime * _blimpSpeed));
 
             // The on-screen fast-forward button is shown only for touchscreen input.
-            _fastForwardButton.Visible = Controller != null && Controller.GetControllerType() == Paris.System.Input.ParisInputType.Touch;
+            _fastForwardButton.Visible = Controller != null && Controller.GetControllerType() == global::Paris.System.Input.ParisInputType.Touch;
 
             // Once the stop position is reached, the group is pinned there and only the switch
             // countdown runs.
@@ -222,14 +223,14 @@ namespace Paris.Game.Menu
                     {
                         // Main menu is the default. In mission mode, new unlocks replace it with
                         // the unlock screen.
-                        string nextContext = Paris.Game.Data.GameSettings.Singleton.GameContextMainMenu;
+                        string nextContext = global::Paris.Game.Data.GameSettings.Singleton.GameContextMainMenu;
 
                         if (GameInfo.Singleton.GameMode == GameMode.Story)
                         {
                             SaveGame save = CalteRia.System.PlayerManager.Singleton.LocalHostPlayer.Save as SaveGame;
                             if (save != null)
                             {
-                                if (Paris.Game.System.CharacterManager.Singleton.CheckNewUnlocks(save))
+                                if (global::Paris.Game.System.CharacterManager.Singleton.CheckNewUnlocks(save))
                                 {
                                     nextContext = typeof(CharacterUnlockMenu).AssemblyQualifiedName;
                                 }
@@ -246,11 +247,11 @@ namespace Paris.Game.Menu
                         }
                         else if (GameInfo.Singleton.IsCustomGameMode)
                         {
-                            nextContext = Paris.Game.Data.GameSettings.Singleton.GameContextCustomGameResults;
+                            nextContext = global::Paris.Game.Data.GameSettings.Singleton.GameContextCustomGameResults;
                         }
                         else
                         {
-                            nextContext = Paris.Game.Data.GameSettings.Singleton.GameContextArcadeLeaderboard;
+                            nextContext = global::Paris.Game.Data.GameSettings.Singleton.GameContextArcadeLeaderboard;
                         }
 
                         ContextManager.Singleton.SwitchToContext(nextContext, 1.0f, Color.Black, false, true);

@@ -64,7 +64,7 @@ public class CustomGameConfigMenu
 			CustomGameDipswitchSelectionItem obj = (CustomGameDipswitchSelectionItem)selectionControl.Items[(int)customGameSetting];
 			obj.Value = CustomGameConfig.Singleton.LocalProfile.IsActive(customGameSetting);
 			// Switches snap to the stored value without animating.
-			obj.ApplySwitchAnimation(playAnimations: false);
+			obj.ApplySwitchAnimation(changed: false);
 		}
 	}
 

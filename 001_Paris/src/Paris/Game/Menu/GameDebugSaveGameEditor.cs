@@ -268,7 +268,7 @@ namespace Paris.Game.Menu
 			public override void PressedRight()
 			{
 				StageData stageDataByName = StageList.Singleton.GetStageDataByName(this._info.StageName);
-				Paris.System.Utilities.Assert.Throw(stageDataByName != null, "No match for stage " + this._info.StageName);
+				global::Paris.System.Utilities.Assert.Throw(stageDataByName != null, "No match for stage " + this._info.StageName);
 				// Still returns if the assertion does not stop execution.
 				if (stageDataByName == null)
 				{

@@ -1,4 +1,5 @@
 using System;
+using CalteRia;
 using Microsoft.Xna.Framework;
 using CalteRia.Context;
 using CalteRia.Graphics.Font;
@@ -110,7 +111,7 @@ namespace Paris.Game.Menu
 				_bChangedFilter = true;
 				_nextLeaderboard = GetLeaderboardFromCurrentFilters();
 				UpdatePlayerFilter();
-				_fsm.ChangeState((byte)State.LOAD_LEADERBOARDS);
+				_fsm.ChangeState((byte)States.Init);
 			}
 
 			return false;

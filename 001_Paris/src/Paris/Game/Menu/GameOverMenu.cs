@@ -279,7 +279,7 @@ namespace Paris.Game.Menu
                     BinaryWriter writer = CreateContextMessage(NetworkMessages.SelectionChange);
                     writer.Write(_fsm.CurrentState);
                     writer.Write((byte)_gameOverMenuSelection.Selection);
-                    NetworkManager.Singleton.PacketMan.Write(Engine.System.Networking.NetworkPacketManager.PacketType.MenuContext, writer);
+                    NetworkManager.Singleton.PacketMan.Write((byte)PacketType.ContextMessage, writer, true);
                 }
             }
             else
@@ -499,7 +499,7 @@ namespace Paris.Game.Menu
                             writer.Write((byte)GameInfo.Singleton.ArcadeContinuesLeft);
                             _remainingContinuesValue.Value = GameInfo.Singleton.ArcadeContinuesLeft;
                         }
-                        NetworkManager.Singleton.PacketMan.Write(NetworkPacketManager.PacketType.MenuContext, writer);
+                        NetworkManager.Singleton.PacketMan.Write((byte)PacketType.ContextMessage, writer, true);
                         AcceptContinueSelection();
                     }
                     break;
@@ -518,7 +518,7 @@ namespace Paris.Game.Menu
                     BinaryWriter writer = CreateContextMessage(NetworkMessages.Accept);
                     writer.Write(_fsm.CurrentState);
                     writer.Write((byte)_gameOverMenuSelection.Selection);
-                    NetworkManager.Singleton.PacketMan.Write(NetworkPacketManager.PacketType.MenuContext, writer);
+                    NetworkManager.Singleton.PacketMan.Write((byte)PacketType.ContextMessage, writer, true);
                     AcceptGameOverSelection();
                 }
             }
@@ -663,7 +663,7 @@ namespace Paris.Game.Menu
                         BinaryWriter writer = CreateContextMessage(NetworkMessages.SelectionChange);
                         writer.Write(_fsm.CurrentState);
                         writer.Write((byte)_continueMenuSelection.Selection);
-                        NetworkManager.Singleton.PacketMan.Write(Engine.System.Networking.NetworkPacketManager.PacketType.MenuContext, writer);
+                        NetworkManager.Singleton.PacketMan.Write((byte)PacketType.ContextMessage, writer, true);
                     }
                 }
                 break;

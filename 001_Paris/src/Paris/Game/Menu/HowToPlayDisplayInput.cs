@@ -11,7 +11,6 @@ using Paris.Game.Data;
 using Paris.System.FSM;
 using Paris.System.Input;
 using Microsoft.Xna.Framework;
-using PacketType = CalteRia.System.Networking.NetworkPacketManager.PacketType;
 using StateStep = Paris.System.FSM.FSM.StateStep;
 using CalteRia;
 using CalteRia.Data;

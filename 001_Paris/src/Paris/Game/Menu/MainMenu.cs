@@ -5,6 +5,7 @@ using System.Text;
 using Microsoft.Xna.Framework;
 using CalteRia;
 using CalteRia.Controller;
+using CalteRia.System;
 using CalteRia.Context;
 using CalteRia.System.Input;
 using CalteRia.Menu.Control;
@@ -37,7 +38,6 @@ using Foundation;
 using UIKit;
 using System.Runtime.InteropServices;
 
-using Platform = Paris.StandAlone.Platform;
 
 namespace Paris.Game.Menu
 {
@@ -944,7 +944,7 @@ namespace Paris.Game.Menu
 							case (int)MainMenuItems.SurvivalMode:
 								// Without the Survival pack nothing happens here apart from the
 								// base Accept below.
-								if (DLCManager.Singleton.IsUnlocked((int)DLCPackID.Survival))
+								if (DLCManager.Singleton.IsUnlocked((int)DLCIds.DimensionShellshock))
 								{
 									if (!_showedSurvivalPopupThisSession)
 									{
@@ -1745,7 +1745,7 @@ namespace Paris.Game.Menu
 			switch (stateStep)
 			{
 				case global::Paris.System.FSM.FSM.StateStep.Constructor:
-					ContextManager.Singleton.RequestFadeOut();
+					ContextManager.Singleton.RequestFadeOut(0.5f, Color.Black);
 					_localTimer = 0f;
 					break;
 				case global::Paris.System.FSM.FSM.StateStep.Tick:
@@ -1781,7 +1781,7 @@ namespace Paris.Game.Menu
 
 							AudioManager.Singleton.PreloadMusic("MISC_Menu_Loop", "MISC_Menu_Intro");
 						}
-						ContextManager.Singleton.RequestFadeIn();
+						ContextManager.Singleton.RequestFadeIn(0.5f);
 					}
 					else if (ContextManager.Singleton.Fadestate == FadeState.FadedIn)
 					{
@@ -2230,6 +2230,168 @@ namespace Paris.Game.Menu
 					break;
 				case global::Paris.System.FSM.FSM.StateStep.Render:
 					_turtleLair.Render();
+					break;
+			}
+		}
+
+		/// <summary>
+		/// The controls page opened from Options. A touch controller edits the on-screen pad and
+		/// buttons; any other controller lists the Player actions, and Accept starts a countdown
+		/// during which the next button (or two buttons together, as a combo) is bound to the
+		/// selected action. Returning from a popup keeps the lists as they were.
+		/// </summary>
+		public void StateButtonConfig(global::Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
+		{
+			bool isTouch = Controller != null && Controller.GetControllerType() == ParisInputType.Touch;
+			switch (stateStep)
+			{
+				case global::Paris.System.FSM.FSM.StateStep.Constructor:
+					_optionsSelection.Visible = false;
+					if (isTouch)
+					{
+						if (_fsm.PreviousState != (int)MainMenuStates.WaitForPopup)
+						{
+							SetupTouchConfigSelection();
+							RefreshCustomTouchValues();
+						}
+						_dpadConfigSelection.Visible = true;
+						_actionsConfigSelection.Visible = true;
+						_resetCustomTouchToDefault.Visible = true;
+						_menu.Focus = _dpadConfigSelection;
+						ActiveButtons = MenuButtons.Back;
+					}
+					else
+					{
+						if (_fsm.PreviousState != (int)MainMenuStates.WaitForPopup)
+						{
+							SetupButtonConfigSelection();
+						}
+						_buttonConfigSelection.Visible = true;
+						_menu.Focus = _buttonConfigSelection;
+						ActiveButtons = MenuButtons.Accept | MenuButtons.Back | MenuButtons.MenuActionX;
+					}
+					break;
+				case global::Paris.System.FSM.FSM.StateStep.Tick:
+					_menusBackTouchButton.Visible = !_buttonConfigCountdownActive;
+					_menusBackTouchButton.Position2D = new Microsoft.Xna.Framework.Vector2(435, 225);
+					_menusBackTouchButton.Interactable = !GameContextManager.Singleton.MultiDash.HasFocus;
+					if (_buttonConfigCountdownActive)
+					{
+						TickButtonConfigCountdown(deltaTime);
+					}
+					break;
+				case global::Paris.System.FSM.FSM.StateStep.Render:
+					if (isTouch)
+					{
+						RenderVirtualInputs();
+					}
+					break;
+				case global::Paris.System.FSM.FSM.StateStep.Destructor:
+					if (_buttonConfigCountdownActive)
+					{
+						StopButtonConfigCountdown();
+					}
+					if (_fsm.NextState != (int)MainMenuStates.WaitForPopup)
+					{
+						_buttonConfigSelection.Visible = false;
+						_dpadConfigSelection.Visible = false;
+						_actionsConfigSelection.Visible = false;
+						_resetCustomTouchToDefault.Visible = false;
+						_optionsSelection.Visible = true;
+					}
+					break;
+			}
+		}
+
+		/// <summary>
+		/// Counts down the binding window. The first button pressed is held; a second button
+		/// pressed while it is held binds both as a combo, and releasing it alone binds it by
+		/// itself. Nothing is bound if the countdown runs out.
+		/// </summary>
+		private void TickButtonConfigCountdown(float deltaTime)
+		{
+			var item = (InputActionSelectionItem)_buttonConfigSelection.SelectedItem;
+			_buttonConfigCountdownTimer -= deltaTime;
+			item.CountdownTimer = Math.Max(_buttonConfigCountdownTimer, 0f);
+			if (_buttonConfigCountdownTimer <= 0f)
+			{
+				StopButtonConfigCountdown();
+				return;
+			}
+
+			ParisInputType inputType = Controller.GetControllerType();
+			List<InputData> inputs = null;
+			for (int button = 0; button < (int)ParisButton.Count; ++button)
+			{
+				if (button == _buttonConfigHeldButton
+					|| !InputManagerBase.Singleton.IsButtonJustPressed(inputType, (ParisButton)button))
+				{
+					continue;
+				}
+				if (_buttonConfigHeldButton < 0)
+				{
+					_buttonConfigHeldButton = button;
+				}
+				else
+				{
+					inputs = new List<InputData>();
+					AddInputBindingToList(inputs, _buttonConfigHeldButton, InputData.ComboGroup.ComboGroup1);
+					AddInputBindingToList(inputs, button, InputData.ComboGroup.ComboGroup1);
+				}
+				break;
+			}
+
+			if (inputs == null && _buttonConfigHeldButton >= 0
+				&& !InputManagerBase.Singleton.IsButtonPressed(inputType, (ParisButton)_buttonConfigHeldButton))
+			{
+				inputs = new List<InputData>();
+				AddInputBindingToList(inputs, _buttonConfigHeldButton, InputData.ComboGroup.None);
+			}
+
+			if (inputs != null)
+			{
+				item.Action.ReplaceCustomization(inputs);
+				_buttonConfigChanged = true;
+				StopButtonConfigCountdown();
+			}
+		}
+
+		/// <summary>
+		/// The custom game dipswitches, shown with the local profile's values. MenuActionStart saves
+		/// them and starts the game; Back returns to the arcade menu.
+		/// </summary>
+		public void StateCustomGameConfig(global::Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)
+		{
+			switch (stateStep)
+			{
+				case global::Paris.System.FSM.FSM.StateStep.Constructor:
+					_customGameConfigSelection.Parent.Visible = true;
+					_customGameConfigMenu.RefreshSettingValues(_customGameConfigSelection);
+					_customGameConfigMenu.HasChanged = false;
+					_customGameConfigSelection.ResetSelection();
+					_customGameConfigSelection.CursorColor = GameColors.GetMenuSelectionColor(_customGameConfigSelection.Selection);
+					_customGameConfigMenu.Show(Controller, _customGameConfigSelection);
+					_menu.Focus = _customGameConfigSelection;
+					RefreshCustomGameConfigDescription();
+					ActiveButtons = MenuButtons.Accept | MenuButtons.Back | MenuButtons.MenuStart;
+					break;
+				case global::Paris.System.FSM.FSM.StateStep.Tick:
+					_menusBackTouchButton.Visible = true;
+					_menusBackTouchButton.Position2D = new Microsoft.Xna.Framework.Vector2(435, 225);
+					_menusBackTouchButton.Interactable = !GameContextManager.Singleton.MultiDash.HasFocus;
+					_customGameAcceptTouch.Visible = Controller != null && Controller.GetControllerType() == ParisInputType.Touch;
+					_customGameLock.Visible = !BuyIAP.HasUnlockedIAP();
+					if (_customGameConfigSelection.HasChanged)
+					{
+						RefreshCustomGameConfigDescription();
+					}
+					break;
+				case global::Paris.System.FSM.FSM.StateStep.Destructor:
+					_customGameConfigSelection.Parent.Visible = false;
+					_customGameAcceptTouch.Visible = false;
+					_customGameLock.Visible = false;
+					ActiveButtons = MenuButtons.Accept | MenuButtons.Back;
+					_menu.Focus = null;
 					break;
 			}
 		}

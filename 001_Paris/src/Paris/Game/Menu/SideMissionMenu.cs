@@ -1,3 +1,4 @@
+using CalteRia.System;
 using System.Collections.Generic;
 
 using Microsoft.Xna.Framework;

@@ -539,7 +539,7 @@ namespace Paris.Game.Menu
                         // The state is written before Skip() changes it, so receivers get
                         // Animating and run the same skip.
                         writer.Write(_fsm.CurrentState);
-                        NetworkManagerBase.Singleton.PacketMan.Write((byte)NetworkMessage.Context, writer);
+                        NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketType.ContextMessage, writer, true);
 
                         Skip();
 
@@ -549,7 +549,7 @@ namespace Paris.Game.Menu
                 {
                     var writer = CreateContextMessage(NetworkMessages.TryAgain);
                     writer.Write(_fsm.CurrentState);
-                    NetworkManagerBase.Singleton.PacketMan.Write((byte)NetworkMessage.Context, writer);
+                    NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketType.ContextMessage, writer, true);
 
                     TryAgain();
                 }
@@ -569,7 +569,7 @@ namespace Paris.Game.Menu
                     {
                         var writer = CreateContextMessage(NetworkMessages.Skip);
                         writer.Write(_fsm.CurrentState);
-                        NetworkManagerBase.Singleton.PacketMan.Write((byte)NetworkMessage.Context, writer);
+                        NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketType.ContextMessage, writer, true);
 
                         Skip();
                     }
@@ -578,7 +578,7 @@ namespace Paris.Game.Menu
                 {
                     var writer = CreateContextMessage(NetworkMessages.Abandon);
                     writer.Write(_fsm.CurrentState);
-                    NetworkManagerBase.Singleton.PacketMan.Write((byte)NetworkMessage.Context, writer);
+                    NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketType.ContextMessage, writer, true);
 
                     Abandon();
                 }

@@ -171,7 +171,7 @@ namespace Paris.Game.Menu
                         _paletteSquare.Palette = playerCharacter.SurvivalPalette5;
                         break;
                     default:
-                        Paris.System.Utilities.Fail.Throw("Unsupported");
+                        global::Paris.System.Utilities.Fail.Throw("Unsupported");
                         break;
                 }
                 _paletteSquare.Visible = true;

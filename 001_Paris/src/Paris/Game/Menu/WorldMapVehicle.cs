@@ -216,8 +216,8 @@ namespace Paris.Game.Menu
                         if (force || (CurrentWaypoint.PathLink[(int)dir].IsValid && !CurrentWaypoint.IsLinkLocked[(int)dir])) {
                             startPoint = CurrentWaypoint.PathLink[(int)dir];
                             _dir = dir;
-                            WorldMapPathLink linkB;
-                            canMove = CurrentWaypoint.GetLinkedWaypoint(dir, out _nextWaypoint, out linkB);
+                            WorldMapPathLink linkB = null;
+                            canMove = CurrentWaypoint.GetLinkedWaypoint(dir, ref _nextWaypoint, ref linkB);
 
                             // Later input is compared against this direction to decide between
                             // forward and backward.
@@ -580,7 +580,7 @@ namespace Paris.Game.Menu
                     foreach (var destWp in _blimpZone.Destinations) {
                         // Nodes in state None are skipped. Returning false after a snap tells the
                         // caller the move ended on a waypoint.
-                        if (destWp.State != WorldMapNodeState.None && Vector2.DistanceSquared(destWp.Position2D, Position2D) < 16f) {
+                        if (destWp.State != WorldMapWaypoint.LockState.Locked && Vector2.DistanceSquared(destWp.Position2D, Position2D) < 16f) {
                             SetCurrentWaypoint(destWp);
                             return false;
                         }
@@ -588,7 +588,7 @@ namespace Paris.Game.Menu
 
                     foreach (var n in _blimpZone.TransitionWaypoints) {
                         if (n.Object is WorldMapWaypoint wp) {
-                            if (wp.State != WorldMapNodeState.None && Vector2.DistanceSquared(wp.Position2D, Position2D) < 16f) {
+                            if (wp.State != WorldMapWaypoint.LockState.Locked && Vector2.DistanceSquared(wp.Position2D, Position2D) < 16f) {
                                 // Setting the same transition waypoint again would rerun
                                 // CheckChangeVehicle and toggle the vehicle back.
                                 if (CurrentWaypoint != wp) {

@@ -429,7 +429,7 @@ namespace Paris.Game.System
                 TotalTimeIdle = 0.0f;
                 TotalDestroyedObjects = 0;
                 NetworkManagerBase.Singleton.PacketMan.Write(
-                        (byte)NetValue.PlayerStats,
+                        (byte)PacketType.PlayerInfo,
                         this,
                         true,
                         null

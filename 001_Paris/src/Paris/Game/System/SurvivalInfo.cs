@@ -534,14 +534,14 @@ public class SurvivalInfo
             // as 255 | 256 = 511.
             int value = Math.Min(amount, byte.MaxValue);
             value |= 1 << 8;
-            MessageSystem.Singleton.SendMessage(null, NetworkMessages.IncrementCrystalCount, new IntNetworkMessageExtraInfo(value));
+            MessageSystem.Singleton.SendMessage(null, (int)GameNetworkMessageType.SurvivalCrystalShardsCountChanged, new IntNetworkMessageExtraInfo(value), true, true);
         }
         else
         {
             // This path sends the new total rather than the increment, capped at 255. A count of
             // 250 plus 10 sends 255.
             int value = Math.Min(CrystalShardCount + amount, byte.MaxValue);
-            MessageSystem.Singleton.SendMessage(null, NetworkMessages.IncrementCrystalCount, new IntNetworkMessageExtraInfo(value));
+            MessageSystem.Singleton.SendMessage(null, (int)GameNetworkMessageType.SurvivalCrystalShardsCountChanged, new IntNetworkMessageExtraInfo(value), true, true);
         }
     }
 

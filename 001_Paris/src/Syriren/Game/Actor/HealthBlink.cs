@@ -165,10 +165,10 @@ namespace Paris.Game.Actor
 			{
 				// Death states come before HP. WalkAway always blinks fastest, while FlyAway and
 				// Vanish never blink.
-				if (OwnerBoss.CurrentBossDeathState == Boss.BossDeathState.Staggering)
+				if (OwnerBoss.CurrentBossDeathState == (byte)Boss.BossDeathState.Staggering)
 					return (int)HealthBlinkRate.Fastest;
 
-				if (OwnerBoss.CurrentBossDeathState == Boss.BossDeathState.Falling || OwnerBoss.CurrentBossDeathState == Boss.BossDeathState.PostWait)
+				if (OwnerBoss.CurrentBossDeathState == (byte)Boss.BossDeathState.Falling || OwnerBoss.CurrentBossDeathState == (byte)Boss.BossDeathState.PostWait)
 					return (int)HealthBlinkRate.Off;
 
 				// The lowest ratio is checked first, so the settings should satisfy Fastest ≤

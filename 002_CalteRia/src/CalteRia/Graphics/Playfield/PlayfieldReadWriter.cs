@@ -24,7 +24,7 @@ namespace CalteRia.Graphics.Playfield
 
             for (int i = 0; i < layerCount; i++)
             {
-                var tempReader = global::CalteRia.Graphics.BinaryContentManager.Singleton.ReadTypeReader(reader);
+                var tempReader = global::CalteRia.BinaryContentManager.Singleton.ReadTypeReader(reader);
                 object tempObj = null;
                 tempReader.Read(reader, ref tempObj);
 
@@ -81,7 +81,7 @@ namespace CalteRia.Graphics.Playfield
 
             foreach (var layer in playfield.LayerList)
             {
-                var tempReader = global::CalteRia.Graphics.BinaryContentManager.Singleton.FindCreateReadWriter(layer.ContentType);
+                var tempReader = global::CalteRia.BinaryContentManager.Singleton.FindCreateReadWriter(layer.ContentType);
                 tempReader.Write(writer, layer, writeType);
             }
         }

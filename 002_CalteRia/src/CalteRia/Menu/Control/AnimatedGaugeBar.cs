@@ -12,7 +12,6 @@ namespace CalteRia.Menu.Control
     using global::CalteRia.Graphics.Animations;
     using global::System.ComponentModel;
     using global::CalteRia.Context;
-    using global::CalteRia.Menu.Editor;
     using Paris;
 
     /// <summary>

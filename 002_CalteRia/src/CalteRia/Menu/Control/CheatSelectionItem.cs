@@ -159,7 +159,7 @@ namespace CalteRia.Menu.Control
         public void DoAction()
         {
             int val = _val;            
-            MessageSystem.Singleton.SendMessage(null, MessageType.Cheat, new CheatMessageExtraInfo(_id, val), false);
+            MessageSystem.Singleton.SendMessage(null, (int)MessageType.Cheat, new CheatMessageExtraInfo(_id, val), false);
 
             // Set after sending, so JustActivated reports this activation until someone reads it.
             _justActivated = true;

@@ -223,7 +223,7 @@ namespace CalteRia.System.Achievements
         {
             switch (messageType)
             {
-                case (int)Messaging.MessageTypes.PlayerCompletedZone:
+                case (int)Messaging.MessageType.PlayerCompletedZone:
                     {
                         UpdateAchievements(typeof(StatAchievementInfo));
                         break;

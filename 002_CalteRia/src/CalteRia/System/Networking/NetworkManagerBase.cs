@@ -1080,12 +1080,12 @@ namespace CalteRia.System.Networking
 				{
 					// Sent reliably to the host only. The flag is cleared so the request goes out
 					// once.
-					Singleton.PacketMan.Write(PacketClassificationType.SyncGameRequest, null, true, Singleton.Host);
+					Singleton.PacketMan.Write((byte)PacketType.SyncGameRequest, null, true, Singleton.Host);
 					ShouldRequestSyncGame = false;
 				}
 
 				// Mark end of frame
-				Singleton.PacketMan.Write(PacketClassificationType.EOF, null, false, null);
+				Singleton.PacketMan.Write((byte)PacketType.EOF, null, false, null);
 
 				// Handle pending prepare join
 				if (PacketPrepareJoinGame.JoinReady && !PacketPrepareJoinGame.JoinDisabled)
@@ -1130,7 +1130,7 @@ namespace CalteRia.System.Networking
 				if (_pingRateLimiter.Tick(deltaTime) && HasRemotePlayers)
 				{
 					_pingRateLimiter.Increment();
-					Singleton.PacketMan.Write(PacketClassificationType.Ping, PacketPing.PingType.Request, false, null);
+					Singleton.PacketMan.Write((byte)PacketType.Ping, PacketPing.PingType.Request, false, null);
 				}
 
 				PacketPing.ParseQueue();
@@ -1150,7 +1150,7 @@ namespace CalteRia.System.Networking
 			while (_approvedGuestRequestsReadyToSend.Count > 0)
 			{
 				KeyValuePair<NetworkUserInfo, InputHandlePair> readyToSave = _approvedGuestRequestsReadyToSend.Dequeue();
-				PacketMan.Write(PacketClassificationType.RequestGuestJoin, new PacketRequestGuestJoin.RequestJoinInfo(readyToSave.Value.InputType, readyToSave.Value.InputHandle, PacketRequestGuestJoin.GuestRequestType.HostAccept), true, readyToSave.Key);
+				PacketMan.Write((byte)PacketType.RequestGuestJoin, new PacketRequestGuestJoin.RequestJoinInfo(readyToSave.Value.InputType, readyToSave.Value.InputHandle, PacketRequestGuestJoin.GuestRequestType.HostAccept), true, readyToSave.Key);
 			}
 
 			RefreshFriendsLobbies(deltaTime);
@@ -1204,7 +1204,7 @@ namespace CalteRia.System.Networking
 					if (needChange.Count > 0)
 					{
 						foreach(PlayerInfo player in needChange)
-							PacketMan.Write(PacketClassificationType.NetworkChannel, player.NetInfo, true, player.NetInfo);
+							PacketMan.Write((byte)PacketType.NetworkChannel, player.NetInfo, true, player.NetInfo);
 
 						// The limiter is counted only when packets were sent.
 						_validateChannelsRateLimiter.Increment();
@@ -1272,7 +1272,7 @@ namespace CalteRia.System.Networking
 			// not end.
 			while (!syncExport.Done)
 			{
-				Singleton.PacketMan.Write(PacketClassificationType.SyncGame, syncExport, true, user); 
+				Singleton.PacketMan.Write((byte)PacketType.SyncGame, syncExport, true, user); 
 			}
 		}
 

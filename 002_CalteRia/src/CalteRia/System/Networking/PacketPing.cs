@@ -52,7 +52,7 @@ namespace CalteRia.System.Networking
             {
                 PingRequest pr = _queue.Dequeue();
                 // Each reply goes only to the user who sent the request.
-                NetworkManagerBase.Singleton.PacketMan.Write((byte)NetworkManager.PacketType.Ping, pr, false, pr.User);
+                NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketType.Ping, pr, false, pr.User);
             }
         }
 

@@ -17,7 +17,7 @@ namespace CalteRia.System.Networking
             {
                 if (NetworkManagerBase.Singleton.IsHost)
                 {
-                    MessageSystem.Singleton.SendMessage(null, (int)NetworkCommand.GameStart);
+                    MessageSystem.Singleton.SendMessage(null, (int)MessageType.GameStart);
                 }
 
                 return false;

@@ -12,6 +12,12 @@ namespace CalteRia.System.TypeConverters
 	{
 		private object _value;
 
+		public ItemPropertyDescriptor(string name, object value)
+			: base(name, null)
+		{
+			_value = value;
+		}
+
 		public override bool IsReadOnly
 		{
 			get

@@ -38,7 +38,7 @@ namespace Paris.System.Helper
             return (float)retVal;
         }
 
-        public static float EaseInOut(double start, double end, double linearStep, EasingType easeInType, EasingType easeOutType)
+        public static float EaseInOut(double start, double end, double linearStep, EasingType easeInType = EasingType.Quadratic, EasingType easeOutType = EasingType.Quadratic)
         {
             float easeInOut = EaseInOut(linearStep, easeInType, easeOutType);
             double step = (end - start) * easeInOut;
@@ -96,7 +96,7 @@ namespace Paris.System.Helper
             return linearStep < 0.5 ? EaseInOut(linearStep, easeInType) : EaseInOut(linearStep, easeOutType);
         }
 
-        public static float EaseInOut(double linearStep, EasingType type)
+        public static float EaseInOut(double linearStep, EasingType type = EasingType.Quadratic)
         {
             switch (type)
             {

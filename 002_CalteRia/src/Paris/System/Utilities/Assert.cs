@@ -15,5 +15,16 @@ namespace Paris.System.Utilities
                 Fail.Throw(message);
             }
         }
+
+        /// <summary>
+        /// The message is a composite format filled with args, built only when the check fails.
+        /// </summary>
+        public static void Throw(bool condition, string format, params object[] args)
+        {
+            if (!condition)
+            {
+                Fail.Throw(format, args);
+            }
+        }
     }
 }

@@ -16,5 +16,13 @@ namespace Paris.System.Utilities
             Console.WriteLine("FAIL : " + message);
 #endif
         }
+
+        /// <summary>
+        /// The message is a composite format filled with args.
+        /// </summary>
+        public static void Throw(string format, params object[] args)
+        {
+            Throw(string.Format(format, args));
+        }
     }
 }

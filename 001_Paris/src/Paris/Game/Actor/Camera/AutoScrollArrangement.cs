@@ -27,7 +27,7 @@ public class AutoScrollLayerChange
     [BrowsableAttribute(false)]
     public Vector2 Offset { get; set; }
     
-    [System.Xml.Serialization.XmlIgnore]
+    [global::System.Xml.Serialization.XmlIgnore]
     public float OffsetX
     {
         get => Offset.X;
@@ -35,7 +35,7 @@ public class AutoScrollLayerChange
         set => Offset = Offset.WithX(value);
     }
 
-    [System.Xml.Serialization.XmlIgnore]
+    [global::System.Xml.Serialization.XmlIgnore]
     public float OffsetY
     {
         get => Offset.Y;
@@ -47,14 +47,14 @@ public class AutoScrollLayerChange
     [BrowsableAttribute(false)]
     public Vector2 RepeatDirection { get; set; }
 
-    [System.Xml.Serialization.XmlIgnore]
+    [global::System.Xml.Serialization.XmlIgnore]
     public float RepeatDirectionX
     {
         get => RepeatDirection.X;
         set => RepeatDirection = RepeatDirection.WithX(value);
     }
 
-    [System.Xml.Serialization.XmlIgnore]
+    [global::System.Xml.Serialization.XmlIgnore]
     public float RepeatDirectionY
     {
         get => RepeatDirection.Y;

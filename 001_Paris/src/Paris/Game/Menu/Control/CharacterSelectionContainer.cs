@@ -211,7 +211,7 @@ namespace Paris.Game.Menu.Control
 
 				BinaryWriter packet = CreateContextMessage(CharacterSelectionContextMessage.CancelCharacterSelection);
 				packet.Write(player.PlayerID);
-				NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketTypes.CharacterSelectionContext, packet, true);
+				NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketType.ContextMessage, packet, true);
 			}
 		}
 
@@ -221,7 +221,7 @@ namespace Paris.Game.Menu.Control
 
 			BinaryWriter packet = CreateContextMessage(CharacterSelectionContextMessage.CancelPaletteSelection);
 			packet.Write(player.PlayerID);
-			NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketTypes.CharacterSelectionContext, packet, true);
+			NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketType.ContextMessage, packet, true);
 		}
 
 		private void ConfirmCharacter(int index, int palette)
@@ -251,7 +251,7 @@ namespace Paris.Game.Menu.Control
 				packet.Write((byte)_panels[index].CurrentSelection);
 				packet.Write((byte)palette);
 
-				NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketTypes.CharacterSelectionContext, packet, true);
+				NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketType.ContextMessage, packet, true);
 				SetCharacter(index, _panels[index].CurrentSelection);
 				SetPalette(index, palette);
 			}
@@ -269,7 +269,7 @@ namespace Paris.Game.Menu.Control
 				packet.Write(SettingsSaveGame.StaticForceClassicPalette);
 				
 
-				NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketTypes.CharacterSelectionContext, packet, true);
+				NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketType.ContextMessage, packet, true);
 				SetCharacter(index, _panels[index].CurrentSelection);
 				SetPalette(index, palette);
 			}
@@ -404,7 +404,7 @@ namespace Paris.Game.Menu.Control
 				packet.Write(player.PlayerID);
 				packet.Write((byte)_panels[player.PlayerID].CurrentSelection);
 
-				NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketTypes.CharacterSelectionContext, packet, false);
+				NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketType.ContextMessage, packet, false);
 			}
 		}
 
@@ -418,7 +418,7 @@ namespace Paris.Game.Menu.Control
 				packet.Write(player.PlayerID);
 				packet.Write((byte)_panels[player.PlayerID].CurrentSelection);
 				packet.Write((byte)palette);
-				NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketTypes.CharacterSelectionContext, packet, false);
+				NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketType.ContextMessage, packet, false);
 			}
 		}
 
@@ -431,7 +431,7 @@ namespace Paris.Game.Menu.Control
 				packet.Write(player.PlayerID);
 				packet.Write(_panels[player.PlayerID].ContinueSelection);
 
-				NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketTypes.CharacterSelectionContext, packet, false);
+				NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketType.ContextMessage, packet, false);
 			}
 		}
 
@@ -444,7 +444,7 @@ namespace Paris.Game.Menu.Control
 				packet.Write((byte)index);
 				packet.Write(true);
 				
-				NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketTypes.CharacterSelectionContext, packet, true);
+				NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketType.ContextMessage, packet, true);
 			}
 			else
 			{
@@ -452,7 +452,7 @@ namespace Paris.Game.Menu.Control
 				packet.Write((byte)index);
 				packet.Write(true);
 				
-				NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketTypes.CharacterSelectionContext, packet, true);
+				NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketType.ContextMessage, packet, true);
 			}
 		}
 
@@ -462,7 +462,7 @@ namespace Paris.Game.Menu.Control
 			packet.Write((byte)index);
 			packet.Write(false);
 
-			NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketTypes.CharacterSelectionContext, packet, true);
+			NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketType.ContextMessage, packet, true);
 		}
 
 		public void Tick(float deltaTime)
@@ -503,7 +503,7 @@ namespace Paris.Game.Menu.Control
 				int deniedIndex = _deniedCharacterQueue.Dequeue();
 				BinaryWriter packet = CreateContextMessage(CharacterSelectionContextMessage.CancelCharacterSelection);
 				packet.Write(deniedIndex);
-				NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketTypes.CharacterSelectionContext, packet, true);
+				NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketType.ContextMessage, packet, true);
 			}
 
 			while (_deniedContinueQueue.Count > 0)
@@ -513,7 +513,7 @@ namespace Paris.Game.Menu.Control
 				packet.Write((byte)deniedContinue);
 				packet.Write(false);
 				
-				NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketTypes.CharacterSelectionContext, packet, true);
+				NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketType.ContextMessage, packet, true);
 			}
 
 			while (_acceptedContinueQueue.Count > 0)
@@ -523,7 +523,7 @@ namespace Paris.Game.Menu.Control
 				packet.Write((byte)acceptedContinue);
 				packet.Write(true);
 				
-				NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketTypes.CharacterSelectionContext, packet, true);
+				NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketType.ContextMessage, packet, true);
 			}
 
 			int maxLocalPlayers = PlayerManager.Singleton.GetMaxLocalPlayers();
@@ -675,7 +675,7 @@ namespace Paris.Game.Menu.Control
 		{
 			Renderer renderer = Renderer.Singleton;
 			Vector2 point = new Vector2(10, 10);
-			renderer.DrawText(TextFont.Pixel, point, "Selected Characters", Color.Red, Color.Black);
+			renderer.DrawText(0, point, "Selected Characters", Color.Red, Color.Black);
 			foreach (PlayerInfo player in PlayerManager.Singleton.Players)
 			{
 				GamePlayerInfo gameplayer = (GamePlayerInfo)player;
@@ -684,7 +684,7 @@ namespace Paris.Game.Menu.Control
 					point.Y += 12;
 					string panelUserName = DebugGetPanelDisplayName(player.PlayerID);
 					CharacterInfo info = CharacterManager.Singleton.GetCharacterInfo(player.PlayerID);
-					renderer.DrawText(TextFont.Pixel, point, info.InternalName + ":" + panelUserName, Color.Red, Color.Black);
+					renderer.DrawText(0, point, info.InternalName + ":" + panelUserName, Color.Red, Color.Black);
 				}
 			}
 		}
@@ -802,7 +802,7 @@ namespace Paris.Game.Menu.Control
 					}
 					if (SettingsSaveGame.StaticForceClassicPalette)
 					{
-						palette = CharacterPalettes.ID_CLASSIC;
+						palette = 1;
 					}                    
 					SetPalette(i, palette);
 					PlayerInfo playerInfo = PlayerManager.Singleton.GetPlayerByID(i);

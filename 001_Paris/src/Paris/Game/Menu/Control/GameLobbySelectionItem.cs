@@ -14,6 +14,7 @@ using CalteRia.System.Localisation;
 using CalteRia.System.Networking;
 using Paris.Game.Data;
 using Paris.Game.System;
+using Paris.Game.Menu.System;
 using Paris.System.Helper;
 using Paris.System.Input;
 using System;
