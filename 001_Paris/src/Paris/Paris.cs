@@ -773,7 +773,7 @@ namespace Paris
       _renderer.ClearRenderTarget(_renderer.TouchButtonTarget, Color.Transparent);
       _renderer.ClearRenderTarget(_renderer.FixedTarget, Color.Transparent);
 
-      _renderer.Push(true, Vector2.Zero, _renderer.FixedTarget);
+      _renderer.Push(true, Vector2.Zero, _renderer.FixedTarget, null);
     }
 
     private void EndPlatform() {

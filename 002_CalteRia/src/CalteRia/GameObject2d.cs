@@ -1323,7 +1323,7 @@ namespace CalteRia
             return 0;
         }
 
-        public virtual Rectangle GetAttackBox(int index, bool global = true)
+        public virtual Rectangle GetAttackBox(int index = 0, bool global = true)
         {
             return Rectangle.Empty;
         }

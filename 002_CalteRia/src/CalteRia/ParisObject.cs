@@ -105,7 +105,7 @@ namespace CalteRia
         /// SendMessage - sends the given message to the given recipient. This is the most
         /// common version.
         /// </summary>
-        protected void SendMessage(ParisObject recipient, int messageType, MessageExtraInfo param)
+        protected void SendMessage(ParisObject recipient, int messageType, MessageExtraInfo param = null)
         {
             SendMessage(recipient, messageType, param, false, false);
         }
@@ -116,7 +116,7 @@ namespace CalteRia
         /// (e.g. GUI, audio, etc.) - and so it can be sent immediately.
         /// </summary>
         protected void SendMessage(ParisObject recipient, int messageType,
-            MessageExtraInfo param, bool sendOverNetwork, bool reliable)
+            MessageExtraInfo param, bool sendOverNetwork, bool reliable = true)
         {
             MessageSystem.Singleton.SendMessageTo(this, recipient, messageType, param, sendOverNetwork, reliable);
         }
@@ -125,7 +125,7 @@ namespace CalteRia
         /// SendMessageAll - sends the given message to anyone who subscribed to it. This is the 
         /// most common version.
         /// </summary>
-        protected void SendMessageAll(int messageType, MessageExtraInfo param)
+        protected void SendMessageAll(int messageType, MessageExtraInfo param = null)
         {
             MessageSystem.Singleton.SendMessage(this, messageType, param, false, false);
         }
@@ -136,7 +136,7 @@ namespace CalteRia
         /// simulation (e.g. GUI, audio, etc.) - and so it can be sent immediately.
         /// </summary>
         protected void SendMessageAll(int messageType,
-            MessageExtraInfo param, bool sendOverNetwork, bool reliable)
+            MessageExtraInfo param, bool sendOverNetwork, bool reliable = true)
         {
             MessageSystem.Singleton.SendMessage(this, messageType, param, sendOverNetwork, reliable);
         }

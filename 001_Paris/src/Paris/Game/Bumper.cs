@@ -10,6 +10,7 @@ using CalteRia.GameObject;
 using CalteRia.Graphics;
 using CalteRia.Scene;
 using CalteRia.Context;
+using CalteRia.Messaging;
 
 namespace Paris.Game
 {

@@ -28,7 +28,6 @@ using Paris.Game.Menu.Control;
 using CalteRia.System.Helper;
 using CalteRia.System.Networking;
 using CalteRia.System.AssetPacks;
-using CalteRia.System.Localisation.Data;
 using System.Linq;
 
 namespace Paris.Game

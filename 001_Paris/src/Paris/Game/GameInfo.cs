@@ -850,7 +850,7 @@
                  return;
              }
  
-             AchievementManager.Singleton.UnlockAchievement((int)AchievementType.CrashingHero, reviver.CurrentSave);
+             AchievementManager.Singleton.UnlockAchievement((int)AchievementID.KindBrother, reviver.CurrentSave);
          }
  
          /// <summary>
@@ -882,14 +882,14 @@
              // calls the unlock again.
              if (_stagePlayerCheerUps[p1.GamePInfo.SelectedCharacter][p2.GamePInfo.SelectedCharacter] >= 3)
              {
-                 AchievementManager.Singleton.UnlockAchievement((int)AchievementType.CheerUpCocktail, p1.CurrentSave);
+                 AchievementManager.Singleton.UnlockAchievement((int)AchievementID.SharingIsCaring, p1.CurrentSave);
              }
  
              var charMan = CharacterManager.Singleton;
              if (charMan.Characters[p1.GamePInfo.SelectedCharacter].InternalName == "Casey" &&
                  charMan.Characters[p2.GamePInfo.SelectedCharacter].InternalName == "Raphael")
              {
-                 AchievementManager.Singleton.UnlockAchievement((int)AchievementType.RespectOther, p1.CurrentSave);
+                 AchievementManager.Singleton.UnlockAchievement((int)AchievementID.GettingAlong, p1.CurrentSave);
              }
          }
  
@@ -1337,10 +1337,10 @@
              totalScore += ArcadePastScoreTotal;
              ArcadeScore = totalScore;
  
-             // Only the host writes the LevelDoneSync message id into the outgoing packet.
+             // Only the host sends the refreshed arcade stats to the clients.
              if (NetworkManager.Singleton.IsHost)
              {
-                 NetworkManager.Singleton.PacketMan.Write((byte)GameNetworkMessageType.LevelCompleted);
+                 NetworkManager.Singleton.PacketMan.Write((byte)PacketType.RefreshGameInfo, null, true);
              }
          }
          
@@ -1387,7 +1387,7 @@
  
              if (NetworkManager.Singleton.IsHost)
              {
-                 NetworkManager.Singleton.PacketMan.Write((byte)GameNetworkMessageType.LevelCompleted);
+                 NetworkManager.Singleton.PacketMan.Write((byte)PacketType.RefreshGameInfo, null, true);
              }
          }
  
@@ -1454,19 +1454,19 @@
                      {
                          if (DifficultySetting == Difficulty.Hard)
                          {
-                             AchievementManager.Singleton.UnlockAchievementAll((int)AchievementType.Arcade_ShellfieldVictory);
+                             AchievementManager.Singleton.UnlockAchievementAll((int)AchievementID.MostFearsome);
                          }
  
                          if (PlayerManager.Singleton.Players.Count > 1)
                          {
-                             AchievementManager.Singleton.UnlockAchievementAll((int)AchievementType.Arcade_MultiplayerVictory);
+                             AchievementManager.Singleton.UnlockAchievementAll((int)AchievementID.LikeTheOldDays);
                          }
  
                          // The no-continue achievement needs the continue count unchanged from the
                          // difficulty's starting value.
                          if (ArcadeContinuesLeft == GameSettings.Singleton.ArcadeStartingContinueCount.Get(GameInfo.Singleton.DifficultySetting))
                          {
-                             AchievementManager.Singleton.UnlockAchievementAll((int)AchievementType.Arcade_RatRaceVictory);
+                             AchievementManager.Singleton.UnlockAchievementAll((int)AchievementID.MasterOfOne);
                          }
  
                          ArcadeClear = true;
@@ -1520,7 +1520,7 @@
                  else
                  {
                      ContextManager.Singleton.SwitchToContext(nextContext,
-                         1f, Color.Black, setPredecessor: true);
+                         1f, Color.Black, false, true);
                  }
              }
          }
@@ -1760,7 +1760,7 @@
                  }
                  else
                  {
-                     if (ContextManager.Singleton.NextContext.SimplifyContextName() == context)
+                     if (Helpers.SimplifyContextName(ContextManager.Singleton.NextContext) == context)
                      {
                          return false;
                      }

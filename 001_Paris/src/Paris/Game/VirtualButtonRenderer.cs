@@ -335,14 +335,14 @@ namespace Paris.Game
             
             renderer.DrawTexture(
                 texture: texture,
-                source: new Rectangle(0, 0, texture.Width, texture.Height),
-                position: position,
+                sourceRect: new Rectangle(0, 0, texture.Width, texture.Height),
+                destTopLeftCorner: position,
                 origin: Vector2.Zero,
                 rotation: 0f,
                 scale: scale,
-                effect: SpriteEffects.None,
+                effects: SpriteEffects.None,
                 color: color,
-                layerDepth: priority);
+                priority: priority);
             
             // This is set only when a texture was actually drawn, and nothing here clears it.
             HasRender = true;

@@ -963,7 +963,7 @@ namespace CalteRia.Audio
             }
         }
 
-        public void PlayMusic(string songName, bool loop, bool allowResume, float volume = 1f)
+        public void PlayMusic(string songName, bool loop = true, bool allowResume = false, float volume = 1f)
         {
             PlayMusic(songName, "", loop, allowResume, volume);
         }

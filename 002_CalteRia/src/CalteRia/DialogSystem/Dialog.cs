@@ -389,7 +389,7 @@ namespace CalteRia.DialogSystem
             _waitForNextTimer = waitTime;
         }
 
-        public void Play(string text, MenuController controller)
+        public void Play(string text, MenuController controller = null)
         {
             // Null or empty text leaves all other playing state, including _done and the lines, as
             // it was.

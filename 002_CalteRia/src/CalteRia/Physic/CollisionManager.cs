@@ -861,7 +861,7 @@ namespace CalteRia.Physic
             return hitTile | hitBody;
         }
 
-        public bool IsRectCollidingWithPlayfield(Rectangle rect, PlayfieldFlag collisionMask, bool ignoreFallThru, bool testWithObjects)
+        public bool IsRectCollidingWithPlayfield(Rectangle rect, PlayfieldFlag collisionMask, bool ignoreFallThru = false, bool testWithObjects = false)
         {
             Vector2 collisionDir;
             return IsRectCollidingWithPlayfield(rect, collisionMask, ignoreFallThru, testWithObjects, out collisionDir);

@@ -378,7 +378,7 @@ namespace CalteRia.Scene
 		/// <summary>
 		/// The step is divided by the scene speed ratio; a ratio of 0.5 doubles it.
 		/// </summary>
-		public virtual void UpdatePosition(float deltaTime)
+		public virtual void UpdatePosition(float deltaTime = 0f)
 		{
 			deltaTime /= Scene2d.Active.SpeedRatio;
 

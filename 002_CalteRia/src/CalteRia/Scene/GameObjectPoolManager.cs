@@ -145,7 +145,7 @@ namespace CalteRia.Scene
             _poolMaxes.Remove(actorTemplate);
         }
 
-        public void AddPool(string actorTemplate, int poolSize, bool global = true)
+        public void AddPool(string actorTemplate, int poolSize = 1, bool global = true)
         {
             AcquireLock();
             List<GameObjectData> objData;

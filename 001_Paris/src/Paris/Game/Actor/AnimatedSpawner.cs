@@ -407,7 +407,7 @@ public class AnimatedSpawner : BasicShadowAnimatedGameObject, ICameraBlockWaveOb
 	protected override void AddMessageLinks()
 	{
 		base.AddMessageLinks();
-		base.LinkMessage((int)MessageSystem.Message.ActorSpawned);
+		base.LinkMessage((int)GameNetworkMessageType.ActorSpawned);
 	}
 
 	public override void ProcessMessage(ParisObject sender, int messageType, MessageExtraInfo param)
@@ -427,7 +427,7 @@ public class AnimatedSpawner : BasicShadowAnimatedGameObject, ICameraBlockWaveOb
 				// This peer is not the authority here. It mirrors the remote spawn at the same
 				// position with the same ID, then resumes the animations paused at the "Spawn"
 				// marker.
-				if (messageType == (int)MessageSystem.Message.ActorSpawned && RemoteRole == Engine.NetworkRole.Authority)
+				if (messageType == (int)GameNetworkMessageType.ActorSpawned && RemoteRole == Engine.NetworkRole.Authority)
 				{
 					ActorSpawnedExtraInfo activeSpawnInfo = (ActorSpawnedExtraInfo)param;
 					Spawn(activeSpawnInfo.Position, activeSpawnInfo.ID);
@@ -473,7 +473,7 @@ public class AnimatedSpawner : BasicShadowAnimatedGameObject, ICameraBlockWaveOb
 			// block's wave, so it is added once.
 			if (HasAuthority)
 			{
-				SendMessage(this, (int)MessageSystem.Message.ActorSpawned, new ActorSpawnedExtraInfo(spawnee.Id, spawnee.Position, Vector3.Zero, 0), true, true);
+				SendMessage(this, (int)GameNetworkMessageType.ActorSpawned, new ActorSpawnedExtraInfo(spawnee.Id, spawnee.Position, Vector3.Zero, 0), true, true);
 
 				if (AddSpawneeToWave)
 				{

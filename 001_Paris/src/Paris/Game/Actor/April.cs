@@ -81,15 +81,15 @@ namespace Paris.Game.Actor
         {
             base.AddMessageLinks();
 
-            LinkMessage((int)GameObjectMessage.SuperFlyingKickHit);
+            LinkMessage((int)GameNetworkMessageType.SuperFlyingKickHit);
         }
 
         public override void ProcessMessage(ParisObject sender, int messageType, MessageExtraInfo param)
         {
             base.ProcessMessage(sender, messageType, param);
-            switch ((GameObjectMessage)messageType)
+            switch (messageType)
             {
-                case GameObjectMessage.SuperFlyingKickHit:
+                case (int)GameNetworkMessageType.SuperFlyingKickHit:
                     // Applied only where RemoteRole is Authority. The instance whose Role is
                     // Authority is the one that sends this message from OnSuperFlyingKickImpact.
                     if (RemoteRole == NetworkRole.Authority)
@@ -193,7 +193,7 @@ namespace Paris.Game.Actor
             {
                 if (Role == NetworkRole.Authority)
                 {
-                    SendMessage(this, (int)GameObjectMessage.SuperFlyingKickHit, new SuperFlyingKickHitExtraInfo(enemy, attackResult), true);
+                    SendMessage(this, (int)GameNetworkMessageType.SuperFlyingKickHit, new SuperFlyingKickHitExtraInfo(enemy, attackResult), true);
                 }
             }
         }
@@ -476,7 +476,7 @@ namespace Paris.Game.Actor
                                     // Only the X input decides between the stationary and the
                                     // moving follow-up.
                                     bool isIncomingDirectionStationary = incomingDirection.X == 0;
-                                    CharacterAttack nextAttack = isIncomingDirectionStationary ? _stationaryAttack : _movingAttack;
+                                    PlayerAttackStats nextAttack = isIncomingDirectionStationary ? _stationaryAttack : _movingAttack;
 
                                     // try causes a combo effect/attack input buffer
                                     if (TryStartAttack(nextAttack))

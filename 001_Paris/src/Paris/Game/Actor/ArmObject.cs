@@ -1,5 +1,6 @@
 namespace Paris.Game.Actor;
 
+using CalteRia.Graphics.Animations;
 using global::System;
 using Microsoft.Xna.Framework;
 using CalteRia.GameObject;

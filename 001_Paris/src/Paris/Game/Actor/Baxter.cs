@@ -681,7 +681,7 @@ namespace Paris.Game.Actor
             base.AddMessageLinks();
 
             LinkMessage((int)ActorMessages.AttackResult);
-            LinkMessage((int)ActorMessages.LaserFired);
+            LinkMessage((int)GameNetworkMessageType.BaxterFireLaser);
         }
 
         public override void AnimationMessageReceived(AnimatedObject2d animator, string messageName)
@@ -732,7 +732,7 @@ namespace Paris.Game.Actor
                 // laser at once; values from 999_000 up pick a frenzy laser by offset (999_002
                 // fires _lasersFrenzy[2]); anything lower indexes _lasers. The sender and this
                 // decoder must keep the same encoding.
-                case (int)ActorMessages.LaserFired:
+                case (int)GameNetworkMessageType.BaxterFireLaser:
                     var extraInfo = (IntNetworkMessageExtraInfo)param;
                     if (extraInfo.Value == int.MaxValue)
                     {
@@ -1284,7 +1284,7 @@ namespace Paris.Game.Actor
                             // _currentLaser. The break leaves the rest of the tick alone, and the
                             // shot is counted only on a later tick once that laser reports
                             // HasFired.
-                            SendMessage(this, (int)ActorMessages.LaserFired, new IntNetworkMessageExtraInfo(ParisMath.GetRandom(0, _lasers.Count - 1)), true);
+                            SendMessage(this, (int)GameNetworkMessageType.BaxterFireLaser, new IntNetworkMessageExtraInfo(ParisMath.GetRandom(0, _lasers.Count - 1)), true);
                             break;
                         }
                         // One shot is counted per fired laser. After LaserShootCountNormal shots,
@@ -1415,9 +1415,9 @@ namespace Paris.Game.Actor
                             // and 10 are full volleys and the other eight are single random
                             // lasers. A frequency of 0 would make this modulo throw.
                             if ((_laserShotCount + 1) % LaserShootAllFrequency == 0)
-                                SendMessage(this, (int)ActorMessages.LaserFired, new IntNetworkMessageExtraInfo(int.MaxValue), true);
+                                SendMessage(this, (int)GameNetworkMessageType.BaxterFireLaser, new IntNetworkMessageExtraInfo(int.MaxValue), true);
                             else
-                                SendMessage(this, (int)ActorMessages.LaserFired, new IntNetworkMessageExtraInfo(999_000 + ParisMath.GetRandom(0, _lasersFrenzy.Count - 1)), true);
+                                SendMessage(this, (int)GameNetworkMessageType.BaxterFireLaser, new IntNetworkMessageExtraInfo(999_000 + ParisMath.GetRandom(0, _lasersFrenzy.Count - 1)), true);
                             break;
                         }
 

@@ -147,7 +147,7 @@ public class Bebop : BossHenchman
         _blastFXAnim.Stop();
         // The partner is looked up again on each Reset. It is null when the scene has none, and
         // every use checks for that.
-        _rocksteady = (Rocksteady) Scene.Scene2d.Active.GetGameObjectsOfType<Rocksteady>().FirstOrDefault();
+        _rocksteady = (Rocksteady) Scene2d.Active.GetGameObjectsOfType<Rocksteady>().FirstOrDefault();
     }
 
     public override void Tick(float deltaTime)
@@ -246,7 +246,7 @@ public class Bebop : BossHenchman
                 // the charge to the partner.
                 if (_rocksteady != null && _rocksteady.GetCurrentActionTimeEstimate() < TeamUpWaitForPartnerDuration)
                 {
-                    var camera = Scene.Scene2d.Active.CurrentCamera;
+                    var camera = Scene2d.Active.CurrentCamera;
                     SetTarget(Enemy.FindClosestTarget(camera.CenterPos));
 
                     // Falls back to the normal targeting when no target is near the camera centre.

@@ -27,7 +27,7 @@ namespace Paris.Game.Actor
         public bool CanFall
         {
             // Fall does not check this, so callers should test CanFall first.
-            get => _fsm.IsInState((byte)BillboardState.Idle);
+            get => _fsm.IsInState((byte)HazardState.Idle);
         }
 
         #endregion
@@ -51,7 +51,7 @@ namespace Paris.Game.Actor
             }
             // Forced after base.Reset, so the billboard always restarts Idle whatever the base
             // chose.
-            _fsm.ChangeState((byte)BillboardState.Idle);
+            _fsm.ChangeState((byte)HazardState.Idle);
         }
 
         public void Fall()

@@ -85,7 +85,7 @@ public class Boomerang : Projectile
         base.ProcessMessage(sender, messageType, param);
 
         // Remote copies repeat the authority's turn from its message.
-        if (messageType == NetworkMessageTypes.BoomerangChangeDirectionMessage && RemoteRole == NetworkRole.Authority)
+        if (messageType == (int)GameNetworkMessageType.BoomerangChangeDir && RemoteRole == NetworkRole.Authority)
         {
             ChangeDirection();
         }
@@ -104,7 +104,7 @@ public class Boomerang : Projectile
 
             if (HasAuthority)
             {
-                SendMessage(this, NetworkMessageTypes.BoomerangChangeDirectionMessage, null, true, true);
+                SendMessage(this, (int)GameNetworkMessageType.BoomerangChangeDir, null, true, true);
             }
         }
     }
@@ -159,7 +159,7 @@ public class Boomerang : Projectile
             _fsm.ChangeState((byte)ProjectileState.Dead);
         }
 
-        SendMessage(Owner, ProjectileHitSomethingMsg, new ProjectileHitMessageInfo(this, attackResult));
+        SendMessage(Owner, (int)GameMessageType.ProjectileHit, new ProjectileHitMessageInfo(this, attackResult));
     }
 
     public override void StateDead(FSM.StateStep stateStep, float deltaTime)

@@ -544,7 +544,7 @@ namespace Paris.Game.Actor
         protected override void AddMessageLinks()
         {
             base.AddMessageLinks();
-            LinkMessage(MessageType.GameObject_TryAttack);
+            LinkMessage((int)MessageType.GameObject_TryAttack);
             LinkMessage((int)global::Paris.Game.GameNetworkMessageType.BossHenchmanCharge);
             LinkMessage((int)global::Paris.Game.GameNetworkMessageType.BossGrudgeReactionAvailable);
         }
@@ -676,9 +676,9 @@ namespace Paris.Game.Actor
         {
             // Replicated Hit or Guard results become HitArmored while armored, except for a
             // killing blow.
-            if (!killingBlow && (attackResult.Result == AttackResult.Hit || attackResult.Result == AttackResult.Guard) && IsCurrentlyArmored)
+            if (!killingBlow && (attackResult.Result == (int)CalteRia.Damage.AttackResultType.Hit || attackResult.Result == (int)AttackResultTypeEx.Guard) && IsCurrentlyArmored)
             {
-                attackResult.Result = AttackResult.HitArmored;
+                attackResult.Result = (int)AttackResultTypeEx.Armored;
             }
             return base.AcceptReplicatedAttack(attackResult, killingBlow);
         }
@@ -1420,7 +1420,7 @@ namespace Paris.Game.Actor
                 heightmapInfo = RigidBody.FindFloorHeight3D(CollisionBox, dest);
                 // Only floor cells count. A height of short.MaxValue is rejected together with
                 // non-floor cells.
-                if ((heightmapInfo.Flag & HeightmapInfo.FlagType.IsFloor) != 0 && heightmapInfo.Height < short.MaxValue)
+                if ((heightmapInfo.Flag & PlayfieldFlag.FLOOR) != 0 && heightmapInfo.Height < short.MaxValue)
                 {
                     adjustedDest = adjustedDest.WithZ(heightmapInfo.Height);
                     break;

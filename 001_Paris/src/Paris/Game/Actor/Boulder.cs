@@ -72,9 +72,9 @@ namespace Paris.Game.Actor
             get
             {
                 if (ShouldSurivivalHide)
-                    return (int)ObjectState.Hidden;
+                    return (int)HazardState.SurvivalHidden;
                 else if (PoolObject || _isAutoScollLevel)
-                    return (int)ObjectState.Idle;
+                    return (int)HazardState.Idle;
                 else
                     return (int)BoulderState.WaitingToSpawn;
             }
@@ -208,11 +208,11 @@ namespace Paris.Game.Actor
                         if (_trigger)
                         {
                             _trigger = false;
-                            _fsm.ChangeState((byte)(int)ObjectState.Idle);
+                            _fsm.ChangeState((byte)(int)HazardState.Idle);
                         }
                         else if (IsVisibleOnScreen)
                         {
-                            _fsm.ChangeState((byte)(int)ObjectState.Idle);
+                            _fsm.ChangeState((byte)(int)HazardState.Idle);
                         }
                     }
                     break;

@@ -22,7 +22,7 @@ namespace Paris.Game.Actor
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
         [Category("Instance")]
         [Description("Objects to deactivate on death")]
-        public List<GameObject.GameObjectHandle> Targets { get; set; } = new List<GameObject.GameObjectHandle>();
+        public List<CalteRia.GameObject.GameObjectHandle> Targets { get; set; } = new List<CalteRia.GameObject.GameObjectHandle>();
 
         /// <summary>
         /// Only the matching phase acts, once, on its Enter step. The other two phases leave the
@@ -69,7 +69,7 @@ namespace Paris.Game.Actor
             }
         }
 
-        public override bool EditProperty(string propertyName, Vector2 mousePos, GameObject.GameObjectHandle linkedObject)
+        public override bool EditProperty(string propertyName, Vector2 mousePos, CalteRia.GameObject.GameObjectHandle linkedObject)
         {
             // An empty property name is treated the same as "Target". Either one edits the target
             // list.
@@ -94,7 +94,7 @@ namespace Paris.Game.Actor
         {
             if (DeactivationEvent == deathState)
             {
-                foreach (GameObject.GameObjectHandle target in Targets)
+                foreach (CalteRia.GameObject.GameObjectHandle target in Targets)
                 {
                     target.Object.Active = false;
                 }

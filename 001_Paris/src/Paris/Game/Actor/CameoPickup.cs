@@ -263,7 +263,7 @@ public class CameoPickup : Pickup
 			_targetPlayer = (Player)Scene2d.Active.GetPlayer(PlayerManager.Singleton.LocalHostPlayer);
 		}
 
-		_fsm.ChangeState((byte)EStates.Collected);
+		_fsm.ChangeState((byte)States.Collected);
 	}
 
 	protected override void StateIdle(FSM.StateStep stateStep, float deltaTime)
@@ -284,7 +284,7 @@ public class CameoPickup : Pickup
 				
 				if (_targetPlayer == null) break;
 				
-				_fsm.ChangeState((byte)EStates.Collected);
+				_fsm.ChangeState((byte)States.Collected);
 				break;
 		}
 	}

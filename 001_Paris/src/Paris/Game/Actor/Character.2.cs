@@ -936,7 +936,7 @@ namespace Paris.Game.Actor
 				if ( trigger != null )
 				{
 					// If this object has a DeathTrigger, send it a message to begin activation.
-					SendMessage( trigger, (int) ScriptingMessage.BeginActivation );
+					SendMessage( trigger, (int) CalteRia.Messaging.MessageType.Activate );
 				}
 			}
 

@@ -480,7 +480,7 @@ public abstract partial class Character : Actor2d, CalteRia.Scene.IAutoScrollObj
 		if (IsOnGround && CurrentAttack != null && !CurrentAttack.Displacement.IsEmpty)
 		{
 			InitializePushback(CurrentAttack.Displacement, Vector3.UnitX * (float)base.HorizontalValue);
-			ApplyPushback();
+			ApplyPushback(null);
 		}
 	}
 

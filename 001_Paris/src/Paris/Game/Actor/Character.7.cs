@@ -465,7 +465,7 @@ namespace Paris.Game.Actor
                     // This pushes the instigator back opposite to the way it faces, using the
                     // impulse of the attack it is performing.
                     chr.InitializePushback(chr.CurrentAttack.PushbackImpulse, Vector3.UnitX * -chr.HorizontalValue);
-                    chr.ApplyPushback();
+                    chr.ApplyPushback(null);
                 }
             }
 

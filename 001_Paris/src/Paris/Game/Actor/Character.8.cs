@@ -164,7 +164,7 @@ namespace Paris.Game.Actor
                 // follows the character.
                 _vehicleSparkFXFront = (FX)GameObjectPoolManager.Singleton.SpawnObject(animInfo.VFXPath, VehiclePosition + (Vector3.UnitY * 0.02f) + ParisMath.To3D(_vehicleOffset));
                 _vehicleSparkFXFront.LinkAttachmentOffset = Vector3.UnitY * 0.02f;
-                _vehicleSparkFXFront.LinkType = LinkToGameObject.ELinkType.Parent;
+                _vehicleSparkFXFront.LinkType = LINK_TYPE_VEHICLE;
                 _vehicleSparkFXFront.Link = this;
                 _vehicleSparkFXFront.PlayAnimation(frontAnim, false);
                 _vehicleSparkFXFront.DieOnAnimationFinish = dieOnAnimationFinish;
@@ -225,7 +225,7 @@ namespace Paris.Game.Actor
             {
                 _vehicleSparkFXBack = (FX)GameObjectPoolManager.Singleton.SpawnObject(animInfo.VFXPath, VehiclePosition - (Vector3.UnitY * 0.02f) + ParisMath.To3D(_vehicleOffset));
                 _vehicleSparkFXBack.LinkAttachmentOffset = -Vector3.UnitY * 0.02f;
-                _vehicleSparkFXBack.LinkType = LinkToGameObject.ELinkType.Parent;
+                _vehicleSparkFXBack.LinkType = LINK_TYPE_VEHICLE;
                 _vehicleSparkFXBack.Link = this;
                 _vehicleSparkFXBack.PlayAnimation(backAnim, false);
                 _vehicleSparkFXBack.DieOnAnimationFinish = dieOnAnimationFinish;
@@ -448,7 +448,7 @@ namespace Paris.Game.Actor
 		/// </summary>
 		public override bool EditProperty(string propertyName, Vector2 mousePos, GameObjectHandle linkedObject)
         {
-            GameObject2d linkedObject2D = linkedObject;
+            GameObject2d linkedObject2D = (GameObject2d)linkedObject;
 
             if (linkedObject2D != null)
             {

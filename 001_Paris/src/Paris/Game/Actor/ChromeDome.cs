@@ -339,8 +339,8 @@ namespace Paris.Game.Actor
         {
             base.AddMessageLinks();
 
-            LinkMessage((byte)GameObjectMessages.FirstPersonPunch);
-            LinkMessage((byte)GameObjectMessages.EndFirstPersonAttack);
+            LinkMessage((int)GameNetworkMessageType.ChromeDomeFPSPunch);
+            LinkMessage((int)GameNetworkMessageType.ChromeDomeGetUp);
         }
 
         /// <summary>
@@ -429,7 +429,7 @@ namespace Paris.Game.Actor
             switch (messageType)
             {
                 // We send our fpunch attack and information from logic thread to render thread
-                case (byte)GameObjectMessages.FirstPersonPunch:
+                case (int)GameNetworkMessageType.ChromeDomeFPSPunch:
                     ChromeDomeFPSPunchExtraInfo punchInfo = (ChromeDomeFPSPunchExtraInfo)param;
                     // The offset is only the target of the second leg; the fist starts from the
                     // base offset, paused, and waits for the translation in
@@ -444,7 +444,7 @@ namespace Paris.Game.Actor
                     _isInFirstPersonPunchTranslationToVisible = true;
                     _firstPersonPunchOffsetTimer = 0f;
                     break;
-                case (byte)GameObjectMessages.EndFirstPersonAttack:
+                case (int)GameNetworkMessageType.ChromeDomeGetUp:
                     // Every first-person ending (timeout, vulnerable expiry, hurt expiry)
                     // converges here.
                     _fsm.ChangeState((byte)BossHenchmanState.Roaming);
@@ -1139,7 +1139,7 @@ namespace Paris.Game.Actor
 
                         // The offset and flip go through the message handler, which also resets
                         // the translation state, so the translation below begins on a later tick.
-                        SendMessage(this, (int)GameObjectMessages.FirstPersonPunch, new ChromeDomeFPSPunchExtraInfo(punchOffset, _firstPersonPunchAnimator.HorizontalFlipped));
+                        SendMessage(this, (int)GameNetworkMessageType.ChromeDomeFPSPunch, new ChromeDomeFPSPunchExtraInfo(punchOffset, _firstPersonPunchAnimator.HorizontalFlipped));
                     }
 
                     if (_firstPersonPunchAnimator.Visible)
@@ -1425,7 +1425,7 @@ namespace Paris.Game.Actor
                         if (_wasTimeOut)
                         {
                             StopAction();
-                            SendMessage(this, (int)GameObjectMessages.EndFirstPersonAttack, null);
+                            SendMessage(this, (int)GameNetworkMessageType.ChromeDomeGetUp, null);
                         }
                         else
                         {
@@ -1468,7 +1468,7 @@ namespace Paris.Game.Actor
                         if (_vulnerableTimer <= 0f)
                         {
                             StopAction();
-                            SendMessage(this, (int)GameObjectMessages.EndFirstPersonAttack, null);
+                            SendMessage(this, (int)GameNetworkMessageType.ChromeDomeGetUp, null);
                         }
                     }
                     break;
@@ -1534,7 +1534,7 @@ namespace Paris.Game.Actor
                         if (_vulnerableTimer <= 0f && !IsFrozen)
                         {
                             StopAction();
-                            SendMessage(this, (int)GameObjectMessages.EndFirstPersonAttack, null);
+                            SendMessage(this, (int)GameNetworkMessageType.ChromeDomeGetUp, null);
                             return;
                         }
                     }

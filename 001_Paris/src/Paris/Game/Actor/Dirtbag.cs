@@ -114,9 +114,9 @@ public class Dirtbag : BossHenchman
 
         if (!ContextManager.Singleton.EditorMode)
         {
-            _standardAttack = (Game.System.EnemyAttackStats)AttackList.Singleton.GetAttack("DirtbagShovelSlap");
-            _pokeAttack = (Game.System.EnemyAttackStats)AttackList.Singleton.GetAttack("DirtbagPoke");
-            _blindingFlashAttack = (Game.System.EnemyAttackStats)AttackList.Singleton.GetAttack("DirtbagBlindingFlash");
+            _standardAttack = (EnemyAttackStats)AttackList.Singleton.GetAttack("DirtbagShovelSlap");
+            _pokeAttack = (EnemyAttackStats)AttackList.Singleton.GetAttack("DirtbagPoke");
+            _blindingFlashAttack = (EnemyAttackStats)AttackList.Singleton.GetAttack("DirtbagBlindingFlash");
             // Pools are created once and hold at most 5 holes of each size.
             GameObjectPoolManager.Singleton.AddPool(DigNPokeHoleTrapPath, maxInstances: 5);
             GameObjectPoolManager.Singleton.AddPool(DigNPokeHoleTrapSmallPath, maxInstances: 5);
@@ -213,7 +213,7 @@ public class Dirtbag : BossHenchman
                     if (_grudgeReactionActive)
                     {
                         // The hop moves Dirtbag off its current spot before digging starts.
-                        StartHop((byte)DirtbagAction.DigNPoke, GetChargeAttackPosition(applyStageJitter: true));
+                        StartHop((byte)DirtbagAction.DigNPoke, GetChargeAttackPosition(true));
                         _grudgeReactionActive = false; // End grudge reaction now (even though charge isn't final action on hop complete)
                     }
                     else

@@ -1,3 +1,4 @@
+using CalteRia.System;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -1624,7 +1625,7 @@ namespace Paris.Game.Actor
             // The dizzy effect is drawn only when the current frame has a "Dizzy" anchor point.
             if (Animator.TryGetAnchorPointByName("Dizzy", out pivotValue, true))
             {
-                _dizzyFX.SetPosition(new(pivotValue.X, Position.Y, Position.Y - pivotValue.Y));
+                _dizzyFX.SetPosition(new Vector3(pivotValue.X, Position.Y, Position.Y - pivotValue.Y));
                 _dizzyFX.Render();
             }
         }
@@ -2371,7 +2372,7 @@ namespace Paris.Game.Actor
             return false;
         }
 
-        protected FX SpawnDustFX(string smallAnim, string largeAnim, float yOffset, bool inheritFlip)
+        protected FX SpawnDustFX(string smallAnim, string largeAnim, float yOffset = -0.1f, bool inheritFlip = true)
         {
             FX dust = (FX)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y + yOffset, Position.Z), false, false, true);
 

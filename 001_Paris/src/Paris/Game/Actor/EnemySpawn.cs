@@ -640,7 +640,7 @@ public abstract class EnemySpawn : Enemy
         // Math.Sign gives 0 for a zero component, so with no X movement the probe lands on the
         // enemy's own position.
         HeightmapInfo horizontal = Scene.Playfield.GetHeightAtPos(Position2D + Vector2.UnitX * 32f * Math.Sign(moveDir.X), true);
-        if (horizontal != null && (horizontal.Flag & HeightmapInfo.HeightmapFlag.Pit) != 0)
+        if (horizontal != null && (horizontal.Flag & PlayfieldFlag.PIT) != 0)
         {
             if (_seekDestinationDirOverrideY == null)
             {
@@ -662,7 +662,7 @@ public abstract class EnemySpawn : Enemy
         }
 
         HeightmapInfo vertical = Scene.Playfield.GetHeightAtPos(Position2D + Vector2.UnitY * 16f * Math.Sign(moveDir.Y), true);
-        if (vertical != null && (vertical.Flag & HeightmapInfo.HeightmapFlag.Pit) != 0)
+        if (vertical != null && (vertical.Flag & PlayfieldFlag.PIT) != 0)
         {
             if (_seekDestinationDirOverrideX == null)
             {
@@ -3332,7 +3332,7 @@ public abstract class EnemySpawn : Enemy
                             // More than 45 degrees away from the sampled direction sends the enemy
                             // to Idle. Idle then re-seeks only when its distance timer runs out,
                             // because _strictlyWaitToSeekAgain is set.
-                            if (Math.Abs(deltaAngle) > ParisMath.Pi_Over_4)
+                            if (Math.Abs(deltaAngle) > ParisMath.EighthTau)
                             {
                                 _strictlyWaitToSeekAgain = true;
                                 _fsm.ChangeState((byte)EnemyState.Idle);

@@ -18,7 +18,7 @@ namespace Paris.Game.Actor
     public class ExpandableHazard : Hazard
     {
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
-        [Category(Categories.INSTANCE), Description("Size")]
+        [Category(DefaultCategories.INSTANCE), Description("Size")]
         public virtual int Size
         {
             get => _size;
@@ -33,7 +33,7 @@ namespace Paris.Game.Actor
         }
 
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
-        [Category(Categories.INSTANCE), Description("Spacing")]
+        [Category(DefaultCategories.INSTANCE), Description("Spacing")]
         public virtual int Spacing
         {
             get => _spacing;

@@ -244,7 +244,7 @@ namespace Paris.Game.Actor
             base.ProcessMessage(sender, messageType, param);
             switch (messageType)
             {
-                case ActorMessageTypes.SpawnedActor:
+                case (int)GameNetworkMessageType.ActorSpawned:
                     {
                         // Only a peer whose remote is the server rebuilds the spawn from this
                         // message. It passes the server's ID so later packets about the enemy
@@ -292,7 +292,7 @@ namespace Paris.Game.Actor
                     // Carries the entry index as user data and the facing as the X sign of the
                     // direction, so receivers look up the same EnemySpawns entry and reuse this
                     // enemy's Id.
-                    SendMessage(this, ActorMessageTypes.SpawnedActor,
+                    SendMessage(this, (int)GameNetworkMessageType.ActorSpawned,
                             new ActorSpawnedExtraInfo(enemy.Id, enemy.Position, Vector3.UnitX * HorizontalValue, index), true, true);
                 }
                 {

@@ -263,7 +263,7 @@ namespace Paris.Game.Actor
                             true
                         );
 
-                        if (hmi != null && (hmi.Flag & HeightFlag.NO_WALK) != 0)
+                        if (hmi != null && (hmi.Flag & PlayfieldFlag.WALL) != 0)
                         {
                             _fsm.ChangeState((byte)EnemyState.Idle);
                             break;

@@ -281,7 +281,7 @@ namespace Paris.Game.Actor
                         else if (IsOnGround == true)
                         {
                             SpawnDustFX("Dustjumplanding", "DustjumplandingBigcharacters");
-                            _fsm.ChangeState((byte)FMCharacterState.StateIdleReset);
+                            _fsm.ChangeState((byte)EnemyState.Idle);
                         }
                     }
                     break;
@@ -420,7 +420,7 @@ namespace Paris.Game.Actor
 						else if (IsOnGround == true)
 						{
 							SpawnDustFX("Dustjumplanding", "DustjumplandingBigcharacters");
-							_fsm.ChangeState((byte)FMCharacterState.StateIdleReset);
+							_fsm.ChangeState((byte)EnemyState.Idle);
 						}
 					}
                     break;

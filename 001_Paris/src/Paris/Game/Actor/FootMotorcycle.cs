@@ -608,7 +608,7 @@ public class FootMotorcycle : EnemySpawn
                     }
                     else
                     {
-                        _fsm.ChangeState(IdleState);
+                        _fsm.ChangeState((byte)EnemyState.Idle);
                     }
                 }
                 break;
@@ -771,7 +771,7 @@ public class FootMotorcycle : EnemySpawn
                 if (_localTimer <= 0f)
                 {
                     // Once AttackDelay has elapsed, control passes to RoamingState.
-                    _fsm.ChangeState(RoamingState);
+                    _fsm.ChangeState((byte)EnemySpawnCombatState.Roaming);
                 }
 
                 AudioManager.Singleton.PlaySound(RollSoundLoop);
@@ -823,7 +823,7 @@ public class FootMotorcycle : EnemySpawn
                             // The cooldown factor grows the same way, capped at
                             // CooldownSpeedFactorMax.
                             _currentCooldownSpeedFactor = Math.Min(_currentCooldownSpeedFactor + CooldownSpeedFactorIncrease, CooldownSpeedFactorMax);
-                            _fsm.ChangeState(IdleState);
+                            _fsm.ChangeState((byte)EnemyState.Idle);
                         }
 
                         // Skips the roll sound and the stuck check once the state has changed.
@@ -912,7 +912,7 @@ public class FootMotorcycle : EnemySpawn
                     // the death and the sound.
                     if (HasDamageAuthority)
                     {
-                        Character.ExplodeOnCharacters(this, _explosionAttack, Position, ExplosionRadius);
+                        Character.ExplodeOnCharacters(this, _explosionAttack, Position, ExplosionRadius, AttackTargetType.Players);
                     }
 
                     StartDeath();

@@ -348,10 +348,10 @@ namespace Paris.Game.Actor
                         // Probes 8 units along Y toward the target; the component-wise product
                         // gives (0, 8) when the target is below and (0, -8) when above.
                         var heigthInfo = Scene.Playfield.GetHeightAtPos(Position2D + Vector2.UnitY * 8f * Vector2.UnitY * Math.Sign(yDistToTarget));
-                        if (heigthInfo != null && heigthInfo.Flag.HasFlag(HeightmapInfo.HeightmapInfoFlag.isWall))
+                        if (heigthInfo != null && heigthInfo.Flag.HasFlag(PlayfieldFlag.WALL))
                         {
                             // A wall in the way abandons the charge.
-                            _fsm.ChangeState((byte)FootState.BasicIdle);
+                            _fsm.ChangeState((byte)EnemyState.Idle);
                             return;
                         }
                     }
@@ -408,7 +408,7 @@ namespace Paris.Game.Actor
                         var heigthInfo = Scene2d.Active.Playfield.GetHeightAtPos(Position2D);
                         // Starting over a wall tile: gravity on Z is switched off so the spear
                         // does not drop until it leaves the wall.
-                        _delayRunInGravity = heigthInfo.Flag.HasFlag(HeightmapInfo.HeightmapInfoFlag.isWall);
+                        _delayRunInGravity = heigthInfo.Flag.HasFlag(PlayfieldFlag.WALL);
                         if (_delayRunInGravity)
                         {
                             this.BodyComponent.Displacement.Acceleration = this.BodyComponent.Displacement.Acceleration.WithZ(0);
@@ -431,7 +431,7 @@ namespace Paris.Game.Actor
                     if (_delayRunInGravity)
                     {
                         var heigthInfo = Scene2d.Active.Playfield.GetHeightAtPos(Position2D);
-                        _delayRunInGravity = heigthInfo.Flag.HasFlag(HeightmapInfo.HeightmapInfoFlag.isWall);
+                        _delayRunInGravity = heigthInfo.Flag.HasFlag(PlayfieldFlag.WALL);
                         if (!_delayRunInGravity)
                         {
                             // Off the wall: gravity and its speed cap come back.
@@ -451,7 +451,7 @@ namespace Paris.Game.Actor
                     if (HasAuthority)
                     {
                         // Check is back on screen
-                        if (!((int)BodyComponent.CollisionMask).HasFlag((int)CollisionFlag.CAMERA))
+                        if (!BodyComponent.CollisionMask.HasFlag(CollisionFlag.CAMERA))
                         {
                             // Still off screen from a run-in: stay undamageable and skip the
                             // bounce checks until fully visible.
@@ -527,7 +527,7 @@ namespace Paris.Game.Actor
                             // Cooldown before idle keeps the spear from attacking again the moment
                             // it recovers.
                             ApplyNormalAttackCooldown();
-                            _fsm.ChangeState((byte)FootState.BasicIdle);
+                            _fsm.ChangeState((byte)EnemyState.Idle);
                         }
                     }
 

@@ -4,6 +4,7 @@ using CalteRia.Graphics;
 using CalteRia.Context;
 using CalteRia.Damage;
 using Paris.Game.System;
+using Paris.Game.Combat;
 using Paris.System.FSM;
 
 namespace Paris.Game.Actor
@@ -59,11 +60,11 @@ namespace Paris.Game.Actor
 
             // A connected, blocked or deflected hit clears the miss flag, so no fire is spawned
             // for that swing.
-            if (attackResult != null && (attackResult.Result == AttackResult.ATTACK_CONNECTED || attackResult.Result == AttackResult.ATTACK_BLOCKED || attackResult.Result == AttackResult.ATTACK_DEFLECTED))
+            if (attackResult != null && (attackResult.Result == (int)CalteRia.Damage.AttackResultType.Hit || attackResult.Result == (int)AttackResultTypeEx.Blocked || attackResult.Result == (int)AttackResultTypeEx.Armored))
             {
                 _hasAttackMissed = false;
             }
-            else if (attackResult != null && attackResult.Victim != null && attackResult.Result == AttackResult.ATTACK_TRIGGERED)
+            else if (attackResult != null && attackResult.Victim != null && attackResult.Result == (int)AttackResultTypeEx.PokeTriggered)
             {
                 // A triggered result with a victim switches straight to the poke state.
                 _fsm.ChangeState((byte)FootTorchState.PokeAttack);

@@ -183,7 +183,7 @@ public class Groundchuck : BossHenchman
             // carrying the action. The flag is cleared so the hop happens once.
             if (action == (byte)GroundchuckAction.RocketHorn || action == (byte)BossHenchmanAction.Charge)
             {
-                StartHop(action, GetChargeAttackPosition(faceTarget: true));
+                StartHop(action, GetChargeAttackPosition(true));
                 _grudgeReactionActive = false;
                 return;
             }

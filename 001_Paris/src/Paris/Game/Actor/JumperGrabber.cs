@@ -1,5 +1,7 @@
 using Range = CalteRia.Types.Range;
 using System;
+using Paris.Game.Combat;
+using CalteRia.Damage;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Microsoft.Xna.Framework;
@@ -32,7 +34,7 @@ namespace Paris.Game.Actor
             /// Numbering continues after the base states so the byte values never collide.
             /// Subclasses add their own states from Custom.
             /// </summary>
-            BiteGrab = StateBase.END_OF_STATES,
+            BiteGrab = EnemySpawnCombatState.Custom,
             BiteGrabRecovery,
 
             Custom                // CUSTOM STATE START
@@ -221,7 +223,7 @@ namespace Paris.Game.Actor
             if (attackResult != null && attackResult.Victim != null)
             {
                 // Check if we have a hit with the melee attack
-                if (attackResult.Result == AttackHurtResult.HIT && CurrentAttack == this._meleeAttack)
+                if (attackResult.Result == (int)CalteRia.Damage.AttackResultType.Hit && CurrentAttack == this._meleeAttack)
                 {
                     // Check if we hit a player
                     Player player = attackResult.Victim as Player;
@@ -340,7 +342,7 @@ namespace Paris.Game.Actor
                             }
                             if (CombatRingSlot != null)
                             {
-                                _fsm.ChangeState((byte)BaseCharacter.CharacterState.Attack);
+                                _fsm.ChangeState((byte)EnemySpawnCombatState.AttackDefault);
                             }
                         }
                     }
@@ -591,7 +593,7 @@ namespace Paris.Game.Actor
                         // The hop moves at WalkSpeed along HorizontalValue, with JumpVerticalSpeed
                         // upward. Gravity is restored first so the hop comes back down.
                         Vector2 direction = Vector2.UnitX * (float)HorizontalValue;
-                        MoveInDirection(direction, WalkSpeed);
+                        MoveInDirection(direction, WalkSpeed, WalkAcceleration);
                         BodyComponent.Displacement.Speed = BodyComponent.Displacement.Speed.WithZ(JumpVerticalSpeed);
                         PlayAnimation(GrabRecoveryAnim.ID);
                     }
@@ -604,7 +606,7 @@ namespace Paris.Game.Actor
                         {
                             // Landing returns to Idle, which asks for a combat ring slot again and
                             // attacks as soon as it holds one.
-                            _fsm.ChangeState((byte)BaseCharacter.CharacterState.Idle);
+                            _fsm.ChangeState((byte)EnemyState.Idle);
                         }
                     }
                     break;

@@ -810,7 +810,7 @@ namespace Paris.Game.Actor
 
                         RepositionFlingSlamSyncTarget();
 
-                        MessageSystem.Singleton.SendMessage(null, MessageTypes.ActionEvent, new PlayerActionMessageExtraInfo("FlingSlam"));
+                        MessageSystem.Singleton.SendMessage(null, (int)GameMessageType.PlayerAction, new PlayerActionMessageExtraInfo("FlingSlam"));
 
                     }
                     break;
@@ -985,7 +985,7 @@ namespace Paris.Game.Actor
                                     if (TryStartAttack(moving ? _stationaryAttack : _movingAttack))
                                     {
                                         CheckChangeDirection();
-                                        _fsm.ChangeState(moving ? CharacterStateTypes.MovingAttack : CharacterStateTypes.StationaryAttack);
+                                        _fsm.ChangeState((byte)(moving ? PlayerStates.MovingAttack : PlayerStates.StationaryAttack));
                                     }
                                     return;
                                 }
@@ -1019,7 +1019,7 @@ namespace Paris.Game.Actor
                                 if (!DoSprintCheck(canSprint))
                                     SelectMovementState();
                                 else
-                                    _fsm.ChangeState(CharacterStateTypes.FallLoop);
+                                    _fsm.ChangeState((byte)PlayerStates.Fall);
                             }
                         }
                     }

@@ -544,7 +544,7 @@ public class Knucklehead : EnemySpawn
 
                     // The base attack start is tried first. The roamer's own trigger below needs a
                     // target, a held slot and that slot within attack range.
-                    if (TryStartAttack())
+                    if (TryStartAttack(false))
                     {
                         _fsm.ChangeState((byte)EnemySpawnCombatState.AttackDefault);
                         break;

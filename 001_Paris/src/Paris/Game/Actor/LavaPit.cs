@@ -281,7 +281,7 @@ namespace Paris.Game.Actor
 					if(_overlayAnimator.Finished)
 					{
 						// The overlay's opening animation ending is what returns the pit to Idle.
-						_fsm.ChangeState((byte)StateID.Idle);
+						_fsm.ChangeState((byte)HazardState.Idle);
 					}
 					break;
 				case FSM.StateStep.Destructor:

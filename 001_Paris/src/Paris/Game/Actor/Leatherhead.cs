@@ -553,7 +553,7 @@ namespace Paris.Game.Actor
     {
       base.OnAttackOutcome(attackResult, attackBoxIndex, vulnerabilityBoxIndex);
 
-      if (attackResult != null && attackResult.Victim != null && attackResult.Result == AttackResultType.Hit)
+      if (attackResult != null && attackResult.Victim != null && attackResult.Result == (int)AttackResultType.Hit)
       {
         if (CurrentAttack == _bigBiteStartAttack)
         {
@@ -767,7 +767,7 @@ namespace Paris.Game.Actor
       // Only the server broadcasts changes. The value is inverted on the wire: 0 means available,
       // 1 means not.
       if (_lastIsGrudgeReactionAvailable != IsGrudgeReactionAvailable && Role == NetworkRole.Authority)
-        SendMessage(this, MessageIDs.LEATHERHEAD_GRUDGE_STATUS_CHANGED, new IntNetworkMessageExtraInfo(IsGrudgeReactionAvailable ? 0 : 1), true, true);
+        SendMessage(this, (int)GameNetworkMessageType.BossGrudgeReactionAvailable, new IntNetworkMessageExtraInfo(IsGrudgeReactionAvailable ? 0 : 1), true, true);
 
       _lastIsGrudgeReactionAvailable = IsGrudgeReactionAvailable;
     }
@@ -866,7 +866,7 @@ namespace Paris.Game.Actor
     {
       // Sync up the Player's grab recovery.
       if (Target != null && Target.HasAuthority && NetworkManagerBase.Singleton.IsConnected)
-        SendMessage(this, MessageIDs.LEATHERHEAD_BIG_BITE_GRAB_END, null, shouldDispatchAcrossNetwork: true);
+        SendMessage(this, (int)GameNetworkMessageType.EnemyStopsGrabReaction, null, true, true);
       else
         _fsm.ChangeState((byte)LeatherheadState.BigBiteGrabRecovery);
     }
@@ -875,8 +875,8 @@ namespace Paris.Game.Actor
     {
       base.AddMessageLinks();
 
-      LinkMessage(MessageIDs.LEATHERHEAD_BIG_BITE_GRAB_END);
-      LinkMessage(MessageIDs.LEATHERHEAD_GRUDGE_STATUS_CHANGED);
+      LinkMessage((int)GameNetworkMessageType.EnemyStopsGrabReaction);
+      LinkMessage((int)GameNetworkMessageType.BossGrudgeReactionAvailable);
     }
 
     public override void ProcessMessage(ParisObject sender, int messageType, MessageExtraInfo param)
@@ -885,13 +885,13 @@ namespace Paris.Game.Actor
 
       switch (messageType)
       {
-        case MessageIDs.LEATHERHEAD_BIG_BITE_GRAB_END:
+        case (int)GameNetworkMessageType.EnemyStopsGrabReaction:
           _fsm.ChangeState((byte)LeatherheadState.BigBiteGrabRecovery);
           break;
 
         // Accepted only when the sender's role is server. It mirrors the inverted encoding used in
         // Tick.
-        case MessageIDs.LEATHERHEAD_GRUDGE_STATUS_CHANGED:
+        case (int)GameNetworkMessageType.BossGrudgeReactionAvailable:
           if (RemoteRole == NetworkRole.Authority)
           {
             var intParam = (IntNetworkMessageExtraInfo)param;
@@ -1200,7 +1200,7 @@ namespace Paris.Game.Actor
           if (!BigBiteImpulse.IsEmpty)
           {
             _pushback.InitializePushback(BigBiteImpulse, Vector3.UnitX * HorizontalValue);
-            ApplyPushback();
+            ApplyPushback(null);
           }
 
           SetAnimationSpeed(IsEnraged ? EnragedMovementSpeedFactor : 1f);
@@ -1518,7 +1518,7 @@ namespace Paris.Game.Actor
             jumpDirection = (averageTargetPosition - Position2D).NormalizedOrZero();
           }
 
-          MoveInDirection(jumpDirection, WhackAMoleJumpSpeed, WhackAMoleJumpAcceleration, force: true);
+          MoveInDirection(jumpDirection, WhackAMoleJumpSpeed, WhackAMoleJumpAcceleration, true);
           PlayAnimation("HeadbuttUp", false, 1f);
           AudioManager.Singleton.PlaySound(WhackAMoleJumpOutSound);
           HasShadow = true;

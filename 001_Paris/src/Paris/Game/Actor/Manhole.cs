@@ -1,3 +1,4 @@
+using CalteRia.Data;
 using Microsoft.Xna.Framework;
 using CalteRia;
 using CalteRia.Damage;
@@ -89,14 +90,14 @@ namespace Paris.Game.Actor
 			switch(messageType)
 			{
 				// Open/Close
-				case MessageType.Deactivate:
+				case (int)MessageType.Deactivate:
 					if(WaitingAnimation.IsEmpty == false)
 					{
 						Animator.CurrentAnimationID = WaitingAnimation.GetAnimID();
 					}
 					_isOpen = false;
 					break;
-				case MessageType.Activate:
+				case (int)MessageType.Activate:
 					if(ActiveAnimation.IsEmpty == false)
 					{
 						Animator.CurrentAnimationID = ActiveAnimation.GetAnimID();
@@ -118,7 +119,7 @@ namespace Paris.Game.Actor
 		{
 			base.Tick(deltaTime);
 			// Skip the check if it's already sucked in
-			if(_fsm.IsInState((byte)StateID.Destroyed))
+			if(_fsm.IsInState((byte)HazardState.Dead))
 			{
 				return;
 			}
@@ -126,7 +127,7 @@ namespace Paris.Game.Actor
 			if(IsVisibleOnScreen && _isOpen && !CheatManager.Singleton.IsActive(CheatID.NoPits))
 			{
 				// Check against local characters only
-				foreach(GameObject.IPlayer i in Scene.Players.Values)
+				foreach(CalteRia.GameObject.IPlayer i in Scene.Players.Values)
 				{
 					Player playerObj = (Player)i;
 					if(playerObj.HasAuthority)

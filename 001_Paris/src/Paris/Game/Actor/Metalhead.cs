@@ -484,7 +484,7 @@ namespace Paris.Game.Actor
                 {
                     
                     Rectangle vulnerabilityBox = player.GetVulnerabilityBox().OffsetExt(player.Position2D);
-                    CalteRia.Types.Range verticalRange = player.Get3DVulnerabilityBoxDepth();
+                    CalteRia.Types.Range verticalRange = player.Get3DVulnerabilityBoxDepth(0);
                     // The player's box is grown by ExtendedPunchRadius in X and Z, so the thin ray
                     // hits like a beam that wide. Y uses the player's depth range as is.
                     BoundingBox playerVulnerability = new BoundingBox(new Vector3(vulnerabilityBox.Left - ExtendedPunchRadius, verticalRange.Min, player.Position.Z - ExtendedPunchRadius), new Vector3(vulnerabilityBox.Right + ExtendedPunchRadius, verticalRange.Max, vulnerabilityBox.Height + player.Position.Z + ExtendedPunchRadius));
@@ -740,7 +740,7 @@ namespace Paris.Game.Actor
                         if (allExploded)
                         {
                             ChangePattern(BossHenchmanPattern.Roam);
-                            _fsm.ChangeState((byte)Action.Roam);
+                            _fsm.ChangeState((byte)BossHenchmanState.Roaming);
                         }
                     }
                     if(HasDamageAuthority)

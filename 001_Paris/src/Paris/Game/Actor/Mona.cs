@@ -174,7 +174,7 @@ namespace Paris.Game.Actor
 					// Angles are 3π/4, π/2 and π/4 for i = 0, 1, 2, so the three shots fan out 45
 					// degrees apart around the middle one. The loop count is fixed at 3 and does
 					// not read SpecialAttackProjectileCount.
-					float angle = ParisMath.PiOver4 * 3 - ParisMath.PiOver4 * i;
+					float angle = ParisMath.EighthTau * 3 - ParisMath.EighthTau * i;
 					if (i != 1) // Middle one is very accurate
 					{
 						angle += ParisMath.GetRandom(-0.2f, 0.2f);
@@ -195,7 +195,7 @@ namespace Paris.Game.Actor
 				// The first shot gets a random heading. Each later one turns by a further π/4 to
 				// π/2. With the default count of 3, the total spread is π/2 to π. A count of 0 or
 				// less spawns nothing.
-				float angle = ParisMath.GetRandom(0, ParisMath.PiTimes2);
+				float angle = ParisMath.GetRandom(0, ParisMath.Tau);
 				for (int i = 0; i < count; ++i)
 				{
 					var pos = GetProjectileSpawnPosition(attack, i);

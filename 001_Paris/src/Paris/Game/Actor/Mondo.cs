@@ -271,7 +271,7 @@ namespace Paris.Game.Actor
 
             Vector2 frontPoint = Position2D + Vector2.UnitX * dirX * NearWallOrCameraDistance;
             HeightmapInfo hmi = RigidBody.FindFloorHeight3D(BodyComponent.CollisionRect.InflateExt(0, -1), frontPoint);
-            if (hmi == HeightmapInfo.Empty || (hmi.Flag & HeightmapTileFlag.Heightmap) == 0 || hmi.Height >= 32767 || hmi.Height - Position.Z >= 8f)
+            if (hmi == HeightmapInfo.Empty || (hmi.Flag & PlayfieldFlag.FLOOR) == 0 || hmi.Height >= 32767 || hmi.Height - Position.Z >= 8f)
             {
                 isNearWall = true;
             }

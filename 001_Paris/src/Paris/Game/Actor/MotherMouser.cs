@@ -176,7 +176,7 @@ public class MotherMouser : Mouser
 
         // A simulated proxy replays the authority's spawn with the same ID so both sides refer to
         // the same pooled object. The sign of the direction's X carries the facing.
-        if (messageType == ParisMessages.ActorSpawned && RemoteRole == NetworkRole.Authority)
+        if (messageType == (int)GameNetworkMessageType.ActorSpawned && RemoteRole == NetworkRole.Authority)
         {
             ActorSpawnedExtraInfo spawnInfo = (ActorSpawnedExtraInfo)param;
             SpawnMouser(spawnInfo.Position, spawnInfo.Direction.X < 0, spawnInfo.ID);
@@ -215,7 +215,7 @@ public class MotherMouser : Mouser
                 // Send message to clients
                 if (HasAuthority)
                 {
-                    SendMessage(this, ParisMessages.ActorSpawned, new ActorSpawnedExtraInfo(enemySpawn.Id, enemySpawn.Position, Vector3.UnitX * HorizontalValue));
+                    SendMessage(this, (int)GameNetworkMessageType.ActorSpawned, new ActorSpawnedExtraInfo(enemySpawn.Id, enemySpawn.Position, Vector3.UnitX * HorizontalValue));
                     _spawnedMousers.Add(enemySpawn);
                     _lifetimeSpawnedMouserCount++;
                 }

@@ -6,6 +6,7 @@ using global::System.ComponentModel;
 using global::System.IO;
 using Microsoft.Xna.Framework;
 using Game.System;
+using Game.Combat;
 using CalteRia;
 using CalteRia.Context;
 using CalteRia.Damage;
@@ -196,7 +197,7 @@ public class Mouser : JumperGrabber
 
         // Only a connected hit from the charge attack starts a bite grab, and only for a grabbable
         // player with local authority.
-        if (attackResult != null && attackResult.Victim != null && attackResult.Result == AttackResult.AttackResultValue.Connected && CurrentAttack == _chargeAttack) {
+        if (attackResult != null && attackResult.Victim != null && attackResult.Result == (int)global::CalteRia.Damage.AttackResultType.Hit && CurrentAttack == _chargeAttack) {
             Player player = attackResult.Victim as Player;
             if (player != null && player.HasAuthority && player.CanCurrentlyBeGrabbed) {
                 StartBiteGrab();
@@ -238,7 +239,7 @@ public class Mouser : JumperGrabber
                     CheckCombatRingSlot(deltaTime);
                 }
                 if (HasAuthority && CombatRingSlot != null) {
-                    _fsm.ChangeState((byte)TurtleState.Seek);
+                    _fsm.ChangeState((byte)EnemySpawnCombatState.Seeking);
                 }
             }
             break;
@@ -459,7 +460,7 @@ public class Mouser : JumperGrabber
                 // Only the authority changes state. Others just resume idle movement and
                 // animation.
                 if (HasAuthority) {
-                    _fsm.ChangeState((byte)TurtleState.Idle);
+                    _fsm.ChangeState((byte)EnemyState.Idle);
                 }
                 else {
                     StartIdleMovement();

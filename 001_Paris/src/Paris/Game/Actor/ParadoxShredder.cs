@@ -65,7 +65,7 @@ namespace Paris.Game.Actor
         #region Properties
 
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
-        [Category(CATEGORY_CLASS_BOSS_MUTAGEN)]
+        [Category(CATEGORY_CLASS_BOSS_MUTAGEN_DEFECT)]
         [DescriptionAttribute("Number of standard attacks before doing a Mutagen Blast instead")]
         public Range MutagenDefectStandardAttackCountRequirement { get; set; } = new Range(2, 5);
 
@@ -315,7 +315,7 @@ namespace Paris.Game.Actor
         protected override void SpawnBurstAttack()
         {
             var position = this.Position;
-            var target = FindRandomTarget();
+            var target = FindRandomTarget(false);
             var direction = target != null ? ParisMath.NormalizedOrZero(target.Position2D - Position2D).ToVector3() : ParisMath.Vector3FromAngle((float)ParisMath.GetRandom() * ParisMath.HalfTau * 2);
 
             int variant = SelectLethalRiftProjectileVariantIndex();

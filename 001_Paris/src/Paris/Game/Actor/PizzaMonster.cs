@@ -1,4 +1,5 @@
 using Microsoft.Xna.Framework;
+using Paris.Game.Combat;
 using System;
 using System.ComponentModel;
 using System.IO;
@@ -149,7 +150,7 @@ namespace Paris.Game.Actor
         protected override void AddMessageLinks()
         {
             base.AddMessageLinks();
-            LinkMessage(MessageType.END_PIZZAMONSTER_TAUNT);
+            LinkMessage((int)MessageType.END_PIZZAMONSTER_TAUNT);
         }
 
         public override void Reset()
@@ -191,7 +192,7 @@ namespace Paris.Game.Actor
         {
             base.ProcessMessage(sender, messageType, param);
 
-            if (messageType == MessageType.END_PIZZAMONSTER_TAUNT)
+            if (messageType == (int)MessageType.END_PIZZAMONSTER_TAUNT)
             {
                 // Only these attack and recovery states sink back underground. A taunt that
                 // arrives in any other state is ignored.
@@ -228,7 +229,7 @@ namespace Paris.Game.Actor
             // drops the target unless a bite is in progress.
             if (HasAuthority)
             {
-                if (attackResult.Result != HitResponse.Blocked)
+                if (attackResult.Result != (int)AttackResultTypeEx.Blocked)
                 {
                     Target?.CombatRing.ReleaseToken(this, true);
                     ReleaseCurrentSlot();
@@ -718,7 +719,7 @@ namespace Paris.Game.Actor
                         if (IsOnGround && BodyComponent.Displacement.Speed.Z <= 0f && Animator.CurrentAnimationName != IdleAnim.ID && Animator.CurrentAnimationName != "Leapidlestart" && !_groundInOutTransitionAnimator.Visible)
                         {
                             if (Target != null && Target.HasAuthority)
-                                SendMessage(this, MessageType.END_PIZZAMONSTER_TAUNT);
+                                SendMessage(this, (int)MessageType.END_PIZZAMONSTER_TAUNT);
                         }
                     }
                     break;

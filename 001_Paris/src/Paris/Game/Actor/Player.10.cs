@@ -456,7 +456,7 @@ namespace Paris.Game.Actor
                 }
                 else
                 {
-                    MessageSystem.Singleton.SendMessage(null, global::Paris.GameMessageType.NotEnoughNinjaPowerPoints, new NotEnoughNinjaPowerPointsExtraInfo(PInfo), false, false);
+                    MessageSystem.Singleton.SendMessage(null, (int)global::Paris.GameMessageType.NotEnoughNinjaPowerPoints, new NotEnoughNinjaPowerPointsExtraInfo(PInfo), false, false);
                     return false;
                 }
             }
@@ -503,7 +503,7 @@ namespace Paris.Game.Actor
                         AudioManager.Singleton.PlaySound(CharacterCommonInfo.NinjaPowerDepletedSound);
                     }
                 }
-                MessageSystem.Singleton.SendMessage(null, global::Paris.GameMessageType.NotEnoughNinjaPowerPoints, new NotEnoughNinjaPowerPointsExtraInfo(PInfo), false, false);
+                MessageSystem.Singleton.SendMessage(null, (int)global::Paris.GameMessageType.NotEnoughNinjaPowerPoints, new NotEnoughNinjaPowerPointsExtraInfo(PInfo), false, false);
                 return false;
             }
         }

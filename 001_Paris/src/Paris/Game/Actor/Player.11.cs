@@ -169,7 +169,7 @@ namespace Paris.Game.Actor
         {
             // Only a mostly horizontal input arms a sprint window, and an exact diagonal arms
             // nothing. Flick mode and double-tap mode are exclusive for the analog stick.
-            Vector2 analog = Controller.GetDirection(Controller.MovementAnalog);
+            Vector2 analog = Controller.GetDirection(Controller.MovementAnalog, false);
             if (SettingsSaveGame.StaticSprintOnAnalogFlick)
             {
                 if (Math.Abs(analog.X) > Math.Abs(analog.Y))
@@ -187,7 +187,7 @@ namespace Paris.Game.Actor
                 }
             }
 
-            Vector2 digital = Controller.GetDirection(Controller.MovementDigital);
+            Vector2 digital = Controller.GetDirection(Controller.MovementDigital, false);
             // Digital input is checked last, so when both are horizontal its sign wins for
             // _sprintDir.
             if (Math.Abs(digital.X) > Math.Abs(digital.Y))
@@ -271,8 +271,8 @@ namespace Paris.Game.Actor
 
             if (checkInMovement)
             {
-                Vector2 digital = Controller.GetDirection(Controller.MovementDigital, interruptSprint: false);
-                Vector2 analog = Controller.GetDirection(Controller.MovementAnalog, interruptSprint: false);
+                Vector2 digital = Controller.GetDirection(Controller.MovementDigital, false);
+                Vector2 analog = Controller.GetDirection(Controller.MovementAnalog, false);
 
                 // The second tap must point the same way as the first and stay mostly horizontal.
                 if (_sprintDigitalCheckDoubleTap && _sprintDigitalDoubleTapTimer > 0.0f &&
@@ -367,7 +367,7 @@ namespace Paris.Game.Actor
             }
 
             // Start bouncing
-            _fsm.ChangeState(PlayerFSM.HOW_TO_PLAY_HOP);
+            _fsm.ChangeState((byte)PlayerStates.HowToPlayHop);
         }
 
         /// <summary>
@@ -543,7 +543,7 @@ namespace Paris.Game.Actor
             }
             else if (NetworkManagerBase.Singleton.IsHost)
             {
-                SendMessage(this, PlayerCharacter.NetworkMessage.MainServerIncrementScore, new ScoreIncreaseExtraInfo(value, spawnScorePopup), true);
+                SendMessage(this, (int)GameNetworkMessageType.IncrementScore, new ScoreIncreaseExtraInfo(value, spawnScorePopup), true);
             }
 
             if (spawnScorePopup)
@@ -553,7 +553,7 @@ namespace Paris.Game.Actor
                 // The authority also tells the split client to show the same popup.
                 if (HasAuthority)
                 {
-                    SendMessage(this, PlayerCharacter.NetworkMessage.IncrementScorePopupToSplitClient, new CalteRia.Messaging.IntNetworkMessageExtraInfo(value), true);
+                    SendMessage(this, (int)GameNetworkMessageType.RemotePopupIncrementScore, new CalteRia.Messaging.IntNetworkMessageExtraInfo(value), true);
                 }
             }
 
@@ -606,7 +606,7 @@ namespace Paris.Game.Actor
             }
 
             // Replication is requested only when no homing target remains after the facing check.
-            StartAttack(CurrentAttack, type, sendReplication: _homingTarget[id] == null);
+            StartAttack(CurrentAttack, type, _homingTarget[id] == null);
             Vector3 dir = Vector3.UnitX * HorizontalValue;
             
             if (_homingTarget[id] == null)

@@ -1,3 +1,4 @@
+using CalteRia.Effects;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -61,7 +62,7 @@ namespace Paris.Game.Actor
                         {
                             // Z is clamped to 0 so a negative floor height never becomes the
                             // return height.
-                            ClimbOutPosition = Position.WithZ(Math.Max(heightInfo.Height, 0));
+                            ClimbOutPosition = Position.WithZ(Math.Max((int)heightInfo.Height, 0));
                         }
                     }
                 }

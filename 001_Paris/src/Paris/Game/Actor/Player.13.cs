@@ -365,7 +365,7 @@ namespace Paris.Game.Actor
 								}
 								if (RemoteRole == NetworkRole.SharedAuthority)
 								{
-									this.SendMessage(this, PlayerMessageType.AuthStartDoubleJump);
+									this.SendMessage(this, (int)GameNetworkMessageType.PlayerSuperJump);
 								}
 							}
 						}
@@ -579,7 +579,7 @@ namespace Paris.Game.Actor
 							DoDoubleJump();
 							if (RemoteRole == NetworkRole.SharedAuthority)
 							{
-								this.SendMessage(this, PlayerMessageType.AuthStartDoubleJump);
+								this.SendMessage(this, (int)GameNetworkMessageType.PlayerSuperJump);
 							}
 
 							// Re-entering state 3 runs the jump start again. Because the previous

@@ -86,7 +86,7 @@ namespace Paris.Game.Actor
                                 var damageInfo = HasSuplex ? _suplexAttack.GenerateDamageInfo(this) : _shoulderThrowAttack.GenerateDamageInfo(this);
                                 // The hit depth comes from the victim's own vulnerability box
                                 // rather than the attack.
-                                damageInfo.Depth = _grabTarget.Get3DVulnerabilityBoxDepth();
+                                damageInfo.Depth = _grabTarget.Get3DVulnerabilityBoxDepth(0);
 
                                 if (IsInRadicalMode)
                                 {
@@ -166,7 +166,7 @@ namespace Paris.Game.Actor
 
                                     // Start slammed
                                     var damageInfo = _flingSlamAttack.GenerateDamageInfo(this);
-                                    damageInfo.Depth = _grabTarget.Get3DVulnerabilityBoxDepth();
+                                    damageInfo.Depth = _grabTarget.Get3DVulnerabilityBoxDepth(0);
 
                                     if (IsInRadicalMode)
                                     {
@@ -318,7 +318,7 @@ namespace Paris.Game.Actor
                         AttackResultEx attackResult = new AttackResultEx(_grabAbortTarget, null)
                         {
                             Victim = _grabAbortTarget,
-                            Result = AttackResultCode.NormalReaction,
+                            Result = (int)CalteRia.Damage.AttackResultType.Hit,
                             Overlap = HorizontalFlipped ? new Rectangle(box.X, box.Y + box.Height / 2, 1, 1) : new Rectangle(box.X + box.Width, box.Y + box.Height / 2, 1, 1),
                             Normal = Vector3.UnitX * HorizontalValue
                         };
@@ -420,7 +420,7 @@ namespace Paris.Game.Actor
                         // Do fling & slam animation
                         PlayAnimation(_flingSlamAttack.Anim, false);
 
-                        MessageSystem.Singleton.SendMessage(null, MessageSystem.MSG_ATTACK_PERFORMED, new PlayerActionMessageExtraInfo("FlingSlam"), false);
+                        MessageSystem.Singleton.SendMessage(null, (int)GameMessageType.PlayerAction, new PlayerActionMessageExtraInfo("FlingSlam"), false);
                     }
                     break;
                 case FSM.StateStep.Tick:
@@ -465,7 +465,7 @@ namespace Paris.Game.Actor
                         // Do fling & toss animation
                         PlayAnimation(_flingTossAttack.Anim, false);
 
-                        MessageSystem.Singleton.SendMessage(null, MessageSystem.MSG_ATTACK_PERFORMED, new PlayerActionMessageExtraInfo("FlingToss"), false);
+                        MessageSystem.Singleton.SendMessage(null, (int)GameMessageType.PlayerAction, new PlayerActionMessageExtraInfo("FlingToss"), false);
                     }
                     break;
                 case FSM.StateStep.Tick:

@@ -459,7 +459,7 @@ namespace Paris.Game.Actor
 
                     if (HasAuthority && _tubularSpinPlayerToThrow != null)
                     {
-                        SendMessage(_tubularSpinPlayerToThrow, (int)FSMMessages.StartTubularSpinThrow, new GameObjectNetworkMessageExtraInfo(this));
+                        SendMessage(_tubularSpinPlayerToThrow, (int)GameNetworkMessageType.PlayerSetTubularSpinThrown, new GameObjectNetworkMessageExtraInfo(this));
                     }
 
                     // This 3 s limit ends the throw even if the partner never becomes ready.
@@ -492,7 +492,7 @@ namespace Paris.Game.Actor
                     // Any exit other than the normal one tells the partner to stop its throw.
                     if (_wasStateInterrupted && _tubularSpinPlayerToThrow != null)
                     {
-                        SendMessage(_tubularSpinPlayerToThrow, (int)FSMMessages.StopTubularSpinThrow, new GameObjectNetworkMessageExtraInfo(this));
+                        SendMessage(_tubularSpinPlayerToThrow, (int)GameNetworkMessageType.PlayerCancelTubularSpinThrown, new GameObjectNetworkMessageExtraInfo(this));
                     }
 
                     _tubularSpinPlayerToThrow = null;

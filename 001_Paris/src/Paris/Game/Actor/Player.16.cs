@@ -529,7 +529,7 @@ public partial class Player : Character, IPlayer
                 if (CheckHeavyAttack(deltaTime, false, false))
                 {
                     // Is the animation interrupted by a heavy hit?
-                    if (VehicleType == VehicleTypes.NONE)
+                    if (VehicleType == VehicleType.None)
                     {
                         FX environmentalVFX = (FX)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y - SCORE_POPUP_BLINK_DELAY, Position.Z), false, false, true);
                         environmentalVFX.PlayAnimation("DustJumpLanding");
@@ -547,7 +547,7 @@ public partial class Player : Character, IPlayer
 
                         PlayAnimation("RisingkickLanding");
 
-                        if (VehicleType == VehicleTypes.NONE)
+                        if (VehicleType == VehicleType.None)
                         {
                             FX environmentalVFX = (FX)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y - SCORE_POPUP_BLINK_DELAY, Position.Z), false, false, true);
                             environmentalVFX.PlayAnimation("DustJumpLanding");
@@ -654,7 +654,7 @@ public partial class Player : Character, IPlayer
 
                         if (CheckHeavyAttack(deltaTime, false, false))
                         {
-                            SendMessage(this, (int)MessageType.PLAYER_SWITCHED_VEHICLE_TYPE, new IntNetworkMessageExtraInfo((int)VehicleTypes.NONE), true, true);
+                            SendMessage(this, (int)MessageType.PLAYER_SWITCHED_VEHICLE_TYPE, new IntNetworkMessageExtraInfo((int)VehicleType.None), true, true);
                         }
                         else
                         {
@@ -662,7 +662,7 @@ public partial class Player : Character, IPlayer
                             // two recovery animations is playing.
                             if (Animator.CurrentAnimationName != "SpecialdivekickRecovery" && Animator.CurrentAnimationName != "FlyingguillotineRecovery")
                             {
-                                SendMessage(this, (int)MessageType.PLAYER_SWITCHED_VEHICLE_TYPE, new IntNetworkMessageExtraInfo((int)VehicleTypes.BIKE), true, true);
+                                SendMessage(this, (int)MessageType.PLAYER_SWITCHED_VEHICLE_TYPE, new IntNetworkMessageExtraInfo((int)VehicleType.BIKE), true, true);
                             }
                             else
                             {

@@ -719,7 +719,7 @@ namespace Paris.Game.Actor
                                     if ( TryStartAttack( attack ) )
                                     {
                                         CheckChangeDirection();
-                                        _fsm.ChangeState( hasHorizontalInput ? 11 : 6 );
+                                        _fsm.ChangeState( (byte)(hasHorizontalInput ? 11 : 6) );
                                     }
                                     // The break also skips the movement code below on this frame,
                                     // even when the attack fails to start.

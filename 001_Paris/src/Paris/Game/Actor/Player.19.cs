@@ -104,7 +104,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
         switch (stateStep)
         {
             case FSM.StateStep.Constructor:
-                ((ParisObject)this).SendMessageAll((MessageType)37, (MessageExtraInfo)null);
+                SendMessageAll(37, (MessageExtraInfo)null);
                 CanBeHurt = false;
                 base.BodyComponent.Displacement.ResetSpeed();
                 // Boundary X collision stays off while in the hole and is turned back on in
@@ -114,13 +114,13 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                 PlayAnimation("Dropinhole", false, 1f);
                 AudioManager.Singleton.PlaySound(CharacterCommonInfo.FallInManholeSound, -1);
                 // The vehicle is hidden on enter and again every frame; OnExit shows it again.
-                if (_vehicleAnimator != null && this.VehicleType != PowerType.None)
+                if (_vehicleAnimator != null && this.VehicleType != VehicleType.None)
                 {
                     _vehicleAnimator.Visible = false;
                 }
                 break;
             case FSM.StateStep.Tick:
-                if (_vehicleAnimator != null && this.VehicleType != PowerType.None)
+                if (_vehicleAnimator != null && this.VehicleType != VehicleType.None)
                 {
                     _vehicleAnimator.Visible = false;
                 }
@@ -171,7 +171,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                 base.Animator.Resume();
                 ToggleShadow(true);
                 base.BodyComponent.CollideWithBoundaryX = true;
-                if (_vehicleAnimator != null && this.VehicleType != PowerType.None)
+                if (_vehicleAnimator != null && this.VehicleType != VehicleType.None)
                 {
                     _vehicleAnimator.Visible = true;
                 }
@@ -345,7 +345,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                 }
                 if (NetworkManagerBase.Singleton.IsConnected && Role == NetworkRole.Authority)
                 {
-                    SendMessage((ParisObject)_reviveTarget, (MessageType)95);
+                    SendMessage((ParisObject)_reviveTarget, 95);
                 }
                 // A 1 s window for the target to acknowledge this fighter as instigator.
                 _localTimer = 1f;
@@ -403,7 +403,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                     {
                         if (_reviveTarget != null)
                         {
-                            SendMessage((ParisObject)_reviveTarget, (MessageType)72);
+                            SendMessage((ParisObject)_reviveTarget, 72);
                             GameInfo.Singleton.PerformedPlayerRevive(this, _reviveTarget);
                         }
                         _fsm.ChangeState(70);
@@ -417,7 +417,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                     // its instigator.
                     if (base.HasAuthority && !_reviveSuccess && _reviveTarget != null && _reviveTarget._myReviveInstigator == this)
                     {
-                        SendMessage((ParisObject)_reviveTarget, (MessageType)97);
+                        SendMessage((ParisObject)_reviveTarget, 97);
                     }
                     _reviveInstigatorTimer = 0f;
                     _reviveInstigatorGauge.SetRatio(0f);
@@ -495,7 +495,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                         // The revived HP is granted once, on the frame the delay runs out. Then
                         // the getup starts.
                         HP += GameSettings.Singleton.RevivedHP;
-                        ((ParisObject)this).SendMessageAll((MessageType)48, (MessageExtraInfo)null);
+                        SendMessageAll(48, (MessageExtraInfo)null);
                         Face((GameObject2d)_reviveTarget);
                         PlayAnimation("KnockdownGetup", false, 1f);
                     }

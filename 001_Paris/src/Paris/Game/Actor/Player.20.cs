@@ -1,3 +1,4 @@
+using CalteRia.Scene;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;

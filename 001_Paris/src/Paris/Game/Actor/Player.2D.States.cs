@@ -29,7 +29,7 @@ namespace Paris.Game.Actor {
           float ground = heightInfo.Height;
           // Over a pit that the body has not entered yet, the pit detection height stands in for
           // the floor.
-          if(heightInfo.Flag.HasFlag(HeightmapFlag.IsPit) && !BodyComponent.IsInsidePit)
+          if(heightInfo.Flag.HasFlag(PlayfieldFlag.PIT) && !BodyComponent.IsInsidePit)
             ground = heightInfo.PitDetectionHeight;
 
           // Only the height still missing up to RisingKickHeight counts. Height already gained
@@ -613,7 +613,7 @@ namespace Paris.Game.Actor {
 
             // Player release here goes through InterruptBigBiteGrab instead of picking a movement
             // state directly.
-            var result = UpdateGrabReactionRecurringDamage(deltaTime, allowLeft: false);
+            var result = UpdateGrabReactionRecurringDamage(deltaTime, false);
             if(result == GrabReactionRecurringDamageResult.KO) {
               _fsm.ChangeState((byte)PlayerStates.KO);
             } else if(result == GrabReactionRecurringDamageResult.EndedByPlayer) {

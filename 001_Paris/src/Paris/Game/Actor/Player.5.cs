@@ -698,11 +698,11 @@ namespace Paris.Game.Actor
                     // within the specified double tap time
                     if (_lastShowPlayerIDTime <= GameSettings.Singleton.ShowPlayerIdDoubleTapTimer)
                     {
-                        SendMessageAll(global::Paris.GameMessageType.ShowPlayerID);
+                        SendMessageAll((int)global::Paris.GameMessageType.ShowPlayerID);
                     }
                     else
                     {
-                        SendMessage(this, global::Paris.GameMessageType.ShowPlayerID);
+                        SendMessage(this, (int)global::Paris.GameMessageType.ShowPlayerID);
                     }
 
                     // Un-toggle to prevent clutter spam

@@ -515,7 +515,7 @@ namespace Paris.Game.Actor
                 {
                     // While UltraRad is active, a hit forces a throw that carries the status
                     // effect type as its value.
-                    SendMessage(this, (int)MessageId.ForceThrow, new IntNetworkMessageExtraInfo((int)StatusEffectTypes.UltraRad), true, true);
+                    SendMessage(this, (int)GameNetworkMessageType.PlayerStopStatusEffect, new IntNetworkMessageExtraInfo((int)StatusEffectTypes.UltraRad), true, true);
                 }
             }
 
@@ -636,7 +636,7 @@ namespace Paris.Game.Actor
 
             base.StartGrabReaction(attacker);
 
-            SendMessageAll((int)MessageId.OnGrabbedByEnemy);
+            SendMessageAll((int)GameMessageType.PlayerGrabbed, null);
 
             _fsm.ChangeState((byte)PlayerStates.GrabReaction);
         }

@@ -110,7 +110,7 @@ public partial class Player :
     public void StartLassoGrab(Enemy attacker, AttackStats attack, float delayBetweenApplyDamage,
         int damageApplicationCount)
     {
-        SendMessageAll(SceneMessage.GameplayObjectInvincibilityStop);
+        SendMessageAll((int)GameMessageType.PlayerGrabbed, null);
         _pendingHitReceivedResult = new AttackResultEx(this, attack.GenerateDamageInfo(attacker));
         _recurringDamageDelay = delayBetweenApplyDamage;
         _recurringDamageCount = damageApplicationCount;
@@ -164,7 +164,7 @@ public partial class Player :
     public void StartWhipGrab(Enemy attacker, AttackStats attack, float delayBetweenApplyDamage,
         int damageApplicationCount)
     {
-        SendMessageAll(SceneMessage.GameplayObjectInvincibilityStop);
+        SendMessageAll((int)GameMessageType.PlayerGrabbed, null);
         _pendingHitReceivedResult = new AttackResultEx(this, attack.GenerateDamageInfo(attacker));
         _recurringDamageDelay = delayBetweenApplyDamage;
         _recurringDamageCount = damageApplicationCount;
@@ -184,7 +184,7 @@ public partial class Player :
         int damageApplicationCount, bool isImmediateFromSpawn)
     {
         Face(attacker);
-        SendMessageAll(SceneMessage.GameplayObjectInvincibilityStop);
+        SendMessageAll((int)GameMessageType.PlayerGrabbed, null);
         _pendingHitReceivedResult = new AttackResultEx(this, attack.GenerateDamageInfo(attacker));
         _recurringDamageDelay = delayBetweenApplyDamage;
         _recurringDamageCount = damageApplicationCount;
@@ -205,7 +205,7 @@ public partial class Player :
     public void StartBigBiteGrab(Enemy attacker, AttackStats attack, float delayBetweenApplyDamage,
         int damageApplicationCount)
     {
-        SendMessageAll(SceneMessage.GameplayObjectInvincibilityStop);
+        SendMessageAll((int)GameMessageType.PlayerGrabbed, null);
         _pendingHitReceivedResult = new AttackResultEx(this, attack.GenerateDamageInfo(attacker));
         _recurringDamageDelay = delayBetweenApplyDamage;
         _recurringDamageCount = damageApplicationCount;
@@ -230,7 +230,7 @@ public partial class Player :
     public void StartPizzaMonsterBiteGrab(Enemy attacker, AttackStats attack, float delayBetweenApplyDamage,
         int damageApplicationCount)
     {
-        SendMessageAll(SceneMessage.GameplayObjectInvincibilityStop);
+        SendMessageAll((int)GameMessageType.PlayerGrabbed, null);
         _pendingHitReceivedResult = new AttackResultEx(this, attack.GenerateDamageInfo(attacker));
         _recurringDamageDelay = delayBetweenApplyDamage;
         _recurringDamageCount = damageApplicationCount;
@@ -252,11 +252,11 @@ public partial class Player :
         // message.
         if (HasAuthority)
         {
-            SendMessage(this, SceneMessage.SwangAroundSwingCount,
+            SendMessage(this, (int)GameNetworkMessageType.PlayerReplicatedRatKingSwingCount,
                 new IntNetworkMessageExtraInfo(_ratKingSwingCount));
         }
 
-        SendMessageAll(SceneMessage.GameplayObjectInvincibilityStop);
+        SendMessageAll((int)GameMessageType.PlayerGrabbed, null);
         _pendingHitReceivedResult = new AttackResultEx(this, attack.GenerateDamageInfo(attacker));
         // An infinite delay means no recurring ticks. Damage comes once, on landing, through the
         // End...Grab call.
@@ -294,7 +294,7 @@ public partial class Player :
 
     public void StartSuperShredderGrab(Enemy attacker, AttackStats attack)
     {
-        SendMessageAll(SceneMessage.GameplayObjectInvincibilityStop);
+        SendMessageAll((int)GameMessageType.PlayerGrabbed, null);
         _pendingHitReceivedResult = new AttackResultEx(this, attack.GenerateDamageInfo(attacker));
         _recurringDamageDelay = float.PositiveInfinity;
         _recurringDamageCount = int.MaxValue;
@@ -325,11 +325,11 @@ public partial class Player :
         _ratKingSwingCount = swingCount;
         if (HasAuthority)
         {
-            SendMessage(this, SceneMessage.SwangAroundSwingCount,
+            SendMessage(this, (int)GameNetworkMessageType.PlayerReplicatedRatKingSwingCount,
                 new IntNetworkMessageExtraInfo(_ratKingSwingCount));
         }
 
-        SendMessageAll(SceneMessage.GameplayObjectInvincibilityStop);
+        SendMessageAll((int)GameMessageType.PlayerGrabbed, null);
         _pendingHitReceivedResult = new AttackResultEx(this, attack.GenerateDamageInfo(attacker));
         _recurringDamageDelay = float.PositiveInfinity;
         _recurringDamageCount = int.MaxValue;
@@ -738,7 +738,7 @@ public partial class Player :
     {
         _overlayAnimator.SetPosition(Position);
         _overlayAnimator.Stop();
-        ToggleShadow(newValue: false);
+        ToggleShadow(false);
         _survivalGameOverLightmoteFX?.StopEmitters();
         _survivalGameOverLightmoteFX = null;
     }

@@ -730,7 +730,7 @@ namespace Paris.Game.Actor
             {
                 case FSM.FSM.StateStep.Constructor:
                     // On a vehicle the mutation shows idle instead of walking.
-                    if (Owner.VehicleType != VehicleTypes.Invalid)
+                    if (Owner.VehicleType != VehicleType.None)
                     {
                         if (Animator.CurrentAnimationName != Info.IdleAnimation)
                         {
@@ -1232,7 +1232,7 @@ namespace Paris.Game.Actor
                         // The bounce is delivered to the owner as a message to itself, not applied
                         // here.
                         hitDamageInfo.RefreshAttack(false);
-                        Engine.Messaging.MessageSystem.Singleton.SendMessageTo(Owner, Owner, Messages.MessageId.BounceDiveKick);
+                        Engine.Messaging.MessageSystem.Singleton.SendMessageTo(Owner, Owner, (int)GameNetworkMessageType.PlayerDiveKickBounce, null, false, false);
                     }
 
                     break;
@@ -1248,7 +1248,7 @@ namespace Paris.Game.Actor
                         if (Owner.CheckHeavyAttack(deltaTime))
                         {
                             // No dust is spawned while the owner is on a vehicle.
-                            if (Owner.VehicleType == VehicleTypes.Invalid)
+                            if (Owner.VehicleType == VehicleType.None)
                             {
                                 var landingVfx = (Engine.Effects.FX)Engine.Scene.GameObjectPoolManager.Singleton.SpawnObject(
                                     GameSettings.Singleton.EnvironmentalVFXPath,

@@ -273,7 +273,7 @@ namespace Paris.Game.Actor
 					
 					// Only the first qualifying hit in this state takes a victim, since a second
 					// one finds _superFlyingKickVictim set.
-					if (enemy != null && _fsm.IsInState((byte) CharacterStates.STATE_SUPERFLYINGKICK) && _superFlyingKickVictim == null && enemy.CanKnockdown && enemy.IsOnGround && !enemy.IsInStateKO && !enemy.IsCurrentlyArmored && enemy.IsInStateKnockdown)
+					if (enemy != null && _fsm.IsInState((byte) PlayerStates.SuperFlyingKick) && _superFlyingKickVictim == null && enemy.CanKnockdown && enemy.IsOnGround && !enemy.IsInStateKO && !enemy.IsCurrentlyArmored && enemy.IsInStateKnockdown)
 					{
 						Assert.Throw(attackResult is AttackResultEx, "bad AttackResult");
 						OnSuperFlyingKickImpact(enemy, attackResult as AttackResultEx);
@@ -406,8 +406,8 @@ namespace Paris.Game.Actor
 								{
 									CheckChangeDirection();
 									_fsm.ChangeState((byte) (stationary
-										? CharacterStates.STATE_START_MOVING_ATTACK
-										: CharacterStates.STATE_STATIONARY_ATTACK));
+										? PlayerStates.MovingAttack
+										: PlayerStates.StationaryAttack));
 								}
 
 								return;

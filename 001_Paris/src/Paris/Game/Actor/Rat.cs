@@ -125,7 +125,7 @@ namespace Paris.Game.Actor
             _fsmSpawn.ChangeState((byte)EnemySpawnState.Count);
             // Set before the state change so the Enter step of GroundGrabStart sees it.
             _isBiteGrabImmediateFromSpawn = true;
-            _fsm.ChangeState((byte)GroundState.GroundGrabStart);
+            _fsm.ChangeState((byte)JumperGrabberState.BiteGrab);
         }
 
         public override void ReplicateStartSpecialGrab(GrabType type, Character victim)

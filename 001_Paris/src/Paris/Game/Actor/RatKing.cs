@@ -341,11 +341,11 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
         LinkMessage((int)GameNetworkMessageType.ActorSpawned);
         LinkMessage((int)GameNetworkMessageType.ActorSpawnedToGrab);
         LinkMessage((int)GameNetworkMessageType.CharacterThrown);
-        LinkMessage((int)CharacterMessage.ChangeToGrabAntic);
+        LinkMessage((int)GameNetworkMessageType.GrabMiss);
 
-        LinkMessage((int)BossMessage.StampedeStart);
+        LinkMessage((int)GameNetworkMessageType.RatKingStartPiedPierStampede);
 
-        LinkMessage((int)GameMessage.JoinGame);
+        LinkMessage((int)CalteRia.Messaging.MessageType.JoinGame);
     }
 
     protected override void AddStates()
@@ -904,7 +904,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
                     break;
                 }
 
-            case (int)CharacterMessage.ChangeToGrabAntic:
+            case (int)GameNetworkMessageType.GrabMiss:
                 {
                     if (HasAuthority)
                     {
@@ -916,7 +916,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
                     break;
                 }
 
-            case (int)BossMessage.StampedeStart:
+            case (int)GameNetworkMessageType.RatKingStartPiedPierStampede:
                 {
                     if (RemoteRole == NetworkRole.Authority)
                     {
@@ -926,7 +926,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
                     break;
                 }
 
-            case (int)GameMessage.JoinGame:
+            case (int)CalteRia.Messaging.MessageType.JoinGame:
                 {
                     JoinLeaveGameExtraInfo jlgei = (JoinLeaveGameExtraInfo)param;
                     // Each player gets an owned rat pool seeded from a deterministic hash of the
@@ -935,7 +935,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
                     GameObjectPoolManager.Singleton.AddOwnedPool(jlgei.PlayerInfo, RatTemplatePath, 10, ParisMath.GetDeterministicHashCode(jlgei.PlayerInfo.PlayerID.ToString()));
                     break;
                 }
-            case (int)GameMessage.LeaveGame:
+            case (int)CalteRia.Messaging.MessageType.LeaveGame:
                 {
                     JoinLeaveGameExtraInfo jlgei = (JoinLeaveGameExtraInfo)param;
                     GameObjectPoolManager.Singleton.RemoveOwnedPool(jlgei.PlayerInfo, RatTemplatePath);
@@ -1034,7 +1034,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
         {
             // Sends the side and pattern so every peer builds the same stampede. Clients enter
             // through the StampedeStart handler with these values.
-            SendMessage(this, (int)BossMessage.StampedeStart,
+            SendMessage(this, (int)GameNetworkMessageType.RatKingStartPiedPierStampede,
                            new RatKingStartPiedPierStampedeExtraInfo(_piedPiperRatSpawnLeft, (byte)_piedPiperPattern));
 
             // Picks 1 to 3 extra summoned rats. The first is delayed by half to all of
@@ -1552,7 +1552,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
                         {
                             if (!_hasGrabbedPlayer)
                             {
-                                SendMessage(this, (int)CharacterMessage.ChangeToGrabAntic);
+                                SendMessage(this, (int)GameNetworkMessageType.GrabMiss);
                                 return;
                             }
                         }
@@ -1574,7 +1574,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
                     }
                     else
                     {
-                        SendMessage(this, (int)CharacterMessage.ChangeToGrabAntic);
+                        SendMessage(this, (int)GameNetworkMessageType.GrabMiss);
                         return;
                     }
 
@@ -1651,14 +1651,14 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
                         {
                             if (!_hasGrabbedPlayer)
                             {
-                                SendMessage(this, (int)CharacterMessage.ChangeToGrabAntic);
+                                SendMessage(this, (int)GameNetworkMessageType.GrabMiss);
                                 return;
                             }
                         }
                     }
                     else
                     {
-                        SendMessage(this, (int)CharacterMessage.ChangeToGrabAntic);
+                        SendMessage(this, (int)GameNetworkMessageType.GrabMiss);
                         return;
                     }
 

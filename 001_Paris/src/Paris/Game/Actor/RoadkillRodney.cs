@@ -1,3 +1,4 @@
+using CalteRia.GameObject;
 using Microsoft.Xna.Framework;
 using CalteRia;
 using CalteRia.Audio;
@@ -466,7 +467,7 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 					}
 				}
 				// Passing null clears the target when nobody is in reach.
-				SetTarget(player, isTriggered: false);
+				SetTarget(player, false);
 				if (TryStartAttack(isPriorityRequest: false))
 				{
 					_fsm.ChangeState(40);
@@ -491,7 +492,7 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 					break;
 				}
 			}
-			SetTarget(player, isTriggered: false);
+			SetTarget(player, false);
 			// The lasso is thrown only at a target that is not mutated and holds no combat-ring
 			// tokens. The victim's ownership then picks which state runs the hit test.
 			if (Target != null && !Target.IsMutationApplied && Target.CombatRing.HeldTokenCount == 0 && TryStartAttack(isPriorityRequest: false))

@@ -183,9 +183,9 @@ namespace Paris.Game.Actor
     {
       base.ProcessMessage(sender, messageType, param);
 
-      switch ((Messages)messageType)
+      switch (messageType)
       {
-        case Messages.VictimProjectileHit:
+        case (int)GameMessageType.ProjectileHit:
           ProjectileHitMessageInfo projHit = (ProjectileHitMessageInfo)param;
           if (projHit != null)
           {

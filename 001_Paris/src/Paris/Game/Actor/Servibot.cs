@@ -224,7 +224,7 @@ namespace Paris.Game.Actor
                 {
                     // The knockdown breaks through the block. The hit result is kept so
                     // StateVulnerable can pick it up on Enter.
-                    attackResult.Result = HitResult.Knockdown;
+                    attackResult.Result = (int)AttackResultTypeEx.Knockdown;
                     // Null if the result is not an AttackResultEx.
                     _pendingHitReceivedResult = attackResult as AttackResultEx;
                     _fsm.ChangeState((byte)Servibot.ServibotState.Vulnerable);
@@ -526,7 +526,7 @@ namespace Paris.Game.Actor
                     if (Animator.Finished)
                     {
                         // Back to Idle, whose update tries the ranged attack first.
-                        _fsm.ChangeState((byte)StateSpawnerTemplate.Idle);
+                        _fsm.ChangeState((byte)EnemyState.Idle);
                     }
                     break;
 
@@ -552,7 +552,7 @@ namespace Paris.Game.Actor
                     BodyComponent.Displacement.MaxSpeed = Vector3.UnitZ * GravityMaxSpeed;
 
                     // Get up or play anim then resume roaming
-                    if (_fsm.PreviousState == (byte)StateSpawnerTemplate.Hurt)
+                    if (_fsm.PreviousState == (byte)EnemyState.Hurt)
                     {
                         PlayAnimation("Backidle");
                     }
@@ -624,7 +624,7 @@ namespace Paris.Game.Actor
                     {
                         // Back to Idle, with _canAlwaysBlock already restored by the Exit of the
                         // state left before this one.
-                        _fsm.ChangeState((byte)StateSpawnerTemplate.Idle);
+                        _fsm.ChangeState((byte)EnemyState.Idle);
                     }
                     break;
 

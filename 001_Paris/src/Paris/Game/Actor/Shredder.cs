@@ -74,12 +74,12 @@ namespace Paris.Game.Actor
         private EnemyAttackStats _slashAttack2;
         private EnemyAttackStats _slashAttack3;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance), Category(Boss.CATEGORY_BOSS_GRUDGE_REACTION)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance), Category(CATEGORY_CLASS_BOSS_GRUDGE_REACTION)]
         [Description("Number of grudge attacks before special")]
         public int GrudgeCountBeforeSpecial { get; set; }
             = 2;
 
-        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance), Category(Boss.CATEGORY_BOSS_GRUDGE_REACTION)]
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance), Category(CATEGORY_CLASS_BOSS_GRUDGE_REACTION)]
         [Description("Number of grudge Counter attacks before doing a Savate")]
         public int GrudgeCounterCountForSavate { get; set; }
             = 2;
@@ -760,7 +760,7 @@ namespace Paris.Game.Actor
             {
                 if (dmg.Owner is Player)
                 {
-                    SendMessage(this, Message.CounterTriggered);
+                    SendMessage(this, (int)GameNetworkMessageType.CounterReaction);
                     return false;
                 }
             }
@@ -772,7 +772,7 @@ namespace Paris.Game.Actor
         {
             base.ProcessMessage(sender, messageType, param);
 
-            switch ((Message)messageType)
+            switch (messageType)
             {
                 case (int)GameNetworkMessageType.ActorSpawned:
                     // On a client this mirrors a clone the server spawned, using the server's ID
@@ -786,7 +786,7 @@ namespace Paris.Game.Actor
                         SpawnClone(castInfo.ID, castInfo.Position, flipSetting);
                     }
                     break;
-                case Message.CounterTriggered:
+                case (int)GameNetworkMessageType.CounterReaction:
                     if (HasAuthority && _fsm.IsInState((byte)ShredderState.Counter))
                     {
                         _fsm.CanChangeBetweenTicks = true;
@@ -1062,7 +1062,7 @@ namespace Paris.Game.Actor
             if (stateStep == FSM.StateStep.Constructor && HasAuthority)
             {
                 _tempTargetList.Clear();
-                foreach (GameObject.IPlayer player in this.Scene.Players.Values)
+                foreach (CalteRia.GameObject.IPlayer player in this.Scene.Players.Values)
                 {
                     Player realPlayer = (Player)player;
                     if (realPlayer == null || realPlayer == _savateReboundedFrom || !realPlayer.Active || realPlayer.IsKO)

@@ -1,4 +1,5 @@
 using Microsoft.Xna.Framework;
+using Paris.Game.Combat;
 using Newtonsoft.Json;
 using CalteRia;
 using CalteRia.Context;
@@ -260,8 +261,8 @@ namespace Paris.Game.Actor
         {
             base.AddMessageLinks();
 
-            LinkMessage((int)ENetworkMessage.EForceHorizontalFlipDirection);
-            LinkMessage((int)ENetworkMessage.ECancelDelayedAction);
+            LinkMessage((int)GameNetworkMessageType.ObjectThrown);
+            LinkMessage((int)GameNetworkMessageType.GrabMiss);
             LinkMessage((int)GameNetworkMessageType.CharacterThrown);
             LinkMessage((int)GameNetworkMessageType.ActorSpawned);
         }
@@ -354,7 +355,7 @@ namespace Paris.Game.Actor
                 {
                     // Only the authority announces the boulder. Proxies spawn theirs from the
                     // EActorSpawned message at 1539.
-                    SendMessage(this, (int)GameNetworkMessageType.ActorSpawned, new ActorSpawnedExtraInfo(_throwable.Id, _throwable.Position), true);
+                    SendMessage(this, (int)GameNetworkMessageType.ActorSpawned, new ActorSpawnedExtraInfo(_throwable.Id, _throwable.Position, Vector3.Zero), true);
                 }
             }
         }
@@ -606,7 +607,7 @@ namespace Paris.Game.Actor
 
             if (attackResult != null && attackResult.Victim != null)
             {
-                if (attackResult.Result == EResult.Hurt && CurrentAttack == _grabAnticAttack)
+                if (attackResult.Result == (int)CalteRia.Damage.AttackResultType.Hit && CurrentAttack == _grabAnticAttack)
                 {
                     // Only the instance owning the victim player records the grab. Other instances
                     // learn of it through ReplicateStartSpecialGrab.
@@ -634,7 +635,7 @@ namespace Paris.Game.Actor
                     }
                 }
 
-                if (attackResult.Result == EResult.Hurt || attackResult.Result == EResult.Reflected)
+                if (attackResult.Result == (int)CalteRia.Damage.AttackResultType.Hit || attackResult.Result == (int)AttackResultTypeEx.Blocked)
                 {
                     if (CurrentAttack == _grabSwingAroundAttack)
                     {
@@ -808,7 +809,7 @@ namespace Paris.Game.Actor
                     // The boulder is released only in the EForceHorizontalFlipDirection handler.
                     // Every instance therefore throws it with the same facing the authority had at
                     // the "Throw" frame.
-                    SendMessage(this, (int)ENetworkMessage.EForceHorizontalFlipDirection, new IntNetworkMessageExtraInfo(HorizontalValue), true);
+                    SendMessage(this, (int)GameNetworkMessageType.ObjectThrown, new IntNetworkMessageExtraInfo(HorizontalValue), true);
                 }
             }
         }
@@ -1090,7 +1091,7 @@ namespace Paris.Game.Actor
                             {
                                 if (!_hasGrabbedPlayer)
                                 {
-                                    SendMessage(this, (int)ENetworkMessage.ECancelDelayedAction, null, true);
+                                    SendMessage(this, (int)GameNetworkMessageType.GrabMiss, null, true);
                                     return;
                                 }
                             }
@@ -1116,7 +1117,7 @@ namespace Paris.Game.Actor
                         }
                         else
                         {
-                            SendMessage(this, (int)ENetworkMessage.ECancelDelayedAction, null, true);
+                            SendMessage(this, (int)GameNetworkMessageType.GrabMiss, null, true);
                             return;
                         }
                         // The flag is cleared only when no transition or message was issued above,
@@ -1184,13 +1185,13 @@ namespace Paris.Game.Actor
                         {
                             if (Target.HasAuthority && !_hasGrabbedPlayer)
                             {
-                                SendMessage(this, (int)ENetworkMessage.ECancelDelayedAction, null, true);
+                                SendMessage(this, (int)GameNetworkMessageType.GrabMiss, null, true);
                                 break;
                             }
                         }
                         else
                         {
-                            SendMessage(this, (int)ENetworkMessage.ECancelDelayedAction, null, true);
+                            SendMessage(this, (int)GameNetworkMessageType.GrabMiss, null, true);
                             break;
                         }
                         _checkGrab = false;
@@ -1676,7 +1677,7 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case (int)ENetworkMessage.ECancelDelayedAction:
+                case (int)GameNetworkMessageType.GrabMiss:
                     {
                         if (HasAuthority)
                         {
@@ -1687,7 +1688,7 @@ namespace Paris.Game.Actor
                         _fsm.ChangeState((byte)SlashState.GrabAnticRecovery);
                     }
                     break;
-                case (int)ENetworkMessage.EForceHorizontalFlipDirection:
+                case (int)GameNetworkMessageType.ObjectThrown:
                     {
                         var forceFlipDirMessage = (IntNetworkMessageExtraInfo)param;
                         // A negative HorizontalValue means facing left. The facing is set before

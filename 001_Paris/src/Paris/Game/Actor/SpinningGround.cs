@@ -64,15 +64,15 @@ namespace Paris.Game.Actor
         }
 
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
-        [Category(Categories.INSTANCE), Description("In radians per second; full rotation is 6.283 radians.")]
+        [Category(DefaultCategories.INSTANCE), Description("In radians per second; full rotation is 6.283 radians.")]
         public float Speed { get; set; } = 3.1416f;
 
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
-        [Category(Categories.INSTANCE), Description("")]
+        [Category(DefaultCategories.INSTANCE), Description("")]
         public Vector2 Radius { get; set; } = new Vector2(113, 80);
 
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
-        [Category(Categories.INSTANCE), Description("Clockwise or counter-clockwise")]
+        [Category(DefaultCategories.INSTANCE), Description("Clockwise or counter-clockwise")]
         public bool MoveClockwise { get; set; } = true;
 
         public override Vector3 Position { get => base.Position;

@@ -120,7 +120,7 @@ public class Splinter : Player
     {
         base.AddMessageLinks();
 
-        LinkMessage(ProjectileHitSomethingMsg);
+        LinkMessage((int)GameMessageType.ProjectileHit);
     }
 
     public override void ProcessMessage(ParisObject sender, int messageType, MessageExtraInfo param)
@@ -129,7 +129,7 @@ public class Splinter : Player
 
         // A damaging hit from any projectile freezes every tracked clone and Splinter for that
         // attack's freeze duration, so the chain pauses together.
-        if (messageType == ProjectileHitSomethingMsg)
+        if (messageType == (int)GameMessageType.ProjectileHit)
         {
             var hitParam = (ProjectileHitMessageInfo) param;
             // A message without hit info is ignored.

@@ -84,7 +84,7 @@ public class SplinterSuperFlyingKick : Projectile, IFreezable
         _freezable.Tick(deltaTime);
 
         // The trail keeps following the animator only while the kick is in Idle, the flying state.
-        _trailEffect.Following = _fsm.IsInState((byte)States.ProjectileState.Idle);
+        _trailEffect.Following = _fsm.IsInState((byte)ProjectileState.Idle);
         _trailEffect.Tick(deltaTime);
     }
 

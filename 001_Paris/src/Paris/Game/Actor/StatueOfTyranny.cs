@@ -1,3 +1,4 @@
+using CalteRia.Graphics.Playfield;
 using Range = CalteRia.Types.Range;
 using System;
 using System.Collections.Generic;

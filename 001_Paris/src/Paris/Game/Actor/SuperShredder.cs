@@ -1,3 +1,5 @@
+using CalteRia.Graphics;
+using Paris.Game.Combat;
 using Newtonsoft.Json;
 using CalteRia;
 using CalteRia.Context;
@@ -1053,7 +1055,7 @@ namespace Paris.Game.Actor
 			base.OnAttackOutcome(attackResult, attackBoxIndex, vulnerabilityBoxIndex);
 
 			//look for the first valid target with an active attack, since we're trying to grab
-			if (attackResult != null && attackResult.Victim != null && attackResult.Result == AttackOutcome.Red && CurrentAttack == _grabAnticAttack)
+			if (attackResult != null && attackResult.Victim != null && attackResult.Result == (int)CalteRia.Damage.AttackResultType.Hit && CurrentAttack == _grabAnticAttack)
 			{
 				//it's a player and it hasn't been grabbed yet
 				var player = attackResult.Victim as Player;

@@ -152,7 +152,7 @@ public class SurvivalMiniGameBomb : Projectile
 
         switch (messageType)
         {
-            case (int)MessagingData.MessageId.CHANGE_DIRECTION_X:
+            case (int)GameNetworkMessageType.SurvivalBombChangeDirX:
 
                 // Applied only on copies whose remote role is the authority. Those copies have no
                 // HasAuthority, so ChangeDirectionX does not send the message back again.
@@ -162,7 +162,7 @@ public class SurvivalMiniGameBomb : Projectile
                 ChangeDirectionX();
 
                 break;
-            case (int)MessagingData.MessageId.CHANGE_DIRECTION_Y:
+            case (int)GameNetworkMessageType.SurvivalBombChangeDirY:
 
                 if (RemoteRole != NetworkRole.Authority)
                     return;
@@ -184,7 +184,7 @@ public class SurvivalMiniGameBomb : Projectile
 
         if (HasAuthority)
         {
-            SendMessage(this, (int)MessagingData.MessageId.CHANGE_DIRECTION_X, null, true);
+            SendMessage(this, (int)GameNetworkMessageType.SurvivalBombChangeDirX, null, true);
         }
 
         if (IsVisibleOnScreen)
@@ -199,7 +199,7 @@ public class SurvivalMiniGameBomb : Projectile
         BodyComponent.Displacement.MaxSpeed = BodyComponent.Displacement.MaxSpeed.WithY(-BodyComponent.Displacement.MaxSpeed.Y);
 
         if (HasAuthority)
-            SendMessage(this, (int)MessagingData.MessageId.CHANGE_DIRECTION_Y, null, true);
+            SendMessage(this, (int)GameNetworkMessageType.SurvivalBombChangeDirY, null, true);
 
         if (IsVisibleOnScreen)
             AudioManager.Singleton.PlaySound(HitWallSound);

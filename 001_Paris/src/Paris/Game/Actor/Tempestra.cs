@@ -94,7 +94,7 @@ namespace Paris.Game.Actor
 		public Tokka TokkaInstance => ((GameObject2d)TokkaInstanceHandle) as Tokka;
 		public Rahzar RahzarInstance => ((GameObject2d)RahzarInstanceHandle) as Rahzar;
 
-		protected override byte KnockdownKOState => (byte)FSMStates.KnockdownStart;
+		protected override byte KnockdownKOState => (byte)EnemyState.KnockdownFall;
 
 		public override bool IsInStateKnockdown => false;
 
@@ -186,7 +186,7 @@ namespace Paris.Game.Actor
 			}
 
 			// The boss always faces its target, except during the knockdown start.
-			if (!_fsm.IsInState((byte)FSMStates.KnockdownStart)) {
+			if (!_fsm.IsInState((byte)EnemyState.KnockdownFall)) {
 				Face(Target);
 			}
 		}

@@ -1,5 +1,6 @@
 using Engine = CalteRia;
 using Microsoft.Xna.Framework;
+using Paris.Game.Combat;
 using CalteRia;
 using CalteRia.Audio;
 using CalteRia.Context;
@@ -255,41 +256,41 @@ namespace Paris.Game.Actor
         public float BrakeDeceleration { get; set; } = 1600f;
 
         [GameObjectAttributes(PropertyScope.Class)]
-        [Category(Engine.GameObject2d.CATEGORY_CLASS_ANIMATION)]
+        [Category(CATEGORY_CLASS_ANIMATION)]
         [Description("")]
         public AnimationID TenderizerMoveForwardAnim { get; set; } = new AnimationID("Tt4x4movingforward");
 
         [GameObjectAttributes(PropertyScope.Class)]
-        [Category(Engine.GameObject2d.CATEGORY_CLASS_ANIMATION)]
+        [Category(CATEGORY_CLASS_ANIMATION)]
         [Description("")]
         public AnimationID TenderizerMoveUpwardAnim { get; set; } = new AnimationID("Tt4x4movingupward");
 
         [GameObjectAttributes(PropertyScope.Class)]
-        [Category(Engine.GameObject2d.CATEGORY_CLASS_ANIMATION)]
+        [Category(CATEGORY_CLASS_ANIMATION)]
         [Description("")]
         public AnimationID TenderizerMoveDownwardAnim { get; set; } = new AnimationID("Tt4x4movingdownward");
 
         [GameObjectAttributes(PropertyScope.Class)]
-        [Category(Engine.GameObject2d.CATEGORY_CLASS_ANIMATION)]
+        [Category(CATEGORY_CLASS_ANIMATION)]
         [Description("")]
         public AnimationID TenderizerOutOfControlAnim { get; set; } = new AnimationID("Tt4x4rollover");
 
         [GameObjectAttributes(PropertyScope.Class)]
-        [Category(Engine.GameObject2d.CATEGORY_CLASS_ANIMATION)]
+        [Category(CATEGORY_CLASS_ANIMATION)]
         [Description("")]
         public AnimationID PassengerOutOfControlAnticAnim { get; set; } = new AnimationID("Outofcontrolantic");
 
         [GameObjectAttributes(PropertyScope.Class)]
-        [Category(Engine.GameObject2d.CATEGORY_CLASS_ANIMATION)]
+        [Category(CATEGORY_CLASS_ANIMATION)]
         [Description("")]
         public AnimationID PassengerOutOfControlActiveAnim { get; set; } = new AnimationID("Outofcontrolactive");
         [GameObjectAttributes(PropertyScope.Class)]
-        [Category(Engine.GameObject2d.CATEGORY_CLASS_ANIMATION)]
+        [Category(CATEGORY_CLASS_ANIMATION)]
         [Description("")]
         public AnimationID PassengerRollOverTauntAnticAnim { get; set; } = new AnimationID("Tauntantic");
 
         [GameObjectAttributes(PropertyScope.Class)]
-        [Category(Engine.GameObject2d.CATEGORY_CLASS_ANIMATION)]
+        [Category(CATEGORY_CLASS_ANIMATION)]
         [Description("")]
         public AnimationID PassengerRollOverTauntActiveAnim { get; set; } = new AnimationID("Tauntloop");
 
@@ -300,19 +301,19 @@ namespace Paris.Game.Actor
         public int PassengerRollOverTauntActiveLoopCount = 3;
 
         [GameObjectAttributes(PropertyScope.Class)]
-        [Category(Engine.GameObject2d.CATEGORY_CLASS_ANIMATION)]
+        [Category(CATEGORY_CLASS_ANIMATION)]
         [Description("")]
         public AnimationID PassengerRollOverTauntEndAnim { get; set; } = new AnimationID("Tauntend");
 
         [ActorPath("FX", typeof(FX))]
         [GameObjectAttributes(PropertyScope.Class)]
-        [Category(Engine.GameObject2d.CATEGORY_CLASS_ANIMATION)]
+        [Category(CATEGORY_CLASS_ANIMATION)]
         [Description("")]
         public string TenderizerDeathFXPath = "FX\\TenderizerDeath";
 
         [ActorPath("FX", typeof(FX))]
         [GameObjectAttributes(PropertyScope.Class)]
-        [Category(Engine.GameObject2d.CATEGORY_CLASS_ANIMATION)]
+        [Category(CATEGORY_CLASS_ANIMATION)]
         [Description("")]
         public string TenderizerDeathFXPath2 = "FX\\TenderizerDeathPart2";
 
@@ -994,7 +995,7 @@ namespace Paris.Game.Actor
         public override void OnAttackOutcome(AttackResult attackResult, int attackBoxIndex, int vulnerabilityBoxIndex)
         {
             // Push-blocked hits are ignored entirely.
-            if (attackResult != null && attackResult.Result == eAttackResult.PUSHBLOCKED)
+            if (attackResult != null && attackResult.Result == (int)AttackResultTypeEx.Blocked)
             {
                 return;
             }

@@ -1,5 +1,7 @@
 namespace Paris.Game.Actor
 {
+    using CalteRia.System.Networking;
+    using CalteRia.Audio;
     using Damage;
     using Microsoft.Xna.Framework;
     using CalteRia;

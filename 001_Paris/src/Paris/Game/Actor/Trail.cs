@@ -1,3 +1,4 @@
+using CalteRia.Graphics.Animations;
 using Microsoft.Xna.Framework;
 using CalteRia.Graphics;
 using Paris.Game.Effects;

@@ -382,7 +382,7 @@ public class Wingnut : BossHenchman
     }
 
     /// <summary>
-    /// Shares _bossDeathFSM with the base death states and StandardState.Die.
+    /// Shares _bossDeathFSM with the base death states and EnemyState.KO.
     /// </summary>
     enum WingnutDeathState
     {
@@ -1196,7 +1196,7 @@ public class Wingnut : BossHenchman
                 // If the attack is ready, execute it.
                 if ( _roamer.AttackReady && Target != null && CombatRingSlot != null && IsTargetInAttackRange( CombatRingSlot.GetPosition( this ).ToVector2() ) )
                 {
-                    _fsm.ChangeState( (byte)StandardState.Attack );
+                    _fsm.ChangeState( (byte)BossHenchmanState.StandardAttack );
                     return;
                 }
 
@@ -1495,7 +1495,7 @@ public class Wingnut : BossHenchman
                 {
                     // Roam takes over once the boss is below InitialPosition.Z, then Z is snapped
                     // back to it.
-                    _fsm.ChangeState( (byte)StandardState.Roam );
+                    _fsm.ChangeState( (byte)BossHenchmanState.Roaming );
                     Position                                = Position.WithZ( InitialPosition.Z );
                 }
                 break;
@@ -1626,7 +1626,7 @@ public class Wingnut : BossHenchman
                     else if ( Animator.CurrentAnimationID == MissileAttackEndAnim.GetAnimID() )
                     {
                         // The state has ended, so the rest of this Update is skipped.
-                        _fsm.ChangeState( (byte)StandardState.Roam );
+                        _fsm.ChangeState( (byte)BossHenchmanState.Roaming );
                         return;
                     }
                 }
@@ -1754,7 +1754,7 @@ public class Wingnut : BossHenchman
                 if ( !IsVisibleOnScreen )
                 {
                     Scene2d.Active.ApplyGeneralCameraShake( new Vector2( 5, 5 ), 1.0f, RumbleLevel.Light, ParisInputType.All );
-                    _bossDeathFSM.ChangeState( (byte)StandardState.Die );
+                    _bossDeathFSM.ChangeState( (byte)EnemyState.KO );
                 }
 
                 break;

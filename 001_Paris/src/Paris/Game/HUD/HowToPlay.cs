@@ -833,7 +833,7 @@ public class HowToPlay : GameHUD, IHUDWithRadicalModeHUD
                     Vector2 offsetVert = ((int)(sourceString.Y - combo.Y) / 2 - 1) * Vector2.UnitY;
 
                     Vector2 center = _howToControlsDlg.Position2D - (float)Math.Floor(sourceString.X / 2f) * Vector2.UnitX + displayedAction.DrawOffset - offsetVert;
-                    buttonRender.RenderButtonCombo(buttonType, _tempButtonList, fontIndex, center);
+                    buttonRender.RenderButtonCombo(buttonType, _tempButtonList, fontIndex, center, Renderer.Alignment.Left, Color.White, 0f);
 
                     buttonRender.ForceButtonFlashRendering = false;
 

@@ -3425,7 +3425,7 @@ namespace Paris.Game.HUD
                     if ((int)GameInfo.Singleton.GameMode != (int)GameMode.Survival && PlayerManager.Singleton.Players.Count > 1)
                     {
                         Engine.System.Achievements.AchievementManagerBase.Singleton.UnlockAchievementAll(
-                            (int)global::Paris.Game.System.Achievements.AchievementID.Coop);
+                            (int)global::Paris.Game.Data.AchievementID.ClassicCouch);
                     }
                     break;
 

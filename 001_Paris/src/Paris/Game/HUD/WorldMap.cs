@@ -2722,7 +2722,7 @@ namespace Paris.Game.HUD
                         // Stick panning is speed times deltaTime per tick, while mouse panning
                         // uses the drag amount with X flipped. Y is flipped for both.
                         Vector2 dir = isUsingMouse ? InputManagerBase.Singleton.GetPanDirection()
-                                : (pc.GetDirection(pc.MenuMove) * GameSettings.Singleton.WorldMapPanSpeed * deltaTime);
+                                : (pc.GetDirection(pc.MenuMove, false) * GameSettings.Singleton.WorldMapPanSpeed * deltaTime);
 
                         if (isUsingMouse)
                         {
@@ -2773,7 +2773,7 @@ namespace Paris.Game.HUD
                             {
                                 if(!_vehicle.IsMoving)
                                 {
-                                    Vector2 menuMove = pc.GetDirection(pc.MenuMove);
+                                    Vector2 menuMove = pc.GetDirection(pc.MenuMove, false);
 
                                     if (pc.GetControllerType() == ParisInputType.Keyboard)
                                     {

@@ -23,7 +23,6 @@ using Paris.Game.System.Progression;
 using Paris.System.FSM;
 using Paris.System.Input;
 using Paris.System.Utilities;
-using static Paris.Game.Menu.Control.MultiDash;
 
 namespace Paris.Game.Menu;
 

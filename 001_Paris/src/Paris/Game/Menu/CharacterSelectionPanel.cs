@@ -386,7 +386,7 @@ namespace Paris.Game.Menu
 
             if (_panel != null)
             {
-                _pressToJoin = _panel.GetChildObject("PressToJoin");
+                _pressToJoin = (MenuObject)_panel.GetChildObject("PressToJoin");
                 _characterSelectGroup = (GroupControl)_panel.GetChildObject("CharacterSelectGroup");
                 _characterSelectGroup.Visible = false;
 
@@ -1911,7 +1911,7 @@ namespace Paris.Game.Menu
                                                                 }
                                                                 else
                                                                 {
-                                                                    DLCManager.Singleton.ShowMissingRequirement(character.DLCRequirement.GetDLC());
+                                                                    DLCManager.Singleton.ShowMissingRequirement((int)character.DLCRequirement.GetDLC());
                                                                 }
                                                             }
                                                         }

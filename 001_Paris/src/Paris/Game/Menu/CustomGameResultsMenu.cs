@@ -30,7 +30,7 @@ public class CustomGameResultsMenu : MenuBase
 		public int Score { get; }
 
 		public CustomGameResultSelectionItem(AnimatedObject2d portrait, CharacterInfo character, string name, int score)
-			: base(name, new FontID(), GameColors.TextSelected, GameColors.TextDeselected, GameColors.TextDisabled, broken: false)
+			: base(name, new FontID(), GameColors.TextSelected, GameColors.TextDeselected, GameColors.TextDisabled, locked: false)
 		{
 			base.TextOffset = Vector2.UnitX * ENTRY_NAME_OFFSET_X;
 			Portrait = portrait;

@@ -1431,7 +1431,7 @@ namespace Paris.Game.Menu
 						NetworkManagerBase.Singleton.AddRule(rule);
 					}
 
-					NetworkManagerBase.Singleton.FindGames();
+					NetworkManagerBase.Singleton.FindGames(false);
 				}
 				else if (!string.IsNullOrEmpty(_searchLobbyId))
 				{

@@ -133,7 +133,7 @@ namespace Paris.Game.Menu
         private void FindAndPlayVO(string vo, List<GameObject2d> npcs = null)
         {
             List<GameObject2d> children = npcs == null ? _npcs.Children : npcs;
-            foreach (var npc in children)
+            foreach (MenuObject npc in children)
             {
                 if (npc.Visible)
                 {
@@ -168,7 +168,7 @@ namespace Paris.Game.Menu
             _sideMissionCompletedMessage.Visible = false;
             _sideMissionComplete.Visible = false;
 
-            foreach (var npc in _npcs.Children)
+            foreach (MenuObject npc in _npcs.Children)
             {
                 // Only the waypoint's NPC stays visible, so FindAndPlayVO finds only that
                 // character's voice lines.

@@ -759,7 +759,7 @@ namespace Paris.Game.Menu
 					foreach(var item in _dojoSelection.Items)
 					{
 						AchievementSelectionItem aItem = (AchievementSelectionItem)item;
-						aItem.UpdateStatus(saveGame);
+						aItem.UpdateStatus((SaveGame)saveGame);
 					}
 				}
 				

@@ -325,7 +325,7 @@ namespace Paris.Game.Menu
 
             SaveWaypoint();
 
-            SendMessageAll( global::CalteRia.Messaging.MessageType.HUDRefreshWorldMap );
+            SendMessageAll((int)global::CalteRia.Messaging.MessageType.HUDRefreshWorldMap);
         }
 
         public override void StartReveal()

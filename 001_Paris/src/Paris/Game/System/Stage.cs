@@ -631,7 +631,7 @@ namespace Paris.Game.System
             }
             else
             {
-                scene.SpawnPlayers();
+                scene.SpawnPlayers(true, Vector3.Zero);
             }
 
             GameInfo.Singleton.SnapCameraToSpawnPosition();

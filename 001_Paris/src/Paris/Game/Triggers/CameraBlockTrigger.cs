@@ -991,11 +991,11 @@ namespace Paris.Game.Triggers
                     {
                         if (isIntroWave)
                         {
-                            SendMessage(this, global::Paris.Game.GameNetworkMessageType.IntroWaveStarted, null, true);
+                            SendMessage(this, (int)global::Paris.Game.GameNetworkMessageType.IntroWaveStarted, null, true);
                         }
                         else
                         {
-                            SendMessage(this, global::Paris.Game.GameNetworkMessageType.WaveStarted, new IntNetworkMessageExtraInfo(_currentWaveIndex), true);
+                            SendMessage(this, (int)global::Paris.Game.GameNetworkMessageType.WaveStarted, new IntNetworkMessageExtraInfo(_currentWaveIndex), true);
                         }
                     }
                 }
@@ -1004,14 +1004,14 @@ namespace Paris.Game.Triggers
                     // On the client this message runs CleanupWave, and only the host spawns pooled
                     // content. The loop below sends every entry of _waveContent, including
                     // blockers carried over from the previous wave, so the client's list matches.
-                    SendMessage(this, global::Paris.Game.GameNetworkMessageType.WaveStarted, new IntNetworkMessageExtraInfo(_currentWaveIndex), true);
+                    SendMessage(this, (int)global::Paris.Game.GameNetworkMessageType.WaveStarted, new IntNetworkMessageExtraInfo(_currentWaveIndex), true);
 
                     var newContent = new List<GameObject2d>();
                     GameObjectPoolManager.Singleton.SpawnInstancedGroup(group, newContent, true, true);
                     _waveContent.AddRange(newContent);
                     foreach (var go in _waveContent)
                     {
-                        SendMessage(this, global::Paris.Game.GameNetworkMessageType.CameraBlockTriggerRemoteAddToWave, new GameObjectNetworkMessageExtraInfo(go), true);
+                        SendMessage(this, (int)global::Paris.Game.GameNetworkMessageType.CameraBlockTriggerRemoteAddToWave, new GameObjectNetworkMessageExtraInfo(go), true);
                     }
 
                     foreach (var go in newContent)
@@ -1052,7 +1052,7 @@ namespace Paris.Game.Triggers
 
             if (HasAuthority)
             {
-                SendMessage(this, global::Paris.Game.GameNetworkMessageType.CameraBlockTriggerRemoteAddToWave, new GameObjectNetworkMessageExtraInfo(obj), true);
+                SendMessage(this, (int)global::Paris.Game.GameNetworkMessageType.CameraBlockTriggerRemoteAddToWave, new GameObjectNetworkMessageExtraInfo(obj), true);
             }
         }
 
@@ -1336,7 +1336,7 @@ namespace Paris.Game.Triggers
 
                         if (Role == NetworkRole.Authority)
                         {
-                            SendMessage(this, global::Paris.Game.GameNetworkMessageType.CameraBlockTriggerActivating, null, true); 
+                            SendMessage(this, (int)global::Paris.Game.GameNetworkMessageType.CameraBlockTriggerActivating, null, true); 
                         }
                     }
                     break;
@@ -1401,7 +1401,7 @@ namespace Paris.Game.Triggers
             switch (stateStep)
             {
                 case FSM.StateStep.Constructor:
-                    SendMessageAll(global::Paris.GameMessageType.CameraTriggerWaveStart);
+                    SendMessageAll((int)global::Paris.GameMessageType.CameraTriggerWaveStart);
                     break;
                 case FSM.StateStep.Tick:
                     // The timer runs on every peer, but only the authority acts on it.
@@ -1514,7 +1514,7 @@ namespace Paris.Game.Triggers
                     }
                     break;
                 case FSM.StateStep.Destructor:
-                    SendMessageAll(global::Paris.Game.GameNetworkMessageType.CameraBlockEnd);
+                    SendMessageAll((int)global::Paris.Game.GameNetworkMessageType.CameraBlockEnd);
                     break;
             }
         }
@@ -1543,7 +1543,7 @@ namespace Paris.Game.Triggers
                         // Sending the final index lets clients move to Done through
                         // ForceStartWaveCameraBlock.
                         if(Role == NetworkRole.Authority)
-                            SendMessage(this, global::Paris.Game.GameNetworkMessageType.CameraBlockTriggerDone, new IntNetworkMessageExtraInfo(_currentWaveIndex), true);
+                            SendMessage(this, (int)global::Paris.Game.GameNetworkMessageType.CameraBlockTriggerDone, new IntNetworkMessageExtraInfo(_currentWaveIndex), true);
                     }
 
                     // With NeverUnlockCamera the camera stays locked, so the music change is

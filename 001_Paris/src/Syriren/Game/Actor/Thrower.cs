@@ -156,7 +156,7 @@ namespace Paris.Game.Actor
 				Assert.Throw(NetworkManagerBase.Singleton.IsHost, "Non-hosted projectile being replicated.");
 			}
 
-			SendMessage(this, (int)GameNetworkMessageType.ProjectileSpawned, new ProjectileSpawnedExtraInfo(projectile.Id, attack, pos, dir, projectile.ObjectsToIgnore));
+			SendMessage(this, (int)GameNetworkMessageType.ProjectileSpawned, new ProjectileSpawnedExtraInfo(projectile.Id, attack, pos, dir, projectile.ObjectsToIgnore, projectile.Userdata));
 		}
 
 		public virtual Vector3 GetProjectileSpawnPosition(ProjectileAttackStats attack, int anchorIndex = 0)
@@ -243,7 +243,7 @@ namespace Paris.Game.Actor
 			{
 				foreach (var enemy in Scene.GetGameObjectsOfType<Enemy>())
 				{
-					potentialTargets.Add(enemy);
+					potentialTargets.Add((Character)enemy);
 				}
 			}
 

@@ -10,6 +10,7 @@ using CalteRia.System;
 using CalteRia.System.Localisation;
 using Paris.Game.Actor;
 using Paris.Game.System;
+using Paris.Game.System.Progression;
 using Paris.Game.Effects;
 using Paris.System.Utilities;
 using System.Xml.Serialization;

@@ -91,7 +91,7 @@ namespace Paris.Game.System
                     {
                         // Sent every frame to each active player still in KO/BNO, so a revive is
                         // retried until the player leaves that state.
-                        foreach(var player in Scene2d.Active.GetGameObjectsOfType<Player>())
+                        foreach (Player player in Scene2d.Active.GetGameObjectsOfType<Player>())
                         {
                             if(player.Active == true && player.IsInStateKO_BNO == true)
                                 SendMessage(player, (int)GameNetworkMessageType.PlayerRevived, new IntNetworkMessageExtraInfo(1), true, true);
@@ -137,7 +137,7 @@ namespace Paris.Game.System
 
                 case FSM.StateStep.Destructor:
                 {
-                    foreach(var player in Scene2d.Active.GetGameObjectsOfType<Player>())
+                    foreach (Player player in Scene2d.Active.GetGameObjectsOfType<Player>())
                     {
                         if(player.Active == true)
                             player.FinishCelebration = true;
@@ -165,7 +165,7 @@ namespace Paris.Game.System
                     // The spawn portal is only shown when some KO player has no lives left. Its
                     // tier comes from the previous round's reward.
                     bool anyPlayerKOed = false;
-                    foreach(var player in Scene2d.Active.GetGameObjectsOfType<Player>())
+                    foreach (Player player in Scene2d.Active.GetGameObjectsOfType<Player>())
                     {
                         if(player != null && player.IsInStateKO && player.LifeCount <= 0)
                             anyPlayerKOed = true;
@@ -198,7 +198,7 @@ namespace Paris.Game.System
                             portal.Open(_startedFromGameSync);
                     }
 
-                    foreach (var boss in Scene2d.Active.GetGameObjectsOfType<Boss>())
+                    foreach (Boss boss in Scene2d.Active.GetGameObjectsOfType<Boss>())
                     {
                         // Only the host broadcasts hiding each boss's gauge.
                         if (NetworkManager.Singleton.IsHost)
@@ -239,7 +239,7 @@ namespace Paris.Game.System
 
                     if(_activeSpawnPortal != null)
                     {
-                        foreach(var player in Scene2d.Active.GetGameObjectsOfType<Player>())
+                        foreach (Player player in Scene2d.Active.GetGameObjectsOfType<Player>())
                         {
                             // Players that are KO, out of lives and at rest begin the game-over
                             // sequence once; the active flag stops a restart.
@@ -248,7 +248,7 @@ namespace Paris.Game.System
                         }
 
                         bool stillPlaying = true;
-                        foreach(var player in Scene2d.Active.GetGameObjectsOfType<Player>())
+                        foreach (Player player in Scene2d.Active.GetGameObjectsOfType<Player>())
                         {
                             // The game-over target is the spawn portal's spawn position moved 16
                             // units along -Z.
@@ -261,7 +261,7 @@ namespace Paris.Game.System
                         // rest of this state.
                         if(stillPlaying == true)
                         {
-                            foreach(var player in Scene2d.Active.GetGameObjectsOfType<Player>())
+                            foreach (Player player in Scene2d.Active.GetGameObjectsOfType<Player>())
                             {
                                 if(player.IsSurvivalGameOverActive == true)
                                     player.StopSurvivalGameOver();

@@ -757,6 +757,14 @@ namespace CalteRia.Graphics.Animations
             return boundingBox;
         }
 
+        /// <summary>
+        /// The rect of the current frame, as drawn in that animation.
+        /// </summary>
+        public Rectangle GetFrameRect(int animationIndex, bool global = true)
+        {
+            return GetFrameRect(animationIndex, CurrentFrameID, global);
+        }
+
         public Rectangle GetFrameRect(int animationIndex, int frameIndex, bool global = true)
         {
             if (AnimationData != null && animationIndex >= 0 && animationIndex < AnimationData.Animations.Count)
@@ -940,7 +948,7 @@ namespace CalteRia.Graphics.Animations
         /// Union of every box with this name across all frames, in local untransformed coordinates;
         /// an empty rectangle if none match.
         /// </summary>
-        public Rectangle GetAttackBoxReach(int animID, string attackBoxName)
+        public Rectangle GetAttackBoxReach(int animID, string attackBoxName = null)
         {
             Rectangle reach = new Rectangle();
             if (AnimationData != null && animID >= 0 && animID < AnimationData.Animations.Count)
@@ -951,7 +959,8 @@ namespace CalteRia.Graphics.Animations
 
                     foreach (AnimatedObject2dData.HitBox hit in frame.AttackBoxes)
                     {
-                        if (hit.Name == attackBoxName)
+                        // A null name takes the attack boxes of every name.
+                        if (attackBoxName == null || hit.Name == attackBoxName)
                             reach = reach.IsEmpty ? hit.Box : Rectangle.Union(reach, hit.Box);
                     }
                 }
@@ -1076,7 +1085,7 @@ namespace CalteRia.Graphics.Animations
             return CurrentFrame.AnchorPoints.Count;
         }
 
-        public Vector2 GetAnchorPoint(int index, bool global = true)
+        public Vector2 GetAnchorPoint(int index = 0, bool global = true)
         {
             if (AnimationData != null)
             {

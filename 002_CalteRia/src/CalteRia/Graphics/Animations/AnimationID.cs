@@ -14,7 +14,7 @@ namespace CalteRia.Graphics.Animations {
         public AnimationID() {
         }
 
-        public AnimationID(string id) : base(id) {
+        public AnimationID(string name) : base(name) {
         }
 
         public override string ID { get => base.ID; set {

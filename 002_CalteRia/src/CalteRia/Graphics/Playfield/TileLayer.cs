@@ -953,7 +953,7 @@ namespace CalteRia.Graphics.Playfield
         /// <param name="screenPosRatio">The parallax to use.</param>
         /// <param name="isOffsetByCamera">Should we remove the camera offset or not.</param>
         /// <returns></returns>
-        public Vector2 ConvertCoordToTile(Vector2 screenPos, Vector2 screenPosRatio, bool isOffsetByCamera)
+        public Vector2 ConvertCoordToTile(Vector2 screenPos, Vector2 screenPosRatio, bool isOffsetByCamera = false)
         {
             // Update layer camera offset
             Vector2 cameraOffset = GetLayerOffset(screenPosRatio);

@@ -14,6 +14,11 @@ namespace Paris.Game.Actor
         protected GroupHorizontalWanderUser _wanderSpotUser;
         protected bool _selectNewWanderSpot = true;
 
+        /// <summary>
+        /// Set when a new spot was taken; the next packet carries it and clears the flag.
+        /// </summary>
+        protected bool _replicateWanderSpot;
+
         public EnemySpawnGroupWander() : base()
         {
             _wanderSpotUser = new GroupHorizontalWanderUser(this);
@@ -26,6 +31,7 @@ namespace Paris.Game.Actor
             _wanderSpotManager.ReleaseToken(_wanderSpotUser);
             _wanderSpotUser.Reset();
             _selectNewWanderSpot = true;
+            _replicateWanderSpot = false;
         }
 
         public override void Uninit()
@@ -38,13 +44,25 @@ namespace Paris.Game.Actor
         protected override void WritePacketInternal(BinaryWriter packetWriter, bool forGameSync)
         {
             base.WritePacketInternal(packetWriter, forGameSync);
-            _wanderSpotUser.WritePacket(packetWriter);
+
+            // A game sync always carries the spot; ordinary packets only when it changed.
+            bool shouldReplicateWanderSpot = forGameSync || _replicateWanderSpot;
+            packetWriter.Write(shouldReplicateWanderSpot);
+            if (shouldReplicateWanderSpot)
+            {
+                _wanderSpotUser.WritePacket(packetWriter);
+                _replicateWanderSpot = false;
+            }
         }
 
         protected override void ReadPacketInternal(BinaryReader packetReader, bool forGameSync)
         {
             base.ReadPacketInternal(packetReader, forGameSync);
-            _wanderSpotUser.ReadPacket(packetReader);
+
+            if (packetReader.ReadBoolean())
+            {
+                _wanderSpotUser.ReadPacket(packetReader);
+            }
         }
     }
 }

@@ -79,7 +79,7 @@ public class AutoScrollLayerChange
 /// Trigger that applies its speed and layer changes to the scene's auto-scroll controller,
 /// optionally hidden behind a camera fade. It then waits PostWaitDuration and deactivates.
 /// </summary>
-public class AutoScrollArrangement : GameObject2d, GameObject.ICameraBlockWaveObject
+public class AutoScrollArrangement : GameObject2d, CalteRia.GameObject.ICameraBlockWaveObject
 {
     protected const string CATEGORY_INSTANCE = "Instance";
     protected const string CATEGORY_INSTANCE_MOVEMENT = "Instance - Movement";

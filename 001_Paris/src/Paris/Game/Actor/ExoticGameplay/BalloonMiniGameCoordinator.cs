@@ -270,9 +270,9 @@ namespace Paris.Game.Actor.ExoticGameplay
                                 // -1 means the pump died with no player to credit. The game still
                                 // ends with no winner.
                                 int playerID = -1;
-                                if (balloonPump.DeathInstigator != null && balloonPump.DeathInstigator is Player.Player)
+                                if (balloonPump.DeathInstigator != null && balloonPump.DeathInstigator is Player)
                                 {
-                                    Player.Player player = balloonPump.DeathInstigator as Player.Player;
+                                    Player player = balloonPump.DeathInstigator as Player;
                                     playerID = player.GamePInfo.PlayerID + -100;
                                 }
 

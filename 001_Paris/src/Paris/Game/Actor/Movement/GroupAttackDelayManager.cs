@@ -14,10 +14,10 @@ namespace Paris.Game.Actor.Movement
 
         internal class PlayerTimer
         {
-            public Player.Player Player;
+            public Player Player;
             public float Timer;
 
-            public PlayerTimer(Player.Player player, float timer)
+            public PlayerTimer(Player player, float timer)
             {
                 Player = player;
                 Timer = timer;
@@ -64,7 +64,7 @@ namespace Paris.Game.Actor.Movement
             }
         }
 
-        public void Start(AttackDelayGroup group, Player.Player player)
+        public void Start(AttackDelayGroup group, Player player)
         {
             // A player who already has an entry is re-armed in place, so there is never a
             // duplicate entry.
@@ -80,7 +80,7 @@ namespace Paris.Game.Actor.Movement
             }
         }
 
-        public bool CanStart(AttackDelayGroup group, Player.Player player)
+        public bool CanStart(AttackDelayGroup group, Player player)
         {
             var playerTimer = _timers[(int)group].Find(x => x.Player == player);
 

@@ -106,7 +106,7 @@ namespace Paris.Game.Menu.Control
                     {
                         MenuController controller = customController ?? MenuController.DefaultController;
                         // _buttonList is reused as the output buffer for the bound buttons.
-                        if (controller.GetDefaultButtonsForAction(_actionID, out GamePadButtonType joyType, _buttonList))
+                        if (BaseController.GetDefaultButtonsForAction(controller, _actionID, out GamePadButtonType joyType, _buttonList))
                         {
                             buttonsDim = Renderer.Singleton.ButtonRender.MeasureButtonCombo(joyType, _buttonList, fontId);
                             Renderer.Singleton.ButtonRender.RenderButtonCombo(joyType, _buttonList, fontId, pos + Position2D + new Vector2(_mappingOffsetX, buttonsDim.Y / 4), Renderer.Alignment.Centered, Color.White, 0f);
