@@ -419,7 +419,7 @@ public class AnimatedSpawner : BasicShadowAnimatedGameObject, ICameraBlockWaveOb
 			case (int)MessageSystem.Message.GameSyncFinished:
 				_isPartOfCamBlock = true;
 				break;
-			case (int)MessageSystem.Message.Start:
+			case (int)CalteRia.Messaging.MessageType.Activate:
 				_fsm.ChangeState((byte)States.Started);
 				break;
 

@@ -110,7 +110,7 @@ public class BalloonMiniGame : Breakable
 
 		// A synced death jumps straight to the last death frame with the balloon hidden, instead
 		// of replaying the animation.
-		if (_fsm.IsInState((byte)GameObjectStates.Death))
+		if (_fsm.IsInState((byte)BreakableState.Death))
 		{
 			_balloon.Visible = false;
 			PlayAnimation(DeathAnimation.ID, false, 1);

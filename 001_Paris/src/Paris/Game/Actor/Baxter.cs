@@ -680,7 +680,7 @@ namespace Paris.Game.Actor
         {
             base.AddMessageLinks();
 
-            LinkMessage((int)ActorMessages.AttackResult);
+            LinkMessage((int)GameMessageType.CharacterAttacked);
             LinkMessage((int)GameNetworkMessageType.BaxterFireLaser);
         }
 
@@ -714,7 +714,7 @@ namespace Paris.Game.Actor
                     ActorSpawnedExtraInfo messageData = (ActorSpawnedExtraInfo)param;
                     SpawnMouser(messageData.Position, messageData.Direction.X < 0.0f, false, messageData.ID);
                     break;
-                case (int)ActorMessages.AttackResult:
+                case (int)GameMessageType.CharacterAttacked:
                     // The voice line plays at most once between resets, and only for a killing
                     // blow on a Player while this boss is active, on screen and able to update
                     // summons.

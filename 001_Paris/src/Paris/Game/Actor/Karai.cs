@@ -111,7 +111,7 @@ namespace Paris.Game.Actor
                 // The (prev, new) pair travels as a Vector2. Receivers cast it back to int in
                 // ProcessMessage.
                 if (CanReplicate) // Necessary if the player character finds/loses local authority while replicated
-                    SendMessage(this, MessageTypes.KaraiComboPointsValueReplication, new Vector2NetworkMessageExtraInfo(new Vector2(prev, ComboPoints)));
+                    SendMessage(this, (int)GameNetworkMessageType.KaraiLightningModeUpdated, new Vector2NetworkMessageExtraInfo(new Vector2(prev, ComboPoints)));
             }
         }
 
@@ -599,7 +599,7 @@ namespace Paris.Game.Actor
         {
             base.AddMessageLinks();
             LinkMessage((int)GameMessageType.ProjectileHit);
-            LinkMessage(MessageTypes.KaraiComboPointsValueReplication);
+            LinkMessage((int)GameNetworkMessageType.KaraiLightningModeUpdated);
         }
 
         public override void ProcessMessage(ParisObject sender, int messageType, MessageExtraInfo param)
@@ -658,7 +658,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case MessageTypes.KaraiComboPointsValueReplication:
+                case (int)GameNetworkMessageType.KaraiLightningModeUpdated:
                     // Only copies that don't replicate apply the pair. The sender already ran
                     // OnComboPointsChanged in the setter and must not apply it twice.
                     if (!CanReplicate)
@@ -911,7 +911,7 @@ namespace Paris.Game.Actor
                     {
                         // Coming out of a slide start, her facing is flipped first. Held
                         // horizontal input then overrides it.
-                        if (_fsm.PreviousState == CharacterStateTypes.SlideStart)
+                        if (_fsm.PreviousState == (byte)PlayerStates.SlidingKick)
                         {
                             HorizontalFlipped = !HorizontalFlipped;
                         }

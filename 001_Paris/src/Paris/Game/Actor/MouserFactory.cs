@@ -395,7 +395,7 @@ namespace Paris.Game.Actor {
 						if(newMouser != null) {
 							if (AddMousersToCurrentWave)
 								(Scene2d.Active.CurrentCamera as Camera.BeatEmUpCamera)?.CameraBlock?.AddToWave(newMouser);
-							SendMessage(this, (int)Engine.Messaging.WorldMessages.GAMEOBJECT_SPAWNED, new ActorSpawnedExtraInfo(newMouser.Id, newMouser.Position, Vector3.UnitX * HorizontalValue, 0), true, true);
+							SendMessage(this, (int)GameNetworkMessageType.ActorSpawned, new ActorSpawnedExtraInfo(newMouser.Id, newMouser.Position, Vector3.UnitX * HorizontalValue, 0), true, true);
 							newMouser.Trigger = EnemySpawn.SpawnTrigger.Custom;
 							newMouser.Strategy = EnemySpawn.SpawnStrategy.MouserHooked;
 							newMouser.PlayAnimation("JumpPeak", false, 1f);
@@ -478,7 +478,7 @@ namespace Paris.Game.Actor {
 			base.ProcessMessage(sender, messageType, param);
 			// Clients mirror the host's spawn: they join the mouser to the wave and track it, so
 			// drop and cleanup state match.
-			if(messageType == (int)Engine.Messaging.WorldMessages.GAMEOBJECT_SPAWNED && Role != NetworkRole.Authority) {
+			if(messageType == (int)GameNetworkMessageType.ActorSpawned && Role != NetworkRole.Authority) {
 				ActorSpawnedExtraInfo spawnParam = (ActorSpawnedExtraInfo)param;
 				GameObjectData? go = Scene2d.Active.GetGameObjectDataByID(spawnParam.ID);
 				if(go != null) {

@@ -141,7 +141,7 @@ namespace Paris.Game.Actor
                 // The pit message is sent before Kill, so receivers can credit the throw or
                 // knockdown while the NPC is still alive.
                 if (IsThrownByOpponent || IsInStateKnockdown)
-                    SendMessageAll((int)EnemyMessage.RBKnockedIntoPits);
+                    SendMessageAll((int)GameMessageType.TossedInPit, null);
 
                 // An NPC already in KO is not killed a second time.
                 if (!IsInStateKO)
@@ -241,7 +241,7 @@ namespace Paris.Game.Actor
                 NetworkManagerBase.Singleton.PacketMan.Write(PacketIDs.PlayerInfoUpdateAuthority, new PacketUpdatePlayerInfo.UpdatePlayerInfo(instigator.GamePInfo, PlayerInfoToUpdate.ComboPoints));
             
             else if (HasAuthority && sendToInstigator)
-                MessageSystem.Singleton.SendMessageTo(this, instigator, (int)PlayerMessage.ComboHitCountPacket);
+                MessageSystem.Singleton.SendMessageTo(this, instigator, (int)GameNetworkMessageType.IncreasePlayerCombo);
         }
 
         /// <summary>
