@@ -795,7 +795,7 @@ namespace Paris
 
       _renderer.DrawTexture(_renderer.TouchButtonTarget, Vector2.Zero, Vector2.Zero, _renderer.RenderArea.TopLeft(), _renderer.RenderArea.Size(), Color.White);
       // Touch buttons are drawn only while this cheat value is below 2.
-      bool isTouchEnabled = CheatManager.Singleton.GetValue((int)GameCheatEnum.TOUCHBUTTONS) < 2;
+      bool isTouchEnabled = CheatManager.Singleton.GetValue((int)CheatType.VirtualButtons) < (int)VirtualButtonsCheatValues.Off;
 
       VirtualButtonRenderer virtualButtonRender = GameContextManager.Singleton?.VirtualButtonRender;
       RenderTarget2D target = virtualButtonRender?.Target;

@@ -31,6 +31,14 @@ namespace CalteRia
         private PropertyScope propertyScope;
 
         /// <summary>
+        /// With no scope given, the property belongs to each instance.
+        /// </summary>
+        public GameObjectAttributes()
+            : this(PropertyScope.Instance)
+        {
+        }
+
+        /// <summary>
         /// Create a new GameObjectAttribute instance.
         /// </summary>
         /// <param name="l_propertyScope"></param>

@@ -19,6 +19,11 @@ namespace Paris
         public static string PlatformName => Platforms.iOS.ToString();
         public const GamePadButtonType DEFAULT_PAD = GamePadButtonType.XBOXONE;
         public const int SOFT_SCALE = 4;
+        /// <summary>
+        /// Size of a playfield tile, the tile layers' and tilesets' default tile size.
+        /// </summary>
+        public const int TILE_WIDTH = 8;
+        public const int TILE_HEIGHT = 8;
         public const float SAFE_FRAME = 0.1f;
 
         public static readonly bool ONECONTENTMANAGER = false;

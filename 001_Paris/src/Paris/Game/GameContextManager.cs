@@ -1,3 +1,4 @@
+using CalteRia.System.Localisation;
 using System;
 using System.Collections.Generic;
 using System.Linq;

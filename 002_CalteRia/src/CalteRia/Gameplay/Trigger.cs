@@ -155,7 +155,7 @@ public class Trigger : GameObject2d, IObjectWithBodyComponent, IGameObject
     protected virtual void DoTrigger(GameObject2d obj)
     {
         if (obj != null)
-            SendMessage(obj, (int)MessageType.TRIGGERED, null);
+            SendMessage(obj, (int)MessageType.Trigger, null);
     }
 
     protected void SetupTriggerables()

@@ -931,6 +931,14 @@ namespace CalteRia.Graphics
         /// <summary>
         /// Start a new rendering state with a viewport override.
         /// </summary>
+        /// <summary>
+        /// Start a new rendering state like the current one, drawn through a shader.
+        /// </summary>
+        public void Push(IShader shader, IShaderData shaderData)
+        {
+            Push(false, CurrentPos, CurrentViewport, CurrentScale, CurrentDepthEnabled, shader, shaderData);
+        }
+
         public void Push(bool clear, Vector2 pos, Viewport viewport, float scale, bool depthEnabled, IShader shader, IShaderData shaderData)
         {
             Push();

@@ -46,4 +46,7 @@ public enum MessageType
 	CHARACTER_DIVEKICK_FALL,
 	HUDRefreshWorldMap,
 	GameObject_TryAttack,
+	GameStart,
+	PlayerCompletedZone,
+	BumperStop,
 }

@@ -569,7 +569,7 @@ return;
                             obj.ForceNetworkSync = true;
                             obj.SendReliable = reliable;
                             NetworkManagerBase.Singleton.PacketMan.Write(
-                                (byte)PacketType.SpawnPooledObject,
+                                (byte)PacketType.ObjectSpawned,
                                 new PooledGameObjectInfo(actorTemplate, obj.Id), reliable);
                         }
 
@@ -684,7 +684,7 @@ return;
                         obj.ForceNetworkSync = true;
                         obj.SendReliable = reliable;
                         NetworkManagerBase.Singleton.PacketMan.Write(
-                            (byte)PacketType.SpawnPooledObject,
+                            (byte)PacketType.ObjectSpawned,
                             new PooledGameObjectInfo(actorTemplate, obj.Id), reliable);
                     }
 

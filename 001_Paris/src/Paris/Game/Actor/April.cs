@@ -238,7 +238,7 @@ namespace Paris.Game.Actor
                 Scene.ApplyGeneralCameraShake(SuperFlyingKickFinisherShakeIntensity, SuperFlyingKickFinisherShakeDuration, RumbleLevel.Mid, ControllerType, ControllerHandle);
 
                 // spawn the big impact fx
-                Rectangle overlapBox = Rectangle.Intersect(GetAttackBox(), victim.GetVulnerabilityBox());
+                Rectangle overlapBox = Rectangle.Intersect(GetAttackBox(0), victim.GetVulnerabilityBox());
                 // Intersect returns Empty when the boxes don't overlap. In that case a zero-size
                 // box is placed at the X and Z midpoint: victim X 100 and April X 80 give X 90.
                 if (overlapBox == Rectangle.Empty)
@@ -274,7 +274,7 @@ namespace Paris.Game.Actor
                 Scene.ApplyGeneralCameraShake(SuperFlyingKickFinisherShakeIntensity, SuperFlyingKickFinisherShakeDuration, RumbleLevel.Mid, ControllerType, ControllerHandle);
 
                 // spawn the big impact fx
-                Rectangle overlapBox = Rectangle.Intersect(GetAttackBox(), victim.GetVulnerabilityBox());
+                Rectangle overlapBox = Rectangle.Intersect(GetAttackBox(0), victim.GetVulnerabilityBox());
                 if (overlapBox == Rectangle.Empty)
                 {
                     overlapBox.Location = new Point((int)((victim.Position.X + Position.X) * 0.5f), (int)((victim.Position.Z + Position.Z) * 0.5f));
@@ -311,7 +311,7 @@ namespace Paris.Game.Actor
                 {
                     Enemy victim = _superFlyingKickVictim.Victim;
                     // calculate the fx position in a random spot on the collision boxes, with an added z offset
-                    Rectangle overlapBox = Rectangle.Intersect(GetAttackBox(), victim.GetVulnerabilityBox());
+                    Rectangle overlapBox = Rectangle.Intersect(GetAttackBox(0), victim.GetVulnerabilityBox());
                     if (overlapBox == Rectangle.Empty)
                     {
                         overlapBox.Location = new Point((int)((victim.Position.X + Position.X) * 0.5f), (int)((victim.Position.Z + Position.Z) * 0.5f));

@@ -162,7 +162,7 @@ public class Bebop : BossHenchman
 
         if (_blastFXAnim.Visible)
         {
-            _blastFXAnim.SetPosition(Animator.GetAnchorPoint(LayerPriority.Foreground));
+            _blastFXAnim.SetPosition(Animator.GetAnchorPoint(0));
             _blastFXAnim.Render();
         }
     }
@@ -324,7 +324,7 @@ public class Bebop : BossHenchman
             // in time.
             if(CurrentAttack == _standardAttack && _rocksteady != null && _rocksteady.GetCurrentActionTimeEstimate() < TeamUpWaitForPartnerDuration)
             {
-                StartTeamUpRequest(255, _rocksteady, (byte)HenchmanAction.SpecialBlast, TeamUpWaitForPartnerDuration, 255);
+                StartTeamUpRequest(255, _rocksteady, (byte)BossHenchmanAction.StandardAttack, TeamUpWaitForPartnerDuration, 255);
             } else if (IsInChargeAttack)
             {
                 // Two charging henchmen hit each other. Bebop takes his own charge damage, the HP
@@ -343,7 +343,7 @@ public class Bebop : BossHenchman
     public override void StartTeamAssist(byte action)
     {
         // These two assists go through this class's StartAction, which handles them itself.
-        if(action == (byte)BebopAction.BebopRocksteadyCharge || action == (byte)HenchmanAction.SpecialBlast)
+        if(action == (byte)BebopAction.BebopRocksteadyCharge || action == (byte)BossHenchmanAction.StandardAttack)
         {
             StartAction(action);
         }
@@ -384,7 +384,7 @@ public class Bebop : BossHenchman
             if (IsChargeReady()) {
                 _hopNextAction = (byte)BossHenchmanAction.Charge;
             } else {
-                _hopNextAction = (byte)HenchmanAction.SpecialCharge;
+                _hopNextAction = (byte)BebopAction.Blast;
             }
             OnHopEnd();
         }

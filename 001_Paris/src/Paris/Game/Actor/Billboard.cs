@@ -56,7 +56,7 @@ namespace Paris.Game.Actor
 
         public void Fall()
         {
-            _fsm.ChangeState((byte)BillboardState.Falling);
+            _fsm.ChangeState((byte)HazardState.Dead);
         }
 
         protected override void StateIdle(global::Paris.System.FSM.FSM.StateStep stateStep, float deltaTime)

@@ -1286,7 +1286,7 @@ public class Breakable : NonPlayerCharacter, ICameraBlockWaveObject, IHeldItem
 
                 if (_deathInstigator != null && _deathInstigator is Player player)
                 {
-                    StatsManager.Singleton.IncrementStatForSave(player.CurrentSave, StatsAchievementsSave.StatID.ObjectsDestroyed);
+                    StatsManager.Singleton.IncrementStatForSave(player.CurrentSave, (int)GameStatsID.BreakablesDestroyed, 1f);
                 }
 
                 break;

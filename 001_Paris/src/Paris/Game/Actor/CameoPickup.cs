@@ -359,7 +359,7 @@ public class CameoPickup : Pickup
 					// Cubing eases the fade. At timer 0.15 the linear value 0.5 becomes 0.125.
 					slideAlpha = slideAlpha * slideAlpha * slideAlpha;
 					
-					Rectangle frameRect = Animator.GetFrameRect(Animator.CurrentAnimationID, acceptOverride: true);
+					Rectangle frameRect = Animator.GetFrameRect(Animator.CurrentAnimationID, true);
 					int uiYPos = frameRect.Top;
 					// The message sits 4 units above the frame top at full alpha and is offset by
 					// up to 8 more while faded out.

@@ -1,3 +1,4 @@
+using Syriren.Combat;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -979,8 +980,11 @@ namespace Paris.Game.Actor
 		protected override void AddMessageLinks()
 		{
 			base.AddMessageLinks();
-			LinkMessage( (int) GeneralMessage.ApplyPushback );
-			LinkMessage( (int) GeneralMessage.ApplyMirroredPushback );
+			// The messages handled in ProcessMessage (Character.3.cs).
+			LinkMessage( 56 );
+			LinkMessage( 66 );
+			LinkMessage( 67 );
+			LinkMessage( 108 );
 		}
 
 		protected void AddComponent( CharacterComponent component )

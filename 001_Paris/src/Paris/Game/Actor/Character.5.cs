@@ -1,3 +1,4 @@
+using Syriren.Combat;
 using System;
 using Range = CalteRia.Types.Range;
 using System.Collections.Generic;

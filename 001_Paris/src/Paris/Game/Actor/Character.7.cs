@@ -1,3 +1,4 @@
+using Syriren.Combat;
 using Microsoft.Xna.Framework;
 using Newtonsoft.Json;
 using Paris.Combat;

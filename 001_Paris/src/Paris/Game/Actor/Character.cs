@@ -1,3 +1,4 @@
+using Syriren.Combat;
 using Engine = CalteRia;
 using System;
 using System.Collections.Generic;

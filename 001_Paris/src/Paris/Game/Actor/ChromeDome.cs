@@ -1239,7 +1239,7 @@ namespace Paris.Game.Actor
 
                     AudioManager.Singleton.PlaySound(FirstPersonHurtSound);
                     StartTintedFlashEffect(TintedFlashAnimation.HURT, TintedFlashFX.LoopType.PlayOnce);
-                    Scene.ApplyGeneralCameraShake(FirstPersonHurtShakeIntensity, FirstPersonHurtShakeDuration, level: RumbleLevel.Big, _shakeInputType: ParisInputType.All);
+                    Scene.ApplyGeneralCameraShake(FirstPersonHurtShakeIntensity, FirstPersonHurtShakeDuration, RumbleLevel.Big, ParisInputType.All);
 
                     // Fixed one-second hold on the hurt feedback before fading out. Sound, flash
                     // and shake play on every peer; only the authority advances.

@@ -118,8 +118,8 @@ public class Dirtbag : BossHenchman
             _pokeAttack = (EnemyAttackStats)AttackList.Singleton.GetAttack("DirtbagPoke");
             _blindingFlashAttack = (EnemyAttackStats)AttackList.Singleton.GetAttack("DirtbagBlindingFlash");
             // Pools are created once and hold at most 5 holes of each size.
-            GameObjectPoolManager.Singleton.AddPool(DigNPokeHoleTrapPath, maxInstances: 5);
-            GameObjectPoolManager.Singleton.AddPool(DigNPokeHoleTrapSmallPath, maxInstances: 5);
+            GameObjectPoolManager.Singleton.AddPool(DigNPokeHoleTrapPath, 5);
+            GameObjectPoolManager.Singleton.AddPool(DigNPokeHoleTrapSmallPath, 5);
         }
     }
 

@@ -1237,7 +1237,7 @@ namespace Paris.Game.Actor
 
             if (messageName == ANIMATION_MESSAGE_SLAMMED)
             {
-                Vector2 pivot = Animator.GetAnchorPoint((int)PivotIndex.Slammed, false);
+                Vector2 pivot = Animator.GetAnchorPoint(0, false);
 
                 FX groundImpact = (FX)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath,
                     Position.WithY(Position.Y + 0.1f) + ParisMath.InvertFacing(pivot.To3D(), IsFacingRight), false, false, true);
@@ -2187,7 +2187,7 @@ namespace Paris.Game.Actor
             {
                 _koInstigator.EnemiesDefeated++;
                 // The defeat count is sent to peers in a player-info packet.
-                NetworkManagerBase.Singleton.PacketMan.Write((byte)global::Paris.Game.System.Network.PacketType.UpdatePlayerInfo, new global::Paris.Game.System.Network.Packets.PacketUpdatePlayerInfo.UpdatePlayerInfo(_koInstigator.GamePInfo, global::Paris.Game.System.Network.Packets.PlayerInfoToUpdate.EnemiesDefeated), false, null);
+                NetworkManagerBase.Singleton.PacketMan.Write((byte)global::Paris.GamePacketType.UpdatePlayerInfo, new global::Paris.Game.System.Network.Packets.PacketUpdatePlayerInfo.UpdatePlayerInfo(_koInstigator.GamePInfo, global::Paris.Game.System.Network.Packets.PlayerInfoToUpdate.EnemiesDefeated), false, null);
             }
 
             if(instigator != null && instigator.HasStatusEffect(Player.StatusEffectTypes.Vampire))
@@ -3173,7 +3173,7 @@ namespace Paris.Game.Actor
                 {
                     StatsManagerBase.Singleton.IncrementStatForSave(
                         (StatsAchievementsSave)((Player)SyncedReactionInstigator).CurrentSave,
-                        (int)StatsAchievementsSave.Stat.EnemiesTossed, 1f);
+                        (int)GameStatsID.EnemiesTossedAtScreen, 1f);
                 }
             }
             else if (stateStep == FSM.StateStep.Tick)

@@ -406,7 +406,7 @@ public abstract class EnemySpawn : Enemy
     /// Tutorial enemies that may not move, and the IgnoreCombatRing cheat, keep enemies out of ring
     /// slots.
     /// </summary>
-    protected virtual bool CanAcquireCombatRingSlot => (!HowToPlayActive || HowToPlayCanMove) && !CheatManager.Singleton.IsActive(CheatModes.IgnoreCombatRing);
+    protected virtual bool CanAcquireCombatRingSlot => (!HowToPlayActive || HowToPlayCanMove) && !CheatManager.Singleton.IsActive((int)CheatType.IgnoreCombatRing);
     protected virtual bool UseSeekDestinationAngleThresholdAbort => true;
     public override bool CanBeCheatKilled => _fsmSpawn.IsInState((byte)EnemySpawnState.Combat);
     public override bool CanDespawnOutsideAutoScroll => base.CanDespawnOutsideAutoScroll && _fsmSpawn.IsInState((byte)EnemySpawnState.Combat);

@@ -91,7 +91,7 @@ namespace Paris.Game.Actor
             {
                 // Draws the same frame once per copy. For example, Size 3 with Spacing 8 draws at
                 // x +0, +8 and +16.
-                Animator.Render(ParisMath.To2D(Position) + Vector2.UnitX * i * Spacing, this.GetRenderPriority(), Animator.CurrentAnimationID, Animator.CurrentFrameID, Animator.CurrentAnimationTextureID, Animator.HorizontalFlipped, AnimColor: Animator.AnimColor);
+                Animator.Render(ParisMath.To2D(Position) + Vector2.UnitX * i * Spacing, this.GetRenderPriority(), Animator.CurrentAnimationID, Animator.CurrentFrameID, Animator.CurrentAnimationTextureID, Animator.HorizontalFlipped, false, Animator.AnimColor);
             }
         }
 

@@ -570,7 +570,7 @@ namespace Paris.Game.Actor
                     //Determine hitvfx position
                     Vector3 pos = Position + ParisMath.InvertFacing(ParisMath.To3D(getAnchorPoint), this.IsFacingRight);
 
-                    var fxActive = (FX)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.HitVFXPath, pos: pos.WithY(pos.Y + 0.1f), addToScene: true);
+                    var fxActive = (FX)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.HitVFXPath, pos.WithY(pos.Y + 0.1f), false, false, true);
                     fxActive.PlayAnimation("Horizontalslicefx", false);
                     // Matches the effect's flip to the spear's facing.
                     fxActive.HorizontalFlipped = HorizontalFlipped;

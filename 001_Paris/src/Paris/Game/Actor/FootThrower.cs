@@ -259,7 +259,7 @@ namespace Paris.Game.Actor
                 {
                     PlayAnimation(JumpFallAnim.ID);
                 }
-                else if (!_fsmSpawn.IsInState((byte)SpawnType.WalkIn) && !_fsmSpawn.IsInState((byte)SpawnType.Jump) && !IsThrownByOpponent && !IsTossedByOpponent && _grabInstigator == null)
+                else if (!_fsm.IsInState((byte)EnemySpawnCombatState.RunIn) && !_fsm.IsInState((byte)EnemyState.Jump) && !IsThrownByOpponent && !IsTossedByOpponent && _grabInstigator == null)
                 {
                     PlayAnimation(GetIdleAnim());
                 }

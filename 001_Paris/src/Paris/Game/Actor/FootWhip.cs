@@ -180,7 +180,7 @@ public class FootWhip : FootBasic, ISpecialGrabInstigator {
 				// Mutated targets can be hit even when they cannot currently be grabbed. The
 				// invincibility cheat always blocks the hit.
 				if (target.IsMutationApplied || target.CanCurrentlyBeGrabbed) {
-					if (!CheatManager.Singleton.IsActive((int)CheatType.Invincibility)) {
+					if (!CheatManager.Singleton.IsActive((int)Syriren.Cheats.Invincibility)) {
 						for (int i = 0; i < target.GetVulnerabilityBoxCount(); i++) {
 							Rectangle	vulnerablityBox			= target.GetVulnerabilityBox(i, true);
 							// The grab depth range is relative, so it is offset by this enemy's

@@ -1,3 +1,4 @@
+using Syriren.Combat;
 using Microsoft.Xna.Framework;
 using Paris.Combat;
 using CalteRia;

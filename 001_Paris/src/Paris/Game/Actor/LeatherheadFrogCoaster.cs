@@ -227,7 +227,7 @@ namespace Paris.Game.Actor
 
 			foreach (var pair in _dropPools)
             {
-				GameObjectPoolManager.Singleton.AddPool(pair.Key, pair.Value, fillFromGameData: true);
+				GameObjectPoolManager.Singleton.AddPool(pair.Key, pair.Value, true);
             }
 		}
 

@@ -18,7 +18,6 @@ using static System.Runtime.CompilerServices.RuntimeHelpers;
 using Paris.System;
 using static Paris.Game.Actor.Enemy;
 using System.Xml.Linq;
-using static Paris.Game.Actor.Character.ZOrderMotion;
 using static Paris.Game.Data.GameSettings;
 using Color = Microsoft.Xna.Framework.Color;
 using Vector2 = Microsoft.Xna.Framework.Vector2;
@@ -161,11 +160,11 @@ public class Leonardo : Player
                     {
                         // Transition to Recovery
                         _vfxLayerAnimator.CurrentAnimationName = "SpecialflyingkickvfxRecovery";
-                        var groundFx = GameObjectPoolManager.Singleton.SpawnObject<FX>(
+                        var groundFx = (FX)GameObjectPoolManager.Singleton.SpawnObject(
                             GameSettings.Singleton.EnvironmentalVFXPath,
-                            new Vector3(Position.X, Position.Y + 0.1f, Position.Z + 0.0f), isPersistent: false,
-                            isServerAuthored: false, spawnCluster: true);
-                        groundFx.PlayAnimation("Sprintdustfx", looped: false, iterations: 1f);
+                            new Vector3(Position.X, Position.Y + 0.1f, Position.Z + 0.0f), false,
+                            false, true);
+                        groundFx.PlayAnimation("Sprintdustfx", false, 1f);
                         // Dust faces the direction of travel (sign of X speed), not the sprite's
                         // facing.
                         groundFx.HorizontalFlipped = BodyComponent.Displacement.Speed.X < 0;

@@ -124,7 +124,7 @@ namespace Paris.Game.Actor
 				return;
 			}
 			// Check collision on the same height
-			if(IsVisibleOnScreen && _isOpen && !CheatManager.Singleton.IsActive(CheatID.NoPits))
+			if(IsVisibleOnScreen && _isOpen && !CheatManager.Singleton.IsActive((int)CheatType.NoPits))
 			{
 				// Check against local characters only
 				foreach(CalteRia.GameObject.IPlayer i in Scene.Players.Values)

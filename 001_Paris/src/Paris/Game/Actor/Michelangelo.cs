@@ -20,7 +20,6 @@ using Paris.System;
 using Paris.System.Utilities;
 using static Paris.Game.Actor.Enemy;
 using System.Xml.Linq;
-using static Paris.Game.Actor.Character.ZOrderMotion;
 using static Paris.Game.Data.GameSettings;
 using Color = Microsoft.Xna.Framework.Color;
 using Vector2 = Microsoft.Xna.Framework.Vector2;
@@ -219,7 +218,7 @@ public class Michelangelo : Player
                 victim.FakeHit(this, _superFlyingKickHitCount <= GameSettings.Singleton.MaxHitsToGainNinjaPoints);
                 Scene.ApplyGeneralCameraShake(SuperFlyingKickFinisherShakeIntensity, SuperFlyingKickFinisherShakeDuration, RumbleLevel.Mid, ControllerType, ControllerHandle);
 
-                var intersectionBox = Rectangle.Intersect(GetAttackBox(), victim.GetVulnerabilityBox());
+                var intersectionBox = Rectangle.Intersect(GetAttackBox(0), victim.GetVulnerabilityBox());
                 if (intersectionBox == Rectangle.Empty)
                 {
                     // An empty intersection has zero size, so only its location moves, to the
@@ -238,8 +237,8 @@ public class Michelangelo : Player
                 // The 2D point's Y becomes depth Z, nudged by 0.1. Y is raised 0.1 above the
                 // victim.
                 var pos = new Vector3(pos2d.X, victim.Position.Y + 0.1f, pos2d.Y - 0.1f);
-                var fxHit = GameObjectPoolManager.Singleton.SpawnObject<GameObject2d>(GameInfo.Singleton.SelectRandomizedFX(GameSettings.Singleton.ParticleHitHeavyVFXPath), pos,
-                    isPersistent: false, isServerAuthored: false, spawnCluster: true);
+                var fxHit = GameObjectPoolManager.Singleton.SpawnObject(GameInfo.Singleton.SelectRandomizedFX(GameSettings.Singleton.ParticleHitHeavyVFXPath), pos,
+                    false, false, true);
 
                 victim.ResetKnockdownHit();
                 victim.CanBeHurt = true;
@@ -389,7 +388,7 @@ public class Michelangelo : Player
                             }
                             else
                             {
-                                var intersectionBox = Rectangle.Intersect(GetAttackBox(), enemy.GetVulnerabilityBox());
+                                var intersectionBox = Rectangle.Intersect(GetAttackBox(0), enemy.GetVulnerabilityBox());
                                 if (intersectionBox == Rectangle.Empty)
                                 {
                                     intersectionBox.Location =
@@ -404,10 +403,10 @@ public class Michelangelo : Player
 
                                 var pos2d = ParisMath.GetRandom(intersectionBox);
                                 var pos = new Vector3(pos2d.X, enemy.Position.Y + 0.1f, pos2d.Y - 0.1f);
-                                var fxHit = GameObjectPoolManager.Singleton.SpawnObject<GameObject2d>(
+                                var fxHit = GameObjectPoolManager.Singleton.SpawnObject(
                                     GameInfo.Singleton.SelectRandomizedFX(GameSettings.Singleton
                                         .ParticleHitLightVFXPath), pos,
-                                    isPersistent: false, isServerAuthored: false, spawnCluster: true);
+                                    false, false, true);
                                 Scene.ApplyGeneralCameraShake(SuperFlyingKickSmallHitShakeIntensity,
                                     SuperFlyingKickSmallHitShakeDuration, RumbleLevel.Mid, ControllerType,
                                     ControllerHandle);
@@ -444,11 +443,11 @@ public class Michelangelo : Player
                             {
                                 PlayAnimation("SpecialflyingkickLanding", false, 1.0f);
                                 _currentAttackState = AttackStates.Recovery;
-                                var postFX = GameObjectPoolManager.Singleton.SpawnObject<FX>(
+                                var postFX = (FX)GameObjectPoolManager.Singleton.SpawnObject(
                                     GameSettings.Singleton.EnvironmentalVFXPath,
-                                    new Vector3(Position.X, Position.Y + 0.1f, Position.Z + 0.0f), isPersistent: false,
-                                    isServerAuthored: false, spawnCluster: true);
-                                postFX.PlayAnimation("DustJumpLanding", looped: false, iterations: 1f);
+                                    new Vector3(Position.X, Position.Y + 0.1f, Position.Z + 0.0f), false,
+                                    false, true);
+                                postFX.PlayAnimation("DustJumpLanding", false, 1f);
                                 postFX.HorizontalFlipped = HorizontalFlipped;
 
                                 if (!_superFlyingKickHasHit)

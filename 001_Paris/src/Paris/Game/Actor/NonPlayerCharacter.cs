@@ -238,7 +238,7 @@ namespace Paris.Game.Actor
             // The machine that owns the player publishes its combo count. Otherwise the NPC's
             // owner tells the remote instigator to count the hit.
             if (instigator.HasAuthority)
-                NetworkManagerBase.Singleton.PacketMan.Write(PacketIDs.PlayerInfoUpdateAuthority, new PacketUpdatePlayerInfo.UpdatePlayerInfo(instigator.GamePInfo, PlayerInfoToUpdate.ComboPoints));
+                NetworkManagerBase.Singleton.PacketMan.Write((byte)GamePacketType.UpdatePlayerInfo, new PacketUpdatePlayerInfo.UpdatePlayerInfo(instigator.GamePInfo, PlayerInfoToUpdate.ComboPoints), false);
             
             else if (HasAuthority && sendToInstigator)
                 MessageSystem.Singleton.SendMessageTo(this, instigator, (int)GameNetworkMessageType.IncreasePlayerCombo);

@@ -162,7 +162,7 @@ public sealed class PartyPizza : Pizza
                 if (pl.CurrentSave is not null && !savesUpdated.Contains((StatsAchievementsSave)pl.CurrentSave))
                 {
                     savesUpdated.Add((StatsAchievementsSave)pl.CurrentSave);
-                    StatsManagerBase.Singleton.IncrementStatForSave((StatsAchievementsSave)pl.CurrentSave, Stats.CoopPlayersCollected);
+                    StatsManagerBase.Singleton.IncrementStatForSave((StatsAchievementsSave)pl.CurrentSave, (int)GameStatsID.PizzasEaten, 1f);
                 }
             }
         }

@@ -46,7 +46,7 @@ namespace Paris.Game.Actor
             // Increment stats
             if (_targetPlayer.CurrentSave != null)
             {
-                Engine.StatsManagerBase.Singleton.IncrementStatForSave(_targetPlayer.CurrentSave, Engine.Save.StatType.ItemsUsed);
+                Engine.StatsManagerBase.Singleton.IncrementStatForSave(_targetPlayer.CurrentSave, (int)global::Paris.Game.Data.GameStatsID.PizzasEaten, 1f);
             }
         }
     }

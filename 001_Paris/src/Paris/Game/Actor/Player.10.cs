@@ -30,7 +30,7 @@ namespace Paris.Game.Actor
             {
                 case GameMode.Story:
                     {
-                        if (!CheatManager.Singleton.IsActive(Cheats.GodNoScore))
+                        if (!CheatManager.Singleton.IsActive((int)CheatType.GodNoScore))
                         {
                             // Story: score per remaining life, e.g. 3 lives × 1000 = 3000. The
                             // GodNoScore cheat skips it.
@@ -427,7 +427,7 @@ namespace Paris.Game.Actor
 
         public bool CanUseNinjaPower()
         {
-            bool result = NinjaPowerStackCount > 0 || HowToPlayActive || HasStatusEffect(StatusEffectTypes.InfiniteNinjaPower) || CheatManager.Singleton.IsActive(Cheats.InfNP);
+            bool result = NinjaPowerStackCount > 0 || HowToPlayActive || HasStatusEffect(StatusEffectTypes.InfiniteNinjaPower) || CheatManager.Singleton.IsActive((int)CheatType.InfiniteNinjaPower);
             if (CustomGameConfig.Singleton.IsActive(CustomGameSetting.OldSchoolSuper))
             {
                 if (HP > GameSettings.Singleton.CustomGameOldSchoolSuperHPCost)
@@ -444,7 +444,7 @@ namespace Paris.Game.Actor
             {
                 return false;
             }
-            bool hasInfiniteNP = HasStatusEffect(StatusEffectTypes.InfiniteNinjaPower) || CheatManager.Singleton.IsActive(Cheats.InfNP);
+            bool hasInfiniteNP = HasStatusEffect(StatusEffectTypes.InfiniteNinjaPower) || CheatManager.Singleton.IsActive((int)CheatType.InfiniteNinjaPower);
             if (IsMutationApplied && attack == _mutation.SpecialAttack)
             {
                 // A mutation special is gated by its recharge timer reaching MaxNP rather than by
@@ -466,7 +466,7 @@ namespace Paris.Game.Actor
             }
             // Mirrors CanUseNinjaPower; both must keep the same rules. In old-school mode, HP must
             // exceed the cost strictly.
-            bool canUseNinjaPower = NinjaPowerStackCount > 0 || HowToPlayActive || HasStatusEffect(StatusEffectTypes.InfiniteNinjaPower) || CheatManager.Singleton.IsActive(Cheats.InfNP);
+            bool canUseNinjaPower = NinjaPowerStackCount > 0 || HowToPlayActive || HasStatusEffect(StatusEffectTypes.InfiniteNinjaPower) || CheatManager.Singleton.IsActive((int)CheatType.InfiniteNinjaPower);
             if (CustomGameConfig.Singleton.IsActive(CustomGameSetting.OldSchoolSuper))
             {
                 if (HP > GameSettings.Singleton.CustomGameOldSchoolSuperHPCost)

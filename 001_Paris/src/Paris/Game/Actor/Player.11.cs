@@ -560,7 +560,7 @@ namespace Paris.Game.Actor
             // Only the local player's instance broadcasts its score info.
             if (PInfo != null && PInfo.IsLocalPlayer)
             {
-                NetworkManagerBase.Singleton.PacketMan.Write((byte)global::Paris.GamePacketType.UpdatePlayerInfo, new PacketUpdatePlayerInfo.UpdatePlayerInfo(GamePInfo, PlayerInfoToUpdate.Score));
+                NetworkManagerBase.Singleton.PacketMan.Write((byte)global::Paris.GamePacketType.UpdatePlayerInfo, new PacketUpdatePlayerInfo.UpdatePlayerInfo(GamePInfo, PlayerInfoToUpdate.Score), false);
             }
         }
 

@@ -253,7 +253,7 @@ namespace Paris.Game.Actor
                             for (float sign = -1; sign <= 1; sign += 2)
                             {
                                 float maxHeight;
-                                Vector2 cameraPos = beatEmUpCamera.GetClosestPos(beatEmUpCamera.CenterPos + Vector2.UnitX * dist * sign, beatEmUpCamera.CameraProjectionMode, out maxHeight);
+                                Vector2 cameraPos = beatEmUpCamera.GetClosestPos(beatEmUpCamera.CenterPos + Vector2.UnitX * dist * sign, beatEmUpCamera.CameraProjectionMode, out maxHeight, Vector2.Zero);
                                 // float.MinValue marks an offset with no usable camera position,
                                 // so its vertical search is skipped.
                                 if (maxHeight != float.MinValue)
@@ -376,7 +376,7 @@ namespace Paris.Game.Actor
             // Only the local player's info is pushed over the network.
             if (GamePInfo.IsLocalPlayer)
             {
-                NetworkManagerBase.Singleton.PacketMan.Write(NetMessageType.PlayerInfoSync, GamePInfo);
+                NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketType.PlayerInfo, GamePInfo, true);
             }
 
             if (_damageTaker.HealthStat is PlayerHealthStat donnieHealthStat)
@@ -443,7 +443,7 @@ namespace Paris.Game.Actor
             GamePInfo.ActiveMutationIndex = 0xff;
             if (GamePInfo.IsLocalPlayer)
             {
-                NetworkManagerBase.Singleton.PacketMan.Write(NetMessageType.PlayerInfoSync, GamePInfo);
+                NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketType.PlayerInfo, GamePInfo, true);
             }
 
             if (_damageTaker.HealthStat is PlayerHealthStat donnieHealthStat)
@@ -807,7 +807,7 @@ namespace Paris.Game.Actor
                             }
                         }
                     }
-                    else if (HasAuthority && CheatManager.Singleton.GetValue(CheatType.GodMode) != 2)
+                    else if (HasAuthority && CheatManager.Singleton.GetValue((int)CheatType.GodMode) != 2)
                     {
                         Character grabVictim = GetGrabVictim();
                         // A change of candidate restarts the hold timer, so the delay must be met

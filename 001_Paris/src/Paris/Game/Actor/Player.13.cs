@@ -328,7 +328,7 @@ namespace Paris.Game.Actor
 						{
 							if (_vehicleType == VehicleType.CheapskatePlayer)
 							{
-								StatsManagerBase.Singleton.IncrementStatForSave(CurrentSave, OnlineStat.Leaps);
+								StatsManagerBase.Singleton.IncrementStatForSave(CurrentSave, (int)GameStatsID.KickflipCheapSkate, 1f);
 							}
 						}
 						break;

@@ -311,7 +311,7 @@ namespace Paris.Game.Actor
                     }
 
                     // Every start counts as one special use for this save.
-                    StatsManagerBase.Singleton.IncrementStatForSave(CurrentSave, StatsAchievementsSave.StatID.SpecialsUsed);
+                    StatsManagerBase.Singleton.IncrementStatForSave(CurrentSave, (int)GameStatsID.TeamAttacks, 1f);
 
                     if (CharacterInfo != null)
                     {
@@ -337,7 +337,7 @@ namespace Paris.Game.Actor
                     CurrentPlayerAttack = _sandwichAttack;
                     _attackLoopTimer = null;
 
-                    StatsManagerBase.Singleton.IncrementStatForSave(CurrentSave, StatsAchievementsSave.StatID.SpecialsUsed);
+                    StatsManagerBase.Singleton.IncrementStatForSave(CurrentSave, (int)GameStatsID.TeamAttacks, 1f);
 
                     if (_currentSandwichAttackInfo != null)
                     {
@@ -519,7 +519,7 @@ namespace Paris.Game.Actor
                         // A shared save is not counted a second time through the thrown partner.
                         if (_tubularSpinThrownPartner.CurrentSave != CurrentSave)
                         {
-                            StatsManagerBase.Singleton.IncrementStatForSave(CurrentSave, StatsAchievementsSave.StatID.SpecialsUsed);
+                            StatsManagerBase.Singleton.IncrementStatForSave(CurrentSave, (int)GameStatsID.TeamAttacks, 1f);
                         }
                     }
 

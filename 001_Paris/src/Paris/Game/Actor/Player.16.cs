@@ -229,7 +229,7 @@ public partial class Player : Character, IPlayer
                     // them over. That is the heavy swing for the normal variant, or the whirlwind
                     // counter for the special variant with a mutation. Otherwise the FX is
                     // deactivated and the attack stopped here.
-                    if (!isSpecial && _fsm.NextState != (byte)PlayerStates.HeavySwingAttack || isSpecial && IsMutationApplied && _fsm.NextState != (byte)STATE_SPECIALWHIRLWINDCOUNTERATTACK)
+                    if (!isSpecial && _fsm.NextState != (byte)PlayerStates.HeavySwingAttack || isSpecial && IsMutationApplied && _fsm.NextState != (byte)PlayerStates.WhirlwindAttack)
                     {
                         if (_heavySwingChargeFX != null)
                         {

@@ -553,7 +553,7 @@ namespace Paris.Game.Actor
                         {
                             PlayAnimation("HitstunFrozenEnd");
 
-                            FX fxAnim = GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.HitstunFrozenVFXPath,                                    Position.WithY(Position.Y + 0.1f), disableIfSeen: false, snapColliderCenter: false, snapY: true);
+                            FX fxAnim = (FX)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.HitstunFrozenVFXPath,                                    Position.WithY(Position.Y + 0.1f), false, false, true);
                             fxAnim.Animator.CurrentAnimationName = _frozenParadoxCrystal
                                 ? "HitstunFrozenCrystalEndVfx"
                                 : "HitstunFrozenEndVfx";
@@ -566,7 +566,7 @@ namespace Paris.Game.Actor
                         }
                         else if (recurringDamageResult == GrabReactionRecurringDamageResult.KO)
                         {
-                            FX fxAnim = GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.HitstunFrozenVFXPath, Position.WithY(Position.Y + 0.1f), disableIfSeen: false, snapColliderCenter: false, snapY: true);
+                            FX fxAnim = (FX)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.HitstunFrozenVFXPath, Position.WithY(Position.Y + 0.1f), false, false, true);
                             fxAnim.Animator.CurrentAnimationName = _frozenParadoxCrystal
                                 ? "HitstunFrozenCrystalEndVfx"
                                 : "HitstunFrozenEndVfx";
@@ -584,7 +584,7 @@ namespace Paris.Game.Actor
                     // itself.
                     if (!_frozenBrokeFree)
                     {
-                        FX fxAnim = GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.HitstunFrozenVFXPath, Position.WithY(Position.Y + 0.1f), disableIfSeen: false, snapColliderCenter: false, snapY: true);
+                        FX fxAnim = (FX)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.HitstunFrozenVFXPath, Position.WithY(Position.Y + 0.1f), false, false, true);
                         fxAnim.Animator.CurrentAnimationName = _frozenParadoxCrystal
                             ? "HitstunFrozenCrystalEndVfx"
                             : "HitstunFrozenEndVfx";
@@ -879,9 +879,9 @@ namespace Paris.Game.Actor
                     {
                         if (!_hasSpawnedLandingDust)
                         {
-                            FX dustFX = GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath,  new Vector3(Position.X, Position.Y - 0.1f, Position.Z),
-                                                                                    disableIfSeen: false, snapColliderCenter: false,
-                                                                                    snapY:             true);
+                            FX dustFX = (FX)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath,  new Vector3(Position.X, Position.Y - 0.1f, Position.Z),
+                                                                                    false, false,
+                                                                                    true);
                             dustFX.PlayAnimation("Dustjumplanding");
                             dustFX.HorizontalFlipped = HorizontalFlipped;
 

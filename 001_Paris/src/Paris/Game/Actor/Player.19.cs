@@ -618,7 +618,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                         {
                             PlayAnimation("LevelcompleteLoop");
                         }
-                        if (CheatManager.Singleton.IsActive(CheatType.Unlock05) && ((BaseController)Controller).IsJustTriggered(Controller.MenuCancel))
+                        if (CheatManager.Singleton.IsActive((int)CheatType.Unlock05) && ((BaseController)Controller).IsJustTriggered(Controller.MenuCancel))
                         {
                             _fsm.ChangeState(0);
                             return;

@@ -1,3 +1,4 @@
+using Syriren.Combat;
 using CalteRia.Scene;
 using System.Collections.Generic;
 using System.Linq;

@@ -244,7 +244,7 @@ namespace Paris.Game.Actor
 
             if (_pInfo == null)
             {
-                _fsm.ChangeState(State_WaitingForPlayer);
+                _fsm.ChangeState((byte)PlayerStates.WaitForGameToLoad);
                 return;
             }
 
@@ -355,7 +355,7 @@ namespace Paris.Game.Actor
             // Set the Min HP
             if (HowToPlayActive == false && HasAuthority)
             {
-                if (CheatManager.Singleton.IsActive(CheatId.OneHitKO))
+                if (CheatManager.Singleton.IsActive((int)CheatType.OneHitKO))
                 {
                     MinHP = 1;
                 }
@@ -477,7 +477,7 @@ namespace Paris.Game.Actor
             }
 
             // CHEAT: Allow falling into pits
-            if (CheatManager.Singleton.IsActive(CheatId.AllowFallingIntoPits))
+            if (CheatManager.Singleton.IsActive((int)CheatType.NoPits))
             {
                 if (IsInsidePit &&
                     !_fsm.IsInState((byte)PlayerStates.Cutscene) &&
@@ -533,7 +533,7 @@ namespace Paris.Game.Actor
                 if (_fsm.IsInState(State_Scroll) ||
                     _fsm.IsInState((byte)PlayerStates.Cutscene) ||
                     _fsm.IsInState((byte)PlayerStates.KnockdownFall) ||
-                    ((_fsm.IsInState((byte)PlayerStates.Fall) || _fsm.IsInState(State_Airborne)) &&
+                    ((_fsm.IsInState((byte)PlayerStates.Fall) || _fsm.IsInState((byte)PlayerStates.Jump)) &&
                     (Position.Z < 0.0f && BodyComponent.Displacement.Speed.Z < 0.0f)) ||
                     (IsDoingRoomExit))
                 {

@@ -462,7 +462,7 @@ namespace Paris.Game.Actor
 
             // Invincibility covers cheats, the tutorial, the period after a boss and stage scene
             // switches.
-            if ((CheatManager.Singleton.IsActive(CheatType.invincibility) || HowToPlayInvincibility || _postBossInvincibility) || (ContextManager.Singleton.CurrentContext is Stage && ((Stage)ContextManager.Singleton.CurrentContext).IsSwitchingScene))
+            if ((CheatManager.Singleton.IsActive((int)Syriren.Cheats.Invincibility) || HowToPlayInvincibility || _postBossInvincibility) || (ContextManager.Singleton.CurrentContext is Stage && ((Stage)ContextManager.Singleton.CurrentContext).IsSwitchingScene))
                 return false;
 
             //Whirlwinds also need to grant the player invincibility
@@ -760,7 +760,7 @@ namespace Paris.Game.Actor
         public override void Render()
         {
             // The display cheat hides the body, the mutation and the effect layer together.
-            if (CheatManager.Singleton.GetValue(CheatType.display) >= DisplayCheatStage.HideAnimator)
+            if (CheatManager.Singleton.GetValue((int)CheatType.display) >= DisplayCheatStage.HideAnimator)
                 return;
 
             base.Render();
@@ -818,7 +818,7 @@ namespace Paris.Game.Actor
 
         protected override void RenderShadowLayers(bool reticle)
         {
-            if (CheatManager.Singleton.GetValue(CheatType.display) >= DisplayCheatStage.HideAnimator)
+            if (CheatManager.Singleton.GetValue((int)CheatType.display) >= DisplayCheatStage.HideAnimator)
                 return;
 
             base.RenderShadowLayers(reticle);

@@ -38,7 +38,7 @@ public partial class Player : Character, IPlayer, IHealthBlink
 
         base.RenderOverlay();
 
-        if(!CheatManager.Singleton.IsActive(CheatID.HideHUD))
+        if(!CheatManager.Singleton.IsActive((int)Syriren.Cheats.HideUI))
         {
             if (HasControl)
             {

@@ -69,7 +69,7 @@ namespace Paris.Game.Actor
 
                         switch (extraInfo.ID)
                         {
-                            case CheatIDs.PLAYER_INVINCIBLE:
+                            case (int)Syriren.Cheats.Invincibility:
                                 {
                                     if (!HasAuthority)
                                     {
@@ -78,10 +78,10 @@ namespace Paris.Game.Actor
 
                                     // A MinHP of 1 keeps the player from dropping below 1 HP while
                                     // invincibility is on; 0 restores normal damage.
-                                    MinHP = CheatManager.Singleton.IsActive(CheatIDs.PLAYER_INVINCIBLE) ? 1 : 0;
+                                    MinHP = CheatManager.Singleton.IsActive((int)Syriren.Cheats.Invincibility) ? 1 : 0;
                                     break;
                                 }
-                            case CheatIDs.PLAYER_KO_by_me:
+                            case (int)CheatType.PLAYER_KO_by_me:
                                 {
                                     if (!HasAuthority || IsDead)
                                     {
@@ -91,11 +91,11 @@ namespace Paris.Game.Actor
                                     // HP is zeroed even while invincible, but Kill runs only when
                                     // invincibility is off.
                                     HP = 0;
-                                    if (!CheatManager.Singleton.IsActive(CheatIDs.PLAYER_INVINCIBLE))
+                                    if (!CheatManager.Singleton.IsActive((int)Syriren.Cheats.Invincibility))
                                         Kill();
                                     break;
                                 }
-                            case CheatIDs.TAKE_A_HIT:
+                            case (int)CheatType.TAKE_A_HIT:
                                 {
                                     if (!HasAuthority || IsDead)
                                     {
@@ -105,7 +105,7 @@ namespace Paris.Game.Actor
                                     HurtDirect(1);
                                     break;
                                 }
-                            case CheatIDs.PLAYER_TAKE_ALL_DAMAGE:
+                            case (int)CheatType.PLAYER_TAKE_ALL_DAMAGE:
                                 {
                                     // Only the local host player's character reacts, so one cheat
                                     // press does not hit every local player.
@@ -115,11 +115,11 @@ namespace Paris.Game.Actor
                                     }
                                     
                                     HP = 0;
-                                    if (!CheatManager.Singleton.IsActive(CheatIDs.PLAYER_INVINCIBLE))
+                                    if (!CheatManager.Singleton.IsActive((int)Syriren.Cheats.Invincibility))
                                         Kill();
                                     break;
                                 }
-                            case CheatIDs.PLAYER_TAKE_A_HIT:
+                            case (int)CheatType.PLAYER_TAKE_A_HIT:
                                 {
                                     if (!HasAuthority || IsDead || PlayerManager.Singleton.LocalHostPlayer != PInfo)
                                     {
@@ -129,8 +129,8 @@ namespace Paris.Game.Actor
                                     HurtDirect(1);
                                     break;
                                 }
-                            case CheatIDs.KO_by_me:
-                            case CheatIDs.ALL_ENEMIES_KILL_AWARD_PTS:
+                            case (int)CheatType.KO_by_me:
+                            case (int)CheatType.ALL_ENEMIES_KILL_AWARD_PTS:
                                 {
                                     foreach (GameObject2d gameObject in Scene.GetGameObjectsOfType<Enemy>())
                                     {
@@ -182,7 +182,7 @@ namespace Paris.Game.Actor
 
                                     break;
                                 }
-                            case CheatIDs.NEXT_ENEMY_KILL_AWARD_PTS:
+                            case (int)CheatType.NEXT_ENEMY_KILL_AWARD_PTS:
                                 {
                                     if (!HasAuthority)
                                     {
@@ -243,7 +243,7 @@ namespace Paris.Game.Actor
                                     }
                                     break;
                                 }
-                            case CheatIDs.TAKE_3_HITS:
+                            case (int)CheatType.TAKE_3_HITS:
                                 {
                                     const int HITS_AMOUNT = 10;
                                     foreach (GameObject2d gameObject in Scene.GetGameObjectsOfType<Enemy>())
@@ -276,7 +276,7 @@ namespace Paris.Game.Actor
 
                                     break;
                                 }
-                            case CheatIDs.FINISH_LEVEL:
+                            case (int)CheatType.FINISH_LEVEL:
                                 {
                                     // Completion is broadcast to everyone first, then the
                                     // completion HUD is shown.
@@ -286,17 +286,17 @@ namespace Paris.Game.Actor
                                     mainHUD.ShowCompletionHUD();
                                     break;
                                 }
-                            case CheatIDs.ADD_50_PTS:
+                            case (int)CheatType.ADD_50_PTS:
                                 {
                                     IncrementScore(50, true);
                                     break;
                                 }
-                            case CheatIDs.ADD_1K_PTS:
+                            case (int)CheatType.ADD_1K_PTS:
                                 {
                                     IncrementScore(1000, true);
                                     break;
                                 }
-                            case CheatIDs.CHANGE_PALETTES:
+                            case (int)CheatType.CHANGE_PALETTES:
                                 {
                                     // The texture ID advances only when the animation has a
                                     // palette texture; otherwise the current ID is stored
@@ -311,11 +311,11 @@ namespace Paris.Game.Actor
                                     GamePInfo.SelectedPalette = (byte)Animator.CurrentAnimationTextureID;
                                     break;
                                 }
-                            case CheatIDs.SWITCH_MUTATIONS:
+                            case (int)CheatType.SWITCH_MUTATIONS:
                             {
                                 // The selected mutation value is used directly as an index into
                                 // the mutation list.
-                                PlayerMutationInfo newMutationInfo = PlayerMutationList.Singleton.Items[CheatManager.Singleton.GetValue(CheatIDs.SELECTED_MUTATION)];
+                                PlayerMutationInfo newMutationInfo = PlayerMutationList.Singleton.Items[CheatManager.Singleton.GetValue((int)CheatType.SELECTED_MUTATION)];
                                 LoadMutation(PlayerMutation.Create(newMutationInfo));
                                 ActivateMutation(false, false);
 

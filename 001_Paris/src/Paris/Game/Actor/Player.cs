@@ -1,3 +1,4 @@
+using Syriren.Combat;
 using System;
 using System.ComponentModel;
 using Foundation;

@@ -1437,7 +1437,7 @@ namespace Paris.Game.Actor
         {
             if (Deflector is Player)
             {
-                StatsManager.Singleton.IncrementStatForSave(((Player)Deflector).CurrentSave, (int)SaveManager.StatsAchievementsSaveDatum.DeflectCount, 1);
+                StatsManager.Singleton.IncrementStatForSave(((Player)Deflector).CurrentSave, (int)GameStatsID.ProjectilesDeflected, 1f);
             }
 
             if (DieOnDeflect)

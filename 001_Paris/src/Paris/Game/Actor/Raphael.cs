@@ -542,7 +542,7 @@ namespace Paris.Game.Actor
 							{
 								// we want to limit this behavior to what we expect from the move imparted from the anim/state and ground
 								// -> once bouncing, if we no longer reach the enemy and we hit the camera bounds or nearly stopped, we're done
-								if (_superFlyingKickVictim.BounceCount != 0 && !GetAttackBox().Intersects(enemy.GetVulnerabilityBox()))
+								if (_superFlyingKickVictim.BounceCount != 0 && !GetAttackBox(0).Intersects(enemy.GetVulnerabilityBox()))
 								{
 									// The pass is abandoned when we are pushed by the camera
 									// bounds or slowed under 5 units. Gravity and the victim's hit
@@ -579,7 +579,7 @@ namespace Paris.Game.Actor
 									// spawn one VFX
 									if (!isBounce)
 									{
-										Rectangle overlap = Rectangle.Intersect(GetAttackBox(), enemy.GetVulnerabilityBox());
+										Rectangle overlap = Rectangle.Intersect(GetAttackBox(0), enemy.GetVulnerabilityBox());
 										// The random point's Y becomes the Z of the VFX, so the
 										// rectangle's Y is re-expressed from the enemy's ground
 										// line.

@@ -88,7 +88,7 @@ namespace Paris.Game.Actor
             base.OnAttackOutcome(attackResult, attackBoxIndex, vulnerabilityBoxIndex);
 
             // Spawn a rat tracking toward the player
-            if (attackResult != null && attackResult.Victim != null && !CheatManager.Singleton.IsActive(CheatManager.CheatID.God) && _fsm.IsInState((byte)RatState.InStampede))
+            if (attackResult != null && attackResult.Victim != null && !CheatManager.Singleton.IsActive((int)Syriren.Cheats.Invincibility) && _fsm.IsInState((byte)RatState.InStampede))
             {
                 if (Owner?.CanSpawnRat ?? true)
                 {

@@ -1434,7 +1434,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
                     // is frozen while the boss-delay cheat is active. It resets only when a summon
                     // actually starts, so a full cap retries every frame.
                     if (!_fsm.HasChanged
-                        && !CheatManager.Singleton.IsActive(CheatType.IgnoreBossReactionDelaySpecials))
+                        && !CheatManager.Singleton.IsActive((int)CheatType.IgnoreBossReactionDelaySpecials))
                     {
                         _ratSpawningTimer -= deltaTime;
                         if (_ratSpawningTimer <= 0.0f

@@ -292,7 +292,7 @@ namespace Paris.Game.Actor
             {
               UpdateTarget();
             }
-            StartTeamUpRequest(Messages.BebopRocksteadyCharge, _bebop, (byte)RocksteadyAction.BebopRocksteadyCharge, TeamUpWaitForPartnerDuration, Messages.BebopRocksteadyCharge);
+            StartTeamUpRequest((byte)BossHenchmanAction.None, _bebop, (byte)RocksteadyAction.BebopRocksteadyCharge, TeamUpWaitForPartnerDuration, (byte)BossHenchmanAction.None);
           }
           else
           {
@@ -368,7 +368,7 @@ namespace Paris.Game.Actor
           && _bebop != null
           && _bebop.GetCurrentActionTimeEstimate() < TeamUpWaitForPartnerDuration)
         {
-          StartTeamUpRequest(Messages.BebopRocksteadyKick, _bebop, (byte)BossHenchmanAction.StandardAttack, TeamUpWaitForPartnerDuration, Messages.BebopRocksteadyKick);
+          StartTeamUpRequest(255, _bebop, (byte)BossHenchmanAction.StandardAttack, TeamUpWaitForPartnerDuration, 255);
         }
         else if (IsInChargeAttack && attackResult.Victim is BossHenchman otherBoss && otherBoss.IsInChargeAttack)
         { // Clashing with another charging boss

@@ -44,7 +44,7 @@ namespace Paris.Game.Actor
             // The pump animation does not restart while the reversed pump animation from a heal is
             // playing.
             if (!Animator.IsPlayingReversed)
-                PlayAnimation(PUMP_HIT, false);
+                PlayAnimation(PUMP_HIT.ID, false);
 
             return base.Hurt(damage);
         }
@@ -68,7 +68,7 @@ namespace Paris.Game.Actor
             if (dmg.Owner is Player)
             {
                 Heal((int)dmg.Damage);
-                PlayAnimation(PUMP_HIT, false);
+                PlayAnimation(PUMP_HIT.ID, false);
                 Animator.PlayReversed();
                 return true;
             }
@@ -100,8 +100,8 @@ namespace Paris.Game.Actor
 
                         // Death waits until the idle animation is current, so a pump animation in
                         // progress finishes first.
-                        if (IsDead && Animator.CurrentAnimationName == IdleAnim)
-                            _fsm.ChangeState((byte)ParisStateMachine.Breakable.Death);
+                        if (IsDead && Animator.CurrentAnimationName == IdleAnim.ID)
+                            _fsm.ChangeState((byte)BreakableState.Death);
                     }
                     break;
             }

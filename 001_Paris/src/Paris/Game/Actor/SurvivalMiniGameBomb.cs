@@ -205,7 +205,6 @@ public class SurvivalMiniGameBomb : Projectile
             AudioManager.Singleton.PlaySound(HitWallSound);
     }
 
-    [PublicAPI]
     protected override void Deflect()
     {
         _hits++;

@@ -30,7 +30,7 @@ namespace Paris.Game.Actor
             /// Numbered from Breakable's Custom so these states don't collide with the base states.
             /// Custom = Count lets subclasses continue the numbering.
             /// </summary>
-            PreShaking = ParisStateMachine.Breakable.Custom,
+            PreShaking = BreakableState.Custom,
             Shaking,
 
             Count,
@@ -73,7 +73,7 @@ namespace Paris.Game.Actor
         /// <summary>
         /// Available only while idle, meaning it is not already pre-shaking, shaking or dying.
         /// </summary>
-        public bool IsAvailable { get { return _fsm.IsInState((byte)ParisStateMachine.Breakable.Idle); } }
+        public bool IsAvailable { get { return _fsm.IsInState((byte)BreakableState.Idle); } }
 
         private static TintedFlashAnimation _blinkAnimation;
 
@@ -202,7 +202,7 @@ namespace Paris.Game.Actor
                 MessageSystem.Singleton.SendMessage(this, ParisActorMessages.COMPLEX_ATTACK, null);
             }
 
-            _fsm.ChangeState((byte)ParisStateMachine.Breakable.Death);
+            _fsm.ChangeState((byte)BreakableState.Death);
         }
 
         public void StartShake(float preShakeDuration, float duration)
@@ -255,7 +255,7 @@ namespace Paris.Game.Actor
                         StartTintedFlashEffect(_blinkAnimation, TintedFlashFX.LoopType.Loop);
 
                         if (ShakeAnim.IsValid)
-                            PlayAnimation(ShakeAnim, false);
+                            PlayAnimation(ShakeAnim.ID, false);
                     }
                     break;
                 case FSM.StateStep.Tick:
@@ -310,7 +310,7 @@ namespace Paris.Game.Actor
                 case FSM.StateStep.Constructor: break;
                 case FSM.StateStep.Tick:
                     // After a detonated pre-death, the first Update returns the volcano to Idle.
-                    _fsm.ChangeState((byte)ParisStateMachine.Breakable.Idle);
+                    _fsm.ChangeState((byte)BreakableState.Idle);
                     break;
                 case FSM.StateStep.Destructor:
                 case FSM.StateStep.PostTick:

@@ -1,6 +1,6 @@
 namespace Paris.Game.Actor
 {
-    using CalteRia.System.Networking;
+    using NetworkManagerBase = CalteRia.System.Networking.NetworkManagerBase;
     using CalteRia.Audio;
     using Damage;
     using Microsoft.Xna.Framework;
@@ -168,7 +168,7 @@ namespace Paris.Game.Actor
         protected override void SelectSpecial()
         {
             // Goes straight to Charge and leaves the pattern on Roam.
-            _fsm.ChangeState((byte)ActionStates.Charge);
+            _fsm.ChangeState((byte)BossHenchmanState.Charge);
             _currentPattern = BossHenchmanPattern.Roam;
         }
 
@@ -181,10 +181,10 @@ namespace Paris.Game.Actor
             }
 
             ReleaseCurrentSlot();
-            if (action == (byte)ActionType.Special)
+            if (action == (byte)BossHenchmanAction.Charge)
             {
                 // Special actions go to SpecialActionBegin instead of the base action handling.
-                _fsm.ChangeState((byte)SharedStates.SpecialActionBegin);
+                _fsm.ChangeState((byte)BossHenchmanState.Charge);
             }
             else
             {
@@ -197,7 +197,7 @@ namespace Paris.Game.Actor
             DamageInfoEx damageInfoEx = dmg as DamageInfoEx;
             // Makes Tokka immune to the burp projectile only while in SpecialActionBegin.
             if (base.ShouldIgnoreAttack(dmg) ||
-                (damageInfoEx != null && damageInfoEx.Attack.Name == "RahzarBurpProjectile" && _fsm.IsInState((byte)SharedStates.SpecialActionBegin)))
+                (damageInfoEx != null && damageInfoEx.Attack.Name == "RahzarBurpProjectile" && _fsm.IsInState((byte)BossHenchmanState.Charge)))
             {
                 return true;
             }
@@ -208,7 +208,7 @@ namespace Paris.Game.Actor
         public override CollisionFlag GetAttackBoxDefaultType()
         {
             // Attack boxes also knock back during SpecialActionBegin, but only on the authority.
-            if (_fsm.IsInState((byte)SharedStates.SpecialActionBegin) && HasAuthority)
+            if (_fsm.IsInState((byte)BossHenchmanState.Charge) && HasAuthority)
             {
                 return CollisionFlag.PROJECTILE | base.GetAttackBoxDefaultType();
             }
@@ -229,7 +229,7 @@ namespace Paris.Game.Actor
             // The burp projectile replaces normal damage handling with a stun. During
             // SpecialActionBegin it is already ignored by ShouldIgnoreAttack, so it never stuns
             // there.
-            if (damageInfoEx != null && damageInfoEx.Attack.Name == "RahzarBurpProjectile" && !_fsm.IsInState((byte)SharedStates.SpecialActionBegin))
+            if (damageInfoEx != null && damageInfoEx.Attack.Name == "RahzarBurpProjectile" && !_fsm.IsInState((byte)BossHenchmanState.Charge))
             {
                 _fsm.ChangeState((byte)TokkaState.SmellyStun);
             }
@@ -301,13 +301,13 @@ namespace Paris.Game.Actor
                         {
                             if (ContextManager.Singleton.CurrentContext is SurvivalContext survivalContext && survivalContext.Manager.IsInArena)
                             {
-                                _fsm.ChangeState((byte)MobBossState.Reveal);
+                                _fsm.ChangeState((byte)EnemyState.Idle);
                             }
                         }
                     }
                     else if (Animator.Finished)
                     {
-                        _fsm.ChangeState((byte)MobBossState.Reveal);
+                        _fsm.ChangeState((byte)EnemyState.Idle);
                     }
                     break;
                 case FSM.StateStep.Destructor:
@@ -326,7 +326,7 @@ namespace Paris.Game.Actor
                         // when there is a boss bar.
                         if (HasAuthority && HasBossBar)
                         {
-                            MessageSystem.Singleton.SendMessage(null, (int)EngineMessageType.BossHUD, new BossHUDMessageExtraInfo(BossMessageType.Started, HUDName, HPRatio, (byte)Rank), true, true);
+                            global::CalteRia.Messaging.MessageSystem.Singleton.SendMessage(null, (int)GameNetworkMessageType.BossHUD, new BossHUDMessageExtraInfo(BossMessageType.Started, HUDName, HPRatio, (byte)Rank), true, true);
                         }
                     }
 
@@ -383,7 +383,7 @@ namespace Paris.Game.Actor
                         if (_chargeDelayTimer < 0)
                         {
                             _chargeDelayTimer = RoamTimeBeforeSpinningShell;
-                            StartAction((byte)ActionType.Special);
+                            StartAction((byte)BossHenchmanAction.Charge);
                         }
                     }
                     break;

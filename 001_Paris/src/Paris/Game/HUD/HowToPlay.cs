@@ -1066,7 +1066,7 @@ public class HowToPlay : GameHUD, IHUDWithRadicalModeHUD
 
         if (buttonRenderer == null) return;
 
-        if (CheatManager.Singleton.GetValue(CheatManager.Type.VirtualButtonVisualFeedback) >= 2) //No visual
+        if (CheatManager.Singleton.GetValue((int)CheatType.VirtualButtons) >= (int)VirtualButtonsCheatValues.Off) //No visual
         {
             return;
         }

@@ -2738,7 +2738,7 @@ namespace Paris.Game.HUD
 
         private void ShowChallengeUpdate(ChallengeUpdateMessageExtraInfo info)
         {
-            if (CheatManager.Singleton.IsActive(47) || GameInfo.Singleton.GameMode != GameMode.Story)
+            if (CheatManager.Singleton.IsActive((int)CheatType.ChallengeUpdatesOff) || GameInfo.Singleton.GameMode != GameMode.Story)
                 return;
 
             Color titleColor = GameSettings.Singleton.ChallengeTitleColorUpdate;
@@ -2801,7 +2801,7 @@ namespace Paris.Game.HUD
 
         void TickChallengeUpdate(float deltaTime)
         {
-            if (CheatManager.Singleton.IsActive(47) || GameInfo.Singleton.GameMode != GameMode.Story)
+            if (CheatManager.Singleton.IsActive((int)CheatType.ChallengeUpdatesOff) || GameInfo.Singleton.GameMode != GameMode.Story)
                 return;
 
             if (m_ChallengeUpdateTimer > 0.0f)
@@ -3176,7 +3176,7 @@ namespace Paris.Game.HUD
                         {
                             switch (info.ID)
                             {
-                                case CheatID.AddCoopPlayer:
+                                case (int)CheatType.AddCoopPlayer:
                                     if (PlayerManager.Singleton.Players.Count >= EngineSettings.Singleton.MaxPlayers)
                                         return;
                                     // Uses the first debug input handle, from 0 to MaxPlayers - 1,
@@ -3188,7 +3188,7 @@ namespace Paris.Game.HUD
                                     PlayerManager.DebugControllerType = typeof(DebugPlayerController);
                                     PlayerManager.Singleton.AddPlayer(ParisInputType.Debug, an0, false);
                                     break;
-                                case CheatID.RemoveCoopPlayer:
+                                case (int)CheatType.RemoveCoopPlayer:
                                     // Removes only the most recently added debug player, clearing
                                     // its character (0xFF) and palette first.
                                     for (int i = PlayerManager.Singleton.Players.Count - 1; i >= 0; i--)
@@ -3214,7 +3214,7 @@ namespace Paris.Game.HUD
                         // The gauges react only when BossHUDEnabled and the BossHealthBarOff cheat
                         // differ. With the HUD enabled and the cheat off the bars work, and
                         // turning the cheat on hides them.
-                        if (GameSettings.Singleton.BossHUDEnabled == CheatManager.Singleton.IsActive(CheatID.BossHealthBarOff)) break;
+                        if (GameSettings.Singleton.BossHUDEnabled == CheatManager.Singleton.IsActive((int)CheatType.BossHealthBarOff)) break;
                         var gauges = CurrentBossGauges;
                         switch (info.MsgType)
                         {
@@ -3469,7 +3469,7 @@ namespace Paris.Game.HUD
         public override void Render()
         {
             // A HUDOff value of 2 or more hides the whole HUD, including menus.
-            if (CheatManager.Singleton.GetValue(CheatID.HUDOff) >= 2)
+            if (CheatManager.Singleton.GetValue(Syriren.Cheats.HideUI) >= 2)
                 return;
 
             Renderer renderer = Renderer.Singleton;

@@ -1736,7 +1736,7 @@ namespace Paris.Game.HUD
       {
         
         //Unlock the one we've completed
-        if (wp.WasCompleted() || CheatManager.Singleton.IsActive(40))
+        if (wp.WasCompleted() || CheatManager.Singleton.IsActive((int)CheatType.UnlockWorldMap))
         {
           wp.SetupCompleted();
           _waypointsCompleted.Add(wp);

@@ -521,7 +521,7 @@ public class CharacterSelect : MultiplayerMenuBase
         }
 
         // Render debug info last so that it's always drawn over everything else
-        if (CheatManager.Singleton.IsActive(CheatManager.Cheats.DebugInfo))
+        if (CheatManager.Singleton.IsActive(Syriren.Cheats.ShowDebugInfo))
         {
             _charContainer.RenderDebug();
         }

@@ -501,7 +501,7 @@ namespace Paris.Game.Menu
                     // Infinite lives, freeplay and survival kids mode show an infinity icon
                     // instead of a count. The same three conditions are checked again for the
                     // life-lost effect and in Tick.
-                    if (CheatManager.Singleton.IsActive(CheatManager.StackableCheat.Inf_lives)
+                    if (CheatManager.Singleton.IsActive((int)CheatType.Inf_lives)
                         || CustomGameConfig.Singleton.IsActive(CustomGameSetting.Freeplay)
                         || (GameInfo.Singleton.GameMode == GameMode.Survival && GameInfo.Singleton.SurvivalInfo.KidsMode))
                     {
@@ -794,7 +794,7 @@ namespace Paris.Game.Menu
                             // Under infinite lives, freeplay or survival kids mode there is no
                             // number to animate, so only the shake below runs. Tick then ends the
                             // effect once the shake stops.
-                            if (!(CheatManager.Singleton.IsActive(CheatManager.StackableCheat.Inf_lives) || CustomGameConfig.Singleton.IsActive(CustomGameSetting.Freeplay) || (GameInfo.Singleton.GameMode == GameMode.Survival && GameInfo.Singleton.SurvivalInfo.KidsMode)))
+                            if (!(CheatManager.Singleton.IsActive((int)CheatType.Inf_lives) || CustomGameConfig.Singleton.IsActive(CustomGameSetting.Freeplay) || (GameInfo.Singleton.GameMode == GameMode.Survival && GameInfo.Singleton.SurvivalInfo.KidsMode)))
                             {
                                 // The lost-life number starts on top of the lives counter, and the
                                 // counter is made fully transparent while the old value falls
@@ -1027,7 +1027,7 @@ namespace Paris.Game.Menu
                 if (_livesLostActive)
                 {
                     _shakable.Tick(deltaTime);
-                    if (CheatManager.Singleton.IsActive(CheatManager.StackableCheat.Inf_lives)
+                    if (CheatManager.Singleton.IsActive((int)CheatType.Inf_lives)
                         || CustomGameConfig.Singleton.IsActive(CustomGameSetting.Freeplay)
                         || (GameInfo.Singleton.GameMode == GameMode.Survival && GameInfo.Singleton.SurvivalInfo.KidsMode))
                     {
@@ -1122,7 +1122,7 @@ namespace Paris.Game.Menu
         public void Render()
         {
             // The NO_UI cheat hides in-game panels but never the selection screen.
-            if ((_mode != CharacterSelectMode.CharacterSelectMenu) && CheatManager.Singleton.GetValue(CheatManager.IntCheat.NO_UI) >= 1)
+            if ((_mode != CharacterSelectMode.CharacterSelectMenu) && CheatManager.Singleton.GetValue(Syriren.Cheats.HideUI) >= 1)
             {
                 return;
             }

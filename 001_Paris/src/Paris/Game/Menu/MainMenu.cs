@@ -2163,7 +2163,7 @@ namespace Paris.Game.Menu
 		{
 			if (GameContextManager.Singleton.VirtualButtonRender == null) return;
 
-			if (CheatManager.Singleton.GetValue(CheatManager.Cheat.HideVirtualControls) >= (int)CheatManager.CheatValue.Start)
+			if (CheatManager.Singleton.GetValue((int)CheatType.VirtualButtons) >= (int)VirtualButtonsCheatValues.Off)
 				return;
 
 			Renderer renderer = Renderer.Singleton;

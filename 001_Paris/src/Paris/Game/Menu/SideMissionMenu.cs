@@ -1,3 +1,4 @@
+using Paris.System.Utilities;
 using CalteRia.System;
 using System.Collections.Generic;
 

@@ -113,7 +113,7 @@ namespace Paris.Game.Menu
         public override bool WasCompleted()
         {
             // Returns true if we should open the level
-            if(CheatManager.Singleton.IsActive(CheatManager.CheatType.AllowAccessToUntriggeredStages))
+            if(CheatManager.Singleton.IsActive((int)CheatType.AllowAccessToUntriggeredStages))
             {
                 return true;
             }

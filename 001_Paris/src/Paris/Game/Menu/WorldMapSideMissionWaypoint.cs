@@ -353,7 +353,7 @@ namespace Paris.Game.Menu
         public override bool CanBeUnlocked()
         {
             // The world map cheat unlocks this waypoint whatever the save holds.
-            if( CheatManager.Singleton.IsActive(CheatType.UnlockWorldMap))
+            if( CheatManager.Singleton.IsActive((int)CheatType.UnlockWorldMap))
                 return true;
 
             PlayerInfo playerInfo = PlayerManager.Singleton.NetworkedHostPlayer;
@@ -384,7 +384,7 @@ namespace Paris.Game.Menu
         public override bool WasCompleted()
         {
             // Under the same cheat the mission also counts as completed.
-            if( CheatManager.Singleton.IsActive(CheatType.UnlockWorldMap))
+            if( CheatManager.Singleton.IsActive((int)CheatType.UnlockWorldMap))
                 return true;
 
             PlayerInfo playerInfo = PlayerManager.Singleton.NetworkedHostPlayer;

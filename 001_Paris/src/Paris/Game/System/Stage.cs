@@ -268,7 +268,7 @@ namespace Paris.Game.System
             // Setup the default chosen scene
             // Force the non-active scenes to not reset
             Scene2d defaultScene = _scenes[0];
-            if (CheatManager.Singleton.IsCheatDebugEnabled() && CheatManager.Singleton.IsActive(CheatManager.CheatType.DebugChallengeStage))
+            if (CheatManager.Singleton.IsCheatDebugEnabled() && CheatManager.Singleton.IsActive((int)CheatType.DebugChallengeStage))
             {
                 defaultScene = _scenes[_scenes.Count - 1];
             }
@@ -679,7 +679,7 @@ namespace Paris.Game.System
 
             // Values from Off upward in the cheat enum hide the buttons, so only lower values draw
             // them.
-            if (CheatManager.Singleton.GetValue(CheatManager.CheatType.VirtualButtons) >= (int)CheatManager.VirtualButtonsCheatValues.Off) // Off or Gizmo only
+            if (CheatManager.Singleton.GetValue((int)CheatType.VirtualButtons) >= (int)VirtualButtonsCheatValues.Off) // Off or Gizmo only
             {
                 return;
             }

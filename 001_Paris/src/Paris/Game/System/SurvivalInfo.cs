@@ -207,7 +207,7 @@ public class SurvivalInfo
             if (hud != null && hud.Initialized)
             {
                 // While this cheat is active, the count is forced back to 0 on every tick.
-                if (CheatManager.Singleton.IsActive(Cheat.MaxCrystals))
+                if (CheatManager.Singleton.IsActive((int)CheatType.MaxCrystals))
                 {
                     CrystalShardCount = 0;
                 }

@@ -567,9 +567,9 @@ namespace Paris.Game.System
 						} while (Info.LastActiveModifier != null && Info.LastActiveModifier.Value == selectedModifier);
 					}
 
-					if (CheatManager.Singleton.GetValue(Cheat.SURVIVAL_ARENA_FORCE_MODIFIER) > 0)
+					if (CheatManager.Singleton.GetValue((int)CheatType.SurvivalArenaForceModifier) > 0)
 					{
-						selectedModifier = (SurvivalInfo.ArenaModifier)CheatManager.Singleton.GetValue(Cheat.SURVIVAL_ARENA_FORCE_MODIFIER);
+						selectedModifier = (SurvivalInfo.ArenaModifier)CheatManager.Singleton.GetValue((int)CheatType.SurvivalArenaForceModifier);
 					}
 				}
 				// The host sends a modifier on every wave start outside kids mode, None included,

@@ -498,7 +498,7 @@ public partial class SurvivalManager : ParisObject
 
       case FSM.StateStep.Tick:
         // The SurvivalTest1 cheat freezes the countdown.
-        if (CheatManager.Singleton.IsActive(CheatType.SurvivalTest1))
+        if (CheatManager.Singleton.IsActive((int)CheatType.SurvivalTest1))
         {
           break;
         }
@@ -717,7 +717,7 @@ public partial class SurvivalManager : ParisObject
         if (_activeCamBlock != null)
         {
           // Manual management follows the SurvivalTest1 cheat every frame.
-          _activeCamBlock.IsManagedManually = CheatManager.Singleton.IsActive(CheatType.SurvivalTest1);
+          _activeCamBlock.IsManagedManually = CheatManager.Singleton.IsActive((int)CheatType.SurvivalTest1);
         }
 
         if (_timer > 0)
@@ -823,7 +823,7 @@ public partial class SurvivalManager : ParisObject
 
       case FSM.StateStep.Destructor:
         // Kill cheats safety and reset cam block 
-        if (CheatManager.Singleton.IsActive(CheatType.SurvivalTest1) && _activeCamBlock != null)
+        if (CheatManager.Singleton.IsActive((int)CheatType.SurvivalTest1) && _activeCamBlock != null)
         {
           _activeCamBlock.IsManagedManually = false;
         }

@@ -389,12 +389,12 @@ namespace Paris.Game.System
                 case (int)MessageType.Cheat: 
                     if (param is CheatMessageExtraInfo cheatExtraInfo)
                     {
-                        if (cheatExtraInfo.ID == 57
+                        if (cheatExtraInfo.ID == (int)CheatType.SurvivalAddCrystalShards
                             && NetworkManagerBase.Singleton.IsHost && !_fsm.IsInState((byte)SurvivalStates.Inactive))
                         {
                             Info.AddCrystalShards(GameSettings.Singleton.SurvivalCrystalShardsMedium, false);
                         }
-                        else if (cheatExtraInfo.ID == 60)
+                        else if (cheatExtraInfo.ID == (int)CheatType.SurvivalIncrementLevel)
                         {
                             Info.IncrementLevel();
                             if (Info.Level > 5)

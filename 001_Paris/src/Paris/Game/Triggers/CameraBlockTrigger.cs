@@ -498,7 +498,7 @@ namespace Paris.Game.Triggers
         {
             base.Render();
 
-            if (CheatManager.Singleton.GetValue(Parameters.Param49) == ((float)DebugCam.Frozen))
+            if (CheatManager.Singleton.GetValue((int)CheatType.CameraBlockDebug) == ((float)DebugCam.Frozen))
             {
                 RenderDebug();
             }
@@ -1454,10 +1454,10 @@ namespace Paris.Game.Triggers
                         // after the wave conditions are met.
                         if (delayToNextWaveExpired && cameraObject != null && cameraObject.CameraBlock == this)
                         {
-                            // While the Parameters.Param49 cheat is active, waves only advance
+                            // While the CameraBlockDebug cheat is active, waves only advance
                             // through these keys. Every branch returns before the normal StartWave
                             // below, so a cleared wave waits for input.
-                            if (CheatManager.Singleton.IsActive(Parameters.Param49))
+                            if (CheatManager.Singleton.IsActive((int)CheatType.CameraBlockDebug))
                             {
                                 var input = InputManagerBase.Singleton;
                                 if (input.IsKeyPressed(Keys.LeftShift) || input.IsKeyPressed(Keys.RightShift))

@@ -1,3 +1,4 @@
+using Paris.System.Utilities;
 using Microsoft.Xna.Framework;
 using CalteRia;
 using CalteRia.Messaging;

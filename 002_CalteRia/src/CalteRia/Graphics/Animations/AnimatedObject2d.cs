@@ -829,6 +829,14 @@ namespace CalteRia.Graphics.Animations
             Render(pos, priority, CurrentAnimationID, CurrentFrameID, CurrentAnimationTextureID, HorizontalFlipped, VerticalFlipped, AnimColor);
         }
 
+        /// <summary>
+        /// Draws the first frame of the given animation at pos.
+        /// </summary>
+        public void Render(Vector2 pos, float priority, int animation)
+        {
+            Render(pos, priority, animation, 0, CurrentAnimationTextureID, HorizontalFlipped, VerticalFlipped, AnimColor);
+        }
+
         public void Render(Vector2 pos, float priority, Vector2 size)
         {
             Render(pos, priority, CurrentAnimationID, CurrentFrameID, CurrentAnimationTextureID, HorizontalFlipped, VerticalFlipped, AnimColor, size);

@@ -329,7 +329,7 @@ namespace CalteRia.Graphics.Playfield
                     // cleared after one send.
                     if (gameObject.Initialized && ((gameObject.Active && gameObject.ShouldUpdateNetwork) || gameObject.ForceNetworkSync))
                     {
-                        NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketType.GameObject2d, gameObject, gameObject.SendReliable);
+                        NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketType.GameObject, gameObject, gameObject.SendReliable);
                         gameObject.ForceNetworkSync = false;
                     }
                 }

@@ -1080,12 +1080,12 @@ namespace CalteRia.System.Networking
 				{
 					// Sent reliably to the host only. The flag is cleared so the request goes out
 					// once.
-					Singleton.PacketMan.Write((byte)PacketType.SyncGameRequest, null, true, Singleton.Host);
+					Singleton.PacketMan.Write((byte)PacketType.RequestSyncGame, null, true, Singleton.Host);
 					ShouldRequestSyncGame = false;
 				}
 
 				// Mark end of frame
-				Singleton.PacketMan.Write((byte)PacketType.EOF, null, false, null);
+				Singleton.PacketMan.Write((byte)PacketType.KeepAlive, null, false, null);
 
 				// Handle pending prepare join
 				if (PacketPrepareJoinGame.JoinReady && !PacketPrepareJoinGame.JoinDisabled)
@@ -1204,7 +1204,7 @@ namespace CalteRia.System.Networking
 					if (needChange.Count > 0)
 					{
 						foreach(PlayerInfo player in needChange)
-							PacketMan.Write((byte)PacketType.NetworkChannel, player.NetInfo, true, player.NetInfo);
+							PacketMan.Write((byte)PacketType.PrepareJoinGame, player.NetInfo, true, player.NetInfo);
 
 						// The limiter is counted only when packets were sent.
 						_validateChannelsRateLimiter.Increment();

@@ -1,3 +1,4 @@
+using Paris.Game.Actor;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -278,7 +279,7 @@ namespace Paris.Game.Menu.Control
 		}
 		private void DebugMessage(string msg)
 		{
-			if (CheatManager.Singleton.IsActive(CheatCode.PlayerScoreInformation))
+			if (CheatManager.Singleton.IsActive((int)CheatType.PlayerScoreInformation))
 			{
 				GameContextManager.Singleton.DisplayMessage(msg, 5.0f);
 			}
@@ -534,7 +535,7 @@ namespace Paris.Game.Menu.Control
 				{
 					int numReady = 0;
 					int panelCount = EngineSettings.Singleton.MaxPlayers;
-					bool showFull = CheatManager.Singleton.IsActive(CheatCode.SuperDuperFourPlayer);
+					bool showFull = CheatManager.Singleton.IsActive((int)CheatType.SuperDuperFourPlayer);
 					if (showFull)
 					{
 						panelCount = 4;
