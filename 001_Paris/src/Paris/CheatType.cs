@@ -63,6 +63,8 @@ namespace Paris
         CHANGE_PALETTES,
         SWITCH_MUTATIONS,
         SELECTED_MUTATION,
+        CHEAT_CHALLENGE_COMPLETE,
+        CHEAT_CHALLENGE_RESET,
         Count,
     }
 

@@ -121,6 +121,22 @@ namespace Paris
             }
         }
 
+        /// <summary>
+        /// Adds a game cheat after the engine's (ParisCheats.Init). Its id must be the next free
+        /// index, as ids are positions in the menu.
+        /// </summary>
+        public void AddCheat(int id, string name, string[] options)
+        {
+            if (id != _cheats.Count)
+            {
+                return;
+            }
+            CheatSelectionItem item = new CheatSelectionItem(id, name, name, options, null);
+            _cheats.Add(item);
+            _selection.Items.Add(item);
+            _selection.RefreshPositioning();
+        }
+
         private CheatSelectionItem GetCheat(int id)
         {
             return id >= 0 && id < _cheats.Count ? _cheats[id] : null;

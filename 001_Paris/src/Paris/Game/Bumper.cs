@@ -184,14 +184,14 @@ namespace Paris.Game
 		{
 			base.AddMessageLinks();
 
-			LinkMessage(MessageType.BumperStop);
+			LinkMessage((int)MessageType.BumperStop);
 		}
 
 		public override void ProcessMessage(ParisObject sender, int messageType, CalteRia.Messaging.MessageExtraInfo param)
 		{
 			base.ProcessMessage(sender, messageType, param);
 
-			if (messageType == MessageType.BumperStop)
+			if (messageType == (int)MessageType.BumperStop)
 			{
 				// The barrier stays off until Reset runs or Active is set to true.
 				BodyComponent.Enabled = false;

@@ -5,9 +5,9 @@ using Paris.Game.Data;
 namespace Paris.Game
 {
     /// <summary>
-    /// An empty static class with no members, so it holds no state and runs nothing.
+    /// Holds no state. Init (ParisCheats.Init.cs) adds the game's cheats to the cheat menu.
     /// </summary>
-    public static class ParisCheats
+    public static partial class ParisCheats
     {
     }
 }

@@ -165,6 +165,14 @@ namespace CalteRia.System
 			Controller?.Reset();
 		}
 
+		/// <summary>
+		/// Writes the player's identity and state to the console, for crash and bug reports.
+		/// </summary>
+		public virtual void LogDump()
+		{
+			Console.WriteLine("PlayerInfo {0}: input {1}, net {2}, started {3}, ready {4}", PlayerID, _inputType, NetInfo?.GetDebugDisplayName() ?? "none", StartedGame, Ready);
+		}
+
 		public virtual void WritePacket(BinaryWriter writer)
 		{
 		}

@@ -416,7 +416,7 @@ public class AnimatedSpawner : BasicShadowAnimatedGameObject, ICameraBlockWaveOb
 
 		switch (messageType)
 		{
-			case (int)MessageSystem.Message.GameSyncFinished:
+			case (int)CalteRia.Messaging.MessageType.Deactivate:
 				_isPartOfCamBlock = true;
 				break;
 			case (int)CalteRia.Messaging.MessageType.Activate:
@@ -532,8 +532,8 @@ public class AnimatedSpawner : BasicShadowAnimatedGameObject, ICameraBlockWaveOb
 		switch (stateStep)
 		{
 			case FSM.StateStep.Tick:
-				// Before GameSyncFinished, being on screen starts the spawner. After it, only a
-				// Start message does.
+				// Before a camera block deactivates it (as a wave member), being on screen starts the spawner. After it, only an
+				// Activate message does.
 				if (!_isPartOfCamBlock && IsVisibleOnScreen)
 				{
 					_fsm.ChangeState((byte)States.Started);

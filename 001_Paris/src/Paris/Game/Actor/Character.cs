@@ -30,6 +30,12 @@ namespace Paris.Game.Actor
 	public abstract partial class Character : Engine.Actor2d, IDamageTaker, IHealthStat, IFreezable, IPushback, IShakable, IAutoScrollObject
 	{
 		#region Defines
+		/// <summary>
+		/// The byte id that means "no character" (or "no player" for a character): 255, the value
+		/// GamePlayerInfo.SelectedCharacter holds when nothing is selected.
+		/// </summary>
+		public const byte ID_Error = 255;
+
 		public const string ATTACK_BOX_NAME_BODY = "BodyAttackBox";
 
 		public const string ATTACK_BOX_NAME_POKE_TRIGGER = "PokeTriggerBox";

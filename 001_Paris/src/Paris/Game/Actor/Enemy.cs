@@ -494,7 +494,13 @@ namespace Paris.Game.Actor
 
                     if (NetworkManagerBase.Singleton.IsConnected)
                     {
-                        SendMessage(this, 50, new CombatRingSlotExtraInfo(_combatRingSlot), true, true);
+                        // A null slot is sent as no owner and slot ID 255, which receivers read as no slot.
+                        SendMessage(this, 50, new CombatRingSlotExtraInfo
+                        {
+                            GameObject = _combatRingSlot?.Ring.Owner,
+                            SlotID = _combatRingSlot?.ID ?? 255,
+                            SlotType = _combatRingSlot?.Type ?? CombatRingSlotType.None,
+                        }, true, true);
                     }
                 }
             }

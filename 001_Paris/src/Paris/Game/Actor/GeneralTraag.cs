@@ -162,7 +162,7 @@ namespace Paris.Game.Actor
             SuperSpecialAttackRequirement = 0;
             SpecialAttackRepeatCountEnraged = 2;
             CanDoSuperSpecialAttackAsGrudgeReaction = false;
-            SpecialActionRepeatCooldown = new Engine.Game.Data.DifficultyFloat(0.0f);
+            SpecialActionRepeatCooldown = new Engine.Game.Data.DifficultyFloat(0.0f, 0.0f, 0.0f);
         }
 
         public override void Init()

@@ -124,7 +124,7 @@ namespace Paris.Game.Actor
 				{
 					if (OpenAnimation.IsValid && Animator.CurrentAnimationID != OpenAnimation.GetAnimID())
 					{
-						PlayAnimation(OpenAnimation.ID, false, 1.0f, true, false);
+						PlayAnimation(OpenAnimation.ID, false, 1.0f);
 					}
 					return;
 				}
@@ -133,7 +133,7 @@ namespace Paris.Game.Actor
 				{
 					if (ClosedAnimation.IsValid && Animator.CurrentAnimationID != ClosedAnimation.GetAnimID())
 					{
-						PlayAnimation(ClosedAnimation.ID, false, 1.0f, true, false);
+						PlayAnimation(ClosedAnimation.ID, false, 1.0f);
 					}
 
 					return;

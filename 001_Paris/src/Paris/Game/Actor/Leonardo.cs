@@ -64,7 +64,7 @@ public class Leonardo : Player
                     var cInfo = CharacterInfo;
                     if (cInfo != null)
                     {
-                        _trail.Start(new[] { cInfo.SpecialTrailColor, cInfo.SpecialTrailColor * 0.6f }, isGlow: true);
+                        _trail.Start(new[] { cInfo.SpecialTrailColor, cInfo.SpecialTrailColor * 0.6f }, true);
                     }
                 }
 

@@ -186,7 +186,7 @@ namespace Paris.Game.Actor
 
 					// The two outer shots ignore the enemy being thrown. The middle shot uses the
 					// default ignore list.
-					Projectile.Spawn(this, attack, position: pos, speed: dir3d, objectsToIgnore: i != 1 ? new GameObject2d[] { SyncedReactionTarget } : DefaultProjectileObjectsToIgnore);
+					Projectile.Spawn(this, attack, pos, dir3d, i != 1 ? new GameObject2d[] { SyncedReactionTarget } : DefaultProjectileObjectsToIgnore);
 				}
 			}
 			else if (attack == _specialAttack?.ProjectileAttack)
@@ -202,7 +202,7 @@ namespace Paris.Game.Actor
 					float angularSpeed = ParisMath.GetRandom(0.8f, 1.2f);
 					float zSpeed = ParisMath.GetRandom(0.8f, 1.2f);
 					Vector3 dir3d = ParisMath.WithZ(ParisMath.Vector3FromAngle(angle) * angularSpeed, zSpeed);
-					Projectile.Spawn(this, attack, position: pos, speed: dir3d, objectsToIgnore: DefaultProjectileObjectsToIgnore);
+					Projectile.Spawn(this, attack, pos, dir3d, DefaultProjectileObjectsToIgnore);
 					angle += ParisMath.GetRandom(ParisMath.HalfTau / 4, ParisMath.QuarterTau);
 				}
 			}
@@ -357,7 +357,7 @@ namespace Paris.Game.Actor
 							var characterInfo = CharacterInfo;
 							if (characterInfo != null)
 							{
-								_trail.Start(new Color[] { characterInfo.SpecialTrailColor, characterInfo.SpecialTrailColor * .6f }, startRightAway: true);
+								_trail.Start(new Color[] { characterInfo.SpecialTrailColor, characterInfo.SpecialTrailColor * .6f }, true);
 							}
 						}
 

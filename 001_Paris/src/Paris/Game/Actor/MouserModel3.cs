@@ -1050,7 +1050,7 @@ namespace Paris.Game.Actor
                                         && !player.IsDead
                                         && !player.IsInStateKO
                                         && !CheatManager.Singleton.IsActive(
-                                            CheatManager.CheatFlag.InvincibleToEnemies
+                                            (int)global::Syriren.Cheats.Invincibility
                                         )
                                     )
                                     {
@@ -1902,7 +1902,7 @@ namespace Paris.Game.Actor
                                 if (HasAuthority)
                                 {
                                     _fsm.ChangeState(
-                                        (byte)Actor2d.ReservedStates.IdleMovement
+                                        (byte)EnemyState.Idle
                                     );
                                 }
                                 else

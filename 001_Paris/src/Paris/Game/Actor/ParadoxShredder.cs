@@ -76,7 +76,7 @@ namespace Paris.Game.Actor
 
         /// <summary>
         /// Compared against ParisMath.GetRandom(), so the default 0.7 sends about 70% of teleports
-        /// into Action.Count_Boss as the follow-up.
+        /// into Burst (the rift) as the follow-up.
         /// </summary>
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
         [Category(CATEGORY_CLASS_BOSS_TELEPORT)]
@@ -178,9 +178,9 @@ namespace Paris.Game.Actor
                 return;
             }
 
-            // DefaultAction.Count is passed as the post-teleport action here, so Mutagen never
+            // 0xFF (no follow-up) is passed as the post-teleport action here, so Mutagen never
             // rolls for a rift.
-            StartTeleportToRandomPosition(DefaultAction.Count);
+            StartTeleportToRandomPosition(0xFF);
         }
 
         protected override void StartCounterOnHurt()
@@ -190,13 +190,13 @@ namespace Paris.Game.Actor
 
         /// <summary>
         /// Each call either teleports, spending the whole counter, or uses up one close-range
-        /// attack. forGrudge selects Action.Count_Boss_Roaming instead of the standard attack.
+        /// attack. forGrudge starts ComboAttack1Grudge instead of the standard attack.
         /// </summary>
         protected void SelectCloseRangeAttack(bool forGrudge)
         {
             if (_teleportStandardAttackCounter <= 0)
             {
-                StartTeleportToRandomPosition(ParisMath.GetRandom() < TeleportBurstAttackChance ? (byte)Action.Count_Boss : DefaultAction.Count);
+                StartTeleportToRandomPosition(ParisMath.GetRandom() < TeleportBurstAttackChance ? (byte)SuperShredderAction.Burst : (byte)0xFF);
                 return;
             } else
             {
@@ -215,7 +215,19 @@ namespace Paris.Game.Actor
                 }
             }
 
-            StartAction(forGrudge ? (byte)Action.Count_Boss_Roaming : (byte)Action.StandardAttack);
+            if (forGrudge)
+            {
+                // The grudge variant opens the combo with its own first stage. Like StartAction,
+                // only the authority changes the behaviour.
+                if (!HasAuthority)
+                    return;
+                ReleaseCurrentSlot();
+                _fsm.ChangeState((byte)ParadoxShredderState.ComboAttack1Grudge);
+            }
+            else
+            {
+                StartAction((byte)BossHenchmanAction.StandardAttack);
+            }
         }
 
         protected override void StartGrudgeReaction()
@@ -243,7 +255,7 @@ namespace Paris.Game.Actor
 
         protected override void StartSuperSpecial()
         {
-            StartAction((byte)Action.SpecialAttack);
+            StartAction((byte)SuperShredderAction.MutagenDefect);
 
         }
 

@@ -45,7 +45,7 @@ public sealed class PartyPizza : Pizza
 
     [GameObjectAttributes(GameObjectAttributes.PropertyScope.Class)]
     [Category("Class"), Description("Zone where this pickup can be collected, in the XZ plane.")]
-    public Rectangle PartyPickupZone { get; set; } = new(left: -8, top: -8, width: 16, height: 16);
+    public Rectangle PartyPickupZone { get; set; } = new(-8, -8, 16, 16);
 
     // Override base PickupZone with configurable XZ-plane zone for party form since Pizza's Hitbox might be too big.
     public override Rectangle PickupZone => _isPartyForm ? PartyPickupZone : base.PickupZone;

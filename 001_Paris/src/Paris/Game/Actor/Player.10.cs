@@ -629,7 +629,7 @@ namespace Paris.Game.Actor
                 foreach (GameObject2d obj in projs)
                 {
                     Projectile proj = obj as Projectile;
-                    if (proj.CanBeDeflected && (proj.GetAttackBoxDefaultType() & DamageBoxTypes.DeflectVulnerability) != 0)
+                    if (proj.CanBeDeflected && (proj.GetAttackBoxDefaultType() & CollisionFlag.PLAYER) != 0)
                     {
                         Rectangle projVBox = proj.GetVulnerabilityBox(0);
                         Vector3 speedNorm = proj.BodyComponent.Displacement.Speed;

@@ -574,7 +574,7 @@ public partial class Player : Character, IPlayer
             {
                 SendMessage(_tubularSpinThrownPartner, (int)MessageType.CHARACTER_BLOCK, new GameObjectNetworkMessageExtraInfo(this), true, true);
                 _wasStateInterrupted = false;
-                _fsm.ChangeState((byte)STATE_DIVEKICKBLOCKED);
+                _fsm.ChangeState((byte)PlayerStates.Fall);
             }
         }
         else if (stateStep == FSM.StateStep.Destructor)

@@ -694,11 +694,11 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IAni
 	{
 		get
 		{
-			// The stack count must equal the maximum exactly. An active cheat on the Left key also
+			// The stack count must equal the maximum exactly. An active InfiniteNinjaPower cheat also
 			// counts as full.
 			if (NinjaPowerStackCount != GameSettings.Singleton.MaxNinjaPowerStacks)
 			{
-				return CheatManager.Singleton.IsActive(CalteRia.Devices.SLInput.Keys.Left);
+				return CheatManager.Singleton.IsActive((int)global::Paris.CheatType.InfiniteNinjaPower);
 			}
 
 			return true;

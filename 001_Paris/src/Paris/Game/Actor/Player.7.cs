@@ -319,7 +319,10 @@ namespace Paris.Game.Actor
 
             if (attackResult.DidDamage)
             {
-                SendMessageAll((int)MessageId.OnDamagedOtherGameObject);
+                // Challenges listen for this (LevelUnharmed, HurtFrom) and read the result and the
+                // HP lost from it.
+                SendMessageAll((int)global::Paris.GameMessageType.PlayerHurt,
+                    new AttackResultExtraInfo(attackResult, dmgInfo != null ? (int)dmgInfo.GetDamage(this) : 0, IsDead, Position, HorizontalFlipped));
             }
 
             switch (attackResult.Result)
@@ -760,7 +763,7 @@ namespace Paris.Game.Actor
         public override void Render()
         {
             // The display cheat hides the body, the mutation and the effect layer together.
-            if (CheatManager.Singleton.GetValue((int)CheatType.display) >= DisplayCheatStage.HideAnimator)
+            if (CheatManager.Singleton.GetValue((int)CheatType.display) >= 1) // 1 = ON
                 return;
 
             base.Render();
@@ -818,7 +821,7 @@ namespace Paris.Game.Actor
 
         protected override void RenderShadowLayers(bool reticle)
         {
-            if (CheatManager.Singleton.GetValue((int)CheatType.display) >= DisplayCheatStage.HideAnimator)
+            if (CheatManager.Singleton.GetValue((int)CheatType.display) >= 1) // 1 = ON
                 return;
 
             base.RenderShadowLayers(reticle);

@@ -133,7 +133,7 @@ namespace Paris.Game.Actor
             Owner = owner;
             if (GameSettings.Singleton.MutationOutlineTrailEnabled)
             {
-                _outlineMotionTrail = new Effects.MotionTrail(count: 3, rate: 0.02f, rateJump: 2);
+                _outlineMotionTrail = new Effects.MotionTrail(3, 0.02f, 2);
             }
         }
 
@@ -370,7 +370,7 @@ namespace Paris.Game.Actor
             _isApplied = packetReader.ReadBoolean();
             if (_isApplied)
             {
-                _animator.ReadPacket(packetReader, interpClear: false);
+                _animator.ReadPacket(packetReader, false);
                 _hitWallComplete = packetReader.ReadBoolean();
                 _poseActive = packetReader.ReadBoolean();
                 if (_poseActive)
@@ -413,7 +413,7 @@ namespace Paris.Game.Actor
             // Regenerate ninja power automatically
             if (CanRechargeSpecialAttack())
             {
-                if (Owner.HasStatusEffect(Player.StatusEffectTypes.InfiniteNinjaPower) || CheatManager.Singleton.IsActive(CheatManager.CheatCode.InfiniteNinjaPower))
+                if (Owner.HasStatusEffect(Player.StatusEffectTypes.InfiniteNinjaPower) || CheatManager.Singleton.IsActive((int)global::Paris.CheatType.InfiniteNinjaPower))
                 {
                     SpecialRechargeTimer = GameSettings.Singleton.MaxNP;
                 }
@@ -780,7 +780,7 @@ namespace Paris.Game.Actor
             // With a sprint attack the shared attack logic runs on every step of the sprint.
             if (SprintAttack != null)
             {
-                Owner.BaseStateAttack(stateStep, deltaTime, allowSprint: true);
+                Owner.BaseStateAttack(stateStep, deltaTime, true);
             }
         }
 
@@ -1100,12 +1100,12 @@ namespace Paris.Game.Actor
         }
 
         /// <summary>
-        /// The shared heavy-swing charging logic runs first on every step, with chargeSpeed 0. The
+        /// The shared heavy-swing charging logic runs first on every step, as a special with a 0 charging duration and no charged attack. The
         /// counter-specific steps below then run on top of it.
         /// </summary>
         protected void SubStateSpecialCounterCharging(FSM.FSM.StateStep stateStep, float deltaTime)
         {
-            Owner.BaseStateHeavySwingCharging(stateStep, deltaTime, allowSprint: true, "HeavySwing", SpecialAttack, Info.SpecialCounterChargingAnimation, chargeSpeed: 0);
+            Owner.BaseStateHeavySwingCharging(stateStep, deltaTime, true, "HeavySwing", SpecialAttack, Info.SpecialCounterChargingAnimation, 0f, null);
             switch (stateStep)
             {
                 case FSM.FSM.StateStep.Constructor:

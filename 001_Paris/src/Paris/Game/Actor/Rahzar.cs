@@ -258,7 +258,7 @@ namespace Paris.Game.Actor
 
                     if (GameInfo.Singleton.GameMode == GameMode.Survival && HasAuthority && HasBossBar)
                     {
-                        MessageSystem.Singleton.SendMessage(null, (int)BossHUDManager.MessageType.UpdateBoss, new BossHUDMessageExtraInfo(BossMessageType.Started, HUDName, HPRatio, (byte)Rank));
+                        MessageSystem.Singleton.SendMessage(null, (int)GameNetworkMessageType.BossHUD, new BossHUDMessageExtraInfo(BossMessageType.Started, HUDName, HPRatio, (byte)Rank));
                     }
 
                     // Hurt is allowed again only after Revive and the HUD update.

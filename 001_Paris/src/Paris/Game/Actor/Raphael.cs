@@ -775,7 +775,7 @@ namespace Paris.Game.Actor
 						}
 						else
 						{
-							_fsm.ChangeState((byte) CharacterStates.STATE_JUMP_SPRINT);
+							_fsm.ChangeState((byte) PlayerStates.Sprint);
 						}
 					}
 					

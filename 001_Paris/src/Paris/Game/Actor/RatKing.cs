@@ -1969,7 +1969,7 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
                         // follow replication.
                         if (HasAuthority)
                         {
-                            StartHop((byte)CharacterHopAction.Default, ParisMath.ToVector2(_piedPiperSavedPosition));
+                            StartHop((byte)BossHenchmanAction.None, ParisMath.ToVector2(_piedPiperSavedPosition));
                         }
                         else
                         {

@@ -50,7 +50,7 @@ public class SplinterSuperFlyingKick : Projectile, IFreezable
     public SplinterSuperFlyingKick()
         : base()
     {
-        _trailEffect = new MotionTrail(3, 0.05f);
+        _trailEffect = new MotionTrail(3, 0.05f, 1);
         // The kick may stay off screen for 0.5 s before it is destroyed.
         MinimumOffScreenTimeBeforeDestroying = 0.5f;
     }

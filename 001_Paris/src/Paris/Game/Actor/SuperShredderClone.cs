@@ -152,7 +152,7 @@ namespace Paris.Game.Actor
                         if (Animator.Finished)
                         {
                             // Spawn lasts exactly as long as the spawn animation.
-                            _fsm.ChangeState((byte)FSM.State.InternalStates.First);
+                            _fsm.ChangeState((byte)BreakableState.Idle);
                         }
                     }
                     break;

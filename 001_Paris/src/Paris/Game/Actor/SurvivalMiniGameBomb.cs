@@ -129,7 +129,7 @@ public class SurvivalMiniGameBomb : Projectile
             // Touching the playfield on Z removes the bomb instead of bouncing it.
             if (BodyComponent.PlayfieldCollision.Z != 0f)
             {
-                MessageSystem.Singleton.SendMessage(this, (int)MessagingData.MessageId.MESSAGE_QUIT_ENTITY, null, false);
+                Kill();
             }
         }
 

@@ -2,6 +2,7 @@ using IO = System.IO;
 using System;
 using System.Collections.Generic;
 using Xna = Microsoft.Xna.Framework;
+using static Microsoft.Xna.Framework.ColorHelper;
 using Paris;
 using CalteRia;
 using CalteRia.Audio;

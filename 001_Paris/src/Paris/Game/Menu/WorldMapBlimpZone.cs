@@ -1,3 +1,4 @@
+using CalteRia.GameObject;
 using Microsoft.Xna.Framework;
 using Paris;
 using CalteRia;

@@ -1,3 +1,4 @@
+using CalteRia.GameObject;
 using CalteRia;
 using CalteRia.Graphics;
 using CalteRia.System.Attributes;

@@ -497,7 +497,7 @@ namespace Paris.Game.System
 						{
 							// Hide all gameobjects in the group upfront since we'll only show them once the camera arrives
 							Rectangle gameObjectZone = gameObject.GetVisibilityZone();
-							ParisDebug.Assert(gameObjectZone.Right > gameObjectZone.Left && gameObjectZone.Bottom > gameObjectZone.Top, $@"{scene.Name}.{group.Name}.{gameObject.Id} {gameObject.Name} had a bogus geometry zone.");
+							Assert.Throw(gameObjectZone.Right > gameObjectZone.Left && gameObjectZone.Bottom > gameObjectZone.Top, $@"{Info.CurrentDimension?.Name}.{group.Name}.{gameObject.Id} {gameObject.Name} had a bogus geometry zone.");
 
 							// The group's zone is the union of its members' visibility zones. A
 							// group is attached to every camera block its zone overlaps.
@@ -509,7 +509,7 @@ namespace Paris.Game.System
 						}
 					}
 					
-					ParisDebug.Assert(bgGoCount > 0, $@"Background group {group.Name} has no members.");
+					Assert.Throw(bgGoCount > 0, $@"Background group {group.Name} has no members.");
 					
 					// Assign this to any camera block that it overlaps
 					foreach (KeyValuePair<CameraBlockTrigger, CameraBlockInfo> pair in _cameraBlockInfos)

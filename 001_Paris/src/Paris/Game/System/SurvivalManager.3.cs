@@ -662,7 +662,7 @@ namespace Paris.Game.System
 							HeightmapInfo floorInfo = RigidBody.FindFloorHeight3D(player.CollisionBox, spawnPosFront.ToVector2());
 							// Only model ground with a height below Int16.MaxValue counts as a
 							// floor the pickup can sit on.
-							if ((floorInfo.Flag & RigidBody.HeightMapFlags.ModelGround) != 0 && floorInfo.Height < Int16.MaxValue)
+							if ((floorInfo.Flag & PlayfieldFlag.FLOOR) != 0 && floorInfo.Height < Int16.MaxValue)
 							{
 								spawnPosFront = spawnPosFront.WithZ(floorInfo.Height);
 								pickup = (Pickup)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.SurvivalChefPickup,
@@ -677,7 +677,7 @@ namespace Paris.Game.System
 							if (player.IsPositionFullyOnScreen(spawnPosBack))
 							{
 								HeightmapInfo floorInfo = RigidBody.FindFloorHeight3D(player.CollisionBox, spawnPosBack.ToVector2());
-								if ((floorInfo.Flag & RigidBody.HeightMapFlags.ModelGround) != 0 && floorInfo.Height < Int16.MaxValue)
+								if ((floorInfo.Flag & PlayfieldFlag.FLOOR) != 0 && floorInfo.Height < Int16.MaxValue)
 								{
 									spawnPosBack = spawnPosBack.WithZ(floorInfo.Height);
 									pickup = (Pickup)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.SurvivalChefPickup,

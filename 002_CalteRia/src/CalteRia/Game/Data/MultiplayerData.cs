@@ -24,7 +24,7 @@ namespace CalteRia.Game.Data
         /// correct array is stored as given, not copied, so later writes to the caller's array show
         /// through here.
         /// </summary>
-        public MultiplayerInt(Int32[] values)
+        public MultiplayerInt(params Int32[] values)
         {
             Values = new Int32[MultiplayerMaxPlayers];
 
@@ -80,7 +80,7 @@ namespace CalteRia.Game.Data
         public const Int32 MultiplayerMaxPlayers = 6;
         public Single[] Values;
 
-        public MultiplayerFloat(Single[] values)
+        public MultiplayerFloat(params Single[] values)
         {
             Values = new Single[MultiplayerMaxPlayers];
 

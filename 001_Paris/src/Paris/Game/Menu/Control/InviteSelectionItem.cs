@@ -30,7 +30,7 @@ namespace Paris.Game.Menu.Control
                 _platformIcon.AnimationSetPath = "2d\\Animations\\Menu\\Common\\PlatformIcons\\PlatformIcons";
                 _platformIcon.Init();
                 // The Epic flag takes precedence over the invite's own icon name.
-                if (invite.User.Platform.HasFlag(CalteRia.MemberPlatformType.Epic))
+                if (invite.User.Platform.HasFlag(CalteRia.Platforms.Epic))
                 {
                     _platformIcon.CurrentAnimationName = "Epic";
                 }
