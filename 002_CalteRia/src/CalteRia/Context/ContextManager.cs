@@ -381,7 +381,7 @@ namespace CalteRia.Context
             var loadableTypes = Helpers.GetLoadableTypes(assembly);
             foreach (var type in loadableTypes)
             {
-                if (typeof(IPreloadable).IsAssignableFrom(type))
+                if (typeof(IPreloadable).IsAssignableFrom(type) && !type.IsInterface && !type.IsAbstract)
                 {
                     // Set as soon as any IPreloadable type is found. If none is found, the
                     // CustomPreloaders bit is set below, because no thread would ever set it.

@@ -320,8 +320,8 @@ public class Bebop : BossHenchman
         base.OnAttackOutcome(attackResult, attackBoxIndex, vulnerabilityBoxIndex);
         if(HasAuthority && attackResult.DidDamage)
         {
-            // A landed punch asks the partner for a follow-up blast, if the partner will be free
-            // in time.
+            // A landed punch asks the partner for a follow-up standard attack (an assist its
+            // StartTeamAssist accepts), if the partner will be free in time.
             if(CurrentAttack == _standardAttack && _rocksteady != null && _rocksteady.GetCurrentActionTimeEstimate() < TeamUpWaitForPartnerDuration)
             {
                 StartTeamUpRequest(255, _rocksteady, (byte)BossHenchmanAction.StandardAttack, TeamUpWaitForPartnerDuration, 255);

@@ -198,13 +198,13 @@ namespace Paris.Game.Actor
                     {
                         switch (cheatInfo.ID)
                         {
-                            case (int)MenuIDType.CHEAT_CHALLENGE_COMPLETE:
+                            case (int)CheatType.CHEAT_CHALLENGE_COMPLETE:
                                 {
                                     Completed = true;
                                     Failed = false;
                                     break;
                                 }
-                            case (int)MenuIDType.CHEAT_CHALLENGE_RESET:
+                            case (int)CheatType.CHEAT_CHALLENGE_RESET:
                                 {
                                     // Removes this challenge from every player's save, then marks
                                     // it failed. That blocks further counting until Reset.

@@ -493,7 +493,7 @@ public partial class Player : Character, IPlayer
 
                         if (HasAuthority)
                         {
-                            SendMessage(this, (int)MessageType.CHARACTER_DIVEKICK_FALL, null, true);
+                            SendMessage(this, (int)GameNetworkMessageType.PlayerDiveKickBounce, null, true);
                         }
                     }
                 }
@@ -513,7 +513,7 @@ public partial class Player : Character, IPlayer
             if (HasAuthority && _tubularSpinThrownPartner != null && (_currentAttackDamageInfo?.HasHit ?? false))
             {
                 // The partner is cleared after the message, so move-up is sent at most once.
-                SendMessage(_tubularSpinThrownPartner, (int)MessageType.CHARACTER_MOVEUP, new GameObjectNetworkMessageExtraInfo(this), true, true);
+                SendMessage(_tubularSpinThrownPartner, (int)GameNetworkMessageType.PlayerStartTubularSpin, new GameObjectNetworkMessageExtraInfo(this), true, true);
                 _tubularSpinThrownPartner = null;
             }
         }
@@ -572,7 +572,7 @@ public partial class Player : Character, IPlayer
             }
             else if (HasAuthority && _tubularSpinThrownPartner != null && Position.Z < _tubularSpinThrownPartner.Position.Z + GameSettings.Singleton.TubularSpinTriggerZone.Bottom && !(_currentAttackDamageInfo?.HasHit ?? false))
             {
-                SendMessage(_tubularSpinThrownPartner, (int)MessageType.CHARACTER_BLOCK, new GameObjectNetworkMessageExtraInfo(this), true, true);
+                SendMessage(_tubularSpinThrownPartner, (int)GameNetworkMessageType.PlayerCancelTubularSpinThrower, new GameObjectNetworkMessageExtraInfo(this), true, true);
                 _wasStateInterrupted = false;
                 _fsm.ChangeState((byte)PlayerStates.Fall);
             }
@@ -586,7 +586,7 @@ public partial class Player : Character, IPlayer
             // Unexpected interruption... safety.
             if (_wasStateInterrupted && HasAuthority && _tubularSpinThrownPartner != null)
             {
-                SendMessage(_tubularSpinThrownPartner, (int)MessageType.CHARACTER_MOVEUP, new GameObjectNetworkMessageExtraInfo(this), true, true);
+                SendMessage(_tubularSpinThrownPartner, (int)GameNetworkMessageType.PlayerStartTubularSpin, new GameObjectNetworkMessageExtraInfo(this), true, true);
                 _tubularSpinThrownPartner = null;
             }
         }
@@ -654,15 +654,16 @@ public partial class Player : Character, IPlayer
 
                         if (CheckHeavyAttack(deltaTime, false, false))
                         {
-                            SendMessage(this, (int)MessageType.PLAYER_SWITCHED_VEHICLE_TYPE, new IntNetworkMessageExtraInfo((int)VehicleType.None), true, true);
+                            SendMessage(this, (int)GameNetworkMessageType.PlayerSuperDiveKickImpact, new IntNetworkMessageExtraInfo(0), true, true);
                         }
                         else
                         {
-                            // The BIKE vehicle message is sent on every update until one of the
-                            // two recovery animations is playing.
+                            // The impact message with value 1 (impact plus landing recovery, see
+                            // ProcessMessage) is sent on every update until one of the two
+                            // recovery animations is playing.
                             if (Animator.CurrentAnimationName != "SpecialdivekickRecovery" && Animator.CurrentAnimationName != "FlyingguillotineRecovery")
                             {
-                                SendMessage(this, (int)MessageType.PLAYER_SWITCHED_VEHICLE_TYPE, new IntNetworkMessageExtraInfo((int)VehicleType.BIKE), true, true);
+                                SendMessage(this, (int)GameNetworkMessageType.PlayerSuperDiveKickImpact, new IntNetworkMessageExtraInfo(1), true, true);
                             }
                             else
                             {

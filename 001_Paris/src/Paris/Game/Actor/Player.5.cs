@@ -520,8 +520,10 @@ namespace Paris.Game.Actor
                 UpdateSpecialAttackReminder(deltaTime);
             }
 
+            // A KO'd player is still carried by a moving floor (see SetReviveInstigator), so its
+            // climb-out point keeps being updated while that passive speed moves it.
             if ((HasControl && !_fsm.IsInState((byte)PlayerStates.KnockdownFall)) ||
-                (_fsm.IsInState(State_Grounded) && BodyComponent.PlayfieldPassiveSpeed != Vector3.Zero))
+                (_fsm.IsInState((byte)PlayerStates.KO) && BodyComponent.PlayfieldPassiveSpeed != Vector3.Zero))
             {
                 UpdateClimbOutPosition(deltaTime);
             }

@@ -292,8 +292,8 @@ namespace Paris.Game.Actor
 				// Setup initial parameters
 				case FSM.StateStep.Constructor:
 					
-					// Leaving the stairs hop with the reversed facing is corrected here.
-					if (_fsm.PreviousState == (byte) CharacterStates.STATE_STAIRSHOP) HorizontalFlipped = !HorizontalFlipped;
+					// Coming from a round-off the facing is reversed, and is corrected here (as StateFlyingKick does).
+					if (_fsm.PreviousState == (byte) PlayerStates.RoundOff) HorizontalFlipped = !HorizontalFlipped;
 					
 					Vector2 inputFacing = GetDirection();
 					// Horizontal input overrides facing only when it has an X component.

@@ -535,7 +535,7 @@ namespace Paris.Game.Actor
 			base.AddMessageLinks();
 
 			LinkMessage((int)GameNetworkMessageType.GrabMiss);
-			LinkMessage((int)eAttackState._ATTACK_STATE_DAMAGE_BLOCK);
+			LinkMessage((int)GameMessageType.ProjectileHit);
 		}
 		public override void Reset()
 		{
@@ -1202,8 +1202,13 @@ namespace Paris.Game.Actor
 					}
 					break;
 				
-				case (int)eAttackState._ATTACK_STATE_DAMAGE_BLOCK:
-					_didDamage = true;
+				case (int)GameMessageType.ProjectileHit:
+					// A projectile of this boss that damaged someone counts as landed damage too
+					// (the no-damage achievement in StateOutro), as Karai and Rocksteady read it.
+					if (param is ProjectileHitMessageInfo projHit && projHit.Result != null && projHit.Result.DidDamage)
+					{
+						_didDamage = true;
+					}
 					break;
 
 				case (int)GameNetworkMessageType.CharacterThrown:
@@ -2002,7 +2007,7 @@ namespace Paris.Game.Actor
 					if(!IsParadox && !_didDamage)
 					{
 						// This unlocks only if the boss never landed damage, whether from a
-						// damaging outcome or a damage-block message.
+						// damaging outcome or a damaging projectile (ProjectileHit message).
 						AchievementManagerBase.Singleton.UnlockAchievementAll(AchievementIDs.Id_ACHIEVEMENT_ID_SHREDDERMASTER);
 					}
 					break;

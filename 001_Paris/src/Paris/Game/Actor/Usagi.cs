@@ -203,7 +203,7 @@ public class Usagi : Donatello
                             if (CheckHeavyAttack(deltaTime, false, false))
                             {
                                 //create hold anim
-                                SendMessage(this, NetworkMessageTypes.NotifySpecialTransitionMsg, new IntNetworkMessageExtraInfo(0), true, true);
+                                SendMessage(this, (int)GameNetworkMessageType.PlayerSuperDiveKickImpact, new IntNetworkMessageExtraInfo(0), true, true);
                                 break;
                             }
                             else
@@ -211,7 +211,7 @@ public class Usagi : Donatello
                                 //create soft landing anim only if frame held anim isn't played
                                 if (Animator.CurrentAnimationName != "SpecialdivekickRecovery" && Animator.CurrentAnimationName != "FlyingguillotineRecovery")
                                 {
-                                    SendMessage(this, NetworkMessageTypes.NotifySpecialTransitionMsg, new IntNetworkMessageExtraInfo(1), true, true);
+                                    SendMessage(this, (int)GameNetworkMessageType.PlayerSuperDiveKickImpact, new IntNetworkMessageExtraInfo(1), true, true);
                                     break;
                                 }
                             }
