@@ -676,7 +676,7 @@ namespace Paris.Game.Actor
         {
             // Replicated Hit or Guard results become HitArmored while armored, except for a
             // killing blow.
-            if (!killingBlow && (attackResult.Result == (int)CalteRia.Damage.AttackResultType.Hit || attackResult.Result == (int)AttackResultTypeEx.Guard) && IsCurrentlyArmored)
+            if (!killingBlow && (attackResult.Result == (int)CalteRia.Damage.AttackResultType.Hit || attackResult.Result == (int)AttackResultTypeEx.Blocked) && IsCurrentlyArmored)
             {
                 attackResult.Result = (int)AttackResultTypeEx.Armored;
             }

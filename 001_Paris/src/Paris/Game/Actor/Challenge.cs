@@ -189,7 +189,7 @@ namespace Paris.Game.Actor
 		{
 			// Once completed or failed, only message type 7 still passes. Outside Normal_Play
 			// every message is ignored, because || binds looser than &&.
-			if ((_completed || _failed) && (messageType != 7) || !GameInfo.Singleton.GameMode.Equals(GameMode.Normal_Play)) return;
+			if ((_completed || _failed) && (messageType != 7) || !GameInfo.Singleton.GameMode.Equals(GameMode.Story)) return;
 
 			switch (messageType)
 			{
@@ -592,7 +592,7 @@ namespace Paris.Game.Actor
 
 		protected virtual void OnChallengeUpdated()
 		{
-			if (!GameInfo.Singleton.GameMode.Equals(GameMode.Normal_Play)) return;
+			if (!GameInfo.Singleton.GameMode.Equals(GameMode.Story)) return;
 
 			if (SHOW_UPDATE)
 			{
@@ -605,7 +605,7 @@ namespace Paris.Game.Actor
 		{
 			// Returns before the scene is ready, leaving _completed true but with no score, save
 			// entry or announcement.
-			if (!Scene2d.Active.Ready || !GameInfo.Singleton.GameMode.Equals(GameMode.Normal_Play)) return;
+			if (!Scene2d.Active.Ready || !GameInfo.Singleton.GameMode.Equals(GameMode.Story)) return;
 
 			var players = Scene2d.Active.Players.Values;
 			foreach (Player data in players)
@@ -635,7 +635,7 @@ namespace Paris.Game.Actor
 
 		protected virtual void OnChallengeFailed()
 		{
-			if (!GameInfo.Singleton.GameMode.Equals(GameMode.Normal_Play)) return;
+			if (!GameInfo.Singleton.GameMode.Equals(GameMode.Story)) return;
 
 			var challengeExtraInfo = new ChallengeUpdateMessageExtraInfo(false, true, LOCID_CHALLENGE_FAILED_TITLE, GetChallengeFailTitle());
 			MessageSystem.Singleton.SendMessage(null, (int)global::Paris.GameMessageType.ChallengeUpdate, challengeExtraInfo);

@@ -439,12 +439,12 @@ namespace Paris.Game.Actor
             {
                 switch (VehicleType)
                 {
-                    case VehicleType.Skates:
-                    case VehicleType.Segway:
+                    case VehicleType.CheapskateFoot:
+                    case VehicleType.CheapskatePlayer:
                         AudioManager.Singleton.PlaySound(CHEAPSKATE_ROLL_SND, -1);
                         break;
-                    case VehicleType.FlyingSkates:
-                    case VehicleType.Drone:
+                    case VehicleType.HoverCheapskateFoot:
+                    case VehicleType.HoverCheapskatePlayer:
                         AudioManager.Singleton.PlaySound(FLYING_CHEAPSKATE_ROLL_SND, -1);
                         break;
                 }

@@ -620,7 +620,7 @@ namespace Paris.Game.Actor
 
         protected virtual string GetRunAnim()
         {
-            if (_vehicleType == VehicleType.NONE)
+            if (_vehicleType == VehicleType.None)
                 return RunAnim.ID;
 
             if (VehicleRunAnim.IsValid)

@@ -200,7 +200,7 @@ namespace Paris.Game.Actor
 									{
 										// Slide dust appears only above 75% of run speed. For
 										// example, a run speed of 8 needs a speed above 6.
-										if (Math.Abs(BodyComponent.Displacement.Speed.X) > CurrentRunSpeed * 0.75f && VehicleType == VehicleType.PlayerOnly)
+										if (Math.Abs(BodyComponent.Displacement.Speed.X) > CurrentRunSpeed * 0.75f && VehicleType == VehicleType.None)
 										{
 											var fx = (FX)GameObjectPoolManager.Singleton.SpawnObject(
 												GameSettings.Singleton.EnvironmentalVFXPath,
@@ -293,7 +293,7 @@ namespace Paris.Game.Actor
 						// double or super jump.
 						_superJumpDoubleTapTimer = GameSettings.Singleton.SuperJumpDoubleTapTime;
 
-						if (VehicleType == VehicleType.PlayerOnly) // Show the jump dust puff effect only in normal gameplay
+						if (VehicleType == VehicleType.None) // Show the jump dust puff effect only in normal gameplay
 						{
 							var fx = (FX)GameObjectPoolManager.Singleton.SpawnObject(
 								GameSettings.Singleton.EnvironmentalVFXPath,
@@ -719,7 +719,7 @@ namespace Paris.Game.Actor
 						BodyComponent.Displacement.Speed = Vector3.Zero;
 						BodyComponent.Displacement.Acceleration = new Vector3(0,0, GravityAcceleration);
 						BodyComponent.Displacement.MaxSpeed = new Vector3(0,0,GravityMaxSpeed);
-						if (VehicleType == VehicleType.PlayerOnly)
+						if (VehicleType == VehicleType.None)
 						{
 							var fx = (FX)GameObjectPoolManager.Singleton.SpawnObject(
 								GameSettings.Singleton.EnvironmentalVFXPath,

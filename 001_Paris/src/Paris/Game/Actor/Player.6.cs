@@ -439,7 +439,7 @@ namespace Paris.Game.Actor
                     if (!_fsm.IsInState((byte)PlayerStates.DiveKick))
                     {
                         // The vehicle can only be flipped for the start of the ride anim clips or while the vehicle is idle.
-                        if (HorizontalFlipped != facingLeft && VehicleType != VehicleType.NotInVehicle &&
+                        if (HorizontalFlipped != facingLeft && VehicleType != VehicleType.None &&
                             (Animator.CurrentAnimationName == GetIdleAnim() ||
                             Animator.CurrentAnimationName == VehicleRunStartAnim.ID ||
                             Animator.CurrentAnimationName == VehicleRunAnim.ID ||

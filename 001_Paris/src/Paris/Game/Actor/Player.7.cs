@@ -328,7 +328,7 @@ namespace Paris.Game.Actor
             switch (attackResult.Result)
             {
                 case (int)CalteRia.Damage.AttackResultType.Hit:
-                case (int)AttackResultTypeEx.Parried:
+                case (int)AttackResultTypeEx.PokeHurt:
                     {
                         // A player held in a grab reaction takes the ground hurt state even while
                         // off the ground.
@@ -384,7 +384,7 @@ namespace Paris.Game.Actor
                         }
                     }
                     break;
-                case (int)AttackResultTypeEx.CounteredThroughParry:
+                case (int)AttackResultTypeEx.Burnt:
                     {
                         _fsm.ChangeState((byte)PlayerStates.Hurt);
                     }
@@ -410,20 +410,20 @@ namespace Paris.Game.Actor
                         StartFrozenReaction(attackResult.Instigator, dmgInfo.Attack, GameSettings.Singleton.FrozenDamageDelay, GameSettings.Singleton.FrozenDamageRepetitions, true);
                     }
                     break;
-                case (int)AttackResultTypeEx.WatchNyx:
+                case (int)AttackResultTypeEx.Electrocuted:
                     {
                         _fsm.ChangeState((byte)PlayerStates.Hurt);
                     }
                     break;
-                case (int)AttackResultTypeEx.Monkeyrang:
+                case (int)AttackResultTypeEx.Squished:
                     {
                         _fsm.ChangeState((byte)PlayerStates.Hurt);
                     }
                     break;
 
-                case (int)AttackResultTypeEx.HitRetaliation:
-                case (int)AttackResultTypeEx.BlockRetaliation:
-                case (int)AttackResultTypeEx.DestructibleHitResult:
+                case (int)CalteRia.Damage.AttackResultType.Unaffected:
+                case (int)AttackResultTypeEx.PokeTriggered:
+                case (int)AttackResultTypeEx.Custom:
                     break;
 
                 // Unlisted results only fail when DebugEnemyCombat is on; otherwise they are

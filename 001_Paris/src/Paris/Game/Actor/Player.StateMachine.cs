@@ -82,7 +82,7 @@ namespace Paris.Game.Actor
                         _currentAttackState = AttackStates.Recovery;
 
 
-                        if (VehicleType == VehicleType.NinjaBoard)
+                        if (VehicleType == VehicleType.None)
                         {
                             var e = (CalteRia.Effects.FX)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y - SCORE_POPUP_BLINK_DELAY, Position.Z), false, false, true);
                             e.PlayAnimation("DustJumpLanding");
@@ -150,7 +150,7 @@ namespace Paris.Game.Actor
 
                     PlayAnimation("Roundoff");
 
-                    if (VehicleType == VehicleType.NinjaBoard)
+                    if (VehicleType == VehicleType.None)
                     {
                         var e = (CalteRia.Effects.FX)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y - SCORE_POPUP_BLINK_DELAY, Position.Z), false, false, true);
                         e.PlayAnimation("Roundoffdust");
@@ -273,7 +273,7 @@ namespace Paris.Game.Actor
                     // Delivery.
                     if (attackStatePreviousFrame != AttackStates.Delivery && _currentAttackState == AttackStates.Delivery)
                     {
-                        if (VehicleType == VehicleType.NinjaBoard)
+                        if (VehicleType == VehicleType.None)
                         {
                             var e = (CalteRia.Effects.FX)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y + SCORE_POPUP_BLINK_DELAY, Position.Z), false, false, true);
                             e.PlayAnimation("Slideattackdust");
@@ -427,7 +427,7 @@ namespace Paris.Game.Actor
                             if (!IsInRadicalMode && !CustomGameConfig.Singleton.IsActive(CustomGameSetting.OldSchoolSuper) && NinjaPowerStackCount == 0)
                                 NP = MaxNP;
 
-                            _fsm.ChangeState((byte)PlayerStates.CancelTrickster);
+                            _fsm.ChangeState((byte)PlayerStates.Idle);
                         }
                     }
                     else if (Animator.Finished)
@@ -442,7 +442,7 @@ namespace Paris.Game.Actor
                 case FSM.StateStep.Destructor:
                     // In Survival a taunt that ends in celebration still earns the refill, even
                     // though the animation never finished.
-                    if (GameInfo.Singleton.GameMode == GameMode.Survival && _fsm.NextState == (byte)PlayerStates.Celebrating)
+                    if (GameInfo.Singleton.GameMode == GameMode.Survival && _fsm.NextState == (byte)PlayerStates.LevelCelebration)
                     {
                         if (!IsInRadicalMode && !CustomGameConfig.Singleton.IsActive(CustomGameSetting.OldSchoolSuper) && NinjaPowerStackCount == 0) 
                             NP = MaxNP;
@@ -574,7 +574,7 @@ namespace Paris.Game.Actor
                             {
                                 if (HasFlyingVehicle)
                                     TeleportToClimbOutPosition(true);
-                                _fsm.ChangeState((byte)PlayerStates.Celebrating);
+                                _fsm.ChangeState((byte)PlayerStates.LevelCelebration);
 
                                 break;
                             }
@@ -607,7 +607,7 @@ namespace Paris.Game.Actor
                                 AudioManager.Singleton.PlaySound(CharacterCommonInfo.SpawnSound);
                                 PInfo.Controller?.SetRumble(RumbleLevel.Light, PLAYER_SPAWN_ID_FLASH_INTERVAL);
 
-                                _fsm.ChangeState((byte)PlayerStates.Falling);
+                                _fsm.ChangeState((byte)PlayerStates.Fall);
                             }
                         }
                     }
@@ -727,7 +727,7 @@ namespace Paris.Game.Actor
 
                         if (_shouldCelebrate)
                         {
-                            _fsm.ChangeState((byte)PlayerStates.Celebrating);
+                            _fsm.ChangeState((byte)PlayerStates.LevelCelebration);
                             break;
                         }
 
