@@ -300,14 +300,6 @@ namespace Paris.Game.Actor
         {
             _pInfo = pInfo;
 
-			if (_pInfo.IsLocalPlayer)
-			{
-				if ( CharacterInfo != null && CharacterInfo.InternalName == "Casey" )
-				{
-					AchievementManagerBase.Singleton.UnlockAchievement( AchievementId.Serendipity, CurrentSave );
-				}
-			}
-
             Animator.CurrentAnimationTextureID = (int)pInfo.SelectedPalette;
 
             _hasUnlockedSpecialAttackAir = true;
@@ -532,8 +524,7 @@ namespace Paris.Game.Actor
             BeatEmUpCamera camera = Scene2d.Active.CurrentCamera as BeatEmUpCamera;
             if (camera != null)
             {
-                if (_fsm.IsInState(State_Scroll) ||
-                    _fsm.IsInState((byte)PlayerStates.Cutscene) ||
+                if (_fsm.IsInState((byte)PlayerStates.Cutscene) ||
                     _fsm.IsInState((byte)PlayerStates.KnockdownFall) ||
                     ((_fsm.IsInState((byte)PlayerStates.Fall) || _fsm.IsInState((byte)PlayerStates.Jump)) &&
                     (Position.Z < 0.0f && BodyComponent.Displacement.Speed.Z < 0.0f)) ||

@@ -470,9 +470,7 @@ namespace Paris.Game.Actor
 
             //Whirlwinds also need to grant the player invincibility
             if (HasStatusEffect(StatusEffectTypes.Whirlwind) ||
-                _fsm.IsInState((byte)PlayerStates.ReviveReaction) ||
-                _fsm.IsInState(PlayerSindelStates.Veil) ||
-                _fsm.IsInState(PlayerSindelStates.Unravel))
+                _fsm.IsInState((byte)PlayerStates.ReviveReaction))
             {
                 return false;
             }
@@ -507,11 +505,6 @@ namespace Paris.Game.Actor
                 {
                     // Rumble only when a controller is attached.
                     PInfo.Controller.SetRumble(RumbleLevel.Big, 0.3f);
-                }
-
-                if (_fsm.IsInState((byte)PlayerStates.FrozenReaction))
-                {
-                    AchievementManager.Singleton.UnlockAchievement(AchievementId.WeHaveItFrozen, CurrentSave);
                 }
 
                 if (HasStatusEffect(StatusEffectTypes.UltraRad) && HasAuthority)

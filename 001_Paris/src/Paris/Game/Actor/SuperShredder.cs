@@ -774,7 +774,7 @@ namespace Paris.Game.Actor
 		}
 		protected virtual bool ShouldCounterOnHurt()
 		{
-			return (_fsm.IsInState((byte)EnemyState.Idle) || IsInRoamingState || _fsm.IsInState((byte)eEnemyState._BEHAVIOR_STATE_BLOCKING_PROJECTILES));
+			return (_fsm.IsInState((byte)EnemyState.Idle) || IsInRoamingState);
 		}
 		protected virtual void StartCounterOnHurt()
 		{
@@ -2008,7 +2008,7 @@ namespace Paris.Game.Actor
 					{
 						// This unlocks only if the boss never landed damage, whether from a
 						// damaging outcome or a damaging projectile (ProjectileHit message).
-						AchievementManagerBase.Singleton.UnlockAchievementAll(AchievementIDs.Id_ACHIEVEMENT_ID_SHREDDERMASTER);
+						AchievementManagerBase.Singleton.UnlockAchievementAll((int)global::Paris.Game.Data.AchievementID.Ineffective);
 					}
 					break;
 				case FSM.StateStep.Tick:
