@@ -67,7 +67,7 @@ namespace Paris.Game.System
             _setup = false;
 
             ParisContentManager content = ContextManager.Singleton.GlobalContentManager;
-            string folder = Path.Combine(content.RootDirectory, PROJECT_PATH);
+            string folder = content.GetFilePath(PROJECT_PATH);
             if (!Directory.Exists(folder))
             {
                 return;
