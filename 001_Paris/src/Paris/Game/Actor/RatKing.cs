@@ -1990,4 +1990,34 @@ public class RatKing : BossHenchman, ISpecialGrabInstigator
         }
     }
 
+    protected override void StateKO(FSM.StateStep stateStep, float deltaTime)
+    {
+        base.StateKO(stateStep, deltaTime);
+
+        switch (stateStep)
+        {
+            case FSM.StateStep.Constructor:
+                {
+                    // Checks only local players, since the unlock goes to each local player's own
+                    // save.
+                    foreach (PlayerInfo info in PlayerManager.Singleton.Players)
+                    {
+                        if (info.IsLocalPlayer)
+                        {
+                            GamePlayerInfo gInfo = info as GamePlayerInfo;
+                            if (gInfo != null)
+                            {
+                                if ((gInfo.SelectedCharacter <= CharacterManager.Singleton.Characters.Count)
+                                    && CharacterManager.Singleton.Characters[(int)gInfo.SelectedCharacter].InternalName == "Splinter")
+                                {
+                                    AchievementManagerBase.Singleton.UnlockAchievement((int)global::Paris.Game.Data.AchievementID.SplinterOnSquizzedTail,
+                                        gInfo.Save as StatsAchievementsSave);
+                                }
+                            }
+                        }
+                    }
+                    break;
+                }
+        }
+    }
 }

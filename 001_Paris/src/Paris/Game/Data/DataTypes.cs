@@ -3,7 +3,7 @@ using System.ComponentModel;
 namespace Paris.Game.Data;
 
 /// <summary>
-/// Count (30) is one past ReturnSender (29), so it can size a per-achievement array.
+/// Count (32) is one past the last achievement, so it can size a per-achievement array.
 /// </summary>
 public enum AchievementID
 {
@@ -37,7 +37,9 @@ public enum AchievementID
     NoNeedMutagen = 27,
     GettingAlong = 28,
     ReturnSender = 29,
-    Count = 30,
+    SplinterOnSquizzedTail = 30,
+    AC_MiniGameBalloonWin = 31,
+    Count = 32,
 }
 
 /// <summary>

@@ -174,6 +174,17 @@ namespace Paris.Game.Actor.ExoticGameplay
                     else if (param2.Value <= -1)
                     {
                        _fsm.ChangeState((byte)States.End);
+
+                        if (param2.Value < -1)
+                        {
+                            // Undoes the -100 offset. For example, -98 + 100 gives player 2.
+                            int playerID = param2.Value - -100;
+                            PlayerInfo player = PlayerManager.Singleton.GetPlayerByID(playerID);
+                            if (player != null)
+                            {
+                                AchievementManagerBase.Singleton.UnlockAchievement((int)global::Paris.Game.Data.AchievementID.AC_MiniGameBalloonWin, player.Save);
+                            }
+                        }
                     }
                 }
                 break;
