@@ -300,6 +300,14 @@ namespace Paris.Game.Actor
         {
             _pInfo = pInfo;
 
+			if (_pInfo.IsLocalPlayer)
+			{
+				if ( CharacterInfo != null && CharacterInfo.InternalName == "Casey" )
+				{
+					AchievementManagerBase.Singleton.UnlockAchievement( (int)global::Paris.Game.Data.AchievementID.Serendipity, CurrentSave );
+				}
+			}
+
             Animator.CurrentAnimationTextureID = (int)pInfo.SelectedPalette;
 
             _hasUnlockedSpecialAttackAir = true;

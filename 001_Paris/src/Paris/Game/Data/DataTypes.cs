@@ -3,7 +3,7 @@ using System.ComponentModel;
 namespace Paris.Game.Data;
 
 /// <summary>
-/// Count (32) is one past the last achievement, so it can size a per-achievement array.
+/// Count (33) is one past the last achievement, so it can size a per-achievement array.
 /// </summary>
 public enum AchievementID
 {
@@ -39,7 +39,8 @@ public enum AchievementID
     ReturnSender = 29,
     SplinterOnSquizzedTail = 30,
     AC_MiniGameBalloonWin = 31,
-    Count = 32,
+    Serendipity = 32,
+    Count = 33,
 }
 
 /// <summary>
