@@ -49,4 +49,5 @@ public enum MessageType
 	GameStart,
 	PlayerCompletedZone,
 	BumperStop,
+	COMPLEX_ATTACK,
 }

@@ -194,11 +194,12 @@ namespace Paris.Game.Actor
 
             CanDoDamage = canDoDmaage;
 
-            // Only the authority flags replication. A client running Detonate from a packet does
-            // not send it back.
+            // Only the authority flags replication and sends the message. A client running
+            // Detonate from a packet does not send it back.
             if (HasAuthority)
             {
                 _replicateDetonate = true;
+                MessageSystem.Singleton.SendMessage(this, (int)MessageType.COMPLEX_ATTACK, null);
             }
 
             _fsm.ChangeState((byte)BreakableState.Death);
