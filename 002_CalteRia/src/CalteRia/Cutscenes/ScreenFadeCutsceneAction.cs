@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using System.IO;
 using System.Xml.Serialization;
 using Microsoft.Xna.Framework;
 using CalteRia.Graphics;
@@ -11,80 +10,14 @@ namespace CalteRia.Cutscenes
     /// FadeColor, In uncovers it.
     /// </summary>
     [DisplayName("Screen Fade")]
-    public class ScreenFadeCutsceneAction : CutsceneAction, INeedCutscenePlayer
+    public class ScreenFadeCutsceneAction : FadeCutsceneAction, INeedCutscenePlayer
     {
-        private float _timer = 0f;
-        private float _duration;
-        private Color _fadeColor = Color.Black;
-        private FadeType _fadeType;
-
         [Browsable(false)]
         [XmlIgnore]
         public CutscenePlayer CutscenePlayer { get; set; }
 
-        [Category("Specific")]
-        public float Duration
-        {
-            get => _duration;
-            set { _duration = value; updateUIDisplay(); }
-        }
-
-        [Category("Specific")]
-        public Color FadeColor
-        {
-            get => _fadeColor;
-            set { _fadeColor = value; updateUIDisplay(); }
-        }
-
-        [Category("Specific")]
-        public FadeType FadeType
-        {
-            get => _fadeType;
-            set { _fadeType = value; updateUIDisplay(); }
-        }
+        protected override FadeFX Fader => CutscenePlayer?.FadeFX;
 
         public override string UIDisplay => $"Screen fade {FadeType} to #{ColorHelper.ToHexColorString(FadeColor)} over {Duration} seconds";
-
-        public override bool IsDone => _timer >= Duration;
-
-        public override void Start(CutsceneCast cast, bool fastforward = false)
-        {
-            base.Start(cast, fastforward);
-            _timer = fastforward ? Duration : 0f;
-
-            FadeFX fader = CutscenePlayer?.FadeFX;
-            if (fader == null)
-            {
-                return;
-            }
-            // Fast-forwarding reaches the end state at once.
-            float duration = fastforward ? 0f : Duration;
-            if (FadeType == FadeType.Out)
-                fader.StartFade(duration, FadeColor);
-            else
-                fader.StopFade(duration, FadeColor);
-        }
-
-        public override void Tick(float deltaTime)
-        {
-            _timer += deltaTime;
-            base.Tick(deltaTime);
-        }
-
-        public override void Read(BinaryReader reader)
-        {
-            base.Read(reader);
-            Duration = reader.ReadSingle();
-            FadeColor = ColorHelper.ReadRGBA(reader);
-            FadeType = (FadeType)reader.ReadInt32();
-        }
-
-        public override void Write(BinaryWriter writer)
-        {
-            base.Write(writer);
-            writer.Write(Duration);
-            ColorHelper.WriteRGBA(writer, FadeColor);
-            writer.Write((int)FadeType);
-        }
     }
 }
