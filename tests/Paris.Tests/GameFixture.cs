@@ -1,0 +1,129 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using CalteRia.Context;
+using CalteRia.System.Helper;
+using Paris.Game.Data;
+using Xunit;
+
+namespace Paris.Tests
+{
+    /// <summary>
+    /// The game sets the engine's singletons (ContextManager, Renderer...), so the tests that need it
+    /// share one start and run alone, after the tests that run in parallel.
+    /// </summary>
+    [CollectionDefinition("Game", DisableParallelization = true)]
+    public class GameCollection : ICollectionFixture<GameFixture>
+    {
+    }
+
+    /// <summary>
+    /// Starts the game once, as the host does (the program's Main, with a fresh HOME), waits for the
+    /// entry context, then runs the tests' actions on the game's thread, between two of its ticks.
+    /// Needs a display (xvfb-run, as .ci/run does).
+    /// </summary>
+    public sealed class GameFixture : IDisposable
+    {
+        readonly ConcurrentQueue<Action> _queued = new ConcurrentQueue<Action>();
+        readonly StringWriter _output = new StringWriter();
+        readonly Thread _thread;
+        Exception _mainError;
+
+        public MethodInfo Main { get; }
+        public bool EntryReached { get; }
+        public string Home { get; }
+        public string Output { get { lock (_output) return _output.ToString(); } }
+
+        public GameFixture()
+        {
+            Home = Directory.CreateTempSubdirectory("paris-home").FullName;
+            Environment.SetEnvironmentVariable("HOME", Home);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", null);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
+            Console.SetOut(TextWriter.Synchronized(_output));
+
+            Main = typeof(global::Paris.Paris).Assembly.EntryPoint;
+            _thread = new Thread(() =>
+            {
+                try { Main.Invoke(null, new object[] { new string[0] }); }
+                catch (Exception e) { _mainError = e; }
+            });
+            _thread.IsBackground = true;
+            _thread.Start();
+
+            var deadline = DateTime.UtcNow.AddMinutes(3);
+            while (DateTime.UtcNow < deadline && _thread.IsAlive)
+            {
+                var cm = ContextManager.Singleton;
+                var game = global::CalteRia.CalteRia.Instance;
+                var settings = GameSettings.Singleton;
+                if (cm != null && game != null && settings != null && cm.CurrentContext != null && !cm.Loading &&
+                    cm.CurrentContext.GetType() == Helpers.GetType(settings.GameContextEntryPoint))
+                {
+                    EntryReached = true;
+                    break;
+                }
+                Thread.Sleep(50);
+            }
+            if (EntryReached)
+                HookUpdate(global::CalteRia.CalteRia.Instance);
+        }
+
+        /// <summary>Wraps the game's update delegate so that queued actions run first, on its thread.</summary>
+        void HookUpdate(global::CalteRia.CalteRia game)
+        {
+            var field = typeof(global::CalteRia.CalteRia).GetField("_updating", BindingFlags.Instance | BindingFlags.NonPublic);
+            var tick = (global::CalteRia.CalteRia.UpdateDelegate)field.GetValue(game);
+            field.SetValue(game, new global::CalteRia.CalteRia.UpdateDelegate(dt =>
+            {
+                while (_queued.TryDequeue(out var action))
+                    action();
+                tick(dt);
+            }));
+        }
+
+        /// <summary>Runs the function on the game's thread before its next tick and returns its result.</summary>
+        public T Run<T>(Func<T> function, int timeoutSeconds = 30)
+        {
+            Assert.True(EntryReached, "The game did not start. Output:\n" + Output + _mainError);
+            T result = default;
+            Exception error = null;
+            using (var done = new ManualResetEventSlim())
+            {
+                _queued.Enqueue(() =>
+                {
+                    try { result = function(); }
+                    catch (Exception e) { error = e; }
+                    finally { done.Set(); }
+                });
+                Assert.True(done.Wait(TimeSpan.FromSeconds(timeoutSeconds)), "The game did not tick. Output:\n" + Output + _mainError);
+            }
+            if (error != null)
+                throw new Exception("On the game's thread: " + error.Message, error);
+            return result;
+        }
+
+        public void Run(Action action) => Run(() => { action(); return true; });
+
+        /// <summary>Checks the condition on the game's thread, a tick at a time, until it holds or the time is up.</summary>
+        public bool WaitUntil(Func<bool> condition, int timeoutSeconds = 60)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(timeoutSeconds);
+            while (DateTime.UtcNow < deadline)
+            {
+                if (Run(condition))
+                    return true;
+                Thread.Sleep(20);
+            }
+            return false;
+        }
+
+        public void Dispose()
+        {
+            global::CalteRia.CalteRia.Instance?.Exit();
+            _thread.Join(TimeSpan.FromSeconds(20));
+        }
+    }
+}
