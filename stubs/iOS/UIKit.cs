@@ -55,6 +55,15 @@ namespace UIKit
             var stubPath = Path.Combine(Path.GetDirectoryName(typeof(UIApplication).Assembly.Location) ?? AppContext.BaseDirectory, LibObjcStub);
             NativeLibrary.SetDllImportResolver(assembly, (name, asm, searchPath) =>
                 name == LibObjc ? NativeLibrary.Load(stubPath) : IntPtr.Zero);
+
+            // The app's binding assemblies (those built on these frameworks) P/Invoke it as well.
+            var frameworks = typeof(UIApplication).Assembly.GetName().Name;
+            foreach (var reference in assembly.GetReferencedAssemblies())
+            {
+                var referenced = Assembly.Load(reference);
+                if (Array.Exists(referenced.GetReferencedAssemblies(), r => r.Name == frameworks))
+                    ResolveObjcRuntime(referenced);
+            }
         }
 
         /// <summary>Ends a background task. The stand-in host grants no background time, so no

@@ -108,9 +108,48 @@ namespace Helpshift {
 }
 
 namespace ObjCRuntime {
-	public sealed partial class __Registrar__ : IManagedRegistrar {
+	public sealed class __Registrar__ : IManagedRegistrar {
 		public __Registrar__ ()
 		{
+		}
+
+		nint IManagedRegistrar.LookupUnmanagedFunction (string symbol, int id)
+		{
+			// -1 means no unmanaged function is available for any symbol or id.
+			return -1;
+		}
+
+		RuntimeTypeHandle IManagedRegistrar.LookupType (uint id)
+		{
+			// HelpshiftApi is the only registered type, so every id maps to it.
+			return typeof (global::Helpshift.HelpshiftApi).TypeHandle;
+		}
+
+		uint IManagedRegistrar.LookupTypeId (RuntimeTypeHandle handle)
+		{
+			if (handle.Equals (typeof (global::Helpshift.HelpshiftApi).TypeHandle))
+				return 0;
+
+			// uint.MaxValue marks a type this registrar does not know.
+			return uint.MaxValue;
+		}
+
+		void IManagedRegistrar.RegisterWrapperTypes (System.Collections.Generic.Dictionary<RuntimeTypeHandle, RuntimeTypeHandle> type)
+		{
+		}
+
+		INativeObject IManagedRegistrar.ConstructNSObject (RuntimeTypeHandle typeHandle, NativeHandle nativeHandle)
+		{
+			if (typeHandle.Equals (typeof (global::Helpshift.HelpshiftApi).TypeHandle))
+				return new global::Helpshift.HelpshiftApi (nativeHandle);
+
+			// Any other type yields null.
+			return null;
+		}
+
+		INativeObject IManagedRegistrar.ConstructINativeObject (RuntimeTypeHandle typeHandle, NativeHandle nativeHandle, bool owns)
+		{
+			return null;
 		}
 	}
 }

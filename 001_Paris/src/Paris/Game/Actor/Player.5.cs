@@ -532,7 +532,8 @@ namespace Paris.Game.Actor
             BeatEmUpCamera camera = Scene2d.Active.CurrentCamera as BeatEmUpCamera;
             if (camera != null)
             {
-                if (_fsm.IsInState((byte)PlayerStates.Cutscene) ||
+                if (_fsm.IsInState((byte)PlayerStates.HowToPlayHop) ||
+                    _fsm.IsInState((byte)PlayerStates.Cutscene) ||
                     _fsm.IsInState((byte)PlayerStates.KnockdownFall) ||
                     ((_fsm.IsInState((byte)PlayerStates.Fall) || _fsm.IsInState((byte)PlayerStates.Jump)) &&
                     (Position.Z < 0.0f && BodyComponent.Displacement.Speed.Z < 0.0f)) ||

@@ -386,7 +386,7 @@ namespace Paris.Game.Actor
                     break;
                 case (int)AttackResultTypeEx.Burnt:
                     {
-                        _fsm.ChangeState((byte)PlayerStates.Hurt);
+                        _fsm.ChangeState((byte)PlayerStates.BurntReaction);
                     }
                     break;
                 case (int)AttackResultTypeEx.Frozen:
@@ -412,12 +412,12 @@ namespace Paris.Game.Actor
                     break;
                 case (int)AttackResultTypeEx.Electrocuted:
                     {
-                        _fsm.ChangeState((byte)PlayerStates.Hurt);
+                        _fsm.ChangeState((byte)PlayerStates.ElectrocutedReaction);
                     }
                     break;
                 case (int)AttackResultTypeEx.Squished:
                     {
-                        _fsm.ChangeState((byte)PlayerStates.Hurt);
+                        _fsm.ChangeState((byte)PlayerStates.Squished);
                     }
                     break;
 
@@ -470,7 +470,9 @@ namespace Paris.Game.Actor
 
             //Whirlwinds also need to grant the player invincibility
             if (HasStatusEffect(StatusEffectTypes.Whirlwind) ||
-                _fsm.IsInState((byte)PlayerStates.ReviveReaction))
+                _fsm.IsInState((byte)PlayerStates.ReviveReaction) ||
+                _fsm.IsInState((byte)PlayerStates.Revive) ||
+                _fsm.IsInState((byte)PlayerStates.ReviveRecovery))
             {
                 return false;
             }
@@ -505,6 +507,11 @@ namespace Paris.Game.Actor
                 {
                     // Rumble only when a controller is attached.
                     PInfo.Controller.SetRumble(RumbleLevel.Big, 0.3f);
+                }
+
+                if (_fsm.IsInState((byte)PlayerStates.FrozenReaction))
+                {
+                    AchievementManager.Singleton.UnlockAchievement((int)AchievementID.WeHaveItFrozen, CurrentSave);
                 }
 
                 if (HasStatusEffect(StatusEffectTypes.UltraRad) && HasAuthority)

@@ -774,7 +774,7 @@ namespace Paris.Game.Actor
 		}
 		protected virtual bool ShouldCounterOnHurt()
 		{
-			return (_fsm.IsInState((byte)EnemyState.Idle) || IsInRoamingState);
+			return (_fsm.IsInState((byte)EnemyState.Idle) || IsInRoamingState || _fsm.IsInState((byte)BossHenchmanState.Taunt));
 		}
 		protected virtual void StartCounterOnHurt()
 		{

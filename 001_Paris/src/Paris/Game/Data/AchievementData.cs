@@ -56,6 +56,10 @@ namespace Paris.Game.Data
             new StatAchievementInfo(AchievementID.NoNeedMutagen.ToString(), StatID.PickupsRejected, 7, false),
             new AchievementInfo(AchievementID.GettingAlong.ToString(), true),
             new StatAchievementInfo(AchievementID.ReturnSender.ToString(), StatID.AttacksReceivedFromProjectiles, 10, false),
+            new AchievementInfo(AchievementID.SplinterOnSquizzedTail.ToString(), true),
+            new AchievementInfo(AchievementID.AC_MiniGameBalloonWin.ToString(), true),
+            new AchievementInfo(AchievementID.Serendipity.ToString(), true),
+            new AchievementInfo(AchievementID.WeHaveItFrozen.ToString(), true),
         };
 
 

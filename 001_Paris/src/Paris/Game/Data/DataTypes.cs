@@ -3,7 +3,7 @@ using System.ComponentModel;
 namespace Paris.Game.Data;
 
 /// <summary>
-/// Count (33) is one past the last achievement, so it can size a per-achievement array.
+/// Count (34) is one past the last achievement, so it can size a per-achievement array.
 /// </summary>
 public enum AchievementID
 {
@@ -40,7 +40,8 @@ public enum AchievementID
     SplinterOnSquizzedTail = 30,
     AC_MiniGameBalloonWin = 31,
     Serendipity = 32,
-    Count = 33,
+    WeHaveItFrozen = 33,
+    Count = 34,
 }
 
 /// <summary>
