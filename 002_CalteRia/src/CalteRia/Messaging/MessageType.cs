@@ -50,4 +50,8 @@ public enum MessageType
 	PlayerCompletedZone,
 	BumperStop,
 	COMPLEX_ATTACK,
+	/// <summary>
+	/// Sent by an object to every listener to leave the field; the sender is the one that goes.
+	/// </summary>
+	MESSAGE_QUIT_ENTITY,
 }

@@ -237,9 +237,10 @@ namespace Paris.Game.Actor
 					_hasShotFlyingKickLoopProjectile = false;
 					break;
 				case FSM.StateStep.Destructor:
-				case FSM.StateStep.PostTick:
-				case FSM.StateStep.Render:
-				case FSM.StateStep.Tick:
+				case FSM.StateStep.ANIM_END:
+				case FSM.StateStep.BUTTON_ATT:
+				case FSM.StateStep.BUTTON_DASH:
+				case FSM.StateStep.BUTTON_JUMP:
 					break;
 			}
 		}
@@ -306,10 +307,12 @@ namespace Paris.Game.Actor
 
 					break;
 
-				case FSM.StateStep.PostTick:
+				case FSM.StateStep.BUTTON_ATT:
 
 					break;
-				case FSM.StateStep.Render:
+				case FSM.StateStep.BUTTON_DASH:
+					break;
+				case FSM.StateStep.BUTTON_JUMP:
 					break;
 			}
 

@@ -190,7 +190,8 @@ namespace Paris.Game.Actor
 
         /// <summary>
         /// Each call either teleports, spending the whole counter, or uses up one close-range
-        /// attack. forGrudge starts ComboAttack1Grudge instead of the standard attack.
+        /// attack. forGrudge starts the grudge combo (SuperShredderAction.End) instead of the
+        /// standard attack.
         /// </summary>
         protected void SelectCloseRangeAttack(bool forGrudge)
         {
@@ -215,19 +216,26 @@ namespace Paris.Game.Actor
                 }
             }
 
-            if (forGrudge)
+            StartAction(forGrudge ? (byte)SuperShredderAction.End : (byte)BossHenchmanAction.StandardAttack);
+        }
+
+        /// <summary>
+        /// The one action this boss adds, numbered right after SuperShredder's (End): the grudge
+        /// variant opens the combo with its own first stage.
+        /// </summary>
+        protected override void StartAction(byte action)
+        {
+            if (action != (byte)SuperShredderAction.End)
             {
-                // The grudge variant opens the combo with its own first stage. Like StartAction,
-                // only the authority changes the behaviour.
-                if (!HasAuthority)
-                    return;
-                ReleaseCurrentSlot();
-                _fsm.ChangeState((byte)ParadoxShredderState.ComboAttack1Grudge);
+                base.StartAction(action);
+                return;
             }
-            else
-            {
-                StartAction((byte)BossHenchmanAction.StandardAttack);
-            }
+
+            if (!HasAuthority)
+                return;
+
+            ReleaseCurrentSlot();
+            _fsm.ChangeState((byte)ParadoxShredderState.ComboAttack1Grudge);
         }
 
         protected override void StartGrudgeReaction()

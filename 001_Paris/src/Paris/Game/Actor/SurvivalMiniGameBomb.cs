@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using JetBrains.Annotations;
 using Microsoft.Xna.Framework;
 using Paris;
 using CalteRia;
@@ -77,6 +78,12 @@ public class SurvivalMiniGameBomb : Projectile
     {
     }
 
+    protected override void AddMessageLinks()
+    {
+        base.AddMessageLinks();
+        LinkMessage((int)MessageType.MESSAGE_QUIT_ENTITY);
+    }
+
     public override void Init()
     {
         base.Init();
@@ -129,7 +136,7 @@ public class SurvivalMiniGameBomb : Projectile
             // Touching the playfield on Z removes the bomb instead of bouncing it.
             if (BodyComponent.PlayfieldCollision.Z != 0f)
             {
-                Kill();
+                MessageSystem.Singleton.SendMessage(this, (int)MessageType.MESSAGE_QUIT_ENTITY, null, false);
             }
         }
 
@@ -152,6 +159,11 @@ public class SurvivalMiniGameBomb : Projectile
 
         switch (messageType)
         {
+            case (int)MessageType.MESSAGE_QUIT_ENTITY:
+                // The bomb's own request to leave the field; every bomb hears it.
+                if (sender == this)
+                    Kill();
+                break;
             case (int)GameNetworkMessageType.SurvivalBombChangeDirX:
 
                 // Applied only on copies whose remote role is the authority. Those copies have no
@@ -205,6 +217,7 @@ public class SurvivalMiniGameBomb : Projectile
             AudioManager.Singleton.PlaySound(HitWallSound);
     }
 
+    [PublicAPI]
     protected override void Deflect()
     {
         _hits++;

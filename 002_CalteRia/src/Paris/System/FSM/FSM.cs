@@ -35,7 +35,15 @@ namespace Paris.System.FSM
             Tick,            // independant for each state
             PostTick,        // independant for each state
             Render,          // independant for each state
-            Destructor       // independant for each state
+            Destructor,      // independant for each state
+            /// <summary>
+            /// Steps a state may list but that this FSM never sends: the end of its animation and
+            /// the attack, dash and jump buttons.
+            /// </summary>
+            ANIM_END,
+            BUTTON_ATT,
+            BUTTON_DASH,
+            BUTTON_JUMP
         }
 
         /// <summary>
