@@ -57,7 +57,7 @@ namespace Paris
     public Paris()
     {
       CalteRia.CalteRia.Instance = this;
-      Helpers.PROJECT_NAME = "TMNT";
+      Helpers.PROJECT_NAME = typeof(Paris).Assembly.GetName().Name;
       CultureInfo culture = new CultureInfo("en-US", true);
       // Only the current thread gets en-US formatting and parsing; the thread started in StartInit
       // does not.

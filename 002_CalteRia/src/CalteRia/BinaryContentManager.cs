@@ -85,8 +85,8 @@ namespace CalteRia
 
                     foreach (Assembly a in assemblies)
                     {
-                        // The first loaded assembly whose full name contains PROJECT_NAME is used.
-                        if (a.FullName.Contains(Helpers.PROJECT_NAME))
+                        // The loaded assembly named PROJECT_NAME is used.
+                        if (a.GetName().Name == Helpers.PROJECT_NAME)
                         {
                             _parisSerializerAssembly = a;
                             break;

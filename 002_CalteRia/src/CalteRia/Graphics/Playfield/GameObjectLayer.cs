@@ -20,6 +20,11 @@ namespace CalteRia.Graphics.Playfield
 		//Binary serializer
         public class GameObjectLayerReadWriter : LayerReadWriter
         {
+            public override string LinkedClass()
+            {
+                return typeof(GameObjectLayer).FullName;
+            }
+
             public override void Read(global::System.IO.BinaryReader i_reader, ref object obj)
             {
                 // A layer is created when none is passed in so the base read has an instance to

@@ -16,6 +16,11 @@ namespace CalteRia.Graphics.Playfield
         //Binary serializer
         public class LayerReadWriter : BinaryReadWriter
         {
+            public override string LinkedClass()
+            {
+                return typeof(Layer).FullName;
+            }
+
             public override void Read(BinaryReader reader, ref object obj)
             {
                 // Fields are read in the same order Write emits them: Description, then Hidden.

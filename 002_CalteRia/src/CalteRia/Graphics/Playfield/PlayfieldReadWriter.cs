@@ -11,6 +11,11 @@ namespace CalteRia.Graphics.Playfield
         /// </summary>
         public const int PLAYFIELDVERSION = 3;
 
+        public override string LinkedClass()
+        {
+            return typeof(Playfield).FullName;
+        }
+
         public override void Read(BinaryReader reader, ref object obj)
         {
             global::CalteRia.Graphics.Playfield.Playfield playfield = new Playfield();

@@ -1061,6 +1061,11 @@ namespace CalteRia.Graphics.Playfield
 
         public class TileLayerReadWriter : LayerReadWriter
         {
+            public override string LinkedClass()
+            {
+                return typeof(TileLayer).FullName;
+            }
+
             /// <summary>
             /// Write always stamps this version and writes every optional field; Read must gate
             /// each new field on it.

@@ -71,6 +71,11 @@ namespace CalteRia.System.DLC
 
 	public class DLCPackReadWriter : BinaryReadWriter
 	{
+		public override string LinkedClass()
+		{
+			return typeof(DLCPack).FullName;
+		}
+
 		/// <summary>
 		/// Layout: date string, file count, then for each entry its path, size, offset, compressed
 		/// flag and type byte, then the data block. A duplicate path throws from Dictionary.Add.
