@@ -37,6 +37,8 @@ namespace UIKit
 
             // The delegate's assembly P/Invokes the objc runtime: point it at the stand-in first.
             ResolveObjcRuntime(delegateClass.Assembly);
+            // An iOS app always has its Documents folder (what SpecialFolder.Personal names there).
+            Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create);
 
             if (principalClass != null)
                 shared = (UIApplication)Activator.CreateInstance(principalClass, true);

@@ -380,6 +380,9 @@ namespace Paris
       SurvivalPowerLevelList.Load();
      
       CharacterManager.Singleton.Init();
+      // The player saves were made before the characters were known: each gets its hero list.
+      foreach (SaveGame save in SaveSystemBase.Singleton.GetSavesOfType<SaveGame>(false))
+        save.ResetHeroProgression();
 
     }
 

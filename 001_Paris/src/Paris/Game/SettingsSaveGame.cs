@@ -386,7 +386,7 @@ namespace Paris.Game
 
 		public override SaveWriteType WriteType
 		{
-			get { return SaveWriteType.Binary; }
+			get { return SaveWriteType.Json; }
 		}
 
 		public override string Filename 

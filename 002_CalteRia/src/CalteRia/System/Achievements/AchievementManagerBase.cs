@@ -178,7 +178,7 @@ namespace CalteRia.System.Achievements
         {
             lock (SaveSystemBase.Singleton.ThreadLock)
             {
-                List<StatsAchievementsSave> statsAchievementsSaves = SaveSystemBase.Singleton.GetSavesOfType<StatsAchievementsSave>();
+                List<StatsAchievementsSave> statsAchievementsSaves = SaveSystemBase.Singleton.GetSavesOfType<StatsAchievementsSave>(false);
                 foreach (StatsAchievementsSave saveInfo in statsAchievementsSaves)
                 {
                     saveInfo.InitAchievements();
