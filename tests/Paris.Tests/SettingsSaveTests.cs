@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using CalteRia.Audio;
 using CalteRia.Context;
+using CalteRia.Menu.Control;
 using CalteRia.Save;
 using CalteRia.System;
 using Paris.Game;
@@ -58,7 +59,8 @@ namespace Paris.Tests
 
         /// <summary>
         /// On a fresh profile the achievements screen (the main menu's TurtleLair, as its
-        /// Achievements item shows it) opens on the dojo with the host player's save and goes back.
+        /// Achievements item shows it) opens on the dojo with the touch player's save, shows its
+        /// touch back button, and a press on it goes back.
         /// </summary>
         [Fact]
         public void AchievementsOpenAndGoBackOnAFreshProfile()
@@ -66,16 +68,21 @@ namespace Paris.Tests
             Assert.True(_game.WaitUntil(() => ContextManager.Singleton.CurrentContext is MainMenu && !ContextManager.Singleton.Loading));
             _game.Run(() =>
             {
+                object lair = typeof(MainMenu).GetField("_turtleLair", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ContextManager.Singleton.CurrentContext);
+                Type type = lair.GetType();
+                // As a press on the title screen does: the presser becomes the player and the lair's controller.
                 if (PlayerManager.Singleton.LocalHostPlayer == null)
                     PlayerManager.Singleton.AddPlayer(ParisInputType.Touch, 0);
-                Assert.NotNull(PlayerManager.Singleton.LocalHostPlayer.Save);
+                type.GetMethod("ResetController").Invoke(lair, null);
 
-                object lair = typeof(MainMenu).GetField("_turtleLair", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ContextManager.Singleton.CurrentContext);
-                PropertyInfo hidden = lair.GetType().GetProperty("Hidden");
-                lair.GetType().GetMethod("Show").Invoke(lair, null);
-                Assert.False((bool)hidden.GetValue(lair));
-                lair.GetType().GetMethod("Cancel").Invoke(lair, null);
-                Assert.True((bool)hidden.GetValue(lair));
+                type.GetMethod("Show").Invoke(lair, null);
+                type.GetMethod("Tick").Invoke(lair, new object[] { 0f });
+                Assert.False((bool)type.GetProperty("Hidden").GetValue(lair));
+
+                var back = (TouchButtonControl)type.GetField("_backButtonTouch", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(lair);
+                Assert.True(back.Visible);
+                back.PressCallback(back);
+                Assert.True((bool)type.GetProperty("Hidden").GetValue(lair));
             });
         }
     }

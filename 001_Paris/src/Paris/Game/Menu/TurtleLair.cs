@@ -421,10 +421,10 @@ namespace Paris.Game.Menu
 		{
 			base.Tick(deltaTime);
 
-			// The general room arrows appear only when the controller is a mouse and the lair is
-			// not locked to the dojo. They are re-evaluated every frame, which overrides the
+			// The general room arrows appear only when the controller is the touch screen and the
+			// lair is not locked to the dojo. They are re-evaluated every frame, which overrides the
 			// hiding done in Show.
-			bool mouseCursorVisible = (_menu.Controller != null) && _menu.Controller.GetControllerType() == ParisInputType.Keyboard && _lockInDojo == false;
+			bool mouseCursorVisible = (_menu.Controller != null) && _menu.Controller.GetControllerType() == ParisInputType.Touch && _lockInDojo == false;
 			
 			_navigationArrowLeft.Visible = mouseCursorVisible;
 			_navigationArrowRight.Visible = mouseCursorVisible;
@@ -435,7 +435,7 @@ namespace Paris.Game.Menu
 			_powerLevelRoomArrowDown.Visible = _powerLevelRoomArrowUp.Visible = _powerLevelMenu.Visible;
 			_livingRoomArrowLeft.Visible = _livingRoomArrowRight.Visible = _livingRoom.Visible;
 
-			_backButtonTouch.Visible = Controller.GetControllerType() == ParisInputType.Keyboard;
+			_backButtonTouch.Visible = Controller.GetControllerType() == ParisInputType.Touch;
 			// The back button stays visible but cannot be pressed while the multi-dash has focus.
 			_backButtonTouch.Interactable = GameContextManager.Singleton.MultiDash.HasFocus == false;
 		}
