@@ -44,8 +44,9 @@ namespace Paris.Tests
         /// <summary>
         /// An actor template is made as the .pbn content is: BinaryContentManager.Save finds the
         /// ReadWriter of the object's class in the running program's registry, and the nested
-        /// members (a SoundID, an Impulse) go through the registry too; Load reads it back as
-        /// ParisContentManager.LoadParisBinary does.
+        /// members (a SoundID, an Impulse) go through the registry too, and the settings of the
+        /// classes in between (Character's) are written once by their own ReadWriter; Load reads it
+        /// back as ParisContentManager.LoadParisBinary does.
         /// </summary>
         [Fact]
         public void PlayerTemplateSavedAsPbnLoadsBackWithItsNestedMembers()
@@ -57,6 +58,7 @@ namespace Paris.Tests
                 template.KOSound = new global::CalteRia.Audio.SoundID("Leo_KO");
                 template.FlyingKickImpulse = new Impulse(480, 720);
                 template.StationaryAttack1Name = "Leo_Attack1";
+                template.KnockdownThreshold = 5;
                 BinaryContentManager.Singleton.Save(file, template, null);
                 using (var stream = File.OpenRead(file))
                     return BinaryContentManager.Singleton.Load(stream);
@@ -68,6 +70,7 @@ namespace Paris.Tests
             Assert.Equal(480f, leonardo.FlyingKickImpulse.Speed);
             Assert.Equal(720f, leonardo.FlyingKickImpulse.Deceleration);
             Assert.Equal("Leo_Attack1", leonardo.StationaryAttack1Name);
+            Assert.Equal(5, leonardo.KnockdownThreshold);
         }
 
         /// <summary>

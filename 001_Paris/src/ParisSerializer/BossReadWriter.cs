@@ -2,10 +2,10 @@ namespace ParisSerializer {
     
     
     /// <summary>
-    /// Boss layout after the Actor2d fields. Boss is abstract, so this handler creates no object;
+    /// Boss layout after the Enemy fields. Boss is abstract, so this handler creates no object;
     /// the derived handlers (Leatherhead, BossHenchman) create theirs before calling it.
     /// </summary>
-    public class BossReadWriter : Actor2dReadWriter {
+    public class BossReadWriter : EnemyReadWriter {
         
         public override string LinkedClass() {
             return "Paris.Game.Actor.Boss";

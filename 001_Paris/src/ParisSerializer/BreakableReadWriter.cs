@@ -2,10 +2,10 @@ namespace ParisSerializer {
     
     
     /// <summary>
-    /// Breakable layout after the Actor2d fields: the Instance properties first, then the Class ones.
+    /// Breakable layout after the Character fields: the Instance properties first, then the Class ones.
     /// MetalheadGroundDud, the survival mini-game breakables and BalloonMiniGame append their own fields.
     /// </summary>
-    public class BreakableReadWriter : Actor2dReadWriter {
+    public class BreakableReadWriter : CharacterReadWriter {
         
         public override string LinkedClass() {
             return "Paris.Game.Actor.Breakable";

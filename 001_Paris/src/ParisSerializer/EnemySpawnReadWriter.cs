@@ -2,10 +2,10 @@ namespace ParisSerializer {
     
     
     /// <summary>
-    /// EnemySpawn layout after the Actor2d fields: spawn settings (Instance), then combat tuning (Class).
+    /// EnemySpawn layout after the Enemy fields: spawn settings (Instance), then combat tuning (Class).
     /// EnemySpawn is abstract, so the derived handlers create the object.
     /// </summary>
-    public class EnemySpawnReadWriter : Actor2dReadWriter {
+    public class EnemySpawnReadWriter : EnemyReadWriter {
         
         public override string LinkedClass() {
             return "Paris.Game.Actor.EnemySpawn";

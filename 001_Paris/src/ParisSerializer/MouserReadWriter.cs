@@ -2,10 +2,10 @@ namespace ParisSerializer {
     
     
     /// <summary>
-    /// Adds the charge bite tuning, three floats under Class scope, after the EnemySpawn fields.
+    /// Adds the charge bite tuning, three floats under Class scope, after the JumperGrabber fields.
     /// MotherMouser appends its spawn settings after these.
     /// </summary>
-    public class MouserReadWriter : EnemySpawnReadWriter {
+    public class MouserReadWriter : JumperGrabberReadWriter {
         
         public override string LinkedClass() {
             return "Paris.Game.Actor.Mouser";

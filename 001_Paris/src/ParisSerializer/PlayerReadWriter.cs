@@ -2,10 +2,10 @@ namespace ParisSerializer {
     
     
     /// <summary>
-    /// Shared layout of the playable characters: the Player tuning properties after the Actor2d fields.
+    /// Shared layout of the playable characters: the Player tuning properties after the Character fields.
     /// Leonardo, Casey and the other player handlers append their own fields after these.
     /// </summary>
-    public class PlayerReadWriter : Actor2dReadWriter {
+    public class PlayerReadWriter : CharacterReadWriter {
         
         public override string LinkedClass() {
             return "Paris.Game.Actor.Player";
