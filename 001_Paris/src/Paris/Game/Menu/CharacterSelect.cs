@@ -1008,7 +1008,7 @@ public class CharacterSelect : MultiplayerMenuBase
         {
             @"Cutscenes\StoryIntro"
         };
-        ContextManager.Singleton.SwitchToContext(typeof(CutsceneContext).AssemblyQualifiedName);
+        ContextManager.Singleton.SwitchToContext(typeof(CutsceneContext).AssemblyQualifiedName, 1f, Color.Black, false, true);
     }
 
     private void StartSurvival(bool playIntro, string dimensionName = null)
@@ -1028,11 +1028,11 @@ public class CharacterSelect : MultiplayerMenuBase
         {
             CutsceneContext.NextContext = typeof(SurvivalContext).AssemblyQualifiedName;
             CutsceneContext.CutscenesToLoad = new[] { @"Cutscenes\SurvivalStoryIntro" };
-            ContextManager.Singleton.SwitchToContext(typeof(CutsceneContext).AssemblyQualifiedName);
+            ContextManager.Singleton.SwitchToContext(typeof(CutsceneContext).AssemblyQualifiedName, 1f, Color.Black, false, true);
         }
         else
         {
-            ContextManager.Singleton.SwitchToContext(typeof(SurvivalContext).AssemblyQualifiedName);
+            ContextManager.Singleton.SwitchToContext(typeof(SurvivalContext).AssemblyQualifiedName, 1f, Color.Black, false, true);
         }
     }
 
