@@ -42,6 +42,8 @@ namespace UIKit
                 shared = (UIApplication)Activator.CreateInstance(principalClass, true);
             var app = SharedApplication;
             var appDelegate = (UIApplicationDelegate)Activator.CreateInstance(delegateClass, true);
+            // The touch screen: the window's mouse reaches the game as a finger.
+            TouchScreen.Attach();
             appDelegate.FinishedLaunching(app, null);
         }
 
