@@ -795,8 +795,8 @@ namespace Paris.Game.HUD
                 _panPosition = GameSettings.Singleton.WorldMapCameraOffset;
             }
 
-            // Mouse users get on-screen touch buttons; controller users get button prompts.
-            bool isUsingMouse = _menu.Controller != null && _menu.Controller.GetControllerType() == ParisInputType.Keyboard;
+            // Touch-screen users get on-screen touch buttons; controller users get button prompts.
+            bool isUsingMouse = _menu.Controller != null && _menu.Controller.GetControllerType() == ParisInputType.Touch;
 
             _cancelTouchButton.Interactable = isUsingMouse && !DisableInput
                                               && _fsm.CurrentState != (byte)States.SideMission
@@ -2700,9 +2700,9 @@ namespace Paris.Game.HUD
                         GameContextManager.Singleton.MultiDash.StartSearch(extraRules);
                     }
 
-                    // Panning is RB held, or a mouse drag while the vehicle is idle and input is
+                    // Panning is RB held, or a finger drag while the vehicle is idle and input is
                     // on.
-                    if (_menu.Controller.IsTriggered(_menu.Controller.MenuActionRB) || (_menu.Controller.GetControllerType() == ParisInputType.Keyboard && InputManagerBase.Singleton.IsDragging && !_vehicle.IsMoving && !DisableInput))
+                    if (_menu.Controller.IsTriggered(_menu.Controller.MenuActionRB) || (_menu.Controller.GetControllerType() == ParisInputType.Touch && InputManagerBase.Singleton.IsDragging && !_vehicle.IsMoving && !DisableInput))
                     {
                         if (_menu.Controller.IsJustTriggered(_menu.Controller.MenuActionRB))
                         {
@@ -2717,7 +2717,7 @@ namespace Paris.Game.HUD
                         _episodeHeader.Visible = false;
 
                         PlayerController pc = _menu.Controller as PlayerController;
-                        bool isUsingMouse = pc.GetControllerType() == ParisInputType.Keyboard;
+                        bool isUsingMouse = pc.GetControllerType() == ParisInputType.Touch;
 
                         // Stick panning is speed times deltaTime per tick, while mouse panning
                         // uses the drag amount with X flipped. Y is flipped for both.
@@ -2754,10 +2754,10 @@ namespace Paris.Game.HUD
                     {
                         UpdateWaypointInfo();
                         _camera.FollowMaxSpeed = 800f;
-                        // Mouse users keep their panned view while the vehicle is idle; it snaps
+                        // Touch users keep their panned view while the vehicle is idle; it snaps
                         // back to the default once the vehicle moves.
-                        _camera.FollowOffset = (_menu.Controller.GetControllerType() == ParisInputType.Keyboard && !_vehicle.IsMoving) ? _panPosition : GameSettings.Singleton.WorldMapCameraOffset;
-                        if (_menu.Controller.GetControllerType() == ParisInputType.Keyboard && _vehicle.IsMoving)
+                        _camera.FollowOffset = (_menu.Controller.GetControllerType() == ParisInputType.Touch && !_vehicle.IsMoving) ? _panPosition : GameSettings.Singleton.WorldMapCameraOffset;
+                        if (_menu.Controller.GetControllerType() == ParisInputType.Touch && _vehicle.IsMoving)
                         {
                             _panPosition = GameSettings.Singleton.WorldMapCameraOffset;
                         }
@@ -2775,7 +2775,7 @@ namespace Paris.Game.HUD
                                 {
                                     Vector2 menuMove = pc.GetDirection(pc.MenuMove, false);
 
-                                    if (pc.GetControllerType() == ParisInputType.Keyboard)
+                                    if (pc.GetControllerType() == ParisInputType.Touch)
                                     {
                                         //Figure out which waypoint we're pointing at.
 
