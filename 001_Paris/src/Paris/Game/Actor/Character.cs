@@ -531,6 +531,17 @@ namespace Paris.Game.Actor
 		private static readonly SoundID FLYING_CHEAPSKATE_ROLL_SND;
 
 		public static readonly Dictionary<VehicleType, VehicleAnimationInfo> VEHICILE_ANIM_INFOS;
+
+		/// <summary>
+		/// The vehicle table starts empty: a vehicle type with no entry gets no vehicle animations
+		/// or sparks, as the lookups allow.
+		/// </summary>
+		static Character()
+		{
+			CHEAPSKATE_ROLL_SND = new SoundID();
+			FLYING_CHEAPSKATE_ROLL_SND = new SoundID();
+			VEHICILE_ANIM_INFOS = new Dictionary<VehicleType, VehicleAnimationInfo>();
+		}
 		#endregion
 
 		#region Properties
