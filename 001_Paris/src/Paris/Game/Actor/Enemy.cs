@@ -1036,10 +1036,12 @@ namespace Paris.Game.Actor
 
             // This must occur after base.Reset()
 
+            // An enemy stands on the playfield (the billboard walk-in takes PLAYFIELD out of the
+            // mask and gives it back) and meets the players.
             if (BodyComponent != null)
             {
                 BodyComponent.CollisionType = CollisionFlag.ENEMY;
-                BodyComponent.CollisionMask = CollisionFlag.PLAYER;
+                BodyComponent.CollisionMask = CollisionFlag.PLAYFIELD | CollisionFlag.PLAYER;
                 BodyComponent.IsAffectedByPlayfieldPassiveSpeed = CanBeAffectedByPlayfieldPassiveSpeed;
             }
 

@@ -80,6 +80,26 @@ namespace Paris.Game.Actor
         private static readonly LocID SCORE_POPUP_FORMAT;
         private static readonly ScorePopupTypeInfo[] SCORE_POPUP_TYPES;
         private static readonly float SqrtTwoOverTwo;
+
+        /// <summary>
+        /// Sets the static readonly popup, sound and diagonal values the player code reads. A
+        /// score popup cycles white and yellow; the infinite ninja power popup also blinks.
+        /// </summary>
+        static Player()
+        {
+            INFINITE_NINJA_POPUP_COLORS = new Color[] { Color.White, GameColors.Yellow };
+            INFINITE_NINJA_POPUP_LOC = new LocID("hudInfiniteNinjaPower");
+            RADICAL_MODE_ACTIVATE_SND = new SoundID();
+            KNOCKDOWN_STUNNED_SND = new SoundID();
+            SURVIVAL_GAME_OVER_LIGHTMOTE_START_SND = new SoundID();
+            SCORE_POPUP_COLORS = new Color[] { Color.White, GameColors.Yellow };
+            SCORE_POPUP_FONT = new FontID();
+            SCORE_POPUP_FORMAT = new LocID("hudScorePopup");
+            SCORE_POPUP_TYPES = new ScorePopupTypeInfo[(int)ScorePopupType.Count];
+            SCORE_POPUP_TYPES[(int)ScorePopupType.Score] = new ScorePopupTypeInfo { Colors = SCORE_POPUP_COLORS };
+            SCORE_POPUP_TYPES[(int)ScorePopupType.InfiniteNinjaPower] = new ScorePopupTypeInfo { Colors = INFINITE_NINJA_POPUP_COLORS, BlinkInterval = INFINITE_NINJA_POPUP_BLINK_INTERVAL };
+            SqrtTwoOverTwo = (float)Math.Sqrt(2) / 2f;
+        }
         private float _sprintAnalogFlickTimer;
         private float _sprintAnalogDoubleTapTimer;
         private bool _sprintAnalogCheckDoubleTap;
