@@ -231,9 +231,10 @@ namespace StoreKit
 
     public class SKStoreReviewController : NSObject
     {
-        /// <summary>The system decides whether to prompt; the stand-in never shows one.</summary>
+        /// <summary>The system decides whether to prompt; the stand-in never shows one and logs the request.</summary>
         public static void RequestReview()
         {
+            Console.WriteLine("StoreKit: review requested");
         }
     }
 }
