@@ -77,9 +77,13 @@ namespace CalteRia.System
 			get { return StartedGame; }
 		}
 
+		/// <summary>
+		/// Any player may spawn: a player without a hero has no actor template and is not spawned,
+		/// and the how-to-play spawns its demo fighters before it starts their game.
+		/// </summary>
 		public virtual bool CanCurrentlySpawn
 		{
-			get { return StartedGame; }
+			get { return true; }
 		}
 
 		public void SetReady(string contextName)
