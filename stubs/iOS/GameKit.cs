@@ -119,6 +119,12 @@ namespace GameKit
         public GKPlayer Player { get; }
         public nint Rank { get; }
         public nint Score { get; }
+
+        /// <summary>The entry's description, as Game Center's gives it: player, rank and score.</summary>
+        public override string ToString()
+        {
+            return $"<GKLeaderboardEntry player:{Player?.DisplayName} rank:{Rank} score:{Score}>";
+        }
     }
 
     public class GKLeaderboard : NSObject
