@@ -1,0 +1,71 @@
+using System.Reflection;
+using CalteRia.Context;
+using CalteRia.System;
+using Microsoft.Xna.Framework;
+using Paris.Game;
+using Paris.Game.Data;
+using Paris.Game.Menu;
+using Paris.Game.System;
+using Paris.Game.Triggers;
+using Paris.System.Input;
+using Xunit;
+
+namespace Paris.Tests
+{
+    /// <summary>
+    /// Survival starts from CharacterSelect: SurvivalInfo.Start picks the dimension, the
+    /// SurvivalContext's manager loads its scene and prepares and starts the first wave.
+    /// </summary>
+    [Collection("Game")]
+    public class SurvivalTests
+    {
+        static readonly MethodInfo LaunchGame = typeof(CharacterSelect).GetMethod("LaunchGame", BindingFlags.Instance | BindingFlags.NonPublic);
+
+        readonly GameFixture _game;
+
+        public SurvivalTests(GameFixture game)
+        {
+            _game = game;
+        }
+
+        [Fact]
+        public void SurvivalStartLoadsTheDimensionAndStartsItsFirstWave()
+        {
+            // As the main menu leaves it for CharacterSelect: survival mode, a fresh run, a player.
+            _game.Run(() =>
+            {
+                if (PlayerManager.Singleton.Players.Count == 0)
+                    PlayerManager.Singleton.AddPlayer(ParisInputType.Touch, 0, false);
+                GameInfo.Singleton.GameMode = GameMode.Survival;
+                GameInfo.Singleton.ResetSurvival();
+                ContextManager.Singleton.SwitchToContext(GameSettings.Singleton.GameContextCharacterSelect, 0f, Color.Black);
+            });
+            Assert.True(_game.WaitUntil(() => ContextManager.Singleton.CurrentContext is CharacterSelect && !ContextManager.Singleton.Loading),
+                "CharacterSelect was not reached. Output:\n" + _game.Output);
+
+            // The host's hero is picked, and the game launched as Ready does.
+            _game.Run(() =>
+            {
+                ((GamePlayerInfo)PlayerManager.Singleton.NetworkedHostPlayer).SelectedCharacter = 0;
+                LaunchGame.Invoke(ContextManager.Singleton.CurrentContext, null);
+            });
+            Assert.True(_game.WaitUntil(() => ContextManager.Singleton.CurrentContext is SurvivalContext survival && !ContextManager.Singleton.Loading &&
+                                              survival.Manager.CurrentWave != null, 60),
+                "The survival run did not start its first wave. Output:\n" + _game.Output);
+
+            var (dimension, wave, waveDimension, block) = _game.Run(() =>
+            {
+                var manager = ((SurvivalContext)ContextManager.Singleton.CurrentContext).Manager;
+                return (GameInfo.Singleton.SurvivalInfo.CurrentDimension.Name, manager.CurrentWave.ScenePath, manager.CurrentWave.DimensionID,
+                    CalteRia.Scene.Scene2d.Active.GetGameObject2dByName(manager.CurrentWave.NamePrefix + "Block") as CameraBlockTrigger);
+            });
+            Assert.Equal("Sewers", dimension);
+            Assert.Equal(@"2d\Level\Scene2d\Survival\Sewers_Waves\Wave01", wave);
+            Assert.Equal(dimension, waveDimension);
+            // The dimension's scene is the active one, with the wave's camera block in it.
+            Assert.NotNull(block);
+
+            _game.Run(() => ContextManager.Singleton.SwitchToContext(GameSettings.Singleton.GameContextMainMenu, 0f, Color.Black));
+        }
+    }
+}
