@@ -61,7 +61,9 @@ namespace CalteRia.System.Leaderboards
             {
                 if (iOSServices.LeaderboardPostOver)
                 {
-                    PostingScore = false;
+                    _uploadingScore = false;
+                    // A score queued meanwhile is posted on the next tick, so posting goes on.
+                    PostingScore = _scoreToPost >= 0;
                     LastPostResult = iOSServices.LeaderboardPostSuccess ? LeaderboardBase.PostResult.Success : LeaderboardBase.PostResult.FailedToPost;
                 }
             }
@@ -97,7 +99,17 @@ namespace CalteRia.System.Leaderboards
             // Set before the request so callers see a post in flight; Tick clears it once
             // iOSServices reports the post over.
             PostingScore = true;
+            // While a post is in flight the score waits in _scoreToPost; Tick posts it once that
+            // post is over.
+            if (_uploadingScore)
+            {
+                _scoreToPost = score;
+                return;
+            }
+            _scoreToPost = -1;
             base.PostScore(score);
+            // iOSServices only ever sets the flag, so each post clears it first.
+            iOSServices.LeaderboardPostOver = false;
             iOSServices.PostScoreToLeaderboard(Key + SUFFIX_LEADERBOARD_NAME, score);
             _uploadingScore = true;
         }
@@ -144,9 +156,8 @@ namespace CalteRia.System.Leaderboards
                         if (gamerScore != null)
                         {
                             string name = gamerScore.Player?.DisplayName;
-                            string playerid = gamerScore.Player?.GamePlayerId;
                             int score = (int)gamerScore.Score;
-                            if (myDisplayName == playerid)
+                            if (myDisplayName == name)
                             {
                                 UserPositions[(int)FetchType] = index;
                                 backupBaseRank = nbScores;
