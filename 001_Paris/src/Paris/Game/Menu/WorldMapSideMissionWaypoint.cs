@@ -325,7 +325,7 @@ namespace Paris.Game.Menu
 
             SaveWaypoint();
 
-            SendMessageAll((int)global::CalteRia.Messaging.MessageType.HUDRefreshWorldMap);
+            SendMessageAll((int)GameMessageType.GoToSideMissionMenu);
         }
 
         public override void StartReveal()
