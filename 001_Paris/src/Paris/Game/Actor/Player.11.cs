@@ -457,7 +457,7 @@ namespace Paris.Game.Actor
                                         // The victim is shared with the partner so a later attack
                                         // from them can complete the sandwich.
                                         _currentSandwichAttackInfo?.OtherPlayer?.SetSandwichAttackInfo(this, _currentSandwichAttackInfo);
-                                        _fsm.ChangeState((byte)PlayerStates.WhirlwindAttack);
+                                        _fsm.ChangeState((byte)PlayerStates.StationaryAttack);
                                     }
                                 }
                             }
