@@ -7,7 +7,9 @@ using CalteRia.System;
 using Microsoft.Xna.Framework;
 using Paris.Game;
 using Paris.Game.Actor;
+using Paris.Game.Data;
 using Paris.Game.HUD;
+using Paris.Game.Menu;
 using Paris.Game.System;
 using Paris.System.Input;
 using Xunit;
@@ -76,6 +78,10 @@ namespace Paris.Tests
             });
             Assert.True(_game.WaitUntil(() => SaveSystemBase.Singleton.Ready && !save.RequestLoad));
             Assert.True(_game.Run(() => save.IsLevelCompleted("Stage02")), "GameSave.sav does not hold Stage02 as done.");
+
+            // Back to the main menu, where the game's other tests start.
+            _game.Run(() => ContextManager.Singleton.SwitchToContext(GameSettings.Singleton.GameContextMainMenu, 0f, Color.Black, false, true));
+            Assert.True(_game.WaitUntil(() => ContextManager.Singleton.CurrentContext is MainMenu && !ContextManager.Singleton.Loading));
         }
     }
 }
