@@ -528,7 +528,8 @@ namespace Paris.Game.Actor
                 UpdateClimbOutPosition(deltaTime);
             }
 
-            // If the camera is scrolling, then clear the player collision flag
+            // If the camera is scrolling, then clear the player collision flag (the camera bounds'
+            // collision; the playfield keeps holding the player up)
             BeatEmUpCamera camera = Scene2d.Active.CurrentCamera as BeatEmUpCamera;
             if (camera != null)
             {
@@ -539,11 +540,11 @@ namespace Paris.Game.Actor
                     (Position.Z < 0.0f && BodyComponent.Displacement.Speed.Z < 0.0f)) ||
                     (IsDoingRoomExit))
                 {
-                    BodyComponent.CollisionMask &= (~CollisionFlag.PLAYFIELD);
+                    BodyComponent.CollisionMask &= (~CollisionFlag.CAMERA);
                 }
                 else
                 {
-                    BodyComponent.CollisionMask |= CollisionFlag.PLAYFIELD;
+                    BodyComponent.CollisionMask |= CollisionFlag.CAMERA;
                 }
             }
 
