@@ -3,6 +3,7 @@ using CalteRia.Context;
 using CalteRia.System;
 using Microsoft.Xna.Framework;
 using Paris.Game;
+using Paris.Game.Actor;
 using Paris.Game.Data;
 using Paris.Game.Menu;
 using Paris.Game.System;
@@ -14,7 +15,8 @@ namespace Paris.Tests
 {
     /// <summary>
     /// Survival starts from CharacterSelect: SurvivalInfo.Start picks the dimension, the
-    /// SurvivalContext's manager loads its scene and prepares and starts the first wave.
+    /// SurvivalContext's manager loads its scene, prepares and starts the first wave, and its
+    /// spawn-in cutscene brings the hero in.
     /// </summary>
     [Collection("Game")]
     public class SurvivalTests
@@ -29,7 +31,7 @@ namespace Paris.Tests
         }
 
         [Fact]
-        public void SurvivalStartLoadsTheDimensionAndStartsItsFirstWave()
+        public void SurvivalStartLoadsTheDimensionStartsItsFirstWaveAndLandsTheHeroOnItsFloor()
         {
             // As the main menu leaves it for CharacterSelect: survival mode, a fresh run, a player.
             _game.Run(() =>
@@ -64,6 +66,18 @@ namespace Paris.Tests
             Assert.Equal(dimension, waveDimension);
             // The dimension's scene is the active one, with the wave's camera block in it.
             Assert.NotNull(block);
+
+            // The hero spawns at the spawn portal and hops to the spawn point; when the arena
+            // opens it stands there on the floor, unhurt (not fallen into a hole).
+            Assert.True(_game.WaitUntil(() => ((SurvivalContext)ContextManager.Singleton.CurrentContext).Manager.IsInArena, 30),
+                "The first arena did not open. Output:\n" + _game.Output);
+            var (z, hp, maxHP) = _game.Run(() =>
+            {
+                var hero = (Player)CalteRia.Scene.Scene2d.Active.GetPlayer(PlayerManager.Singleton.NetworkedHostPlayer);
+                return (hero.Position.Z, hero.HP, hero.MaxHP);
+            });
+            Assert.Equal(0f, z);
+            Assert.Equal(maxHP, hp);
 
             _game.Run(() => ContextManager.Singleton.SwitchToContext(GameSettings.Singleton.GameContextMainMenu, 0f, Color.Black));
         }
