@@ -4,6 +4,7 @@ using Microsoft.Xna.Framework;
 
 using Paris;
 using CalteRia.Context;
+using CalteRia.System.AssetPacks;
 using CalteRia.System.Localisation;
 using CalteRia.Audio;
 using CalteRia.Graphics;
@@ -429,6 +430,15 @@ namespace Paris.Game
 			{
 				LocManager.Singleton.SetLanguage(ForceLanguage);
 				ForceLanguage = "";
+			}
+
+			// The start enabled the packs of the language in force before the settings were read:
+			// they follow the loaded languages, as leaving Options makes them.
+			if (AssetPackManager.Enabled)
+			{
+				AssetPackManager.Singleton.DisableActiveLanguagePacks();
+				AssetPackManager.Singleton.EnablePack(AssetPackManager.Singleton.FindPackByLanguage(LocManager.Singleton.LanguageCodeName), AssetPackEnableFlags.Content | AssetPackEnableFlags.Sound);
+				AssetPackManager.Singleton.EnablePack(AssetPackManager.Singleton.FindPackByLanguage(LocManager.Singleton.VoiceOverLanguageName), AssetPackEnableFlags.Voice);
 			}
 
 			// IMPORTANT: After we're done loading settings, LogIn user!
