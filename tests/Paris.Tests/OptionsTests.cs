@@ -36,6 +36,70 @@ namespace Paris.Tests
             return default;
         }
 
+        /// <summary>
+        /// Opens the main menu on its Options screen, the way a language reload reopens it
+        /// (GameInfo.MainMenuSaveState), and returns it once the screen is up.
+        /// </summary>
+        MainMenu OpenOptions()
+        {
+            _game.Run(() =>
+            {
+                // The player that the title screen's press adds, if none has pressed yet.
+                if (PlayerManager.Singleton.LocalHostPlayer == null)
+                    PlayerManager.Singleton.AddPlayer(ParisInputType.Touch, 0, false);
+                GameInfo.Singleton.MainMenuSaveState = (byte)MainMenu.MainMenuStates.Options;
+                ContextManager.Singleton.SwitchToContext(GameSettings.Singleton.GameContextMainMenu, 0f, Color.Black, false, true);
+            });
+            MainMenu menu = null;
+            Assert.True(_game.WaitUntil(() =>
+            {
+                menu = ContextManager.Singleton.CurrentContext as MainMenu;
+                return menu != null && !ContextManager.Singleton.Loading
+                    && Field<global::Paris.System.FSM.FSM>(menu, "_fsm").CurrentState == (int)MainMenu.MainMenuStates.Options && !Field<global::Paris.System.FSM.FSM>(menu, "_fsm").HasChanged;
+            }), "The Options screen did not open. Output:\n" + _game.Output);
+            return menu;
+        }
+
+        /// <summary>
+        /// The language item offers LocManager's languages; moving it on calls Options.LanguageChanged,
+        /// and leaving Options by its touch back button swaps the language packs (MainMenu.Cancel):
+        /// the new language's pack is the one enabled for content, and the menu reloads.
+        /// </summary>
+        [Fact]
+        public void LanguagePickedInOptionsEnablesItsPack()
+        {
+            var menu = OpenOptions();
+            string picked = _game.Run(() =>
+            {
+                var language = (Game.Menu.Control.OptionSelectionItem)Field<SelectionMenuControl>(menu, "_optionsSelection").Items[0];
+                Assert.Equal(LocManager.Singleton.LanguageList.Count, language.Count);
+                language.PressedRight();
+                // The touch back button leaves Options.
+                var back = Field<CalteRia.GameMenu>(menu, "_menu").GetMenuObjectByName("MenusBackButtonTouch") as TouchButtonControl;
+                back.PressCallback(back);
+                return LocManager.Singleton.LanguageCodeName;
+            });
+
+            try
+            {
+                Assert.True(_game.WaitUntil(() => ContextManager.Singleton.CurrentContext is MainMenu m && m != menu && !ContextManager.Singleton.Loading),
+                    "The main menu did not reload. Output:\n" + _game.Output);
+                Assert.Equal(picked, ContentPackLanguage());
+            }
+            finally
+            {
+                // Back to the language the other tests started with.
+                var options = OpenOptions();
+                _game.Run(() =>
+                {
+                    var language = (Game.Menu.Control.OptionSelectionItem)Field<SelectionMenuControl>(options, "_optionsSelection").Items[0];
+                    language.Value = LocManager.Singleton.DefaultLanguage;
+                    language.OptionChangedCallback(language);
+                    options.Cancel();
+                });
+            }
+        }
+
         string ContentPackLanguage() => _game.Run(() =>
             AssetPackManager.Singleton.EnabledPacks.Single(p => (p.Flags & AssetPackEnableFlags.Content) != 0).Pack.Language.ID);
 

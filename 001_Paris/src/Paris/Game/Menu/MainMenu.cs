@@ -1388,7 +1388,9 @@ namespace Paris.Game.Menu
 		private void BackFromOptionsSelected(SelectionItem selection)
 		{
 			if (_fsm.HasChanged) return;
-			_fsm.ChangeState((byte)MainMenuStates.MainMenu);
+			// Leaves as Cancel does (as the pause menu's Options do), so a changed language swaps
+			// its packs.
+			Cancel();
 		}
 
 
