@@ -1,7 +1,6 @@
 // Stand-in for the StoreKit framework of the iOS host. There is no App Store on this machine, so
 // it answers unpaid: payments cannot be made, no product is on sale, nothing is purchased or
-// restored. Only a test's own call (SKPaymentQueue.DeliverPurchaseForTest) makes a purchase go
-// through. The review prompt shows nothing.
+// restored. The review prompt shows nothing.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -159,15 +158,6 @@ namespace StoreKit
             if (removed)
                 foreach (var observer in Observers())
                     observer.RemovedTransactions(this, new[] { transaction });
-        }
-
-        /// <summary>
-        /// For tests only: the store completes a purchase of the product, as if it had been paid,
-        /// and tells the observers. The game never calls this.
-        /// </summary>
-        public static void DeliverPurchaseForTest(string productIdentifier)
-        {
-            defaultQueue.Update(new SKPaymentTransaction(new SKPayment(productIdentifier), SKPaymentTransactionState.Purchased, null));
         }
 
         void Update(SKPaymentTransaction transaction)
