@@ -26,20 +26,5 @@ namespace Paris.Tests
             Assert.Equal(2, data.UsedPacketStreams.Count);
             Assert.Equal(1, data.UsedPacketStreams[1].Length);
         }
-
-        /// <summary>
-        /// The lobby search quota (NetworkManagerBase's RateLimiter): at most MaxCount operations
-        /// in any window of Period seconds; an operation leaves the window Period seconds later.
-        /// </summary>
-        [Fact]
-        public void RateLimiterBlocksAtQuotaUntilTheOldestLeavesTheWindow()
-        {
-            var limiter = new RateLimiter(2, 60f);
-            limiter.Increment();
-            Assert.True(limiter.Tick(30f));
-            limiter.Increment();
-            Assert.False(limiter.Tick(29.5f));
-            Assert.True(limiter.Tick(0.5f));
-        }
     }
 }

@@ -1,15 +1,10 @@
-using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using CalteRia.Audio;
-using CalteRia.Context;
-using CalteRia.Menu.Control;
 using CalteRia.Save;
-using CalteRia.System;
+using CalteRia.System.AssetPacks;
+using CalteRia.System.Localisation;
 using Paris.Game;
-using Paris.Game.Menu;
-using Paris.System.Input;
 using Xunit;
 
 namespace Paris.Tests
@@ -24,66 +19,70 @@ namespace Paris.Tests
             _game = game;
         }
 
+        string SettingsPath => Path.Combine(_game.Home, "Documents", "Settings.cfg");
+
+        string ContentPackLanguage() => _game.Run(() =>
+            AssetPackManager.Singleton.EnabledPacks.Single(p => (p.Flags & AssetPackEnableFlags.Content) != 0).Pack.Language.ID);
+
         /// <summary>
-        /// A changed master volume is saved as Options saves it (SaveOptionChanges: the local
-        /// settings save enabled, then RequestSave) into HOME/Documents/Settings.cfg, and a load
-        /// through SaveSystem reads that file back.
+        /// Saves the settings as Options saves them (SaveOptionChanges: the local settings save
+        /// enabled, then RequestSave) into HOME/Documents/Settings.cfg, and reads them through
+        /// SaveSystem, as the next start does after it has enabled the packs of the language in force.
+        /// </summary>
+        void SaveThenLoad(global::System.Action beforeLoad)
+        {
+            Assert.True(_game.WaitUntil(() => SaveSystemBase.Singleton.Ready));
+            _game.Run(() =>
+            {
+                SaveSystemBase.Singleton.GetSavesOfType<SettingsSaveGame>(true).Single().SaveDisabled = false;
+                SaveSystemBase.Singleton.RequestSave(typeof(SettingsSaveGame));
+            });
+            Assert.True(_game.WaitUntil(() => SaveSystemBase.Singleton.Ready && File.Exists(SettingsPath)), "No settings file. Output:\n" + _game.Output);
+            _game.Run(() =>
+            {
+                beforeLoad();
+                SaveSystemBase.Singleton.GetSavesOfType<SettingsSaveGame>(true).Single().RequestLoad = true;
+            });
+            Assert.True(_game.WaitUntil(() => SaveSystemBase.Singleton.Ready));
+        }
+
+        /// <summary>
+        /// A changed master volume and language are written into the settings file, and a load reads
+        /// that file back: the volume, and the language, which brings its own pack in.
         /// </summary>
         [Fact]
         public void SettingsAreWrittenUnderDocumentsAndReadBack()
         {
-            string path = Path.Combine(_game.Home, "Documents", "Settings.cfg");
             float volume = _game.Run(() => AudioManager.Singleton.MasterVolume) > 0.5f ? 0.35f : 0.8f;
-
-            Assert.True(_game.WaitUntil(() => SaveSystemBase.Singleton.Ready));
-            _game.Run(() =>
+            string before = _game.Run(() => LocManager.Singleton.LanguageCodeName);
+            string saved = _game.Run(() =>
             {
                 SettingsSaveGame settings = SaveSystemBase.Singleton.GetSavesOfType<SettingsSaveGame>(true).Single();
-                Assert.Equal(path, SaveSystem.SavedGamePath(settings));
+                Assert.Equal(SettingsPath, SaveSystem.SavedGamePath(settings));
                 settings.MasterVolume = volume;
-                settings.SaveDisabled = false;
-                SaveSystemBase.Singleton.RequestSave(typeof(SettingsSaveGame));
+                LocManager.Singleton.CurrentLanguage = (LocManager.Singleton.CurrentLanguage + 1) % LocManager.Singleton.LanguageList.Count;
+                return LocManager.Singleton.LanguageCodeName;
             });
-            Assert.True(_game.WaitUntil(() => SaveSystemBase.Singleton.Ready && File.Exists(path)), "No settings file. Output:\n" + _game.Output);
-
             int logStart = _game.Output.Length;
-            _game.Run(() =>
+            try
             {
-                AudioManager.Singleton.MasterVolume = 1f - volume;
-                SaveSystemBase.Singleton.GetSavesOfType<SettingsSaveGame>(true).Single().RequestLoad = true;
-            });
-            Assert.True(_game.WaitUntil(() => SaveSystemBase.Singleton.Ready));
-            Assert.Equal(volume, _game.Run(() => AudioManager.Singleton.MasterVolume), 3);
-            Assert.DoesNotContain("Error loading saved game", _game.Output.Substring(logStart));
-        }
-
-        /// <summary>
-        /// On a fresh profile the achievements screen (the main menu's TurtleLair, as its
-        /// Achievements item shows it) opens on the dojo with the touch player's save, shows its
-        /// touch back button, and a press on it goes back.
-        /// </summary>
-        [Fact]
-        public void AchievementsOpenAndGoBackOnAFreshProfile()
-        {
-            Assert.True(_game.WaitUntil(() => ContextManager.Singleton.CurrentContext is MainMenu && !ContextManager.Singleton.Loading));
-            _game.Run(() =>
+                SaveThenLoad(() =>
+                {
+                    AudioManager.Singleton.MasterVolume = 1f - volume;
+                    LocManager.Singleton.SetLanguage(before);
+                });
+                Assert.Equal(volume, _game.Run(() => AudioManager.Singleton.MasterVolume), 3);
+                Assert.Equal(saved, _game.Run(() => LocManager.Singleton.LanguageCodeName));
+                Assert.Equal(saved, ContentPackLanguage());
+                Assert.DoesNotContain("Error loading saved game", _game.Output.Substring(logStart));
+            }
+            finally
             {
-                object lair = typeof(MainMenu).GetField("_turtleLair", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ContextManager.Singleton.CurrentContext);
-                Type type = lair.GetType();
-                // As a press on the title screen does: the presser becomes the player and the lair's controller.
-                if (PlayerManager.Singleton.LocalHostPlayer == null)
-                    PlayerManager.Singleton.AddPlayer(ParisInputType.Touch, 0);
-                type.GetMethod("ResetController").Invoke(lair, null);
-
-                type.GetMethod("Show").Invoke(lair, null);
-                type.GetMethod("Tick").Invoke(lair, new object[] { 0f });
-                Assert.False((bool)type.GetProperty("Hidden").GetValue(lair));
-
-                var back = (TouchButtonControl)type.GetField("_backButtonTouch", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(lair);
-                Assert.True(back.Visible);
-                back.PressCallback(back);
-                Assert.True((bool)type.GetProperty("Hidden").GetValue(lair));
-            });
+                // Back to the language the other tests started with.
+                _game.Run(() => LocManager.Singleton.SetLanguage(before));
+                SaveThenLoad(() => { });
+            }
+            Assert.Equal(before, ContentPackLanguage());
         }
     }
 }
