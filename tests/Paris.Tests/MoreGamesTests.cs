@@ -43,7 +43,7 @@ namespace Paris.Tests
             Assert.True(_game.WaitUntil(() =>
             {
                 if (ContextManager.Singleton.Loading || ContextManager.Singleton.CurrentContext is not MainMenu menu
-                    || ((FSM)fsm.GetValue(menu)).CurrentState != (int)MainMenu.MainMenuStates.MainMenu)
+                    || ((FSM)fsm.GetValue(menu)).CurrentState != (int)MainMenu.MainMenuStates.MainMenu || menu.DisableInput)
                     return false;
                 var gameMenu = (CalteRia.GameMenu)typeof(MenuBase).GetField("_menu", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(menu);
                 zone = gameMenu.GetMenuObjectByName("MoreGamesButton").GetSelectionZone();
