@@ -20,8 +20,8 @@ using System.ComponentModel.Design;
 namespace Paris.Game.Actor
 {
 	/// <summary>
-	/// Carried by AttackSequenceEnded. Both fields must be set, or the challenge ignores the
-	/// message.
+	/// Carried by CharacterDead, sent for an enemy's fatal hit. Both fields must be set, or the
+	/// challenge ignores the message.
 	/// </summary>
 	public class ChallengeAttackMessageExtraInfo : MessageExtraInfo
 	{
@@ -337,7 +337,7 @@ namespace Paris.Game.Actor
 					}
                     break;
 
-                case (int)global::Paris.GameMessageType.CharacterAttacked:
+                case (int)global::Paris.GameMessageType.CharacterDead:
 					ChallengeAttackMessageExtraInfo attackExtraInfo = (ChallengeAttackMessageExtraInfo)param;
 					var victim = attackExtraInfo.Victim as Character;
 					var attack = attackExtraInfo.Attack;
@@ -374,9 +374,9 @@ namespace Paris.Game.Actor
 					}
 					break;
 
-				case (int)global::Paris.GameMessageType.CharacterDead:
+				case (int)global::Paris.Game.GameNetworkMessageType.LevelCompleted:
 					// Level-long challenges and the two fail-on-zero counters complete only here,
-					// when the boss falls without a failure.
+					// when the level is completed without a failure.
 					if (!Failed)
 					{
 						var type = Type;
