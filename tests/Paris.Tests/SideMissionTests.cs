@@ -56,7 +56,7 @@ namespace Paris.Tests
 
             // The map first shows the mission as redeemable (and drops it from that list).
             Assert.True(_game.WaitUntil(() => Scene2d.Active?.HUD is WorldMap && !ContextManager.Singleton.Loading && save.RedeemableSideMissionsToReveal.Count == 0, 60),
-                "The world map did not open. Output:\n" + _game.Output);
+                "The world map did not open.");
 
             var (waypoint, scoreBefore) = _game.Run(() =>
             {
