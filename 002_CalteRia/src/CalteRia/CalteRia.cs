@@ -19,6 +19,9 @@ namespace CalteRia
 
         public CalteRia()
         {
+            // The main thread names its type as the loading and save threads do, before any of
+            // them starts, so Threading records it as the UI thread its checks compare with.
+            Microsoft.Xna.Framework.Threading.SetThreadType(Microsoft.Xna.Framework.Threading.Type.Main);
         }
 
         protected override void Initialize()

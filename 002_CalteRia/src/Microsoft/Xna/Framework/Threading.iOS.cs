@@ -17,9 +17,8 @@ namespace Microsoft.Xna.Framework
         public static EAGLContext BackgroundContext;
 
         /// <summary>
-        /// The static constructor records whichever thread first touches Threading. It must be
-        /// first used on the main thread, or every UI-thread check will compare against the wrong
-        /// ID.
+        /// The static constructor records whichever thread first touches Threading: the main
+        /// thread, which the CalteRia constructor sets to Type.Main before any other thread starts.
         /// </summary>
         static Threading()
         {
