@@ -28,13 +28,15 @@ namespace Paris.Tests
     {
         readonly ConcurrentQueue<Action> _queued = new ConcurrentQueue<Action>();
         readonly StringWriter _output = new StringWriter();
+        // Console's writer: it locks itself while it writes, so Output reads under the same lock.
+        readonly TextWriter _console;
         readonly Thread _thread;
         Exception _mainError;
 
         public MethodInfo Main { get; }
         public bool EntryReached { get; }
         public string Home { get; }
-        public string Output { get { lock (_output) return _output.ToString(); } }
+        public string Output { get { lock (_console) return _output.ToString(); } }
 
         public GameFixture()
         {
@@ -42,7 +44,8 @@ namespace Paris.Tests
             Environment.SetEnvironmentVariable("HOME", Home);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", null);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
-            Console.SetOut(TextWriter.Synchronized(_output));
+            _console = TextWriter.Synchronized(_output);
+            Console.SetOut(_console);
 
             Main = typeof(global::Paris.Paris).Assembly.EntryPoint;
             _thread = new Thread(() =>
@@ -87,7 +90,8 @@ namespace Paris.Tests
         /// <summary>Runs the function on the game's thread before its next tick and returns its result.</summary>
         public T Run<T>(Func<T> function, int timeoutSeconds = 30)
         {
-            Assert.True(EntryReached, "The game did not start. Output:\n" + Output + _mainError);
+            if (!EntryReached)
+                Assert.Fail("The game did not start. Output:\n" + Output + _mainError);
             T result = default;
             Exception error = null;
             using (var done = new ManualResetEventSlim())
@@ -98,7 +102,8 @@ namespace Paris.Tests
                     catch (Exception e) { error = e; }
                     finally { done.Set(); }
                 });
-                Assert.True(done.Wait(TimeSpan.FromSeconds(timeoutSeconds)), "The game did not tick. Output:\n" + Output + _mainError);
+                if (!done.Wait(TimeSpan.FromSeconds(timeoutSeconds)))
+                    Assert.Fail("The game did not tick. Output:\n" + Output + _mainError);
             }
             if (error != null)
                 throw new Exception("On the game's thread: " + error.Message, error);

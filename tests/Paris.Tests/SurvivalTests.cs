@@ -55,14 +55,15 @@ namespace Paris.Tests
                                               survival.Manager.CurrentWave != null, 60),
                 "The survival run did not start its first wave. Output:\n" + _game.Output);
 
-            var (dimension, wave, waveDimension, block) = _game.Run(() =>
+            var (dimension, waveType, waveDimension, block) = _game.Run(() =>
             {
                 var manager = ((SurvivalContext)ContextManager.Singleton.CurrentContext).Manager;
-                return (GameInfo.Singleton.SurvivalInfo.CurrentDimension.Name, manager.CurrentWave.ScenePath, manager.CurrentWave.DimensionID,
+                return (GameInfo.Singleton.SurvivalInfo.CurrentDimension.Name, manager.CurrentWave.WaveType, manager.CurrentWave.DimensionID,
                     CalteRia.Scene.Scene2d.Active.GetGameObject2dByName(manager.CurrentWave.NamePrefix + "Block") as CameraBlockTrigger);
             });
             Assert.Equal("Sewers", dimension);
-            Assert.Equal(@"2d\Level\Scene2d\Survival\Sewers_Waves\Wave01", wave);
+            // The first wave is drawn among the dimension's moderate ones.
+            Assert.Equal(SurvivalWaveType.ModerateBattle, waveType);
             Assert.Equal(dimension, waveDimension);
             // The dimension's scene is the active one, with the wave's camera block in it.
             Assert.NotNull(block);
