@@ -1,6 +1,5 @@
 using System.Reflection;
 using CalteRia.Context;
-using CalteRia.Graphics;
 using CalteRia.Menu;
 using CalteRia.Menu.Control;
 using CalteRia.Scene;
@@ -11,8 +10,6 @@ using Paris.Game.Actor;
 using Paris.Game.Data;
 using Paris.Game.Menu;
 using Paris.Game.System;
-using Paris.System.Input;
-using UIKit;
 using Xunit;
 
 namespace Paris.Tests
@@ -37,32 +34,19 @@ namespace Paris.Tests
         /// <summary>A finger taps the middle of the character select's touch button of that name.</summary>
         void TapButton(Context characterSelect, string name)
         {
-            _game.Run(() =>
+            var zone = _game.Run(() =>
             {
                 var button = (TouchButtonControl)((CalteRia.GameMenu)MenuField.GetValue(characterSelect)).GetMenuObjectByName(name);
                 Assert.True(button.Visible, name + " is not shown.");
-                var renderer = Renderer.Singleton;
-                var onScreen = button.GetSelectionZone().Center.ToVector2() * renderer.TotalScale + new Vector2(renderer.RenderArea.X, renderer.RenderArea.Y);
-                TouchScreen.Touch(UITouchPhase.Began, onScreen);
-                TouchScreen.Touch(UITouchPhase.Ended, onScreen);
+                return button.GetSelectionZone();
             });
+            _game.Tap(zone.Center.ToVector2());
         }
 
         [Fact]
         public void HeroCycledToByTapsSpawnsInTheFirstStageAsItsOwnClass()
         {
-            Context old = _game.Run(() =>
-            {
-                // As the title screen does: one local touch player, story mode.
-                PlayerManager.Singleton.RemoveAllPlayers();
-                PlayerManager.Singleton.AddPlayer(ParisInputType.Touch, 0, false);
-                GameInfo.Singleton.GameMode = GameMode.Story;
-                Context current = ContextManager.Singleton.CurrentContext;
-                ContextManager.Singleton.SwitchToContext(GameSettings.Singleton.GameContextCharacterSelect, 0f, Color.Black);
-                return current;
-            });
-            Assert.True(_game.WaitUntil(() => ContextManager.Singleton.CurrentContext is CharacterSelect && ContextManager.Singleton.CurrentContext != old && !ContextManager.Singleton.Loading, 60),
-                "Character select was not reached. Output:\n" + _game.Output);
+            _game.EnterStoryCharacterSelect();
             var select = _game.Run(() => ContextManager.Singleton.CurrentContext);
             var host = _game.Run(() =>
             {

@@ -4,8 +4,15 @@ using System.IO;
 using System.Reflection;
 using System.Threading;
 using CalteRia.Context;
+using CalteRia.Graphics;
+using CalteRia.System;
 using CalteRia.System.Helper;
+using Microsoft.Xna.Framework;
+using Paris.Game;
 using Paris.Game.Data;
+using Paris.Game.Menu;
+using Paris.System.Input;
+using UIKit;
 using Xunit;
 
 namespace Paris.Tests
@@ -123,6 +130,34 @@ namespace Paris.Tests
                 Thread.Sleep(20);
             }
             return false;
+        }
+
+        /// <summary>A finger taps the screen where the game draws the point (game coordinates).</summary>
+        public void Tap(Vector2 point)
+        {
+            Run(() =>
+            {
+                var renderer = Renderer.Singleton;
+                var onScreen = point * renderer.TotalScale + new Vector2(renderer.RenderArea.X, renderer.RenderArea.Y);
+                TouchScreen.Touch(UITouchPhase.Began, onScreen);
+                TouchScreen.Touch(UITouchPhase.Ended, onScreen);
+            });
+        }
+
+        /// <summary>Opens story's character select as the title screen leaves it: one local touch player, story mode.</summary>
+        public void EnterStoryCharacterSelect()
+        {
+            Context old = Run(() =>
+            {
+                PlayerManager.Singleton.RemoveAllPlayers();
+                PlayerManager.Singleton.AddPlayer(ParisInputType.Touch, 0, false);
+                GameInfo.Singleton.GameMode = GameMode.Story;
+                Context current = ContextManager.Singleton.CurrentContext;
+                ContextManager.Singleton.SwitchToContext(GameSettings.Singleton.GameContextCharacterSelect, 0f, Color.Black);
+                return current;
+            });
+            Assert.True(WaitUntil(() => ContextManager.Singleton.CurrentContext is CharacterSelect && ContextManager.Singleton.CurrentContext != old && !ContextManager.Singleton.Loading, 60),
+                "Character select was not reached. Output:\n" + Output);
         }
 
         public void Dispose()

@@ -1,7 +1,6 @@
 using System.Reflection;
 using CalteRia.Context;
 using CalteRia.Data;
-using CalteRia.Graphics;
 using CalteRia.Menu;
 using Foundation;
 using Microsoft.Xna.Framework;
@@ -9,7 +8,6 @@ using Paris.Game;
 using Paris.Game.Data;
 using Paris.Game.Menu;
 using Paris.System.FSM;
-using UIKit;
 using Xunit;
 
 namespace Paris.Tests
@@ -51,13 +49,7 @@ namespace Paris.Tests
             }), "More Games is not shown on the main menu. Output:\n" + _game.Output);
             Assert.True(new Rectangle(Point.Zero, EngineSettings.Singleton.GameResolution.ToPoint()).Contains(zone), "More Games is off the screen: " + zone);
 
-            _game.Run(() =>
-            {
-                var renderer = Renderer.Singleton;
-                var onScreen = zone.Center.ToVector2() * renderer.TotalScale + new Vector2(renderer.RenderArea.X, renderer.RenderArea.Y);
-                TouchScreen.Touch(UITouchPhase.Began, onScreen);
-                TouchScreen.Touch(UITouchPhase.Ended, onScreen);
-            });
+            _game.Tap(zone.Center.ToVector2());
             Assert.True(_game.WaitUntil(() => NSUserDefaults.StandardUserDefaults.StringForKey("more_games_last_open") != null, 30),
                 "A tap on More Games did not open it. Output:\n" + _game.Output);
         }

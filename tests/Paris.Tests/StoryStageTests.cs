@@ -8,7 +8,6 @@ using Paris.Game.Actor;
 using Paris.Game.Data;
 using Paris.Game.Menu;
 using Paris.Game.System;
-using Paris.System.Input;
 using Xunit;
 
 namespace Paris.Tests
@@ -30,18 +29,7 @@ namespace Paris.Tests
         [Fact]
         public void LaunchGameFromCharacterSelectSpawnsTheHeroInTheFirstStage()
         {
-            Context old = _game.Run(() =>
-            {
-                // As the title screen does: one local touch player, story mode.
-                PlayerManager.Singleton.RemoveAllPlayers();
-                PlayerManager.Singleton.AddPlayer(ParisInputType.Touch, 0, false);
-                GameInfo.Singleton.GameMode = GameMode.Story;
-                Context current = ContextManager.Singleton.CurrentContext;
-                ContextManager.Singleton.SwitchToContext(GameSettings.Singleton.GameContextCharacterSelect, 0f, Color.Black);
-                return current;
-            });
-            Assert.True(_game.WaitUntil(() => ContextManager.Singleton.CurrentContext is CharacterSelect && ContextManager.Singleton.CurrentContext != old && !ContextManager.Singleton.Loading, 60),
-                "Character select was not reached. Output:\n" + _game.Output);
+            _game.EnterStoryCharacterSelect();
 
             var host = _game.Run(() =>
             {

@@ -1,14 +1,12 @@
 using System.Reflection;
 using CalteRia.Data;
 using CalteRia.Context;
-using CalteRia.Graphics;
 using CalteRia.Menu;
 using CalteRia.Menu.Control;
 using Microsoft.Xna.Framework;
 using Paris.Game.Data;
 using Paris.Game.Menu;
 using Paris.System.FSM;
-using UIKit;
 using Xunit;
 
 namespace Paris.Tests
@@ -37,18 +35,6 @@ namespace Paris.Tests
             return (MainMenu.MainMenuStates)((FSM)FsmField.GetValue(context)).CurrentState;
         }
 
-        /// <summary>A finger taps the screen where the game draws the point (game coordinates).</summary>
-        void Tap(Vector2 point)
-        {
-            _game.Run(() =>
-            {
-                var renderer = Renderer.Singleton;
-                var onScreen = point * renderer.TotalScale + new Vector2(renderer.RenderArea.X, renderer.RenderArea.Y);
-                TouchScreen.Touch(UITouchPhase.Began, onScreen);
-                TouchScreen.Touch(UITouchPhase.Ended, onScreen);
-            });
-        }
-
         [Fact]
         public void TapOnTitleScreenBringsMainMenuToItsSelectionAndTapOnStoryOpensIt()
         {
@@ -59,7 +45,7 @@ namespace Paris.Tests
                 "The main menu's title screen was not reached. Output:\n" + _game.Output);
             var menu = _game.Run(() => ContextManager.Singleton.CurrentContext);
 
-            Tap(EngineSettings.Singleton.GameResolution / 2);
+            _game.Tap(EngineSettings.Singleton.GameResolution / 2);
             Assert.True(_game.WaitUntil(() => State(menu) == MainMenu.MainMenuStates.MainMenu, 30), "A tap left the title screen elsewhere than the selection: " + _game.Run(() => State(menu)));
 
             var story = _game.Run(() =>
@@ -69,7 +55,7 @@ namespace Paris.Tests
             });
             // Where a finger can touch it: on the screen.
             Assert.True(new Rectangle(Point.Zero, EngineSettings.Singleton.GameResolution.ToPoint()).Contains(story), "Story is off the screen: " + story);
-            Tap(story.Center.ToVector2());
+            _game.Tap(story.Center.ToVector2());
             Assert.True(_game.WaitUntil(() => State(menu) == MainMenu.MainMenuStates.StartGame, 30), "A tap on Story did not open it: " + _game.Run(() => State(menu)));
         }
     }
