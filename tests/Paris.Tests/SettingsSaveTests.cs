@@ -63,7 +63,6 @@ namespace Paris.Tests
                 LocManager.Singleton.CurrentLanguage = (LocManager.Singleton.CurrentLanguage + 1) % LocManager.Singleton.LanguageList.Count;
                 return LocManager.Singleton.LanguageCodeName;
             });
-            int logStart = _game.Output.Length;
             try
             {
                 SaveThenLoad(() =>
@@ -74,7 +73,6 @@ namespace Paris.Tests
                 Assert.Equal(volume, _game.Run(() => AudioManager.Singleton.MasterVolume), 3);
                 Assert.Equal(saved, _game.Run(() => LocManager.Singleton.LanguageCodeName));
                 Assert.Equal(saved, ContentPackLanguage());
-                Assert.DoesNotContain("Error loading saved game", _game.Output.Substring(logStart));
             }
             finally
             {

@@ -1,5 +1,7 @@
 using System.Reflection;
 using CalteRia.Context;
+using CalteRia.Menu;
+using CalteRia.Menu.Control;
 using CalteRia.Scene;
 using CalteRia.System;
 using Microsoft.Xna.Framework;
@@ -7,18 +9,24 @@ using Paris.Game;
 using Paris.Game.Actor;
 using Paris.Game.Data;
 using Paris.Game.Menu;
+using Paris.Game.Menu.Control;
 using Paris.Game.System;
 using Xunit;
 
 namespace Paris.Tests
 {
     /// <summary>
-    /// Story: character select launches the first stage (GameSettings.FirstStageName, through the
-    /// StoryIntro cutscene) and the chosen hero spawns in it.
+    /// Story's character select by touch: its Accept button stays hidden while the intro runs;
+    /// then the Next button moves the host's panel from Leo to the hero after him, three Accept
+    /// taps pick, ready and launch it, and the first stage (GameSettings.FirstStageName, through
+    /// the StoryIntro cutscene) spawns that hero through its own class.
     /// </summary>
     [Collection("Game")]
     public class StoryStageTests
     {
+        static readonly FieldInfo MenuField = typeof(MenuBase).GetField("_menu", BindingFlags.Instance | BindingFlags.NonPublic);
+        static readonly FieldInfo ContainerField = typeof(CharacterSelect).GetField("_charContainer", BindingFlags.Instance | BindingFlags.NonPublic);
+
         readonly GameFixture _game;
 
         public StoryStageTests(GameFixture game)
@@ -26,26 +34,63 @@ namespace Paris.Tests
             _game = game;
         }
 
+        static TouchButtonControl Button(CharacterSelect select, string name) =>
+            (TouchButtonControl)((CalteRia.GameMenu)MenuField.GetValue(select)).GetMenuObjectByName(name);
+
+        /// <summary>A finger taps the middle of the character select's touch button of that name.</summary>
+        void TapButton(CharacterSelect select, string name)
+        {
+            var zone = _game.Run(() =>
+            {
+                Assert.True(Button(select, name).Visible, name + " is not shown.");
+                return Button(select, name).GetSelectionZone();
+            });
+            _game.Tap(zone.Center.ToVector2());
+        }
+
         [Fact]
-        public void LaunchGameFromCharacterSelectSpawnsTheHeroInTheFirstStage()
+        public void HeroPickedByTapsSpawnsAsItsClassInTheFirstStage()
         {
             _game.EnterStoryCharacterSelect();
-
+            var select = _game.Run(() => (CharacterSelect)ContextManager.Singleton.CurrentContext);
             var host = _game.Run(() =>
             {
+                // A new story, as New Game leaves the save, so that Start opens the first stage.
                 var player = (GamePlayerInfo)PlayerManager.Singleton.LocalHostPlayer;
-                player.SelectedCharacter = (byte)CharacterManager.Singleton.Characters.FindIndex(c => c.InternalName == "Leo");
-                typeof(CharacterSelect).GetMethod("LaunchGame", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(ContextManager.Singleton.CurrentContext, null);
+                ((SaveGame)player.Save).ResetStory();
                 return player;
             });
+            CharacterSelectionPanel Panel() => ((CharacterSelectionContainer)ContainerField.GetValue(select)).Panels[host.PlayerID];
+            string Hero(int index) => CharacterManager.Singleton.Characters[index].InternalName;
+
+            // Until the intro ends (input disabled) Accept is hidden; then the panel selects a hero, Leo first.
+            bool acceptInIntro = false;
+            Assert.True(_game.WaitUntil(() =>
+            {
+                acceptInIntro |= select.DisableInput && Button(select, "AcceptButtonTouch").Visible;
+                return !select.DisableInput && Panel().IsSelectingCharacter;
+            }, 30), "Character select's intro never ended.");
+            Assert.False(acceptInIntro, "Accept was shown during the intro.");
+            Assert.Equal("Leo", _game.Run(() => Hero(Panel().CurrentSelection)));
+
+            TapButton(select, "ChangeCharacterArrowRight");
+            Assert.True(_game.WaitUntil(() => Hero(Panel().CurrentSelection) != "Leo", 10), "Next did not move the selection.");
+            Assert.Equal("Raphael", _game.Run(() => Hero(Panel().CurrentSelection)));
+            TapButton(select, "AcceptButtonTouch");
+            Assert.True(_game.WaitUntil(() => Panel().IsSelectingPalette, 10), "Accept did not pick the hero.");
+            TapButton(select, "AcceptButtonTouch");
+            Assert.True(_game.WaitUntil(() => Panel().IsReady, 10), "Accept did not ready the hero.");
+            TapButton(select, "AcceptButtonTouch");
 
             Assert.True(_game.WaitUntil(() => ContextManager.Singleton.CurrentContext is Stage && !ContextManager.Singleton.Loading && Scene2d.Active?.GetPlayer(host) != null, 90),
-                "The hero did not spawn in the first stage: " + _game.Run(() => ContextManager.Singleton.CurrentContext) + ". Output:\n" + _game.Output);
+                "No hero spawned in the first stage: " + _game.Run(() => ContextManager.Singleton.CurrentContext) + ". Output:\n" + _game.Output);
             _game.Run(() =>
             {
-                var stage = (Stage)ContextManager.Singleton.CurrentContext;
-                Assert.Equal(GameSettings.Singleton.FirstStageName, stage.Data.Name);
-                Assert.IsType<Leonardo>(Scene2d.Active.GetPlayer(host));
+                Assert.Equal(GameSettings.Singleton.FirstStageName, ((Stage)ContextManager.Singleton.CurrentContext).Data.Name);
+                var hero = (Player)Scene2d.Active.GetPlayer(host);
+                Assert.Equal("Raphael", Hero(host.SelectedCharacter));
+                Assert.IsType<Raphael>(hero);
+                Assert.Equal("Raphael", hero.CharacterInfo.InternalName);
             });
 
             // Back to the main menu, where the game's other tests start.

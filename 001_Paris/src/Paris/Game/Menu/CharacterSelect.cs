@@ -618,9 +618,9 @@ public class CharacterSelect : MultiplayerMenuBase
         
         _backButton.Interactable = !GameContextManager.Singleton.MultiDash.HasFocus && !GameContextManager.Singleton.BuyIAPMenu.IsShowing;
 
-        // Controller may be null here. Touch buttons show only for touch input with no overlay
-        // open.
-        var showButtons = Controller != null && Controller.GetControllerType() == ParisInputType.Touch && 
+        // Controller may be null here. Touch buttons show only once the intro is done (as
+        // UpdateIntro shows them), for touch input with no overlay open.
+        var showButtons = _currentIntroState == IntroAnimStates.Done && Controller != null && Controller.GetControllerType() == ParisInputType.Touch && 
                           !GameContextManager.Singleton.MultiDash.HasFocus && !GameContextManager.Singleton.BuyIAPMenu.IsShowing;
         _acceptButton.Visible = showButtons;
         _backButton.Visible = showButtons;

@@ -56,7 +56,7 @@ namespace Paris.Game.Menu
 
                 foreach (HeroInfo hero in save.Heroes)
                 {
-                    // Only heroes waiting in Saved become Unlocked; heroes in any other state are
+                    // Only heroes in JustUnlocked become Unlocked; heroes in any other state are
                     // left alone, so running Reset again changes nothing.
                     if (hero.Lockstate == LockState.JustUnlocked)
                     {
