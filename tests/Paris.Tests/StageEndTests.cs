@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Threading;
 using CalteRia.Context;
 using CalteRia.Save;
 using CalteRia.Scene;
@@ -19,7 +20,8 @@ namespace Paris.Tests
     /// <summary>
     /// A story stage ends the way the program ends one: its enemies and then its boss are defeated,
     /// the boss's outro leads to the completion screen, and the stage is saved as done in
-    /// HOME/Documents/GameSave.sav (read back through SaveSystem).
+    /// HOME/Documents/GameSave.sav (read back through SaveSystem). Started from its waypoint on the
+    /// world map, the stage is where the map places the van after it.
     /// </summary>
     [Collection("Game")]
     public class StageEndTests
@@ -35,7 +37,7 @@ namespace Paris.Tests
             Scene2d.Active?.GetGameObjectsOfType<Enemy>().Cast<Enemy>().Where(e => e.Active && !e.IsDead).ToArray() ?? new Enemy[0];
 
         [Fact]
-        public void DefeatedBossEndsTheStageWithItsCompletionScreenAndSavesItAsDone()
+        public void DefeatedBossEndsTheStageWithItsCompletionScreenSavesItAsDoneAndTheMapPlacesTheVanAtIt()
         {
             string path = Path.Combine(_game.Home, "Documents", "GameSave.sav");
             Assert.True(_game.WaitUntil(() => SaveSystemBase.Singleton.Ready));
@@ -48,8 +50,12 @@ namespace Paris.Tests
                 player.SelectedCharacter = 0;
                 player.StartedGame = true;
                 GameInfo.Singleton.GameMode = GameMode.Story;
-                StageList.Singleton.SwitchToStage(StageList.Singleton.GetStageDataByName("Stage02"));
+                // Stage01 done, so the map opens Level02, whose waypoint starts Stage02 as the map's start button does.
+                ((SaveGame)player.Save).GetOrCreateLevelInfo("Stage01").CompletionCount = 1;
+                ContextManager.Singleton.SwitchToContext(GameSettings.Singleton.GameContextWorldMap, 0f, Color.Black, false, true);
             });
+            Assert.True(_game.WaitUntil(() => Scene2d.Active?.HUD is WorldMap && !ContextManager.Singleton.Loading, 60), "The world map did not open.");
+            _game.Run(() => ((WorldMapWaypoint)Scene2d.Active.GetGameObject2dByName("Level02")).Interact((WorldMap)Scene2d.Active.HUD));
             Assert.True(_game.WaitUntil(() => ContextManager.Singleton.CurrentContext is Stage && !ContextManager.Singleton.Loading && ActiveEnemies().Length > 0),
                 "The stage did not start with its enemies. Output:\n" + _game.Output);
 
@@ -78,6 +84,15 @@ namespace Paris.Tests
             });
             Assert.True(_game.WaitUntil(() => SaveSystemBase.Singleton.Ready && !save.RequestLoad));
             Assert.True(_game.Run(() => save.IsLevelCompleted("Stage02")), "GameSave.sav does not hold Stage02 as done.");
+
+            // A tap moves on to the world map, which places the van at the stage last played.
+            for (int i = 0; i < 20 && !_game.Run(() => Scene2d.Active?.HUD is WorldMap); i++)
+            {
+                _game.Tap(new Vector2(240, 135));
+                Thread.Sleep(500);
+            }
+            Assert.True(_game.WaitUntil(() => Scene2d.Active?.HUD is WorldMap && !ContextManager.Singleton.Loading, 60), "The world map did not open.");
+            Assert.Equal("Level02", _game.Run(() => ((WorldMapVehicle)Scene2d.Active.GetGameObject2dByName("Vehicle")).CurrentWaypoint?.Name));
 
             // Back to the main menu, where the game's other tests start.
             _game.Run(() => ContextManager.Singleton.SwitchToContext(GameSettings.Singleton.GameContextMainMenu, 0f, Color.Black, false, true));

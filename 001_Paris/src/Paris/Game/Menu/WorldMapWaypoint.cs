@@ -398,6 +398,8 @@ namespace Paris.Game.Menu
                     && save != null)
                 {
                     save.LastVisitedWaypoint = Id;
+                    // The map places the vehicle at LastStagePlayed (WorldMap.SetupVehicle).
+                    if (this is WorldMapLevelWaypoint level) save.LastStagePlayed = level.StageName;
                     save.SaveDisabled = false;                       // Make sure the save is enabled.
                     save.RequestSave = true;
                 }
