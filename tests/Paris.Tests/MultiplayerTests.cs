@@ -10,6 +10,7 @@ using Microsoft.Xna.Framework;
 using Paris.Game;
 using Paris.Game.Data;
 using Paris.Game.Menu;
+using Paris.Game.System;
 using Paris.System.Input;
 using Xunit;
 
@@ -37,7 +38,7 @@ namespace Paris.Tests
 
         static int State(MultiplayerDash dash) => ((global::Paris.System.FSM.FSM)FsmField.GetValue(dash)).CurrentState;
 
-        static T Control<T>(MultiplayerDash dash, string name) where T : MenuObject => (T)((GameMenu)MenuField.GetValue(dash)).GetMenuObjectByName(name);
+        static T Control<T>(MenuBase menu, string name) where T : MenuObject => (T)((GameMenu)MenuField.GetValue(menu)).GetMenuObjectByName(name);
 
         /// <summary>As a tap on a list's item does: the item is selected, then its callback runs.</summary>
         static void Tap(SelectionMenuControl list, int index)
@@ -106,6 +107,52 @@ namespace Paris.Tests
                         NetworkManagerBase.Singleton.Disconnect(false);
                     dash.DisableGameCreation = true;
                 });
+            }
+        }
+
+        /// <summary>
+        /// Character select's dash hosts a public lobby and closes; Accept, tapped, starts the game,
+        /// and its loads (StoryIntro, then the first stage) end, every player being on the host's
+        /// channel.
+        /// </summary>
+        [Fact]
+        public void GameStartedWhileHostingALobbyLoadsTheFirstStage()
+        {
+            _game.EnterStoryCharacterSelect();
+            var select = _game.Run(() => (MenuBase)ContextManager.Singleton.CurrentContext);
+            var dash = _game.Run(() => GameContextManager.Singleton.MultiDash);
+            try
+            {
+                _game.Run(() => ((SaveGame)PlayerManager.Singleton.LocalHostPlayer.Save).ResetStory());
+                _game.Run(() => Press(Control<TouchButtonControl>(dash, "OnlineStateButtonTouch")));
+                Assert.True(_game.WaitUntil(() => State(dash) == Main && NetworkManagerBase.Singleton.IsLoggedIn));
+                _game.Run(() => Tap(Control<SelectionMenuControl>(dash, "MainMenu"), 0));
+                Assert.True(_game.WaitUntil(() => State(dash) == SelectMode));
+                _game.Run(() => Tap(Control<SelectionMenuControl>(dash, "LobbyMode"), 0));
+                Assert.True(_game.WaitUntil(() => State(dash) == Online && NetworkManagerBase.Singleton.IsHost));
+                _game.Run(() => Press(Control<TouchButtonControl>(dash, "BackButtonTouch")));
+                Assert.True(_game.WaitUntil(() => State(dash) == Hidden));
+
+                var accept = _game.Run(() => Control<TouchButtonControl>(select, "AcceptButtonTouch").GetSelectionZone().Center.ToVector2());
+                for (int i = 0; i < 6 && _game.Run(() => ContextManager.Singleton.CurrentContext == select); i++)
+                {
+                    _game.Tap(accept);
+                    _game.WaitUntil(() => ContextManager.Singleton.CurrentContext != select, 2);
+                }
+                Assert.True(_game.WaitUntil(() => ContextManager.Singleton.CurrentContext is Stage stage && !ContextManager.Singleton.Loading
+                    && stage.Data.Name == GameSettings.Singleton.FirstStageName, 90),
+                    "The first stage did not load. Output:\n" + _game.Output);
+                Assert.True(_game.Run(() => NetworkManagerBase.Singleton.IsHost));
+            }
+            finally
+            {
+                _game.Run(() =>
+                {
+                    if (NetworkManagerBase.Singleton.IsConnected)
+                        NetworkManagerBase.Singleton.Disconnect(false);
+                    ContextManager.Singleton.SwitchToContext(GameSettings.Singleton.GameContextMainMenu, 0f, Color.Black);
+                });
+                Assert.True(_game.WaitUntil(() => ContextManager.Singleton.CurrentContext is MainMenu && !ContextManager.Singleton.Loading, 60));
             }
         }
     }

@@ -102,7 +102,17 @@ namespace CalteRia.System.Networking
 
         public bool UsingNetworkRelay { get; set; }
 
-        public byte Channel { get; set; } = NetworkManagerBase.INVALID_CHANNEL;
+        private byte _channel = NetworkManagerBase.INVALID_CHANNEL;
+
+        /// <summary>
+        /// A local user is on the manager's own channel (SetChannel); a remote one on the channel
+        /// its lobby member attribute gives.
+        /// </summary>
+        public byte Channel
+        {
+            get { return IsLocal ? NetworkManagerBase.Singleton.Channel : _channel; }
+            set { _channel = value; }
+        }
 
         /// <summary>
         /// Seconds since the last packet from this user.
