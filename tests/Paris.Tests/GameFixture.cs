@@ -5,12 +5,15 @@ using System.Reflection;
 using System.Threading;
 using CalteRia.Context;
 using CalteRia.Graphics;
+using CalteRia.Menu;
+using CalteRia.Menu.Control;
 using CalteRia.System;
 using CalteRia.System.Helper;
 using Microsoft.Xna.Framework;
 using Paris.Game;
 using Paris.Game.Data;
 using Paris.Game.Menu;
+using Paris.Game.Menu.Control;
 using Paris.System.Input;
 using UIKit;
 using Xunit;
@@ -142,6 +145,37 @@ namespace Paris.Tests
                 TouchScreen.Touch(UITouchPhase.Began, onScreen);
                 TouchScreen.Touch(UITouchPhase.Ended, onScreen);
             });
+        }
+
+        static readonly FieldInfo MenuField = typeof(MenuBase).GetField("_menu", BindingFlags.Instance | BindingFlags.NonPublic);
+        static readonly FieldInfo ContainerField = typeof(CharacterSelect).GetField("_charContainer", BindingFlags.Instance | BindingFlags.NonPublic);
+
+        public static TouchButtonControl Button(MenuBase menu, string name) =>
+            (TouchButtonControl)((global::CalteRia.GameMenu)MenuField.GetValue(menu)).GetMenuObjectByName(name);
+
+        /// <summary>The host's panel of character select.</summary>
+        public static CharacterSelectionPanel HostPanel(CharacterSelect select) =>
+            ((CharacterSelectionContainer)ContainerField.GetValue(select)).Panels[PlayerManager.Singleton.LocalHostPlayer.PlayerID];
+
+        /// <summary>A finger taps the middle of the menu's touch button of that name, which must be shown.</summary>
+        public void TapButton(MenuBase menu, string name)
+        {
+            var zone = Run(() =>
+            {
+                Assert.True(Button(menu, name).Visible, name + " is not shown.");
+                return Button(menu, name).GetSelectionZone();
+            });
+            Tap(zone.Center.ToVector2());
+        }
+
+        /// <summary>Three taps on character select's Accept pick the host's hero, ready it and start the game, each step seen.</summary>
+        public void AcceptHeroAndStart(CharacterSelect select)
+        {
+            TapButton(select, "AcceptButtonTouch");
+            Assert.True(WaitUntil(() => HostPanel(select).IsSelectingPalette, 10), "Accept did not pick the hero.");
+            TapButton(select, "AcceptButtonTouch");
+            Assert.True(WaitUntil(() => HostPanel(select).IsReady, 10), "Accept did not ready the hero.");
+            TapButton(select, "AcceptButtonTouch");
         }
 
         /// <summary>Opens story's character select as the title screen leaves it: one local touch player, story mode.</summary>

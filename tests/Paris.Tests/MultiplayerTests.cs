@@ -38,7 +38,7 @@ namespace Paris.Tests
 
         static int State(MultiplayerDash dash) => ((global::Paris.System.FSM.FSM)FsmField.GetValue(dash)).CurrentState;
 
-        static T Control<T>(MenuBase menu, string name) where T : MenuObject => (T)((GameMenu)MenuField.GetValue(menu)).GetMenuObjectByName(name);
+        static T Control<T>(MultiplayerDash dash, string name) where T : MenuObject => (T)((GameMenu)MenuField.GetValue(dash)).GetMenuObjectByName(name);
 
         /// <summary>As a tap on a list's item does: the item is selected, then its callback runs.</summary>
         static void Tap(SelectionMenuControl list, int index)
@@ -119,7 +119,7 @@ namespace Paris.Tests
         public void GameStartedWhileHostingALobbyLoadsTheFirstStage()
         {
             _game.EnterStoryCharacterSelect();
-            var select = _game.Run(() => (MenuBase)ContextManager.Singleton.CurrentContext);
+            var select = _game.Run(() => (CharacterSelect)ContextManager.Singleton.CurrentContext);
             var dash = _game.Run(() => GameContextManager.Singleton.MultiDash);
             try
             {
@@ -133,12 +133,8 @@ namespace Paris.Tests
                 _game.Run(() => Press(Control<TouchButtonControl>(dash, "BackButtonTouch")));
                 Assert.True(_game.WaitUntil(() => State(dash) == Hidden));
 
-                var accept = _game.Run(() => Control<TouchButtonControl>(select, "AcceptButtonTouch").GetSelectionZone().Center.ToVector2());
-                for (int i = 0; i < 6 && _game.Run(() => ContextManager.Singleton.CurrentContext == select); i++)
-                {
-                    _game.Tap(accept);
-                    _game.WaitUntil(() => ContextManager.Singleton.CurrentContext != select, 2);
-                }
+                Assert.True(_game.WaitUntil(() => !select.DisableInput && GameFixture.HostPanel(select).IsSelectingCharacter, 30), "Character select's intro never ended.");
+                _game.AcceptHeroAndStart(select);
                 Assert.True(_game.WaitUntil(() => ContextManager.Singleton.CurrentContext is Stage stage && !ContextManager.Singleton.Loading
                     && stage.Data.Name == GameSettings.Singleton.FirstStageName, 90),
                     "The first stage did not load. Output:\n" + _game.Output);

@@ -1,7 +1,4 @@
-using System.Reflection;
 using CalteRia.Context;
-using CalteRia.Menu;
-using CalteRia.Menu.Control;
 using CalteRia.Scene;
 using CalteRia.System;
 using Microsoft.Xna.Framework;
@@ -24,28 +21,11 @@ namespace Paris.Tests
     [Collection("Game")]
     public class StoryStageTests
     {
-        static readonly FieldInfo MenuField = typeof(MenuBase).GetField("_menu", BindingFlags.Instance | BindingFlags.NonPublic);
-        static readonly FieldInfo ContainerField = typeof(CharacterSelect).GetField("_charContainer", BindingFlags.Instance | BindingFlags.NonPublic);
-
         readonly GameFixture _game;
 
         public StoryStageTests(GameFixture game)
         {
             _game = game;
-        }
-
-        static TouchButtonControl Button(CharacterSelect select, string name) =>
-            (TouchButtonControl)((CalteRia.GameMenu)MenuField.GetValue(select)).GetMenuObjectByName(name);
-
-        /// <summary>A finger taps the middle of the character select's touch button of that name.</summary>
-        void TapButton(CharacterSelect select, string name)
-        {
-            var zone = _game.Run(() =>
-            {
-                Assert.True(Button(select, name).Visible, name + " is not shown.");
-                return Button(select, name).GetSelectionZone();
-            });
-            _game.Tap(zone.Center.ToVector2());
         }
 
         [Fact]
@@ -60,27 +40,23 @@ namespace Paris.Tests
                 ((SaveGame)player.Save).ResetStory();
                 return player;
             });
-            CharacterSelectionPanel Panel() => ((CharacterSelectionContainer)ContainerField.GetValue(select)).Panels[host.PlayerID];
+            CharacterSelectionPanel Panel() => GameFixture.HostPanel(select);
             string Hero(int index) => CharacterManager.Singleton.Characters[index].InternalName;
 
             // Until the intro ends (input disabled) Accept is hidden; then the panel selects a hero, Leo first.
             bool acceptInIntro = false;
             Assert.True(_game.WaitUntil(() =>
             {
-                acceptInIntro |= select.DisableInput && Button(select, "AcceptButtonTouch").Visible;
+                acceptInIntro |= select.DisableInput && GameFixture.Button(select, "AcceptButtonTouch").Visible;
                 return !select.DisableInput && Panel().IsSelectingCharacter;
             }, 30), "Character select's intro never ended.");
             Assert.False(acceptInIntro, "Accept was shown during the intro.");
             Assert.Equal("Leo", _game.Run(() => Hero(Panel().CurrentSelection)));
 
-            TapButton(select, "ChangeCharacterArrowRight");
+            _game.TapButton(select, "ChangeCharacterArrowRight");
             Assert.True(_game.WaitUntil(() => Hero(Panel().CurrentSelection) != "Leo", 10), "Next did not move the selection.");
             Assert.Equal("Raphael", _game.Run(() => Hero(Panel().CurrentSelection)));
-            TapButton(select, "AcceptButtonTouch");
-            Assert.True(_game.WaitUntil(() => Panel().IsSelectingPalette, 10), "Accept did not pick the hero.");
-            TapButton(select, "AcceptButtonTouch");
-            Assert.True(_game.WaitUntil(() => Panel().IsReady, 10), "Accept did not ready the hero.");
-            TapButton(select, "AcceptButtonTouch");
+            _game.AcceptHeroAndStart(select);
 
             Assert.True(_game.WaitUntil(() => ContextManager.Singleton.CurrentContext is Stage && !ContextManager.Singleton.Loading && Scene2d.Active?.GetPlayer(host) != null, 90),
                 "No hero spawned in the first stage: " + _game.Run(() => ContextManager.Singleton.CurrentContext) + ". Output:\n" + _game.Output);
