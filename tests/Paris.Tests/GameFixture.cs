@@ -150,8 +150,9 @@ namespace Paris.Tests
         static readonly FieldInfo MenuField = typeof(MenuBase).GetField("_menu", BindingFlags.Instance | BindingFlags.NonPublic);
         static readonly FieldInfo ContainerField = typeof(CharacterSelect).GetField("_charContainer", BindingFlags.Instance | BindingFlags.NonPublic);
 
-        public static TouchButtonControl Button(MenuBase menu, string name) =>
-            (TouchButtonControl)((global::CalteRia.GameMenu)MenuField.GetValue(menu)).GetMenuObjectByName(name);
+        /// <summary>The menu's control of that name.</summary>
+        public static T Control<T>(MenuBase menu, string name) where T : global::CalteRia.MenuObject =>
+            (T)((global::CalteRia.GameMenu)MenuField.GetValue(menu)).GetMenuObjectByName(name);
 
         /// <summary>The host's panel of character select.</summary>
         public static CharacterSelectionPanel HostPanel(CharacterSelect select) =>
@@ -162,8 +163,9 @@ namespace Paris.Tests
         {
             var zone = Run(() =>
             {
-                Assert.True(Button(menu, name).Visible, name + " is not shown.");
-                return Button(menu, name).GetSelectionZone();
+                var button = Control<TouchButtonControl>(menu, name);
+                Assert.True(button.Visible, name + " is not shown.");
+                return button.GetSelectionZone();
             });
             Tap(zone.Center.ToVector2());
         }

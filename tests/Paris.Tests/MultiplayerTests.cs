@@ -24,7 +24,6 @@ namespace Paris.Tests
     public class MultiplayerTests
     {
         static readonly FieldInfo FsmField = typeof(MenuBase).GetField("_fsm", BindingFlags.Instance | BindingFlags.NonPublic);
-        static readonly FieldInfo MenuField = typeof(MenuBase).GetField("_menu", BindingFlags.Instance | BindingFlags.NonPublic);
 
         // MultiplayerDash's states, in the order of its States enum.
         const int Hidden = 0, Main = 2, SelectMode = 3, Online = 4, JoinGame = 5;
@@ -37,8 +36,6 @@ namespace Paris.Tests
         }
 
         static int State(MultiplayerDash dash) => ((global::Paris.System.FSM.FSM)FsmField.GetValue(dash)).CurrentState;
-
-        static T Control<T>(MultiplayerDash dash, string name) where T : MenuObject => (T)((GameMenu)MenuField.GetValue(dash)).GetMenuObjectByName(name);
 
         /// <summary>As a tap on a list's item does: the item is selected, then its callback runs.</summary>
         static void Tap(SelectionMenuControl list, int index)
@@ -72,13 +69,13 @@ namespace Paris.Tests
             {
                 // Game creation is the main menu's to forbid; the dash offers it everywhere else.
                 _game.Run(() => dash.DisableGameCreation = false);
-                _game.Run(() => Press(Control<TouchButtonControl>(dash, "OnlineStateButtonTouch")));
+                _game.Run(() => Press(GameFixture.Control<TouchButtonControl>(dash, "OnlineStateButtonTouch")));
                 Assert.True(_game.WaitUntil(() => State(dash) == Main && NetworkManagerBase.Singleton.IsLoggedIn), "The dash did not open. Output:\n" + _game.Output);
 
-                _game.Run(() => Tap(Control<SelectionMenuControl>(dash, "MainMenu"), 0));
+                _game.Run(() => Tap(GameFixture.Control<SelectionMenuControl>(dash, "MainMenu"), 0));
                 Assert.True(_game.WaitUntil(() => State(dash) == SelectMode));
-                _game.Run(() => Tap(Control<SelectionMenuControl>(dash, "LobbyMode"), 0));
-                var players = Control<SelectionMenuControl>(dash, "PlayerList");
+                _game.Run(() => Tap(GameFixture.Control<SelectionMenuControl>(dash, "LobbyMode"), 0));
+                var players = GameFixture.Control<SelectionMenuControl>(dash, "PlayerList");
                 Assert.True(_game.WaitUntil(() => State(dash) == Online && players.Items.OfType<NetworkUserSelectionItem>().Any()),
                     "No lobby shown. Output:\n" + _game.Output);
                 _game.Run(() =>
@@ -92,11 +89,11 @@ namespace Paris.Tests
 
                 _game.Run(() => Tap(players, players.Items.Count - 1));
                 Assert.True(_game.WaitUntil(() => State(dash) == Main && !NetworkManagerBase.Singleton.IsConnected));
-                _game.Run(() => Tap(Control<SelectionMenuControl>(dash, "MainMenu"), 1));
-                Assert.True(_game.WaitUntil(() => State(dash) == JoinGame && Control<MenuTextControl>(dash, "NoGamesFound").Visible));
-                Assert.Empty(_game.Run(() => Control<SelectionMenuControl>(dash, "GameList").Items));
+                _game.Run(() => Tap(GameFixture.Control<SelectionMenuControl>(dash, "MainMenu"), 1));
+                Assert.True(_game.WaitUntil(() => State(dash) == JoinGame && GameFixture.Control<MenuTextControl>(dash, "NoGamesFound").Visible));
+                Assert.Empty(_game.Run(() => GameFixture.Control<SelectionMenuControl>(dash, "GameList").Items));
 
-                _game.Run(() => Press(Control<TouchButtonControl>(dash, "BackButtonTouch")));
+                _game.Run(() => Press(GameFixture.Control<TouchButtonControl>(dash, "BackButtonTouch")));
                 Assert.True(_game.WaitUntil(() => State(dash) == Hidden));
             }
             finally
@@ -124,13 +121,13 @@ namespace Paris.Tests
             try
             {
                 _game.Run(() => ((SaveGame)PlayerManager.Singleton.LocalHostPlayer.Save).ResetStory());
-                _game.Run(() => Press(Control<TouchButtonControl>(dash, "OnlineStateButtonTouch")));
+                _game.Run(() => Press(GameFixture.Control<TouchButtonControl>(dash, "OnlineStateButtonTouch")));
                 Assert.True(_game.WaitUntil(() => State(dash) == Main && NetworkManagerBase.Singleton.IsLoggedIn));
-                _game.Run(() => Tap(Control<SelectionMenuControl>(dash, "MainMenu"), 0));
+                _game.Run(() => Tap(GameFixture.Control<SelectionMenuControl>(dash, "MainMenu"), 0));
                 Assert.True(_game.WaitUntil(() => State(dash) == SelectMode));
-                _game.Run(() => Tap(Control<SelectionMenuControl>(dash, "LobbyMode"), 0));
+                _game.Run(() => Tap(GameFixture.Control<SelectionMenuControl>(dash, "LobbyMode"), 0));
                 Assert.True(_game.WaitUntil(() => State(dash) == Online && NetworkManagerBase.Singleton.IsHost));
-                _game.Run(() => Press(Control<TouchButtonControl>(dash, "BackButtonTouch")));
+                _game.Run(() => Press(GameFixture.Control<TouchButtonControl>(dash, "BackButtonTouch")));
                 Assert.True(_game.WaitUntil(() => State(dash) == Hidden));
 
                 Assert.True(_game.WaitUntil(() => !select.DisableInput && GameFixture.HostPanel(select).IsSelectingCharacter, 30), "Character select's intro never ended.");

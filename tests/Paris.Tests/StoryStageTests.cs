@@ -1,5 +1,6 @@
 using CalteRia.Context;
 using CalteRia.Scene;
+using CalteRia.Menu.Control;
 using CalteRia.System;
 using Microsoft.Xna.Framework;
 using Paris.Game;
@@ -47,7 +48,7 @@ namespace Paris.Tests
             bool acceptInIntro = false;
             Assert.True(_game.WaitUntil(() =>
             {
-                acceptInIntro |= select.DisableInput && GameFixture.Button(select, "AcceptButtonTouch").Visible;
+                acceptInIntro |= select.DisableInput && GameFixture.Control<TouchButtonControl>(select, "AcceptButtonTouch").Visible;
                 return !select.DisableInput && Panel().IsSelectingCharacter;
             }, 30), "Character select's intro never ended.");
             Assert.False(acceptInIntro, "Accept was shown during the intro.");

@@ -19,7 +19,6 @@ namespace Paris.Tests
     public class TouchTests
     {
         static readonly FieldInfo FsmField = typeof(MenuBase).GetField("_fsm", BindingFlags.Instance | BindingFlags.NonPublic);
-        static readonly FieldInfo MenuField = typeof(MenuBase).GetField("_menu", BindingFlags.Instance | BindingFlags.NonPublic);
 
         readonly GameFixture _game;
 
@@ -50,7 +49,7 @@ namespace Paris.Tests
 
             var story = _game.Run(() =>
             {
-                var selection = (SelectionMenuControl)((CalteRia.GameMenu)MenuField.GetValue(menu)).GetMenuObjectByName("MainMenuSelection");
+                var selection = GameFixture.Control<SelectionMenuControl>((MenuBase)menu, "MainMenuSelection");
                 return selection.Items[0].GetSelectionZone(selection.AnchoredPosition2D, selection.Centered);
             });
             // Where a finger can touch it: on the screen.
