@@ -3,8 +3,8 @@
 // MonoGame's TouchPanel as that finger's touches, where the game reads them (TouchPanel.GetState).
 // MonoGame DesktopGL does not turn the mouse into touches itself, so the host's event loop (SDL's,
 // watched here) hands them on, on the game's thread, as iOS hands its touches to the game view:
-// after the game's update, one press or release a frame, so that a quick click lasts a frame as a
-// finger's tap does.
+// after the game's update, one press or release a frame's time (a refresh), so that a quick click
+// lasts a step of the game's as a finger's tap does.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -68,22 +68,32 @@ namespace UIKit
         }
 
         /// <summary>Hands the pending touches to the TouchPanel once the game has updated: the
-        /// moves, up to the next press or release, which ends the frame's share.</summary>
+        /// moves, up to the next press or release, which ends the frame's share. A press or release
+        /// waits until a frame's time (the game's TargetElapsedTime) has passed since the last one,
+        /// as a screen reports touches once a refresh: an update that runs no step of the game
+        /// reads no touches, and MonoGame drops a press released before it was read.</summary>
         sealed class Finger : GameComponent
         {
+            TimeSpan sinceLastChange = TimeSpan.MaxValue;
+
             public Finger(Game game) : base(game)
             {
             }
 
             public override void Update(GameTime gameTime)
             {
-                while (pending.Count > 0)
+                if (sinceLastChange < Game.TargetElapsedTime)
+                    sinceLastChange += gameTime.ElapsedGameTime;
+                while (pending.Count > 0 && (pending.Peek().phase == UITouchPhase.Moved || sinceLastChange >= Game.TargetElapsedTime))
                 {
                     var (phase, point) = pending.Dequeue();
                     var state = phase == UITouchPhase.Began ? TouchLocationState.Pressed : phase == UITouchPhase.Moved ? TouchLocationState.Moved : TouchLocationState.Released;
                     addEvent(FingerId, state, point);
                     if (phase != UITouchPhase.Moved)
+                    {
+                        sinceLastChange = TimeSpan.Zero;
                         break;
+                    }
                 }
             }
         }
