@@ -43,8 +43,7 @@ namespace Paris.Tests
                 if (ContextManager.Singleton.Loading || ContextManager.Singleton.CurrentContext is not MainMenu menu
                     || ((FSM)fsm.GetValue(menu)).CurrentState != (int)MainMenu.MainMenuStates.MainMenu || menu.DisableInput)
                     return false;
-                var gameMenu = (CalteRia.GameMenu)typeof(MenuBase).GetField("_menu", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(menu);
-                zone = gameMenu.GetMenuObjectByName("MoreGamesButton").GetSelectionZone();
+                zone = GameFixture.Control<CalteRia.MenuObject>(menu, "MoreGamesButton").GetSelectionZone();
                 return !zone.IsEmpty;
             }), "More Games is not shown on the main menu. Output:\n" + _game.Output);
             Assert.True(new Rectangle(Point.Zero, EngineSettings.Singleton.GameResolution.ToPoint()).Contains(zone), "More Games is off the screen: " + zone);

@@ -1,9 +1,12 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using CalteRia.Context;
 using CalteRia.Save;
 using CalteRia.Scene;
+using CalteRia.Scene.HUD;
 using CalteRia.System;
 using Microsoft.Xna.Framework;
 using Paris.Game;
@@ -12,6 +15,7 @@ using Paris.Game.Data;
 using Paris.Game.HUD;
 using Paris.Game.Menu;
 using Paris.Game.System;
+using Paris.System.FSM;
 using Paris.System.Input;
 using Xunit;
 
@@ -21,7 +25,8 @@ namespace Paris.Tests
     /// A story stage ends the way the program ends one: its enemies and then its boss are defeated,
     /// the boss's outro leads to the completion screen, and the stage is saved as done in
     /// HOME/Documents/GameSave.sav (read back through SaveSystem). Started from its waypoint on the
-    /// world map, the stage is where the map places the van after it.
+    /// world map, the stage is where the map places the van after it; there, Cancel on the exit
+    /// popup gives the map back to the taps.
     /// </summary>
     [Collection("Game")]
     public class StageEndTests
@@ -92,7 +97,21 @@ namespace Paris.Tests
                 Thread.Sleep(500);
             }
             Assert.True(_game.WaitUntil(() => Scene2d.Active?.HUD is WorldMap && !ContextManager.Singleton.Loading, 60), "The world map did not open.");
-            Assert.Equal("Level02", _game.Run(() => ((WorldMapVehicle)Scene2d.Active.GetGameObject2dByName("Vehicle")).CurrentWaypoint?.Name));
+            var vehicle = _game.Run(() => (WorldMapVehicle)Scene2d.Active.GetGameObject2dByName("Vehicle"));
+            Assert.Equal("Level02", _game.Run(() => vehicle.CurrentWaypoint?.Name));
+
+            // The exit block asks to leave the map; Cancel gives the map back, and a tap on the next waypoint drives the van to it.
+            var map = _game.Run(() => (WorldMap)Scene2d.Active.HUD);
+            var fsm = (FSM)typeof(GameHUD).GetField("_fsm", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(map);
+            var vehicleState = (int)Enum.Parse(typeof(WorldMap).GetNestedType("States", BindingFlags.NonPublic), "Vehicle");
+            Assert.True(_game.WaitUntil(() => fsm.CurrentState == vehicleState, 30), "The map never came to the van.");
+            var menu = (CalteRia.GameMenu)typeof(WorldMap).GetField("_menu", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(map);
+            _game.Tap(_game.Run(() => menu.GetMenuObjectByName("ButtonLeaveMap").GetSelectionZone().Center.ToVector2()));
+            Assert.True(_game.WaitUntil(() => ContextManager.Singleton.Popup.Visible, 10), "The exit block opened no popup.");
+            _game.TapButton(ContextManager.Singleton.Popup, "CancelTouch");
+            Assert.True(_game.WaitUntil(() => !ContextManager.Singleton.Popup.Visible, 10), "Cancel did not close the popup.");
+            _game.Tap(_game.Run(() => Scene2d.Active.GetGameObject2dByName("Level03").GetSelectionZone().Center.ToVector2()));
+            Assert.True(_game.WaitUntil(() => vehicle.IsMoving || vehicle.CurrentWaypoint?.Name == "Level03", 10), "After Cancel the map took no waypoint tap.");
 
             // Back to the main menu, where the game's other tests start.
             _game.Run(() => ContextManager.Singleton.SwitchToContext(GameSettings.Singleton.GameContextMainMenu, 0f, Color.Black, false, true));

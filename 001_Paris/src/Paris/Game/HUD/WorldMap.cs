@@ -905,7 +905,7 @@ namespace Paris.Game.HUD
         /// <summary>
         /// A leaves: the host sends every guest to character select, while a guest just
         /// disconnects. Standing on a level waypoint stores it as LastStagePlayed, which
-        /// SetupVehicle uses to place the vehicle next time. Back returns to Vehicle.
+        /// SetupVehicle uses to place the vehicle next time. Cancel returns to Vehicle.
         /// </summary>
         private void ConfirmedExitPopup(MenuButtons button)
     {
@@ -943,7 +943,7 @@ namespace Paris.Game.HUD
                 ContextManager.Singleton.SwitchToContext(GameSettings.Singleton.GameContextCharacterSelect, 1f, Color.Black);
             }
         }
-    else if (button == MenuButtons.Back)
+    else if (button == MenuButtons.Cancel)
     {
       ButtonDisplay.ActiveButtons = MenuButtons.None;
       _fsm.ChangeState((byte) States.Vehicle);
