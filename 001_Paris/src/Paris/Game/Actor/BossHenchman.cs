@@ -1422,7 +1422,7 @@ namespace Paris.Game.Actor
                 // non-floor cells.
                 if ((heightmapInfo.Flag & PlayfieldFlag.FLOOR) != 0 && heightmapInfo.Height < short.MaxValue)
                 {
-                    adjustedDest = adjustedDest.WithZ(heightmapInfo.Height);
+                    adjustedDest = dest.ToVector3().WithZ(heightmapInfo.Height);
                     break;
                 }
 
