@@ -173,9 +173,9 @@ namespace Paris.Game.Actor
                             AudioManager.Singleton.PlaySound(RollSoundLoop);
                     }
 
-                    // Parsed as (Speed.X < 0) != (Position.X < camera centre X). Zero horizontal
+                    // Parsed as (Speed.X < 0) == (Position.X < camera centre X). Zero horizontal
                     // speed never despawns.
-                    if (HasAuthority && !IsVisibleOnScreen && BodyComponent.Displacement.Speed.X != 0 && BodyComponent.Displacement.Speed.X < 0 != Position.X < Scene2d.Active.CurrentCamera.CenterPos.X)
+                    if (HasAuthority && !IsVisibleOnScreen && BodyComponent.Displacement.Speed.X != 0 && BodyComponent.Displacement.Speed.X < 0 == Position.X < Scene2d.Active.CurrentCamera.CenterPos.X)
                         Despawn();
                     break;
                 case FSM.StateStep.Destructor:
