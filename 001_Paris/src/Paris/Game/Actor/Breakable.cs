@@ -1316,9 +1316,11 @@ public class Breakable : NonPlayerCharacter, ICameraBlockWaveObject, IHeldItem
 
                 if (DespawnEvent == BreakableDeathState.Death)
                 {
+                    AnimationID deathFlipAnim = new AnimationID { ID = DeathAnimation.ID + "flip", Source = Animator };
                     // Blinking starts once the death animation has finished, or immediately when
                     // BlinkDuringDeath is set. The timer only advances while blinking.
-                    if ((Animator.Finished && Animator.CurrentAnimationID == DeathAnimation.GetAnimID()) || BlinkDuringDeath)
+                    if ((Animator.Finished && (Animator.CurrentAnimationID == DeathAnimation.GetAnimID() ||
+                        (HorizontalFlipped && Animator.HasAnimationByName(deathFlipAnim.ID) && Animator.CurrentAnimationID == deathFlipAnim.GetAnimID()))) || BlinkDuringDeath)
                     {
                         // Visible for the first interval of every two. With an interval of 0.1 it
                         // is shown from 0 to 0.1, hidden from 0.1 to 0.2, and so on.
