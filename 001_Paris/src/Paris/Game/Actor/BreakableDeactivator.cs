@@ -96,7 +96,8 @@ namespace Paris.Game.Actor
             {
                 foreach (CalteRia.GameObject.GameObjectHandle target in Targets)
                 {
-                    target.Object.Active = false;
+                    if (target.Object != null)
+                        target.Object.Active = false;
                 }
             }
         }
