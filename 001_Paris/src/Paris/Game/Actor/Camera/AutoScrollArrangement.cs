@@ -211,7 +211,7 @@ public class AutoScrollArrangement : GameObject2d, CalteRia.GameObject.ICameraBl
         switch (_state)
         {
             case States.FadingOut:
-                Scene2d.Active.CurrentCamera.Fader.StartFade(CameraFadeInDuration, CameraFadeColor);
+                Scene2d.Active.CurrentCamera.Fader.StartFade(CameraFadeOutDuration, CameraFadeColor);
                 break;
             // Applied while the screen is fully covered, so layer jumps and speed changes are not
             // seen.
@@ -219,7 +219,7 @@ public class AutoScrollArrangement : GameObject2d, CalteRia.GameObject.ICameraBl
                 ApplyArrangement();
                 break;
             case States.FadingIn:
-                Scene2d.Active.CurrentCamera.Fader.StopFade(CameraFadeOutDuration, CameraFadeColor);
+                Scene2d.Active.CurrentCamera.Fader.StopFade(CameraFadeInDuration, CameraFadeColor);
                 break;
             case States.PostWait:
                 // With a fade the arrangement was already applied in FadedOut, so it must not be
