@@ -259,7 +259,7 @@ namespace Paris.Game.Actor.Camera
 			{
 				while (Position.Y - _lastSpawnPosition.Y >= _layerInfo.RepeatSpacing.Y)
 				{
-					SpawnSpriteArea(new Vector2(_lastSpawnPosition.X, _lastSpawnPosition.Y + RepeatLength.Y), new Vector2(RepeatLength.X, _layerInfo.RepeatSpacing.Y * 2));
+					SpawnSpriteArea(new Vector2(_lastSpawnPosition.X, _lastSpawnPosition.Y + RepeatLength.Y), new Vector2(RepeatLength.X, _layerInfo.RepeatSpacing.Y));
 					_lastSpawnPosition.Y += _layerInfo.RepeatSpacing.Y;
 				}
 			}
@@ -383,7 +383,8 @@ namespace Paris.Game.Actor.Camera
 				_sprites.Clear();
 				for (int i = 0; i < spriteCount; ++i)
 				{
-					AutoScrollSprite s = SpawnSprite();
+					AutoScrollSprite s = new AutoScrollSprite(this);
+					_sprites.Add(s);
 					if (s == null)
 					{
 						return false;
