@@ -469,13 +469,17 @@ namespace Paris.Game.Actor
 					VehicleAnimationInfo animInfo;
 					if ( VEHICILE_ANIM_INFOS.TryGetValue( _vehicleType, out animInfo ) )
 					{
-						if ( _vehicleAnimator == null )
+						bool isNewVehicleAnimator = _vehicleAnimator == null;
+						if ( isNewVehicleAnimator )
 						{
 							_vehicleAnimator = new AnimatedObject2d();
 						}
 						_vehicleAnimator.AnimationSetPath = animInfo.AnimationSet;
 						_vehicleAnimator.Init();
-						_vehicleAnimator.AnimMessageTriggered += ( sender, e ) => { AnimationMessageReceived( _vehicleAnimator, e.Message ); };
+						if ( isNewVehicleAnimator )
+						{
+							_vehicleAnimator.AnimMessageTriggered += ( sender, e ) => { AnimationMessageReceived( _vehicleAnimator, e.Message ); };
+						}
 
 						if ( !ContextManager.Singleton.EditorMode )
 						{
