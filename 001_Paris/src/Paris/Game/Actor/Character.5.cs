@@ -802,7 +802,7 @@ public abstract partial class Character : Actor2d, CalteRia.Scene.IAutoScrollObj
 		return new AttackResultEx(this, damageInfoEx)
 		{
 			Overlap = Rectangle.Intersect(vulnerabilityBox, empty),
-			Normal = Vector3.UnitX * AttackResultEx.GetHitDirection(adjustedHitDirectionReaction, damageInfoEx?.Owner, this, Math.Sign(base.Position.X - attacker.Position.X))
+			Normal = Vector3.UnitX * AttackResultEx.GetHitDirection(adjustedHitDirectionReaction, damageInfoEx?.Owner, this, (attacker != null) ? Math.Sign(base.Position.X - attacker.Position.X) : 0)
 		};
 	}
 
