@@ -695,7 +695,7 @@ namespace Paris.Game.Actor
                     SetKnockdownDirection(_currentHitReceivedResult.Normal.ToVector2());
                 }
 
-                if (damageInfoExKD != null && damageInfoExKD.Attack.CameraShakeDuration > 0.0f)
+                if (damageInfoExKD != null && damageInfoExKD.Attack != null && damageInfoExKD.Attack.CameraShakeDuration > 0.0f)
                 {
                     Scene?.ApplyGeneralCameraShake(damageInfoExKD.Attack.CameraShakeIntensity, damageInfoExKD.Attack.CameraShakeDuration);
                 }
@@ -760,7 +760,7 @@ namespace Paris.Game.Actor
 
                     float fixedMaxSpeedX = horz.Deceleration == 0f ? BodyComponent.Displacement.Speed.X : 0f;
                     float fixedMaxSpeedY = horz.Deceleration == 0f ? BodyComponent.Displacement.Speed.Y : 0f;
-                    BodyComponent.Displacement.MaxSpeed = new Vector3(fixedMaxSpeedX * scale, fixedMaxSpeedY * scale, GravityMaxSpeed);
+                    BodyComponent.Displacement.MaxSpeed = new Vector3(fixedMaxSpeedX, fixedMaxSpeedY, GravityMaxSpeed);
                     
                     if (!_knockdownHasDirection)
                     {
