@@ -175,7 +175,7 @@ namespace Paris.Game.Actor
             }
 
             //Spawn the particles if going at full speed
-            if (!HasFlyingVehicle && ((frontAnim.Contains("SprintfxStart") || frontAnim.Contains("SprintfxLoop") 
+            if (!HasFlyingVehicle && !string.IsNullOrEmpty(frontAnim) && ((frontAnim.Contains("SprintfxStart") || frontAnim.Contains("SprintfxLoop") 
                 || frontAnim.Contains("HardbrakefxStart") || frontAnim.Contains("HardbrakefxLoop"))))
             {
                 // Only Sprint and HardBrake start or loop names get here, and never with a flying
