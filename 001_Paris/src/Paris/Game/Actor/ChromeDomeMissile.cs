@@ -137,7 +137,7 @@ namespace Paris.Game.Actor
 					_offscreenTimer = 0;
 				}
 				// ... and then it's time to attack
-				else if (_offscreenTimer > TimeBeforeFalling && _hasTarget)
+				else if (_offscreenTimer > TimeBeforeFalling && _hasTarget && BodyComponent.Displacement.Speed.Z > 0)
 				{
 					// Negating both speed and its cap turns the climb into a fall at the same
 					// rate.
