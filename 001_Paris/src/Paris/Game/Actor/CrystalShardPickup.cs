@@ -123,7 +123,10 @@ public class CrystalShardPickup : Pickup
 		
 		if (!GameContextManager.Singleton.EditorMode)
 		{
-			Animator.CurrentAnimationTextureID = GameInfo.Singleton.SurvivalInfo.GetCurrentDimensionCrystalPalette();
+			if (GameInfo.Singleton.SurvivalInfo != null)
+			{
+				Animator.CurrentAnimationTextureID = GameInfo.Singleton.SurvivalInfo.GetCurrentDimensionCrystalPalette();
+			}
 			
 			if (GameInfo.Singleton.SurvivalInfo != null && GameSettings.Singleton.SurvivalCrystalShardDropAmount.Count > 0)
 			{
