@@ -309,7 +309,7 @@ public class Dirtbag : BossHenchman
                     return float.MaxValue;
             case (byte)DirtbagState.DigEnd:
                 return Math.Max(((DigEndAnim.IsEmpty == false) ? Animator.GetAnimationDuration(DigEndAnim.GetAnimID()) : 0) - _stateTimeElapsed, 0);
-            case (byte)DirtbagAction.BlindingFlash:
+            case (byte)DirtbagState.BlindingFlash:
                 {
                     var estimate = (string.IsNullOrEmpty(_blindingFlashAttack.Anim) ? 0 : Animator.GetAnimationDuration(Animator.GetAnimationByName(_blindingFlashAttack.Anim)))
                         + (_attackLoopTimer ?? 0)
