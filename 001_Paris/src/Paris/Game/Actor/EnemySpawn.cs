@@ -447,7 +447,7 @@ public abstract class EnemySpawn : Enemy
     protected virtual bool ShouldFaceSeekMovement => true;
     protected override bool CanStepHop => true;
     protected virtual bool CanCharge => false;
-    public override bool IsDespawning => _fsm.IsInState((byte)EnemySpawnState.Despawning);
+    public override bool IsDespawning => _fsmSpawn.IsInState((byte)EnemySpawnState.Despawning);
     /// <summary>
     /// Position is not taken from replication during JumpToPosition.
     /// </summary>
