@@ -340,9 +340,12 @@ namespace Paris.Game.Actor
                                 if (_dropTimer <= 0f)
                                 {
                                     // Enemies leave in carried order, front of the queue first.
-                                    var spawn = _spawnedEnemies[0];
-                                    spawn.ForceSpawn();
-                                    _spawnedEnemies.RemoveAt(0);
+                                    if (_spawnedEnemies.Count > 0)
+                                    {
+                                        var spawn = _spawnedEnemies[0];
+                                        spawn.ForceSpawn();
+                                        _spawnedEnemies.RemoveAt(0);
+                                    }
                                     _currentSpawn++;
                                     // The next delay comes from the following EnemySpawns entry.
                                     // When the queue or the list runs out, PostDropDelay starts
@@ -489,9 +492,9 @@ namespace Paris.Game.Actor
                     {
                         int frameWidth = Animator.GetCurrentFrameRect(false).Width;
                         // Flies to one frame width beyond InitialPosition on X and rises by
-                        // IncomingCurveZAxisSize from where it is. For example, width 200,
+                        // OutgoingCurveZAxisSize from where it is. For example, width 200,
                         // InitialPosition X 1000 and current Z 50 give a target of (1200, Y, 350).
-                        Vector3 targetPosition = new Vector3(InitialPosition.X + frameWidth, Position.Y, Position.Z + IncomingCurveZAxisSize);
+                        Vector3 targetPosition = new Vector3(InitialPosition.X + frameWidth, Position.Y, Position.Z + OutgoingCurveZAxisSize);
 
                         _movementInitialPosition = Position;
                         _movementTargetPositionDelta = targetPosition - Position;
@@ -500,10 +503,10 @@ namespace Paris.Game.Actor
                     }
                 case FSM.StateStep.Tick:
                     {
-                        Assert.Throw(IncomingDuration > 0f, "Invalid IncomingDuration");
-                        _stateProgress += deltaTime / IncomingDuration;
-                        float movePercX = this.IncomingCurveX.Evaluate(ParisMath.Clamp(_stateProgress, 0f, 1f));
-                        float movePercZ = this.IncomingCurveZ.Evaluate(ParisMath.Clamp(_stateProgress, 0f, 1f));
+                        Assert.Throw(OutgoingDuration > 0f, "Invalid OutgoingDuration");
+                        _stateProgress += deltaTime / OutgoingDuration;
+                        float movePercX = this.OutgoingCurveX.Evaluate(ParisMath.Clamp(_stateProgress, 0f, 1f));
+                        float movePercZ = this.OutgoingCurveZ.Evaluate(ParisMath.Clamp(_stateProgress, 0f, 1f));
                         float dxMove = MathF.Abs(_movementTargetPositionDelta.X) * movePercX * MathF.Sign(_movementTargetPositionDelta.X);
                         float dzMove = MathF.Abs(_movementTargetPositionDelta.Z) * movePercZ * MathF.Sign(_movementTargetPositionDelta.Z);
                         Position = _movementInitialPosition + new Vector3(dxMove, 0f, dzMove);
