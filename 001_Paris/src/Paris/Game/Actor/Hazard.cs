@@ -1106,7 +1106,7 @@ namespace Paris.Game.Actor
 					break;
 				case FSM.StateStep.Tick:
 					{
-						if (OffTimer > 0)
+						if (OffTimer > 0 || _localTimer > 0)
 						{
 							_localTimer -= deltaTime;
 
