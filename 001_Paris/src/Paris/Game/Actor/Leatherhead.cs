@@ -927,7 +927,7 @@ namespace Paris.Game.Actor
           break;
         case FSM.StateStep.Tick:
           // Start the grudge reaction as soon as it becomes available.
-          if (IsGrudgeReactionAvailable)
+          if (HasAuthority && IsGrudgeReactionAvailable)
           {
             StartGrudgeReaction();
             break;
@@ -1119,7 +1119,7 @@ namespace Paris.Game.Actor
           break;
         case FSM.StateStep.Tick:
           // Interrupt current retreat to immediately do grudge reaction.
-          if (IsGrudgeReactionAvailable)
+          if (HasAuthority && IsGrudgeReactionAvailable)
           {
             StartGrudgeReaction();
             break;
