@@ -400,14 +400,16 @@ namespace Paris.Game.Actor
 				{
 					_localTimer -= deltaTime;
 
-					// _heldItem is set only where the item was spawned. Clearing it after the
-					// throw stops this block from running again within the same ride.
-					if (_shouldDropItem && _localTimer <= 0 && _heldItem != null)
+					// _heldItem is set only where the item was spawned. Clearing _shouldDropItem
+					// after the throw stops this block from running again within the same ride.
+					if (_shouldDropItem && _localTimer <= 0)
                     {
+						_shouldDropItem = false;
+
 						if (HasAuthority)
                         {
 							// Drop the item
-							_heldItem.ThrowItem(ThrowAcceleration, ThrowSpeed, ThrowMaxSpeed);
+							_heldItem?.ThrowItem(ThrowAcceleration, ThrowSpeed, ThrowMaxSpeed);
 							_heldItem = null;
                         }
 
