@@ -589,7 +589,7 @@ namespace Paris.Game.Actor
                     }
                     // Landing counts only during delivery and with vertical speed at or below
                     // zero. A frame still on the ground while moving upward is not a landing.
-                    if (IsOnGround && _currentAttackState == AttackStates.Delivery && (BodyComponent.Displacement.Speed.Z <= 0))
+                    if (IsOnGround && _currentAttackState == AttackStates.Delivery && (BodyComponent.Displacement.Speed.Z <= 0) && _attackLoopTimer == null)
                     {
                         _attackLoopTimer = 0;
                         BodyComponent.Displacement.MaxSpeed = Vector3.UnitZ * GravityMaxSpeed;
