@@ -54,6 +54,7 @@ public class MetalheadMissile : Projectile
     private float _screenEdgeHeight = float.MaxValue;
     private Vector2 _targetPosition = Vector2.Zero;
     private bool _hasStartedFalling = false;
+    private bool _isFalling;
     private bool _wasKilled;
 
     public MetalheadMissile()
@@ -85,6 +86,7 @@ public class MetalheadMissile : Projectile
         _hasTarget = false;
         _targetFX = null;
         _hasStartedFalling = false;
+        _isFalling = false;
         _targetPosition = Vector2.Zero;
         _screenEdgeHeight = float.MaxValue;
         _wasKilled = false;
@@ -193,7 +195,7 @@ public class MetalheadMissile : Projectile
                 // Restarts the timer so TimeBeforeFalling counts from when the marker appears.
                 _offscreenTimer = 0f;
             }
-            else if (_offscreenTimer > TimeBeforeFalling && _hasTarget && !_hasStartedFalling)
+            else if (_offscreenTimer > TimeBeforeFalling && _hasTarget && !_isFalling)
             {
                 // Reversing speed and its cap turns the climb into a descent. The missile
                 // reappears one frame height above the recorded edge height, over the target.
@@ -201,6 +203,7 @@ public class MetalheadMissile : Projectile
                 BodyComponent.Displacement.MaxSpeed = -BodyComponent.Displacement.MaxSpeed;
                 Position = new Vector3(_targetPosition, _screenEdgeHeight + Animator.GetCurrentFrameRect().Height);
                 _hasStartedFalling = true;
+                _isFalling = true;
 
                 // Cleared so a later offscreen period records a fresh height.
                 _screenEdgeHeight = float.MaxValue;
