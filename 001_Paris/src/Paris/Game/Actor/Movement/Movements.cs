@@ -282,7 +282,7 @@ namespace Paris.Game.Actor.Movement
                             // destination is kept.
                             if (Owner.SeekDestination != destinationClamped && Vector2.DistanceSquared(Owner.Position2D, destinationClamped) > (5F * 5F))
                             {
-                                Owner.SetSeekDestination(destinationClamped, destination == null || destination != Owner.SeekDestination);
+                                Owner.SetSeekDestination(destinationClamped, destination == null || destination != destinationClamped);
                             }
                         }
                         else
