@@ -321,6 +321,10 @@ public sealed class PartyPizza : Pizza
                 if (_morphTimer >= MORPH_BLINK_DURATION)
                     _fsm.ChangeState(IdleState);
                 break;
+
+            case FSM.StateStep.Destructor:
+                Visible = true;
+                break;
         }
     }
 }
