@@ -757,7 +757,7 @@ namespace Paris.Game.Actor
                 }
                 else if (!effect.TimeRemaining.HasValue && duration.HasValue)
                 {
-                    effect.TimeRemaining = duration.Value;
+                    effect.TimeRemaining = null;
                 }
             }
             else
