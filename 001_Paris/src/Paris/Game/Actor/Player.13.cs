@@ -226,11 +226,16 @@ namespace Paris.Game.Actor
 
 				case FSM.StateStep.Destructor:
 					{
-						// Clears the sprint direction and the flick and sprint-check state, so
-						// nothing carries into the next state.
+						// Clears the flick and sprint-check state, and the sprint direction unless
+						// a jump follows, since the jump launches along it.
+						float sprintDir = _sprintDir;
 						_sprintDir = 0;
 						_sprintAnalogFlickTimer = 0f;
 						ResetSprintCheck();
+						if (_fsm.NextState == 3)
+						{
+							_sprintDir = sprintDir;
+						}
 						EndRunning();
 						break;
 					}
