@@ -714,7 +714,7 @@ namespace Paris.Game.Actor
                                 {
                                     var direction = GetDirection();
                                     var hasHorizontalInput = direction.X != 0;
-                                    var attack = hasHorizontalInput ? _stationaryAttack : _movingAttack;
+                                    var attack = hasHorizontalInput ? _movingAttack : _stationaryAttack;
 
                                     if ( TryStartAttack( attack ) )
                                     {
