@@ -821,13 +821,20 @@ namespace Paris.Game.Actor
                     {
                         if (hasOnlyShieldVulnerabilityBoxes)
                         {
-                            DamageInfoEx damageInfo = CurrentAttack.GenerateDamageInfo(this);
-                            if (IsInRadicalMode)
+                            float shieldDistSqr = Vector2.DistanceSquared(enemy.Position2D, Position2D);
+                            if (shieldDistSqr < groundImpactRadiusSquared && enemy.Position.Z < Position.Z + GameSettings.Singleton.SuperDiveKickGroundImpactHeight &&
+                                EllipseCollisionManager.Singleton.Collide(
+                                    Position.X, Position.Y, reach.X, reach.Y,
+                                    enemy.Position.X, enemy.Position.Y, 1.0))
                             {
-                                damageInfo.SetDamage(null, damageInfo.Damage * GameSettings.Singleton.RadicalModeDmgMultiplier);
+                                DamageInfoEx damageInfo = CurrentAttack.GenerateDamageInfo(this);
+                                if (IsInRadicalMode)
+                                {
+                                    damageInfo.SetDamage(null, damageInfo.Damage * GameSettings.Singleton.RadicalModeDmgMultiplier);
+                                }
+                                AttackResultEx result = new AttackResultEx(enemy, damageInfo);
+                                enemy.BlockIncomingAttack(damageInfo, result);
                             }
-                            AttackResultEx result = new AttackResultEx(enemy, damageInfo);
-                            enemy.BlockIncomingAttack(damageInfo, result);
                         }
                         else
                         {
