@@ -715,9 +715,9 @@ namespace Paris.Game.Actor
             projectile.Throw(owner, attack, accel, speed, maxSpeed, objectsToIgnore);
             projectile.Userdata = userdata;
 
-            // This overload never sends through the pool. When connected, only the host replicates
-            // it, and a player owner does so only when it has authority.
-            if (NetworkManager.Singleton.IsConnected && NetworkManager.Singleton.IsHost && owner != null && owner is Character)
+            // This overload never sends through the pool. When connected, a player owner replicates
+            // it only when it has authority, and other owners only on the host.
+            if (NetworkManager.Singleton.IsConnected && owner != null && owner is Character)
             {
                 if (owner is Player && EngineSettings.Singleton.LocalPlayersAuthoritative)
                 {
