@@ -90,7 +90,7 @@ namespace Paris.Game.Actor
             // Spawn a rat tracking toward the player
             if (attackResult != null && attackResult.Victim != null && !CheatManager.Singleton.IsActive((int)Syriren.Cheats.Invincibility) && _fsm.IsInState((byte)RatState.InStampede))
             {
-                if (Owner?.CanSpawnRat ?? true)
+                if (Owner?.CanSpawnRat ?? false)
                 {
                     // Only a player who can be hurt and grabbed right now gets a grabbing rat.
                     if (attackResult.Victim is Player victim && victim.CanBeHurt && victim.CanCurrentlyBeGrabbed)
