@@ -150,7 +150,9 @@ namespace Paris.Game.Actor
                 case FSM.StateStep.Tick:
                     if (!_fsm.HasChanged && HasAuthority && Rank > 1 && _grenadeDropTimer > 0)
                     {
-                        _grenadeDropTimer -= deltaTime;
+                        // Hold the last positive value until ready, so the gate above stays open.
+                        if (_grenadeDropTimer > deltaTime || IsReadyToAttack)
+                            _grenadeDropTimer -= deltaTime;
                         if (_grenadeDropTimer <= 0 && IsReadyToAttack)
                         {
                             if (IsFullyOnScreen)
