@@ -1081,7 +1081,7 @@ namespace Paris.Game.Actor
                 Vector2 amountToApply = Target != null ? ParisMath.NormalizedOrZero(Target.Position2D - this.Position2D) : ParisMath.Vector2FromAngle((float)ParisMath.GetRandom() * MathHelper.Pi * 2f);
                 this.HorizontalFlipped = amountToApply.X < 0f;
                 this.BodyComponent.Displacement.Acceleration = (amountToApply.Abs() * SavateReboundMovementAccel).ToVector3().WithZ(SavateVerticalGravityAccel);
-                this.BodyComponent.Displacement.Speed = new Vector3(0, 0, SavateVerticalLaunchImpulse);
+                this.BodyComponent.Displacement.Speed = new Vector3(0, 0, SavateReboundVerticalLaunchImpulse);
                 this.BodyComponent.Displacement.MaxSpeed = (amountToApply * SavateReboundMovementMaxSpeed).ToVector3().WithZ(SavateVerticalGravitySpeed);
             }
         }
