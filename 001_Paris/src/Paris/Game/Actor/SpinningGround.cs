@@ -173,13 +173,14 @@ namespace Paris.Game.Actor
                     // length 50 and cos 0.6, so the crossing is at x = 83.3.
                     float biggestAxisInThisAngle = 1.0f / ((float)Math.Cos(angle) / oldMag);
 
-                    var target = new Vector2(biggestAxisInThisAngle, 0) - posEnToSp;
+                    var target = new Vector2(biggestAxisInThisAngle, 0) - truncatedPosEnToSp;
                     target.Normalize();
 
                     // The tangent construction flips direction from one quadrant to the next. This
                     // sign alternates per quarter turn to keep the rotation consistent. The
-                    // direction depends only on the quadrant and on the sign of Speed.
+                    // direction depends on the quadrant, on the sign of Speed and on MoveClockwise.
                     int flagClockwise = ((int)(angle / MathHelper.PiOver2) % 2 == 0) ? -1 : 1;
+                    flagClockwise *= MoveClockwise ? 1 : -1;
                     // Linear speed is radius times angular speed. For example, 50 units out at
                     // Speed 3.1416 gives about 157 units per second.
                     float a = oldMag * Speed * flagClockwise;
