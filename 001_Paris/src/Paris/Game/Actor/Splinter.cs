@@ -242,7 +242,7 @@ public class Splinter : Player
                             bool hasMovementDirection = curDirection.X != 0;
                             // This returns whether or not the attack started, so once the cancel
                             // window opens the rest of the update is skipped.
-                            if (TryStartAttack(hasMovementDirection ? _stationaryAttack : _movingAttack))
+                            if (TryStartAttack(hasMovementDirection ? _movingAttack : _stationaryAttack))
                             {
                                 CheckChangeDirection();
                                 if (hasMovementDirection)
