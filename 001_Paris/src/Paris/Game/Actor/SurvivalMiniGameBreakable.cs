@@ -54,6 +54,11 @@ namespace Paris.Game.Actor
         /// </summary>
         protected bool _replicateMaxHP;
 
+        /// <summary>
+        /// MaxHP before the per-player bonus, captured the first time ComputeMaxHP runs.
+        /// </summary>
+        private int? _baseMaxHP;
+
         public override bool ShouldUpdateNetwork
         {
             get
@@ -118,7 +123,11 @@ namespace Paris.Game.Actor
                 // players, MaxHP is 100 + 2 * 80 = 260, HPThreshold is 10 + 8 * 2 = 26, and the
                 // first threshold is 260 - 26 = 234.
                 int playersCount = PlayerManager.Singleton.Players.Count - 1;
-                MaxHP += playersCount * MaxHPGainPerAdditionalPlayer;
+                if (!_baseMaxHP.HasValue)
+                {
+                    _baseMaxHP = MaxHP;
+                }
+                MaxHP = _baseMaxHP.Value + playersCount * MaxHPGainPerAdditionalPlayer;
                 HP = MaxHP;
 
                 // Replication is only requested when this object can replicate.
