@@ -920,7 +920,7 @@ namespace Paris.Game.Actor
         {
             base.StopAction();
 
-            if (_bodyAttack == null)
+            if (_bodyAttack != null)
             {
                 StartBodyAttack(_bodyAttack);
             }
@@ -1382,7 +1382,7 @@ namespace Paris.Game.Actor
             if (_replicateOutControlData)
             {
                 // Sent as single bytes, so only the low 8 bits of each value arrive.
-                packetWriter.Write((byte)_outControlPositionIndex);
+                packetWriter.Write((byte)ParisMath.PositiveModulo(_outControlPositionIndex, OUT_OF_CONTROL_POSITION_COUNT));
                 packetWriter.Write((byte)_outOfControlStepCounter);
                 packetWriter.Write(_outOfControlActive);
                 packetWriter.Write(_outOfControlDecelerating);
@@ -1432,6 +1432,7 @@ namespace Paris.Game.Actor
                 {
                     StartOutOfControlDecelerating();
                 }
+                _outOfControlDecelerating = isDecelerating;
 
                 OutOfControlMoveToward();
             }
