@@ -194,7 +194,8 @@ namespace Paris.Game
 			if (messageType == (int)MessageType.BumperStop)
 			{
 				// The barrier stays off until Reset runs or Active is set to true.
-				BodyComponent.Enabled = false;
+				if (BodyComponent != null)
+					BodyComponent.Enabled = false;
 			}
 		}
 
@@ -238,7 +239,7 @@ namespace Paris.Game
 
 		public override void RenderDebug()
 		{
-			BodyComponent.RenderDebug();
+			BodyComponent?.RenderDebug();
 		}
 		
 		// This function will block other game objects from crossing the line (useful for simulating a barrier to a bottomless death pit)
@@ -247,7 +248,7 @@ namespace Paris.Game
 			base.PostTick(deltaTime);
 
 			// Only run the verification code if this bumper is enabled, otherwise changing bodyComponent.Enabled having no effect
-			if (BodyComponent.Enabled)
+			if (BodyComponent != null && BodyComponent.Enabled)
 			{
 				// The bumper's collisionRect relative to its current position. We need to inflate it by 2 pixels (so that the body which is traveling right above
 				// the bumper will be detected!
