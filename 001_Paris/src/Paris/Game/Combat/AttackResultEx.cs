@@ -192,7 +192,7 @@ namespace Paris.Game.Combat
                     {
                         // A victim at X 120 hit by an instigator at X 100 gives 1. Equal X falls
                         // back to the instigator's facing.
-                        int val = (instigator == null) ? normalDirection : Math.Sign(victim.Position.X - instigator.Position.X );
+                        int val = (instigator == null || victim == null) ? normalDirection : Math.Sign(victim.Position.X - instigator.Position.X );
                         return (val == 0) ? GetHitDirection(HitDirectionReaction.FacingDir, instigator, victim, normalDirection) : val;
                     }
                 case HitDirectionReaction.DisplacementDirection:
