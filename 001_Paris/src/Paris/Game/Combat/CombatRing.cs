@@ -114,7 +114,7 @@ public abstract class CombatRingSlot
 			// This early return also skips the how-to-play restrictions below.
 			if (owner.CounterThreatActive && observer.ShouldAvoidCounter(owner, observer.CurrentAttackReachX))
 			{
-				return false;
+				return true;
 			}
 		}
 
