@@ -64,6 +64,7 @@ namespace Paris.Game.Controller
             CheerUpReviveAction.Tick(_inputType, InputHandle, deltaTime);
             VictoryCheatAction.Tick(_inputType, InputHandle, deltaTime);
             ShowPlayerIDAction.Tick(_inputType, InputHandle, deltaTime);
+            JumpAttackAction.Tick(_inputType, InputHandle, deltaTime);
 			GamePause.Tick(_inputType, InputHandle, deltaTime);
 		}
 
