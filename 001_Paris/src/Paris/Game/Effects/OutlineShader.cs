@@ -37,19 +37,19 @@ public class OutlineShader : Shader<OutlineShader, OutlineShaderData>
         // A parameter not found at Load is null and skipped here.
         _outlineColorParam?.SetValue(data.OutlineColor.ToVector4());
         var size = data.TextureSize;
-        // One texel in UV, with texel 0 and size-1 mapping to UV 0 and 1. A 64-wide texture gives
-        // 1/63.
-        var pixel = new Microsoft.Xna.Framework.Vector2(1f / (size.X - 1f), 1f / (size.Y - 1f));
+        // One texel in UV, with UV 0 and 1 at the texture edges. A 64-wide texture gives
+        // 1/64.
+        var pixel = new Microsoft.Xna.Framework.Vector2(1f / size.X, 1f / size.Y);
         _pixelToUVParam?.SetValue(pixel);
         // Each axis is -1 when flipped and 1 otherwise.
         _flipFactorParam?.SetValue(new Microsoft.Xna.Framework.Vector2(data.HorizontalFlipped ? -1f : 1f,
             data.VerticalFlipped ? -1f : 1f));
         var frameRect = data.FrameRect;
         var frameCenter = frameRect.Center.ToVector2() * pixel;
-        // Frame edges are shifted by half a texel. Left 32 on a 64-wide texture gives 31.5 / 63 =
+        // Frame edges in UV. Left 32 on a 64-wide texture gives 32 / 64 =
         // 0.5.
-        var frameRectVec = new Microsoft.Xna.Framework.Vector4((frameRect.Left - 0.5f) * pixel.X,
-            (frameRect.Top - 0.5f) * pixel.Y, (frameRect.Right - 0.5f) * pixel.X, (frameRect.Bottom - 0.5f) * pixel.Y);
+        var frameRectVec = new Microsoft.Xna.Framework.Vector4(frameRect.Left * pixel.X,
+            frameRect.Top * pixel.Y, frameRect.Right * pixel.X, frameRect.Bottom * pixel.Y);
         _frameCenterUVParam?.SetValue(frameCenter);
         _frameRectUVParam?.SetValue(frameRectVec);
         // The flag is sent as 1 or 0 in a float.

@@ -6,7 +6,7 @@ namespace Paris.Game.Effects;
 
 /// <summary>
 /// Per-draw values read by OutlineShader.ApplyData. TextureSize defaults to zero, and ApplyData
-/// divides by size minus one, so set it before drawing.
+/// divides by the size, so set it before drawing.
 /// </summary>
 public class OutlineShaderData : ShaderData<OutlineShaderData>
 {
