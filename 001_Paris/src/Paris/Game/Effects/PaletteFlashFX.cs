@@ -118,7 +118,7 @@ public class PaletteFlashFX
         var index = (int)ParisMath.Clamp(_timer / _animation.Delay, 0f, _animation.Palettes.Length - 1);
         var palette = _animation.Palettes[index];
 
-        // An empty set or a missing shader pushes nothing, and Render then draws nothing.
+        // An empty set or a missing shader pushes nothing, and Render then draws with the object's own texture.
         if (palette.Length > 0 && _shader is not null)
         {
             // Sets with fewer than four colours repeat their last colour. With 2 colours, Color2
@@ -164,7 +164,7 @@ public class PaletteFlashFX
         }
 
         var shaderUsed = BeginRender();
-        if (shaderUsed)
+        if (shaderUsed || Active)
         {
             anim.Render(anim.Position2D, priority, anim.CurrentAnimationID, anim.CurrentFrameID,
                 shaderUsed ? textureID : anim.CurrentAnimationTextureID, anim.HorizontalFlipped, anim.VerticalFlipped, Color.White);
