@@ -231,6 +231,7 @@ public class PuddleRendererObject : GameObject2d
             r.GraphicsDevice.Clear(Color.Transparent);
 
             // Render the puddle map, then each puddle
+            if (_puddleMap is not null)
             r.DrawTexture(
                 _puddleMap,
                 Vector2.Zero,
