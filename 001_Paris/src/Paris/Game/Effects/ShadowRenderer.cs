@@ -326,6 +326,7 @@ public class ShadowRenderer
 			else if (effectiveShadowType == ShadowTypes.Blob)
 			{
 				_blobAnimator.SetPosition(_shadowPosition);
+				_blobAnimator.Scale = 1f;
 				if (distanceFromGround >= SHADOW_MID_AIR_THRESHOLD_Z)
 				{
 					_blobAnimator.Scale = SHADOW_EXTRA_SCALE_MID_AIR_RATIO;
