@@ -32,7 +32,7 @@ public class TintedFlashAnimation
 			// Calculate lerp factor for the current time step
 			float lerpValue = blendDuration != 0f
 				? ParisMath.Clamp((time - delayDuration) / blendDuration, 0f, 1f)
-				: 0;
+				: (time >= delayDuration ? 1f : 0f);
 
 			var color = Color.Lerp(startColor, endColor, lerpValue);
 			colors[i] = color;
