@@ -3358,13 +3358,13 @@ namespace Paris.Game.HUD
 
                         if (description != null)
                         {
-                            PowerLevelPopupInfo info2 = new PowerLevelPopupInfo(PowerLevelPopupInfoType.PowerLevel, charID, actor.GamePInfo.SelectedPalette, description, details);
+                            PowerLevelPopupInfo info2 = new PowerLevelPopupInfo(PowerLevelPopupInfoType.PowerLevel, charID, actor?.GamePInfo.SelectedPalette ?? 0, description, details);
                             ShowPowerLevelUp(info2);
                         }
 
                         if (bonusDescription != null)
                         {
-                            PowerLevelPopupInfo info2 = new PowerLevelPopupInfo(PowerLevelPopupInfoType.PowerLevel, charID, actor.GamePInfo.SelectedPalette, bonusDescription, bonusDetails);
+                            PowerLevelPopupInfo info2 = new PowerLevelPopupInfo(PowerLevelPopupInfoType.PowerLevel, charID, actor?.GamePInfo.SelectedPalette ?? 0, bonusDescription, bonusDetails);
                             ShowPowerLevelUp(info2);
                         }
                     }
