@@ -25,8 +25,9 @@ namespace Paris.Tests
     /// A story stage ends the way the program ends one: its enemies and then its boss are defeated,
     /// the boss's outro leads to the completion screen, and the stage is saved as done in
     /// HOME/Documents/GameSave.sav (read back through SaveSystem). Started from its waypoint on the
-    /// world map, the stage is where the map places the van after it; there, Cancel on the exit
-    /// popup gives the map back to the taps.
+    /// world map, the stage is where the map places the van after it; the map then reveals the level
+    /// the stage unlocked and drives the van to it; there, Cancel on the exit popup gives the map
+    /// back to the taps.
     /// </summary>
     [Collection("Game")]
     public class StageEndTests
@@ -104,14 +105,16 @@ namespace Paris.Tests
             var map = _game.Run(() => (WorldMap)Scene2d.Active.HUD);
             var fsm = (FSM)typeof(GameHUD).GetField("_fsm", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(map);
             var vehicleState = (int)Enum.Parse(typeof(WorldMap).GetNestedType("States", BindingFlags.NonPublic), "Vehicle");
-            Assert.True(_game.WaitUntil(() => fsm.CurrentState == vehicleState, 30), "The map never came to the van.");
+            // Stage02 unlocked Level03: the map reveals it and drives the van there, then gives the map back.
+            Assert.True(_game.WaitUntil(() => fsm.CurrentState == vehicleState && vehicle.CurrentWaypoint?.Name == "Level03" && !vehicle.IsMoving, 60),
+                "The map did not reveal Level03 and drive the van to it.");
             var menu = (CalteRia.GameMenu)typeof(WorldMap).GetField("_menu", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(map);
             _game.Tap(_game.Run(() => menu.GetMenuObjectByName("ButtonLeaveMap").GetSelectionZone().Center.ToVector2()));
             Assert.True(_game.WaitUntil(() => ContextManager.Singleton.Popup.Visible, 10), "The exit block opened no popup.");
             _game.TapButton(ContextManager.Singleton.Popup, "CancelTouch");
             Assert.True(_game.WaitUntil(() => !ContextManager.Singleton.Popup.Visible, 10), "Cancel did not close the popup.");
-            _game.Tap(_game.Run(() => Scene2d.Active.GetGameObject2dByName("Level03").GetSelectionZone().Center.ToVector2()));
-            Assert.True(_game.WaitUntil(() => vehicle.IsMoving || vehicle.CurrentWaypoint?.Name == "Level03", 10), "After Cancel the map took no waypoint tap.");
+            _game.Tap(_game.Run(() => Scene2d.Active.GetGameObject2dByName("Level02").GetSelectionZone().Center.ToVector2()));
+            Assert.True(_game.WaitUntil(() => vehicle.IsMoving || vehicle.CurrentWaypoint?.Name == "Level02", 10), "After Cancel the map took no waypoint tap.");
 
             // Back to the main menu, where the game's other tests start.
             _game.Run(() => ContextManager.Singleton.SwitchToContext(GameSettings.Singleton.GameContextMainMenu, 0f, Color.Black, false, true));

@@ -589,7 +589,7 @@ namespace Paris.Game.HUD
             }
 
             //Start by revealing paths.
-            if (_totalPathsToReveal > 0 && !_statesStack.Contains(States.RevealPaths))
+            if ((_totalPathsToReveal > 0 || _waypointsToReveal.Count > 0) && !_statesStack.Contains(States.RevealPaths))
             {
                 // Queued after the side-mission reveal states, so paths play last and then hand
                 // over to RevealWaypoint.
@@ -1654,13 +1654,12 @@ namespace Paris.Game.HUD
         }
 
         /// <summary>
-        /// After the base data this writes a flag, the host's save when the flag is set, the
-        /// pending sector destination, the current state byte and the character panels.
+        /// This writes a flag, the host's save when the flag is set, the pending sector
+        /// destination, the current state byte, the character panels and then the base data.
         /// ReadNetworkGameSync reads these in that order.
         /// </summary>
         public override void WriteNetworkGameSync(BinaryWriter writer)
     {
-      base.WriteNetworkGameSync(writer);
       SaveGame save = PlayerManager.Singleton.LocalHostPlayer.Save as SaveGame;
 
       // Only the host sends its save; guests write false.
@@ -2201,8 +2200,13 @@ namespace Paris.Game.HUD
 
                     {
                         // Show the next revealed waypoint
+                        if (_availableSideMissionsToReveal.Count > 0)
+                        {
+                            _availableSideMissionsToReveal.PopFront();
+                        }
+
                         WorldMapSideMissionWaypoint newWayPoint = _availableSideMissionsToReveal.Count > 0 
-                                                                    ? _availableSideMissionsToReveal.PopFront()
+                                                                    ? _availableSideMissionsToReveal.First()
                                                                     : null;
 
                         if (_availableSideMissionsToReveal.Count > 0)
@@ -2293,8 +2297,13 @@ namespace Paris.Game.HUD
 
                     {
                         // Show the next revealed waypoint
+                        if (_redeemableSideMissionsToReveal.Count > 0)
+                        {
+                            _redeemableSideMissionsToReveal.PopFront();
+                        }
+
                         WorldMapSideMissionWaypoint newWayPoint = _redeemableSideMissionsToReveal.Count > 0
-                                                                    ? _redeemableSideMissionsToReveal.PopFront()
+                                                                    ? _redeemableSideMissionsToReveal.First()
                                                                     : null;
 
                         if (_redeemableSideMissionsToReveal.Count == 0)
