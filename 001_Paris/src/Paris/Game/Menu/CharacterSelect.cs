@@ -588,7 +588,7 @@ public class CharacterSelect : MultiplayerMenuBase
         
         // Whenever a cap control is shown, exactly one of the two stays visible, chosen by the
         // current input type.
-        if (_maxPlayersButton.Visible || _maxPlayersButtonTouch.Visible)
+        if (Controller != null && (_maxPlayersButton.Visible || _maxPlayersButtonTouch.Visible))
         {
             _maxPlayersButtonTouch.Visible = Controller.GetControllerType() == ParisInputType.Touch;
             _maxPlayersButton.Visible = Controller.GetControllerType() != ParisInputType.Touch;
