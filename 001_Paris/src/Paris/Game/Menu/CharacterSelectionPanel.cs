@@ -780,12 +780,12 @@ namespace Paris.Game.Menu
                     {
 
                         // A sender that is not a Player leaves ID at 255. The effect runs only
-                        // when the sender's selected character equals this panel's index.
+                        // when the sender's player ID equals this panel's index.
                         byte ID = 255;
 
                         Actor.Player p = sender as Actor.Player;
                         if (p != null)
-                            ID = p.GamePInfo.SelectedCharacter;
+                            ID = (byte)p.GamePInfo.PlayerID;
 
                         if (_index == ID)
                         {
@@ -837,7 +837,7 @@ namespace Paris.Game.Menu
                 showNinjaPower = false;
             }
 
-            if (_playerInfo != null)
+            if (_player != null)
             {
                 infinitePower = _player.HasStatusEffect(Actor.Player.StatusEffectTypes.InfiniteNinjaPower);
             }
