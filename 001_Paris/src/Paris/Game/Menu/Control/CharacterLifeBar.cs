@@ -115,12 +115,14 @@ public class CharacterLifeBar
                         * GameSettings.Singleton.PlayerHUDLowHPPulseFrameAlphaIntensity
                         + GameSettings.Singleton.PlayerHUDLowHPPulseFrameBaseAlpha, 0f, 1f);
 
-                characterPanel.Animator.AnimColor = ColorHelper.AlphaBlendPreserve(
+                if (characterPanel != null)
+                    characterPanel.Animator.AnimColor = ColorHelper.AlphaBlendPreserve(
                     GameSettings.Singleton.PlayerHUDLowHPPulseFrameColorEnd,
                     GameSettings.Singleton.PlayerHUDLowHPPulseFrameColorStart,
                     (int)MathF.Round(pulseOpacity * 255));
 
-                characterName.TextColor = ColorHelper.AlphaBlendPreserve(
+                if (characterName != null)
+                    characterName.TextColor = ColorHelper.AlphaBlendPreserve(
                     GameSettings.Singleton.PlayerHUDLowHPPulseFrameColorEnd,
                     GameSettings.Singleton.PlayerHUDLowHPPulseFrameColorStart,
                     (int)MathF.Round(pulseOpacity * 255));
