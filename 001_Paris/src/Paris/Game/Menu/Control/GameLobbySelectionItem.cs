@@ -74,8 +74,8 @@ namespace Paris.Game.Menu.Control
                 return;
             }
 
-            // Portraits are only ever appended to _characters here; nothing in this class removes
-            // them.
+            // Portraits are rebuilt from scratch on each update.
+            this._characters.Clear();
             List<GameLobbyCharacter> characters = GameLobbyHelper.GetCharacters(this.Lobby);
             for (int i = 0; i < characters.Count; i++)
             {
