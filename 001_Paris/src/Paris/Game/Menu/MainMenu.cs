@@ -2068,14 +2068,20 @@ namespace Paris.Game.Menu
 						_optionsSelection.ResetSelection();
 					}
 					_optionsSelection.CursorColor = GameColors.GetMenuSelectionColor(_optionsSelection.Selection);
-					_options.HaveChanged = false;
+					if (_fsm.PreviousState != (int)MainMenuStates.ButtonConfig && _fsm.PreviousState != (int)MainMenuStates.WaitForPopup)
+					{
+						_options.HaveChanged = false;
+					}
 					_options.UpdateUIValues();
 					_options.Show(Controller, _optionsSelection);
 
 					// The languages are captured on entry so Cancel can tell whether an asset pack
 					// swap is needed.
-					_optionsPreviousLanguageID = LocManager.Singleton.CurrentLanguage;
-					_optionsPreviousVOLanguageName = LocManager.Singleton.VoiceOverLanguageName;
+					if (_fsm.PreviousState != (int)MainMenuStates.ButtonConfig && _fsm.PreviousState != (int)MainMenuStates.WaitForPopup)
+					{
+						_optionsPreviousLanguageID = LocManager.Singleton.CurrentLanguage;
+						_optionsPreviousVOLanguageName = LocManager.Singleton.VoiceOverLanguageName;
+					}
 					break;
 				case global::Paris.System.FSM.FSM.StateStep.Tick:
 					_menusBackTouchButton.Visible = true;
