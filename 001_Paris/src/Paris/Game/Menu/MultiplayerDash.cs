@@ -1226,7 +1226,7 @@ namespace Paris.Game.Menu
 			if (NetworkManagerBase.Singleton.IsConnected)
 			{
 				_onlineState.Case = TextCase.Normal;
-				if (string.IsNullOrEmpty(_onlineString) || _lastOnlineStringCount != PlayerManager.Singleton.Players.Count)
+				if (string.IsNullOrEmpty(_onlineString) || !same_size)
 				{
 					_onlineState.OverrideString = "";
 					_onlineState.Text = _statusIds[1];
