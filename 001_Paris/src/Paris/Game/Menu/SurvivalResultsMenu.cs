@@ -446,7 +446,7 @@ namespace Paris.Game.Menu
             _retryButtonTouch.Interactable = isTouch && !DisableInput && !GameContextManager.Singleton.MultiDash.HasFocus;
             _retryButtonTouch.Visible = isTouch;
 
-            _retryButtonTouch.Interactable = NetworkManagerBase.Singleton.IsHost;
+            _retryButtonTouch.Interactable &= NetworkManagerBase.Singleton.IsHost;
         }
 
         private void SetProgressionCrystalsCount(int index, int crystalTotal, int levelRequirement)
