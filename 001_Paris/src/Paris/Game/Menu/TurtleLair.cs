@@ -357,7 +357,7 @@ namespace Paris.Game.Menu
 
 		public override void PressedDown()
 		{
-			base.PressedUp();
+			base.PressedDown();
 			if(_fsm.IsInState((byte)States.PowerLevelMenu))
 			{
 				// Ceiling division, so 12 items give 3 pages (0 to 2) and the last page shows 2
