@@ -881,7 +881,8 @@ namespace Paris.Game
             if (!UnlockedSideMissionNPCs.ContainsKey(type))
             {
                 List<Guid> toAdd = new List<Guid>();
-                UnlockedSideMissionNPCsToReveal.TryGetValue(type, out toAdd);
+                if (!UnlockedSideMissionNPCsToReveal.TryGetValue(type, out toAdd))
+                    toAdd = new List<Guid>();
                 UnlockedSideMissionNPCs.Add(type, toAdd);
                 UnlockedSideMissionNPCsToReveal.Remove(type);
 
