@@ -426,7 +426,7 @@ namespace Paris.Game
 
 			LocManager.Singleton.SetLanguage(this.languageCodeName);
 			
-			if(ForceLanguage != null)
+			if(!string.IsNullOrEmpty(ForceLanguage))
 			{
 				LocManager.Singleton.SetLanguage(ForceLanguage);
 				ForceLanguage = "";
