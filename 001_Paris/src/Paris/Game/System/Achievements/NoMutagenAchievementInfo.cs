@@ -16,10 +16,10 @@ public class NoMutagenAchievementInfo : StatAchievementInfo
 	{
 		base.Init();
 
-		// The target counts every enabled character, including ones that require DLC.
+		// The target counts every enabled character, excluding ones that require DLC.
 		_requirement = 0;
 		foreach (var character in CharacterManager.Singleton.Characters) {
-			if (!character.Disabled) {
+			if (!character.Disabled && character.DLCRequirement.IsEmpty) {
 				_requirement++;
 			}
 		}
