@@ -36,7 +36,7 @@ namespace Paris.Game.System
         {
             set
             {
-                if (SelectedCharacter == INVALID_CHARACTER)
+                if (SelectedCharacter == INVALID_CHARACTER || Save == null)
                     return;
 
                 switch (GameInfo.Singleton.GameMode)
@@ -85,7 +85,7 @@ namespace Paris.Game.System
         {
             set
             {
-                if (SelectedCharacter == INVALID_CHARACTER)
+                if (SelectedCharacter == INVALID_CHARACTER || Save == null)
                     return;
 
                 if (GameInfo.Singleton.GameMode == GameMode.Story)
