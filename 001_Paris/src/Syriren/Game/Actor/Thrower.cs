@@ -213,11 +213,11 @@ namespace Paris.Game.Actor
 				projectile.BodyComponent.Displacement.MaxSpeed = projectile.BodyComponent.Displacement.Speed.WithZ(projectile.BodyComponent.Displacement.MaxSpeed.Z);
 			}
 
-			// Replication happens after the speed adjustment, using the spawn position and
-			// direction rather than the lifted position.
+			// Replication happens after the speed adjustment, using the lifted position and
+			// the spawn direction.
 			if (HasAuthority)
 			{
-				ReplicateProjectileSpawned(projectile, attack, GetProjectileSpawnPosition(attack), dir);
+				ReplicateProjectileSpawned(projectile, attack, projectile.Position, dir);
 			}
 
 			return projectile;
