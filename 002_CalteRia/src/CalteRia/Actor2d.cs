@@ -474,10 +474,10 @@ namespace CalteRia
         /// <returns></returns>
         public bool IsPositionFullyOnScreen(Vector3 position)
         {
-            // When a Scene is set, this requires a body. Only X is tested. Example: camera X 100,
+            // Without a Scene or a body this returns false. Only X is tested. Example: camera X 100,
             // width 320, rect X -8, width 16, position X 200 gives 192 > 100 and 208 < 420, so
             // true.
-            return (Scene != null)
+            return (Scene != null) && (BodyComponent != null)
                 && (position.X + BodyComponent.CollisionRect.X > Scene.CurrentCamera.Position.X)
                 && (position.X + BodyComponent.CollisionRect.X + BodyComponent.CollisionRect.Width < Scene.CurrentCamera.Position.X + Scene.CurrentCamera.Size.X);
         }
@@ -609,8 +609,8 @@ namespace CalteRia
                 // test left border
                 Rectangle collRect = Rectangle.Empty;
                 collRect.Width = BodyComponent.CollisionRect.Width - 2;    // don't test on exactly the first pixel on the border of the rigidbody
-                collRect.X = (int)Position.X + collRect.X;
-                collRect.Y = (int)Position.Y + collRect.Bottom;
+                collRect.X = (int)Position.X + BodyComponent.CollisionRect.X;
+                collRect.Y = (int)Position.Y + BodyComponent.CollisionRect.Bottom;
                 collRect.Height = 1;
 
                 // test the first pixel below the char left border
