@@ -485,7 +485,7 @@ namespace CalteRia.Audio
                         }
                     }
 
-                    int remapped = GetRemappedSFXIDByNameUncached(replacedId);
+                    int remapped = GetRemappedSFXIDByNameUncached(lookupId);
                     _remappedSoundIndexes.Add (remapped >= 0 ? remapped : x);
                 }
             }
@@ -948,7 +948,7 @@ namespace CalteRia.Audio
                             _currentSong = string.IsNullOrEmpty(introName) ? new Song(removePath + songName) : new Song(removePath + songName, removePath + introName);
                             _currentSong.Volume = finalVolume;
                             _currentSong.Play(loop);
-                            CurrentMusicName = songName;
+                            CurrentMusicName = _currentSong.MainFilePath;
                         }
                     }
                 }
