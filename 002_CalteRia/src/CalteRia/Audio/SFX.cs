@@ -548,6 +548,8 @@ namespace CalteRia.Audio
                             _soundEffectInstance[i]!.IsLooped = _cachedLoopType != SoundLoopType.NoLoop;
                         }
                     }
+
+                    this.SetVolumeDirect(IsMuted ? 0.0f : _playVolume);
                 }
 
                 // Did not request cleaning, just initialise
