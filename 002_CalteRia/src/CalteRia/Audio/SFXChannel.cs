@@ -62,6 +62,9 @@ namespace CalteRia.Audio
 
                 if (sfx.IsPlaying == false && sfx.WantsToPlay == false)
                 {
+                    if (sfx.IsMuted)
+                        sfx.IsMuted = false;
+
                     _users.RemoveAt(i);
 
                     // Ensure anybody that has mute until channel free is unmuted
