@@ -522,6 +522,8 @@ namespace CalteRia.Audio
 					soundEffect = null;
 				}
 			
+				lock (bufferLock)
+				{
 				foreach(StreamInfo stream in streams)
 				{
 					stream.Close();
@@ -536,6 +538,7 @@ namespace CalteRia.Audio
                     readBufferBytes.Add(buffer);
                     buffer = null;
                 }
+				}
 			}
 		}
 
