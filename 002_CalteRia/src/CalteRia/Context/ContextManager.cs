@@ -214,6 +214,15 @@ namespace CalteRia.Context
             Finished = JsonFiles | Audio | PoolManager | GlobalAsset | Reflection | CustomPreloaders
         }
         private volatile PreloadingState _preloadingState = PreloadingState.Nothing;
+        private readonly object _preloadingStateLock = new object();
+
+        private void AddPreloadingState(PreloadingState state)
+        {
+            lock (_preloadingStateLock)
+            {
+                _preloadingState |= state;
+            }
+        }
 
         /// <summary>
         /// State of the preloading assets
@@ -402,14 +411,14 @@ namespace CalteRia.Context
 
                     // The count goes up before its thread starts, so that thread's own decrement
                     // can never come first.
-                    preloadCustomCount++;
+                    Interlocked.Increment(ref preloadCustomCount);
                     preloadCustoms.Add(customInstance);
                     loadingThread.Start(customInstance);
                 }
             }
             if (!noCustomPreload)
             {
-                _preloadingState |= PreloadingState.CustomPreloaders;
+                AddPreloadingState(PreloadingState.CustomPreloaders);
             }
         }
 
@@ -425,11 +434,14 @@ namespace CalteRia.Context
                 }
                 else
                 {
-                    foreach (var customInstance in preloadCustoms)
+                    lock (preloadCustoms)
                     {
-                        // Gives the average of all preloaders. With two at 0.5 and 1.0 the result
-                        // is 0.25 + 0.5 = 0.75.
-                        progress += customInstance.Progress / preloadCustoms.Count;
+                        foreach (var customInstance in preloadCustoms)
+                        {
+                            // Gives the average of all preloaders. With two at 0.5 and 1.0 the result
+                            // is 0.25 + 0.5 = 0.75.
+                            progress += customInstance.Progress / preloadCustoms.Count;
+                        }
                     }
                     return progress;
                 }
@@ -440,13 +452,16 @@ namespace CalteRia.Context
         {
             ((IPreloadable)preloadable).Preload();
 
-            preloadCustomCount--;
+            int remaining = Interlocked.Decrement(ref preloadCustomCount);
 
             // The last preloader to finish empties the list and sets the CustomPreloaders bit.
-            if (preloadCustomCount == 0)
+            if (remaining == 0)
             {
-                preloadCustoms.Clear();
-                _preloadingState |= PreloadingState.CustomPreloaders;
+                lock (preloadCustoms)
+                {
+                    preloadCustoms.Clear();
+                }
+                AddPreloadingState(PreloadingState.CustomPreloaders);
             }
         }
 
@@ -455,7 +470,7 @@ namespace CalteRia.Context
             Microsoft.Xna.Framework.Threading.SetThreadType(Microsoft.Xna.Framework.Threading.Type.Loading);
 
             AudioManager.Singleton.Init();
-            _preloadingState |= PreloadingState.Audio;
+            AddPreloadingState(PreloadingState.Audio);
 
         }
 
@@ -464,7 +479,7 @@ namespace CalteRia.Context
             Microsoft.Xna.Framework.Threading.SetThreadType(Microsoft.Xna.Framework.Threading.Type.Loading);
 
             GlobalContentManager.CacheJsonFiles();
-            _preloadingState |= PreloadingState.JsonFiles;
+            AddPreloadingState(PreloadingState.JsonFiles);
         }
 
         private void PreloadPoolObjects()
@@ -493,7 +508,7 @@ namespace CalteRia.Context
             {
                 throw;
             }
-            _preloadingState |= PreloadingState.PoolManager;
+            AddPreloadingState(PreloadingState.PoolManager);
         }
 
         public static Assembly[] GetAssemblyList()
@@ -532,7 +547,7 @@ namespace CalteRia.Context
                 GameObject2d.InitReflectionCache(type);
             }
 
-            _preloadingState |= PreloadingState.Reflection;
+            AddPreloadingState(PreloadingState.Reflection);
         }
 
         /// <summary>
@@ -589,7 +604,7 @@ namespace CalteRia.Context
                 }
             }
 
-            _preloadingState |= PreloadingState.GlobalAsset;
+            AddPreloadingState(PreloadingState.GlobalAsset);
             //all done clean
             _globalLoadingThread = null;
         }
@@ -914,9 +929,12 @@ namespace CalteRia.Context
                     {
                         if (_loadingController.IsJustTriggered(_loadingController.MenuAccept))
                         {
-                            // A one-second fade starts once accept is pressed at the "Press any
+                            // A one-second fade in starts once accept is pressed at the "Press any
                             // button" prompt.
-                            _fadeFX.StartFade(1f);
+                            StartContextFadeIn();
+                            RequestFadeIn(1f);
+                            _loadingAnimation.Visible = false;
+                            _shouldRenderLoading = false;
                         }
                     }
 
