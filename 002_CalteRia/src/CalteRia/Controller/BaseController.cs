@@ -129,12 +129,16 @@ namespace CalteRia.Controller
                 {
                     foreach (InputData input in inputs)
                     {
+                        if (input.ComboGroupIndex != foundInput.ComboGroupIndex)
+                        {
+                            continue;
+                        }
+
                         if (controllerType == ParisInputType.Touch)
                         {
                             resultButtons.Add(input.GetTouchButtonInputID());
                         }
-
-                        if (input.ComboGroupIndex == foundInput.ComboGroupIndex)
+                        else
                         {
                             resultButtons.Add(input.GetPreswappedInputID(controllerType));
                         }
