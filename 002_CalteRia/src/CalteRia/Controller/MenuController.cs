@@ -103,6 +103,7 @@ namespace CalteRia.Controller
             }
 
             MenuMove.Tick(_inputType, InputHandle, deltaTime);
+            MenuMoveSecondary.Tick(_inputType, InputHandle, deltaTime);
             MenuAccept.Tick(_inputType, InputHandle, deltaTime);
             MenuCancel.Tick(_inputType, InputHandle, deltaTime);
 
