@@ -231,9 +231,9 @@ namespace CalteRia.Cutscenes
             base.Write(writer);
 
             writer.Write(Animation.ID);
-            // AnimationName must not be null here, because BinaryWriter.Write(string) throws
+            // A null AnimationName is written as empty, because BinaryWriter.Write(string) throws
             // ArgumentNullException on null.
-            writer.Write(AnimationName);
+            writer.Write(AnimationName ?? string.Empty);
             writer.Write(Loop);
         }
     }
