@@ -88,7 +88,7 @@ namespace CalteRia.Cutscenes
                 textCast.CurrentTextAction = this;
 
 
-                textCast.TextID = TextID;
+                textCast.TextID = new LocID(TextID.ID);
             }
 
             // Reset for any cast type, so non-text casts still wait for Duration.
