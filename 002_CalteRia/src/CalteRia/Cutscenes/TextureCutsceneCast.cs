@@ -52,7 +52,7 @@ public class TextureCutsceneCast : CutsceneCast
 
 	public override void Render(Vector3 parentPosition, float renderPriority)
 	{
-		if (IsVisible)
+		if (IsVisible && _texture != null)
 		{
 			Renderer singleton = Renderer.Singleton;
 			// Wrapped mode pushes a wrap sampler and offsets the source rect by Scrolling, so the
@@ -93,7 +93,7 @@ public class TextureCutsceneCast : CutsceneCast
 	public override void Write(BinaryWriter writer)
 	{
 		base.Write(writer);
-		writer.Write(TexturePath);
+		writer.Write(TexturePath ?? string.Empty);
 		writer.Write(IsWrapped);
 	}
 }
