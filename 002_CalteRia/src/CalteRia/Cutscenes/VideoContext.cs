@@ -78,6 +78,7 @@ namespace CalteRia.Cutscenes
             if (_videoPlayer != null && _videoPlayer.State != MediaState.Stopped)
                 _videoPlayer.Stop();
 
+            _currentIndex = 0;
             _fsm.SetState((byte)States.Idle);
         }
 
