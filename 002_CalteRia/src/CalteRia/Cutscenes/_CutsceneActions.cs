@@ -451,7 +451,7 @@ namespace CalteRia.Cutscenes
             this.Shake = new Vector2(6, 6);
         }
 
-        public override bool IsDone => Scene2d.Active?.CurrentCamera.IsShaking ?? true;
+        public override bool IsDone => !(Scene2d.Active?.CurrentCamera?.IsShaking ?? false);
         public override string UIDisplay => $"Shake camera over {Duration} seconds";
 
         public override void Start(CutsceneCast cast, bool fastforward = false)
