@@ -73,6 +73,9 @@ namespace CalteRia.Data
         public void Uninit()
         {
 			_priorities.Clear();
+			_prioritiesByIDs.Clear();
+			_defaultPriorityInfo = null;
+			_priorityStep = 0.0f;
 		}
 		
 		public IEnumerable<String> GetPriorityIDs()
