@@ -372,7 +372,7 @@ namespace CalteRia.DialogSystem
             // If we are updating this on the fly, we need to make
             // sure we stay on the last line of the current block
             if(IsPlaying && _waitForNext)
-                _currentLine = Math.Min(_linesPerBox, _dialog.Count) - 1;
+                _currentLine = Math.Min(_linesPerBox, _dialog.Count - (_currentBlock * _linesPerBox)) - 1;
         }
         //---------------------------------------------------------------------------------------------
         public void Play(string text, float duration)
@@ -1125,9 +1125,8 @@ namespace CalteRia.DialogSystem
                 {
                     if (_moreArrowAnim.AnimationSetPath != "")
                     {
-                        // The arrow sits after the last drawn line's full width, offset by
-                        // MoreArrowPos.
-                        _moreArrowAnim.SetPosition(letterPos - LineOffset + _arrowPos + lastLinesWidth * Vector2.UnitX + Offset);
+                        // The arrow sits beside the selected choice.
+                        _moreArrowAnim.SetPosition(_choicePos[_selectedChoice] - DIALOG_CHOICE_ARROW_OFFSET + Offset);
                         _moreArrowAnim.Render(RenderPriority);
                     }
 
