@@ -43,6 +43,7 @@ namespace CalteRia.Effects
             if (_step >= 1.0f || _interruptible) {
                 _color = ColorHelper.WithAlphaByte(color, alphaStart);
                 _step = 0;
+                _timer = 0;
                 _alphaStart = (byte) ParisMath.Clamp(alphaStart, 0, 255);
                 _alphaEnd = (byte) ParisMath.Clamp(alphaEnd, 0, 255);
                 _duration = duration;
