@@ -55,9 +55,9 @@ public class AddTileObject : GameObject2d
             zoneAbs.X += (int)Position.X;
             zoneAbs.Y += (int)Position.Y;
             var topLeft = tileLayer.ConvertCoordToTile(new Vector2(zoneAbs.Left, zoneAbs.Top), Vector2.Zero, false);
-            var botRight = tileLayer.ConvertCoordToTile(new Vector2(zoneAbs.Right, zoneAbs.Bottom), Vector2.Zero, false);
+            var botRight = tileLayer.ConvertCoordToTile(new Vector2(zoneAbs.Right - 1, zoneAbs.Bottom - 1), Vector2.Zero, false);
 
-            // Both bounds are inclusive, so the tile under the zone's Right and Bottom coordinates
+            // Both bounds are inclusive, so the tile under the zone's last pixel column and row
             // is also written.
             for (int y = (int)topLeft.Y; y < botRight.Y + 1; y++)
             {
@@ -86,7 +86,7 @@ public class AddTileObject : GameObject2d
             {
 
                 var topLeft = tileLayer.ConvertCoordToTile(new Vector2(zoneAbs.Left, zoneAbs.Top), Vector2.Zero, false);
-                var botRight = tileLayer.ConvertCoordToTile(new Vector2(zoneAbs.Right, zoneAbs.Bottom), Vector2.Zero, false);
+                var botRight = tileLayer.ConvertCoordToTile(new Vector2(zoneAbs.Right - 1, zoneAbs.Bottom - 1), Vector2.Zero, false);
                 // The preview draws the chosen tile's tileset image, scaled to the tile size,
                 // across the covered cells.
                 var rect = tileLayer.GetTileRect((int)TileType);
