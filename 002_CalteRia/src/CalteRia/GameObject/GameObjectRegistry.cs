@@ -76,6 +76,7 @@ namespace CalteRia.GameObject
                         else
                         {
                             obtainedId = GuidHelper.NewGuid();
+                            objects.TryAdd(obtainedId, obj);
                         }
                     }
                     else
