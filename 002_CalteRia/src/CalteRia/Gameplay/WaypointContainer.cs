@@ -74,6 +74,8 @@ public class WaypointContainer : GameObject2d
                 _segmentInfo[i].StartRatio = prevInfo.EndRatio;
             }
             _segmentInfo[i].EndRatio = _segmentInfo[i].StartRatio + _segmentInfo[i].Length / Length;
+            if (i == Waypoints.Count - 2)
+                _segmentInfo[i].EndRatio = 1.0f;
         }
     }
 
