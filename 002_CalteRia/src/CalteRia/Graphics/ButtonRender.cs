@@ -1163,7 +1163,10 @@ namespace CalteRia.Graphics
                 // disabled. This return comes before the push below, so no Pop is owed.
                 if (((ContextManager.Singleton.CurrentContext is MenuBase) && (ContextManager.Singleton.CurrentContext as MenuBase).DisableInput)
                     || (Scene2d.Active != null && Scene2d.Active.HUD != null && Scene2d.Active.HUD.DisableInput))
+                {
+                    if (forceTint) Renderer.Singleton.ForcedTint = prevF;
                     return Rectangle.Empty;
+                }
 
                 // This push must be matched by the Pop at the end of this branch.
                 r.PushTouchControl(null);
@@ -1252,7 +1255,10 @@ namespace CalteRia.Graphics
                         texture = customButton.ButtonTexture;
                     }
                     else
+                    {
+                        if (forceTint) Renderer.Singleton.ForcedTint = prevF;
                         return clickBounds;
+                    }
                 }
                 else
                 {
