@@ -192,7 +192,7 @@ namespace CalteRia.Graphics.Font
                             curPos.X += buttonSize.X;
                             if (fontShader != null)
                             {
-                                renderer.Push(false, renderer.CurrentPos, renderer.CurrentViewport, renderer.CurrentScale, renderer.CurrentDepthEnabled, fontShader, fontShaderData);
+                                renderer.Pop();
                             }
                             continue;
                         }
@@ -213,6 +213,7 @@ namespace CalteRia.Graphics.Font
                                 {
                                     fontShaderData.TextColor = textColor;
                                     fontShader.ApplyData(renderer, fontShaderData);
+                                    renderer.Pop();
                                     renderer.Push(false, renderer.CurrentPos, renderer.CurrentViewport, renderer.CurrentScale, renderer.CurrentDepthEnabled, fontShader, fontShaderData);
                                 }
                             }
