@@ -197,9 +197,13 @@ namespace CalteRia.Graphics
                 }
             }
 
-            // Re-applied every tick, so the end of life or disabling overrides Start and Idle.
-            if (_timeAlive >= _timeLimit || Instance.Disabled || Pattern.Disabled)
+            // Checked every tick, so the end of life or disabling overrides Start and Idle.
+            if ((_timeAlive >= _timeLimit || Instance.Disabled || Pattern.Disabled) && _state != States.End)
+            {
+                if (Pattern.EndAnimationEnabled)
+                    _animator.CurrentAnimationID = Pattern.EndAnimation.GetAnimID();
                 _state = States.End;
+            }
 
             _accelDelay -= deltaTime;
             // The delay holds back linear acceleration only. Angular speed changes from the first
@@ -283,16 +287,20 @@ namespace CalteRia.Graphics
             {
                 // This is an exact comparison, so it matches only when UpdateSpeed has clamped
                 // every axis to the target.
-                if (_speed == Pattern.EndSpeed && !_reachedEndSpeed)
+                if (_speed == Pattern.EndSpeed * SpeedRatio && !_reachedEndSpeed)
                 {
                     _reachedEndSpeed = true;
                     if (Pattern.DisappearAtEndSpeed)
+                    {
+                        if (Pattern.EndAnimationEnabled)
+                            _animator.CurrentAnimationID = Pattern.EndAnimation.GetAnimID();
                         _state = States.End;
+                    }
                 }
             }
             else
             {
-                if (_speed == Pattern.MidSpeed && !_reachedMidSpeed)
+                if (_speed == Pattern.MidSpeed * SpeedRatio && !_reachedMidSpeed)
                 {
                     _maxSpeed = Pattern.EndSpeed;
                     _accel = Pattern.MidAccel;
