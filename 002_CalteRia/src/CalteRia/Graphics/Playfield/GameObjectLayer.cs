@@ -179,7 +179,8 @@ namespace CalteRia.Graphics.Playfield
                 }
             }
 
-            // The reference is dropped so the next Init creates a fresh target.
+            // The target is disposed and the reference dropped so the next Init creates a fresh target.
+            _shadowRenderTarget?.Dispose();
             _shadowRenderTarget = null;
 		}
 
