@@ -36,9 +36,9 @@ public class Tile
         get
         {
             PlayfieldFlag mask = Mask;
-            // Mirroring swaps which diagonal the tile has. Only a horizontal flip changes the
+            // Mirroring swaps which diagonal the tile has. A flip on exactly one axis changes the
             // mask.
-            if ((Effect & SpriteEffects.FlipHorizontally) != 0)
+            if (((Effect & SpriteEffects.FlipHorizontally) != 0) != ((Effect & SpriteEffects.FlipVertically) != 0))
             {
                 if (mask.HasFlag(PlayfieldFlag.DIAGONAL_TL_BR))
                 {
