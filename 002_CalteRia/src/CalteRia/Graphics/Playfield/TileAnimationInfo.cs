@@ -28,7 +28,7 @@ public class TileAnimationInfo
     public int TileIndex { get => tileIndex; set => tileIndex = Math.Max(value, 0); }
 
     [Description("Size of the tile animation")]
-    public Point Size { get => size; set => size = new Point(Math.Max(value.X, 0), Math.Max(value.Y, 0)); }
+    public Point Size { get => size; set { size = new Point(Math.Max(value.X, 0), Math.Max(value.Y, 0)); TilesPerRow = frameCount * size.X; } }
 
     [Description("Number of frames in the tile animation")]
     public int FrameCount { get => frameCount; set { frameCount = Math.Max(value, 0); TilesPerRow = frameCount * Size.X; } }
