@@ -74,6 +74,7 @@ namespace CalteRia.Graphics.Playfield
                     ContextManager contentManager = ContextManager.Singleton;
                     if (contentManager != null && value != "")
                     {
+                        int oldTextureWidth = _tilesetTextures.Count > 0 && _tilesetTextures[0] != null ? _tilesetTextures[0].Texture.Width : 0;
                         // Only slot 0 is replaced, so any other textures in the list are kept.
                         if (_tilesetTextures.Count > 0)
                         {
@@ -98,12 +99,13 @@ namespace CalteRia.Graphics.Playfield
 
                         UpdateOptimization();
 
-                        int oldTextureWidth = _tilesetTextures[0] != null ? _tilesetTextures[0].Texture.Width : 0;
                         if (oldTextureWidth != 0)
                         {
                             if (_tilesetTextures[0].Texture.Width != oldTextureWidth)
                             {
-                                ReformatTileset(oldTextureWidth);
+                                if (_tilesetWidth == 0)
+                                    _tilesetWidth = oldTextureWidth;
+                                ReformatTileset(_tilesetTextures[0].Texture.Width);
                             }
                         }
                     }
@@ -917,7 +919,7 @@ namespace CalteRia.Graphics.Playfield
 
             Vector2 layerPosRatio = Scene2d.Active.Playfield.GetMainLayerPosRatio(Scene2d.Active.CurrentCamera);
             Vector2 tilePos = ConvertCoordToTile(screenPos, layerPosRatio, isOffsetByCamera);
-            if (tilePos.X > 0 && tilePos.Y > 0 && tilePos.Y < _tilemap.Length && tilePos.X < _tilemap[(int)tilePos.Y].Length)
+            if (tilePos.X >= 0 && tilePos.Y >= 0 && tilePos.Y < _tilemap.Length && tilePos.X < _tilemap[(int)tilePos.Y].Length)
                 return _tilemap[(int)tilePos.Y][(int)tilePos.X];
             else
                 return null;
