@@ -55,7 +55,8 @@ namespace CalteRia.Graphics.Playfield
 
                 // For example, a 64x32 image with TileSize 8 gives 8 columns and 4 rows, so 32
                 // entries.
-                _animationsByTiles = new int[rows * columns];
+                // Indexed by the 1-based tile ID (see TileLayer.GetTileAnimationID), so one extra slot.
+                _animationsByTiles = new int[rows * columns + 1];
                 for(int tileIndex = 0; tileIndex < _animationsByTiles.Length; ++tileIndex)
                     _animationsByTiles[tileIndex] = TILE_ANIMATION_ID_INVALID;
                 
