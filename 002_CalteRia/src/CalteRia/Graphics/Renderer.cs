@@ -180,6 +180,7 @@ namespace CalteRia.Graphics
             _game = game;
 
             _graphics = new GraphicsDeviceManager(game);
+            _graphics.PreparingDeviceSettings += GFXManPreparingDeviceSettings;
 
             _graphics.IsFullScreen = (startDisplayMode == WindowDisplayMode.ExclusiveFullscreen);
 
