@@ -359,7 +359,7 @@ namespace CalteRia.Menu.Control
 
             if (!BackgroundMiddleAnim.IsEmpty)
             {
-                selectionRect = selectionRect.IsEmpty ? _animatorBackgroundMiddle.GetCurrentFrameRect() : Rectangle.Union(gaugeRect, _animatorBackgroundMiddle.GetCurrentFrameRect());
+                selectionRect = selectionRect.IsEmpty ? _animatorBackgroundMiddle.GetCurrentFrameRect() : Rectangle.Union(selectionRect, _animatorBackgroundMiddle.GetCurrentFrameRect());
             }
 
             if (gaugeRect.IsEmpty) gaugeRect = selectionRect; else if (!selectionRect.IsEmpty) gaugeRect = Rectangle.Union(gaugeRect, selectionRect);
