@@ -252,7 +252,7 @@ namespace CalteRia.Menu.Control
                 Vector2 previousPos = Animator.Position2D;
                 Animator.SetPosition(pos + RenderOffset);
                 Animator.Render(GetRenderPriority(), Animator.CurrentAnimationID, Animator.CurrentFrameID, FlashTimer > 0 ? 1 : Animator.CurrentAnimationTextureID, Animator.AnimColor);
-                Animator.SetPosition(previousPos + RenderOffset);
+                Animator.SetPosition(previousPos);
             }
         }
 
