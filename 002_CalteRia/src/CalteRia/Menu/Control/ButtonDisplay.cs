@@ -247,6 +247,7 @@ namespace CalteRia.Menu.Control
 		{
 			_buttonSecondaryLocIDIndices[FindMostSignificantBit((int)button)] = index;
 			_buttonSecondaryColor[FindMostSignificantBit((int)button)] = color;
+			_layoutDirty = true;
 		}
 		public void GetCurrentLocIDAndColor(MenuButtons button, out LocID locID, out Color? color)
 		{
@@ -339,6 +340,8 @@ namespace CalteRia.Menu.Control
 					if ( settings.ButtonDisplayIgnoreButtonSize )
 						buttonSize.Y = 0;
 					int totalSize = (int)size.X + (int)settings.ButtonDisplayButtonOffset.X + (int)settings.ButtonDisplayTextOffset.X + (int)buttonSize.X;
+					// With the label width added after this block, each button counts its whole width.
+					accumulatedWidth += totalSize - (int)size.X;
 					if ( IsVertical )
 					{
 						// A vertical list stacks upward from Origin. Each row is as tall as the
