@@ -357,7 +357,7 @@ namespace CalteRia.Menu.Control
 
             base.Tick(deltaTime);
 
-            for (int i = 0; i < _parts.Count - 1; i++)
+            for (int i = 0; i < _parts.Count; i++)
                 _parts[i].Tick(i == SelectedIndex, false, deltaTime);
 
             if (_scrollingDir != 0)
