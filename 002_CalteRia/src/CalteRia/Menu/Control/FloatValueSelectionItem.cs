@@ -161,12 +161,12 @@ namespace CalteRia.Menu.Control
         public override void HandleMouseHover(Vector2 mousePos, bool mouseClick, Vector2 pos, bool centered)//mouse hover & handle mouse clicks
         {
             base.HandleMouseHover(mousePos, mouseClick, pos, centered);
-            if (!ShowArrows)
+            if (!ShowArrows || ArrowTexture == null)
             {
                 return;
             }
             FontID font = GetCurrentFont(false);
-            Vector2 position = pos + Position2D + (ValueOffset * Vector2.UnitX);
+            Vector2 position = pos + Position2D + ValueOffset;
 
             // Measuring Max in the current format fixes the column width, so the arrows do not
             // move as the value changes.
