@@ -19,7 +19,7 @@ namespace CalteRia.Menu.Control
 
         public LobbySelectionItem(LobbyInfo lobby, NetworkUserInfo user) : this(lobby, user, new FontID(), Color.Yellow, Color.White, Color.Gray) { }
         public LobbySelectionItem(LobbyInfo lobby, NetworkUserInfo user, FontID font, Color selected, Color deselected, Color disabled)
-            : base("", font, Color.Yellow, Color.White, Color.Gray) 
+            : base("", font, selected, deselected, disabled) 
         {
             _user = user;
             
