@@ -69,10 +69,10 @@ namespace CalteRia.Menu.Control
                 scale = RenderScale;
                 viewport = TargetViewport;
             }
-            // Clears only its own target, never the current one. The -Position2D shift puts the
-            // control's origin at the pass origin, and DrawTexture later places it back at
-            // Position2D.
-            renderer.Push(Target != null ? ClearTarget : false, -Position2D + RenderOffset, viewport, scale, DepthEnabled, Target, TargetProjection, RenderShader, RenderShaderData);
+            // Clears only its own target, never the current one. With a target, the -Position2D shift
+            // puts the control's origin at the pass origin, and DrawTexture later places it back at
+            // Position2D. Without one, the current position is kept.
+            renderer.Push(Target != null ? ClearTarget : false, (Target != null ? -Position2D : renderer.CurrentPos) + RenderOffset, viewport, scale, DepthEnabled, Target, TargetProjection, RenderShader, RenderShaderData);
             {
                 base.Render();
             }
