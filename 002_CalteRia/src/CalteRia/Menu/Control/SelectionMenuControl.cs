@@ -1003,7 +1003,7 @@ namespace CalteRia.Menu.Control
                     basePosition = Selection;
                     targetBasePosition -= Offset * (Selection - BasePosition);
                 }
-                if (DropdownMode && IsMenuFocus)
+                if (DropdownMode && IsMenuFocus && _previousSelection >= 0 && _previousSelection < Items.Count)
                 {
                     // An open dropdown draws the entry selected when focus arrived as a header at
                     // the control's origin. The list below is pushed down one Offset.
