@@ -59,7 +59,7 @@ namespace CalteRia.Menu.Control
                                  Color selectedColor,
                                  Color unselectedColor,
                                  Color disabledColor,
-                                 bool locked = false) : this("", fontID, selectedColor, unselectedColor, disabledColor)
+                                 bool locked = false) : this("", fontID, selectedColor, unselectedColor, disabledColor, locked)
         {
             TextLocId = locID;
         }
