@@ -223,6 +223,8 @@ namespace CalteRia.Menu.Control
             else if (!Text.IsEmpty)
             {
                 Color color = IsBeingPressed ? TextColor * 0.75f : TextColor;
+                if (!Interactable)
+                    color = color * 0.5f;
 
                 int fontIndex = TextFont.GetFontIndex();
                 string renderString = Text.GetString();
