@@ -188,6 +188,7 @@ namespace CalteRia.Menu
                 {
                     // Visibility flips before CurrentSave is cleared. The hide path in the Visible
                     // setter still needs the old save to request its reload.
+                    _isAskingToSave = false;
                     Visible = !Visible;
 
                     CurrentSave = null;
