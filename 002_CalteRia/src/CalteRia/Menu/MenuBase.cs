@@ -199,11 +199,13 @@ namespace CalteRia.Menu
                 }
 
                 // single out mouse clicks on UI buttons
+                bool mouseAccepted = false;
                 if (!Renderer.Singleton.HasNoMouse && EngineSettings.Singleton.MenuAllowMouse)
                 {
                     // A mouse accept fires only when the left button is released over the Accept
                     // prompt, and passes mouseClick = true.
-                    if (_buttonDisplay.JustClickedButton == MenuButtons.Accept && InputManagerBase.Singleton.IsMouseButtonJustReleased(ParisMouseButton.Left)) Accept(true);
+                    mouseAccepted = _buttonDisplay.JustClickedButton == MenuButtons.Accept && InputManagerBase.Singleton.IsMouseButtonJustReleased(ParisMouseButton.Left);
+                    if (mouseAccepted) Accept(true);
                 }
 
                 // handle menu moving
@@ -220,7 +222,7 @@ namespace CalteRia.Menu
                 if (_buttonDisplay.JustClickedButton == MenuButtons.MenuActionY || Controller.IsJustTriggered(Controller.MenuActionY)) MenuActionY();
                 if (_buttonDisplay.JustClickedButton == MenuButtons.MenuActionLB || Controller.IsJustTriggered(Controller.MenuActionLB)) MenuActionLB();
                 if (_buttonDisplay.JustClickedButton == MenuButtons.MenuActionRB || Controller.IsJustTriggered(Controller.MenuActionRB)) MenuActionRB();
-                if (_buttonDisplay.JustClickedButton == MenuButtons.Accept || Controller.IsJustTriggered(Controller.MenuAccept))
+                if (!mouseAccepted && (_buttonDisplay.JustClickedButton == MenuButtons.Accept || Controller.IsJustTriggered(Controller.MenuAccept)))
                 {
                     Accept(false);
                 }
