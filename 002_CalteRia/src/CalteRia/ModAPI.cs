@@ -94,7 +94,7 @@ namespace CalteRia
                 UGCUpdate_Req req = prop as UGCUpdate_Req;
                 // Example: id 12, title "A&B", description "d", file "f" gives "12&A_B&d&f". A
                 // null title throws.
-                str.Append(req.m_modFileID).Append("&").Append(req.m_rgchTitle.Replace('&', '_')).Append("&").Append(req.m_rgchDescription).Append("&").Append(req.m_rgchFileName);
+                str.Append(req.m_modFileID).Append("&").Append(req.m_rgchTitle.Replace('&', '_')).Append("&").Append(req.m_rgchDescription?.Replace('&', '_')).Append("&").Append(req.m_rgchFileName?.Replace('&', '_'));
             }
             else if (typeof(T) == typeof(UGCDel_Req))
             {
