@@ -369,7 +369,7 @@ namespace CalteRia
 
                     // player probably wasn't created yet (or was deleted since), we need to create them and
                     // then read the rest of the data in
-                    if (forGameSync && netGo == null)
+                    if (forGameSync)
                     {
                         bool objHasData = reader.ReadBoolean();
                         if (objHasData)
@@ -386,10 +386,13 @@ namespace CalteRia
                                 playerInfo.ReadPacket(reader);
                                 // Spawns the missing player after its info packet is read, then
                                 // looks it up again.
-                                sc.SpawnPlayer(playerInfo, false, Microsoft.Xna.Framework.Vector3.Zero, true);
+                                if (netGo == null)
+                                {
+                                    sc.SpawnPlayer(playerInfo, false, Microsoft.Xna.Framework.Vector3.Zero, true);
 
-                                // this will exist now
-                                netGo = sc.GetPlayerByNetInfoUniqueID(playerID) as GameObject2d;
+                                    // this will exist now
+                                    netGo = sc.GetPlayerByNetInfoUniqueID(playerID) as GameObject2d;
+                                }
 
                                 // The local player's own state is not overwritten from the packet.
                                 // Its bytes are skipped using the record size.
