@@ -281,6 +281,9 @@ namespace CalteRia
                 }
                 while (false);
 
+                if (objectCacheItem != null)
+                    mLoadingStack.Remove(objectCacheItem);
+
                 if (objectCacheItem != null && ret2 != null && typeof(T) != typeof(GameMenu))
                 {
                     objectCacheItem.Obj = ret2;
@@ -542,8 +545,8 @@ namespace CalteRia
 
             if (FileExists(assetfile))
             {
-                Stream stream = OpenStream(assetfile);
-                return LoadParisBinary(stream);
+                using (Stream stream = OpenStream(assetfile))
+                    return LoadParisBinary(stream);
             }
             return null;
         }
