@@ -133,6 +133,7 @@ namespace CalteRia.Physic
         public void Reset()
         {
             _activeRigidBodies.Clear();
+            _cacheNeedTest.Clear();
             foreach (var list in _cacheCollisionType.Values)
                 list.Clear();
             _attackerCache.Clear();
@@ -1203,6 +1204,7 @@ namespace CalteRia.Physic
                     {
                         body.CleanupLinkedChildren();
                         _activeRigidBodies.Remove(body);
+                        _cacheNeedTest.Remove(body);
                         foreach (var list in _cacheCollisionType.Values)
                             list.Remove(body);
                     }
