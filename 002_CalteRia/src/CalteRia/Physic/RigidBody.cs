@@ -964,8 +964,8 @@ namespace CalteRia.Physic
 
                 // Which pit flag is tested depends on the scene's AllowSpawningOverPits.
                 PlayfieldFlag flag = Scene2d.Active.AllowSpawningOverPits
-                    ? PlayfieldFlag.PIT
-                    : PlayfieldFlag.PIT;
+                    ? PlayfieldFlag.FLOOR | PlayfieldFlag.PIT
+                    : PlayfieldFlag.FLOOR;
 
                 if ((info.Flag & flag) != 0)
                 {
@@ -1782,6 +1782,7 @@ namespace CalteRia.Physic
                                                 }
                                             }
 
+                                            this.Displacement.Speed = speed;
                                             collided = true;
                                         }
 
