@@ -29,6 +29,6 @@ namespace CalteRia.Physic
         /// Every add and multiplier is 0, so all four directions end at zero speed.
         /// </summary>
         public static SpeedModifer Stop = new SpeedModifer(0, 0, 0, 0, 0, 0, 0, 0);
-        public static SpeedModifer Pass = new SpeedModifer();
+        public static SpeedModifer Pass = new SpeedModifer(0, 0, 0, 0, 1, 1, 1, 1, true);
     }
 }
