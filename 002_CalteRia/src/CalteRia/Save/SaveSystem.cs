@@ -133,7 +133,7 @@ namespace CalteRia.Save {
 						if(fileExists) {
 							try {
 								bytes = File.ReadAllBytes(path);
-								if(bytes != null)
+								if(bytes != null && ps != null)
 									playerDate = iOSServices.GetProgressLevelForCloudResolution(bytes, ps.PlayerIndex);
 							}
 							catch(Exception e) {
