@@ -220,6 +220,9 @@ namespace CalteRia.Save
 				// Blocks the caller until pending loads finish. Join is needed only when the load
 				// ran on a thread.
 				if(Disabled == false && save.RequestLoad == true && save.NetworkSave == false) {
+					if(_loadThread != null) {
+						_loadThread.Join();
+					}
 					DoLoad();
 					if(_loadThread != null) {
 						_loadThread.Join();
@@ -230,7 +233,7 @@ namespace CalteRia.Save
 
 		public virtual void Tick(float deltaTime) {
 			// A finished thread is cleared first. New work starts only on a later tick with no
-			// load or save thread held.
+			// load, save or delete thread held.
 			if(_loadThread != null) {
 				if(!_loadThread.IsAlive) {
 					_loadThread = null;
@@ -239,6 +242,11 @@ namespace CalteRia.Save
 			else if(_saveThread != null) {
 				if(!_saveThread.IsAlive) {
 					_saveThread = null;
+				}
+			}
+			else if(_deleteThread != null) {
+				if(!_deleteThread.IsAlive) {
+					_deleteThread = null;
 				}
 			}
 			else {
