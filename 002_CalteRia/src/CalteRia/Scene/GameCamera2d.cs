@@ -1032,7 +1032,7 @@ namespace CalteRia.Scene
 						}
 						else
 						{
-							_followOffsetSpeed.SetItem(i, FollowMaxSpeed);
+							_followOffsetSpeed.SetItem(i, FollowMaxSpeed * moveDirection);
 						}
 						_followOffsetSpeed.SetItem(i, ParisMath.Clamp(_followOffsetSpeed.GetItem(i), -FollowMaxSpeed, FollowMaxSpeed));
 						_currentFollowOffset.SetItem(i, _currentFollowOffset.GetItem(i) + _followOffsetSpeed.GetItem(i) * deltaTime);
