@@ -590,7 +590,7 @@ return;
                     }
 
                     AddPoolInternal(_pools, _poolStack, actorTemplate, addSize, global, "");
-                    result = SpawnObject(actorTemplate, position, sendToNetwork, reliable, true);
+                    result = SpawnObject(actorTemplate, position, forceGuid, sendToNetwork, reliable, true);
                 }
             }
             else
@@ -599,7 +599,7 @@ return;
 
                 if (!ContextManager.Singleton.EditorMode)
                 {
-                    result = SpawnObject(actorTemplate, position, sendToNetwork, reliable, true);
+                    result = SpawnObject(actorTemplate, position, forceGuid, sendToNetwork, reliable, true);
                 }
             }
             ReleaseLock();
