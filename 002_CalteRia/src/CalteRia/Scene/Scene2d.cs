@@ -708,10 +708,10 @@ namespace CalteRia.Scene
 			{
 				for (int i = _openScenes.Count - 1; i >= 0; i--)
 				{
-					Scene2d s = _openScenes[_openScenes.Count - 1];
+					Scene2d s = _openScenes[i];
 					if (s == null || s == this)
 					{
-						_openScenes.RemoveAt(_openScenes.Count - 1);
+						_openScenes.RemoveAt(i);
 					}
 				}
 			}
@@ -1661,6 +1661,7 @@ namespace CalteRia.Scene
 						GameObject2dList[useThisIndex].GameObject.InitProperties(instanceProperties);
 						GameObject2dList[useThisIndex].GameObject.Init();
 						GameObject2dList.RemoveAt(deleteThisIndex);
+						break;
 					}
 				}
 			}
