@@ -47,7 +47,7 @@ namespace CalteRia.System.AssetPacks
 				return;
 
 			string path = ContextManager.Singleton.GlobalContentManager.GetFilePath(ASSET_PACK_PATH);
-			LoadPacksFromFolder(path);
+			LoadPacksFromFolder(path, loadUnlisted);
 		}
 
 		public void LoadPacksFromFolder(string path, bool loadUnlisted = false)
@@ -65,7 +65,7 @@ namespace CalteRia.System.AssetPacks
 				relativePath = PathManager.GetContentManagerRelativePath(relativePath);
 
 				global::System.Console.WriteLine("File: {0}", relativePath);
-				LoadPack(relativePath);
+				LoadPack(relativePath, loadUnlisted);
 			}
 		}
 
@@ -76,7 +76,7 @@ namespace CalteRia.System.AssetPacks
 
 			foreach (string path in paths)
 			{
-				LoadPack(path);
+				LoadPack(path, loadUnlisted);
 			}
 		}
 
