@@ -148,30 +148,30 @@ namespace CalteRia.System.Helper
 
             formatedByteSize.Append((i < 0 ? "-" : ""));
 
-            double readable = i < 0 ? -i : i;
+            double readable = i < 0 ? -(double)i : i;
 
             string suffix;
 
-            if (i >= 0x40000000) // 1024 * 1024 * 1024
+            if (readable >= 0x40000000) // 1024 * 1024 * 1024
             {
                 suffix = "GB";
                 // Shifting first and then dividing by 1024 keeps the fraction from the lowest
                 // remaining bits, e.g. 1.5 GB prints as "1.5 GB".
-                readable = (i >> 20);
+                readable = ((long)readable >> 20);
             }
-            else if (i >= 0x100000) // 1024 * 1024
+            else if (readable >= 0x100000) // 1024 * 1024
             {
                 suffix = "MB";
-                readable = (i >> 10);
+                readable = ((long)readable >> 10);
             }
-            else if (i >= 0x400)    // 1024
+            else if (readable >= 0x400)    // 1024
             {
                 suffix = "KB";
-                readable = i;
+                readable = (long)readable;
             }
             else
             {
-                formatedByteSize.Append(i.ToString("0 B"));
+                formatedByteSize.Append(readable.ToString("0 B"));
                 return formatedByteSize.ToString();
             }
 
