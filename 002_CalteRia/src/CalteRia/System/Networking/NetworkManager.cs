@@ -501,6 +501,10 @@ namespace CalteRia.System.Networking
 		    if (lmsRes != Result.Success)
 		    {
 		    }
+
+		    UpdateLobbyOptions updateOptions = new UpdateLobbyOptions();
+		    updateOptions.LobbyModificationHandle = mdOut;
+		    lobbyInterface.UpdateLobby(ref updateOptions, null, OnLobbyUpdateFinished);
 	    }
 
 	    void SetPermissionLevel(LobbyPermissionLevel val)
@@ -525,6 +529,10 @@ namespace CalteRia.System.Networking
 		    if (lmsRes != Result.Success)
 		    {
 		    }
+
+		    UpdateLobbyOptions updateOptions = new UpdateLobbyOptions();
+		    updateOptions.LobbyModificationHandle = mdOut;
+		    lobbyInterface.UpdateLobby(ref updateOptions, null, OnLobbyUpdateFinished);
 	    }
 
 	    void OnFriendLobbySearchFinished(ref LobbySearchFindCallbackInfo data)
