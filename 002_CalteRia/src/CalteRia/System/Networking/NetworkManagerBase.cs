@@ -615,8 +615,8 @@ namespace CalteRia.System.Networking
 		{
 			int lastCount = AdditionalLobbyInfo.Count;
 			AdditionalLobbyInfo.Remove(infoName);
-			// The dirty flag follows whether a key was actually removed.
-			_lobbyExtraInfoDirty = AdditionalLobbyInfo.Count != lastCount;
+			// The dirty flag is set only when a key was actually removed.
+			_lobbyExtraInfoDirty |= AdditionalLobbyInfo.Count != lastCount;
 		}
 
 		protected virtual void PushLobbyExtraInfo()
