@@ -213,7 +213,7 @@ namespace CalteRia.System
 
 			foreach ( PlayerInfo player in Players )
 			{
-				if ( ( player.NetInfo.Guest & guestID ) != 0 )
+				if ( player.NetInfo != null && ( player.NetInfo.Guest & guestID ) != 0 )
 				{
 					yield return player.NetInfo;
 				}
@@ -243,6 +243,8 @@ namespace CalteRia.System
 					bool found = false;
 					foreach ( PlayerInfo playerInfo in Players )
 					{
+						if ( playerInfo.NetInfo == null )
+							continue;
 						int id = playerInfo.NetInfo.GetUniqueID();
 						int netinfoID = info.GetUniqueID();
 						if ( id == info.GetUniqueID() )
