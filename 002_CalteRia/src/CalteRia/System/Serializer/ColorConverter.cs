@@ -18,7 +18,7 @@ namespace CalteRia.System.Serializer
             var color = (Color)value;
 
             var format = "{0}{4} {1}{4} {2}{4} {3}";
-            var str = String.Format(format, color.R, color.G, color.B, color.A, Thread.CurrentThread.CurrentCulture.TextInfo.ListSeparator);
+            var str = String.Format(format, color.R, color.G, color.B, color.A, ",");
 
             writer.WriteValue(str);
         }
