@@ -61,7 +61,7 @@ namespace CalteRia.System.Serializer
             {
                 obj = mSerializer.Deserialize(jRead);
             }
-            catch (JsonSerializationException jsonEx)
+            catch (JsonException jsonEx)
             {
                 Exception ex = jsonEx.InnerException;
                 if (ex != null)
