@@ -34,7 +34,7 @@ namespace CalteRia.System.Serializer
                     items.Add(mFloat.Get(i));
             }
 
-            str = items.Select(x => x.ToString()).Aggregate((q, w) => $"{q} {w}");
+            str = items.Select(x => x.ToString(Helpers.NumberFormat)).Aggregate((q, w) => $"{q} {w}");
             writer.WriteValue(str);
         }
 
