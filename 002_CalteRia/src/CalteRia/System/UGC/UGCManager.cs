@@ -273,7 +273,7 @@ namespace CalteRia.System.UGC
             {
                 UGCItem newItem = new UGCItem("UGC", "", UGCItem.Visibility.Public, false);
                 if (!newItem.ImportBlob(blob))
-                    return;
+                    continue;
 
                 AddUGCItem(newItem);
             }
