@@ -22,6 +22,7 @@ namespace CalteRia.Types
             set
             {
 				_keys = value;
+                _keys.Parent = this;
                 _curve.Keys.Clear();
                 foreach (var key in _keys)
                 {
@@ -71,6 +72,8 @@ namespace CalteRia.Types
             curve._keys = KeyCollection.CloneFor(curve);
             curve.PreLoop = PreLoop;
             curve.PostLoop = PostLoop;
+            curve.MinY = MinY;
+            curve.MaxY = MaxY;
             return curve;
         }
 
