@@ -148,14 +148,14 @@ namespace CalteRia.Types
 
                 if (predictUpwards)
                 {
-                    if (position >= endPosition || maxspeed < 0)
+                    if (position >= endPosition || maxspeed < 0 || (maxspeed == 0 && speed == 0))
                     {
                         break;
                     }
                 }
                 else
                 {
-                    if (position <= endPosition || maxspeed > 0)
+                    if (position <= endPosition || maxspeed > 0 || (maxspeed == 0 && speed == 0))
                     {
                         break;
                     }
