@@ -460,11 +460,13 @@ namespace CalteRia
                     {
                         Valid = true;
                         InstallPath = UGCLOCALROOT;
-                        Owner = _downloadRequest.Item.UserID == UGCManager.Singleton.UserInfo.UserID;
+                        if (UGCManager.Singleton.UserInfo != null)
+                            Owner = _downloadRequest.Item.UserID == UGCManager.Singleton.UserInfo.UserID;
                         Title = _downloadRequest.Item.Title;
                         Description = _downloadRequest.Item.Description;
                         Tags.Clear();
-                        Tags.AddRange(_downloadRequest.Item.Tags);
+                        if (_downloadRequest.Item.Tags != null)
+                            Tags.AddRange(_downloadRequest.Item.Tags);
                         Files.Clear();
                         Files.AddRange(_downloadRequest.Files);
                         _ugcWebState = UGCWebState.WebAPI;
