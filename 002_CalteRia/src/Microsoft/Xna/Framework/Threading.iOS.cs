@@ -207,6 +207,26 @@ namespace Microsoft.Xna.Framework
 		        else
 		            action();
 		    }
+		    else if (BackgroundContext == null)
+		    {
+		        // Without a background context the action is queued for the main thread and the
+		        // caller waits until it has run.
+		        using (var done = new ManualResetEventSlim(false))
+		        {
+		            Add(() =>
+		            {
+		                try
+		                {
+		                    action();
+		                }
+		                finally
+		                {
+		                    done.Set();
+		                }
+		            });
+		            done.Wait();
+		        }
+		    }
 		    else
 		    {
 		        // Off the main thread, the context lock serializes callers. The background context
