@@ -130,6 +130,8 @@ namespace Paris.Combat
 
             _isInvulnerable = false;
             _blinkAccumulatedTime = 0.0f;
+            if (_owner != null)
+                _owner.InvisibleFromBlinking = false;
         }
 
         /// <summary>
