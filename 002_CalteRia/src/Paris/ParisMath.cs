@@ -287,7 +287,7 @@ namespace Paris
             EnsureAscending(ref start, ref end);
             if (exclude < start || exclude > end)
             {
-                return random.Next(start, end);
+                return random.Next(start, end + 1);
             }
             else if (exclude == start && exclude == end)
             {
@@ -2591,6 +2591,8 @@ namespace Paris
                     Rectangle alloc = Rectangle.Empty;
                     Matrix scalingMatrix = Matrix.CreateScale(scale);
                     Matrix rotationMatrix = Matrix.CreateRotationZ(rotation);
+                    Vector2 firstCorner = Vector2.Transform(Vector2.Transform(new Vector2(rect.Left, rect.Top), scalingMatrix), rotationMatrix);
+                    alloc = new Rectangle((int)Math.Round(firstCorner.X), (int)Math.Round(firstCorner.Y), 0, 0);
 
                     // Each of the four corners is scaled, rotated and rounded, and alloc grows to
                     // cover it.
