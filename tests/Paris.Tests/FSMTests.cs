@@ -20,6 +20,8 @@ namespace Paris.Tests
             Assert.Equal(new[] { "A:Constructor", "A:Destructor", "B:Constructor", "B:Tick" }, steps);
             Assert.Equal(1, fsm.CurrentState);
             Assert.Equal(0, fsm.PreviousState);
+            // The change is over once the new state's Constructor has run.
+            Assert.False(fsm.IsChanging);
         }
 
         [Fact]

@@ -259,6 +259,7 @@ namespace Paris.System.FSM
                 // CurrentState and sees the state it replaced as PreviousState.
                 _currentState = newState;
                 _states[_currentState](StateStep.Constructor, 0.0f);
+                _nextState = NO_STATE;
 
                 _hasChanged = true;
             }
