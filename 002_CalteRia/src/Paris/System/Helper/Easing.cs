@@ -152,13 +152,13 @@ namespace Paris.System.Helper
         {
             public static float EaseIn(double p)
             {
-                return (float)(p * p * p - p * Math.Sin(p * Math.PI / 4));
+                return (float)(p * p * p - p * Math.Sin(p * Math.PI));
             }
 
             public static float EaseOut(double p)
             {
                 float f = (float)(1 - p);
-                return (float)(1 - (f * f * f - f * Math.Sin(f * Math.PI / 4)));
+                return (float)(1 - (f * f * f - f * Math.Sin(f * Math.PI)));
             }
 
             public static float EaseInOut(double p)
@@ -166,12 +166,12 @@ namespace Paris.System.Helper
                 if (p < 0.5)
                 {
                     float f = (float)(2 * p);
-                    return (float)(0.5 * (f * f * f - f * Math.Sin(f * Math.PI / 4)));
+                    return (float)(0.5 * (f * f * f - f * Math.Sin(f * Math.PI)));
                 }
                 else
                 {
                     float f = (float)(1 - (2 * p - 1));
-                    return (float)(0.5 * (1 - (f * f * f - f * Math.Sin(f * Math.PI / 4))) + 0.5);
+                    return (float)(0.5 * (1 - (f * f * f - f * Math.Sin(f * Math.PI))) + 0.5);
                 }
             }
         }
