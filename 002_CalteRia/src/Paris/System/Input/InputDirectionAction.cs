@@ -248,7 +248,7 @@ namespace Paris.System.Input
 
         public override void ReadSave(BinaryReader reader, int version)
         {
-            if (_directionActions == null) Init();
+            if (_directionActions == null) _directionActions = new string[4] { "", "", "", "" };
             for (int i = 0; i < _directionActions.Length; i++) _directionActions[i] = reader.ReadString();
         }
     }
