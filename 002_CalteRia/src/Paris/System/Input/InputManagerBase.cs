@@ -997,7 +997,7 @@ namespace Paris.System.Input
 		internal Vector2 GetDirectionFromStick(int controllerID, ParisButton button, float threshold, bool justPressed, bool analog)
 		{
 			// If we didn't get the input on this update, it doesn't matter that we're checking for it just pressed.
-			if (controllerID > gamePadState.Length)
+			if (controllerID >= gamePadState.Length)
 				return Vector2.Zero;
 
 			if (button == ParisButton.DPad)
@@ -1080,7 +1080,7 @@ namespace Paris.System.Input
 		internal float GetValueFromTrigger(int controllerID, ParisButton button, float threshold, bool justPressed, bool analog)
 		{
 			// If we didn't get the input on this update, it doesn't matter that we're checking for it just pressed.
-			if (controllerID > gamePadState.Length)
+			if (controllerID >= gamePadState.Length)
 				return 0;
 
 			if (button != ParisButton.LeftTrigger && button != ParisButton.RightTrigger)
