@@ -112,7 +112,11 @@ public static class iOSServices
             localPlayer.AuthenticateHandler += (UIViewController ui, NSError error) =>
                                                 {
                                                     Log("Auth result: " + error);
-                                                    if (GKLocalPlayer.LocalPlayer.Authenticated)
+                                                    if (ui != null)
+                                                    {
+                                                        GameViewController.PresentViewController(ui, true, null);
+                                                    }
+                                                    else if (GKLocalPlayer.LocalPlayer.Authenticated)
                                                     {
                                                         OnAuthenticated();
                                                     }
@@ -328,7 +332,7 @@ public static class iOSServices
         
         Log("Fetching leaderboard " + identifier);
         // Registered before the async load, so IsReady stays false until Scores is filled. If no
-        // leaderboard comes back, Scores stays null.
+        // leaderboard comes back, Scores becomes empty and Error is set.
         MetaLeaderboard metaboard = new MetaLeaderboard();
         if (friendsOnly) FriendsLeaderboards[identifier] = metaboard;
         else GlobalLeaderboards[identifier] = metaboard;
@@ -400,6 +404,12 @@ public static class iOSServices
                     }
                 }
             });
+        }
+        else
+        {
+            metaboard.Error = true;
+            Log("Error: " + err);
+            metaboard.Scores = new GKLeaderboardEntry[0];
         }});
     }
 
