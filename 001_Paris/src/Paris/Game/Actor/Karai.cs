@@ -982,7 +982,7 @@ namespace Paris.Game.Actor
                                     Vector2 dir = GetDirection();
                                     bool moving = (dir.X != 0);
 
-                                    if (TryStartAttack(moving ? _stationaryAttack : _movingAttack))
+                                    if (TryStartAttack(moving ? _movingAttack : _stationaryAttack))
                                     {
                                         CheckChangeDirection();
                                         _fsm.ChangeState((byte)(moving ? PlayerStates.MovingAttack : PlayerStates.StationaryAttack));
