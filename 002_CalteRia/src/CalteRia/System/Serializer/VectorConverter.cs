@@ -58,7 +58,7 @@ namespace CalteRia.System.Serializer
                 items.Add(v.Y);
             }
 
-           str = items.Select(x => x.ToString()).Aggregate((q, w) => $"{q} {w}");
+           str = items.Select(x => x.ToString(Helpers.NumberFormat)).Aggregate((q, w) => $"{q} {w}");
             writer.WriteValue(str);
         }
 
