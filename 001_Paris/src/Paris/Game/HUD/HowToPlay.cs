@@ -219,7 +219,7 @@ public class HowToPlay : GameHUD, IHUDWithRadicalModeHUD
 
         AudioManager.Singleton.PlayMusic("MISC_How_To_Play_Loop", "MISC_How_To_Play_Intro", true);
 
-        // Iterates backwards because removing by index shifts the later entries down. This clears
+        // Iterates backwards because removing a player shifts the later entries down. This clears
         // demo players left over from an earlier run.
         for (int i = PlayerManager.Singleton.Players.Count - 1; i >= 0; i--)
         {
@@ -227,7 +227,7 @@ public class HowToPlay : GameHUD, IHUDWithRadicalModeHUD
 
             if (playerInfo.Controller is HowToPlayPlayerController)
             {
-                PlayerManager.Singleton.RemovePlayer(i);
+                PlayerManager.Singleton.RemovePlayer(playerInfo.PlayerID);
             }
         }
 
@@ -433,7 +433,7 @@ public class HowToPlay : GameHUD, IHUDWithRadicalModeHUD
 
             if (playerInfo.Controller is HowToPlayPlayerController)
             {
-                PlayerManager.Singleton.RemovePlayer(i);
+                PlayerManager.Singleton.RemovePlayer(playerInfo.PlayerID);
             }
         }
 

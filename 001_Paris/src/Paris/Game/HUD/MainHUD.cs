@@ -3199,7 +3199,7 @@ namespace Paris.Game.HUD
                                             (pInfo.Controller as DebugPlayerController).Deactivate();
                                             ((GamePlayerInfo)pInfo).SelectedCharacter = 0xFF;
                                             ((GamePlayerInfo)pInfo).SelectedPalette = 1;
-                                            PlayerManager.Singleton.RemovePlayer(i);
+                                            PlayerManager.Singleton.RemovePlayer(pInfo.PlayerID);
                                             return;
                                         }
                                     }
