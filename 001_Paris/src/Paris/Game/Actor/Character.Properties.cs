@@ -984,7 +984,7 @@ namespace Paris.Game.Actor
 		protected override void AddMessageLinks()
 		{
 			base.AddMessageLinks();
-			// The messages handled in ProcessMessage (Character.3.cs).
+			// The messages handled in ProcessMessage (Character.TickAndRender.cs).
 			LinkMessage( 56 );
 			LinkMessage( 66 );
 			LinkMessage( 67 );
