@@ -184,7 +184,7 @@ namespace CalteRia
 
         #endregion
 
-        private const int DespawnMessageType = 17;
+        private const int DespawnMessageType = (int)MessageType.Despawned;
 
         #region IGameObject
         public GameObject2d()

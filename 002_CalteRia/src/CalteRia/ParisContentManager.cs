@@ -226,7 +226,7 @@ namespace CalteRia
                 i_assetName = PathManager.GetPlatformFilename(i_assetName);
                 string assetName = i_assetName.Substring(i_assetName.LastIndexOf('\\') + 1);
 
-                T ret2 = default(T);
+                T loadedAsset = default(T);
                 do
                 {
                     if (!ContextManager.Singleton.Serializing)
@@ -241,39 +241,39 @@ namespace CalteRia
                         mLoadingStack.Add(objectCacheItem);
                         objectCacheItem.Parent = new WeakReference(parent);
                     }
-                    if (ret2 == null)
-                        ret2 = LoadFromDLC<T>(i_assetName);
+                    if (loadedAsset == null)
+                        loadedAsset = LoadFromDLC<T>(i_assetName);
 
                     if (typeof(T) == typeof(Effect))
                     {
                         Stream stream = OpenStream((i_assetName));
                         using (BinaryReader binReader = new BinaryReader(stream)) 
                         {
-                            ret2 = (T)(object)new Effect(Renderer.Singleton.GraphicsDevice, binReader.ReadBytes((int)stream.Length));
+                            loadedAsset = (T)(object)new Effect(Renderer.Singleton.GraphicsDevice, binReader.ReadBytes((int)stream.Length));
                         }
                     }
 
-                    if (ret2 == null && typeof(T) == typeof(ReloadableTexture))
+                    if (loadedAsset == null && typeof(T) == typeof(ReloadableTexture))
                     {
-                        ret2 = (T)(object)new ReloadableTexture(i_assetName);
+                        loadedAsset = (T)(object)new ReloadableTexture(i_assetName);
                     }
 
-                    if (ret2 == null)
-                        ret2 = (T)LoadParisBinary(i_assetName);
+                    if (loadedAsset == null)
+                        loadedAsset = (T)LoadParisBinary(i_assetName);
 
-                    if (ret2 == null)
-                        ret2 = LoadRawData<T>(i_assetName);
+                    if (loadedAsset == null)
+                        loadedAsset = LoadRawData<T>(i_assetName);
 
-                    if (ret2 == null)
+                    if (loadedAsset == null)
                     {
                         if (UseCompression)
-                            ret2 = (T)LoadCompressedJson(i_assetName);
+                            loadedAsset = (T)LoadCompressedJson(i_assetName);
                         else
-                            ret2 = (T)LoadJson(i_assetName);
+                            loadedAsset = (T)LoadJson(i_assetName);
                     }
 
-                    if (ret2 == null)
-                        ret2 = base.Load<T>(i_assetName);
+                    if (loadedAsset == null)
+                        loadedAsset = base.Load<T>(i_assetName);
 
 
 
@@ -284,9 +284,9 @@ namespace CalteRia
                 if (objectCacheItem != null)
                     mLoadingStack.Remove(objectCacheItem);
 
-                if (objectCacheItem != null && ret2 != null && typeof(T) != typeof(GameMenu))
+                if (objectCacheItem != null && loadedAsset != null && typeof(T) != typeof(GameMenu))
                 {
-                    objectCacheItem.Obj = ret2;
+                    objectCacheItem.Obj = loadedAsset;
                     objectCacheItem.Children = objectCacheItem.Children.Where(x => x.IsAlive).ToList();
 
                     mloadedAssets.TryAdd(atname, objectCacheItem);
@@ -298,7 +298,7 @@ namespace CalteRia
                 
                 }
 
-                return ret2;
+                return loadedAsset;
             }
             finally
             {

@@ -766,7 +766,7 @@ namespace CalteRia.Context
                 _loadingState = LoadingState.DelayEnd;
             }
 
-            MessageSystem.Singleton.SendMessage(null, 13, null, false, false);
+            MessageSystem.Singleton.SendMessage(null, (int)MessageType.ContextLoaded, null, false, false);
         }
 
         /// <summary>

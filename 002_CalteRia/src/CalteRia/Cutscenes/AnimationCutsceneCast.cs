@@ -152,15 +152,15 @@ public class AnimationCutsceneCast : CutsceneCast, ICutsceneCastWithAnimator, IC
 	{
 		if (IsVisible && Animator != null)
 		{
-			Vector3 vector = Position;
-			Animator.SetPosition(vector + parentPosition + Offset);
+			Vector3 localPosition = Position;
+			Animator.SetPosition(localPosition + parentPosition + Offset);
 			Animator.Render(renderPriority);
 			if (RenderFlashTexture)
 			{
 				// A second pass draws the same frame again, tinted with FlashColor.
 				Animator.Render(renderPriority, Animator.CurrentAnimationID, Animator.CurrentFrameID, 1, FlashColor);
 			}
-			Animator.SetPosition(vector);
+			Animator.SetPosition(localPosition);
 		}
 	}
 

@@ -89,39 +89,39 @@ public class SimpleParticleFXCast : CutsceneCast
 		{
 			return;
 		}
-		Vector3 vector = Speed * deltaTime;
+		Vector3 movement = Speed * deltaTime;
 		Rectangle currentFrameRect = Animator.GetCurrentFrameRect(true);
 		// The loop walks backwards so RemoveAt does not skip the next particle.
-		for (int num = _particles.Count - 1; num >= 0; num--)
+		for (int i = _particles.Count - 1; i >= 0; i--)
 		{
-			_particles[num] += vector;
+			_particles[i] += movement;
 			if (Speed.X > 0f)
 			{
 				// A particle is dropped once its frame rect leaves the screen on the side it moves
 				// toward. Its position is truncated to int. With frame X 0 and a width of 320, it
 				// goes when X exceeds 320.
-				if (currentFrameRect.X + (int)_particles[num].X > EngineSettings.Singleton.GameResolution.X)
+				if (currentFrameRect.X + (int)_particles[i].X > EngineSettings.Singleton.GameResolution.X)
 				{
-					_particles.RemoveAt(num);
+					_particles.RemoveAt(i);
 					continue;
 				}
 			}
-			else if (Speed.X < 0.0 && currentFrameRect.Right + (int)_particles[num].X < 0)
+			else if (Speed.X < 0.0 && currentFrameRect.Right + (int)_particles[i].X < 0)
 			{
-				_particles.RemoveAt(num);
+				_particles.RemoveAt(i);
 				continue;
 			}
 			if (Speed.Y > 0f)
 			{
-				if (currentFrameRect.Y + (int)_particles[num].Y > EngineSettings.Singleton.GameResolution.Y)
+				if (currentFrameRect.Y + (int)_particles[i].Y > EngineSettings.Singleton.GameResolution.Y)
 				{
-					_particles.RemoveAt(num);
+					_particles.RemoveAt(i);
 				}
 				continue;
 			}
-			if (Speed.Y < 0.0 && currentFrameRect.Bottom + (int)_particles[num].Y < 0)
+			if (Speed.Y < 0.0 && currentFrameRect.Bottom + (int)_particles[i].Y < 0)
 			{
-				_particles.RemoveAt(num);
+				_particles.RemoveAt(i);
 			}
 		}
 		// At most one spawn happens per tick, and the timer runs only below the cap. With a spread

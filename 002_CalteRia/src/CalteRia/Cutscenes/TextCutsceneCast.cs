@@ -69,8 +69,8 @@ public class TextCutsceneCast : CutsceneCast
 	/// </summary>
 	public override Rectangle GetSelectionZone()
 	{
-		Vector2 vector = Renderer.Singleton.MeasureString(Font.GetFontIndex(), TextID.GetString());
-		return new Rectangle((int)Position.X, (int)Position.Y, (int)vector.X, (int)vector.Y);
+		Vector2 textSize = Renderer.Singleton.MeasureString(Font.GetFontIndex(), TextID.GetString());
+		return new Rectangle((int)Position.X, (int)Position.Y, (int)textSize.X, (int)textSize.Y);
 	}
 
 	/// <summary>

@@ -39,7 +39,7 @@ namespace CalteRia.Damage
         public static Type DamageInfoType { get; set; } = typeof(DamageInfo);
 
         // Fields
-        private static int _nextAttackID = 1;
+        private static int _nextAttackID = FIRST_VALID_ATTACKID;
 
         // Attack ID: Ensures uniqueness of an attack.
         // Ex: A sword swing should always have the same ID until next synced swing,

@@ -18,7 +18,7 @@ namespace CalteRia.Graphics
             {
                 // Overlay alpha is the fade intensity times the colour's own alpha. For example,
                 // intensity 0.5 with A=255 gives 127.
-                Color drawColor = Color.FromNonPremultiplied(_color.R, _color.G, _color.B, (int)(((float)CurrentFadeIntensity) * (_color.A / (float)255) * 255f));
+                Color drawColor = Color.FromNonPremultiplied(_color.R, _color.G, _color.B, (int)(CurrentFadeIntensity * (_color.A / (float)255) * 255f));
 
                 // end is passed as the rectangle's width and height, so it acts as a size rather
                 // than a corner.

@@ -36,13 +36,13 @@ namespace CalteRia.Messaging
         {
             switch (extraInfoType)
             {
-                case 0: return null;
-                case 1: return new IntNetworkMessageExtraInfo();
-                case 2: return new FloatNetworkMessageExtraInfo();
-                case 3: return new Vector2NetworkMessageExtraInfo();
-                case 4: return new Vector3NetworkMessageExtraInfo();
-                case 5: return new GameObjectNetworkMessageExtraInfo();
-                case 6: return new AttackResultExtraInfo();
+                case (byte)NetworkMessageExtraInfoType.None: return null;
+                case (byte)NetworkMessageExtraInfoType.Integer: return new IntNetworkMessageExtraInfo();
+                case (byte)NetworkMessageExtraInfoType.Float: return new FloatNetworkMessageExtraInfo();
+                case (byte)NetworkMessageExtraInfoType.Vector2: return new Vector2NetworkMessageExtraInfo();
+                case (byte)NetworkMessageExtraInfoType.Vector3: return new Vector3NetworkMessageExtraInfo();
+                case (byte)NetworkMessageExtraInfoType.GameObject: return new GameObjectNetworkMessageExtraInfo();
+                case (byte)NetworkMessageExtraInfoType.AttackResult: return new AttackResultExtraInfo();
             }
 
             return null;
@@ -66,7 +66,7 @@ namespace CalteRia.Messaging
 
         public override byte ExtraInfoType
         {
-            get { return 1; }
+            get { return (byte)NetworkMessageExtraInfoType.Integer; }
         }
   
         /// <summary>
@@ -104,7 +104,7 @@ namespace CalteRia.Messaging
 
         public override byte ExtraInfoType
         {
-            get { return 2; }
+            get { return (byte)NetworkMessageExtraInfoType.Float; }
         }
 
         public FloatNetworkMessageExtraInfo()
@@ -137,7 +137,7 @@ namespace CalteRia.Messaging
 
         public override byte ExtraInfoType
         {
-            get { return 3; }
+            get { return (byte)NetworkMessageExtraInfoType.Vector2; }
         }
 
         public Vector2NetworkMessageExtraInfo()
@@ -167,7 +167,7 @@ namespace CalteRia.Messaging
 
         public override byte ExtraInfoType
         {
-            get { return 4; }
+            get { return (byte)NetworkMessageExtraInfoType.Vector3; }
         }
 
         public Vector3NetworkMessageExtraInfo()
@@ -203,7 +203,7 @@ namespace CalteRia.Messaging
 
         public override byte ExtraInfoType
         {
-            get { return 5; }
+            get { return (byte)NetworkMessageExtraInfoType.GameObject; }
         }
 
         public GameObjectNetworkMessageExtraInfo()
@@ -239,7 +239,7 @@ namespace CalteRia.Messaging
 
         public override byte ExtraInfoType
         {
-            get { return 6; }
+            get { return (byte)NetworkMessageExtraInfoType.AttackResult; }
         }
 
         public AttackResultExtraInfo()

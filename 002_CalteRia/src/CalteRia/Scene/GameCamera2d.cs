@@ -270,15 +270,15 @@ namespace CalteRia.Scene
         /// </summary>
         public override void Reset()
         {
-            // The position is read before base.Reset so it can be put back afterwards when cheat
-            // value 8 is neither 0 nor 4.
+            // The position is read before base.Reset so it can be put back afterwards when the
+            // Camera cheat is neither Off nor Unbounded.
             Vector3 position = Position;
 
             base.Reset();
 
-            if (_cheatValue != 0 &&
-                CheatManager.Singleton.GetValue(8) != 0 &&
-                CheatManager.Singleton.GetValue(8) != 4)
+            if (_cheatValue != CameraCheatValues.Off &&
+                CheatManager.Singleton.GetValue(Syriren.Cheats.Camera) != (int)CameraCheatValues.Off &&
+                CheatManager.Singleton.GetValue(Syriren.Cheats.Camera) != (int)CameraCheatValues.Unbounded)
             {
                 Position = position;
             }
@@ -313,7 +313,7 @@ namespace CalteRia.Scene
 			RestoreMovementSettings();
 			RestoreFollowSettings();
 			CustomDeadZone = null;
-			if (CheatManager.Singleton.GetValue(8) == 0 || CheatManager.Singleton.GetValue(8) == 4)
+			if (CheatManager.Singleton.GetValue(Syriren.Cheats.Camera) == (int)CameraCheatValues.Off || CheatManager.Singleton.GetValue(Syriren.Cheats.Camera) == (int)CameraCheatValues.Unbounded)
 			{
 				ForceReset = true;
 				UseLastVerticalDelta = false;
@@ -364,15 +364,15 @@ namespace CalteRia.Scene
 			base.Tick(deltaTime);
 
 			// The cheat value is re-read every tick.
-			if (_cheatValue != (CameraCheatValues)CheatManager.Singleton.GetValue(8))
+			if (_cheatValue != (CameraCheatValues)CheatManager.Singleton.GetValue(Syriren.Cheats.Camera))
 			{
-				_cheatValue = (CameraCheatValues)CheatManager.Singleton.GetValue(8);
+				_cheatValue = (CameraCheatValues)CheatManager.Singleton.GetValue(Syriren.Cheats.Camera);
 			}
 
             UpdateCameraShake(deltaTime);
 
             if (HUD != null) HUD.Tick(deltaTime);
-            Fader.Tick((float)deltaTime);
+            Fader.Tick(deltaTime);
 		}
 
 		/// <summary>
@@ -383,7 +383,7 @@ namespace CalteRia.Scene
 			deltaTime /= Scene2d.Active.SpeedRatio;
 
 			// With no following, any pending ForceReset is dropped instead of kept for later.
-			if (CheatManager.Singleton.GetValue(8) == 1 || FollowPause || !DoFollow)
+			if (CheatManager.Singleton.GetValue(Syriren.Cheats.Camera) == (int)CameraCheatValues.Locked || FollowPause || !DoFollow)
 			{
 				ForceReset = false;
 			}
@@ -395,8 +395,8 @@ namespace CalteRia.Scene
 				// This is the path the FollowOffset and LockedZone setters use before the scene
 				// starts.
 				if ((ForceReset || deltaTime == 0)
-					&& (CheatManager.Singleton.GetValue(8) == 0
-					|| CheatManager.Singleton.GetValue(8) == 4))
+					&& (CheatManager.Singleton.GetValue(Syriren.Cheats.Camera) == (int)CameraCheatValues.Off
+					|| CheatManager.Singleton.GetValue(Syriren.Cheats.Camera) == (int)CameraCheatValues.Unbounded))
 				{
 					_previousPosition = Position;
 					Position = _destPosition + _destFollowOffset.ToVector3();
@@ -415,11 +415,11 @@ namespace CalteRia.Scene
 		/// The position is clamped to [0, level size - visible size], where the visible size is
 		/// Size / Zoom minus twice the scene offset. A level 1600 wide with a 320 view allows X in
 		/// [0, 1280]. A level smaller than the view pins that axis to 0. Nothing is clamped when
-		/// cheat value 8 is 4 or no playfield is loaded.
+		/// the Camera cheat is Unbounded or no playfield is loaded.
 		/// </summary>
 		protected virtual Vector3 ClampPositionToBoundaries(Vector3 position, Vector3 previousPosition)
 		{
-			if (CheatManager.Singleton.GetValue(8) != 4)
+			if (CheatManager.Singleton.GetValue(Syriren.Cheats.Camera) != (int)CameraCheatValues.Unbounded)
 			{
 				if (Scene2d.Active != null && Scene2d.Active.Playfield != null)
 				{
@@ -568,7 +568,7 @@ namespace CalteRia.Scene
         {
             if (_shakeTimer > 0f && !DisableCameraShake)
             {
-                _shakeTimer -= (float)deltaTime;
+                _shakeTimer -= deltaTime;
                 // On the update where the timer runs out, the last random offset stays until the
                 // next update clears it.
                 if (_shakeTimer > 0f)
@@ -890,8 +890,8 @@ namespace CalteRia.Scene
 
 			Vector2 screenSize = Size / Zoom;
 
-			// Debug overlays draw only when cheat value 0 is 7.
-			if (CheatManager.Singleton.GetValue(0) != 7)
+			// Debug overlays draw only when the ShowDebugInfo cheat is set to Camera.
+			if (CheatManager.Singleton.GetValue(Syriren.Cheats.ShowDebugInfo) != (int)DebugInfoValues.Camera)
 			{
 				return;
 			}
@@ -960,7 +960,7 @@ namespace CalteRia.Scene
 
 			for (int i = 0; i < 2; ++i)
 			{
-				if (ForceReset && (CheatManager.Singleton.GetValue(8) == 0 || CheatManager.Singleton.GetValue(8) == 4))
+				if (ForceReset && (CheatManager.Singleton.GetValue(Syriren.Cheats.Camera) == (int)CameraCheatValues.Off || CheatManager.Singleton.GetValue(Syriren.Cheats.Camera) == (int)CameraCheatValues.Unbounded))
 				{
 					dest.SetItem(i, _destPosition.GetItem(i));
 				}
@@ -984,11 +984,11 @@ namespace CalteRia.Scene
 					_speed.SetItem(i, _speed.GetItem(i) + moveDirection * deltaTime * Accel);
 					_speed.SetItem(i, ParisMath.Clamp(_speed.GetItem(i), -MaxSpeed, MaxSpeed));
 
-					if (i == 0 && CheatManager.Singleton.GetValue(8) == 3)
+					if (i == 0 && CheatManager.Singleton.GetValue(Syriren.Cheats.Camera) == (int)CameraCheatValues.VerticalScrollOnly)
 					{
 						_speed.X = 0;
 					}
-					else if (i == 1 && CheatManager.Singleton.GetValue(8) == 2)
+					else if (i == 1 && CheatManager.Singleton.GetValue(Syriren.Cheats.Camera) == (int)CameraCheatValues.HorizontalScrollOnly)
 					{
 						_speed.Y = 0;
 					}
@@ -1062,7 +1062,7 @@ namespace CalteRia.Scene
 			// view out of the zone. A zone narrower than the view centres the view on it. With a
 			// zone 200 wide and a view 320 wide, dest.X = zone.X + 100 - 160 = zone.X - 60. The
 			// Position setter then applies the level clamp last.
-			if (!_lockedZone.IsEmpty && CheatManager.Singleton.GetValue(8) != 4)
+			if (!_lockedZone.IsEmpty && CheatManager.Singleton.GetValue(Syriren.Cheats.Camera) != (int)CameraCheatValues.Unbounded)
 			{
 				if (_lockedZone.Width < screenSize.X)
 				{

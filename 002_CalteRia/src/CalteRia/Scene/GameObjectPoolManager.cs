@@ -384,10 +384,10 @@ return;
 
                 var r = new MersenneTwister(guidSeed.Value);
                 var md5 = MD5.Create();
-                foreach (var obj2 in objDataList)
+                foreach (var pooled in objDataList)
                 {
                     byte[] hash = md5.ComputeHash(BitConverter.GetBytes(ParisMath.GetRandomInt(r)));
-                    obj2.GameObject.Id = new Guid(hash);
+                    pooled.GameObject.Id = new Guid(hash);
                 }
             }
         }
@@ -515,11 +515,11 @@ return;
 
                 if (forceGuid != Guid.Empty)
                 {
-                    foreach (var obj2 in objs)
+                    foreach (var candidate in objs)
                     {
-                        if (obj2.GameObject.Id == forceGuid)
+                        if (candidate.GameObject.Id == forceGuid)
                         {
-                            objData = obj2;
+                            objData = candidate;
                             break;
                         }
                     }
@@ -527,11 +527,11 @@ return;
 
                 if (objData == null)
                 {
-                    foreach (var obj2 in objs)
+                    foreach (var candidate in objs)
                     {
-                        if (obj2.GameObject.Disposed)
+                        if (candidate.GameObject.Disposed)
                         {
-                            objData = obj2;
+                            objData = candidate;
                             break;
                         }
                     }
@@ -640,22 +640,22 @@ return;
                 GameObjectData objData = null;
                 if (matchingGuid != Guid.Empty)
                 {
-                    foreach (var obj2 in objs)
+                    foreach (var candidate in objs)
                     {
-                        if (obj2.GameObject.Id == matchingGuid)
+                        if (candidate.GameObject.Id == matchingGuid)
                         {
-                            objData = obj2;
+                            objData = candidate;
                             break;
                         }
                     }
                 }
                 else
                 {
-                    foreach (var obj2 in objs)
+                    foreach (var candidate in objs)
                     {
-                        if (obj2.GameObject.Disposed)
+                        if (candidate.GameObject.Disposed)
                         {
-                            objData = obj2;
+                            objData = candidate;
                             break;
                         }
                     }

@@ -1318,22 +1318,22 @@ namespace CalteRia.Scene
 			// 3.2 ms.
 			switch (CheatManager.Singleton.GetValue(Syriren.Cheats.GameSpeed))
 			{
-				case 1:
+				case (int)Syriren.GameSpeedCheatValues.Double:
 					effectiveSpeedRatio *= 2;
 					break;
-				case 2:
+				case (int)Syriren.GameSpeedCheatValues.Half:
 					effectiveSpeedRatio *= 0.5f;
 					break;
-				case 3:
+				case (int)Syriren.GameSpeedCheatValues.Slow:
 					effectiveSpeedRatio *= 0.2f;
 					break;
-				case 4:
+				case (int)Syriren.GameSpeedCheatValues.SuperSlow:
 					effectiveSpeedRatio *= 0.1f;
 					break;
-				case 5:
+				case (int)Syriren.GameSpeedCheatValues.UltraSlow:
 					effectiveSpeedRatio *= 0.05f;
 					break;
-				case 6:
+				case (int)Syriren.GameSpeedCheatValues.Stop:
 					effectiveSpeedRatio *= 0;
 					freezeDuringCheat = true;
 					break;
@@ -1819,7 +1819,7 @@ namespace CalteRia.Scene
 				}
 
 
-				if (!HideHUD && CheatManager.Singleton.GetValue(Syriren.Cheats.HideUI) < 2)
+				if (!HideHUD && CheatManager.Singleton.GetValue(Syriren.Cheats.HideUI) < (int)Syriren.HideUICheatValues.HideCheatUIAndHUD)
 				{
 					renderer.Push(false, Vector2.Zero, CurrentCamera.RenderViewport, 1, false);
 					CurrentCamera.RenderHUD();
@@ -1945,7 +1945,7 @@ namespace CalteRia.Scene
 			// render HUD
 			_currentCameraIndex = 0;
 			if (this.HUD != null && !ContextManager.Singleton.EditorMode && !HideHUD &&
-				CheatManager.Singleton.GetValue(Syriren.Cheats.HideUI) < 2)
+				CheatManager.Singleton.GetValue(Syriren.Cheats.HideUI) < (int)Syriren.HideUICheatValues.HideCheatUIAndHUD)
 			{
 				this.HUD.Render();
 			}
@@ -2094,29 +2094,29 @@ namespace CalteRia.Scene
 
 		public void RenderDebugInfo(int value)
 		{
-			if (value == 2)
+			if (value == (int)Syriren.DebugInfoValues.CollisionRigidBodies)
 			{
 				CollisionManager.RenderDebugRigidBodies();
 			}
-			else if (value == 3)
+			else if (value == (int)Syriren.DebugInfoValues.CollisionHitBoxes)
 			{
 				CollisionManager.RenderDebugHitBoxes();
 			}
-			else if (value == 4)
+			else if (value == (int)Syriren.DebugInfoValues.PlayfieldAndGameObjects)
 			{
 				if (Playfield != null)
 				{
 					Playfield.RenderDebug();
 				}
 			}
-			else if (value == 10)
+			else if (value == (int)Syriren.DebugInfoValues.Multiplayer)
 			{
 				if (Playfield != null)
 				{
 					Playfield.RenderDebugMultiplayer();
 				}
 			}
-			else if (value == 7)
+			else if (value == (int)Syriren.DebugInfoValues.Camera)
 			{
 				// debug camera
 				for (int i = 0; i < GameCameras.Count; i++)
@@ -2124,7 +2124,7 @@ namespace CalteRia.Scene
 					GameCameras[i].RenderDebug();
 				}
 			}
-			else if (value == 6)
+			else if (value == (int)Syriren.DebugInfoValues.ScreenVisibility)
 			{
 				foreach (GameObjectData dats in GameObject2dList)
 				{
@@ -2138,7 +2138,7 @@ namespace CalteRia.Scene
 					}
 				}
 			}
-			else if (value == 8)
+			else if (value == (int)Syriren.DebugInfoValues.SaveGame)
 			{
 				bool found = false;
 				if (PlayerManager.Singleton.Players.Count > 0)

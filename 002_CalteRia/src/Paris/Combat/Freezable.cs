@@ -76,22 +76,22 @@ namespace Paris.Combat
             // with it. Values outside 1 to 4 leave the duration unchanged.
             switch (CheatManager.Singleton.GetValue(Syriren.Cheats.FreezeMultiplier))
             {
-                case 0:
+                case (int)Syriren.FreezeMultiplierCheatValues.Normal:
                     break;
 
-                case 1:
+                case (int)Syriren.FreezeMultiplierCheatValues.Double:
                     duration *= 2.0f;
                     break;
 
-                case 2:
+                case (int)Syriren.FreezeMultiplierCheatValues.Triple:
                     duration *= 3.0f;
                     break;
 
-                case 3:
+                case (int)Syriren.FreezeMultiplierCheatValues.FiveTimes:
                     duration *= 5.0f;
                     break;
 
-                case 4:
+                case (int)Syriren.FreezeMultiplierCheatValues.TenTimes:
                     duration *= 10.0f;
                     break;
             }

@@ -545,7 +545,7 @@ namespace CalteRia.Graphics.Playfield
         {
             TileLayer layer = CollisionLayer;
 
-            short prevHeight = (short)0;
+            short prevHeight = 0;
             int i = layer.Height - 1;
             int j = i;
             // The walk stops before row 0, or when FindHeight reports 32767 because a wall or
@@ -804,7 +804,7 @@ namespace CalteRia.Graphics.Playfield
                 }
             }
 
-            return (float)0;
+            return 0f;
         }
 
         /// <summary>

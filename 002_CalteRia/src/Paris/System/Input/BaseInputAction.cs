@@ -444,7 +444,7 @@ namespace Paris.System.Input
             if (justPressedComboGroups != 0)
             {
                 // Only groups with values below 4 are checked here.
-                for (InputData.ComboGroup comboGroup = InputData.ComboGroup.ComboGroup1; (int)comboGroup < 4; comboGroup++)
+                for (InputData.ComboGroup comboGroup = InputData.ComboGroup.ComboGroup1; comboGroup < InputData.ComboGroup.Count; comboGroup++)
                 {
                     bool justTriggeredComboGroup = (justPressedComboGroups & (1 << (int)comboGroup)) != 0;
                     if(justTriggeredComboGroup && IsTriggered(controllerType, comboGroup))

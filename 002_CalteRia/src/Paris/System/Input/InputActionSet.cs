@@ -101,7 +101,7 @@ namespace Paris.System.Input
                 // Group None holds single-input bindings, and groups 1 to 3 hold combos. Each
                 // action's single inputs are tried before its combos, and the first matching
                 // action in list order wins.
-                for (InputData.ComboGroup comboGroup = InputData.ComboGroup.None; (int)comboGroup < 4; comboGroup++)
+                for (InputData.ComboGroup comboGroup = InputData.ComboGroup.None; comboGroup < InputData.ComboGroup.Count; comboGroup++)
                 {
                     if (comboGroup == InputData.ComboGroup.None) // Check single inputs in the None Combo Group
                     {

@@ -255,7 +255,7 @@ namespace Paris.System.Input
                 float newX, newY;
                 // When this cheat is active, percentages map across the whole RenderArea and the
                 // safe area is ignored.
-                if (CheatManager.Singleton.IsActive(13))
+                if (CheatManager.Singleton.IsActive(Syriren.Cheats.VirtualInside))
                 {
                     newX = (int)Math.Round(remappedX * renderer.RenderArea.Width + renderer.RenderArea.X);
                     newY = (int)Math.Round(remappedY * renderer.RenderArea.Height + renderer.RenderArea.Y);
