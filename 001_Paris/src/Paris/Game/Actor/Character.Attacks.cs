@@ -53,10 +53,10 @@ public abstract partial class Character : Actor2d, CalteRia.Scene.IAutoScrollObj
 		{
 			// When flipped, a "<name>flip" variant is played if one exists. The equipment pair is
 			// looked up by that resolved name.
-			string animation2 = animation + "flip";
-			if (base.Animator.HasAnimationByName(animation2))
+			string flippedAnimation = animation + "flip";
+			if (base.Animator.HasAnimationByName(flippedAnimation))
 			{
-				animation = animation2;
+				animation = flippedAnimation;
 			}
 		}
 		base.PlayAnimation(animation, keepFrame, speed);
@@ -123,12 +123,12 @@ public abstract partial class Character : Actor2d, CalteRia.Scene.IAutoScrollObj
 	/// </summary>
 	public override int GetAttackBoxCount()
 	{
-		int num = base.GetAttackBoxCount();
+		int count = base.GetAttackBoxCount();
 		if (_equipmentAnimator != null && _equipmentAnimator.Visible)
 		{
-			num += _equipmentAnimator.GetAttackBoxCount();
+			count += _equipmentAnimator.GetAttackBoxCount();
 		}
-		return num;
+		return count;
 	}
 
 	public override Rectangle GetAttackBox(int index, bool global = true)
@@ -161,14 +161,14 @@ public abstract partial class Character : Actor2d, CalteRia.Scene.IAutoScrollObj
 
 	public override int GetVulnerabilityBoxCount()
 	{
-		int num = base.GetVulnerabilityBoxCount();
+		int count = base.GetVulnerabilityBoxCount();
 		// Equipment vulnerability boxes count only while the equipment is visible and
 		// IsEquipmentVulnerable is set.
 		if (_equipmentAnimator != null && _equipmentAnimator.Visible && IsEquipmentVulnerable)
 		{
-			num += _equipmentAnimator.GetVulnerabilityBoxCount();
+			count += _equipmentAnimator.GetVulnerabilityBoxCount();
 		}
-		return num;
+		return count;
 	}
 
 	public override Rectangle GetVulnerabilityBox(int index, bool global = true)
@@ -206,11 +206,11 @@ public abstract partial class Character : Actor2d, CalteRia.Scene.IAutoScrollObj
 			StringPair stringPair = EquipmentAnimationPairs.Find((StringPair x) => x.StringA.Equals(animName, StringComparison.OrdinalIgnoreCase));
 			if (stringPair != null && stringPair.IsValid)
 			{
-				string stringB = stringPair.StringB;
-				if (_equipmentAnimator != null && _equipmentAnimator.TryGetAnimationByName(stringB, out var animID2))
+				string equipmentAnimName = stringPair.StringB;
+				if (_equipmentAnimator != null && _equipmentAnimator.TryGetAnimationByName(equipmentAnimName, out var equipmentAnimID))
 				{
-					Rectangle b = _equipmentAnimator.GetAttackBoxReach(animID2);
-					attackBoxReach = Rectangle.Union(attackBoxReach, b);
+					Rectangle equipmentReach = _equipmentAnimator.GetAttackBoxReach(equipmentAnimID);
+					attackBoxReach = Rectangle.Union(attackBoxReach, equipmentReach);
 				}
 			}
 			return attackBoxReach;
@@ -261,15 +261,15 @@ public abstract partial class Character : Actor2d, CalteRia.Scene.IAutoScrollObj
 			// The search box starts 1 px in front of the character, runs HomingLength ahead and
 			// spans HomingRadius above and below its Y. Facing right at X=100 with length 40 and
 			// radius 15 at Y=50, it covers X 101..141 and Y 35..65.
-			Rectangle t = new Rectangle((int)(base.HorizontalFlipped ? (base.Position.X - meleeAttackStats.HomingLength - 1f) : (base.Position.X + 1f)), (int)(base.Position.Y - meleeAttackStats.HomingRadius), (int)meleeAttackStats.HomingLength, (int)meleeAttackStats.HomingRadius * 2);
-			float num = float.MaxValue;
-			global::Paris.Game.Actor.Character character = null;
-			List<global::Paris.Game.Actor.Character> list = new List<global::Paris.Game.Actor.Character>();
+			Rectangle searchBox = new Rectangle((int)(base.HorizontalFlipped ? (base.Position.X - meleeAttackStats.HomingLength - 1f) : (base.Position.X + 1f)), (int)(base.Position.Y - meleeAttackStats.HomingRadius), (int)meleeAttackStats.HomingLength, (int)meleeAttackStats.HomingRadius * 2);
+			float nearestDistanceSquared = float.MaxValue;
+			global::Paris.Game.Actor.Character nearestTarget = null;
+			List<global::Paris.Game.Actor.Character> candidates = new List<global::Paris.Game.Actor.Character>();
 			if (this is Player)
 			{
 				foreach (Enemy item in base.Scene.GetGameObjectsOfType<Enemy>())
 				{
-					list.Add(item);
+					candidates.Add(item);
 				}
 			}
 			else
@@ -277,56 +277,56 @@ public abstract partial class Character : Actor2d, CalteRia.Scene.IAutoScrollObj
 				foreach (CalteRia.GameObject.IPlayer value in base.Scene.Players.Values)
 				{
 					Player player = (Player)value;
-					list.Add(player);
+					candidates.Add(player);
 				}
 			}
-			foreach (global::Paris.Game.Actor.Character target2 in list)
+			foreach (global::Paris.Game.Actor.Character candidate in candidates)
 			{
-				if (!t.Contains(target2.Position2D))
+				if (!searchBox.Contains(candidate.Position2D))
 				{
 					continue;
 				}
-				float square = Vector3.DistanceSquared(base.Position, target2.Position);
+				float square = Vector3.DistanceSquared(base.Position, candidate.Position);
 				// A candidate must be active, have its body enabled, be alive and be no higher
 				// than this character. The nearest by squared 3D distance wins.
-				if (target2.Active && target2.BodyComponent.Enabled && !target2.IsDead && target2.Position.Z <= base.Position.Z && square < num)
+				if (candidate.Active && candidate.BodyComponent.Enabled && !candidate.IsDead && candidate.Position.Z <= base.Position.Z && square < nearestDistanceSquared)
 				{
 					// Targets more than 45 degrees off the facing direction are skipped, even
 					// inside the box.
-					if (Math.Abs(ParisMath.AngleBetween(Vector2.UnitX * base.HorizontalValue, target2.Position2D - base.Position2D)) < MathF.PI / 4f)
+					if (Math.Abs(ParisMath.AngleBetween(Vector2.UnitX * base.HorizontalValue, candidate.Position2D - base.Position2D)) < MathF.PI / 4f)
 					{
-						num = square;
-						character = target2;
+						nearestDistanceSquared = square;
+						nearestTarget = candidate;
 					}
 				}
 			}
-			if (character != null)
+			if (nearestTarget != null)
 			{
 				// The time to reach the target is the fall time sqrt(2h/g) when airborne. On the
 				// ground it is the time until the recovery message, or the whole animation when
 				// that message does not come. If it is still not positive, no homing is set up.
-				float num2 = 0f;
+				float timeToTarget = 0f;
 				if (!OnGround)
 				{
-					num2 = (float)Math.Sqrt(2f * CurrentJumpHeight / base.BodyComponent.Displacement.Acceleration.Z);
+					timeToTarget = (float)Math.Sqrt(2f * CurrentJumpHeight / base.BodyComponent.Displacement.Acceleration.Z);
 				}
 				else
 				{
 					AnimatedObject2d attackAnimator = GetAttackAnimator(meleeAttackStats);
-					num2 = attackAnimator.GetTimeUntilMessage(attackAnimator.CurrentAnimationID, ANIMATION_MESSAGE_STARTOFRECOVERY);
-					if (num2 <= 0f)
+					timeToTarget = attackAnimator.GetTimeUntilMessage(attackAnimator.CurrentAnimationID, ANIMATION_MESSAGE_STARTOFRECOVERY);
+					if (timeToTarget <= 0f)
 					{
-						num2 = attackAnimator.CurrentAnimationDuration;
+						timeToTarget = attackAnimator.CurrentAnimationDuration;
 					}
 				}
-				if (num2 > 0f)
+				if (timeToTarget > 0f)
 				{
 					// The Y speed closes the gap in that time, plus half the target's own Y speed.
 					// A gap of 30 over 0.5 s with the target moving at 20 gives 60 + 10 = 70.
-					_homingSpeedY[(int)dataType] = (character.Position.Y - base.Position.Y) / num2;
-					_homingSpeedY[(int)dataType] += character.BodyComponent.Displacement.Speed.Y * 0.5f;
-					_homingTimer[(int)dataType] = num2;
-					_homingTarget[(int)dataType] = character;
+					_homingSpeedY[(int)dataType] = (nearestTarget.Position.Y - base.Position.Y) / timeToTarget;
+					_homingSpeedY[(int)dataType] += nearestTarget.BodyComponent.Displacement.Speed.Y * 0.5f;
+					_homingTimer[(int)dataType] = timeToTarget;
+					_homingTarget[(int)dataType] = nearestTarget;
 					return true;
 				}
 			}
@@ -534,13 +534,13 @@ public abstract partial class Character : Actor2d, CalteRia.Scene.IAutoScrollObj
 				if (!dmg.MultiHitInfinite && damageInfoEx.Attack.IsKnockdown)
 				{
 					damageInfoEx.IsKnockdown = false;
-					if (_hitsProcessed.TryGetValue(dmg.AttackID, out var value) && value is MultiHitEvent { MultiHitQuantity: <= 1 })
+					if (_hitsProcessed.TryGetValue(dmg.AttackID, out var bossHitEvent) && bossHitEvent is MultiHitEvent { MultiHitQuantity: <= 1 })
 					{
 						damageInfoEx.IsKnockdown = true;
 					}
 				}
 			}
-			else if (_hitsProcessed.TryGetValue(dmg.AttackID, out var value2) && value2 is MultiHitEvent)
+			else if (_hitsProcessed.TryGetValue(dmg.AttackID, out var recordedHitEvent) && recordedHitEvent is MultiHitEvent)
 			{
 				return true;
 			}
@@ -570,14 +570,14 @@ public abstract partial class Character : Actor2d, CalteRia.Scene.IAutoScrollObj
 		AddHitToProcessed(dmg);
 		LastAttacker = dmg?.Owner;
 		// Damage is truncated to int, so damage below 1 hurts only when the hit is PoseOnly.
-		bool flag = (int)damageInfoEx?.GetDamage(this) > 0 || (dmg.DamageProperties & DamageFlag.CustomHurt) != 0;
-		bool flag2 = CurrentAttack?.IsInvincible != true;
+		bool dealsHurt = (int)damageInfoEx?.GetDamage(this) > 0 || (dmg.DamageProperties & DamageFlag.CustomHurt) != 0;
+		bool isVulnerable = CurrentAttack?.IsInvincible != true;
 		if (dmg?.Owner is Projectile projectile && projectile.CurrentAttack != null)
 		{
 			// A projectile hurts its own owner only when its attack has CanHurtOwner.
-			flag = flag && (projectile.CurrentAttack.CanHurtOwner || projectile.Owner != this);
+			dealsHurt = dealsHurt && (projectile.CurrentAttack.CanHurtOwner || projectile.Owner != this);
 		}
-		if (flag && flag2)
+		if (dealsHurt && isVulnerable)
 		{
 			if (damageInfoEx != null && damageInfoEx.GetDamage(this) > 0f)
 			{
@@ -598,18 +598,18 @@ public abstract partial class Character : Actor2d, CalteRia.Scene.IAutoScrollObj
 			{
 				// A moving projectile is blocked when it travels toward the face. A negative X
 				// speed, moving left, is blocked only when facing right.
-				float x = projectile.BodyComponent.Displacement.Speed.X;
-				if (x != 0f)
+				float projectileSpeedX = projectile.BodyComponent.Displacement.Speed.X;
+				if (projectileSpeedX != 0f)
 				{
-					return (x < 0f) == IsFacingRight;
+					return (projectileSpeedX < 0f) == IsFacingRight;
 				}
 			}
 			if (animatedAttacker is global::Paris.Game.Actor.Character character && !character.IsOnGround)
 			{
-				float x2 = character.BodyComponent.Displacement.Speed.X;
-				if (x2 != 0f)
+				float attackerSpeedX = character.BodyComponent.Displacement.Speed.X;
+				if (attackerSpeedX != 0f)
 				{
-					return (x2 < 0f) == IsFacingRight;
+					return (attackerSpeedX < 0f) == IsFacingRight;
 				}
 			}
 			// Otherwise both sides must face each other. A hit with no animated attacker always
@@ -663,22 +663,22 @@ public abstract partial class Character : Actor2d, CalteRia.Scene.IAutoScrollObj
 			{
 				break;
 			}
-			int num = -1;
+			int blockingShieldBoxIndex = -1;
 			foreach (int vulnerabilityBoxIndex in vulnerabilityBoxIndexes)
 			{
 				if (WasHitInValidShieldBox(dmg.Owner as AnimatedGameObject, vulnerabilityBoxIndex))
 				{
-					num = vulnerabilityBoxIndex;
+					blockingShieldBoxIndex = vulnerabilityBoxIndex;
 					break;
 				}
 			}
-			if (num == -1)
+			if (blockingShieldBoxIndex == -1)
 			{
 				break;
 			}
 			for (int j = 0; j < vulnerabilityBoxIndexes.Count; j++)
 			{
-				if (vulnerabilityBoxIndexes[j] != num)
+				if (vulnerabilityBoxIndexes[j] != blockingShieldBoxIndex)
 				{
 					vulnerabilityBoxIndexes[j] = -1;
 				}
@@ -686,29 +686,29 @@ public abstract partial class Character : Actor2d, CalteRia.Scene.IAutoScrollObj
 			break;
 		case ShieldSetupType.WeakSpots:
 		{
-			bool flag = false;
-			int num2 = -1;
-			foreach (int vulnerabilityBoxIndex2 in vulnerabilityBoxIndexes)
+			bool hitNonShieldBox = false;
+			int shieldBoxIndex = -1;
+			foreach (int hitBoxIndex in vulnerabilityBoxIndexes)
 			{
-				if (WasHitInValidShieldBox(dmg.Owner as AnimatedGameObject, vulnerabilityBoxIndex2))
+				if (WasHitInValidShieldBox(dmg.Owner as AnimatedGameObject, hitBoxIndex))
 				{
-					num2 = vulnerabilityBoxIndex2;
+					shieldBoxIndex = hitBoxIndex;
 				}
 				else
 				{
-					flag = true;
+					hitNonShieldBox = true;
 				}
 			}
 			// In weak-spot mode a shield hit is dropped only when some non-shield box was also
 			// hit, so the damage goes to the weak spot. A hit on the shield alone is left
 			// unchanged.
-			if (!flag || num2 == -1)
+			if (!hitNonShieldBox || shieldBoxIndex == -1)
 			{
 				break;
 			}
 			for (int i = 0; i < vulnerabilityBoxIndexes.Count; i++)
 			{
-				if (vulnerabilityBoxIndexes[i] == num2)
+				if (vulnerabilityBoxIndexes[i] == shieldBoxIndex)
 				{
 					vulnerabilityBoxIndexes[i] = -1;
 				}
@@ -754,9 +754,9 @@ public abstract partial class Character : Actor2d, CalteRia.Scene.IAutoScrollObj
 		AddHitToProcessed(dmg);
 		// NoHurt suppresses the hurt unless the hit is PoseOnly. Damage is truncated to int here,
 		// so 0.9 counts as no damage.
-		bool flag = ((int)damageInfoEx?.GetDamage(this) > 0 && (dmg.DamageProperties & DamageFlag.NoImmediateDamage) == 0) || (dmg.DamageProperties & DamageFlag.CustomHurt) != 0;
-		bool flag2 = CurrentAttack?.IsInvincible != true;
-		if (flag && flag2)
+		bool dealsHurt = ((int)damageInfoEx?.GetDamage(this) > 0 && (dmg.DamageProperties & DamageFlag.NoImmediateDamage) == 0) || (dmg.DamageProperties & DamageFlag.CustomHurt) != 0;
+		bool isVulnerable = CurrentAttack?.IsInvincible != true;
+		if (dealsHurt && isVulnerable)
 		{
 			if (damageInfoEx != null && damageInfoEx.GetDamage(this) > 0f)
 			{
@@ -781,27 +781,27 @@ public abstract partial class Character : Actor2d, CalteRia.Scene.IAutoScrollObj
 	{
 		if (is3D)
 		{
-			float num = selfY - attackerY;
+			float depthOffset = selfY - attackerY;
 			// The attack box is moved into the victim's depth. Self Y 120 and attacker Y 100 shift
 			// it down by 20, truncated to int.
-			attackBox.Offset(0, (int)num);
+			attackBox.Offset(0, (int)depthOffset);
 		}
 		return attackBox;
 	}
 
 	protected AttackResultEx CreateDefaultAttackResult(GameObject2d attacker, int attackBoxIndex, DamageInfoEx damageInfoEx, int vulnerabilityBoxIndex)
 	{
-		Rectangle empty = Rectangle.Empty;
+		Rectangle incomingAttackBox = Rectangle.Empty;
 		if (attacker != null)
 		{
 			// A missing scene is treated as 3D. Without an attacker the overlap stays empty.
-			empty = GetAdjustedIncomingAttackBox(base.Scene?.Is3D ?? true, base.Position.Y, attacker.Position.Y, attacker.GetAttackBox(attackBoxIndex));
+			incomingAttackBox = GetAdjustedIncomingAttackBox(base.Scene?.Is3D ?? true, base.Position.Y, attacker.Position.Y, attacker.GetAttackBox(attackBoxIndex));
 		}
 		Rectangle vulnerabilityBox = GetVulnerabilityBox(vulnerabilityBoxIndex);
 		HitDirectionReaction adjustedHitDirectionReaction = GetAdjustedHitDirectionReaction(damageInfoEx);
 		return new AttackResultEx(this, damageInfoEx)
 		{
-			Overlap = Rectangle.Intersect(vulnerabilityBox, empty),
+			Overlap = Rectangle.Intersect(vulnerabilityBox, incomingAttackBox),
 			Normal = Vector3.UnitX * AttackResultEx.GetHitDirection(adjustedHitDirectionReaction, damageInfoEx?.Owner, this, (attacker != null) ? Math.Sign(base.Position.X - attacker.Position.X) : 0)
 		};
 	}

@@ -985,10 +985,10 @@ namespace Paris.Game.Actor
 		{
 			base.AddMessageLinks();
 			// The messages handled in ProcessMessage (Character.TickAndRender.cs).
-			LinkMessage( 56 );
-			LinkMessage( 66 );
-			LinkMessage( 67 );
-			LinkMessage( 108 );
+			LinkMessage( (int)GameNetworkMessageType.CharacterAttacked );
+			LinkMessage( (int)GameNetworkMessageType.ProjectileSpawned );
+			LinkMessage( (int)GameNetworkMessageType.ProjectileSpawnedEx );
+			LinkMessage( (int)GameNetworkMessageType.CharacterKill );
 		}
 
 		protected void AddComponent( CharacterComponent component )

@@ -114,9 +114,9 @@ namespace Paris.Game.Actor
             {
                 default:
                     break;
-                case 56:
+                case (int)GameNetworkMessageType.CharacterAttacked:
                     // Only the host applies hits sent by clients. It then broadcasts the outcome
-                    // with message 27 so every other client applies the same result.
+                    // with CharacterAttacked so every other client applies the same result.
                     if (!NetworkManagerBase.Singleton.IsHost)
                         break;
                     if (IsInStateKO)
@@ -165,12 +165,12 @@ namespace Paris.Game.Actor
                     ProcessAttackResult(_pendingHitReceivedResult, AttackResultProcessType.NetworkMessage);
 
                     // At this point this client has processed the result, so send it to everyone else
-                    SendMessageAll(27, new AttackResultExtraInfo(_pendingHitReceivedResult, hpLoss, IsDead, Position, HorizontalFlipped), false, false);
+                    SendMessageAll((int)GameMessageType.CharacterAttacked, new AttackResultExtraInfo(_pendingHitReceivedResult, hpLoss, IsDead, Position, HorizontalFlipped), false, false);
 
                     // Make sure we remember who hurt us last.
                     LastAttacker = trueAttackResult.Instigator;
                     break;
-                case 66:
+                case (int)GameNetworkMessageType.ProjectileSpawned:
                     // Projectile replication runs only on clients; the host already spawned the
                     // original.
                     if (NetworkManagerBase.Singleton.IsHost)
@@ -179,14 +179,14 @@ namespace Paris.Game.Actor
                     Projectile newProj = Projectile.SpawnFromNetwork(this, (ProjectileSpawnedExtraInfo)param);
                     OnProjectileSpawnedFromNetwork(newProj);
                     break;
-                case 67:
+                case (int)GameNetworkMessageType.ProjectileSpawnedEx:
                     if (NetworkManagerBase.Singleton.IsHost)
                         break;
                     // Spawn a new EX projectile to replicate a projectile fired by the host
                     Projectile newEXProj = Projectile.SpawnFromNetwork(this, (ProjectileSpawnedExExtraInfo)param);
                     OnProjectileSpawnedFromNetwork(newEXProj);
                     break;
-                case 108:
+                case (int)GameNetworkMessageType.CharacterKill:
                     if (param is CharacterKillExtraInfo killInfo)
                     {
                         // A kill request is applied only where this machine is the authority,
@@ -488,14 +488,14 @@ namespace Paris.Game.Actor
         public override int GetSpawnFXLinkType(AnimatedObject2d childAnimator)
         {
             if (childAnimator == _vehicleAnimator)
-                return 1;
+                return LINK_TYPE_VEHICLE;
             else
                 return base.GetSpawnFXLinkType(childAnimator);
         }
 
         protected override Vector3 GetChildAttachmentPoint(GameObject2d child)
         {
-            if (child.Link == this && child.LinkType == 1)
+            if (child.Link == this && child.LinkType == LINK_TYPE_VEHICLE)
                 return VehiclePosition;
             else
                 return base.GetChildAttachmentPoint(child);
@@ -906,7 +906,7 @@ namespace Paris.Game.Actor
                 {
                     int hpLoss = oldHP - HP;
                     // Send a replication message to notify clients that the host processed their attack so that the attacker know what actions to take
-                    SendMessageAll(27, new AttackResultExtraInfo(_pendingHitReceivedResult, hpLoss, IsDead, Position, HorizontalFlipped), false, false);
+                    SendMessageAll((int)GameMessageType.CharacterAttacked, new AttackResultExtraInfo(_pendingHitReceivedResult, hpLoss, IsDead, Position, HorizontalFlipped), false, false);
                 }
             }
 

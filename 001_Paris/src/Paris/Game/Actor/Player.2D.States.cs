@@ -257,7 +257,7 @@ namespace Paris.Game.Actor {
             _localTimer = _hurtDuration;
 
             if(hitDirection == HorizontalValue) {
-              if(_currentHitReceivedResult.Result == 10)
+              if(_currentHitReceivedResult.Result == (int)global::Paris.Game.Combat.AttackResultTypeEx.PokeHurt)
                 PlayAnimation("HitstunStomachLight");
 
               if((_currentHitReceivedResult.DamageInfo as DamageInfoEx) is { DamageType: DamageType.Stomach })

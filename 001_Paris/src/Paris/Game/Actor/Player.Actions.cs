@@ -142,9 +142,9 @@ public partial class Player :
         // frozen player.
         if (paradoxCrystalFreeze)
         {
-            int? num;
-            num = 1;
-            _recurringDamageHitsBeforeCleared = num;
+            int? hitsBeforeCleared;
+            hitsBeforeCleared = 1;
+            _recurringDamageHitsBeforeCleared = hitsBeforeCleared;
             _frozenCanBeHurtFromOutside = true;
             _frozenParadoxCrystal = true;
         }
@@ -456,10 +456,10 @@ public partial class Player :
                         if (_recurringDamageHitsBeforeCleared.HasValue)
                         {
                             Player player = this;
-                            int? num = _recurringDamageHitsBeforeCleared;
+                            int? hitsLeft = _recurringDamageHitsBeforeCleared;
 
                             player._recurringDamageHitsBeforeCleared =
-                                num.HasValue ? new int?(num.GetValueOrDefault() - 1) : default;
+                                hitsLeft.HasValue ? new int?(hitsLeft.GetValueOrDefault() - 1) : default;
                         }
                     }
                 }
@@ -696,15 +696,15 @@ public partial class Player :
         {
             // Steering adds 0.5 × 20 = 10 units/s per frame toward the portal on top of the
             // current velocity.
-            Vector3 vector = ParisMath.NormalizedOrZero(portalPos - _survivalGameOverLightmoteAnimatorPosition) * 0.5f;
-            float num =
-                ParisMath.AngleBetween(ParisMath.ToVector2(vector),
+            Vector3 steering = ParisMath.NormalizedOrZero(portalPos - _survivalGameOverLightmoteAnimatorPosition) * 0.5f;
+            float headingAngle =
+                ParisMath.AngleBetween(ParisMath.ToVector2(steering),
                     ParisMath.ToVector2(ParisMath.NormalizedOrZero(_survivalGameOverLightmoteSpeed)));
-            _survivalGameOverLightmoteSpeed += vector * 20f;
+            _survivalGameOverLightmoteSpeed += steering * 20f;
             // An angle over 0.9π (162°) between the heading and the direction to the portal means
             // the mote has passed the portal. The failsafe ends the effect 2 s after the start
             // even if that never happens.
-            if (global::System.Math.Abs(num) > (float)global::System.Math.PI * 0.9f ||
+            if (global::System.Math.Abs(headingAngle) > (float)global::System.Math.PI * 0.9f ||
                 _survivalGameOverLightmoteFailsafeTimer <= 0f)
             {
                 portal?.Flash();
@@ -790,8 +790,8 @@ public partial class Player :
         {
             _recurringDamageDelay = packetReader.ReadSingle();
             _recurringDamageCount = packetReader.ReadInt32();
-            bool flag = packetReader.ReadBoolean();
-            if (flag)
+            bool hasHitsBeforeCleared = packetReader.ReadBoolean();
+            if (hasHitsBeforeCleared)
             {
                 _recurringDamageHitsBeforeCleared = packetReader.ReadInt32();
             }
@@ -842,16 +842,16 @@ public partial class Player :
             BodyComponent.CollideWithBoundaryX = false;
         }
 
-        bool flag2 = base.ReadPacket(packetReader, forGameSync);
+        bool baseReadSucceeded = base.ReadPacket(packetReader, forGameSync);
         // The mutation data follows the base data, so it is read only if the base read succeeded;
         // a mutation read failure fails the whole packet.
-        if (flag2 && !PlayerMutation.ReadMutationPacket(_mutation, packetReader, forGameSync))
+        if (baseReadSucceeded && !PlayerMutation.ReadMutationPacket(_mutation, packetReader, forGameSync))
         {
             return false;
         }
 
         // This is synced to the position just read.
         BodyComponent.IntermediatePosition = Position;
-        return flag2;
+        return baseReadSucceeded;
     }
 }

@@ -93,7 +93,7 @@ namespace Paris.Game.Actor
                                     // them.
                                     if ( HasAuthority )
                                     {
-                                        _fsm.ChangeState( 38 );
+                                        _fsm.ChangeState( (byte)PlayerStates.KnockdownFall );
                                     }
                                 }
                                 else
@@ -158,11 +158,11 @@ namespace Paris.Game.Actor
                             if ( HasAuthority )
                             {
                                 _grabReactionDuration -= delta;
-                                // A timeout or a backflip press both leave to state 59. The break
+                                // A timeout or a backflip press both leave to Roll. The break
                                 // skips the special-attack check on that frame.
                                 if ( _grabReactionDuration <= 0 || IsJustTriggered( Controller.BackflipAction ) )
                                 {
-                                    _fsm.ChangeState( 59 );
+                                    _fsm.ChangeState( (byte)PlayerStates.Roll );
                                     break;
                                 }
                                 if ( ShouldSpecialAttack() )
@@ -178,7 +178,7 @@ namespace Paris.Game.Actor
                                         // stays grabbed.
                                         break;
                                     }
-                                    _fsm.ChangeState( 22 );
+                                    _fsm.ChangeState( (byte)PlayerStates.SpecialAttack );
                                 }
                             }
                         }
@@ -188,11 +188,12 @@ namespace Paris.Game.Actor
                 case FSM.StateStep.Destructor:
                     {
                         // The grab is stopped here only while the instigator is still active.
-                        // Update already stops it when the attacker disappears. Next state 51 ends
-                        // it as a normal victim reaction, and any other state as an interruption.
+                        // Update already stops it when the attacker disappears. A next state of
+                        // Thrown ends it as a normal victim reaction, and any other state as an
+                        // interruption.
                         if ( _grabInstigator != null && _grabInstigator.Active )
                         {
-                            StopGrabReaction( ( _fsm.NextState == 51 ) ? StopGrabReason.VictimNormalReaction : StopGrabReason.VictimInterrupted );
+                            StopGrabReaction( ( _fsm.NextState == (byte)PlayerStates.Thrown ) ? StopGrabReason.VictimNormalReaction : StopGrabReason.VictimInterrupted );
                         }
 
                         _showGrabReactionHUD = false;
@@ -307,16 +308,16 @@ namespace Paris.Game.Actor
                                     }
                                     else if ( HasOtherPlayerToReviveMe(true) && (GameInfo.Singleton.GameMode != GameMode.Survival || !GameInfo.Singleton.SurvivalInfo.KidsMode) )
                                     {
-                                        _fsm.ChangeState( 63 );
+                                        _fsm.ChangeState( (byte)PlayerStates.KO_BNO );
                                     }
                                     else
                                     {
-                                        _fsm.ChangeState( 62 );
+                                        _fsm.ChangeState( (byte)PlayerStates.KO );
                                     }
                                 }
                                 else
                                 {
-                                    _fsm.ChangeState( 52 );
+                                    _fsm.ChangeState( (byte)PlayerStates.GetUp );
                                 }
                             }
                         }
@@ -549,12 +550,12 @@ namespace Paris.Game.Actor
                                 {
                                     if ( TryStartAttack( _diveKickAttack ) )
                                     {
-                                        _fsm.ChangeState( 27 );
+                                        _fsm.ChangeState( (byte)PlayerStates.DiveKick );
                                     }
                                 }
                                 else if ( TryStartAttack( _flyingKickAttack ) )
                                 {
-                                    _fsm.ChangeState( 54 );
+                                    _fsm.ChangeState( (byte)PlayerStates.FlyingKick );
                                 }
                             }
                         }
@@ -566,7 +567,7 @@ namespace Paris.Game.Actor
                             {
                                 if ( _hasUnlockedSpecialAttackAir && TryStartAttack( _superDiveKickAttack ) )
                                 {
-                                    _fsm.ChangeState( 28 );
+                                    _fsm.ChangeState( (byte)PlayerStates.SuperDiveKick );
                                 }
                             }
                             else
@@ -575,7 +576,7 @@ namespace Paris.Game.Actor
                                 // HowToPlay is active.
                                 if ( ( _hasUnlockedSpecialAttackDodge || HowToPlayActive ) && TryStartAttack( _superFlyingKickAttack ) )
                                 {
-                                    _fsm.ChangeState( 55 );
+                                    _fsm.ChangeState( (byte)PlayerStates.SuperFlyingKick );
                                 }
                             }
                         }
@@ -583,12 +584,12 @@ namespace Paris.Game.Actor
                         {
                             if ( CanUseRadicalMode )
                             {
-                                _fsm.ChangeState( 74 );
+                                _fsm.ChangeState( (byte)PlayerStates.RadicalModeStart );
                             }
                         }
                         else if ( !CanAerialBackflip && !OnGround )
                         {
-                            _fsm.ChangeState( 4 );
+                            _fsm.ChangeState( (byte)PlayerStates.Fall );
                         }
                         else if ( Animator.Finished )
                         {
@@ -597,7 +598,7 @@ namespace Paris.Game.Actor
                                 // The Z max speed is restored to gravity before falling, since the
                                 // Enter step may have kept the aerial momentum's limits.
                                 BodyComponent.Displacement.MaxSpeed = ParisMath.WithZ( BodyComponent.Displacement.MaxSpeed, GravityMaxSpeed );
-                                _fsm.ChangeState( 4 );
+                                _fsm.ChangeState( (byte)PlayerStates.Fall );
                             }
                             else if ( !DoSprintCheck( isDirectionPressed ) )
                             {
@@ -652,9 +653,9 @@ namespace Paris.Game.Actor
 
                         PlayAnimation( "FlyingkickStartup", false );
 
-                        // Coming from state 58, the facing is turned around first. Any horizontal
+                        // Coming from RoundOff, the facing is turned around first. Any horizontal
                         // direction input below then overrides it.
-                        if ( _fsm.PreviousState == 58 )
+                        if ( _fsm.PreviousState == (byte)PlayerStates.RoundOff )
                         {
                             HorizontalFlipped = !HorizontalFlipped;
                         }
@@ -786,7 +787,7 @@ namespace Paris.Game.Actor
                                 }
                                 else
                                 {
-                                    _fsm.ChangeState( 4 );
+                                    _fsm.ChangeState( (byte)PlayerStates.Fall );
                                 }
                             }
                         }

@@ -267,10 +267,10 @@ public partial class Player : Character, IPlayer, IHealthBlink
             // the edge can still move.
             if (info.Flag.HasFlag(PlayfieldFlag.PIT))
             {
-                HeightmapInfo info2 = Scene.Playfield.GetHeightAtPos(prevPos, true);
+                HeightmapInfo previousInfo = Scene.Playfield.GetHeightAtPos(prevPos, true);
                 // The whole previous position is restored, so the step is cancelled rather than
                 // clipped to the edge. Movement along the edge is blocked too.
-                if (!info2.Flag.HasFlag(PlayfieldFlag.PIT))
+                if (!previousInfo.Flag.HasFlag(PlayfieldFlag.PIT))
                 {
                     // If I'm going to go into the pit, stop here
                     BodyComponent.Position = BodyComponent.PreviousPosition;
@@ -310,42 +310,42 @@ public partial class Player : Character, IPlayer, IHealthBlink
         // The base links are registered first, and these IDs are added to them.
         base.AddMessageLinks();
 
-        LinkMessage(14);
-        LinkMessage(15);
-        LinkMessage(10);
-        LinkMessage(7);
-        LinkMessage(3);
-        LinkMessage(4);
-        LinkMessage(51);
-        LinkMessage(52);
-        LinkMessage(53);
-        LinkMessage(54);
-        LinkMessage(71);
-        LinkMessage(72);
-        LinkMessage(75);
-        LinkMessage(95);
-        LinkMessage(96);
-        LinkMessage(98);
-        LinkMessage(99);
-        LinkMessage(43);
-        LinkMessage(27);
-        LinkMessage(115);
-        LinkMessage(91);
-        LinkMessage(92);
-        LinkMessage(100);
-        LinkMessage(102);
-        LinkMessage(103);
-        LinkMessage(113);
-        LinkMessage(118);
-        LinkMessage(119);
-        LinkMessage(120);
-        LinkMessage(121);
-        LinkMessage(122);
-        LinkMessage(123);
-        LinkMessage(124);
-        LinkMessage(144);
-        LinkMessage(147);
-        LinkMessage(151);
+        LinkMessage((int)CalteRia.Messaging.MessageType.CutsceneStart);
+        LinkMessage((int)CalteRia.Messaging.MessageType.CutsceneStop);
+        LinkMessage((int)CalteRia.Messaging.MessageType.Trigger);
+        LinkMessage((int)CalteRia.Messaging.MessageType.Cheat);
+        LinkMessage((int)CalteRia.Messaging.MessageType.JoinGame);
+        LinkMessage((int)CalteRia.Messaging.MessageType.LeaveGame);
+        LinkMessage((int)GameNetworkMessageType.CharacterThrown);
+        LinkMessage((int)GameNetworkMessageType.CharacterSlammed);
+        LinkMessage((int)GameNetworkMessageType.CharacterTossed);
+        LinkMessage((int)GameNetworkMessageType.CharacterSuplexed);
+        LinkMessage((int)GameNetworkMessageType.PlayerCheeredUp);
+        LinkMessage((int)GameNetworkMessageType.PlayerRevived);
+        LinkMessage((int)GameNetworkMessageType.LevelCompleted);
+        LinkMessage((int)GameNetworkMessageType.PlayerReviveRequest);
+        LinkMessage((int)GameNetworkMessageType.PlayerReviveAcknowledge);
+        LinkMessage((int)GameNetworkMessageType.PlayerReviveAnimPauseChange);
+        LinkMessage((int)GameNetworkMessageType.PlayerReviveAnimVisible);
+        LinkMessage((int)GameMessageType.ShowPlayerID);
+        LinkMessage((int)GameMessageType.CharacterAttacked);
+        LinkMessage((int)GameNetworkMessageType.RoomExit);
+        LinkMessage((int)GameNetworkMessageType.PlayerAuthoritativeProjectileSpawned);
+        LinkMessage((int)GameNetworkMessageType.PlayerAuthoritativeProjectileSpawnedEx);
+        LinkMessage((int)GameNetworkMessageType.PlayerSetTubularSpinThrown);
+        LinkMessage((int)GameNetworkMessageType.PlayerCancelTubularSpinThrown);
+        LinkMessage((int)GameNetworkMessageType.PlayerCancelTubularSpinThrower);
+        LinkMessage((int)GameNetworkMessageType.PlayerReplicatedRatKingSwingCount);
+        LinkMessage((int)GameNetworkMessageType.IncreasePlayerCombo);
+        LinkMessage((int)GameNetworkMessageType.IncrementScore);
+        LinkMessage((int)GameNetworkMessageType.RemotePopupIncrementScore);
+        LinkMessage((int)GameNetworkMessageType.PlayerSomersaultAdditionalAttack);
+        LinkMessage((int)GameNetworkMessageType.PlayerSuperJump);
+        LinkMessage((int)GameNetworkMessageType.PlayerStartBoss);
+        LinkMessage((int)GameNetworkMessageType.PlayerEndBoss);
+        LinkMessage((int)GameNetworkMessageType.PlayerStopStatusEffect);
+        LinkMessage((int)GameNetworkMessageType.PlayerMutationDeactivated);
+        LinkMessage((int)GameNetworkMessageType.PlayerIsKOAtRest);
     }
 
     public override void Init()

@@ -98,7 +98,7 @@ namespace Paris.Game.Actor
 
         protected void StartSpecialActivation()
         {
-            MessageSystem.Singleton.SendMessage(null, 31, new PlayerActionMessageExtraInfo("SpecialAttack"));
+            MessageSystem.Singleton.SendMessage(null, (int)GameMessageType.PlayerAction, new PlayerActionMessageExtraInfo("SpecialAttack"));
 
             // Only one freeze frame runs at a time. If another is already running, this activation
             // is flagged pending, and TickFreezeFrame starts it once the current freeze has run
@@ -276,7 +276,7 @@ namespace Paris.Game.Actor
                 // are applied on every instance.
                 if (PInfo.IsLocalPlayer)
                 {
-                    SendMessageAll(34, new PowerLevelUpMessageExtraInfo(nextPowerLevel.Type, nextPowerLevel.BonusType));
+                    SendMessageAll((int)GameMessageType.PowerLevelUp, new PowerLevelUpMessageExtraInfo(nextPowerLevel.Type, nextPowerLevel.BonusType));
                 }
 
                 switch (nextPowerLevel.BonusType)

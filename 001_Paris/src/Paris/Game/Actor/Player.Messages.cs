@@ -950,7 +950,7 @@ namespace Paris.Game.Actor
                         // The delay is clamped to 0..1 and mapped onto 0.5..0.7 seconds, so
                         // players leave in a staggered order. For example, a delay of 0.5 gives
                         // 0.6s, and a delay of 2 is clamped to 0.7s.
-                        startTimer = (float)ParisMath.Lerp(0.5f, 0.7f, ParisMath.Clamp(playerDelay, 0f, 1f));
+                        startTimer = ParisMath.Lerp(0.5f, 0.7f, ParisMath.Clamp(playerDelay, 0f, 1f));
                     }
 
                     _roomExitStartTimer = startTimer;

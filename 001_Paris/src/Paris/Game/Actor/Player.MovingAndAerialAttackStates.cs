@@ -404,9 +404,9 @@ namespace Paris.Game.Actor
 
                         if (VehicleType == VehicleType.None)
                         {
-                            FX fX = GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y - SCORE_POPUP_BLINK_DELAY, Position.Z), false, false, true) as FX;
-                            fX.PlayAnimation("Roundoffdust");
-                            fX.HorizontalFlipped = HorizontalFlipped;
+                            FX dust = GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y - SCORE_POPUP_BLINK_DELAY, Position.Z), false, false, true) as FX;
+                            dust.PlayAnimation("Roundoffdust");
+                            dust.HorizontalFlipped = HorizontalFlipped;
                         }
                     }
                     break;
@@ -594,9 +594,9 @@ namespace Paris.Game.Actor
                         OnAttackRecoveryStart();
                         PlayAnimation("FlyingguillotineRecovery");
 
-                        FX fX = GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y - SCORE_POPUP_BLINK_DELAY, Position.Z), false, false, true) as FX;
-                        fX.PlayAnimation("DustJumpLanding");
-                        fX.HorizontalFlipped = HorizontalFlipped;
+                        FX dust = GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y - SCORE_POPUP_BLINK_DELAY, Position.Z), false, false, true) as FX;
+                        dust.PlayAnimation("DustJumpLanding");
+                        dust.HorizontalFlipped = HorizontalFlipped;
                     }
                     break;
 
@@ -718,9 +718,9 @@ namespace Paris.Game.Actor
                         _localTimer -= deltaTime;
                         if (_localTimer <= 0 && VehicleType == VehicleType.None)
                         {
-                            FX fX = GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y + SCORE_POPUP_BLINK_DELAY, Position.Z), false, false, true) as FX;
-                            fX.PlayAnimation("Slideattackdust");
-                            fX.HorizontalFlipped = HorizontalFlipped;
+                            FX dust = GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y + SCORE_POPUP_BLINK_DELAY, Position.Z), false, false, true) as FX;
+                            dust.PlayAnimation("Slideattackdust");
+                            dust.HorizontalFlipped = HorizontalFlipped;
                         }
                     }
 

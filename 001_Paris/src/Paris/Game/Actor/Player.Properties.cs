@@ -28,7 +28,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IAni
 			// A room exit always counts as sprinting.
 			if (!IsDoingRoomExit)
 			{
-				return _fsm.IsInState(2);
+				return _fsm.IsInState((byte)PlayerStates.Sprint);
 			}
 
 			return true;
@@ -39,9 +39,9 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IAni
 	{
 		get
 		{
-			if (!_fsm.IsInState(25) && !_fsm.IsInState(24))
+			if (!_fsm.IsInState((byte)PlayerStates.HeavySwingAttack) && !_fsm.IsInState((byte)PlayerStates.HeavySwingCharging))
 			{
-				return _fsm.IsInState(26);
+				return _fsm.IsInState((byte)PlayerStates.HeavySwingSecondAttack);
 			}
 
 			return true;
@@ -161,9 +161,9 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IAni
 	{
 		get
 		{
-			if (!IsInStateKO && !IsInStateKnockdown && !_fsm.IsInState(52) && !HasStatusEffect(StatusEffectTypes.Whirlwind) && !_fsm.IsInState(30) && !_fsm.IsInState(87))
+			if (!IsInStateKO && !IsInStateKnockdown && !_fsm.IsInState((byte)PlayerStates.GetUp) && !HasStatusEffect(StatusEffectTypes.Whirlwind) && !_fsm.IsInState((byte)PlayerStates.WhirlwindAttack) && !_fsm.IsInState((byte)PlayerStates.TeleportRandom))
 			{
-				return !_fsm.IsInState(88);
+				return !_fsm.IsInState((byte)PlayerStates.SuckedInSurvivalPortal);
 			}
 
 			return false;
@@ -174,13 +174,13 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IAni
 	{
 		get
 		{
-			if (base.CanCurrentlyBeGrabbed && !IsMutationApplied && !_fsm.IsInState(41) && !_fsm.IsInState(75) && !_fsm.IsInState(76))
+			if (base.CanCurrentlyBeGrabbed && !IsMutationApplied && !_fsm.IsInState((byte)PlayerStates.LassoGrabReaction) && !_fsm.IsInState((byte)PlayerStates.FrozenReaction) && !_fsm.IsInState((byte)PlayerStates.BurntReaction))
 			{
-				if (!_fsm.IsInState(77) && !_fsm.IsInState(42) && !_fsm.IsInState(43) && !_fsm.IsInState(44) && !_fsm.IsInState(45) && !_fsm.IsInState(46) && !_fsm.IsInState(47) && !_fsm.IsInState(48) && !_fsm.IsInState(49) && !_fsm.IsInState(50) && !HasStatusEffect(StatusEffectTypes.Whirlwind) && !_fsm.IsInState(30) && !_fsm.IsInState(22) && !_fsm.IsInState(SCORE_POPUP_WRAP_WIDTH) && !_fsm.IsInState(34) && !_fsm.IsInState(33) && !_fsm.IsInState(35) && !_fsm.IsInState(36) && !_fsm.IsInState(59))
+				if (!_fsm.IsInState((byte)PlayerStates.ElectrocutedReaction) && !_fsm.IsInState((byte)PlayerStates.WhipGrabReaction) && !_fsm.IsInState((byte)PlayerStates.SmallBiteGrabReaction) && !_fsm.IsInState((byte)PlayerStates.BigBiteGrabReaction) && !_fsm.IsInState((byte)PlayerStates.PizzaMonsterBiteGrabReaction) && !_fsm.IsInState((byte)PlayerStates.RatKingGrabReaction) && !_fsm.IsInState((byte)PlayerStates.RatKingGrabReactionEnd) && !_fsm.IsInState((byte)PlayerStates.SuperShredderGrabReaction) && !_fsm.IsInState((byte)PlayerStates.MouserModel3GrabReaction) && !_fsm.IsInState((byte)PlayerStates.MouserModel3GrabReactionEnd) && !HasStatusEffect(StatusEffectTypes.Whirlwind) && !_fsm.IsInState((byte)PlayerStates.WhirlwindAttack) && !_fsm.IsInState((byte)PlayerStates.SpecialAttack) && !_fsm.IsInState((byte)PlayerStates.FallInHole) && !_fsm.IsInState((byte)PlayerStates.Slam) && !_fsm.IsInState((byte)PlayerStates.Throw) && !_fsm.IsInState((byte)PlayerStates.Toss) && !_fsm.IsInState((byte)PlayerStates.Suplex) && !_fsm.IsInState((byte)PlayerStates.Roll))
 				{
-					if (!_fsm.IsInState(61) || !HasStatusEffect(StatusEffectTypes.Trickster))
+					if (!_fsm.IsInState((byte)PlayerStates.Taunt) || !HasStatusEffect(StatusEffectTypes.Trickster))
 					{
-						if (!_fsm.IsInState(87) && !_fsm.IsInState(88) && !_isInGrabRecovery)
+						if (!_fsm.IsInState((byte)PlayerStates.TeleportRandom) && !_fsm.IsInState((byte)PlayerStates.SuckedInSurvivalPortal) && !_isInGrabRecovery)
 						{
 							return !IsDead;
 						}
@@ -204,9 +204,9 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IAni
 	{
 		get
 		{
-			if (base.CanCurrentlyBeGrabbed && !IsMutationApplied && !_fsm.IsInState(22))
+			if (base.CanCurrentlyBeGrabbed && !IsMutationApplied && !_fsm.IsInState((byte)PlayerStates.SpecialAttack))
 			{
-				return !_fsm.IsInState(59);
+				return !_fsm.IsInState((byte)PlayerStates.Roll);
 			}
 
 			return false;
@@ -220,7 +220,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IAni
 			// Blocks a new small-bite grab while the previous bite timer is still running.
 			if (base.CanCurrentlyBeGrabbed && !IsMutationApplied && !(_smallBiteGrabTimer > 0f))
 			{
-				return !_fsm.IsInState(59);
+				return !_fsm.IsInState((byte)PlayerStates.Roll);
 			}
 
 			return false;
@@ -236,10 +236,10 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IAni
 				return false;
 			}
 
-			// In states 27 and 28 damage is dealt only while the Z speed is negative.
-			if (!_fsm.IsInState(27))
+			// In DiveKick and SuperDiveKick damage is dealt only while the Z speed is negative.
+			if (!_fsm.IsInState((byte)PlayerStates.DiveKick))
 			{
-				if (_fsm.IsInState(28))
+				if (_fsm.IsInState((byte)PlayerStates.SuperDiveKick))
 				{
 					return base.BodyComponent.Displacement.Speed.Z < 0f;
 				}
@@ -262,10 +262,10 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IAni
 		set
 		{
 			_cutsceneCollisionsEnabled = value;
-			// The body is switched only in state 64, and only when the value really changes. Both
+			// The body is switched only in Cutscene, and only when the value really changes. Both
 			// the object and its rigid body are invalidated in the collision manager so that it
-			// picks up the change. Outside state 64 the value is just stored.
-			if (_fsm.IsInState(64) && base.BodyComponent.Enabled != _cutsceneCollisionsEnabled)
+			// picks up the change. Outside Cutscene the value is just stored.
+			if (_fsm.IsInState((byte)PlayerStates.Cutscene) && base.BodyComponent.Enabled != _cutsceneCollisionsEnabled)
 			{
 				base.BodyComponent.Enabled = _cutsceneCollisionsEnabled;
 				Scene2d.Active.CollisionManager.InvalidateGameObject(this);
@@ -288,7 +288,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IAni
 		get
 		{
 			// State 86 counts as an active delay whatever the timer shows.
-			if (!_fsm.IsInState(86))
+			if (!_fsm.IsInState((byte)PlayerStates.MutationMorph))
 			{
 				return _mutationPostMorphDelay > 0f;
 			}
@@ -297,31 +297,31 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IAni
 		}
 	}
 
-	protected bool IsMutationAttackState => _fsm.IsInState(83) || _fsm.IsInState(2) || _fsm.IsInState(24) || _fsm.IsInState(25);
+	protected bool IsMutationAttackState => _fsm.IsInState((byte)PlayerStates.MutationAttack) || _fsm.IsInState((byte)PlayerStates.Sprint) || _fsm.IsInState((byte)PlayerStates.HeavySwingCharging) || _fsm.IsInState((byte)PlayerStates.HeavySwingAttack);
 
 	/// <summary>
 	/// Only these states show the mutation animator. Adding a state here moves its rendering from
 	/// the base animator to the mutation.
 	/// </summary>
-	protected bool IsMutationRecognizedState => _fsm.IsInState(0) || _fsm.IsInState(1) || _fsm.IsInState(2) || _fsm.IsInState(3) || _fsm.IsInState(4) || _fsm.IsInState(5) || _fsm.IsInState(37) || _fsm.IsInState(38) || _fsm.IsInState(52) || _fsm.IsInState(84) || _fsm.IsInState(85) || _fsm.IsInState(73) || _fsm.IsInState(69) || _fsm.IsInState(70) || IsMutationAttackState;
+	protected bool IsMutationRecognizedState => _fsm.IsInState((byte)PlayerStates.Idle) || _fsm.IsInState((byte)PlayerStates.Walk) || _fsm.IsInState((byte)PlayerStates.Sprint) || _fsm.IsInState((byte)PlayerStates.Jump) || _fsm.IsInState((byte)PlayerStates.Fall) || _fsm.IsInState((byte)PlayerStates.Land) || _fsm.IsInState((byte)PlayerStates.Hurt) || _fsm.IsInState((byte)PlayerStates.KnockdownFall) || _fsm.IsInState((byte)PlayerStates.GetUp) || _fsm.IsInState((byte)PlayerStates.MutationHitWall) || _fsm.IsInState((byte)PlayerStates.MutationPose) || _fsm.IsInState((byte)PlayerStates.LevelCelebration) || _fsm.IsInState((byte)PlayerStates.Revive) || _fsm.IsInState((byte)PlayerStates.ReviveRecovery) || IsMutationAttackState;
 
 	public override bool ShouldUpdateNetwork
 	{
 		get
 		{
-			// A non-local player never sends updates. States 64 and 88 also block sending, even
-			// with a pending grab-abort target. That target forces a send when the base class
-			// would not send.
+			// A non-local player never sends updates. Cutscene and SuckedInSurvivalPortal also
+			// block sending, even with a pending grab-abort target. That target forces a send when
+			// the base class would not send.
 			if (PInfo != null && !PInfo.IsLocalPlayer)
 			{
 				return false;
 			}
-			if (_fsm.IsInState(64))
+			if (_fsm.IsInState((byte)PlayerStates.Cutscene))
 			{
 				return false;
 			}
 
-			if (_fsm.IsInState(88))
+			if (_fsm.IsInState((byte)PlayerStates.SuckedInSurvivalPortal))
 			{
 				return false;
 			}
@@ -464,7 +464,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IAni
 			// Requires HP above 0, so a player at 0 HP is never active.
 			if (base.Active && HP > 0)
 			{
-				return !_fsm.IsInState(89);
+				return !_fsm.IsInState((byte)PlayerStates.WaitForGameToLoad);
 			}
 
 			return false;
@@ -480,11 +480,11 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IAni
 				// Control is lost only while a Stage is switching scenes. Any other context counts
 				// as not switching.
 				Stage stage = ContextManager.Singleton.CurrentContext as Stage;
-				if ((object)stage == null || !stage.IsSwitchingScene)
+				if (stage == null || !stage.IsSwitchingScene)
 				{
-					if (!_fsm.IsInState(64) && !_fsm.IsInState(88))
+					if (!_fsm.IsInState((byte)PlayerStates.Cutscene) && !_fsm.IsInState((byte)PlayerStates.SuckedInSurvivalPortal))
 					{
-						return !_fsm.IsInState(73);
+						return !_fsm.IsInState((byte)PlayerStates.LevelCelebration);
 					}
 
 					return false;
@@ -531,9 +531,9 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IAni
 	{
 		get
 		{
-			if (!base.IgnoreReplicatedPosition && !_fsm.IsInState(44) && !_fsm.IsInState(45) && !_fsm.IsInState(49) && !_fsm.IsInState(46) && !_fsm.IsInState(48) && !_fsm.IsInState(66) && !_fsm.IsInState(64))
+			if (!base.IgnoreReplicatedPosition && !_fsm.IsInState((byte)PlayerStates.BigBiteGrabReaction) && !_fsm.IsInState((byte)PlayerStates.PizzaMonsterBiteGrabReaction) && !_fsm.IsInState((byte)PlayerStates.MouserModel3GrabReaction) && !_fsm.IsInState((byte)PlayerStates.RatKingGrabReaction) && !_fsm.IsInState((byte)PlayerStates.SuperShredderGrabReaction) && !_fsm.IsInState((byte)PlayerStates.CheerUp) && !_fsm.IsInState((byte)PlayerStates.Cutscene))
 			{
-				return _fsm.IsInState(88);
+				return _fsm.IsInState((byte)PlayerStates.SuckedInSurvivalPortal);
 			}
 
 			return true;
@@ -559,7 +559,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IAni
 			// Example: camera X 100, width 320, rect X -8, width 16: value.X 110 gives edges 102
 			// and 118, so it is accepted; value.X 105 gives a left edge of 97, so it is dropped.
 			// With no scene or camera, any value is taken.
-			if ((object)base.Scene != null && (object)base.Scene.CurrentCamera != null)
+			if (base.Scene != null && base.Scene.CurrentCamera != null)
 			{
 				if (value.X + base.BodyComponent.CollisionRect.X > base.Scene.CurrentCamera.Position.X)
 				{
@@ -600,15 +600,15 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IAni
 	{
 		get
 		{
-			if ((object)base.Scene != null)
+			if (base.Scene != null)
 			{
 				HeightmapInfo heightAtPos = base.Scene.Playfield.GetHeightAtPos(base.Position2D, true);
-				if ((object)heightAtPos != null)
+				if (heightAtPos != null)
 				{
-					// A flag must equal 256 exactly, but 512 only needs to be one set bit, and
+					// The flag must equal FLOOR exactly, but PIT only needs to be one set bit, and
 					// only counts with a flying vehicle. The height is clamped to at least 0. In
 					// every other case the current position comes back unchanged, Z included.
-					if ((int)heightAtPos.Flag == 256 || (HasFlyingVehicle && ((int)heightAtPos.Flag & 512) != 0))
+					if (heightAtPos.Flag == PlayfieldFlag.FLOOR || (HasFlyingVehicle && (heightAtPos.Flag & PlayfieldFlag.PIT) != 0))
 					{
 						return ParisMath.WithZ(base.Position, Math.Max((int)heightAtPos.Height, 0));
 					}
@@ -623,9 +623,9 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IAni
 	{
 		get
 		{
-			// In state 64 with the body disabled, the body-based pit test cannot be used, so Z
+			// In Cutscene with the body disabled, the body-based pit test cannot be used, so Z
 			// below 0 decides.
-			if (base.BodyComponent.Enabled || !_fsm.IsInState(64))
+			if (base.BodyComponent.Enabled || !_fsm.IsInState((byte)PlayerStates.Cutscene))
 			{
 				return base.IsInsidePit;
 			}
@@ -638,12 +638,12 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IAni
 	{
 		get
 		{
-			if (!base.CanAutoScroll && !_fsm.IsInState(SCORE_POPUP_WRAP_WIDTH))
+			if (!base.CanAutoScroll && !_fsm.IsInState((byte)PlayerStates.FallInHole))
 			{
 				return false;
 			}
 
-			return !_fsm.IsInState(63);
+			return !_fsm.IsInState((byte)PlayerStates.KO_BNO);
 		}
 	}
 
@@ -682,7 +682,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IAni
 
 	public bool HowToPlayRadicalMode { get; set; }
 
-	public bool HowToPlayHoppingToTarget => _fsm.IsInState(72);
+	public bool HowToPlayHoppingToTarget => _fsm.IsInState((byte)PlayerStates.HowToPlayHop);
 
 	public bool CounterThreatActive { get; set; }
 
@@ -765,7 +765,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IAni
 	{
 		get
 		{
-			if ((_fsm.IsInState(0) || _fsm.IsInState(1)) && !IsMutationApplied)
+			if ((_fsm.IsInState((byte)PlayerStates.Idle) || _fsm.IsInState((byte)PlayerStates.Walk)) && !IsMutationApplied)
 			{
 				return true;
 			}

@@ -67,7 +67,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                 // A KO leaves the cutscene state at once, before the cutscene timer is checked.
                 if (IsKO)
                 {
-                    _fsm.ChangeState(62);
+                    _fsm.ChangeState((byte)PlayerStates.KO);
                     break;
                 }
                 if (_currentCutscene == null)
@@ -75,7 +75,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                     _localTimer -= deltaTime;
                     if (_localTimer <= 0f)
                     {
-                        _fsm.ChangeState(0);
+                        _fsm.ChangeState((byte)PlayerStates.Idle);
                     }
                 }
                 else
@@ -104,7 +104,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
         switch (stateStep)
         {
             case FSM.StateStep.Constructor:
-                SendMessageAll(37, (MessageExtraInfo)null);
+                SendMessageAll((int)GameMessageType.PlayerFellInPit, null);
                 CanBeHurt = false;
                 base.BodyComponent.Displacement.ResetSpeed();
                 // Boundary X collision stays off while in the hole and is turned back on in
@@ -162,7 +162,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                 RepositionOutsideWalls();
                 _playerSpawnIDShowTimer = 0f;
                 _damageTaker.StartInvulnerability();
-                _fsm.ChangeState(0);
+                _fsm.ChangeState((byte)PlayerStates.Idle);
                 break;
             case FSM.StateStep.Destructor:
                 _fallInHoleDamage = 0;
@@ -253,7 +253,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                     if (base.Animator.Finished)
                     {
                         GameInfo.Singleton.IncrementPlayerCheerUp(this, _cheerUpTarget);
-                        _fsm.ChangeState(0);
+                        _fsm.ChangeState((byte)PlayerStates.Idle);
                     }
                     break;
                 }
@@ -290,7 +290,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                 }
                 if (base.Animator.Finished)
                 {
-                    _fsm.ChangeState(0);
+                    _fsm.ChangeState((byte)PlayerStates.Idle);
                 }
                 break;
             case FSM.StateStep.Destructor:
@@ -345,7 +345,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                 }
                 if (NetworkManagerBase.Singleton.IsConnected && Role == NetworkRole.Authority)
                 {
-                    SendMessage((ParisObject)_reviveTarget, 95);
+                    SendMessage(_reviveTarget, (int)GameNetworkMessageType.PlayerReviveRequest);
                 }
                 // A 1 s window for the target to acknowledge this fighter as instigator.
                 _localTimer = 1f;
@@ -396,17 +396,17 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                     if (!isHolding || (_localTimer <= 0f && !_isAcknowledgedReviveInstigator))
                     {
                         _reviveSuccess = false;
-                        _fsm.ChangeState(0);
+                        _fsm.ChangeState((byte)PlayerStates.Idle);
                         return;
                     }
                     else if (holdRatio >= 1f)
                     {
                         if (_reviveTarget != null)
                         {
-                            SendMessage((ParisObject)_reviveTarget, 72);
+                            SendMessage(_reviveTarget, (int)GameNetworkMessageType.PlayerRevived);
                             GameInfo.Singleton.PerformedPlayerRevive(this, _reviveTarget);
                         }
-                        _fsm.ChangeState(70);
+                        _fsm.ChangeState((byte)PlayerStates.ReviveRecovery);
                         _reviveSuccess = true;
                     }
                     break;
@@ -417,7 +417,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                     // its instigator.
                     if (base.HasAuthority && !_reviveSuccess && _reviveTarget != null && _reviveTarget._myReviveInstigator == this)
                     {
-                        SendMessage((ParisObject)_reviveTarget, 97);
+                        SendMessage(_reviveTarget, (int)GameNetworkMessageType.PlayerReviveCancelled);
                     }
                     _reviveInstigatorTimer = 0f;
                     _reviveInstigatorGauge.SetRatio(0f);
@@ -495,7 +495,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                         // The revived HP is granted once, on the frame the delay runs out. Then
                         // the getup starts.
                         HP += GameSettings.Singleton.RevivedHP;
-                        SendMessageAll(48, (MessageExtraInfo)null);
+                        SendMessageAll((int)GameMessageType.PlayerRevived, null);
                         Face((GameObject2d)_reviveTarget);
                         PlayAnimation("KnockdownGetup", false, 1f);
                     }
@@ -503,7 +503,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                 // The state ends only after the KnockdownGetup animation finishes.
                 if (base.Animator.Finished && base.Animator.CurrentAnimationName == "KnockdownGetup")
                 {
-                    _fsm.ChangeState(0);
+                    _fsm.ChangeState((byte)PlayerStates.Idle);
                 }
                 break;
             case FSM.StateStep.Destructor:
@@ -558,7 +558,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                             ((AnimatedGameObject)landingFX).Animator.Replay();
                             ((GameObject2d)landingFX).HorizontalFlipped = ((GameObject2d)this).HorizontalFlipped;
                         }
-                        _fsm.ChangeState(0);
+                        _fsm.ChangeState((byte)PlayerStates.Idle);
                     }
                     break;
                 }
@@ -620,14 +620,14 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                         }
                         if (CheatManager.Singleton.IsActive((int)CheatType.Unlock05) && ((BaseController)Controller).IsJustTriggered(Controller.MenuCancel))
                         {
-                            _fsm.ChangeState(0);
+                            _fsm.ChangeState((byte)PlayerStates.Idle);
                             return;
                         }
                     }
                     // In Survival the celebration ends as soon as FinishCelebration is set.
                     if (GameInfo.Singleton.GameMode == GameMode.Survival && FinishCelebration)
                     {
-                        _fsm.ChangeState(0);
+                        _fsm.ChangeState((byte)PlayerStates.Idle);
                         return;
                     }
                     break;
@@ -673,7 +673,7 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
                     }
                     else
                     {
-                        _fsm.ChangeState(0);
+                        _fsm.ChangeState((byte)PlayerStates.Idle);
                     }
                     break;
                 }
@@ -690,9 +690,9 @@ public partial class Player : Character, IPlayer, IObjectWithBodyComponent, IGam
         switch (stateStep)
         {
             case FSM.StateStep.Constructor:
-                // Only on entry from state 38 is the bounce forced, and only if it is not already
-                // playing.
-                if (_fsm.PreviousState == 38 && base.Animator.CurrentAnimationName != "KnockdownBounce")
+                // Only on entry from KnockdownFall is the bounce forced, and only if it is not
+                // already playing.
+                if (_fsm.PreviousState == (byte)PlayerStates.KnockdownFall && base.Animator.CurrentAnimationName != "KnockdownBounce")
                 {
                     PlayAnimation("KnockdownBounce", false, 1f);
                 }

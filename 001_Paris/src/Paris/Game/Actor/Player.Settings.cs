@@ -31,31 +31,33 @@ namespace Paris.Game.Actor
             switch( state )
             {
                 // Both ends of each relational pattern are inclusive, so this case covers the 14
-                // states 6 through 19, including the aerial states 16 to 19.
-                case >= 6 and <= 19:
-                case 22:
-                // The range 24 to 30 is inclusive, and 23 sits between this case and 22 without
-                // being an attack state.
-                case >= 24 and <= 30:
-                case 34:
-                case >= 54 and <= 57:
-                case 83:
+                // states StationaryAttack through AerialAttackFinisher, including the four aerial
+                // attack states.
+                case >= (byte)PlayerStates.StationaryAttack and <= (byte)PlayerStates.AerialAttackFinisher:
+                case (byte)PlayerStates.SpecialAttack:
+                // The range HeavySwingCharging to WhirlwindAttack is inclusive, and
+                // ShoulderBashAttack sits between this case and SpecialAttack without being an
+                // attack state.
+                case >= (byte)PlayerStates.HeavySwingCharging and <= (byte)PlayerStates.WhirlwindAttack:
+                case (byte)PlayerStates.Slam:
+                case >= (byte)PlayerStates.FlyingKick and <= (byte)PlayerStates.SomersaultAttack:
+                case (byte)PlayerStates.MutationAttack:
                     return true;
             }
-            // Any state not listed falls through to false, including 0, 20, 21, 23 and every value
-            // above 83. A new attack state must be added to a case above or it is never treated as
-            // an attack.
+            // Any state not listed falls through to false, including Idle, BackKickAttack,
+            // HomerunAttack, ShoulderBashAttack and every state after MutationAttack. A new attack
+            // state must be added to a case above or it is never treated as an attack.
             return false;
         }
 
         /// <summary>
-        /// The range 16 to 19 lies inside the 6 to 19 case of IsAttackState, so every aerial attack
-        /// state also counts as an attack state. Moving one range without the other breaks that
-        /// overlap.
+        /// The AerialAttack to AerialAttackFinisher range lies inside the first case of
+        /// IsAttackState, so every aerial attack state also counts as an attack state. Moving one
+        /// range without the other breaks that overlap.
         /// </summary>
         protected static bool IsAerialAttackState( byte state )
         {
-            return state >= 16 && state <= 19;
+            return state >= (byte)PlayerStates.AerialAttack && state <= (byte)PlayerStates.AerialAttackFinisher;
         }
 
         /// <summary>

@@ -69,21 +69,21 @@ namespace Paris.Game.Actor
 							if (BodyComponent.HasCollidedWithPlayfieldOnX || BodyComponent.CameraCollision.X != 0)
 							{
 
-								_fsm.ChangeState((byte)84);
+								_fsm.ChangeState((byte)PlayerStates.MutationHitWall);
 								return;
 							}
 						}
 
 						if (IsKO)
 						{
-							_fsm.ChangeState((byte)38);
+							_fsm.ChangeState((byte)PlayerStates.KnockdownFall);
 							return;
 						}
 						else if (HasStatusEffect(StatusEffectTypes.Whirlwind))
 						{
 							if (TryStartAttack(_whirlwindAttack))
 							{
-								_fsm.ChangeState((byte)30);
+								_fsm.ChangeState((byte)PlayerStates.WhirlwindAttack);
 								return;
 							}
 						}
@@ -91,7 +91,7 @@ namespace Paris.Game.Actor
 						{
 							if (TryStartAttack(_slidingKick))
 							{
-								_fsm.ChangeState((byte)60);
+								_fsm.ChangeState((byte)PlayerStates.SlidingKick);
 								return;
 							}
 						}
@@ -104,7 +104,7 @@ namespace Paris.Game.Actor
 							}
 							else if (TryStartAttack(_shoulderBashAttack))
 							{
-								_fsm.ChangeState((byte)23);
+								_fsm.ChangeState((byte)PlayerStates.ShoulderBashAttack);
 								return;
 							}
 						}
@@ -125,7 +125,7 @@ namespace Paris.Game.Actor
 							}
 							else if (TryStartAttack(_specialAttack))
 							{
-								_fsm.ChangeState((byte)22);
+								_fsm.ChangeState((byte)PlayerStates.SpecialAttack);
 							}
 							// Returns even if no attack started, so a special press ends this
 							// frame's handling either way.
@@ -135,7 +135,7 @@ namespace Paris.Game.Actor
 						{
 							if (CanUseRadicalMode)
 							{
-								_fsm.ChangeState((byte)74);
+								_fsm.ChangeState((byte)PlayerStates.RadicalModeStart);
 							}
 							return;
 						}
@@ -144,13 +144,13 @@ namespace Paris.Game.Actor
 							// Jumping from a sprint is only handled here during a room exit.
 							if (IsDoingRoomExit && ShouldJump())
 							{
-								_fsm.ChangeState((byte)3);
+								_fsm.ChangeState((byte)PlayerStates.Jump);
 								return;
 							}
 
 							if (!IsFrozen && !OnGround)
 							{
-								_fsm.ChangeState((byte)4);
+								_fsm.ChangeState((byte)PlayerStates.Fall);
 								return;
 							}
 
@@ -171,7 +171,7 @@ namespace Paris.Game.Actor
 									{
 										if (!IsDoingRoomExit)
 										{
-											_fsm.ChangeState((byte)0);
+											_fsm.ChangeState((byte)PlayerStates.Idle);
 											return;
 										}
 									}
@@ -186,7 +186,7 @@ namespace Paris.Game.Actor
 							{
 								if (_localTimer >= CurrentSprintMinimumDuration)
 								{
-									_fsm.ChangeState((byte)0);
+									_fsm.ChangeState((byte)PlayerStates.Idle);
 									return;
 								}
 							}
@@ -210,7 +210,7 @@ namespace Paris.Game.Actor
 											fx.HorizontalFlipped = ((BodyComponent.Displacement.Speed.X) < 0);
 										}
 
-										_fsm.ChangeState((byte)1);
+										_fsm.ChangeState((byte)PlayerStates.Walk);
 										return;
 									}
 								}
@@ -232,7 +232,7 @@ namespace Paris.Game.Actor
 						_sprintDir = 0;
 						_sprintAnalogFlickTimer = 0f;
 						ResetSprintCheck();
-						if (_fsm.NextState == 3)
+						if (_fsm.NextState == (byte)PlayerStates.Jump)
 						{
 							_sprintDir = sprintDir;
 						}
@@ -263,10 +263,10 @@ namespace Paris.Game.Actor
 						}
 
 						// A sprint jump is always a super jump.
-						_isSprintJump = _fsm.PreviousState == 2;
-						// A double jump is one entered from state 3 or 4, or after an aerial
+						_isSprintJump = _fsm.PreviousState == (byte)PlayerStates.Sprint;
+						// A double jump is one entered from Jump or Fall, or after an aerial
 						// attack, and only when CanDoubleJump is true.
-						_isDoubleJump = CanDoubleJump && ((_fsm.PreviousState == 3) || (_fsm.PreviousState == 4) || WasInAerialAttack);
+						_isDoubleJump = CanDoubleJump && ((_fsm.PreviousState == (byte)PlayerStates.Jump) || (_fsm.PreviousState == (byte)PlayerStates.Fall) || WasInAerialAttack);
 						_isSuperJump = _isSprintJump;
 
 						var direction = GetDirection();
@@ -291,7 +291,7 @@ namespace Paris.Game.Actor
 						}
 						else
 						{
-							StartJump(GameSettings.Singleton.JumpImpulse, _fsm.PreviousState != 27);
+							StartJump(GameSettings.Singleton.JumpImpulse, _fsm.PreviousState != (byte)PlayerStates.DiveKick);
 						}
 
 						// Opens the window in which a second jump press during the rise triggers a
@@ -421,7 +421,7 @@ namespace Paris.Game.Actor
 						{
 							if (TryStartAttack(_whirlwindAttack))
 							{
-								_fsm.ChangeState((byte)30);
+								_fsm.ChangeState((byte)PlayerStates.WhirlwindAttack);
 								return;
 							}
 						}
@@ -429,11 +429,11 @@ namespace Paris.Game.Actor
 						{
 							// Falling is checked before landing and the attack inputs, so any
 							// downward speed hands over to the fall state first.
-							_fsm.ChangeState((byte)4);
+							_fsm.ChangeState((byte)PlayerStates.Fall);
 						}
 						else if (OnGround)
 						{
-							_fsm.ChangeState((byte)5);
+							_fsm.ChangeState((byte)PlayerStates.Land);
 						}
 						else if (ShouldSpecialAttack(true))
 						{
@@ -449,7 +449,7 @@ namespace Paris.Game.Actor
 							{
 								if (TryStartAttack(_superDiveKickAttack))
 								{
-									_fsm.ChangeState((byte)28);
+									_fsm.ChangeState((byte)PlayerStates.SuperDiveKick);
 								}
 							}
 						}
@@ -457,7 +457,7 @@ namespace Paris.Game.Actor
 						{
 							if (CanUseRadicalMode)
 							{
-								_fsm.ChangeState((byte)74);
+								_fsm.ChangeState((byte)PlayerStates.RadicalModeStart);
 							}
 						}
 						else if (CurrentJumpHeight > DiveKickMinHeight && !_isSuperJump && ShouldAttack())
@@ -471,14 +471,14 @@ namespace Paris.Game.Actor
 							{
 								if (TryStartAttack(_aerialAttack))
 								{
-									_fsm.ChangeState((byte)16);
+									_fsm.ChangeState((byte)PlayerStates.AerialAttack);
 								}
 							}
 							else
 							{
 								if (TryStartAttack(_diveKickAttack))
 								{
-									_fsm.ChangeState((byte)27);
+									_fsm.ChangeState((byte)PlayerStates.DiveKick);
 								}
 							}
 						}
@@ -493,14 +493,14 @@ namespace Paris.Game.Actor
 							{
 								if (TryStartAttack(_flyingGuillotineAttack))
 								{
-									_fsm.ChangeState((byte)56);
+									_fsm.ChangeState((byte)PlayerStates.FlyingGuillotine);
 								}
 							}
 							else
 							{
 								if (TryStartAttack(_somersaultAttack))
 								{
-									_fsm.ChangeState((byte)57);
+									_fsm.ChangeState((byte)PlayerStates.SomersaultAttack);
 								}
 							}
 						}
@@ -512,7 +512,7 @@ namespace Paris.Game.Actor
 						if (CharacterInfo != null
 							&& TintedFlashEffect.Animation != null
 							&& TintedFlashEffect.Animation == CharacterInfo.SuperJumpFlash
-							&& _fsm.NextState != 4)
+							&& _fsm.NextState != (byte)PlayerStates.Fall)
 						{
 							StopTintedFlashEffect();
 						}
@@ -532,9 +532,9 @@ namespace Paris.Game.Actor
 			{
 				case FSM.StateStep.Constructor:
 					{
-						// Coming from state 3, the sprint and super-jump flags and the current
+						// Coming from Jump, the sprint and super-jump flags and the current
 						// animation carry over. The fall then still offers the super-jump attacks.
-						if (_fsm.PreviousState != 3)
+						if (_fsm.PreviousState != (byte)PlayerStates.Jump)
 						{
 							_isSprintJump = false;
 							_isSuperJump = false;
@@ -587,15 +587,15 @@ namespace Paris.Game.Actor
 								this.SendMessage(this, (int)GameNetworkMessageType.PlayerSuperJump);
 							}
 
-							// Re-entering state 3 runs the jump start again. Because the previous
-							// state is now 4, that start marks it as a double jump when
+							// Re-entering Jump runs the jump start again. Because the previous
+							// state is now Fall, that start marks it as a double jump when
 							// CanDoubleJump is true.
-							_fsm.ChangeState((byte)3);
+							_fsm.ChangeState((byte)PlayerStates.Jump);
 							return;
 						}
 					}
 					// Runs every frame so that, on landing, DoSprintCheck can go straight back
-					// into a sprint instead of state 5.
+					// into a sprint instead of Land.
 					StartSprintCheck();
 					UpdateSprintCheck(deltaTime, moving);
 
@@ -603,7 +603,7 @@ namespace Paris.Game.Actor
 					{
 						if (TryStartAttack(_whirlwindAttack))
 						{
-							_fsm.ChangeState((byte)30);
+							_fsm.ChangeState((byte)PlayerStates.WhirlwindAttack);
 							return;
 						}
 					}
@@ -611,7 +611,7 @@ namespace Paris.Game.Actor
 					{
 						if (!DoSprintCheck(moving))
 						{
-							_fsm.ChangeState((byte)5);
+							_fsm.ChangeState((byte)PlayerStates.Land);
 						}
 					}
 					else if (ShouldSpecialAttack(true))
@@ -626,14 +626,14 @@ namespace Paris.Game.Actor
 						}
 						else if ((_hasUnlockedSpecialAttackAir && TryStartAttack(_superDiveKickAttack)) || Controller is HowToPlayPlayerController)
 						{
-							_fsm.ChangeState((byte)28);
+							_fsm.ChangeState((byte)PlayerStates.SuperDiveKick);
 						}
 					}
 					else if (ShouldTaunt())
 					{
 						if (CanUseRadicalMode)
 						{
-							_fsm.ChangeState((byte)74);
+							_fsm.ChangeState((byte)PlayerStates.RadicalModeStart);
 						}
 					}
 					else if (!_isSuperJump && ShouldAttack())
@@ -647,14 +647,14 @@ namespace Paris.Game.Actor
 						{
 							if (TryStartAttack(_aerialAttack))
 							{
-								_fsm.ChangeState((byte)16);
+								_fsm.ChangeState((byte)PlayerStates.AerialAttack);
 							}
 						}
 						else
 						{
 							if (TryStartAttack(_diveKickAttack))
 							{
-								_fsm.ChangeState((byte)27);
+								_fsm.ChangeState((byte)PlayerStates.DiveKick);
 							}
 						}
 					}
@@ -669,14 +669,14 @@ namespace Paris.Game.Actor
 						{
 							if (TryStartAttack(_flyingGuillotineAttack))
 							{
-								_fsm.ChangeState((byte)56);
+								_fsm.ChangeState((byte)PlayerStates.FlyingGuillotine);
 							}
 						}
 						else
 						{
 							if (TryStartAttack(_somersaultAttack))
 							{
-								_fsm.ChangeState((byte)57);
+								_fsm.ChangeState((byte)PlayerStates.SomersaultAttack);
 							}
 						}
 					}

@@ -117,13 +117,14 @@ namespace Paris.Game.Actor
                     // A new somersault chains only in the air, only if nothing changed state this
                     // frame, and only below the configured maximum. The trigger is either the end
                     // of a recovery animation or the loop having played once. The authority then
-                    // sends message 121 so other machines replay the chained attack.
+                    // sends PlayerSomersaultAdditionalAttack so other machines replay the chained
+                    // attack.
                     if (!IsOnGround && !_fsm.HasChanged && ((Animator.Finished && _currentAttackState == AttackStates.Recovery) || _somersaultLoopFinishedOnce) && _somersaultAttackCount < GameSettings.Singleton.SomersaultAttackMax && ShouldAttack())
                     {
                         DoSomersaultAttack();
                         if (RemoteRole == NetworkRole.Authority)
                         {
-                            SendMessage(this, 121, null, true, false);
+                            SendMessage(this, (int)GameNetworkMessageType.PlayerSomersaultAdditionalAttack, null, true, false);
                         }
                     }
 
@@ -554,11 +555,11 @@ namespace Paris.Game.Actor
                             }
                             else if(LifeCount <= 0 && Active)
                             {
-                                // Out of lives: message 151 goes to everyone on each frame that
-                                // IsKOAtRest is still false, and the hero stays in KO.
+                                // Out of lives: PlayerIsKOAtRest goes to everyone on each frame
+                                // that IsKOAtRest is still false, and the hero stays in KO.
                                 if(!IsKOAtRest)
                                 {
-                                    SendMessageAll(151, null, true, true);
+                                    SendMessageAll((int)GameNetworkMessageType.PlayerIsKOAtRest, null, true, true);
                                 }
 
                                 break;
@@ -621,7 +622,7 @@ namespace Paris.Game.Actor
                     if (GameInfo.Singleton.GameMode != GameMode.Survival || GameInfo.Singleton.SurvivalInfo.KidsMode || HP == 0)
                         HP = MaxHP;
 
-                    SendMessageAll(47, null);
+                    SendMessageAll((int)GameMessageType.PlayerRespawnAfterKO, null);
 
                     CanBeHurt = true;
 
@@ -648,7 +649,7 @@ namespace Paris.Game.Actor
                     // the network.
                     if (HasAuthority)
                     {
-                        if(!CheatManager.Singleton.IsActive(37))
+                        if(!CheatManager.Singleton.IsActive((int)CheatType.InfiniteNinjaPower))
                             NinjaPowerStackCount--;
                     }
 
@@ -681,18 +682,19 @@ namespace Paris.Game.Actor
                             // when, after being declared as the revive instigator of a KOed player, send a message to register 
                             if(!_isMyReviveInstigatorAcknowledged)
                             {
-                                SendMessage(_myReviveInstigator, 96, null, true, true);
+                                SendMessage(_myReviveInstigator, (int)GameNetworkMessageType.PlayerReviveAcknowledge, null, true, true);
                                 _isMyReviveInstigatorAcknowledged = true;
                                 _myReviveInstigator._reviveTarget = this;
                             }
                         }
 
-                        // The pause changes only when reviving flips. Online, message 98 carries 0
-                        // for paused and 1 for running. Offline, the animation is paused directly.
+                        // The pause changes only when reviving flips. Online,
+                        // PlayerReviveAnimPauseChange carries 0 for paused and 1 for running.
+                        // Offline, the animation is paused directly.
                         if(_reviveAnimWasPaused != isReviving)
                         {
                             if(NetworkManagerBase.Singleton.IsConnected)
-                                SendMessage(this, 98, new IntNetworkMessageExtraInfo(isReviving ? 0 : 1), true, true);
+                                SendMessage(this, (int)GameNetworkMessageType.PlayerReviveAnimPauseChange, new IntNetworkMessageExtraInfo(isReviving ? 0 : 1), true, true);
                             else
                                 _reviveAnim.Paused = isReviving;
                             
@@ -702,12 +704,12 @@ namespace Paris.Game.Actor
 
                     if(HasAuthority)
                     {
-                        // A cutscene that pauses KO freezes the countdown. Message 99 is sent
-                        // every frame while the revive animation is visible.
+                        // A cutscene that pauses KO freezes the countdown. PlayerReviveAnimVisible
+                        // is sent every frame while the revive animation is visible.
                         if(_currentCutscene != null && _currentCutscene.IsPausingPlayerKO)
                         {
                             if(_reviveAnim.Visible)
-                                SendMessage(this, 99, new IntNetworkMessageExtraInfo(1), true, true);
+                                SendMessage(this, (int)GameNetworkMessageType.PlayerReviveAnimVisible, new IntNetworkMessageExtraInfo(1), true, true);
                             
                             break;
                         }

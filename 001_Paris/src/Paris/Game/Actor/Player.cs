@@ -367,27 +367,27 @@ namespace Paris.Game.Actor
                 // instead.
                 if (IsMutationApplied) return;
 
-                bool flag = false;
+                bool stacksDecreased = false;
 
                 if (this._pInfo != null)
                 {
                     var oldPInfoNP = this._pInfo.NPStacks;
 
                     // Infinite Ninja Power protects stacks from being spent. Only increases get
-                    // through, unless the FSM is in state 74, which may also lower them.
+                    // through, unless the FSM is in RadicalModeStart, which may also lower them.
                     if (!this.HasStatusEffect(Player.StatusEffectTypes.InfiniteNinjaPower) || 
-                        this._fsm.IsInState(74) || 
+                        this._fsm.IsInState((byte)PlayerStates.RadicalModeStart) || 
                         this._pInfo.NPStacks < value)
-                        this._pInfo.NPStacks = ParisMath.Clamp((int)value, 0, this.MaxNPStacks);
+                        this._pInfo.NPStacks = ParisMath.Clamp(value, 0, this.MaxNPStacks);
 
                     // This compares the old stored count with the getter, not with the stored
                     // field. With the "MaxNP" default on, the getter always reports 1.
-                    flag = (oldPInfoNP > this.NinjaPowerStackCount);
+                    stacksDecreased = (oldPInfoNP > this.NinjaPowerStackCount);
                 }
 
                 // The special attack reminder delay restarts whenever stacks go down, or whenever
                 // the count lands on exactly 1. This includes writes of 1 that change nothing.
-                if ((flag || this.NinjaPowerStackCount == 1))
+                if ((stacksDecreased || this.NinjaPowerStackCount == 1))
                     this._specialAttackReminderDelayTimer = global::Paris.Game.Data.GameSettings.Singleton.SpecialAttackReminderInitialDelay;
             }
             get
@@ -427,10 +427,10 @@ namespace Paris.Game.Actor
                 {
                     _pInfo.ComboPoints = value;
 
-                    // Achievement 22 is requested on every write at or above 250, not just when
-                    // first crossing it.
+                    // The Cowabunga achievement is requested on every write at or above 250, not
+                    // just when first crossing it.
                     if (_pInfo.ComboPoints >= 250)
-                        ((AchievementManagerBase)AchievementManagerBase.Singleton).UnlockAchievement(22, ((StatsAchievementsSave)this.CurrentSave));
+                        AchievementManagerBase.Singleton.UnlockAchievement((int)AchievementID.Cowabunga, this.CurrentSave);
                 }
                 // Movement speed is recomputed even when no player info exists to store the
                 // points.
@@ -468,18 +468,19 @@ namespace Paris.Game.Actor
                     return;
 
                 int oldLives = this._pInfo.Lives;
-                bool flag = !(this._pInfo.Lives == value);
+                bool livesChanged = !(this._pInfo.Lives == value);
 
-                // Cheat 50, Freeplay and Kids Mode survival keep the stored lives untouched. The
-                // getter reports 99 in these modes, so nothing is saved or replicated here.
-                if (global::Paris.CheatManager.Singleton.IsActive(50) ||
+                // The Inf_lives cheat, Freeplay and Kids Mode survival keep the stored lives
+                // untouched. The getter reports 99 in these modes, so nothing is saved or
+                // replicated here.
+                if (global::Paris.CheatManager.Singleton.IsActive((int)CheatType.Inf_lives) ||
                     CustomGameConfig.Singleton.IsActive(CustomGameSetting.Freeplay) ||
                     (GameInfo.Singleton.GameMode == GameMode.Survival && GameInfo.Singleton.SurvivalInfo.KidsMode))
                 {
-                    // A drop in lives is still broadcast as message 107 carrying the old count, so
-                    // listeners react to a lost life even though the count never changes.
-                    if (this._pInfo.IsLocalPlayer & flag && oldLives > value)
-                        this.SendMessageAll(107, (MessageExtraInfo)new IntNetworkMessageExtraInfo(oldLives), true, true);
+                    // A drop in lives is still broadcast as PlayerLoseLife carrying the old count,
+                    // so listeners react to a lost life even though the count never changes.
+                    if (this._pInfo.IsLocalPlayer & livesChanged && oldLives > value)
+                        this.SendMessageAll((int)GameNetworkMessageType.PlayerLoseLife, new IntNetworkMessageExtraInfo(oldLives), true, true);
                 }
                 else
                 {
@@ -490,14 +491,14 @@ namespace Paris.Game.Actor
                     // Only the local player's own changes are sent, so a remote copy applying a
                     // received count does not echo it back. Nothing is sent when the value is
                     // unchanged.
-                    if (this._pInfo.IsLocalPlayer & flag)
+                    if (this._pInfo.IsLocalPlayer & livesChanged)
                     {
-                        ((NetworkManagerBase)NetworkManagerBase.Singleton).PacketMan.Write((byte)10, (object)this._pInfo, true, (NetworkUserInfo)null);
+                        NetworkManagerBase.Singleton.PacketMan.Write((byte)PacketType.PlayerInfo, this._pInfo, true, null);
 
-                        // Message 107 fires only on a decrease and carries the count before the
+                        // PlayerLoseLife fires only on a decrease and carries the count before the
                         // loss. Gains from arcade milestones replicate through the packet alone.
                         if (oldLives > value)
-                            this.SendMessageAll(107, (MessageExtraInfo)new IntNetworkMessageExtraInfo(oldLives), true, true);
+                            this.SendMessageAll((int)GameNetworkMessageType.PlayerLoseLife, new IntNetworkMessageExtraInfo(oldLives), true, true);
                     }
                 }
             }
@@ -505,7 +506,7 @@ namespace Paris.Game.Actor
             {
                 // The reported count is 99 whenever any unlimited-lives mode is on, whatever is
                 // stored.
-                return !CheatManager.Singleton.IsActive(50) &&
+                return !CheatManager.Singleton.IsActive((int)CheatType.Inf_lives) &&
                     !CustomGameConfig.Singleton.IsActive(CustomGameSetting.Freeplay) &&
                     (GameInfo.Singleton.GameMode != GameMode.Survival || !GameInfo.Singleton.SurvivalInfo.KidsMode) ?
                     this._pInfo == null ? 1 : this._pInfo.Lives : 99;
@@ -527,9 +528,9 @@ namespace Paris.Game.Actor
                 int score = this.GamePInfo.Score;
                 // The stored score is capped at MAX_SCORE (999999), which matches the 6-digit
                 // display.
-                this.GamePInfo.Score = ParisMath.Clamp(value, 0, 999999);
-                // In the default game mode, score feeds the power level instead of lives.
-                if (GameInfo.Singleton.GameMode == default(GameMode))
+                this.GamePInfo.Score = ParisMath.Clamp(value, 0, MAX_SCORE);
+                // In Story mode, score feeds the power level instead of lives.
+                if (GameInfo.Singleton.GameMode == GameMode.Story)
                 {
                     this.UpdatePowerLevel();
                 }
@@ -543,10 +544,10 @@ namespace Paris.Game.Actor
                     // ArcadeScoreForLife = 10000, going from 9500 to 10200 moves the index 0 -> 1
                     // and awards one life. Going from 9500 to 21000 moves it 0 -> 2 but still
                     // awards only one life per call.
-                    int num1 = (int)((float)score / (float)global::Paris.Game.Data.GameSettings.Singleton.ArcadeScoreForLife);
+                    int oldLifeMilestone = (int)((float)score / (float)global::Paris.Game.Data.GameSettings.Singleton.ArcadeScoreForLife);
                     // The new index uses the incoming value, not the clamped stored score.
-                    int num2 = (int)((float)value / (float)global::Paris.Game.Data.GameSettings.Singleton.ArcadeScoreForLife);
-                    if (num2 <= num1)
+                    int newLifeMilestone = (int)((float)value / (float)global::Paris.Game.Data.GameSettings.Singleton.ArcadeScoreForLife);
+                    if (newLifeMilestone <= oldLifeMilestone)
                         return;
                     this.IncreaseLifeCount();
                 }
@@ -572,7 +573,7 @@ namespace Paris.Game.Actor
                 // player.
                 if (!this.IsKO)
 
-                    return this.IsInStateKO || this._fsm.IsInState(73 /*0x49*/) || (this._fsm.IsInState(64 /*0x40*/) || this.OnGround && this.IsOnGround && !this.IsJumping);
+                    return this.IsInStateKO || this._fsm.IsInState((byte)PlayerStates.LevelCelebration) || (this._fsm.IsInState((byte)PlayerStates.Cutscene) || this.OnGround && this.IsOnGround && !this.IsJumping);
                 return true;
             }
         }
@@ -826,7 +827,7 @@ namespace Paris.Game.Actor
                 byte selectedCharacter = this._pInfo.SelectedCharacter;
                 // A selected character of 255 means none is chosen, so this returns null rather
                 // than indexing the table.
-                CharacterInfo characterInfo = selectedCharacter == byte.MaxValue ? (CharacterInfo)null : CharacterManager.Singleton.Characters[(int)selectedCharacter];
+                CharacterInfo characterInfo = selectedCharacter == byte.MaxValue ? null : CharacterManager.Singleton.Characters[selectedCharacter];
                 return characterInfo;
             }
         }
@@ -838,48 +839,48 @@ namespace Paris.Game.Actor
         public override bool ShouldCameraTarget => base.ShouldCameraTarget && (!this.IsDead || this.IsInStateKnockdown || this.CanBeRevived);
 
         /// <summary>
-        /// Only state 63 is revivable. IsInStateKO also covers state 62, which is not.
+        /// Only KO_BNO is revivable. IsInStateKO also covers KO, which is not.
         /// </summary>
-        public bool CanBeRevived => this._fsm.IsInState(63 /*0x3F*/);
+        public bool CanBeRevived => this._fsm.IsInState((byte)PlayerStates.KO_BNO);
 
-        public bool IsInDiveKick => this._fsm.IsInState(27 /*0x1B*/) || IsMutationApplied && _mutation.IsInDiveKick;
+        public bool IsInDiveKick => this._fsm.IsInState((byte)PlayerStates.DiveKick) || IsMutationApplied && _mutation.IsInDiveKick;
 
-        public override bool IsInStateHurt => this._fsm.IsInState(37);
+        public override bool IsInStateHurt => this._fsm.IsInState((byte)PlayerStates.Hurt);
 
-        public override bool IsInStateKO => this._fsm.IsInState(62/*0x3E*/) || this._fsm.IsInState(63/*0x3F*/);
+        public override bool IsInStateKO => this._fsm.IsInState((byte)PlayerStates.KO) || this._fsm.IsInState((byte)PlayerStates.KO_BNO);
 
-        public bool IsInStateKO_BNO => this._fsm.IsInState(63);
+        public bool IsInStateKO_BNO => this._fsm.IsInState((byte)PlayerStates.KO_BNO);
 
         /// <summary>
         /// A vehicle counts as destroyed only when it has a non-zero vehicle type and is KO'd past
         /// the revivable state.
         /// </summary>
-        public override bool IsVehicleDestroyed => (int)VehicleType != 0 && IsInStateKO && !CanBeRevived;
+        public override bool IsVehicleDestroyed => VehicleType != VehicleType.None && IsInStateKO && !CanBeRevived;
 
-        public override bool IsInStateKnockdown => this._fsm.IsInState(38/*0x26*/);
+        public override bool IsInStateKnockdown => this._fsm.IsInState((byte)PlayerStates.KnockdownFall);
 
-        protected bool IsInAerialAttack => this._fsm.IsInState(16) || this._fsm.IsInState(17) || this._fsm.IsInState(18) || this._fsm.IsInState(19);
+        protected bool IsInAerialAttack => this._fsm.IsInState((byte)PlayerStates.AerialAttack) || this._fsm.IsInState((byte)PlayerStates.AerialAttack2) || this._fsm.IsInState((byte)PlayerStates.AerialAttack3) || this._fsm.IsInState((byte)PlayerStates.AerialAttackFinisher);
 
         /// <summary>
         /// The dive kick (27) and all aerial attack states count as jumping, which keeps them from
         /// satisfying IsReadyForCutsceneLock's grounded check.
         /// </summary>
-        public override bool IsJumping => this._fsm.IsInState(3) || this._fsm.IsInState(4) || this._fsm.IsInState(27) || this._fsm.IsInState(28) || this._fsm.IsInState(56) || this._fsm.IsInState(57) || this._fsm.IsInState(29) || this.IsInAerialAttack;
+        public override bool IsJumping => this._fsm.IsInState((byte)PlayerStates.Jump) || this._fsm.IsInState((byte)PlayerStates.Fall) || this._fsm.IsInState((byte)PlayerStates.DiveKick) || this._fsm.IsInState((byte)PlayerStates.SuperDiveKick) || this._fsm.IsInState((byte)PlayerStates.FlyingGuillotine) || this._fsm.IsInState((byte)PlayerStates.SomersaultAttack) || this._fsm.IsInState((byte)PlayerStates.RisingKick) || this.IsInAerialAttack;
 
-        public bool IsInStateGrab => this._fsm.IsInState(31);
+        public bool IsInStateGrab => this._fsm.IsInState((byte)PlayerStates.Grab);
 
-        public bool IsInCelebrationState => this._fsm.IsInState(73);
+        public bool IsInCelebrationState => this._fsm.IsInState((byte)PlayerStates.LevelCelebration);
 
         /// <summary>
         /// Every grab reaction variant must be listed here. A state missing from this list is
         /// treated as outside a grab reaction.
         /// </summary>
-        private bool IsInStateGrabReaction => this._fsm.IsInState(40) || this._fsm.IsInState(43) || this._fsm.IsInState(44) || this._fsm.IsInState(45) || this._fsm.IsInState(41) || this._fsm.IsInState(75) || this._fsm.IsInState(76) || this._fsm.IsInState(77) || this._fsm.IsInState(42) || this._fsm.IsInState(46) || this._fsm.IsInState(47) || this._fsm.IsInState(48) || this._fsm.IsInState(49) || this._fsm.IsInState(50);
+        private bool IsInStateGrabReaction => this._fsm.IsInState((byte)PlayerStates.GrabReaction) || this._fsm.IsInState((byte)PlayerStates.SmallBiteGrabReaction) || this._fsm.IsInState((byte)PlayerStates.BigBiteGrabReaction) || this._fsm.IsInState((byte)PlayerStates.PizzaMonsterBiteGrabReaction) || this._fsm.IsInState((byte)PlayerStates.LassoGrabReaction) || this._fsm.IsInState((byte)PlayerStates.FrozenReaction) || this._fsm.IsInState((byte)PlayerStates.BurntReaction) || this._fsm.IsInState((byte)PlayerStates.ElectrocutedReaction) || this._fsm.IsInState((byte)PlayerStates.WhipGrabReaction) || this._fsm.IsInState((byte)PlayerStates.RatKingGrabReaction) || this._fsm.IsInState((byte)PlayerStates.RatKingGrabReactionEnd) || this._fsm.IsInState((byte)PlayerStates.SuperShredderGrabReaction) || this._fsm.IsInState((byte)PlayerStates.MouserModel3GrabReaction) || this._fsm.IsInState((byte)PlayerStates.MouserModel3GrabReactionEnd);
 
-        private bool IsInStateCheerUp => this._fsm.IsInState(66/*0x42*/);
+        private bool IsInStateCheerUp => this._fsm.IsInState((byte)PlayerStates.CheerUp);
 
-        private bool IsInStateDiveKick => this._fsm.IsInState(27/*0x1B*/);
+        private bool IsInStateDiveKick => this._fsm.IsInState((byte)PlayerStates.DiveKick);
 
-        private bool IsInStateIdle => this._fsm.IsInState(0);
+        private bool IsInStateIdle => this._fsm.IsInState((byte)PlayerStates.Idle);
     }
 }
