@@ -577,7 +577,7 @@ namespace Paris.Game.Actor
 
 		protected virtual void OnIntroDone()
 		{
-			_fsm.ChangeState((byte)0);
+			_fsm.ChangeState((byte)EnemyState.Idle);
 		}
 
 		protected virtual void StopIntro()
@@ -594,9 +594,9 @@ namespace Paris.Game.Actor
 			if (HasAuthority) {
 				// Show Boss HUD
 				if (HasBossBar) {
-					MessageSystem.Singleton.SendMessage(null, 81, new BossHUDMessageExtraInfo(BossMessageType.Started, HUDName, HPRatio, (byte)Rank));
+					MessageSystem.Singleton.SendMessage(null, (int)GameNetworkMessageType.BossHUD, new BossHUDMessageExtraInfo(BossMessageType.Started, HUDName, HPRatio, (byte)Rank));
 				}
-				MessageSystem.Singleton.SendMessage(null, 123, new GameObjectNetworkMessageExtraInfo(this));
+				MessageSystem.Singleton.SendMessage(null, (int)GameNetworkMessageType.PlayerStartBoss, new GameObjectNetworkMessageExtraInfo(this));
 			}
 		}
 
@@ -943,7 +943,7 @@ namespace Paris.Game.Actor
 			if (SendUpdateBossHPMessage) {
 				if (HasAuthority) {
 					if (HasBossBar) {
-						MessageSystem.Singleton.SendMessage(null, 81, new BossHUDMessageExtraInfo(BossMessageType.Update, HUDName, HPRatio));
+						MessageSystem.Singleton.SendMessage(null, (int)GameNetworkMessageType.BossHUD, new BossHUDMessageExtraInfo(BossMessageType.Update, HUDName, HPRatio));
 					}
 				}
 
@@ -1099,7 +1099,7 @@ namespace Paris.Game.Actor
 							CollisionCameraBoundsOffsetHorizontal = BossDeathCameraBoundsOffsetHorizontal;
 							CleanupSpawnedObjects(true);
 
-							MessageSystem.Singleton.SendMessage(null, 124, new GameObjectNetworkMessageExtraInfo(this));
+							MessageSystem.Singleton.SendMessage(null, (int)GameNetworkMessageType.PlayerEndBoss, new GameObjectNetworkMessageExtraInfo(this));
 
 							// Fade out and stop music
 							AudioManager.Singleton.StopMusic(1.5f);
@@ -1126,7 +1126,7 @@ namespace Paris.Game.Actor
 								if (GameInfo.Singleton.GameMode != GameMode.Survival || AllowOutroInSurvival) {
 									// Level is complete
 									if (GameInfo.Singleton.GameMode != GameMode.Survival && !DelayLevelComplete && HasAuthority) {
-										SendMessageAll(75, (GameInfo.Singleton.CreateLevelCompleteInfo()));
+										SendMessageAll((int)GameNetworkMessageType.LevelCompleted, (GameInfo.Singleton.CreateLevelCompleteInfo()));
 									}
 
 									// Start outro on this boss to complete the level

@@ -769,9 +769,9 @@ public class Breakable : NonPlayerCharacter, ICameraBlockWaveObject, IHeldItem
     {
         switch (attackResult.Result)
         {
-            case 0:
-            case 2:
-            case 3:
+            case (int)AttackResultType.Hit:
+            case (int)global::Paris.Game.Combat.AttackResultTypeEx.Knockdown:
+            case (int)global::Paris.Game.Combat.AttackResultTypeEx.Juggle:
                 {
                     if (this.IsDead)
                     {
@@ -784,7 +784,7 @@ public class Breakable : NonPlayerCharacter, ICameraBlockWaveObject, IHeldItem
                             {
                                 if (enemy.IsThrownByOpponent)
                                 {
-                                    SendMessageAll(41, null);
+                                    SendMessageAll((int)GameMessageType.TossBreak, null);
                                 }
                             }
 
@@ -883,7 +883,7 @@ public class Breakable : NonPlayerCharacter, ICameraBlockWaveObject, IHeldItem
                 GameObject2d deathTrigger = DeathTriggerHandle.Object;
                 if (deathTrigger != null)
                 {
-                    SendMessage(deathTrigger, 10, null, true);
+                    SendMessage(deathTrigger, (int)MessageType.Trigger, null, true);
                 }
 
                 if (!string.IsNullOrEmpty(this.PickupPath))

@@ -182,10 +182,10 @@ namespace Paris.Game.Actor
                     if ((lastAttackState != AttackStates.Recovery) && (_currentAttackState == AttackStates.Recovery))
                     {
                         _vfxLayerAnimator.CurrentAnimationName = "SpecialflyingkickvfxRecovery";
-                        FX obj = GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y + 0.1f, Position.Z)) as FX;
-                        obj.PlayAnimation("Sprintdustfx");
+                        FX dustFx = GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y + 0.1f, Position.Z)) as FX;
+                        dustFx.PlayAnimation("Sprintdustfx");
                         // Dust faces the direction of travel, not the facing.
-                        obj.HorizontalFlipped = BodyComponent.Displacement.Speed.X < 0.0f;
+                        dustFx.HorizontalFlipped = BodyComponent.Displacement.Speed.X < 0.0f;
                     }
 
                     // Restore movement physics during recovery

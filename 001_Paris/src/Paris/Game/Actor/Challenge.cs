@@ -187,9 +187,9 @@ namespace Paris.Game.Actor
 
 		public void ProcessMessage(ParisObject sender, int messageType, MessageExtraInfo param)
 		{
-			// Once completed or failed, only message type 7 still passes. Outside Normal_Play
+			// Once completed or failed, only the Cheat message still passes. Outside Story mode
 			// every message is ignored, because || binds looser than &&.
-			if ((_completed || _failed) && (messageType != 7) || !GameInfo.Singleton.GameMode.Equals(GameMode.Story)) return;
+			if ((_completed || _failed) && (messageType != (int)CalteRia.Messaging.MessageType.Cheat) || !GameInfo.Singleton.GameMode.Equals(GameMode.Story)) return;
 
 			switch (messageType)
 			{

@@ -418,9 +418,9 @@ namespace Paris.Game.Actor
                             _superFlyingKickDustFXTimer -= deltaTime;
                             if (_superFlyingKickDustFXTimer <= 0)
                             {
-                                FX obj = GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y + 0.1f, Position.Z)) as FX;
-                                obj.PlayAnimation("Sprintdustfx");
-                                obj.HorizontalFlipped = HorizontalFlipped;
+                                FX dustFx = GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y + 0.1f, Position.Z)) as FX;
+                                dustFx.PlayAnimation("Sprintdustfx");
+                                dustFx.HorizontalFlipped = HorizontalFlipped;
                                 // Added, not set, so any overshoot carries into the next puff and
                                 // the cadence holds.
                                 _superFlyingKickDustFXTimer += 0.05f;
@@ -468,9 +468,9 @@ namespace Paris.Game.Actor
                         }
                         else
                         {
-                            FX obj = GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y + 0.1f, Position.Z)) as FX;
-                            obj.PlayAnimation("DustJumpLanding");
-                            obj.HorizontalFlipped = BodyComponent.Displacement.Speed.X < 0.0f;
+                            FX dustFx = GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y + 0.1f, Position.Z)) as FX;
+                            dustFx.PlayAnimation("DustJumpLanding");
+                            dustFx.HorizontalFlipped = BodyComponent.Displacement.Speed.X < 0.0f;
                         }
                     }
 

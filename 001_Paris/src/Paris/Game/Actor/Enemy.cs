@@ -495,7 +495,7 @@ namespace Paris.Game.Actor
                     if (NetworkManagerBase.Singleton.IsConnected)
                     {
                         // A null slot is sent as no owner and slot ID 255, which receivers read as no slot.
-                        SendMessage(this, 50, new CombatRingSlotExtraInfo
+                        SendMessage(this, (int)GameNetworkMessageType.EnemyCombatRingSlotChanged, new CombatRingSlotExtraInfo
                         {
                             GameObject = _combatRingSlot?.Ring.Owner,
                             SlotID = _combatRingSlot?.ID ?? 255,
@@ -861,7 +861,7 @@ namespace Paris.Game.Actor
                     }
 
                     // replicate false lets this run on every peer, authority or not, without
-                    // sending message 49.
+                    // sending EnemyTargetChanged.
                     SetTarget(null, false);
                     ReleaseCurrentSlot();
                 }
@@ -1173,8 +1173,8 @@ namespace Paris.Game.Actor
         {
             // Grab-driven reactions and the portal are never entered from a replicated state
             // change; they start through StartThrown, StartSlammed, StartCustomSlammed,
-            // StartTossed, StartSuplexed, StartGrabReaction or message 88, which run their base
-            // setup first.
+            // StartTossed, StartSuplexed, StartGrabReaction or EnemySuckInPortal, which run their
+            // base setup first.
             if (newState == (byte)EnemyState.Thrown
                 || newState == (byte)EnemyState.Slammed || newState == (byte)EnemyState.CustomSlammed
                 || newState == (byte)EnemyState.Tossed || newState == (byte)EnemyState.Suplexed || newState == (byte)EnemyState.GrabReaction || newState == (byte)EnemyState.SuckInPortal)
@@ -1189,15 +1189,16 @@ namespace Paris.Game.Actor
         {
             base.AddMessageLinks();
 
-            // Handled in ProcessMessage. 49 comes from ReplicateTarget, 50 from the CombatRingSlot
-            // setter, 88 from SuckInPortal, 111 from StateKO and 117 from StateGrabReaction.
-            LinkMessage(49);
-            LinkMessage(50);
-            LinkMessage(88);
-            LinkMessage(111);
-            LinkMessage(117);
-            LinkMessage(140);
-            LinkMessage(4);
+            // Handled in ProcessMessage. EnemyTargetChanged comes from ReplicateTarget,
+            // EnemyCombatRingSlotChanged from the CombatRingSlot setter, EnemySuckInPortal from
+            // SuckInPortal, EnemyKO from StateKO and EnemyStopsGrabReaction from StateGrabReaction.
+            LinkMessage((int)GameNetworkMessageType.EnemyTargetChanged);
+            LinkMessage((int)GameNetworkMessageType.EnemyCombatRingSlotChanged);
+            LinkMessage((int)GameNetworkMessageType.EnemySuckInPortal);
+            LinkMessage((int)GameNetworkMessageType.EnemyKO);
+            LinkMessage((int)GameNetworkMessageType.EnemyStopsGrabReaction);
+            LinkMessage((int)GameNetworkMessageType.EnemyRankSet);
+            LinkMessage((int)MessageType.LeaveGame);
         }
 
         protected virtual void SetupMaxHP()
@@ -1330,26 +1331,26 @@ namespace Paris.Game.Actor
 
             switch (messageType)
             {
-                case 49:
+                case (int)GameNetworkMessageType.EnemyTargetChanged:
                     // Each networked case is applied only where RemoteRole is Authority, so
                     // non-owning copies follow the owner.
                     if (RemoteRole == NetworkRole.Authority)
                     {
                         var gameObjExtraInfo = (GameObjectNetworkMessageExtraInfo)param;
                         // Set directly instead of through SetTarget, so the receiver neither
-                        // releases a token or slot nor re-sends message 49.
+                        // releases a token or slot nor re-sends EnemyTargetChanged.
                         Target = (Player)gameObjExtraInfo.GameObject;
                     }
                     break;
 
-                case 50:
+                case (int)GameNetworkMessageType.EnemyCombatRingSlotChanged:
                     if (RemoteRole == NetworkRole.Authority)
                     {
                         var extraInfo = (CombatRingSlotExtraInfo)param;
 
                         // Written to the field, not through the CombatRingSlot setter, so
-                        // receiving peers do not send message 50 back. Anything other than a
-                        // Player clears the slot.
+                        // receiving peers do not send EnemyCombatRingSlotChanged back. Anything
+                        // other than a Player clears the slot.
                         if (extraInfo.GameObject is not Player gameObject)
                         {
                             _combatRingSlot = null;
@@ -1361,7 +1362,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case 88:
+                case (int)GameNetworkMessageType.EnemySuckInPortal:
                     if (RemoteRole == NetworkRole.Authority)
                     {
                         var gameObjExtraInfo = (GameObjectNetworkMessageExtraInfo)param;
@@ -1369,7 +1370,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case 111:
+                case (int)GameNetworkMessageType.EnemyKO:
                     if (RemoteRole == NetworkRole.Authority)
                     {
                         HP = 0;
@@ -1389,7 +1390,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case 117:
+                case (int)GameNetworkMessageType.EnemyStopsGrabReaction:
                     // Only a peer still in GrabReaction reacts; one that already left it ignores
                     // the message.
                     if (RemoteRole == NetworkRole.Authority && _fsm.IsInState((byte)EnemyState.GrabReaction))
@@ -1409,7 +1410,7 @@ namespace Paris.Game.Actor
                     }
                     break;
 
-                case 4:
+                case (int)MessageType.LeaveGame:
                     {
                         JoinLeaveGameExtraInfo extraInfo = (JoinLeaveGameExtraInfo)param;
                         var playerLeft = Scene.GetPlayer(extraInfo.PlayerInfo);
@@ -1426,7 +1427,7 @@ namespace Paris.Game.Actor
                         }
                         break;
                     }
-                case 140:
+                case (int)GameNetworkMessageType.EnemyRankSet:
                     {
                         var extraInfo = (IntNetworkMessageExtraInfo)param;
                         // No role check: every receiver applies the rank, including the HP refill
@@ -1614,7 +1615,7 @@ namespace Paris.Game.Actor
 
             if (Role == NetworkRole.Authority)
             {
-                SendMessage(this, 88, new GameObjectNetworkMessageExtraInfo(portal), true, true);
+                SendMessage(this, (int)GameNetworkMessageType.EnemySuckInPortal, new GameObjectNetworkMessageExtraInfo(portal), true, true);
             }
         }
 
@@ -1903,7 +1904,7 @@ namespace Paris.Game.Actor
                     if(damageInfoEx is not null)
                     {
                         // Sent only for DamageInfoEx hits, which carry the attack.
-                        MessageSystem.Singleton.SendMessage(this, 29, new ChallengeAttackMessageExtraInfo(this, damageInfoEx.Attack), false, false);
+                        MessageSystem.Singleton.SendMessage(this, (int)GameMessageType.CharacterDead, new ChallengeAttackMessageExtraInfo(this, damageInfoEx.Attack), false, false);
                     }
                 }
             }
@@ -2022,7 +2023,7 @@ namespace Paris.Game.Actor
         {
             if (NetworkManagerBase.Singleton.IsConnected)
             {
-                SendMessage(this, 49, new GameObjectNetworkMessageExtraInfo(Target), true, true);
+                SendMessage(this, (int)GameNetworkMessageType.EnemyTargetChanged, new GameObjectNetworkMessageExtraInfo(Target), true, true);
             }
         }
 
@@ -2066,10 +2067,11 @@ namespace Paris.Game.Actor
 
         public void ReleaseCurrentSlot()
         {
-            // Non-authority peers never clear occupancy; they get slot changes through message 50.
+            // Non-authority peers never clear occupancy; they get slot changes through
+            // EnemyCombatRingSlotChanged.
             if (HasAuthority && CombatRingSlot != null)
             {
-                SendMessageAll(24, new CombatRingSlotReleasedMessageInfo(CombatRingSlot.Ring.Owner)); // Must send this before the slot is nulled
+                SendMessageAll((int)GameMessageType.CombatRingSlotReleased, new CombatRingSlotReleasedMessageInfo(CombatRingSlot.Ring.Owner)); // Must send this before the slot is nulled
                 
                 CombatRingSlot.Occupant = null;
                 CombatRingSlot = null; // Must be nulled AFTER the message sent above
@@ -3341,14 +3343,14 @@ namespace Paris.Game.Actor
                         GameSettings.Singleton.GrabReactionPushAwayShakeAmplitude);
                 }
                 // The authority ends the hold on timeout or when the grabber is gone and tells
-                // peers through message 117.
+                // peers through EnemyStopsGrabReaction.
                 if (HasAuthority && (_localTimer <= 0.0f || _grabInstigator == null || !_grabInstigator.Active))
                 {
                     _wasStateInterrupted = false;
 
                     // Push-away only for a strong enemy held until the timer ran out.
                     var grabReactionPushAway = !IsWeakEnoughToBeGrabbed && _localTimer <= 0.0f;
-                    SendMessage(this, 117, new IntNetworkMessageExtraInfo(grabReactionPushAway ? 1 : 0), true, true);
+                    SendMessage(this, (int)GameNetworkMessageType.EnemyStopsGrabReaction, new IntNetworkMessageExtraInfo(grabReactionPushAway ? 1 : 0), true, true);
 
                     if (grabReactionPushAway)
                     {
@@ -3826,7 +3828,7 @@ namespace Paris.Game.Actor
 
                 if (Role == NetworkRole.Authority)
                 {
-                    SendMessage(this, 111, null, true, true);
+                    SendMessage(this, (int)GameNetworkMessageType.EnemyKO, null, true, true);
                 }
 
                 Die();

@@ -250,7 +250,7 @@ namespace Paris.Game.Actor
                         break;
                     }
 
-                    float deltaY = ((GameObject2d)Target).Position.Y - ((GameObject2d)this).Position.Y;
+                    float deltaY = Target.Position.Y - Position.Y;
 
                     Face(Target);
 

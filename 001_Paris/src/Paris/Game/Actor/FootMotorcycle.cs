@@ -326,7 +326,7 @@ public class FootMotorcycle : EnemySpawn
     protected override void AddMessageLinks()
     {
         base.AddMessageLinks();
-        LinkMessage(64);
+        LinkMessage((int)GameNetworkMessageType.ActorSpawned);
     }
 
     // Networking
@@ -358,7 +358,7 @@ public class FootMotorcycle : EnemySpawn
         base.ProcessMessage(sender, messageType, param);
 
         // Message for when the character spawns a rider
-        if (messageType == 64)
+        if (messageType == (int)GameNetworkMessageType.ActorSpawned)
         {
             // Only a peer whose remote side holds authority acts on this message. The authority
             // sends it from SpawnRider and must not spawn a second rider.
@@ -399,7 +399,7 @@ public class FootMotorcycle : EnemySpawn
             {
                 // Carries the rider's id, position and facing so peers spawn the same rider in the
                 // same place.
-                SendMessage(this, 64,
+                SendMessage(this, (int)GameNetworkMessageType.ActorSpawned,
                     new ActorSpawnedExtraInfo(rider.Id, rider.Position, Vector3.UnitX * HorizontalValue));
             }
 
@@ -890,7 +890,7 @@ public class FootMotorcycle : EnemySpawn
                 if (Role == NetworkRole.Authority)
                 {
                     // Sent only by the authority role, so peers do not send it twice.
-                    SendMessage(this, 111);
+                    SendMessage(this, (int)GameNetworkMessageType.EnemyKO);
                 }
                 break;
             case FSM.StateStep.Tick:

@@ -447,9 +447,8 @@ public class FootWhip : FootBasic, ISpecialGrabInstigator {
 					break;
 				case FSM.StateStep.Tick:
 					if (Animator.Finished) {
-						// State 0 is passed by number to leave the whip states once the recovery
-						// animation ends.
-						_fsm.ChangeState(0); // Reset state so game logic gets applied.
+						// Idle leaves the whip states once the recovery animation ends.
+						_fsm.ChangeState((byte)EnemyState.Idle); // Reset state so game logic gets applied.
 					}
 					break;
 			}

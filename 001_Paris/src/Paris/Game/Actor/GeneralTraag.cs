@@ -234,18 +234,18 @@ namespace Paris.Game.Actor
         protected override void AddMessageLinks()
         {
             base.AddMessageLinks();
-            LinkMessage(69);
+            LinkMessage((int)GameNetworkMessageType.ObjectDropped);
         }
 
         public override void ProcessMessage(ParisObject sender, Int32 messageType, MessageExtraInfo param)
         {
             base.ProcessMessage(sender, messageType, param);
 
-            if (messageType == 69)
+            if (messageType == (int)GameNetworkMessageType.ObjectDropped)
             {
-                // The cast expects the IntNetworkMessageExtraInfo built where message 69 is sent.
+                // The cast expects the IntNetworkMessageExtraInfo built where ObjectDropped is sent.
                 IntNetworkMessageExtraInfo data = (IntNetworkMessageExtraInfo)param;
-                ((GameObject2d)this).HorizontalFlipped = data.Value < 0;
+                HorizontalFlipped = data.Value < 0;
 
                 _hasShield = false;
                 _equipmentAnimator.Visible = false;
@@ -257,7 +257,7 @@ namespace Paris.Game.Actor
         {
             // Spawns from the pool of 2 registered in Init, offset (33, 0, 31) from the boss. A
             // null result means no drop is thrown.
-            Projectile shield = (Projectile)GameObjectPoolManager.Singleton.SpawnObject(ShieldDropPath, ((GameObject2d)this).Position + new Vector3(33, 0, 31), false, false);
+            Projectile shield = (Projectile)GameObjectPoolManager.Singleton.SpawnObject(ShieldDropPath, Position + new Vector3(33, 0, 31), false, false);
 
             if (shield != null)
             {
@@ -365,17 +365,17 @@ namespace Paris.Game.Actor
                     // new shield is torn free.
                     if (_shieldHitCount >= ShieldLossHitCount)
                     {
-                        if (attackResult.Result == 0)
+                        if (attackResult.Result == (int)AttackResultType.Hit)
                         {
                             PlayAnimation("Shielddrop2");
                             // shield shards go back only
                         }
 
-                        // Shield loss is sent as message 69 carrying the current facing, and
+                        // Shield loss is sent as ObjectDropped carrying the current facing, and
                         // ProcessMessage handles that id by hiding the shield and spawning the
                         // drop, so the drop follows this message rather than being applied
                         // directly here.
-                        SendMessage(this, 69, new IntNetworkMessageExtraInfo(HorizontalValue));
+                        SendMessage(this, (int)GameNetworkMessageType.ObjectDropped, new IntNetworkMessageExtraInfo(HorizontalValue));
                         _grudgeHitReceivedCount = RoamHurtReactionHitCountCurrent;
                         _grudgeTimer = 1; // don't trigger grudge right now
                     }
@@ -544,7 +544,7 @@ namespace Paris.Game.Actor
                     if (!_fsm.HasChanged && CanFaceTarget && Math.Abs(Target.Position.X - Position.X) >= MIN_DISTANCE_BEFORE_FACE_CHANGE)
                     {
                         Boolean isTargetToTheLeft = ParisMath.GetFlipToTarget(Position, Target.Position);
-                        if (isTargetToTheLeft != ((GameObject2d)this).HorizontalFlipped)
+                        if (isTargetToTheLeft != HorizontalFlipped)
                         {
                             _fsm.ChangeState((Byte)GeneralTraagState.WaitToTurn);
                             break;
@@ -575,7 +575,7 @@ namespace Paris.Game.Actor
                     if (CanFaceTarget && Math.Abs(Target.Position.X - Position.X) >= MIN_DISTANCE_BEFORE_FACE_CHANGE)
                     {
                         Boolean isTargetToTheLeft = ParisMath.GetFlipToTarget(Position, Target.Position);
-                        if (isTargetToTheLeft != ((GameObject2d)this).HorizontalFlipped)
+                        if (isTargetToTheLeft != HorizontalFlipped)
                         {
                             _fsm.ChangeState((Byte)GeneralTraagState.WaitToTurn);
                             break;
@@ -825,12 +825,12 @@ namespace Paris.Game.Actor
                     }
 
                     // Turn to face target
-                    if (wantsToTurn && isTargetToTheLeft != ((GameObject2d)this).HorizontalFlipped)
+                    if (wantsToTurn && isTargetToTheLeft != HorizontalFlipped)
                     {
                         TurnToFacePosition(Target.Position);
                     }
                     // End turn, go back to idle while facing target
-                    else if (!this.IsTurningAround && isTargetToTheLeft == ((GameObject2d)this).HorizontalFlipped)
+                    else if (!this.IsTurningAround && isTargetToTheLeft == HorizontalFlipped)
                     {
                         _fsm.ChangeState((Byte)EnemyState.Idle);
                     }

@@ -174,16 +174,16 @@ namespace Paris.Game.Actor
         {
             base.AddMessageLinks();
 
-            LinkMessage(55);
+            LinkMessage((int)GameNetworkMessageType.CharacterGrabRecovered);
         }
 
         public override void ProcessMessage(ParisObject sender, int messageType, MessageExtraInfo param)
         {
             base.ProcessMessage(sender, messageType, param);
 
-            // Message 55 is the one StartGrabRecovery sends. Receiving it is what actually enters
-            // BiteGrabRecovery.
-            if (messageType == 55)
+            // CharacterGrabRecovered is the message StartGrabRecovery sends. Receiving it is what
+            // actually enters BiteGrabRecovery.
+            if (messageType == (int)GameNetworkMessageType.CharacterGrabRecovered)
             {
                 _fsm.ChangeState((byte)JumperGrabberState.BiteGrabRecovery);
             }
@@ -191,7 +191,7 @@ namespace Paris.Game.Actor
 
         /// <summary>
         /// Both grab states are entered locally, through StartBiteGrab, ReplicateStartBiteGrab or
-        /// message 55. Network state changes may never drive them.
+        /// CharacterGrabRecovered. Network state changes may never drive them.
         /// </summary>
         public override bool CanNetworkChangeToState(byte newState)
         {
@@ -272,10 +272,10 @@ namespace Paris.Game.Actor
         protected void StartGrabRecovery()
         {
             // When connected, and the target is authoritative here or leaving, recovery goes out
-            // as message 55 instead of a local state change.
+            // as CharacterGrabRecovered instead of a local state change.
             if (Target != null && (Target.HasAuthority || Target.IsLeavingGame) && NetworkManagerBase.Singleton.IsConnected)
             {
-                SendMessage(this, (int)55, null, true, true);
+                SendMessage(this, (int)GameNetworkMessageType.CharacterGrabRecovered, null, true, true);
             }
             else
             {

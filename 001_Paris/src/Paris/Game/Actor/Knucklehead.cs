@@ -336,7 +336,7 @@ public class Knucklehead : EnemySpawn
             // This is the message type SpawnPilot sends from the authority. Clients rebuild the
             // pilot with the authority's ID, position and facing (negative X means flipped), so
             // both sides hold the same pooled object.
-            case 64:
+            case (int)GameNetworkMessageType.ActorSpawned:
                 if (RemoteRole == NetworkRole.Authority)
                 {
                     ActorSpawnedExtraInfo actorInfo = (ActorSpawnedExtraInfo)param;
@@ -380,7 +380,7 @@ public class Knucklehead : EnemySpawn
             // echo it back.
             if (HasAuthority)
             {
-                SendMessage(this, 64,
+                SendMessage(this, (int)GameNetworkMessageType.ActorSpawned,
                     new ActorSpawnedExtraInfo(pilot.Id, pilot.Position,
                         Vector3.UnitX * HorizontalValue, 0));
             }

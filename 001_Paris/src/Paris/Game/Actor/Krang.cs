@@ -608,7 +608,7 @@ public class Krang : BossHenchman
                     if (_hideGaugeTimer <= 0.0f)
                     {
                         MessageSystem.Singleton.SendMessage(null, (int)GameNetworkMessageType.BossHUD, new BossHUDMessageExtraInfo(
-                            BossMessageType.GaugeHide, HUDName, HPRatio, (byte)0));
+                            BossMessageType.GaugeHide, HUDName, HPRatio, 0));
                     }
                 }
                 break;

@@ -210,10 +210,10 @@ namespace Paris.Game.Actor
                 case (int)GameNetworkMessageType.MetalheadExtendedPunch:
                     if (RemoteRole == NetworkRole.Authority)
                     {
-                        IntNetworkMessageExtraInfo info2 = (IntNetworkMessageExtraInfo)param;
+                        IntNetworkMessageExtraInfo punchInfo = (IntNetworkMessageExtraInfo)param;
                         // The wire value pairs with the sender in StateExtendedPunch: 0 means
                         // diagonal, 1 means horizontal.
-                        _extendedPunchDiagonal = info2.Value == 0;
+                        _extendedPunchDiagonal = punchInfo.Value == 0;
                         _fsm.ChangeState((byte)MetalheadState.ExtendedPunch);
                     }
                     break;
@@ -441,19 +441,19 @@ namespace Paris.Game.Actor
                 IEnumerable<GameObject2d> groundDuds = Scene2d.Active.GetGameObjectsOfType<MetalheadGroundDud>();
                 foreach (GameObject2d groundDud in groundDuds)
                 {
-                    MetalheadGroundDud groundDud2 = (MetalheadGroundDud)groundDud;
-                    if (groundDud2 != null && groundDud2.Active)
+                    MetalheadGroundDud dud = (MetalheadGroundDud)groundDud;
+                    if (dud != null && dud.Active)
                     {
                         if (kill)
                         {
-                            if (!groundDud2.IsDead)
+                            if (!dud.IsDead)
                             {
-                                groundDud2.Detonate(false);
+                                dud.Detonate(false);
                             }
                         }
                         else
                         {
-                            groundDud2.Despawn();
+                            dud.Despawn();
                         }
                     }
                 }

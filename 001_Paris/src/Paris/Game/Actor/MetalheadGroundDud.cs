@@ -218,7 +218,7 @@ public class MetalheadGroundDud : Breakable
                 break;
             case FSM.StateStep.Tick:
                 if (Animator.Finished)
-                    _fsm.ChangeState(0);
+                    _fsm.ChangeState((byte)BreakableState.Idle);
                 break;
         }
     }

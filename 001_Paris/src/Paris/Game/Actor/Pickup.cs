@@ -223,7 +223,7 @@ namespace Paris.Game.Actor
             {
                 // Sent by StateCollected on the authority once FLASH_COLLECT_DURATION has elapsed.
                 // Every receiver completes the pickup.
-                case 112:
+                case (int)GameNetworkMessageType.DoPickup:
                 {
                     // Update player
                     IsAnynymousPickup = (param as Engine.Messaging.IntNetworkMessageExtraInfo)!.Value == 1;
@@ -707,7 +707,7 @@ namespace Paris.Game.Actor
                         _localTimer += deltaTime;
                         if (_localTimer >= FLASH_COLLECT_DURATION)
                         {
-                            SendMessage(this, 112, new Engine.Messaging.IntNetworkMessageExtraInfo(IsAnynymousPickup ? 1 : 0), true, true);
+                            SendMessage(this, (int)GameNetworkMessageType.DoPickup, new Engine.Messaging.IntNetworkMessageExtraInfo(IsAnynymousPickup ? 1 : 0), true, true);
                         }
                     }
                     break;

@@ -193,7 +193,7 @@ namespace Paris.Game.Actor
                     }
 
                     BodyComponent.Displacement.ResetSpeed();
-                    BodyComponent.CollisionMask = 0;
+                    BodyComponent.CollisionMask = CollisionFlag.NONE;
                     GameCamera2d camera = Scene2d.Active.CurrentCamera;
                     Rectangle screenZone = camera.GetScreenZone();
                     // The exit point is one screen width away, on the side of the camera center
@@ -223,7 +223,7 @@ namespace Paris.Game.Actor
                     BodyComponent.Displacement.ResetSpeed();
                     // A zero mask lets the stampede pass through all bodies. Hits come from the
                     // attack set below.
-                    BodyComponent.CollisionMask = 0;
+                    BodyComponent.CollisionMask = CollisionFlag.NONE;
 
                     Vector2 runDir = HorizontalFlipped ? -Vector2.UnitX : Vector2.UnitX;
 

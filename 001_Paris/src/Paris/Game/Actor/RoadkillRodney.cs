@@ -25,8 +25,8 @@ namespace Paris.Game.Actor;
 public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 {
 	/// <summary>
-	/// These numbers are used as raw state ids in ChangeState and CanNetworkChangeToState below, so
-	/// renumbering breaks those calls.
+	/// Cast to byte and used as FSM state ids; they follow EnemySpawnCombatState (AttackLoop takes
+	/// its Custom value, 40) in the order AddStates adds the states, so renumbering breaks them.
 	/// </summary>
 	protected enum RoadkillRodneyState
 	{
@@ -194,8 +194,8 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 	protected override void AddMessageLinks()
 	{
 		base.AddMessageLinks();
-		LinkMessage(55);
-		LinkMessage(68);
+		LinkMessage((int)GameNetworkMessageType.CharacterGrabRecovered);
+		LinkMessage((int)GameNetworkMessageType.GrabMiss);
 	}
 
 	public override void ProcessMessage(ParisObject sender, int messageType, MessageExtraInfo param)
@@ -205,18 +205,18 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 		{
 		default:
 		{
-			// Message 68 means the lasso missed and leads to the miss state. Message 55 below
-			// leads to recovery.
-			if (messageType != 68)
+			// GrabMiss means the lasso missed and leads to the miss state.
+			// CharacterGrabRecovered below leads to recovery.
+			if (messageType != (int)GameNetworkMessageType.GrabMiss)
 			{
 				break;
 			}
-			_fsm.ChangeState(44);
+			_fsm.ChangeState((byte)RoadkillRodneyState.LassoGrabMiss);
 			return;
 		}
-		case 55:
+		case (int)GameNetworkMessageType.CharacterGrabRecovered:
 		{
-			_fsm.ChangeState(45);
+			_fsm.ChangeState((byte)RoadkillRodneyState.LassoAttackRecovery);
 			break;
 		}
 		}
@@ -258,9 +258,9 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 		// Only the side that owns the victim acts, or any side when the victim is not a Player or
 		// is leaving. Clearing the flag stops EXIT from calling InterruptLassoGrab back on the
 		// victim that raised this.
-		if (victim != null && (((GameObject2d)victim).HasAuthority || player == null || player.IsLeavingGame))
+		if (victim != null && (victim.HasAuthority || player == null || player.IsLeavingGame))
 		{
-			if (_fsm.IsInState(43) && !IsKO)
+			if (_fsm.IsInState((byte)RoadkillRodneyState.LassoGrab) && !IsKO)
 			{
 				_wasStateInterrupted = false;
 				StartLassoGrabRecovery();
@@ -270,31 +270,32 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 
 	protected void StartLassoGrabRecovery()
 	{
-		// When the target is owned here in a connected session, recovery goes through message 55
-		// rather than a direct change. Both paths end in state 45.
-		if (Target != null && ((GameObject2d)Target).HasAuthority && NetworkManagerBase.Singleton.IsConnected)
+		// When the target is owned here in a connected session, recovery goes through
+		// CharacterGrabRecovered rather than a direct change. Both paths end in
+		// LassoAttackRecovery.
+		if (Target != null && Target.HasAuthority && NetworkManagerBase.Singleton.IsConnected)
 		{
-			SendMessage(this, 55);
+			SendMessage(this, (int)GameNetworkMessageType.CharacterGrabRecovered);
 		}
 		else
 		{
-			_fsm.ChangeState(45);
+			_fsm.ChangeState((byte)RoadkillRodneyState.LassoAttackRecovery);
 		}
 	}
 
 	/// <summary>
-	/// Entered directly because the network refuses state 43.
+	/// Entered directly because the network refuses LassoGrab.
 	/// </summary>
 	public void ReplicateStartLassoGrab(Character victim)
 	{
 		_grabTarget = victim;
-		_fsm.ChangeState(43);
+		_fsm.ChangeState((byte)RoadkillRodneyState.LassoGrab);
 	}
 
 	protected override void OnAttackEnd()
 	{
 		// Every attack ends in the post-attack idle, not the base follow-up.
-		_fsm.ChangeState(46);
+		_fsm.ChangeState((byte)RoadkillRodneyState.PostAttackIdle);
 	}
 
 	public override void RenderDebug()
@@ -304,7 +305,7 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 		{
 			Renderer.Singleton.DrawRectangle(_currentLassoGrabAttackBox.Value, Color.CornflowerBlue);
 		}
-		if (_fsm.IsInState(43) && Target != null)
+		if (_fsm.IsInState((byte)RoadkillRodneyState.LassoGrab) && Target != null)
 		{
 			Renderer.Singleton.DrawLine(base.Position2D.Offset(0f, LassoGrabHeight / 2f), Target.Position2D.Offset(0f, LassoGrabHeight / 2f), Color.White);
 		}
@@ -312,23 +313,23 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 
 	/// <summary>
 	/// Turn, grab, miss and recovery are refused from the network. They are reached only locally,
-	/// through messages 55 and 68, ReplicateStartLassoGrab, or finished animations.
+	/// through CharacterGrabRecovered and GrabMiss, ReplicateStartLassoGrab, or finished animations.
 	/// </summary>
 	public override bool CanNetworkChangeToState(byte newState)
 	{
-		if (newState == 47)
+		if (newState == (byte)RoadkillRodneyState.Turn)
 		{
 			return false;
 		}
-		if (newState == 43)
+		if (newState == (byte)RoadkillRodneyState.LassoGrab)
 		{
 			return false;
 		}
-		if (newState == 44)
+		if (newState == (byte)RoadkillRodneyState.LassoGrabMiss)
 		{
 			return false;
 		}
-		if (newState == 45)
+		if (newState == (byte)RoadkillRodneyState.LassoAttackRecovery)
 		{
 			return false;
 		}
@@ -337,16 +338,16 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 
 	private bool TestLassoAttackGrab(Player target)
 	{
-		// Requires _currentLassoGrabAttackBox to be set; reading Value on null throws. Cheat 4
-		// disables the grab.
-		if (target != null && (target.IsMutationApplied || target.CanCurrentlyBeGrabbed) && !CheatManager.Singleton.IsActive(4))
+		// Requires _currentLassoGrabAttackBox to be set; reading Value on null throws. The
+		// Invincibility cheat disables the grab.
+		if (target != null && (target.IsMutationApplied || target.CanCurrentlyBeGrabbed) && !CheatManager.Singleton.IsActive((int)Syriren.Cheats.Invincibility))
 		{
-			for (int i = 0; i < ((GameObject2d)target).GetVulnerabilityBoxCount(); i++)
+			for (int i = 0; i < target.GetVulnerabilityBoxCount(); i++)
 			{
-				Rectangle vulnerabilityBox = ((GameObject2d)target).GetVulnerabilityBox(i, true);
-				Range depth = _lassoGrabAttack.Depth.Offset(((GameObject2d)this).Position.Y);
-				Range range = ((GameObject2d)target).Get3DVulnerabilityBoxDepth(i);
-				if (ParisMath.IntersectHitboxes(_currentLassoGrabAttackBox.Value, ((GameObject2d)this).Position.Y, depth, vulnerabilityBox, ((GameObject2d)target).Position.Y, range))
+				Rectangle vulnerabilityBox = target.GetVulnerabilityBox(i, true);
+				Range depth = _lassoGrabAttack.Depth.Offset(Position.Y);
+				Range targetDepth = target.Get3DVulnerabilityBoxDepth(i);
+				if (ParisMath.IntersectHitboxes(_currentLassoGrabAttackBox.Value, Position.Y, depth, vulnerabilityBox, target.Position.Y, targetDepth))
 				{
 					return true;
 				}
@@ -384,7 +385,7 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 			}
 			if (!_selectNewWanderSpot && _wanderSpotUser.IsValid)
 			{
-				_fsm.ChangeState(24);
+				_fsm.ChangeState((byte)EnemySpawnCombatState.Roaming);
 				break;
 			}
 			WanderSpotSide side;
@@ -397,7 +398,7 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 			}
 			else
 			{
-				side = (((GameObject2d)this).HorizontalFlipped ? WanderSpotSide.Left : WanderSpotSide.Right);
+				side = (HorizontalFlipped ? WanderSpotSide.Left : WanderSpotSide.Right);
 			}
 			_wanderSpotUser.Token = _wanderSpotManager.GetToken(side, _wanderSpotUser.Token?.Height);
 			if (!_wanderSpotUser.IsValid)
@@ -408,7 +409,7 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 			{
 				_replicateWanderSpot = base.CanReplicate;
 				_selectNewWanderSpot = false;
-				_fsm.ChangeState(24);
+				_fsm.ChangeState((byte)EnemySpawnCombatState.Roaming);
 			}
 			break;
 		}
@@ -428,37 +429,37 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 		{
 			if (!_wanderSpotUser.IsValid)
 			{
-				_fsm.ChangeState(0);
+				_fsm.ChangeState((byte)EnemyState.Idle);
 				break;
 			}
-			Vector2 vector = _wanderSpotUser.GetWanderDir();
-			WalkInDirection(vector, WalkSpeed * CurrentMovementSpeedFactor, WalkAcceleration * CurrentMovementSpeedFactor);
+			Vector2 wanderDir = _wanderSpotUser.GetWanderDir();
+			WalkInDirection(wanderDir, WalkSpeed * CurrentMovementSpeedFactor, WalkAcceleration * CurrentMovementSpeedFactor);
 			if (base.BodyComponent.HasCollidedWithPlayfieldOnX)
 			{
 				// On a wall hit along X, the walk keeps only the Y sign. If Y is 0, the direction
 				// becomes zero and the walk stops.
-				vector = Vector2.UnitY * (float)Math.Sign(vector.Y);
-				WalkInDirection(vector, WalkSpeed * CurrentMovementSpeedFactor, WalkAcceleration * CurrentMovementSpeedFactor);
+				wanderDir = Vector2.UnitY * Math.Sign(wanderDir.Y);
+				WalkInDirection(wanderDir, WalkSpeed * CurrentMovementSpeedFactor, WalkAcceleration * CurrentMovementSpeedFactor);
 			}
 			Player player = null;
 			if (base.HasAuthority)
 			{
 				// The melee check runs before the lasso check, so a player in melee reach takes
 				// priority.
-				Rectangle rectangle = GetAttackReach(_defaultAttack).OffsetExt(this);
-				foreach (IPlayer value in base.Scene.Players.Values)
+				Rectangle attackReach = GetAttackReach(_defaultAttack).OffsetExt(this);
+				foreach (IPlayer scenePlayer in base.Scene.Players.Values)
 				{
-					Player player2 = (Player)value;
-					if (!player2.IsDead && !player2.IsInStateKO)
+					Player candidate = (Player)scenePlayer;
+					if (!candidate.IsDead && !candidate.IsInStateKO)
 					{
-						for (int k = 0; k < ((GameObject2d)player2).GetVulnerabilityBoxCount(); k++)
+						for (int k = 0; k < candidate.GetVulnerabilityBoxCount(); k++)
 						{
-							Rectangle vulnerabilityBox = ((GameObject2d)player2).GetVulnerabilityBox(k, true);
-							Range depth = _defaultAttack.Depth.Offset(((GameObject2d)this).Position.Y);
-							Range range = ((GameObject2d)player2).Get3DVulnerabilityBoxDepth(k);
-							if (ParisMath.IntersectHitboxes(rectangle, ((GameObject2d)this).Position.Y, depth, vulnerabilityBox, ((GameObject2d)player2).Position.Y, range))
+							Rectangle vulnerabilityBox = candidate.GetVulnerabilityBox(k, true);
+							Range depth = _defaultAttack.Depth.Offset(Position.Y);
+							Range targetDepth = candidate.Get3DVulnerabilityBoxDepth(k);
+							if (ParisMath.IntersectHitboxes(attackReach, Position.Y, depth, vulnerabilityBox, candidate.Position.Y, targetDepth))
 							{
-								player = player2;
+								player = candidate;
 								// This leaves only the box loop, so the last overlapping player in
 								// enumeration order becomes the target.
 								break;
@@ -470,7 +471,7 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 				SetTarget(player, false);
 				if (TryStartAttack(isPriorityRequest: false))
 				{
-					_fsm.ChangeState(40);
+					_fsm.ChangeState((byte)RoadkillRodneyState.AttackLoop);
 					break;
 				}
 			}
@@ -483,12 +484,12 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 			// tall above the origin. With the defaults it runs 120 to 160 along X and -32 to 0
 			// along Y.
 			_currentLassoGrabAttackBox = new Rectangle((int)LassoGrabRange.Min, (int)(0f - LassoGrabHeight), (int)LassoGrabRange.Spread, (int)LassoGrabHeight).OffsetExt(this);
-			foreach (IPlayer value2 in base.Scene.Players.Values)
+			foreach (IPlayer scenePlayer in base.Scene.Players.Values)
 			{
-				Player player3 = (Player)value2;
-				if (TestLassoAttackGrab(player3))
+				Player candidate = (Player)scenePlayer;
+				if (TestLassoAttackGrab(candidate))
 				{
-					player = player3;
+					player = candidate;
 					break;
 				}
 			}
@@ -498,13 +499,13 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 			if (Target != null && !Target.IsMutationApplied && Target.CombatRing.HeldTokenCount == 0 && TryStartAttack(isPriorityRequest: false))
 			{
 				ReplicateTarget();
-				if (((GameObject2d)Target).HasAuthority)
+				if (Target.HasAuthority)
 				{
-					_fsm.ChangeState(41);
+					_fsm.ChangeState((byte)RoadkillRodneyState.LassoAttack);
 				}
-				else if (Target != null && ((GameObject2d)Target).RemoteRole == NetworkRole.Authority)
+				else if (Target != null && Target.RemoteRole == NetworkRole.Authority)
 				{
-					_fsm.ChangeState(42);
+					_fsm.ChangeState((byte)RoadkillRodneyState.LassoAttackRemote);
 				}
 				else
 				{
@@ -517,7 +518,7 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 			// This has no authority check, so every side turns on arrival.
 			if (_wanderSpotUser.IsValid && _wanderSpotUser.HasReachedDestination())
 			{
-				_fsm.ChangeState(47);
+				_fsm.ChangeState((byte)RoadkillRodneyState.Turn);
 			}
 			break;
 		}
@@ -529,7 +530,7 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 		{
 			CurrentEnemyAttack = _defaultAttack;
 			// Example: a 0.5 s loop animation times the default 4 loops gives 2 s.
-			_attackLoopTimer = base.Animator.GetAnimationDuration(base.Animator.GetAnimationByName(CurrentAttack.AnimLoop)) * (float)AttackAnimationLoopCount;
+			_attackLoopTimer = base.Animator.GetAnimationDuration(base.Animator.GetAnimationByName(CurrentAttack.AnimLoop)) * AttackAnimationLoopCount;
 			// Enemy collision is added only when fully on screen. It is removed on exit in every
 			// mode except Survival.
 			if (base.IsFullyOnScreen)
@@ -556,7 +557,7 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 				// Signed X distance to the target when the throw starts. Example: target at 300
 				// and self at 150 gives 150. The miss state draws the lasso to this length, or
 				// picks a random one in range when it stays null.
-				_intendedLassoLength = Target.Position.X - ((GameObject2d)this).Position.X;
+				_intendedLassoLength = Target.Position.X - Position.X;
 				StartAttack(CurrentEnemyAttack);
 			}
 			_currentLassoGrabAttackBox = null;
@@ -572,16 +573,16 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 					if (Target != null && Target.IsMutationApplied)
 					{
 						Target.ApplyAttackDirect(Target.Position, _currentAttackDamageInfo);
-						_fsm.ChangeState(45);
+						_fsm.ChangeState((byte)RoadkillRodneyState.LassoAttackRecovery);
 					}
 					else
 					{
-						_fsm.ChangeState(43);
+						_fsm.ChangeState((byte)RoadkillRodneyState.LassoGrab);
 					}
 				}
 				else
 				{
-					SendMessage(this, 68);
+					SendMessage(this, (int)GameNetworkMessageType.GrabMiss);
 				}
 			}
 			else
@@ -591,7 +592,7 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 			break;
 		case FSM.StateStep.Destructor:
 			// Passes whether the next state is the grab.
-			StopAttack(_fsm.NextState == 43);
+			StopAttack(_fsm.NextState == (byte)RoadkillRodneyState.LassoGrab);
 			break;
 		}
 	}
@@ -605,7 +606,7 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 			_intendedLassoLength = null;
 			if (Target != null)
 			{
-				_intendedLassoLength = Target.Position.X - ((GameObject2d)this).Position.X;
+				_intendedLassoLength = Target.Position.X - Position.X;
 				StartAttack(CurrentEnemyAttack);
 			}
 			_currentLassoGrabAttackBox = null;
@@ -615,14 +616,14 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 			// one.
 			if (!base.HasAuthority && !_intendedLassoLength.HasValue && Target != null)
 			{
-				_intendedLassoLength = Target.Position.X - ((GameObject2d)this).Position.X;
+				_intendedLassoLength = Target.Position.X - Position.X;
 				StartAttack(CurrentEnemyAttack);
 			}
 			if (base.HasAuthority && Target == null)
 			{
-				SendMessage(this, 68);
+				SendMessage(this, (int)GameNetworkMessageType.GrabMiss);
 			}
-			else if (!base.HasAuthority && Target != null && ((GameObject2d)Target).HasAuthority && base.Animator.CurrentAnimationName == CurrentAttack.Anim && base.Animator.Finished)
+			else if (!base.HasAuthority && Target != null && Target.HasAuthority && base.Animator.CurrentAnimationName == CurrentAttack.Anim && base.Animator.Finished)
 			{
 				_currentLassoGrabAttackBox = new Rectangle((int)LassoGrabRange.Min, (int)(0f - LassoGrabHeight), (int)LassoGrabRange.Spread, (int)LassoGrabHeight).OffsetExt(this);
 				if (TestLassoAttackGrab(Target))
@@ -630,16 +631,16 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 					if (Target != null && Target.IsMutationApplied)
 					{
 						Target.ApplyAttackDirect(Target.Position, _currentAttackDamageInfo);
-						_fsm.ChangeState(45);
+						_fsm.ChangeState((byte)RoadkillRodneyState.LassoAttackRecovery);
 					}
 					else
 					{
-						_fsm.ChangeState(43);
+						_fsm.ChangeState((byte)RoadkillRodneyState.LassoGrab);
 					}
 				}
 				else
 				{
-					SendMessage(this, 68);
+					SendMessage(this, (int)GameNetworkMessageType.GrabMiss);
 				}
 			}
 			else
@@ -648,7 +649,7 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 			}
 			break;
 		case FSM.StateStep.Destructor:
-			StopAttack(_fsm.NextState == 43);
+			StopAttack(_fsm.NextState == (byte)RoadkillRodneyState.LassoGrab);
 			break;
 		}
 	}
@@ -664,15 +665,15 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 			{
 				_lasso.SetupHit(Target);
 				// Only the side owning the victim starts the grab on it.
-				if (((GameObject2d)Target).HasAuthority)
+				if (Target.HasAuthority)
 				{
 					Target.StartLassoGrab(this, CurrentAttack, LassoGrabDamageDelay, LassoGrabDamageRepetitions);
 				}
 				// Slides vertically to the victim's Y. Example: victim at Y 200, self at 180 gives
 				// dir +1 and speed +250 until Y reaches 200, where LATE_UPDATE clamps it. With
 				// equal Y, dir is 0 and nothing moves.
-				_snapToPositionY = ((GameObject2d)Target).Position.Y;
-				_snapToPositionDir = Math.Sign(((GameObject2d)Target).Position.Y - ((GameObject2d)this).Position.Y);
+				_snapToPositionY = Target.Position.Y;
+				_snapToPositionDir = Math.Sign(Target.Position.Y - Position.Y);
 				base.BodyComponent.Displacement.Speed = ParisMath.WithY(base.BodyComponent.Displacement.Speed, SnapToPositionSpeed * _snapToPositionDir);
 				base.BodyComponent.Displacement.MaxSpeed = ParisMath.WithY(base.BodyComponent.Displacement.MaxSpeed, base.BodyComponent.Displacement.Speed.Y);
 			}
@@ -686,16 +687,16 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 			}
 			break;
 		case FSM.StateStep.PostTick:
-			if (_snapToPositionDir > 0f && ((GameObject2d)this).Position.Y >= _snapToPositionY)
+			if (_snapToPositionDir > 0f && Position.Y >= _snapToPositionY)
 			{
-				((GameObject2d)this).Position = ParisMath.WithY(((GameObject2d)this).Position, _snapToPositionY);
+				Position = ParisMath.WithY(Position, _snapToPositionY);
 				_snapToPositionDir = 0f;
 				base.BodyComponent.Displacement.Speed = ParisMath.WithY(base.BodyComponent.Displacement.Speed, 0f);
 				base.BodyComponent.Displacement.MaxSpeed = ParisMath.WithY(base.BodyComponent.Displacement.MaxSpeed, 0f);
 			}
-			else if (_snapToPositionDir < 0f && ((GameObject2d)this).Position.Y <= _snapToPositionY)
+			else if (_snapToPositionDir < 0f && Position.Y <= _snapToPositionY)
 			{
-				((GameObject2d)this).Position = ParisMath.WithY(((GameObject2d)this).Position, _snapToPositionY);
+				Position = ParisMath.WithY(Position, _snapToPositionY);
 				_snapToPositionDir = 0f;
 				base.BodyComponent.Displacement.Speed = ParisMath.WithY(base.BodyComponent.Displacement.Speed, 0f);
 				base.BodyComponent.Displacement.MaxSpeed = ParisMath.WithY(base.BodyComponent.Displacement.MaxSpeed, 0f);
@@ -728,7 +729,7 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 			_localTimer -= deltaTime;
 			if (_localTimer <= 0f)
 			{
-				_fsm.ChangeState(45);
+				_fsm.ChangeState((byte)RoadkillRodneyState.LassoAttackRecovery);
 			}
 			break;
 		case FSM.StateStep.Destructor:
@@ -748,7 +749,7 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 		case FSM.StateStep.Tick:
 			if (base.Animator.Finished)
 			{
-				_fsm.ChangeState(46);
+				_fsm.ChangeState((byte)RoadkillRodneyState.PostAttackIdle);
 			}
 			break;
 		}
@@ -769,7 +770,7 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 				_localTimer -= deltaTime;
 				if (_localTimer <= 0f)
 				{
-					_fsm.ChangeState(24);
+					_fsm.ChangeState((byte)EnemySpawnCombatState.Roaming);
 				}
 			}
 			break;
@@ -808,7 +809,7 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 			if (base.Animator.Finished)
 			{
 				_wasStateInterrupted = false;
-				_fsm.ChangeState(0);
+				_fsm.ChangeState((byte)EnemyState.Idle);
 			}
 			break;
 		case FSM.StateStep.Destructor:
@@ -816,7 +817,7 @@ public class RoadkillRodney : EnemySpawnGroupWander, ISpecialGrabInstigator
 			// old facing.
 			if (!_wasStateInterrupted)
 			{
-				((GameObject2d)this).HorizontalFlipped = !((GameObject2d)this).HorizontalFlipped;
+				HorizontalFlipped = !HorizontalFlipped;
 			}
 			break;
 		}

@@ -142,8 +142,8 @@ public class SelfTriggerHazard : Hazard
             _trigger.Scene = base.Scene;
             return;
         }
-        GameObjectData obj = new GameObjectData(_trigger, false);
-        base.Scene.AddGameObject(obj, true);
+        GameObjectData triggerData = new GameObjectData(_trigger, false);
+        base.Scene.AddGameObject(triggerData, true);
     }
 
     public override void RegainFocus()
@@ -172,9 +172,9 @@ public class SelfTriggerHazard : Hazard
 
     public override void OnTriggered(Trigger3D trigger, GameObject2d activator)
     {
-        // The activator is pulled only while the FSM is in state 0; in any other state it stays
-        // where it is.
-        if (TeleporTargetOnTrigger && _fsm.IsInState(0))
+        // The activator is pulled only while the FSM is in WaitingForTrigger; in any other state it
+        // stays where it is.
+        if (TeleporTargetOnTrigger && _fsm.IsInState((byte)HazardState.WaitingForTrigger))
         {
             // Actors go through TeleportTo; any other object just gets its Position set.
             if (activator is Actor2d)

@@ -362,9 +362,9 @@ namespace Paris.Game.Actor
 
         public override Vector3 GetProjectileSpawnPosition(ProjectileAttackStats attack, int anchorIndex = 0)
         {
-            var vector = base.GetProjectileSpawnPosition(attack, anchorIndex);
-            vector += Vector3.UnitY * .01f;
-            return vector;
+            var spawnPosition = base.GetProjectileSpawnPosition(attack, anchorIndex);
+            spawnPosition += Vector3.UnitY * .01f;
+            return spawnPosition;
         }
 
         protected override void StartGrudgeReaction()

@@ -285,7 +285,7 @@ namespace Paris.Game.Actor
 		protected const string CATEGORY_CLASS_BOSS_SHADOW_LINK = "Class - Boss - Shadow Link";
 
 		private const int ARENA_GROUND_TILE_MASK = 128;
-		private const PlayfieldFlag TELEPORT_BLOCKING_FLAGS = (PlayfieldFlag)131;
+		private const PlayfieldFlag TELEPORT_BLOCKING_FLAGS = PlayfieldFlag.PHYSICALS;
 
 		public static readonly string SUPERSHREDDER_CLONE = "Enemy\\Boss\\SuperShredderClone";
 		public static readonly string SUPERSHREDDER_FIRE_LINK_PARTICLE = "FX\\SuperShredderFireLinkParticle";
@@ -750,7 +750,7 @@ namespace Paris.Game.Actor
 						Assert.Throw(_grabTarget != null, "No grab target for ThrowTarget.");
 						// The throw runs only on the peer that owns the victim. The others receive
 						// it as a throw-success message.
-						if(_grabTarget != null && ((GameObject2d)_grabTarget).HasAuthority)
+						if(_grabTarget != null && _grabTarget.HasAuthority)
 						{
 							var dir = HorizontalFlipped ? -Vector2.UnitX : Vector2.UnitX;
 							ThrowTarget(dir);

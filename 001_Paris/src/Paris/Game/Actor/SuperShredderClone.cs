@@ -211,10 +211,10 @@ namespace Paris.Game.Actor
                                 _tempTargetList.Clear();
                                 foreach (IPlayer player in Scene2d.Active.Players.Values)
                                 {
-                                    Player player2 = (Player)player;
-                                    if (player2 != null && player2.Active && !player2.IsKO)
+                                    Player candidate = (Player)player;
+                                    if (candidate != null && candidate.Active && !candidate.IsKO)
                                     {
-                                        _tempTargetList.Add(player2);
+                                        _tempTargetList.Add(candidate);
                                     }
                                 }
 

@@ -295,17 +295,17 @@ public class Throwable : Projectile, ITrigger3DListener, ICameraBlockWaveObject
 
     public override void Throw(GameObject2d owner, ProjectileAttackStats attack, Vector3 acceleration, Vector3 speed, Vector3 maxSpeed, GameObject2d[] objectsToIgnore = null)
     {
-        ProjectileAttackStats attack2 = attack;
+        ProjectileAttackStats thrownAttack = attack;
         // A configured triggered attack always replaces the attack passed in. With none
         // configured, the caller's attack, even null, is used.
         if (_triggeredAttack != null)
         {
-            attack2 = _triggeredAttack;
+            thrownAttack = _triggeredAttack;
         }
 
-        base.Throw(owner, attack2, acceleration, speed, maxSpeed, objectsToIgnore);
-        // Hands control back to the base projectile state 0, leaving any waiting or warning state.
-        _fsm.ChangeState(0);
+        base.Throw(owner, thrownAttack, acceleration, speed, maxSpeed, objectsToIgnore);
+        // Hands control back to the base projectile Idle state, leaving any waiting or warning state.
+        _fsm.ChangeState((byte)ProjectileState.Idle);
     }
 
     public virtual void PickUp(GameObject2d owner)
@@ -336,8 +336,8 @@ public class Throwable : Projectile, ITrigger3DListener, ICameraBlockWaveObject
         {
             // Drawn in screen space during the HUD pass, at the warning position minus the camera,
             // lifted by its captured Z.
-            Vector2 vector = _markerPos.ToVector2() - Scene2d.Active.CurrentCamera.Position2D - new Vector2(0f, _markerPos.Z);
-            _warningMarker.SetPosition(vector + _markerOffset);
+            Vector2 markerScreenPos = _markerPos.ToVector2() - Scene2d.Active.CurrentCamera.Position2D - new Vector2(0f, _markerPos.Z);
+            _warningMarker.SetPosition(markerScreenPos + _markerOffset);
             _warningMarker.Render();
         }
     }
@@ -360,7 +360,7 @@ public class Throwable : Projectile, ITrigger3DListener, ICameraBlockWaveObject
         base.BodyComponent.Displacement.MaxSpeed = Vector3.UnitZ * GameSettings.Singleton.GravityMaxSpeed * GravityFactor;
         base.BodyComponent.Displacement.Acceleration = Vector3.UnitZ * GameSettings.Singleton.GravityAcceleration * GravityFactor;
         base.BodyComponent.CollisionType = CollisionFlag.NONE;
-        base.BodyComponent.CollisionMask = (CollisionFlag)1;
+        base.BodyComponent.CollisionMask = CollisionFlag.PLAYFIELD;
         // Clearing the attack means a dropped throwable carries no damage. The collision manager
         // is told after the flags change so it uses them.
         _currentAttack = null;
@@ -387,16 +387,16 @@ public class Throwable : Projectile, ITrigger3DListener, ICameraBlockWaveObject
         base.ProcessMessage(sender, messageType, param);
         switch (messageType)
         {
-            // Message 32 arms the throwable with the sender as trigger. Message 33 fires it with
-            // the sender as both trigger and activator. A sender that is not a GameObject2d makes
-            // the cast throw.
-            case 32:
+            // CameraTriggerInit arms the throwable with the sender as trigger. CameraTriggerWaveStart
+            // fires it with the sender as both trigger and activator. A sender that is not a
+            // GameObject2d makes the cast throw.
+            case (int)GameMessageType.CameraTriggerInit:
                 OnTriggerSetup((global::CalteRia.GameObject2d)sender);
                 break;
-            case 33:
+            case (int)GameMessageType.CameraTriggerWaveStart:
                 {
-                    global::CalteRia.GameObject2d val = (global::CalteRia.GameObject2d)sender;
-                    OnTriggered(val, val);
+                    global::CalteRia.GameObject2d trigger = (global::CalteRia.GameObject2d)sender;
+                    OnTriggered(trigger, trigger);
                     break;
                 }
         }
@@ -422,10 +422,10 @@ public class Throwable : Projectile, ITrigger3DListener, ICameraBlockWaveObject
                 {
                     // The "flip" variant is used only when flipped and when the animator actually
                     // has it. Otherwise the plain idle animation plays.
-                    string text = IdleAnimation.ID + "flip";
-                    if (base.HorizontalFlipped && base.Animator.HasAnimationByName(text))
+                    string flipAnimName = IdleAnimation.ID + "flip";
+                    if (base.HorizontalFlipped && base.Animator.HasAnimationByName(flipAnimName))
                     {
-                        this.PlayAnimation(text);
+                        this.PlayAnimation(flipAnimName);
                     }
                     else
                     {
@@ -446,10 +446,10 @@ public class Throwable : Projectile, ITrigger3DListener, ICameraBlockWaveObject
                 _bounceTotal = BounceCount.GetRandomInt();
                 if (!IdleAnimation.IsEmpty)
                 {
-                    string text = IdleAnimation.ID + "flip";
-                    if (base.HorizontalFlipped && base.Animator.HasAnimationByName(text))
+                    string flipAnimName = IdleAnimation.ID + "flip";
+                    if (base.HorizontalFlipped && base.Animator.HasAnimationByName(flipAnimName))
                     {
-                        this.PlayAnimation(text);
+                        this.PlayAnimation(flipAnimName);
                     }
                     else
                     {
@@ -460,8 +460,8 @@ public class Throwable : Projectile, ITrigger3DListener, ICameraBlockWaveObject
             case FSM.StateStep.Tick:
                 // Lands only when the Z collision is in the direction of travel. If the body is
                 // pushed against an object and both that object's collision type and this attack
-                // box type have bit 128 set, the landing waits.
-                if (CanHitWallOnZ && base.BodyComponent.HasCollidedWithPlayfieldOnZ && (int)Math.Sign(base.BodyComponent.Displacement.Speed.Z) == (int)Math.Sign(base.BodyComponent.PlayfieldCollision.Z) && (base.BodyComponent.PushedAgainst == null || ((int)base.GetAttackBoxDefaultType() & 128) == 0 || ((int)base.BodyComponent.PushedAgainst.CollisionType & 128) == 0))
+                // box type have the BREAKABLE flag (128) set, the landing waits.
+                if (CanHitWallOnZ && base.BodyComponent.HasCollidedWithPlayfieldOnZ && Math.Sign(base.BodyComponent.Displacement.Speed.Z) == Math.Sign(base.BodyComponent.PlayfieldCollision.Z) && (base.BodyComponent.PushedAgainst == null || ((int)base.GetAttackBoxDefaultType() & (int)CollisionFlag.BREAKABLE) == 0 || ((int)base.BodyComponent.PushedAgainst.CollisionType & (int)CollisionFlag.BREAKABLE) == 0))
                 {
                     if (BreakOnDrop)
                     {
@@ -486,10 +486,10 @@ public class Throwable : Projectile, ITrigger3DListener, ICameraBlockWaveObject
                 base.BodyComponent.Displacement.Speed = Vector3.Zero;
                 if (!IdleAnimation.IsEmpty)
                 {
-                    string text = IdleAnimation.ID + "flip";
-                    if (base.HorizontalFlipped && base.Animator.HasAnimationByName(text))
+                    string flipAnimName = IdleAnimation.ID + "flip";
+                    if (base.HorizontalFlipped && base.Animator.HasAnimationByName(flipAnimName))
                     {
-                        this.PlayAnimation(text);
+                        this.PlayAnimation(flipAnimName);
                     }
                     else
                     {
@@ -532,8 +532,8 @@ public class Throwable : Projectile, ITrigger3DListener, ICameraBlockWaveObject
                     short height = Scene2d.Active.Playfield.GetHeightAtPos(base.Position2D, true).Height;
                     // Time to fall from the current Z to the floor below, starting at rest under
                     // scaled gravity with the same cap as the fall.
-                    float num = Vector3Displacement.CalculateTimeToReachPosition(base.Position.Z, GameSettings.Singleton.GravityAcceleration * GravityFactor, 0f, GameSettings.Singleton.GravityMaxSpeed * GravityFactor, height);
-                    base.Position = base.Position.WithX(base.Position.X + autoScrollController.ScrollDisplacement.MaxSpeed.X * EngineSettings.Singleton.AutoScrollAirHazardSpeedFactor * num);
+                    float fallTime = Vector3Displacement.CalculateTimeToReachPosition(base.Position.Z, GameSettings.Singleton.GravityAcceleration * GravityFactor, 0f, GameSettings.Singleton.GravityMaxSpeed * GravityFactor, height);
+                    base.Position = base.Position.WithX(base.Position.X + autoScrollController.ScrollDisplacement.MaxSpeed.X * EngineSettings.Singleton.AutoScrollAirHazardSpeedFactor * fallTime);
                 }
                 break;
             case FSM.StateStep.Tick:
@@ -599,10 +599,10 @@ public class Throwable : Projectile, ITrigger3DListener, ICameraBlockWaveObject
                 base.BodyComponent.Displacement.ResetSpeed();
                 if (!IdleAnimation.IsEmpty)
                 {
-                    string text = IdleAnimation.ID + "flip";
-                    if (base.HorizontalFlipped && base.Animator.HasAnimationByName(text))
+                    string flipAnimName = IdleAnimation.ID + "flip";
+                    if (base.HorizontalFlipped && base.Animator.HasAnimationByName(flipAnimName))
                     {
-                        this.PlayAnimation(text);
+                        this.PlayAnimation(flipAnimName);
                     }
                     else
                     {

@@ -21,7 +21,7 @@ public class TriceratonEnforcer : Triceraton
     {
         /// <summary>
         /// These ids are cast to byte for the FSM, so they must fit in a byte and must not clash
-        /// with ids the base class uses, such as 0 and 44 below.
+        /// with ids the base class uses, such as EnemyState.Idle and TriceratonState.Shoot below.
         /// </summary>
         SpawnShield = 48,
         WaitToTurn = 49,
@@ -169,12 +169,12 @@ public class TriceratonEnforcer : Triceraton
     {
         // Shield boxes come after the body boxes. With 3 body boxes and 2 shield boxes, indices 3
         // and 4 map to shield boxes 0 and 1.
-        int num = base.GetVulnerabilityBoxCount();
+        int count = base.GetVulnerabilityBoxCount();
         if (_shield.ShieldActive)
         {
-            num += _shield.GetVulnerabilityBoxCount();
+            count += _shield.GetVulnerabilityBoxCount();
         }
-        return num;
+        return count;
     }
 
     public override Rectangle GetVulnerabilityBox(int index, bool global = true)
@@ -250,10 +250,10 @@ public class TriceratonEnforcer : Triceraton
         // base attack.
         if (base.HasAuthority && _shield.ShieldActive && !_shield.IsDead && Target != null && CombatRingSlot != null)
         {
-            float item = Target.Position.Y - Position.Y;
-            if (_shootAttack.Depth.IsWithin(item) && RequestSlotToken())
+            float depthOffset = Target.Position.Y - Position.Y;
+            if (_shootAttack.Depth.IsWithin(depthOffset) && RequestSlotToken())
             {
-                _fsm.ChangeState(44);
+                _fsm.ChangeState((byte)TriceratonState.Shoot);
                 return true;
             }
             return false;
@@ -342,7 +342,7 @@ public class TriceratonEnforcer : Triceraton
             case FSM.StateStep.Tick:
                 if (base.Animator.Finished)
                 {
-                    _fsm.ChangeState(0);
+                    _fsm.ChangeState((byte)EnemyState.Idle);
                 }
                 break;
         }
@@ -364,7 +364,7 @@ public class TriceratonEnforcer : Triceraton
                 {
                     if (Target == null)
                     {
-                        _fsm.ChangeState(0);
+                        _fsm.ChangeState((byte)EnemyState.Idle);
                         break;
                     }
                     bool stopTurning = false;
@@ -375,7 +375,7 @@ public class TriceratonEnforcer : Triceraton
                         stopTurning = true;
                     }
                     // Once the timer runs out it turns if still facing away. An authoritative
-                    // instance returns to state 0 once it faces the target and is not mid-turn.
+                    // instance returns to Idle once it faces the target and is not mid-turn.
                     if (stopTurning && flipToTarget != HorizontalFlipped)
                     {
                         TurnToFacePosition(Target.Position);
@@ -383,7 +383,7 @@ public class TriceratonEnforcer : Triceraton
                     }
                     else if (base.HasAuthority && !IsTurningAround && flipToTarget == HorizontalFlipped)
                     {
-                        _fsm.ChangeState(0);
+                        _fsm.ChangeState((byte)EnemyState.Idle);
                     }
                     break;
                 }

@@ -183,9 +183,9 @@ namespace Paris.Game.Actor
             switch (stateStep)
             {
                 case FSM.StateStep.Constructor:
-                    // AttackInitialDelay applies only when the previous state id is 0x000000ff.
+                    // AttackInitialDelay applies only when there is no previous state (FSM.NO_STATE).
                     // Every other entry, including the return from PostAttack, waits AttackDelay.
-                    _attackTimer = _fsm.PreviousState == 0x000000ff ? AttackInitialDelay : AttackDelay;
+                    _attackTimer = _fsm.PreviousState == FSM.NO_STATE ? AttackInitialDelay : AttackDelay;
                     break;
 
                 case FSM.StateStep.Tick:

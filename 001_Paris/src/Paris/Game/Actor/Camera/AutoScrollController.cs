@@ -294,13 +294,13 @@ public class AutoScrollController : GameObject2d
                     // has centre (160,90). An actor at x=-40 gives -200, and |-200| >= 192. It
                     // despawns only when MaxSpeed.X > 0, that is on the trailing side. An axis
                     // whose MaxSpeed is zero never despawns anything.
-                    Vector2 vector2 = gameObject2d.PositionGameView - gameResolution / 2f;
-                    if (!((Math.Abs(vector2.X) >= gameResolution.X / 2f +
+                    Vector2 offsetFromCenter = gameObject2d.PositionGameView - gameResolution / 2f;
+                    if (!((Math.Abs(offsetFromCenter.X) >= gameResolution.X / 2f +
                            EngineSettings.Singleton.AutoScrollDespawnBorder &&
-                           Math.Sign(vector2.X) == -Math.Sign(maxSpeed.X) && maxSpeed.X != 0.0) ||
-                          (Math.Abs(vector2.Y) >= gameResolution.Y / 2f +
+                           Math.Sign(offsetFromCenter.X) == -Math.Sign(maxSpeed.X) && maxSpeed.X != 0.0) ||
+                          (Math.Abs(offsetFromCenter.Y) >= gameResolution.Y / 2f +
                            EngineSettings.Singleton.AutoScrollDespawnBorder &&
-                           Math.Sign(vector2.Y) == -Math.Sign(maxSpeed.Y) && maxSpeed.Y != 0.0)))
+                           Math.Sign(offsetFromCenter.Y) == -Math.Sign(maxSpeed.Y) && maxSpeed.Y != 0.0)))
                     {
                         continue;
                     }

@@ -96,8 +96,8 @@ public class BeatEmUpCamera : GameCamera2d
         base.AddMessageLinks();
         LinkMessage(MessageEnteringCutscene);
         LinkMessage(MessageExitedCutscene);
-        LinkMessage(57);
-        LinkMessage(58);
+        LinkMessage((int)GameNetworkMessageType.WaveStarted);
+        LinkMessage((int)GameNetworkMessageType.IntroWaveStarted);
     }
     public override void Init()
     {
@@ -917,7 +917,7 @@ public class BeatEmUpCamera : GameCamera2d
             float ratio = 0;
             _previousPosOnPath = _posOnPath;
             _posOnPath = GetClosestPos(_groupTargetPosition, CameraProjectionMode, out ratio, _previousPosOnPath, 0, true);
-            if (CheatManager.Singleton.GetValue(CheatShowInfo) == 7)
+            if (CheatManager.Singleton.GetValue(CheatShowInfo) == (int)Syriren.DebugInfoValues.Camera)
             {// render camera info
                 float ignoreRatio = 0;
                 _posOnPathFlat = GetClosestPos(_groupTargetPosition, CameraProjectionMode.Flat, out ignoreRatio, Vector2.Zero);

@@ -163,22 +163,22 @@ namespace Paris.Game.Actor.ExoticGameplay
                 break;
                 case GameMessageType.UpdateBalloonMiniGame:
                 {
-                    IntNetworkMessageExtraInfo param2 = param as IntNetworkMessageExtraInfo;
+                    IntNetworkMessageExtraInfo updateInfo = param as IntNetworkMessageExtraInfo;
                     // Stage values: 0 starts play, but only from Start. -1 ends with no winner.
                     // Below -1 ends with a winner, stored as PlayerID - 100. For example, player 2
                     // is sent as -98.
-                    if (param2.Value == 0 && _fsm.IsInState((byte)States.Start))
+                    if (updateInfo.Value == 0 && _fsm.IsInState((byte)States.Start))
                     {
                         _fsm.ChangeState((byte)States.Playing);
                     }
-                    else if (param2.Value <= -1)
+                    else if (updateInfo.Value <= -1)
                     {
                        _fsm.ChangeState((byte)States.End);
 
-                        if (param2.Value < -1)
+                        if (updateInfo.Value < -1)
                         {
                             // Undoes the -100 offset. For example, -98 + 100 gives player 2.
-                            int playerID = param2.Value - -100;
+                            int playerID = updateInfo.Value - -100;
                             PlayerInfo player = PlayerManager.Singleton.GetPlayerByID(playerID);
                             if (player != null)
                             {
