@@ -54,7 +54,7 @@ namespace Paris.Game
             // Other machines just play the animation.
             if (NetworkManager.Singleton.IsHost)
             {
-                MessageSystem.Singleton.SendMessage(null, 75, GameInfo.Singleton.CreateLevelCompleteInfo(), true, true);
+                MessageSystem.Singleton.SendMessage(null, (int)GameNetworkMessageType.LevelCompleted, GameInfo.Singleton.CreateLevelCompleteInfo(), true, true);
             }
         }
     }
@@ -276,7 +276,7 @@ namespace Paris.Game
             // Only the host sends the portal message, so portals are generated once per session.
             if (NetworkManager.Singleton.IsHost)
             {
-                MessageSystem.Singleton.SendMessage(null, 129, null, true, true);
+                MessageSystem.Singleton.SendMessage(null, (int)GameNetworkMessageType.SurvivalDimensionControlPortalGenerate, null, true, true);
             }
         }
     }

@@ -336,7 +336,7 @@
          {
              foreach (var pInfo in PlayerManager.Singleton.Players)
              {
-                 if (((GamePlayerInfo)pInfo).SelectedCharacter == 255)
+                 if (((GamePlayerInfo)pInfo).SelectedCharacter == GamePlayerInfo.INVALID_CHARACTER)
                  {
                      return false;
                  }

@@ -58,19 +58,19 @@ namespace Paris.Game
                     return new CharacterKillExtraInfo();
                 case SurvivalWaveStartExtraInfo.TYPE_ID:
                     return new SurvivalWaveStartExtraInfo();
-                // Codes 25 to 30 are literals here, so they must stay equal to the TYPE_ID that
-                // each of these classes reports.
-                case 25:
+                // These classes have no TYPE_ID; their ExtraInfoType returns the same
+                // GameNetworkMessageExtraInfoType value as the case here.
+                case (byte)GameNetworkMessageExtraInfoType.SurvivalPortalOpen:
                     return new SurvivalPortalOpenExtraInfo();
-                case 26:
+                case (byte)GameNetworkMessageExtraInfoType.SurvivalPortalStartVote:
                     return new SurvivalPortalStartVoteExtraInfo();
-                case 27:
+                case (byte)GameNetworkMessageExtraInfoType.SurvivalPortalVote:
                     return new SurvivalPortalVoteExtraInfo();
-                case 28:
+                case (byte)GameNetworkMessageExtraInfoType.SurvivalPortalWinner:
                     return new SurvivalPortalWinnerExtraInfo();
-                case 29:
+                case (byte)GameNetworkMessageExtraInfoType.ScoreIncrease:
                     return new ScoreIncreaseExtraInfo();
-                case 30:
+                case (byte)GameNetworkMessageExtraInfoType.ArcadePastPlayerScoreSync:
                     return new PastPlayerSyncExtraInfo();
                 case PlayerSuckedInSurvivalPortalExtraInfo.TYPE_ID:
                     return new PlayerSuckedInSurvivalPortalExtraInfo();

@@ -12,7 +12,7 @@ namespace Paris.Game
 		public int PastScoreTotal;
 		public int? MostRecentPlayerUniqueID;
 
-		public override byte ExtraInfoType { get { return 30; } }
+		public override byte ExtraInfoType { get { return (byte)GameNetworkMessageExtraInfoType.ArcadePastPlayerScoreSync; } }
 
 		public PastPlayerSyncExtraInfo() { }
 		public PastPlayerSyncExtraInfo(int pastScoreTotal, int? mostRecentPlayerUniqueID)

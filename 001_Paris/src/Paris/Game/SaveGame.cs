@@ -334,9 +334,9 @@ namespace Paris.Game
             Console.WriteLine("LevelsInfoClear");
             LevelsInfo.Clear();
 
-            var num = reader.ReadInt32();
+            var levelCount = reader.ReadInt32();
 
-            for (int j = 0; j < num; ++j)
+            for (int j = 0; j < levelCount; ++j)
             {
                 Console.WriteLine("LevelsCount read {0}", j);
                 var levelInfo = new SaveGameLevelInfo();
@@ -708,10 +708,10 @@ namespace Paris.Game
                 info.CollectiblesPickedUp.Add(id);
             }
             
-            if (StageList.Singleton.CollectibleList.TryGetValue(type, out var info2))
+            if (StageList.Singleton.CollectibleList.TryGetValue(type, out var collection))
             {
-                var num = GetNumberOfPickupType(type);
-                if (num >= info2.Count)
+                var pickedUpCount = GetNumberOfPickupType(type);
+                if (pickedUpCount >= collection.Count)
                 {
                     Guid missionId = GameSettings.Singleton.GetSideMissionID(type);
 

@@ -19,7 +19,7 @@ namespace Paris.Game
 			ShowPopup = showPopup;
 		}
 
-		public override byte ExtraInfoType { get { return 29; } }
+		public override byte ExtraInfoType { get { return (byte)GameNetworkMessageExtraInfoType.ScoreIncrease; } }
 
 		public override void WritePacket(BinaryWriter packetWriter)
 		{

@@ -35,7 +35,7 @@ namespace Paris.Game
 			FromCutscene = fromCutscene;
 		}
 
-		public override byte ExtraInfoType { get { return 25; } }
+		public override byte ExtraInfoType { get { return (byte)GameNetworkMessageExtraInfoType.SurvivalPortalOpen; } }
 
 		public override void WritePacket(BinaryWriter packetWriter)
 		{

@@ -21,7 +21,7 @@ namespace Paris.Game
 			Category = category;
 		}
 
-		public override byte ExtraInfoType { get { return 26; } }
+		public override byte ExtraInfoType { get { return (byte)GameNetworkMessageExtraInfoType.SurvivalPortalStartVote; } }
 
 		public override void WritePacket(BinaryWriter packetWriter)
 		{

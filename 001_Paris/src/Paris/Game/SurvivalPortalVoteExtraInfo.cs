@@ -22,7 +22,7 @@ namespace Paris.Game
 			PlayerID = playerID;
 		}
 
-		public override byte ExtraInfoType { get { return 27; } }
+		public override byte ExtraInfoType { get { return (byte)GameNetworkMessageExtraInfoType.SurvivalPortalVote; } }
 
 		public override void WritePacket(BinaryWriter packetWriter)
 		{

@@ -21,7 +21,7 @@ namespace Paris.Game
 			Category = category;
 		}
 
-		public override byte ExtraInfoType { get { return 28; } }
+		public override byte ExtraInfoType { get { return (byte)GameNetworkMessageExtraInfoType.SurvivalPortalWinner; } }
 
 		public override void WritePacket(BinaryWriter packetWriter)
 		{

@@ -268,7 +268,7 @@ namespace Paris.Game
             bool isPressed = InputManagerBase.Singleton.IsPressedVirtualInput(identifier, inputData.VirtualRectangle);
 
             var textures = _buttons[identifier];
-            Texture2D texture2 = isPressed ? textures.BackgroundPressed : textures.Background;
+            Texture2D background = isPressed ? textures.BackgroundPressed : textures.Background;
             Color colour = new Color(1, 1, 1, 0.75f);
             // Unavailable moves keep their shape but draw at half grey.
             if ((identifier == ParisVirtualButton.SpecialAttack && !_isSpecialAvailable) ||
@@ -279,7 +279,7 @@ namespace Paris.Game
             {
                 colour = Color.Gray * 0.5f;
             }
-            float scale = GetPixelArtTextureScale(inputData, texture2);
+            float scale = GetPixelArtTextureScale(inputData, background);
 
             // Drawn before the button, at the same priority and scale, so it sits on the same
             // rectangle.
@@ -290,7 +290,7 @@ namespace Paris.Game
                 float glowAlpha = (float)Math.Abs(Math.Cos(_glowAnimationTime * (Math.PI / 2.0)));
                 RenderPixelArtTexture(inputData, renderer, _specialAttackGlowTexture, new Color(1f, 0f, 0f, glowAlpha) * fadeInValue, priority, scale);
             }
-            RenderPixelArtTexture(inputData, renderer, texture2, colour * fadeInValue, priority, scale);
+            RenderPixelArtTexture(inputData, renderer, background, colour * fadeInValue, priority, scale);
             
         }
         

@@ -37,7 +37,7 @@ namespace Paris.Game.Data
         }
 
         /// <summary>
-        /// The credits entries are game data (a later issue); until they are entered the roll is
+        /// The credits entries are game data not entered here; until they are, the roll is
         /// empty.
         /// </summary>
         public static readonly CreditInfo[] TEAM = new CreditInfo[0];

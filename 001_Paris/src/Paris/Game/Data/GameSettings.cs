@@ -181,11 +181,10 @@ namespace Paris.Game.Data {
 
             // Initializing SideMission ID <-> Type Dictionnary
             _sideMissionCollectableTypeByID.Clear();
-            // The bound 5 is a plain number, not read from the enum, so the walk covers the types
-            // from Headline up to the one whose value is 4. A new collectible type needs this
-            // bound raised and a case in GetSideMissionID, or it never reaches the lookup.
+            // The walk covers the types from Headline up to Count. A new collectible type needs
+            // a case in GetSideMissionID, or it never reaches the lookup.
             for (SideMissionCollectible.SideMissionCollectibleType type = SideMissionCollectible.SideMissionCollectibleType.Headline;
-                (int)type < 5;
+                type < SideMissionCollectible.SideMissionCollectibleType.Count;
                 type += 1) {
                 // Reads the IDs through GetSideMissionID, so a type that has no case there is
                 // skipped as Guid.Empty.

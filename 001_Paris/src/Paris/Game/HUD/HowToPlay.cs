@@ -579,7 +579,7 @@ public class HowToPlay : GameHUD, IHUDWithRadicalModeHUD
         if (ReturnToMainMenu)
         {
             ReturnToMainMenu = false;
-            GameInfo.Singleton.MainMenuSaveState = 2;
+            GameInfo.Singleton.MainMenuSaveState = (byte)MainMenu.MainMenuStates.MainMenu;
             // The index was already advanced past the sequence on screen, so index - 1 is the one
             // that just ended. A skipped sequence leaves with a 0.3 second fade instead of 1
             // second.

@@ -887,11 +887,11 @@ namespace Paris.Game.HUD
             LinkMessage((int)GameMessageType.ChallengeUpdate);
             LinkMessage((int)GameMessageType.PowerLevelUp);
             LinkMessage((int)GameMessageType.SurvivalShowPerkReward);
-            LinkMessage(44);
-            LinkMessage(45);
-            LinkMessage(107);
-            LinkMessage(26);
-            LinkMessage(16);
+            LinkMessage((int)GameMessageType.PlayerMutationStart);
+            LinkMessage((int)GameMessageType.PlayerMutationEnd);
+            LinkMessage((int)GameNetworkMessageType.PlayerLoseLife);
+            LinkMessage((int)GameMessageType.NotEnoughNinjaPowerPoints);
+            LinkMessage((int)MessageType.PlayerSpawned);
         }
 
         /// <summary>
@@ -1135,11 +1135,11 @@ namespace Paris.Game.HUD
             int tens = count / 10;
             string shards = count > 9 ? $"{tens}9/{max}" : $"9/{max}";
             m_CrystalShardsCount.OverrideString = shards;
-            float s1 = m_CrystalShardsCount.GetSize().X;
+            float placeholderWidth = m_CrystalShardsCount.GetSize().X;
             // A positive offset means the text is narrower than its default width, and the
             // left-side group is pushed right by that amount. The real count text is written after
             // the measurement.
-            float hideOffset = m_CrystalShardsCountDefaultTextSize - s1;
+            float hideOffset = m_CrystalShardsCountDefaultTextSize - placeholderWidth;
             m_CrystalShardsLeftSideGroup.Position = m_CrystalShardsLeftSideGroup.InitialPosition + Vector3.UnitX * hideOffset;
             m_CrystalShardsCount.OverrideString = $"{count}/{max}";
             // max 0 yields an empty gauge instead of dividing by zero.
@@ -1325,7 +1325,7 @@ namespace Paris.Game.HUD
                 int playerCount = 0;
                 foreach (GamePlayerInfo info in PlayerManager.Singleton.Players)
                 {
-                    if (info.SelectedCharacter != 0xFF)
+                    if (info.SelectedCharacter != GamePlayerInfo.INVALID_CHARACTER)
                         ++playerCount;
                 }
 
@@ -1352,7 +1352,7 @@ namespace Paris.Game.HUD
                 foreach (GamePlayerInfo info in PlayerManager.Singleton.Players)
                 {
                     GamePlayerInfo plInfo = (GamePlayerInfo)info;
-                    if (plInfo.SelectedCharacter != 0xFF)
+                    if (plInfo.SelectedCharacter != GamePlayerInfo.INVALID_CHARACTER)
                     {
                         CharacterInfo c = CharacterManager.Singleton.Characters[plInfo.SelectedCharacter];
 
@@ -1620,7 +1620,7 @@ namespace Paris.Game.HUD
 
             // SelectedCharacter 0xFF marks a player with no character, the same value
             // RemoveCoopPlayer writes. Virtual buttons are hidden while the local host has none.
-            if (PlayerManager.Singleton.LocalHostPlayer is GamePlayerInfo gameInfo && gameInfo.SelectedCharacter == 0xFF)
+            if (PlayerManager.Singleton.LocalHostPlayer is GamePlayerInfo gameInfo && gameInfo.SelectedCharacter == GamePlayerInfo.INVALID_CHARACTER)
             {
                 GameContextManager.Singleton.VirtualButtonRender.ShouldRender = false;
             }
@@ -3197,7 +3197,7 @@ namespace Paris.Game.HUD
                                         if (pInfo != null && pInfo.Controller is DebugPlayerController)
                                         {
                                             (pInfo.Controller as DebugPlayerController).Deactivate();
-                                            ((GamePlayerInfo)pInfo).SelectedCharacter = 0xFF;
+                                            ((GamePlayerInfo)pInfo).SelectedCharacter = GamePlayerInfo.INVALID_CHARACTER;
                                             ((GamePlayerInfo)pInfo).SelectedPalette = 1;
                                             PlayerManager.Singleton.RemovePlayer(pInfo.PlayerID);
                                             return;
@@ -3311,7 +3311,7 @@ namespace Paris.Game.HUD
 
                         Player actor = sender as Player;
 
-                        byte charID = 0xFF;
+                        byte charID = GamePlayerInfo.INVALID_CHARACTER;
                         if (actor != null)
                             charID = actor.GamePInfo.SelectedCharacter;
 
@@ -3358,14 +3358,14 @@ namespace Paris.Game.HUD
 
                         if (description != null)
                         {
-                            PowerLevelPopupInfo info2 = new PowerLevelPopupInfo(PowerLevelPopupInfoType.PowerLevel, charID, actor?.GamePInfo.SelectedPalette ?? 0, description, details);
-                            ShowPowerLevelUp(info2);
+                            PowerLevelPopupInfo popupInfo = new PowerLevelPopupInfo(PowerLevelPopupInfoType.PowerLevel, charID, actor?.GamePInfo.SelectedPalette ?? 0, description, details);
+                            ShowPowerLevelUp(popupInfo);
                         }
 
                         if (bonusDescription != null)
                         {
-                            PowerLevelPopupInfo info2 = new PowerLevelPopupInfo(PowerLevelPopupInfoType.PowerLevel, charID, actor?.GamePInfo.SelectedPalette ?? 0, bonusDescription, bonusDetails);
-                            ShowPowerLevelUp(info2);
+                            PowerLevelPopupInfo popupInfo = new PowerLevelPopupInfo(PowerLevelPopupInfoType.PowerLevel, charID, actor?.GamePInfo.SelectedPalette ?? 0, bonusDescription, bonusDetails);
+                            ShowPowerLevelUp(popupInfo);
                         }
                     }
                     break;
@@ -3380,8 +3380,8 @@ namespace Paris.Game.HUD
 
                         if (description != null)
                         {
-                            PowerLevelPopupInfo info2 = new PowerLevelPopupInfo(PowerLevelPopupInfoType.SurvivalPerkReward, 0xFF, 0, description, null, details, info.Number);
-                            ShowSurvivalPerk(info2);
+                            PowerLevelPopupInfo popupInfo = new PowerLevelPopupInfo(PowerLevelPopupInfoType.SurvivalPerkReward, GamePlayerInfo.INVALID_CHARACTER, 0, description, null, details, info.Number);
+                            ShowSurvivalPerk(popupInfo);
                         }
                         break;
                     }

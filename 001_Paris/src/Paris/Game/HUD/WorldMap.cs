@@ -633,7 +633,7 @@ namespace Paris.Game.HUD
                                         {
                                             SaveGameLevelInfo oldInfo = save.GetOrCreateLevelInfo(stageName);
 
-                                            // Hack #2905: to max-out the challenges
+                                            // Debug hack to max out the challenges
                                             oldInfo.CompletionCount++;
                                             oldInfo.BestTime = 666.0f;
 
@@ -781,7 +781,7 @@ namespace Paris.Game.HUD
                     if (local_host != null && local_host is GamePlayerInfo && !_menu.Controller.IsTriggered(_menu.Controller.MenuActionRB))
                     {
                         GamePlayerInfo info = (GamePlayerInfo)local_host;
-                        if (info.SelectedCharacter != 255 && !_vehicle.IsMoving && _vehicle.CurrentWaypoint != null && _vehicle.CurrentWaypoint.CanInteract)
+                        if (info.SelectedCharacter != GamePlayerInfo.INVALID_CHARACTER && !_vehicle.IsMoving && _vehicle.CurrentWaypoint != null && _vehicle.CurrentWaypoint.CanInteract)
                         {
                             someoneOverWaypoint = true;
                         }
@@ -1023,16 +1023,16 @@ namespace Paris.Game.HUD
             {
                 WorldMapLevelWaypoint wp = (WorldMapLevelWaypoint)_vehicle.CurrentWaypoint;
 
-                string s = (!string.IsNullOrEmpty(((WorldMapLevelWaypoint)_vehicle.CurrentWaypoint).StageName) ? ((WorldMapLevelWaypoint)_vehicle.CurrentWaypoint).StageName : "");
-                string s2 = "Stage";
-                int num = s.IndexOf(s2);
+                string stageName = (!string.IsNullOrEmpty(((WorldMapLevelWaypoint)_vehicle.CurrentWaypoint).StageName) ? ((WorldMapLevelWaypoint)_vehicle.CurrentWaypoint).StageName : "");
+                string stagePrefix = "Stage";
+                int prefixIndex = stageName.IndexOf(stagePrefix);
                 _episodeHeader.Visible = false;
 
-                if (num >= 0)
+                if (prefixIndex >= 0)
                 {
                     try
                     {
-                        string episode = s.Substring(num + s2.Length);
+                        string episode = stageName.Substring(prefixIndex + stagePrefix.Length);
                         int episodeNb = Convert.ToInt32(episode);
                         _episodeNumber.Visible = true;
                         _episodeNumber.TitleOverride = string.Format(_episodeNbLoc.GetString(), episode);

@@ -658,7 +658,7 @@ namespace Paris.Game.Menu
                             {
                                 _fsm.ChangeState((byte)(States.GameOver));
                             }
-                            else if ((_playerInfo.SelectedCharacter != 255)
+                            else if ((_playerInfo.SelectedCharacter != GamePlayerInfo.INVALID_CHARACTER)
                                 && (Scene2d.Active != null) && Scene2d.Active.HasPlayer(_playerInfo))
                             {
                                 _fsm.ChangeState((byte)(States.Ready));
@@ -722,7 +722,7 @@ namespace Paris.Game.Menu
             _gameOverArcadeScoreToTransfer = (PlayerInfo != null) ? PlayerInfo.Score : 0;
             PlayerInfo.Score = 0;
             Scene2d.Active.RemovePlayer(PlayerInfo);
-            PlayerInfo.SelectedCharacter = 255;
+            PlayerInfo.SelectedCharacter = GamePlayerInfo.INVALID_CHARACTER;
             PlayerInfo.SelectedPalette   = 1;
             CharacterSelectDirty = true;
             // Lives refill to the difficulty's arcade starting count, not to any earlier total.
@@ -776,7 +776,7 @@ namespace Paris.Game.Menu
                         break;
                     UpdateLifeBar(true, true);
                     break;
-                case 107:
+                case (int)GameNetworkMessageType.PlayerLoseLife:
                     {
 
                         // A sender that is not a Player leaves ID at 255. The effect runs only
@@ -874,7 +874,7 @@ namespace Paris.Game.Menu
             return info != null
                 && (!_howToPlayActive
                     || (_howToPlayActive
-                        && info.SelectedCharacter != 255
+                        && info.SelectedCharacter != GamePlayerInfo.INVALID_CHARACTER
                         && (info.Controller is HowToPlayPlayerController)));
         }
 
@@ -1687,7 +1687,7 @@ namespace Paris.Game.Menu
                             if (_playerInfo != null)
                             {
                                 _playerInfo.Controller.ActiveSet = "Menu";
-                                _playerInfo.SelectedCharacter = 255;
+                                _playerInfo.SelectedCharacter = GamePlayerInfo.INVALID_CHARACTER;
                                 _playerInfo.SelectedPalette = 1;
                             }
                             CharacterSelectDirty = true;
@@ -1702,14 +1702,14 @@ namespace Paris.Game.Menu
                                 // network, skips input. Game mode waits for the actor to spawn,
                                 // the selection menu moves on to palette choice, and the world map
                                 // is ready at once.
-                                if (_playerInfo.SelectedCharacter != 255)
+                                if (_playerInfo.SelectedCharacter != GamePlayerInfo.INVALID_CHARACTER)
                                 {
                                     CurrentSelection = _playerInfo.SelectedCharacter;
 
                                     if (_mode == CharacterSelectMode.Game)
                                     {
                                         if ((_playerInfo != null)
-                                            && _playerInfo.SelectedCharacter != 255
+                                            && _playerInfo.SelectedCharacter != GamePlayerInfo.INVALID_CHARACTER
                                             && Scene2d.Active?.HasPlayer(_playerInfo) == true)
                                         {
                                             _fsm.ChangeState((byte)(States.Ready));
@@ -2077,7 +2077,7 @@ namespace Paris.Game.Menu
                             if (_playerInfo != null)
                             {
                                 _playerInfo.Controller.ActiveSet = "Menu";
-                                _playerInfo.SelectedCharacter = 255;
+                                _playerInfo.SelectedCharacter = GamePlayerInfo.INVALID_CHARACTER;
                                 _playerInfo.SelectedPalette = 1;
                             }
                             _playerInfo = null;
@@ -2090,7 +2090,7 @@ namespace Paris.Game.Menu
                             {
                                 // A remote player mirrors the palette from its player info and
                                 // moves to Ready once the peer has reported a selection.
-                                if (!_playerInfo.IsLocalPlayer && _playerInfo.SelectedCharacter != 255)
+                                if (!_playerInfo.IsLocalPlayer && _playerInfo.SelectedCharacter != GamePlayerInfo.INVALID_CHARACTER)
                                 {
                                     CurrentPalette = _playerInfo.SelectedPalette;
                                     if (IsRemotePaletteSelected)
@@ -2106,7 +2106,7 @@ namespace Paris.Game.Menu
                                 {
                                     PlayerManager.Singleton.RemovePlayer(_playerInfo.PlayerID);
                                 }
-                                else if (_playerInfo.SelectedCharacter == 255)
+                                else if (_playerInfo.SelectedCharacter == GamePlayerInfo.INVALID_CHARACTER)
                                 {
                                     _fsm.ChangeState((byte)(States.SelectCharacter));
                                 }
@@ -2278,7 +2278,7 @@ namespace Paris.Game.Menu
 
                         // The panel moves to Ready once the actor for this player exists in the
                         // scene, and caches that actor for the HUD readouts.
-                        if ((_playerInfo != null) && (_playerInfo.SelectedCharacter != 255) && Scene2d.Active.HasPlayer(_playerInfo))
+                        if ((_playerInfo != null) && (_playerInfo.SelectedCharacter != GamePlayerInfo.INVALID_CHARACTER) && Scene2d.Active.HasPlayer(_playerInfo))
                         {
                             _player = (Actor.Player)Scene2d.Active.GetPlayer(PlayerInfo);
 
@@ -2412,7 +2412,7 @@ namespace Paris.Game.Menu
                             CharacterSelectDirty = true;
                             _fsm.ChangeState((byte)(States.PressToJoin));
                         }
-                        else if ((_playerInfo != null) && _playerInfo.SelectedCharacter == 255)
+                        else if ((_playerInfo != null) && _playerInfo.SelectedCharacter == GamePlayerInfo.INVALID_CHARACTER)
                         {
                             _fsm.ChangeState((byte)(States.SelectCharacter));
                         }

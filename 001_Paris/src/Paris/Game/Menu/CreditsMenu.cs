@@ -178,7 +178,7 @@ namespace Paris.Game.Menu
 
             // The blimp covers 520 units in 421 s, about 1.24 per second. Its position is never
             // clamped.
-            _blimpSpeed = (float)520 / (float)blimpSeconds;
+            _blimpSpeed = (float)520 / blimpSeconds;
 
         }
 

@@ -61,28 +61,28 @@ public class CustomGameConfigMenu
 		for (CustomGameSetting customGameSetting = CustomGameSetting.Freeplay; customGameSetting < CustomGameSetting.Count; customGameSetting++)
 		{
 			// Relies on the row order built by SetupSettings, so it must run after it.
-			CustomGameDipswitchSelectionItem obj = (CustomGameDipswitchSelectionItem)selectionControl.Items[(int)customGameSetting];
-			obj.Value = CustomGameConfig.Singleton.LocalProfile.IsActive(customGameSetting);
+			CustomGameDipswitchSelectionItem item = (CustomGameDipswitchSelectionItem)selectionControl.Items[(int)customGameSetting];
+			item.Value = CustomGameConfig.Singleton.LocalProfile.IsActive(customGameSetting);
 			// Switches snap to the stored value without animating.
-			obj.ApplySwitchAnimation(changed: false);
+			item.ApplySwitchAnimation(changed: false);
 		}
 	}
 
 	private void OptionChanged(SelectionItem selection)
 	{
-		CustomGameDipswitchSelectionItem obj = (CustomGameDipswitchSelectionItem)selection;
-		CustomGameSetting setting = (CustomGameSetting)obj.Tag;
+		CustomGameDipswitchSelectionItem changedItem = (CustomGameDipswitchSelectionItem)selection;
+		CustomGameSetting setting = (CustomGameSetting)changedItem.Tag;
 		// Every rule that clashes with the changed one is cleared, whichever way the changed
 		// switch was toggled.
 		for (CustomGameSetting customGameSetting = CustomGameSetting.Freeplay; customGameSetting < CustomGameSetting.Count; customGameSetting++)
 		{
 			if (CustomGameConfig.IsIncompatibleSetting(setting, customGameSetting))
 			{
-				CustomGameDipswitchSelectionItem obj2 = (CustomGameDipswitchSelectionItem)_selectionControl.Items[(int)customGameSetting];
-				bool value = obj2.Value;
-				obj2.Value = false;
+				CustomGameDipswitchSelectionItem clashingItem = (CustomGameDipswitchSelectionItem)_selectionControl.Items[(int)customGameSetting];
+				bool wasActive = clashingItem.Value;
+				clashingItem.Value = false;
 				// Only rows whose value actually flipped play the switch animation.
-				obj2.ApplySwitchAnimation(obj2.Value != value);
+				clashingItem.ApplySwitchAnimation(clashingItem.Value != wasActive);
 			}
 		}
 		AudioManager.Singleton.PlaySound(MenuSounds.Select, -1);

@@ -142,7 +142,7 @@ public class CustomGameResultsMenu : MenuBase
 		{
 			int characterIndexByInternalName = CharacterManager.Singleton.GetCharacterIndexByInternalName(arcadePlayerScoreItem.CharacterInternalName);
 			// Score entries whose character is not found are skipped. The scoreboard can then have
-			// fewer rows than score items, though their scores still count toward num below.
+			// fewer rows than score items, though their scores still count toward listedScore below.
 			if (characterIndexByInternalName >= 0 && characterIndexByInternalName < CharacterManager.Singleton.Characters.Count)
 			{
 				CharacterInfo characterInfo = CharacterManager.Singleton.Characters[characterIndexByInternalName];
@@ -189,19 +189,19 @@ public class CustomGameResultsMenu : MenuBase
 		_mostActivePlayerCountValue.Position = _mostActivePlayerCountLabel.Position + Vector3.UnitX * (Renderer.Singleton.MeasureString(_mostActivePlayerCountLabel.TextFont.GetFontIndex(), _mostActivePlayerCountLabel.DisplayText).X + 8f);
 		_mostActivePlayerCountValue.Value = GameInfo.Singleton.ArcadeHighestPlayerCount;
 		_mostActivePlayerCountValue.FormatString = "{0}";
-		int num = 0;
-		foreach (PlayerScoreItem arcadePlayerScoreItem2 in GameInfo.Singleton.ArcadePlayerScoreItems)
+		int listedScore = 0;
+		foreach (PlayerScoreItem scoreItem in GameInfo.Singleton.ArcadePlayerScoreItems)
 		{
-			num += arcadePlayerScoreItem2.Score;
+			listedScore += scoreItem.Score;
 		}
-		// num2 is the part of the total not credited to any listed player. For example, a total of
+		// unlistedScore is the part of the total not credited to any listed player. For example, a total of
 		// 5000 with players on 3000 and 1500 gives 500.
-		int num2 = GameInfo.Singleton.ArcadeScore - num;
+		int unlistedScore = GameInfo.Singleton.ArcadeScore - listedScore;
 		// The remainder is appended in blue parentheses only when the peak player count exceeded
 		// one and the remainder is positive.
-		if (GameInfo.Singleton.ArcadeHighestPlayerCount > 1 && num2 > 0)
+		if (GameInfo.Singleton.ArcadeHighestPlayerCount > 1 && unlistedScore > 0)
 		{
-			_mostActivePlayerCountValue.FormatString = "{0}  [color=" + ColorHelper.ToHexColorString(GameColors.Blue) + "](" + string.Format(global::CalteRia.System.Localisation.LocManager.Singleton.GetString("mnuScorePopupFormat"), num2) + ")[color=" + ColorHelper.ToHexColorString(Color.White) + "]";
+			_mostActivePlayerCountValue.FormatString = "{0}  [color=" + ColorHelper.ToHexColorString(GameColors.Blue) + "](" + string.Format(global::CalteRia.System.Localisation.LocManager.Singleton.GetString("mnuScorePopupFormat"), unlistedScore) + ")[color=" + ColorHelper.ToHexColorString(Color.White) + "]";
 		}
 		_menu.Focus = null;
 		// Only Accept is active here; the constructor started with no buttons.

@@ -129,8 +129,8 @@ namespace Paris.Game.Menu
                 // Arrows and accept show only when the host's controller is touch. A null
                 // controller compares unequal, so they stay hidden, and accept is interactable
                 // exactly when it is visible.
-                bool flag3 = _arrowDownTouch.Visible = (_arrowUpTouch.Visible = (_acceptTouch.Visible = ((BaseController)base.Controller)?.GetControllerType() == ParisInputType.Touch));
-                _acceptTouch.Interactable = flag3;
+                bool touchInput = _arrowDownTouch.Visible = (_arrowUpTouch.Visible = (_acceptTouch.Visible = ((BaseController)base.Controller)?.GetControllerType() == ParisInputType.Touch));
+                _acceptTouch.Interactable = touchInput;
             }
             else
             {

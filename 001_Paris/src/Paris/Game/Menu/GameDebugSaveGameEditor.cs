@@ -37,9 +37,9 @@ namespace Paris.Game.Menu
 		{
 			// Rebuilding replaces every row, so the cursor index is kept and restored to stay at
 			// the same position.
-			int selection2 = this._selection.Selection;
+			int savedSelection = this._selection.Selection;
 			this.BuildTree();
-			this._selection.Selection = selection2;
+			this._selection.Selection = savedSelection;
 			this._selection.RefreshPositioning();
 		}
 		protected override void BuildTree()
@@ -148,9 +148,9 @@ namespace Paris.Game.Menu
 			}
 			public override void Select()
 			{
-				SaveGameLevelInfo orCreateLevelInfo = GameDebugSaveGameEditor.Singleton.CurrentSave.GetOrCreateLevelInfo(this._stageName);
+				SaveGameLevelInfo levelInfo = GameDebugSaveGameEditor.Singleton.CurrentSave.GetOrCreateLevelInfo(this._stageName);
 				// A newly added stage starts out completed once.
-				orCreateLevelInfo.CompletionCount = 1;
+				levelInfo.CompletionCount = 1;
 				base.Select();
 			}
 			private string _stageName;
@@ -179,8 +179,8 @@ namespace Paris.Game.Menu
 				this._toReveal = false;
 				if (GameDebugSaveGameEditor.Singleton.CurrentSave.UnlockedSideMissionNPCsToReveal.ContainsKey(this._cameoInfo.Cameo))
 				{
-					List<Guid> list = GameDebugSaveGameEditor.Singleton.CurrentSave.UnlockedSideMissionNPCsToReveal[this._cameoInfo.Cameo];
-					if (list.Contains(this._cameoInfo.ID))
+					List<Guid> idsToReveal = GameDebugSaveGameEditor.Singleton.CurrentSave.UnlockedSideMissionNPCsToReveal[this._cameoInfo.Cameo];
+					if (idsToReveal.Contains(this._cameoInfo.ID))
 					{
 						// Value always holds one of the two texts set above, so this suffix always
 						// gets the separator, e.g. "Picked Up & To Reveal".
@@ -191,8 +191,8 @@ namespace Paris.Game.Menu
 				this._alreadyRevealed = false;
 				if (GameDebugSaveGameEditor.Singleton.CurrentSave.UnlockedSideMissionNPCs.ContainsKey(this._cameoInfo.Cameo))
 				{
-					List<Guid> list2 = GameDebugSaveGameEditor.Singleton.CurrentSave.UnlockedSideMissionNPCs[this._cameoInfo.Cameo];
-					if (list2.Contains(this._cameoInfo.ID))
+					List<Guid> revealedIds = GameDebugSaveGameEditor.Singleton.CurrentSave.UnlockedSideMissionNPCs[this._cameoInfo.Cameo];
+					if (revealedIds.Contains(this._cameoInfo.ID))
 					{
 						base.Value += ((base.Value.Length > 0) ? " & " : "") + "Already revealed";
 						this._alreadyRevealed = true;
@@ -279,16 +279,16 @@ namespace Paris.Game.Menu
 				// never added.
 				foreach (CollectiblePickupInfo collectiblePickupInfo in stageDataByName.SideMissionCollectibles)
 				{
-					bool flag = true;
+					bool typeNotOwned = true;
 					foreach (Guid id in this._info.CollectiblesPickedUp)
 					{
 						if (collectiblePickupInfo.Collectible == StageList.Singleton.GetTypeOfCollectible(id))
 						{
-							flag = false;
+							typeNotOwned = false;
 							break;
 						}
 					}
-					if (flag)
+					if (typeNotOwned)
 					{
 						GameDebugSaveGameEditor.Singleton.CurrentSave.OnSideMissionCollectiblePickUp(this._info.StageName, collectiblePickupInfo.Collectible, collectiblePickupInfo.ID, false);
 						this.UpdateValue();
@@ -323,26 +323,26 @@ namespace Paris.Game.Menu
 					}
 					return;
 				}
-				bool flag = false;
-				SaveGameLevelInfo levelInfo2 = GameDebugSaveGameEditor.Singleton.CurrentSave.GetLevelInfo(GameInfo.Singleton.CurrentStageData.Name);
-				foreach (StageData stageData2 in StageList.Singleton.Items)
+				bool takeNext = false;
+				SaveGameLevelInfo currentLevelInfo = GameDebugSaveGameEditor.Singleton.CurrentSave.GetLevelInfo(GameInfo.Singleton.CurrentStageData.Name);
+				foreach (StageData stage in StageList.Singleton.Items)
 				{
-					SaveGameLevelInfo levelInfo3 = GameDebugSaveGameEditor.Singleton.CurrentSave.GetLevelInfo(stageData2.Name);
-					if (levelInfo3 != null)
+					SaveGameLevelInfo stageLevelInfo = GameDebugSaveGameEditor.Singleton.CurrentSave.GetLevelInfo(stage.Name);
+					if (stageLevelInfo != null)
 					{
-						if (levelInfo2 == null || levelInfo2.StageName == stageData2.Name)
+						if (currentLevelInfo == null || currentLevelInfo.StageName == stage.Name)
 						{
-							flag = true;
+							takeNext = true;
 						}
-						else if (flag)
+						else if (takeNext)
 						{
-							GameInfo.Singleton.CurrentStageData = stageData2;
-							flag = false;
+							GameInfo.Singleton.CurrentStageData = stage;
+							takeNext = false;
 							break;
 						}
 					}
 				}
-				if (flag)
+				if (takeNext)
 				{
 					GameInfo.Singleton.CurrentStageData = null;
 				}
@@ -356,19 +356,19 @@ namespace Paris.Game.Menu
 			}
 			public override void MenuActionY()
 			{
-				GameInfo singleton = GameInfo.Singleton;
-				singleton.HasJustCompletedCurrentLevel = !singleton.HasJustCompletedCurrentLevel;
+				GameInfo gameInfo = GameInfo.Singleton;
+				gameInfo.HasJustCompletedCurrentLevel = !gameInfo.HasJustCompletedCurrentLevel;
 			}
 			public override void Render(Vector2 pos, bool selected, bool centered, float renderPriority)
 			{
 				base.Render(pos, selected, centered, renderPriority);
-				Renderer singleton = Renderer.Singleton;
+				Renderer renderer = Renderer.Singleton;
 				Color color = selected ? new Color(216, 109, 125) : new Color(206, 203, 191);
 				string text = string.Format("CurrentStageData={0}   [action=MenuActionY] JustCompleted={1}   [action=MenuActionX] Set as LastStagePlayed={2}", (GameInfo.Singleton.CurrentStageData != null) ? GameInfo.Singleton.CurrentStageData.Name : "none", GameInfo.Singleton.HasJustCompletedCurrentLevel, GameDebugSaveGameEditor.Singleton.CurrentSave.LastStagePlayed);
-				Vector2 vector = selected ? (pos - Vector2.UnitX * 4f) : pos;
+				Vector2 textPos = selected ? (pos - Vector2.UnitX * 4f) : pos;
 				// A black copy one pixel lower acts as a drop shadow under the coloured text.
-				singleton.DrawTextAligned(DebugSaveGameEditor.Singleton.MainFont, base.Position2D + vector + Vector2.UnitY, text, Color.Black, Color.Transparent, Renderer.Alignment.Left, 1f, renderPriority, false, 0f);
-				singleton.DrawTextAligned(DebugSaveGameEditor.Singleton.MainFont, base.Position2D + vector, text, color, Color.Transparent, Renderer.Alignment.Left, 1f, renderPriority, false, 0f);
+				renderer.DrawTextAligned(DebugSaveGameEditor.Singleton.MainFont, base.Position2D + textPos + Vector2.UnitY, text, Color.Black, Color.Transparent, Renderer.Alignment.Left, 1f, renderPriority, false, 0f);
+				renderer.DrawTextAligned(DebugSaveGameEditor.Singleton.MainFont, base.Position2D + textPos, text, color, Color.Transparent, Renderer.Alignment.Left, 1f, renderPriority, false, 0f);
 			}
 		}
         protected class SaveGameItemSideMissionInfo : DebugSaveGameEditor.SaveGameItem
@@ -472,17 +472,17 @@ namespace Paris.Game.Menu
 			public override void Render(Vector2 pos, bool selected, bool centered, float renderPriority)
 			{
 				base.Render(pos, selected, centered, renderPriority);
-				Renderer singleton = Renderer.Singleton;
+				Renderer renderer = Renderer.Singleton;
 				Color color = selected ? new Color(216, 109, 125) : new Color(206, 203, 191);
 				// Six columns, 20 apart starting at x 240: 240, 260, … 340.
-				Vector2 vector = pos.WithX(240f);
+				Vector2 columnPos = pos.WithX(240f);
 				for (int i = 0; i < 6; i++)
 				{
-					Color color2 = (selected && i == GameDebugSaveGameEditor.SurvivalHeroData._dimensionIndex) ? new Color(255, 255, 0) : color;
+					Color columnColor = (selected && i == GameDebugSaveGameEditor.SurvivalHeroData._dimensionIndex) ? new Color(255, 255, 0) : color;
 					string text = this._hero.SurvivalCrystals[i].ToString();
-					singleton.DrawTextAligned(DebugSaveGameEditor.Singleton.MainFont, base.Position2D + vector + Vector2.UnitY, text, Color.Black, Color.Transparent, Renderer.Alignment.Left, 1f, renderPriority, false, 0f);
-					singleton.DrawTextAligned(DebugSaveGameEditor.Singleton.MainFont, base.Position2D + vector, text, color2, Color.Transparent, Renderer.Alignment.Left, 1f, renderPriority, false, 0f);
-					vector = vector.WithX(vector.X + 20f);
+					renderer.DrawTextAligned(DebugSaveGameEditor.Singleton.MainFont, base.Position2D + columnPos + Vector2.UnitY, text, Color.Black, Color.Transparent, Renderer.Alignment.Left, 1f, renderPriority, false, 0f);
+					renderer.DrawTextAligned(DebugSaveGameEditor.Singleton.MainFont, base.Position2D + columnPos, text, columnColor, Color.Transparent, Renderer.Alignment.Left, 1f, renderPriority, false, 0f);
+					columnPos = columnPos.WithX(columnPos.X + 20f);
 				}
 			}
 			private HeroInfo _hero;

@@ -26,11 +26,11 @@ namespace Paris.Game.Menu
 			{
 				_filterSelectionPlayer = value; 
 
-				if ((int)_filterSelectionPlayer > 3)
+				if (_filterSelectionPlayer > FilterSelectionPlayer._4PPlus)
 				{
 					_filterSelectionPlayer = FilterSelectionPlayer._All;
 				}
-				else if((int)_filterSelectionPlayer < 0)
+				else if(_filterSelectionPlayer < FilterSelectionPlayer._All)
 				{
 					_filterSelectionPlayer = FilterSelectionPlayer._4PPlus;
 				}
@@ -62,10 +62,10 @@ namespace Paris.Game.Menu
 			ButtonDisplay.SetSecondaryLocIDs(MenuButtons.Accept, new LocID[]{ new LocID("mnuFilterAll"), new LocID("mnuFilter1Player"), new LocID("mnuFilter2PlayerPlus"), new LocID("mnuFilter4PlayerPlus") });
 
 
-            MenuObject objectByName = _menu.GetMenuObjectByName("ButtonLeft");
-            MenuObject objectByName3 = _menu.GetMenuObjectByName("ButtonRight");
-            objectByName.Visible = false;
-            objectByName3.Visible = false;
+            MenuObject buttonLeft = _menu.GetMenuObjectByName("ButtonLeft");
+            MenuObject buttonRight = _menu.GetMenuObjectByName("ButtonRight");
+            buttonLeft.Visible = false;
+            buttonRight.Visible = false;
         }
 
 		public override void Reset()

@@ -533,7 +533,7 @@ namespace Paris.Game.Menu
         {
             NetworkManager.Singleton.DelayedDisconnect();
 
-            GameInfo.Singleton.MainMenuSaveState = 5;
+            GameInfo.Singleton.MainMenuSaveState = (byte)MainMenu.MainMenuStates.ArcadeGame;
             if (GameInfo.Singleton.IsCustomGameMode)
             {
                 ContextManager.Singleton.SwitchToContext(GameSettings.Singleton.GameContextCustomGameResults, 1.0f, Color.Black, false, true);

@@ -367,7 +367,7 @@ namespace Paris.Game.Menu
             var playerInfo = player.GamePInfo;
             if (playerInfo != null)
             {
-                playerInfo.SelectedCharacter = 255;
+                playerInfo.SelectedCharacter = GamePlayerInfo.INVALID_CHARACTER;
                 playerInfo.SelectedPalette = 1;
             }
             player.ForceIdle();

@@ -69,14 +69,14 @@ namespace Paris.Game.Menu
     protected virtual int CurrentLBScoreCount {
       get
       {
-        LeaderboardManagerBase singleton = LeaderboardManagerBase.Singleton;
-        Assert.Throw(_currentLeaderboard >= 0 && _currentLeaderboard < singleton.Leaderboards.Count, $"Invalid current leaderboard: index={_currentLeaderboard} count={singleton.Leaderboards.Count}");
+        LeaderboardManagerBase leaderboardManager = LeaderboardManagerBase.Singleton;
+        Assert.Throw(_currentLeaderboard >= 0 && _currentLeaderboard < leaderboardManager.Leaderboards.Count, $"Invalid current leaderboard: index={_currentLeaderboard} count={leaderboardManager.Leaderboards.Count}");
         // The check is repeated after the assert, so an out-of-range board or filter yields 0
         // scores.
-        if (_currentLeaderboard >= 0 && _currentLeaderboard < singleton.Leaderboards.Count)
+        if (_currentLeaderboard >= 0 && _currentLeaderboard < leaderboardManager.Leaderboards.Count)
         {
-          LeaderboardBase currentLB = singleton.Leaderboards[_currentLeaderboard];
-          int filterIndex = (int)singleton.CurrentFilter;
+          LeaderboardBase currentLB = leaderboardManager.Leaderboards[_currentLeaderboard];
+          int filterIndex = (int)leaderboardManager.CurrentFilter;
           Assert.Throw(filterIndex >= 0 && filterIndex < currentLB.HighScores.Count, $"Invalid filter: index={filterIndex} count={currentLB.HighScores}");
           if (filterIndex >= 0 && filterIndex < currentLB.HighScores.Count)
             return currentLB.HighScores[filterIndex].Count;
@@ -89,9 +89,9 @@ namespace Paris.Game.Menu
     protected virtual bool CurrentLBHasNextPage {
       get
       {
-        LeaderboardManagerBase singleton = LeaderboardManagerBase.Singleton;
-        Assert.Throw(_currentLeaderboard >= 0 && _currentLeaderboard < singleton.Leaderboards.Count, $"Invalid current leaderboard: index={_currentLeaderboard} count={singleton.Leaderboards.Count}");
-        return _currentLeaderboard >= 0 && _currentLeaderboard < singleton.Leaderboards.Count && singleton.Leaderboards[_currentLeaderboard].HasNextPage;
+        LeaderboardManagerBase leaderboardManager = LeaderboardManagerBase.Singleton;
+        Assert.Throw(_currentLeaderboard >= 0 && _currentLeaderboard < leaderboardManager.Leaderboards.Count, $"Invalid current leaderboard: index={_currentLeaderboard} count={leaderboardManager.Leaderboards.Count}");
+        return _currentLeaderboard >= 0 && _currentLeaderboard < leaderboardManager.Leaderboards.Count && leaderboardManager.Leaderboards[_currentLeaderboard].HasNextPage;
       }
     }
 
@@ -99,11 +99,11 @@ namespace Paris.Game.Menu
     protected virtual bool CurrentLBHasPreviousPage {
       get 
       {
-        LeaderboardManagerBase singleton = LeaderboardManagerBase.Singleton;
-        Assert.Throw(_currentLeaderboard >= 0 && _currentLeaderboard < singleton.Leaderboards.Count, $"Invalid current leaderboard: index={_currentLeaderboard} count={singleton.Leaderboards.Count}");
+        LeaderboardManagerBase leaderboardManager = LeaderboardManagerBase.Singleton;
+        Assert.Throw(_currentLeaderboard >= 0 && _currentLeaderboard < leaderboardManager.Leaderboards.Count, $"Invalid current leaderboard: index={_currentLeaderboard} count={leaderboardManager.Leaderboards.Count}");
         // The bounds check is repeated after the assert, so an out-of-range index yields false
         // instead of an index exception.
-        return new Func<bool>(() => { return ((_currentLeaderboard >= 0 && _currentLeaderboard < singleton.Leaderboards.Count) ? singleton.Leaderboards[_currentLeaderboard].HasPreviousPage : false); })();
+        return new Func<bool>(() => { return ((_currentLeaderboard >= 0 && _currentLeaderboard < leaderboardManager.Leaderboards.Count) ? leaderboardManager.Leaderboards[_currentLeaderboard].HasPreviousPage : false); })();
       }
     }
 
@@ -235,12 +235,12 @@ namespace Paris.Game.Menu
       {
         AudioManager.Singleton.PlaySound(MenuSounds.Select);
 
-        LeaderboardManagerBase singleton = LeaderboardManagerBase.Singleton;
-        FilterType iNextFilter = singleton.CurrentFilter;
+        LeaderboardManagerBase leaderboardManager = LeaderboardManagerBase.Singleton;
+        FilterType iNextFilter = leaderboardManager.CurrentFilter;
         // The filter is advanced by one, and the _bChangedFilter flag forces TurnPage to Refresh
         // rather than page.
         iNextFilter = (FilterType)((int)iNextFilter + 1);
-        singleton.CurrentFilter = iNextFilter;
+        leaderboardManager.CurrentFilter = iNextFilter;
         _bChangedFilter = true;
         UpdateFilter();
         _fsm.ChangeState((byte)States.TurnPage);
@@ -302,8 +302,8 @@ namespace Paris.Game.Menu
 
     private void MoveDownInRanks()
     {
-      LeaderboardManagerBase singleton = LeaderboardManagerBase.Singleton;
-      int iFilterIndex = (int)singleton.CurrentFilter;
+      LeaderboardManagerBase leaderboardManager = LeaderboardManagerBase.Singleton;
+      int iFilterIndex = (int)leaderboardManager.CurrentFilter;
       // On the last fetched row, moving down asks for the page 10 ranks further on instead of
       // moving the selection. With no next page, nothing moves.
       if (_selectionControl.Selection + 1 >= CurrentLBScoreCount)
@@ -311,7 +311,7 @@ namespace Paris.Game.Menu
         if (CurrentLBHasNextPage)
         {
           //Ask for next page
-          _requestedBaseRank = (singleton.Leaderboards[_currentLeaderboard].FetchedBaseRank + 10);
+          _requestedBaseRank = (leaderboardManager.Leaderboards[_currentLeaderboard].FetchedBaseRank + 10);
           _fsm.ChangeState((byte)States.TurnPage);
         }
       }
@@ -336,13 +336,13 @@ namespace Paris.Game.Menu
 
     private void MoveUpInRanks()
     {
-      LeaderboardManagerBase singleton = LeaderboardManagerBase.Singleton;
+      LeaderboardManagerBase leaderboardManager = LeaderboardManagerBase.Singleton;
       if (_selectionControl.Selection <= 0)
       {
         if (CurrentLBHasPreviousPage)
         {
           //Ask for previous page
-          _requestedBaseRank = (singleton.Leaderboards[_currentLeaderboard].FetchedBaseRank - 10);
+          _requestedBaseRank = (leaderboardManager.Leaderboards[_currentLeaderboard].FetchedBaseRank - 10);
           _fsm.ChangeState((byte)States.TurnPage);
         }
       }
@@ -383,12 +383,12 @@ namespace Paris.Game.Menu
 
     protected void SelectUserSelection()
     {
-      LeaderboardManagerBase singleton = LeaderboardManagerBase.Singleton;
-      LeaderboardBase currentLB = singleton.Leaderboards[_currentLeaderboard];
-      int iFilterIndex = (int)singleton.CurrentFilter;
+      LeaderboardManagerBase leaderboardManager = LeaderboardManagerBase.Singleton;
+      LeaderboardBase currentLB = leaderboardManager.Leaderboards[_currentLeaderboard];
+      int iFilterIndex = (int)leaderboardManager.CurrentFilter;
       // Only the SelfOnly filter jumps to the player's own entry. A negative user position leaves
       // it on row 0.
-      if (singleton.CurrentFilter == FilterType.MyScore)
+      if (leaderboardManager.CurrentFilter == FilterType.MyScore)
       {
         _selectionControl.Selection = 0;
         _selectionIndexOffset = 0;
@@ -492,10 +492,10 @@ namespace Paris.Game.Menu
           _selectionControl.IsMenuFocus = true;
           if (_currentLeaderboard >= 0)
           {
-            LeaderboardManagerBase singleton = LeaderboardManagerBase.Singleton;
-            LeaderboardBase currentLB = singleton.Leaderboards[_currentLeaderboard];
+            LeaderboardManagerBase leaderboardManager = LeaderboardManagerBase.Singleton;
+            LeaderboardBase currentLB = leaderboardManager.Leaderboards[_currentLeaderboard];
             ClearSelection();
-            int iFilterIndex = (int)singleton.CurrentFilter;
+            int iFilterIndex = (int)leaderboardManager.CurrentFilter;
             // Rows are built from the window offset up to 10 further, capped at the score count.
             // For example, 25 scores with offset 20 give rows 20..24.
             int iCount = Math.Min(currentLB.HighScores[iFilterIndex].Count, _selectionIndexOffset + 10);
@@ -534,35 +534,35 @@ namespace Paris.Game.Menu
 
     public virtual void StateTurnPage(FSM.StateStep i_stateStep, float i_fDeltaTime)
     {
-      LeaderboardManagerBase singleton = LeaderboardManagerBase.Singleton;
+      LeaderboardManagerBase leaderboardManager = LeaderboardManagerBase.Singleton;
       switch (i_stateStep)
       {
         case FSM.StateStep.Constructor:
           _turnPageTimer = 0;
           ClearSelection();
-          LeaderboardBase nextLb = singleton.Leaderboards[_nextLeaderboard];
+          LeaderboardBase nextLb = leaderboardManager.Leaderboards[_nextLeaderboard];
           _leaderboardName.OverrideString = nextLb.Name;
-          int iFilterIndex = (int)singleton.CurrentFilter;
+          int iFilterIndex = (int)leaderboardManager.CurrentFilter;
           _bMovedUp = false;
           // A changed filter or board needs a full Refresh. Otherwise this is a page move, and the
           // direction comes from comparing the requested base rank with the one already fetched.
           if (_bChangedFilter || _currentLeaderboard != _nextLeaderboard)
           {
-            singleton.Refresh(_nextLeaderboard);
+            leaderboardManager.Refresh(_nextLeaderboard);
           }
           else
           {
-            if (_requestedBaseRank < singleton.Leaderboards[_nextLeaderboard].FetchedBaseRank)
+            if (_requestedBaseRank < leaderboardManager.Leaderboards[_nextLeaderboard].FetchedBaseRank)
             {
               _bMovedUp = true;
               // The rank of the selected row must be read here, before Selection is reset to 0
               // below, so that ON_LEAVE can find it again on the new page.
-              _iPreviousRankSelection = singleton.Leaderboards[_nextLeaderboard].HighScores[iFilterIndex][_selectionControl.Selection].rank;
-              singleton.Leaderboards[_nextLeaderboard].GetPreviousPage();
+              _iPreviousRankSelection = leaderboardManager.Leaderboards[_nextLeaderboard].HighScores[iFilterIndex][_selectionControl.Selection].rank;
+              leaderboardManager.Leaderboards[_nextLeaderboard].GetPreviousPage();
             }
             else
             {
-              singleton.Leaderboards[_nextLeaderboard].GetNextPage();
+              leaderboardManager.Leaderboards[_nextLeaderboard].GetNextPage();
             }
           }
           _selectionControl.Selection = 0;
@@ -573,7 +573,7 @@ namespace Paris.Game.Menu
         case FSM.StateStep.Tick:
           _turnPageTimer += i_fDeltaTime;
           //check if result exist
-          if ((singleton.Leaderboards[_nextLeaderboard].NeedsRefresh || singleton.Leaderboards[_nextLeaderboard].Refreshing) && _turnPageTimer < TURN_PAGE_TIMEOUT)
+          if ((leaderboardManager.Leaderboards[_nextLeaderboard].NeedsRefresh || leaderboardManager.Leaderboards[_nextLeaderboard].Refreshing) && _turnPageTimer < TURN_PAGE_TIMEOUT)
             return;//wait until results are here
           else
             _fsm.ChangeState((byte)States.Idle);
@@ -585,18 +585,18 @@ namespace Paris.Game.Menu
           // index 9 (rank 20). A negative remembered rank selects the last row.
           if (_bMovedUp)
           {
-            iFilterIndex = (int)singleton.CurrentFilter;
+            iFilterIndex = (int)leaderboardManager.CurrentFilter;
             //search for the current rank
             int i = 0;
             if (_iPreviousRankSelection >= 0)
             {
-              i = singleton.Leaderboards[_nextLeaderboard].HighScores[iFilterIndex].Count - 1;
-              for (; i >= 0 && singleton.Leaderboards[_nextLeaderboard].HighScores[iFilterIndex][i].rank > _iPreviousRankSelection; i--)
+              i = leaderboardManager.Leaderboards[_nextLeaderboard].HighScores[iFilterIndex].Count - 1;
+              for (; i >= 0 && leaderboardManager.Leaderboards[_nextLeaderboard].HighScores[iFilterIndex][i].rank > _iPreviousRankSelection; i--)
               {
               }
             }
             else
-              i = singleton.Leaderboards[_nextLeaderboard].HighScores[iFilterIndex].Count - 1;
+              i = leaderboardManager.Leaderboards[_nextLeaderboard].HighScores[iFilterIndex].Count - 1;
 
             _selectionControl.Selection = i;
             // Keeps the 10-row window ending at the restored selection.

@@ -324,7 +324,7 @@ namespace Paris.Game.Menu
 			{
 				if (lPlayerInfo.IsLocalPlayer)
 				{
-					((GamePlayerInfo)lPlayerInfo).SelectedCharacter = 255;
+					((GamePlayerInfo)lPlayerInfo).SelectedCharacter = GamePlayerInfo.INVALID_CHARACTER;
 					((GamePlayerInfo)lPlayerInfo).SelectedPalette = (byte)1;
 				}
 			}
@@ -718,12 +718,12 @@ namespace Paris.Game.Menu
 			// 255 means there is no saved sub-menu. A leaderboard visit or a language reload
 			// stores a state before switching context. The title screen is then skipped and that
 			// state is reopened. The value is consumed here so it only applies once.
-			if (GameInfo.Singleton.MainMenuSaveState != 255)
+			if (GameInfo.Singleton.MainMenuSaveState != FSM.NO_STATE)
 			{
 				ToggleMenuActions(true);
 				_titleScreen.Visible = false;
 				_fsm.ChangeState(GameInfo.Singleton.MainMenuSaveState);
-				GameInfo.Singleton.MainMenuSaveState = 255;
+				GameInfo.Singleton.MainMenuSaveState = FSM.NO_STATE;
 				AudioManager.Singleton.PlayMusic("MISC_Menu_Loop", "MISC_Menu_Intro", true, true, 1f);
 			}
 			else

@@ -446,9 +446,9 @@ namespace Paris.Game.Menu
 		{
 			base.ProcessMessage(sender, messageType, param);
 
-			// On message type 0 the cached strings are emptied, so UpdateStatus and
+			// On a language change the cached strings are emptied, so UpdateStatus and
 			// UpdateLobbyCode rebuild them with the new localisation.
-			if (messageType == 0)
+			if (messageType == (int)MessageType.LanguageChange)
 			{
 				_onlineString = "";
 				_lastLobbyCode = "";

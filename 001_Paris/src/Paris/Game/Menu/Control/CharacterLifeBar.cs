@@ -188,9 +188,9 @@ public class CharacterLifeBar
             return;
         }
         
-        // Unlocked levels count only when GameMode is 0. Otherwise the current size stays at the
+        // Unlocked levels count only when GameMode is Story. Otherwise the current size stays at the
         // base 16 while the true maximum still sums every upgrade.
-        int powerLevel = (int)GameInfo.Singleton.GameMode == 0 ? info.PowerLevel : 0;
+        int powerLevel = GameInfo.Singleton.GameMode == GameMode.Story ? info.PowerLevel : 0;
         // level is post-incremented, so level - 1 below is the level just fetched. The loop ends
         // at the first level with no entry.
         for (int level = 1;;)

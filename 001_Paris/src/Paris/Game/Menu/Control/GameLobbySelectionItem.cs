@@ -102,13 +102,13 @@ namespace Paris.Game.Menu.Control
             }
             // Pads the row with "Openslot" portraits up to MaxMembers; if the member count already
             // reaches MaxMembers, none are added.
-            for (long num = (long)characters.Count; num < (long)((ulong)this.Lobby.MaxMembers); num += 1L)
+            for (long slot = characters.Count; slot < this.Lobby.MaxMembers; slot++)
             {
-                AnimatedObject2d animatedObject2d2 = new AnimatedObject2d();
-                this._characters.Add(animatedObject2d2);
-                animatedObject2d2.AnimationSetPath = "2d\\Animations\\Menu\\LevelComplete\\LevelComplete";
-                animatedObject2d2.Init();
-                animatedObject2d2.CurrentAnimationName = "Openslot";
+                AnimatedObject2d openSlot = new AnimatedObject2d();
+                this._characters.Add(openSlot);
+                openSlot.AnimationSetPath = "2d\\Animations\\Menu\\LevelComplete\\LevelComplete";
+                openSlot.Init();
+                openSlot.CurrentAnimationName = "Openslot";
             }
             this.TextOffset = new Vector2(0f, -4f);
             this.PlatformIconOffset = new Vector2(-8f, 12f);
@@ -121,18 +121,18 @@ namespace Paris.Game.Menu.Control
             this._onlinePercentText = "";
             // Splits the state at " (" so the bracketed part can be drawn as separate text, e.g.
             // "Name (45%)" becomes "Name" and "(45%)". A " (" at index 0 is left unsplit.
-            int num2 = this._onlinePresence.IndexOf(" (");
-            if (num2 > 0)
+            int bracketIndex = this._onlinePresence.IndexOf(" (");
+            if (bracketIndex > 0)
             {
                 string onlinePresence = this._onlinePresence;
                 int startIndex = 0;
-                int length = num2;
+                int length = bracketIndex;
                 this._onlinePresence = onlinePresence.Substring(startIndex, length);
                 // The percent text starts 2px past the measured width of the trimmed state, in the
                 // same font it is drawn with.
                 this._onlinePercentOffset = Renderer.Singleton.MeasureString(GameLobbySelectionItem.PRESENCE_FONT.GetFontIndex(), this._onlinePresence).X + 2f;
                 // Skips the space and keeps the opening bracket.
-                this._onlinePercentText = onlinePresence.Substring(checked(num2 + 1));
+                this._onlinePercentText = onlinePresence.Substring(bracketIndex + 1);
             }
             this._customGameProfile = GameLobbyHelper.GetCustomGameProfile(this.Lobby);
             // Custom and survival games show no difficulty line. The percent text moves 10px
@@ -167,37 +167,37 @@ namespace Paris.Game.Menu.Control
             // Layout below the base text: state and percent at +14px, difficulty at +28px, and
             // custom-rule icons at +16px in place of the difficulty line.
             Vector2 v = pos + this.TextOffset + base.Position2D;
-            Vector2 pos2 = v + new Vector2(0f, 14f);
-            Renderer.Singleton.DrawText(GameLobbySelectionItem.PRESENCE_FONT.GetFontIndex(), pos2, this._onlinePresence, currentColor, currentOutlineColor, 1f, renderPriority);
+            Vector2 presencePos = v + new Vector2(0f, 14f);
+            Renderer.Singleton.DrawText(GameLobbySelectionItem.PRESENCE_FONT.GetFontIndex(), presencePos, this._onlinePresence, currentColor, currentOutlineColor, 1f, renderPriority);
             if (this._customGameProfile != null)
             {
                 // This one animator draws the chip and every setting icon, so its animation,
                 // position and colour are set before each draw.
                 this._customIconAnimator.CurrentAnimationName = "Customchilpsmall";
-                this._customIconAnimator.SetPosition(pos2 + this._onlinePercentOffset * Vector2.UnitX + new Vector2(-12f, 0f));
+                this._customIconAnimator.SetPosition(presencePos + this._onlinePercentOffset * Vector2.UnitX + new Vector2(-12f, 0f));
                 this._customIconAnimator.Render(renderPriority);
             }
-            Renderer.Singleton.DrawText(GameLobbySelectionItem.PRESENCE_FONT.GetFontIndex(), pos2 + this._onlinePercentOffset * Vector2.UnitX, this._onlinePercentText, currentColor, currentOutlineColor, 1f, renderPriority);
-            string text = this._difficulty.GetString();
+            Renderer.Singleton.DrawText(GameLobbySelectionItem.PRESENCE_FONT.GetFontIndex(), presencePos + this._onlinePercentOffset * Vector2.UnitX, this._onlinePercentText, currentColor, currentOutlineColor, 1f, renderPriority);
+            string difficultyText = this._difficulty.GetString();
             // The difficulty line is drawn only when the loc ID resolves, so an emptied ID leaves
             // it out.
             if (this._difficulty.Index >= 0)
             {
-                Vector2 pos3 = pos2 + new Vector2(0f, 14f);
-                Renderer.Singleton.DrawText(GameLobbySelectionItem.PRESENCE_FONT.GetFontIndex(), pos3, text, currentColor, currentOutlineColor, 1f, renderPriority);
+                Vector2 difficultyPos = presencePos + new Vector2(0f, 14f);
+                Renderer.Singleton.DrawText(GameLobbySelectionItem.PRESENCE_FONT.GetFontIndex(), difficultyPos, difficultyText, currentColor, currentOutlineColor, 1f, renderPriority);
             }
             if (this._customGameProfile != null)
             {
                 // Each setting icon sits at x = (int)setting * 16, e.g. value 3 at 48px. The loop
                 // stops before value 11.
-                for (CustomGameSetting customGameSetting = CustomGameSetting.Freeplay; (int)customGameSetting < 11; customGameSetting++)
+                for (CustomGameSetting customGameSetting = CustomGameSetting.Freeplay; customGameSetting < CustomGameSetting.Count; customGameSetting++)
                 {
-                    Vector2 pos4 = pos2 + new Vector2((float)((int)customGameSetting * 16), 16f);
-                    bool flag = this._customGameProfile.IsActive(customGameSetting);
+                    Vector2 iconPos = presencePos + new Vector2((float)((int)customGameSetting * 16), 16f);
+                    bool settingActive = this._customGameProfile.IsActive(customGameSetting);
                     // Inactive settings are drawn at 65% alpha.
-                    this._customIconAnimator.AnimColor = ColorHelper.WithAlpha(Color.White, flag ? 1f : 0.65f);
-                    this._customIconAnimator.CurrentAnimationName = CustomGameConfig.GetSettingIconAnimation(customGameSetting, flag);
-                    this._customIconAnimator.SetPosition(pos4);
+                    this._customIconAnimator.AnimColor = ColorHelper.WithAlpha(Color.White, settingActive ? 1f : 0.65f);
+                    this._customIconAnimator.CurrentAnimationName = CustomGameConfig.GetSettingIconAnimation(customGameSetting, settingActive);
+                    this._customIconAnimator.SetPosition(iconPos);
                     this._customIconAnimator.Render(renderPriority);
                 }
                 // Restores opaque white so the next frame's chip is not left faded.
@@ -205,14 +205,14 @@ namespace Paris.Game.Menu.Control
             }
             // Portraits end at x = 178, 10px apart. With 4 slots they start at 138 and are drawn
             // at 138, 148, 158 and 168.
-            int num = 10;
-            Vector2 pos5 = pos + this.TextOffset + base.Position2D + new Vector2((float)(178 - num * this._characters.Count), 7f);
+            int portraitSpacing = 10;
+            Vector2 portraitPos = pos + this.TextOffset + base.Position2D + new Vector2((float)(178 - portraitSpacing * this._characters.Count), 7f);
             // Drawn in reverse, so the first member is rightmost and open slots are on the left.
             foreach (AnimatedObject2d animatedObject2d in this._characters.Reverse<AnimatedObject2d>())
             {
-                animatedObject2d.SetPosition(pos5);
+                animatedObject2d.SetPosition(portraitPos);
                 animatedObject2d.Render(renderPriority);
-                pos5.X += (float)num;
+                portraitPos.X += (float)portraitSpacing;
             }
         }
     }

@@ -55,7 +55,7 @@ public class AchievementSelectionItem : SelectionItem
 		_bg.MarginTop = 8;
 		_bg.MarginLeft = 8;
 		_bg.MarginRight = 8;
-		_bg.Size = new Rectangle(0, 0, (int)262, (int)40);
+		_bg.Size = new Rectangle(0, 0, 262, 40);
 
 		_description.OutlineColor = Color.Black;
 		_description.BoxSize = new Vector2(262 - 18, 26);
