@@ -72,7 +72,7 @@ public partial class Player :
                     characterInfo.RadicalModeFlashCycleDuration / 10f, [
                         characterInfo.RadicalModeFlashBaseColor,
                         characterInfo.RadicalModeFlashBaseColor *
-                        (1f + characterInfo.RadicalModeFlashIntensity * PLAYER_SPAWN_ID_FLASH_INTERVAL),
+                        (1f + characterInfo.RadicalModeFlashIntensity * 0.2f),
                         characterInfo.RadicalModeFlashBaseColor *
                         (1f + characterInfo.RadicalModeFlashIntensity * 0.4f),
                         characterInfo.RadicalModeFlashBaseColor *
@@ -83,7 +83,7 @@ public partial class Player :
                         characterInfo.RadicalModeFlashBaseColor * (1f + characterInfo.RadicalModeFlashIntensity * 0.6f),
                         characterInfo.RadicalModeFlashBaseColor * (1f + characterInfo.RadicalModeFlashIntensity * 0.4f),
                         characterInfo.RadicalModeFlashBaseColor *
-                        (1f + characterInfo.RadicalModeFlashIntensity * PLAYER_SPAWN_ID_FLASH_INTERVAL)
+                        (1f + characterInfo.RadicalModeFlashIntensity * 0.2f)
                     ]
                 );
             }
@@ -346,7 +346,7 @@ public partial class Player :
         // offset in Y from the grabber.
         if (_grabInstigator != null && _fsm.IsInState((byte)PlayerStates.MouserModel3GrabReaction))
         {
-            Position = _grabInstigator.Position - Vector3.UnitY * SCORE_POPUP_BLINK_DELAY;
+            Position = _grabInstigator.Position - Vector3.UnitY * 0.1f;
             PlayAnimation("SwingingChargeGrabAntic");
         }
     }
@@ -628,7 +628,7 @@ public partial class Player :
 
     private void StartNinjaPowerGainFX()
     {
-        PInfo.Controller?.SetRumble(RumbleLevel.Light, PLAYER_SPAWN_ID_FLASH_INTERVAL);
+        PInfo.Controller?.SetRumble(RumbleLevel.Light, 0.2f);
         switch (NinjaPowerStackCount)
         {
             case 1:
@@ -643,7 +643,7 @@ public partial class Player :
                 break;
         }
 
-        PInfo.Controller?.SetRumble(RumbleLevel.Light, PLAYER_SPAWN_ID_FLASH_INTERVAL);
+        PInfo.Controller?.SetRumble(RumbleLevel.Light, 0.2f);
         AudioManager.Singleton.PlaySound(NinjaPowerBar1FilledSound);
         // The flash spawns a quarter of the visible height above the feet and 0.01 ahead in Y.
         Vector3 position = ParisMath.WithZ(Position, Position.Z + GetVisibilityZone().Height / 4);

@@ -255,8 +255,8 @@ namespace Paris.Game.Actor
             if (CanBeSuckedInSurvivalPortal && portal != null)
             {
                 // The target is the portal spawn point flattened to Z = 0, raised by
-                // ONE_UP_SCROLL_MAX_HEIGHT.
-                SendMessage(this, (int)global::Paris.Game.GameNetworkMessageType.PlayerSuckedInSurvivalPortal, new PlayerSuckedInSurvivalPortalExtraInfo(portal, ParisMath.WithZ(portal.SpawnPosition, 0f) + (Vector3.UnitY * ONE_UP_SCROLL_MAX_HEIGHT)), true, true);
+                // 16.
+                SendMessage(this, (int)global::Paris.Game.GameNetworkMessageType.PlayerSuckedInSurvivalPortal, new PlayerSuckedInSurvivalPortalExtraInfo(portal, ParisMath.WithZ(portal.SpawnPosition, 0f) + (Vector3.UnitY * 16f)), true, true);
             }
         }
 

@@ -56,7 +56,7 @@ namespace Paris.Game.Actor
             _superJumpDoubleTapTimer = 0f;
             _isSuperJump = true;
 
-            FX vspawn = (FX)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(this.Position.X, this.Position.Y - PLAYER_SPAWN_ID_FLASH_INTERVAL, this.Position.Z), false, false, true);
+            FX vspawn = (FX)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(this.Position.X, this.Position.Y - 0.2f, this.Position.Z), false, false, true);
             vspawn.PlayAnimation("SpeedlinesSuperJump", false);
             vspawn.HorizontalFlipped = this.HorizontalFlipped;
 

@@ -114,7 +114,7 @@ namespace Paris.Game.Actor
                                     throwDirection = direction.X == 0 ? HorizontalValue : direction.X;
 
                                     // Throw
-                                    _grabTarget.StartThrown(this, new Vector3(Position.X, Position.Y - SCORE_POPUP_BLINK_DELAY, Position.Z), throwDirection, _shoulderThrowAttack.KnockdownHorizontalImpulse, _shoulderThrowAttack.KnockdownVerticalImpulse, ImpulseFactors, new Impulse(0f, 0f), damageInfo);
+                                    _grabTarget.StartThrown(this, new Vector3(Position.X, Position.Y - 0.1f, Position.Z), throwDirection, _shoulderThrowAttack.KnockdownHorizontalImpulse, _shoulderThrowAttack.KnockdownVerticalImpulse, ImpulseFactors, new Impulse(0f, 0f), damageInfo);
                                 }
 
                                 // Network messages go out only when connected. The local throw has
@@ -123,16 +123,16 @@ namespace Paris.Game.Actor
                                 {
                                     if (HasSuplex)
                                     {
-                                        SendMessage(this, (int)GameNetworkMessageType.CharacterSuplexed, new CharacterThrownExtraInfo(_grabTarget, new Vector2(throwDirection, 0), new Vector3(Position.X, Position.Y - SCORE_POPUP_BLINK_DELAY, Position.Z), _suplexAttack), true);
+                                        SendMessage(this, (int)GameNetworkMessageType.CharacterSuplexed, new CharacterThrownExtraInfo(_grabTarget, new Vector2(throwDirection, 0), new Vector3(Position.X, Position.Y - 0.1f, Position.Z), _suplexAttack), true);
                                     }
                                     else
                                     {
-                                        SendMessage(this, (int)GameNetworkMessageType.CharacterThrown, new CharacterThrownExtraInfo(_grabTarget, new Vector2(throwDirection, 0), new Vector3(Position.X, Position.Y - SCORE_POPUP_BLINK_DELAY, Position.Z), _shoulderThrowAttack), true);
+                                        SendMessage(this, (int)GameNetworkMessageType.CharacterThrown, new CharacterThrownExtraInfo(_grabTarget, new Vector2(throwDirection, 0), new Vector3(Position.X, Position.Y - 0.1f, Position.Z), _shoulderThrowAttack), true);
                                     }
                                 }
 
                                 // Send throw message
-                                MessageSystem.Singleton.SendMessage(null, (int)GameMessageType.CharacterThrown, new CharacterThrownExtraInfo(_grabTarget, new Vector2(throwDirection, 0), new Vector3(Position.X, Position.Y - SCORE_POPUP_BLINK_DELAY, Position.Z), _shoulderThrowAttack), false);
+                                MessageSystem.Singleton.SendMessage(null, (int)GameMessageType.CharacterThrown, new CharacterThrownExtraInfo(_grabTarget, new Vector2(throwDirection, 0), new Vector3(Position.X, Position.Y - 0.1f, Position.Z), _shoulderThrowAttack), false);
 
                                 // A suplex or slam hands the victim to SyncedReactionTarget, which
                                 // the suplex and slam states clear on exit. Throw and toss do not

@@ -531,7 +531,7 @@ public partial class Player : Character, IPlayer
                     // Is the animation interrupted by a heavy hit?
                     if (VehicleType == VehicleType.None)
                     {
-                        FX environmentalVFX = (FX)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y - SCORE_POPUP_BLINK_DELAY, Position.Z), false, false, true);
+                        FX environmentalVFX = (FX)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y - 0.1f, Position.Z), false, false, true);
                         environmentalVFX.PlayAnimation("DustJumpLanding");
                         environmentalVFX.HorizontalFlipped = HorizontalFlipped;
                     }
@@ -549,7 +549,7 @@ public partial class Player : Character, IPlayer
 
                         if (VehicleType == VehicleType.None)
                         {
-                            FX environmentalVFX = (FX)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y - SCORE_POPUP_BLINK_DELAY, Position.Z), false, false, true);
+                            FX environmentalVFX = (FX)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y - 0.1f, Position.Z), false, false, true);
                             environmentalVFX.PlayAnimation("DustJumpLanding");
                             environmentalVFX.HorizontalFlipped = HorizontalFlipped;
                         }

@@ -377,7 +377,7 @@ public partial class Player : Character, IPlayer, IHealthBlink
         // The animation name is set after Init.
         _reviveAnim.CurrentAnimationName = "Revivebubble";
 
-        UpdateNetworkFrequency = SCORE_POPUP_BLINK_DELAY;
+        UpdateNetworkFrequency = 0.1f;
 
         _combatRing = new CombatRing(this);
 

@@ -997,7 +997,7 @@ namespace Paris.Game.Actor
                             {
                                 case VehicleType.None:
                                 {
-                                    FX fx = (FX)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y - SCORE_POPUP_BLINK_DELAY, Position.Z), false);
+                                    FX fx = (FX)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y - 0.1f, Position.Z), false);
                                     fx.PlayAnimation("Backfliplandingdust");
                                     fx.HorizontalFlipped = HorizontalFlipped;
                                     break;
@@ -1011,7 +1011,7 @@ namespace Paris.Game.Actor
                             {
                                 case VehicleType.None:
                                 {
-                                    FX fx = (FX)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y - SCORE_POPUP_BLINK_DELAY, Position.Z), false);
+                                    FX fx = (FX)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y - 0.1f, Position.Z), false);
                                     fx.PlayAnimation("Dustjumplanding");
                                     fx.HorizontalFlipped = HorizontalFlipped;
                                     break;

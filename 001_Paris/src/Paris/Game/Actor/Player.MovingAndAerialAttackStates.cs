@@ -404,7 +404,7 @@ namespace Paris.Game.Actor
 
                         if (VehicleType == VehicleType.None)
                         {
-                            FX dust = GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y - SCORE_POPUP_BLINK_DELAY, Position.Z), false, false, true) as FX;
+                            FX dust = GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y - 0.1f, Position.Z), false, false, true) as FX;
                             dust.PlayAnimation("Roundoffdust");
                             dust.HorizontalFlipped = HorizontalFlipped;
                         }
@@ -513,7 +513,7 @@ namespace Paris.Game.Actor
 
                     if (_tubularSpinThrownPartner != null)
                     {
-                        Position = _tubularSpinThrownPartner.Position.WithY(_tubularSpinThrownPartner.Position.Y + SCORE_POPUP_BLINK_DELAY);
+                        Position = _tubularSpinThrownPartner.Position.WithY(_tubularSpinThrownPartner.Position.Y + 0.1f);
                         HorizontalFlipped = _tubularSpinThrownPartner.HorizontalFlipped;
 
                         // A shared save is not counted a second time through the thrown partner.
@@ -551,11 +551,11 @@ namespace Paris.Game.Actor
                         // partner while that animation plays.
                         if (currentFrameID == 1 || currentFrameID == 2)
                         {
-                            Position = _tubularSpinThrownPartner.Position.WithY(_tubularSpinThrownPartner.Position.Y - SCORE_POPUP_BLINK_DELAY);
+                            Position = _tubularSpinThrownPartner.Position.WithY(_tubularSpinThrownPartner.Position.Y - 0.1f);
                         }
                         else
                         {
-                            Position = _tubularSpinThrownPartner.Position.WithY(_tubularSpinThrownPartner.Position.Y + SCORE_POPUP_BLINK_DELAY);
+                            Position = _tubularSpinThrownPartner.Position.WithY(_tubularSpinThrownPartner.Position.Y + 0.1f);
                         }
                     }
 
@@ -594,7 +594,7 @@ namespace Paris.Game.Actor
                         OnAttackRecoveryStart();
                         PlayAnimation("FlyingguillotineRecovery");
 
-                        FX dust = GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y - SCORE_POPUP_BLINK_DELAY, Position.Z), false, false, true) as FX;
+                        FX dust = GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y - 0.1f, Position.Z), false, false, true) as FX;
                         dust.PlayAnimation("DustJumpLanding");
                         dust.HorizontalFlipped = HorizontalFlipped;
                     }
@@ -718,7 +718,7 @@ namespace Paris.Game.Actor
                         _localTimer -= deltaTime;
                         if (_localTimer <= 0 && VehicleType == VehicleType.None)
                         {
-                            FX dust = GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y + SCORE_POPUP_BLINK_DELAY, Position.Z), false, false, true) as FX;
+                            FX dust = GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y + 0.1f, Position.Z), false, false, true) as FX;
                             dust.PlayAnimation("Slideattackdust");
                             dust.HorizontalFlipped = HorizontalFlipped;
                         }

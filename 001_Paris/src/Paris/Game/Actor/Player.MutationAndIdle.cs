@@ -67,7 +67,7 @@ namespace Paris.Game.Actor
                     }
                 }
 
-                ClimbOutRepositionDelay = SCORE_POPUP_BLINK_DELAY;
+                ClimbOutRepositionDelay = 0.1f;
             }
         }
 
@@ -386,7 +386,7 @@ namespace Paris.Game.Actor
 
             // This shares the cooldown with StartMutationQuickMorphVFX, so an animated
             // deactivation right after activation plays no morph VFX.
-            _mutationQuickMorphCooldown = SCORE_POPUP_BLINK_DELAY;
+            _mutationQuickMorphCooldown = 0.1f;
 
             _mutation.Activate();
             if (HasAuthority)
@@ -415,7 +415,7 @@ namespace Paris.Game.Actor
             FX tmnt = (FX)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.PlayerMutationMorphFXPath, Position - Vector3.UnitY * 0.03f, false, false);
             tmnt.Animator.CurrentAnimationName = "End";
             StartTintedFlashEffect(GameSettings.Singleton.PlayerMutationMorphStopAnimation, TintedFlashFX.LoopType.PlayOnce);
-            _mutationQuickMorphCooldown = SCORE_POPUP_BLINK_DELAY;
+            _mutationQuickMorphCooldown = 0.1f;
         }
 
         private void DeactivateMutation(bool animateMorph)

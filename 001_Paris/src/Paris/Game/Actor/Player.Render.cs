@@ -55,8 +55,8 @@ public partial class Player : Character, IPlayer, IHealthBlink
                         // The overlay name uses the 1-based player number, so PlayerID 0 selects
                         // "Bubbleoverlayp1".
                         int bubbleColorID2 = _playerSpawnIDAnim.GetAnimationByName("Bubbleoverlayp" + (PInfo.PlayerID + 1));
-                        // On for the first half of each cycle: with an interval of 0.1, a timer of
-                        // 0.25 gives 0.25 % 0.2 = 0.05, which is under 0.1, so the flash colours
+                        // On for the first half of each cycle: with the interval of 0.2, a timer of
+                        // 0.5 gives 0.5 % 0.4 = 0.1, which is under 0.2, so the flash colours
                         // are used.
                         bool flashWordColor = (_playerSpawnIDShowTimer % (PLAYER_SPAWN_ID_FLASH_INTERVAL * 2)) < PLAYER_SPAWN_ID_FLASH_INTERVAL;
 
@@ -168,7 +168,7 @@ public partial class Player : Character, IPlayer, IHealthBlink
                 // in the last second.
                 if (status.TimeRemaining < 1.0f)
                 {
-                    flashColor = (status.TimeRemaining % SCORE_POPUP_BLINK_DELAY) < 0.05f;
+                    flashColor = (status.TimeRemaining % 0.1f) < 0.05f;
                 }
                 else if (status.TimeRemaining < 2.0f)
                 {

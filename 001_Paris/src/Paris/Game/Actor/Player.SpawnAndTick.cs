@@ -741,7 +741,7 @@ namespace Paris.Game.Actor
                 _isDoubleJump = false; 
             }
 
-            if (IsOnGround && OnGround && Math.Abs(BodyComponent.PreviousDisplacement.Z) < ONE_UP_SCROLL_MAX_HEIGHT &&
+            if (IsOnGround && OnGround && Math.Abs(BodyComponent.PreviousDisplacement.Z) < 16f &&
                 IsVisibleOnScreen && _spawnDroppingIn)
             {
                 _spawnDroppingIn = false;

@@ -713,11 +713,11 @@ namespace Paris.Game.Actor
             StopSuperDiveKickImpact();
             _superDiveKickImpactActive = true;
 
-            var impact1 = (FX)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y - SCORE_POPUP_BLINK_DELAY, Position.Z));
+            var impact1 = (FX)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y - 0.1f, Position.Z));
             impact1.PlayAnimation("SpecialdivekickGroundimpact");
             impact1.HorizontalFlipped = HorizontalFlipped;
 
-            _superDiveKickSpeedlines = (FX)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.SuperDiveKickFX, new Vector3(Position.X, Position.Y - PLAYER_SPAWN_ID_FLASH_INTERVAL, Position.Z));
+            _superDiveKickSpeedlines = (FX)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.SuperDiveKickFX, new Vector3(Position.X, Position.Y - 0.2f, Position.Z));
             _superDiveKickSpeedlines.PlayAnimation("Speedlines");
             _superDiveKickSpeedlines.HorizontalFlipped = HorizontalFlipped;
 
@@ -850,7 +850,7 @@ namespace Paris.Game.Actor
             if (VehicleType != VehicleType.None)
                 return;
 
-            var runDust = (FX)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y + SCORE_POPUP_BLINK_DELAY, Position.Z));
+            var runDust = (FX)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y + 0.1f, Position.Z));
             runDust.PlayAnimation("Sprintdustfx");
             runDust.HorizontalFlipped = HorizontalFlipped;
         }

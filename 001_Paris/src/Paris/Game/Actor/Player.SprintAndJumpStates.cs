@@ -204,7 +204,7 @@ namespace Paris.Game.Actor
 										{
 											var fx = (FX)GameObjectPoolManager.Singleton.SpawnObject(
 												GameSettings.Singleton.EnvironmentalVFXPath,
-												new Vector3(Position.X, Position.Y + SCORE_POPUP_BLINK_DELAY, Position.Z), false, false, true
+												new Vector3(Position.X, Position.Y + 0.1f, Position.Z), false, false, true
 											);
 											fx.PlayAnimation("DustSliding");
 											fx.HorizontalFlipped = ((BodyComponent.Displacement.Speed.X) < 0);
@@ -302,7 +302,7 @@ namespace Paris.Game.Actor
 						{
 							var fx = (FX)GameObjectPoolManager.Singleton.SpawnObject(
 								GameSettings.Singleton.EnvironmentalVFXPath,
-								new Vector3(Position.X, Position.Y - SCORE_POPUP_BLINK_DELAY, Position.Z), false, false, true
+								new Vector3(Position.X, Position.Y - 0.1f, Position.Z), false, false, true
 							);
 							fx.PlayAnimation("DustJump");
 							fx.HorizontalFlipped = HorizontalFlipped;
@@ -312,7 +312,7 @@ namespace Paris.Game.Actor
 						{
 							var fxSpeedLines = (FX)GameObjectPoolManager.Singleton.SpawnObject(
 								GameSettings.Singleton.EnvironmentalVFXPath,
-								new Vector3(Position.X, Position.Y - PLAYER_SPAWN_ID_FLASH_INTERVAL, Position.Z), false, false, true
+								new Vector3(Position.X, Position.Y - 0.2f, Position.Z), false, false, true
 							);
 							fxSpeedLines.PlayAnimation("SpeedlinesSuperJump");
 							fxSpeedLines.HorizontalFlipped = HorizontalFlipped;
@@ -728,7 +728,7 @@ namespace Paris.Game.Actor
 						{
 							var fx = (FX)GameObjectPoolManager.Singleton.SpawnObject(
 								GameSettings.Singleton.EnvironmentalVFXPath,
-								new Vector3(Position.X, Position.Y - SCORE_POPUP_BLINK_DELAY, Position.Z), false, false, true
+								new Vector3(Position.X, Position.Y - 0.1f, Position.Z), false, false, true
 							);
 							fx.PlayAnimation("Dustjumplanding");
 							fx.HorizontalFlipped = HorizontalFlipped;

@@ -84,7 +84,7 @@ namespace Paris.Game.Actor
 
                         if (VehicleType == VehicleType.None)
                         {
-                            var e = (CalteRia.Effects.FX)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y - SCORE_POPUP_BLINK_DELAY, Position.Z), false, false, true);
+                            var e = (CalteRia.Effects.FX)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y - 0.1f, Position.Z), false, false, true);
                             e.PlayAnimation("DustJumpLanding");
                             e.HorizontalFlipped = HorizontalFlipped;                     
                         }
@@ -153,7 +153,7 @@ namespace Paris.Game.Actor
 
                     if (VehicleType == VehicleType.None)
                     {
-                        var e = (CalteRia.Effects.FX)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y - SCORE_POPUP_BLINK_DELAY, Position.Z), false, false, true);
+                        var e = (CalteRia.Effects.FX)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y - 0.1f, Position.Z), false, false, true);
                         e.PlayAnimation("Roundoffdust");
                         e.HorizontalFlipped = HorizontalFlipped;
                     }
@@ -276,7 +276,7 @@ namespace Paris.Game.Actor
                     {
                         if (VehicleType == VehicleType.None)
                         {
-                            var e = (CalteRia.Effects.FX)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y + SCORE_POPUP_BLINK_DELAY, Position.Z), false, false, true);
+                            var e = (CalteRia.Effects.FX)GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y + 0.1f, Position.Z), false, false, true);
                             e.PlayAnimation("Slideattackdust");
                             e.HorizontalFlipped = HorizontalFlipped;
                         }
@@ -606,7 +606,7 @@ namespace Paris.Game.Actor
 
                                 _playerSpawnIDShowTimer = 0f;
                                 AudioManager.Singleton.PlaySound(CharacterCommonInfo.SpawnSound);
-                                PInfo.Controller?.SetRumble(RumbleLevel.Light, PLAYER_SPAWN_ID_FLASH_INTERVAL);
+                                PInfo.Controller?.SetRumble(RumbleLevel.Light, 0.2f);
 
                                 _fsm.ChangeState((byte)PlayerStates.Fall);
                             }

@@ -653,7 +653,7 @@ namespace Paris.Game.Actor
                     // Compares the previous and new timer so the flash starts only on the frame
                     // the timer crosses the delay. If the suck-in duration is already at or below
                     // the delay, it never fires.
-                    if (prevTimer > SCORE_POPUP_BLINK_DELAY && _localTimer <= SCORE_POPUP_BLINK_DELAY)
+                    if (prevTimer > 0.1f && _localTimer <= 0.1f)
                     {
                         StartTintedFlashEffect(TintedFlashAnimation.SUCKINSURVIVALPORTAL, TintedFlashFX.LoopType.PlayOnce);
                     }
