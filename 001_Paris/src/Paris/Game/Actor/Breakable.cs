@@ -769,9 +769,9 @@ public class Breakable : NonPlayerCharacter, ICameraBlockWaveObject, IHeldItem
     {
         switch (attackResult.Result)
         {
-            case 0:
-            case 2:
-            case 3:
+            case (int)AttackResultType.Hit:
+            case (int)global::Paris.Game.Combat.AttackResultTypeEx.Knockdown:
+            case (int)global::Paris.Game.Combat.AttackResultTypeEx.Juggle:
                 {
                     if (this.IsDead)
                     {
@@ -784,7 +784,7 @@ public class Breakable : NonPlayerCharacter, ICameraBlockWaveObject, IHeldItem
                             {
                                 if (enemy.IsThrownByOpponent)
                                 {
-                                    SendMessageAll(41, null);
+                                    SendMessageAll((int)GameMessageType.TossBreak, null);
                                 }
                             }
 
@@ -883,7 +883,7 @@ public class Breakable : NonPlayerCharacter, ICameraBlockWaveObject, IHeldItem
                 GameObject2d deathTrigger = DeathTriggerHandle.Object;
                 if (deathTrigger != null)
                 {
-                    SendMessage(deathTrigger, 10, null, true);
+                    SendMessage(deathTrigger, (int)MessageType.Trigger, null, true);
                 }
 
                 if (!string.IsNullOrEmpty(this.PickupPath))
@@ -1316,9 +1316,11 @@ public class Breakable : NonPlayerCharacter, ICameraBlockWaveObject, IHeldItem
 
                 if (DespawnEvent == BreakableDeathState.Death)
                 {
+                    AnimationID deathFlipAnim = new AnimationID { ID = DeathAnimation.ID + "flip", Source = Animator };
                     // Blinking starts once the death animation has finished, or immediately when
                     // BlinkDuringDeath is set. The timer only advances while blinking.
-                    if ((Animator.Finished && Animator.CurrentAnimationID == DeathAnimation.GetAnimID()) || BlinkDuringDeath)
+                    if ((Animator.Finished && (Animator.CurrentAnimationID == DeathAnimation.GetAnimID() ||
+                        (HorizontalFlipped && Animator.HasAnimationByName(deathFlipAnim.ID) && Animator.CurrentAnimationID == deathFlipAnim.GetAnimID()))) || BlinkDuringDeath)
                     {
                         // Visible for the first interval of every two. With an interval of 0.1 it
                         // is shown from 0 to 0.1, hidden from 0.1 to 0.2, and so on.

@@ -589,7 +589,7 @@ namespace Paris.Game.HUD
             }
 
             //Start by revealing paths.
-            if (_totalPathsToReveal > 0 && !_statesStack.Contains(States.RevealPaths))
+            if ((_totalPathsToReveal > 0 || _waypointsToReveal.Count > 0) && !_statesStack.Contains(States.RevealPaths))
             {
                 // Queued after the side-mission reveal states, so paths play last and then hand
                 // over to RevealWaypoint.
@@ -633,7 +633,7 @@ namespace Paris.Game.HUD
                                         {
                                             SaveGameLevelInfo oldInfo = save.GetOrCreateLevelInfo(stageName);
 
-                                            // Hack #2905: to max-out the challenges
+                                            // Debug hack to max out the challenges
                                             oldInfo.CompletionCount++;
                                             oldInfo.BestTime = 666.0f;
 
@@ -781,7 +781,7 @@ namespace Paris.Game.HUD
                     if (local_host != null && local_host is GamePlayerInfo && !_menu.Controller.IsTriggered(_menu.Controller.MenuActionRB))
                     {
                         GamePlayerInfo info = (GamePlayerInfo)local_host;
-                        if (info.SelectedCharacter != 255 && !_vehicle.IsMoving && _vehicle.CurrentWaypoint != null && _vehicle.CurrentWaypoint.CanInteract)
+                        if (info.SelectedCharacter != GamePlayerInfo.INVALID_CHARACTER && !_vehicle.IsMoving && _vehicle.CurrentWaypoint != null && _vehicle.CurrentWaypoint.CanInteract)
                         {
                             someoneOverWaypoint = true;
                         }
@@ -1023,16 +1023,16 @@ namespace Paris.Game.HUD
             {
                 WorldMapLevelWaypoint wp = (WorldMapLevelWaypoint)_vehicle.CurrentWaypoint;
 
-                string s = (!string.IsNullOrEmpty(((WorldMapLevelWaypoint)_vehicle.CurrentWaypoint).StageName) ? ((WorldMapLevelWaypoint)_vehicle.CurrentWaypoint).StageName : "");
-                string s2 = "Stage";
-                int num = s.IndexOf(s2);
+                string stageName = (!string.IsNullOrEmpty(((WorldMapLevelWaypoint)_vehicle.CurrentWaypoint).StageName) ? ((WorldMapLevelWaypoint)_vehicle.CurrentWaypoint).StageName : "");
+                string stagePrefix = "Stage";
+                int prefixIndex = stageName.IndexOf(stagePrefix);
                 _episodeHeader.Visible = false;
 
-                if (num >= 0)
+                if (prefixIndex >= 0)
                 {
                     try
                     {
-                        string episode = s.Substring(num + s2.Length);
+                        string episode = stageName.Substring(prefixIndex + stagePrefix.Length);
                         int episodeNb = Convert.ToInt32(episode);
                         _episodeNumber.Visible = true;
                         _episodeNumber.TitleOverride = string.Format(_episodeNbLoc.GetString(), episode);
@@ -1654,13 +1654,12 @@ namespace Paris.Game.HUD
         }
 
         /// <summary>
-        /// After the base data this writes a flag, the host's save when the flag is set, the
-        /// pending sector destination, the current state byte and the character panels.
+        /// This writes a flag, the host's save when the flag is set, the pending sector
+        /// destination, the current state byte, the character panels and then the base data.
         /// ReadNetworkGameSync reads these in that order.
         /// </summary>
         public override void WriteNetworkGameSync(BinaryWriter writer)
     {
-      base.WriteNetworkGameSync(writer);
       SaveGame save = PlayerManager.Singleton.LocalHostPlayer.Save as SaveGame;
 
       // Only the host sends its save; guests write false.
@@ -2201,8 +2200,13 @@ namespace Paris.Game.HUD
 
                     {
                         // Show the next revealed waypoint
+                        if (_availableSideMissionsToReveal.Count > 0)
+                        {
+                            _availableSideMissionsToReveal.PopFront();
+                        }
+
                         WorldMapSideMissionWaypoint newWayPoint = _availableSideMissionsToReveal.Count > 0 
-                                                                    ? _availableSideMissionsToReveal.PopFront()
+                                                                    ? _availableSideMissionsToReveal.First()
                                                                     : null;
 
                         if (_availableSideMissionsToReveal.Count > 0)
@@ -2293,8 +2297,13 @@ namespace Paris.Game.HUD
 
                     {
                         // Show the next revealed waypoint
+                        if (_redeemableSideMissionsToReveal.Count > 0)
+                        {
+                            _redeemableSideMissionsToReveal.PopFront();
+                        }
+
                         WorldMapSideMissionWaypoint newWayPoint = _redeemableSideMissionsToReveal.Count > 0
-                                                                    ? _redeemableSideMissionsToReveal.PopFront()
+                                                                    ? _redeemableSideMissionsToReveal.First()
                                                                     : null;
 
                         if (_redeemableSideMissionsToReveal.Count == 0)

@@ -324,7 +324,7 @@ namespace Paris.Game.Menu
 			{
 				if (lPlayerInfo.IsLocalPlayer)
 				{
-					((GamePlayerInfo)lPlayerInfo).SelectedCharacter = 255;
+					((GamePlayerInfo)lPlayerInfo).SelectedCharacter = GamePlayerInfo.INVALID_CHARACTER;
 					((GamePlayerInfo)lPlayerInfo).SelectedPalette = (byte)1;
 				}
 			}
@@ -718,12 +718,12 @@ namespace Paris.Game.Menu
 			// 255 means there is no saved sub-menu. A leaderboard visit or a language reload
 			// stores a state before switching context. The title screen is then skipped and that
 			// state is reopened. The value is consumed here so it only applies once.
-			if (GameInfo.Singleton.MainMenuSaveState != 255)
+			if (GameInfo.Singleton.MainMenuSaveState != FSM.NO_STATE)
 			{
 				ToggleMenuActions(true);
 				_titleScreen.Visible = false;
 				_fsm.ChangeState(GameInfo.Singleton.MainMenuSaveState);
-				GameInfo.Singleton.MainMenuSaveState = 255;
+				GameInfo.Singleton.MainMenuSaveState = FSM.NO_STATE;
 				AudioManager.Singleton.PlayMusic("MISC_Menu_Loop", "MISC_Menu_Intro", true, true, 1f);
 			}
 			else
@@ -2068,14 +2068,20 @@ namespace Paris.Game.Menu
 						_optionsSelection.ResetSelection();
 					}
 					_optionsSelection.CursorColor = GameColors.GetMenuSelectionColor(_optionsSelection.Selection);
-					_options.HaveChanged = false;
+					if (_fsm.PreviousState != (int)MainMenuStates.ButtonConfig && _fsm.PreviousState != (int)MainMenuStates.WaitForPopup)
+					{
+						_options.HaveChanged = false;
+					}
 					_options.UpdateUIValues();
 					_options.Show(Controller, _optionsSelection);
 
 					// The languages are captured on entry so Cancel can tell whether an asset pack
 					// swap is needed.
-					_optionsPreviousLanguageID = LocManager.Singleton.CurrentLanguage;
-					_optionsPreviousVOLanguageName = LocManager.Singleton.VoiceOverLanguageName;
+					if (_fsm.PreviousState != (int)MainMenuStates.ButtonConfig && _fsm.PreviousState != (int)MainMenuStates.WaitForPopup)
+					{
+						_optionsPreviousLanguageID = LocManager.Singleton.CurrentLanguage;
+						_optionsPreviousVOLanguageName = LocManager.Singleton.VoiceOverLanguageName;
+					}
 					break;
 				case global::Paris.System.FSM.FSM.StateStep.Tick:
 					_menusBackTouchButton.Visible = true;

@@ -446,9 +446,9 @@ namespace Paris.Game.Menu
 		{
 			base.ProcessMessage(sender, messageType, param);
 
-			// On message type 0 the cached strings are emptied, so UpdateStatus and
+			// On a language change the cached strings are emptied, so UpdateStatus and
 			// UpdateLobbyCode rebuild them with the new localisation.
-			if (messageType == 0)
+			if (messageType == (int)MessageType.LanguageChange)
 			{
 				_onlineString = "";
 				_lastLobbyCode = "";
@@ -1226,7 +1226,7 @@ namespace Paris.Game.Menu
 			if (NetworkManagerBase.Singleton.IsConnected)
 			{
 				_onlineState.Case = TextCase.Normal;
-				if (string.IsNullOrEmpty(_onlineString) || _lastOnlineStringCount != PlayerManager.Singleton.Players.Count)
+				if (string.IsNullOrEmpty(_onlineString) || !same_size)
 				{
 					_onlineState.OverrideString = "";
 					_onlineState.Text = _statusIds[1];

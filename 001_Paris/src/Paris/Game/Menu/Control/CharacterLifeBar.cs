@@ -115,12 +115,14 @@ public class CharacterLifeBar
                         * GameSettings.Singleton.PlayerHUDLowHPPulseFrameAlphaIntensity
                         + GameSettings.Singleton.PlayerHUDLowHPPulseFrameBaseAlpha, 0f, 1f);
 
-                characterPanel.Animator.AnimColor = ColorHelper.AlphaBlendPreserve(
+                if (characterPanel != null)
+                    characterPanel.Animator.AnimColor = ColorHelper.AlphaBlendPreserve(
                     GameSettings.Singleton.PlayerHUDLowHPPulseFrameColorEnd,
                     GameSettings.Singleton.PlayerHUDLowHPPulseFrameColorStart,
                     (int)MathF.Round(pulseOpacity * 255));
 
-                characterName.TextColor = ColorHelper.AlphaBlendPreserve(
+                if (characterName != null)
+                    characterName.TextColor = ColorHelper.AlphaBlendPreserve(
                     GameSettings.Singleton.PlayerHUDLowHPPulseFrameColorEnd,
                     GameSettings.Singleton.PlayerHUDLowHPPulseFrameColorStart,
                     (int)MathF.Round(pulseOpacity * 255));
@@ -186,9 +188,9 @@ public class CharacterLifeBar
             return;
         }
         
-        // Unlocked levels count only when GameMode is 0. Otherwise the current size stays at the
+        // Unlocked levels count only when GameMode is Story. Otherwise the current size stays at the
         // base 16 while the true maximum still sums every upgrade.
-        int powerLevel = (int)GameInfo.Singleton.GameMode == 0 ? info.PowerLevel : 0;
+        int powerLevel = GameInfo.Singleton.GameMode == GameMode.Story ? info.PowerLevel : 0;
         // level is post-incremented, so level - 1 below is the level just fetched. The loop ends
         // at the first level with no entry.
         for (int level = 1;;)

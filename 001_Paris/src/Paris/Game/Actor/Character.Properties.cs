@@ -469,13 +469,17 @@ namespace Paris.Game.Actor
 					VehicleAnimationInfo animInfo;
 					if ( VEHICILE_ANIM_INFOS.TryGetValue( _vehicleType, out animInfo ) )
 					{
-						if ( _vehicleAnimator == null )
+						bool isNewVehicleAnimator = _vehicleAnimator == null;
+						if ( isNewVehicleAnimator )
 						{
 							_vehicleAnimator = new AnimatedObject2d();
 						}
 						_vehicleAnimator.AnimationSetPath = animInfo.AnimationSet;
 						_vehicleAnimator.Init();
-						_vehicleAnimator.AnimMessageTriggered += ( sender, e ) => { AnimationMessageReceived( _vehicleAnimator, e.Message ); };
+						if ( isNewVehicleAnimator )
+						{
+							_vehicleAnimator.AnimMessageTriggered += ( sender, e ) => { AnimationMessageReceived( _vehicleAnimator, e.Message ); };
+						}
 
 						if ( !ContextManager.Singleton.EditorMode )
 						{
@@ -980,11 +984,11 @@ namespace Paris.Game.Actor
 		protected override void AddMessageLinks()
 		{
 			base.AddMessageLinks();
-			// The messages handled in ProcessMessage (Character.3.cs).
-			LinkMessage( 56 );
-			LinkMessage( 66 );
-			LinkMessage( 67 );
-			LinkMessage( 108 );
+			// The messages handled in ProcessMessage (Character.TickAndRender.cs).
+			LinkMessage( (int)GameNetworkMessageType.CharacterAttacked );
+			LinkMessage( (int)GameNetworkMessageType.ProjectileSpawned );
+			LinkMessage( (int)GameNetworkMessageType.ProjectileSpawnedEx );
+			LinkMessage( (int)GameNetworkMessageType.CharacterKill );
 		}
 
 		protected void AddComponent( CharacterComponent component )

@@ -404,9 +404,9 @@ namespace Paris.Game.Actor
 
                         if (VehicleType == VehicleType.None)
                         {
-                            FX fX = GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y - SCORE_POPUP_BLINK_DELAY, Position.Z), false, false, true) as FX;
-                            fX.PlayAnimation("Roundoffdust");
-                            fX.HorizontalFlipped = HorizontalFlipped;
+                            FX dust = GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y - 0.1f, Position.Z), false, false, true) as FX;
+                            dust.PlayAnimation("Roundoffdust");
+                            dust.HorizontalFlipped = HorizontalFlipped;
                         }
                     }
                     break;
@@ -513,7 +513,7 @@ namespace Paris.Game.Actor
 
                     if (_tubularSpinThrownPartner != null)
                     {
-                        Position = _tubularSpinThrownPartner.Position.WithY(_tubularSpinThrownPartner.Position.Y + SCORE_POPUP_BLINK_DELAY);
+                        Position = _tubularSpinThrownPartner.Position.WithY(_tubularSpinThrownPartner.Position.Y + 0.1f);
                         HorizontalFlipped = _tubularSpinThrownPartner.HorizontalFlipped;
 
                         // A shared save is not counted a second time through the thrown partner.
@@ -551,11 +551,11 @@ namespace Paris.Game.Actor
                         // partner while that animation plays.
                         if (currentFrameID == 1 || currentFrameID == 2)
                         {
-                            Position = _tubularSpinThrownPartner.Position.WithY(_tubularSpinThrownPartner.Position.Y - SCORE_POPUP_BLINK_DELAY);
+                            Position = _tubularSpinThrownPartner.Position.WithY(_tubularSpinThrownPartner.Position.Y - 0.1f);
                         }
                         else
                         {
-                            Position = _tubularSpinThrownPartner.Position.WithY(_tubularSpinThrownPartner.Position.Y + SCORE_POPUP_BLINK_DELAY);
+                            Position = _tubularSpinThrownPartner.Position.WithY(_tubularSpinThrownPartner.Position.Y + 0.1f);
                         }
                     }
 
@@ -594,9 +594,9 @@ namespace Paris.Game.Actor
                         OnAttackRecoveryStart();
                         PlayAnimation("FlyingguillotineRecovery");
 
-                        FX fX = GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y - SCORE_POPUP_BLINK_DELAY, Position.Z), false, false, true) as FX;
-                        fX.PlayAnimation("DustJumpLanding");
-                        fX.HorizontalFlipped = HorizontalFlipped;
+                        FX dust = GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y - 0.1f, Position.Z), false, false, true) as FX;
+                        dust.PlayAnimation("DustJumpLanding");
+                        dust.HorizontalFlipped = HorizontalFlipped;
                     }
                     break;
 
@@ -718,9 +718,9 @@ namespace Paris.Game.Actor
                         _localTimer -= deltaTime;
                         if (_localTimer <= 0 && VehicleType == VehicleType.None)
                         {
-                            FX fX = GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y + SCORE_POPUP_BLINK_DELAY, Position.Z), false, false, true) as FX;
-                            fX.PlayAnimation("Slideattackdust");
-                            fX.HorizontalFlipped = HorizontalFlipped;
+                            FX dust = GameObjectPoolManager.Singleton.SpawnObject(GameSettings.Singleton.EnvironmentalVFXPath, new Vector3(Position.X, Position.Y + 0.1f, Position.Z), false, false, true) as FX;
+                            dust.PlayAnimation("Slideattackdust");
+                            dust.HorizontalFlipped = HorizontalFlipped;
                         }
                     }
 
