@@ -42,11 +42,14 @@ namespace Paris.Tests
         readonly TextWriter _console;
         readonly Thread _thread;
         Exception _mainError;
+        // The game's own time, in TimeSpan ticks: the frames it has stepped, each at most 0.05 s as Paris.Tick clamps it.
+        long _gameTime;
 
         public MethodInfo Main { get; }
         public bool EntryReached { get; }
         public string Home { get; }
         public string Output { get { lock (_console) return _output.ToString(); } }
+        public double GameSeconds => TimeSpan.FromTicks(Interlocked.Read(ref _gameTime)).TotalSeconds;
 
         public GameFixture()
         {
@@ -94,6 +97,7 @@ namespace Paris.Tests
                 while (_queued.TryDequeue(out var action))
                     action();
                 tick(dt);
+                Interlocked.Add(ref _gameTime, TimeSpan.FromSeconds(Math.Min(dt, 0.05f)).Ticks);
             }));
         }
 
@@ -122,11 +126,16 @@ namespace Paris.Tests
 
         public void Run(Action action) => Run(() => { action(); return true; });
 
-        /// <summary>Checks the condition on the game's thread, a tick at a time, until it holds or the time is up.</summary>
+        /// <summary>
+        /// Checks the condition on the game's thread, a tick at a time, until it holds or the time is up:
+        /// timeoutSeconds of the game's own time, which falls behind the clock while a frame takes over
+        /// 0.05 s (a busy software renderer), and at most five times that on the clock.
+        /// </summary>
         public bool WaitUntil(Func<bool> condition, int timeoutSeconds = 60)
         {
-            var deadline = DateTime.UtcNow.AddSeconds(timeoutSeconds);
-            while (DateTime.UtcNow < deadline)
+            var end = GameSeconds + timeoutSeconds;
+            var deadline = DateTime.UtcNow.AddSeconds(5 * timeoutSeconds);
+            while (GameSeconds < end && DateTime.UtcNow < deadline)
             {
                 if (Run(condition))
                     return true;

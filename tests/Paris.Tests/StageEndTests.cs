@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using CalteRia.Context;
 using CalteRia.Save;
 using CalteRia.Scene;
@@ -95,7 +94,7 @@ namespace Paris.Tests
             for (int i = 0; i < 20 && !_game.Run(() => Scene2d.Active?.HUD is WorldMap); i++)
             {
                 _game.Tap(new Vector2(240, 135));
-                Thread.Sleep(500);
+                _game.WaitUntil(() => Scene2d.Active?.HUD is WorldMap, 1);
             }
             Assert.True(_game.WaitUntil(() => Scene2d.Active?.HUD is WorldMap && !ContextManager.Singleton.Loading, 60), "The world map did not open.");
             var vehicle = _game.Run(() => (WorldMapVehicle)Scene2d.Active.GetGameObject2dByName("Vehicle"));
