@@ -375,17 +375,12 @@ public class Bebop : BossHenchman
 
         var targetPos = GetChargeAttackPosition(false);
 
-        // Within 32 units there is no hop. OnHopEnd runs at once with a charge queued instead of
-        // the blast.
+        // Within 32 units there is no hop. OnHopEnd runs at once with the blast queued.
         if (Vector2.Distance(targetPos, Position2D) <= 32f)
         {
             // StateBlast reads this to choose the facing.
             _blastStartPosition = Position2D;
-            if (IsChargeReady()) {
-                _hopNextAction = (byte)BossHenchmanAction.Charge;
-            } else {
-                _hopNextAction = (byte)BebopAction.Blast;
-            }
+            _hopNextAction = (byte)BebopAction.Blast;
             OnHopEnd();
         }
         else
