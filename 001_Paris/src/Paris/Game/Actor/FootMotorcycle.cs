@@ -770,8 +770,8 @@ public class FootMotorcycle : EnemySpawn
                 _localTimer -= deltaTime;
                 if (_localTimer <= 0f)
                 {
-                    // Once AttackDelay has elapsed, control passes to RoamingState.
-                    _fsm.ChangeState((byte)EnemySpawnCombatState.Roaming);
+                    // Once AttackDelay has elapsed, the charge itself starts.
+                    _fsm.ChangeState((byte)EnemySpawnCombatState.AttackDefault);
                 }
 
                 AudioManager.Singleton.PlaySound(RollSoundLoop);
