@@ -602,10 +602,10 @@ namespace Paris.Game.Actor
 
             if (mouser != null)
             {
-                // The spawn X speed takes the minion's HorizontalValue as its sign, so 128 becomes
-                // -128 for a value of -1.
+                // The spawn X speed takes the requested facing as its sign, so 128 becomes -128
+                // for a minion flipped to face left.
                 mouser.BodyComponent.Displacement.Speed = DeathMouserSpawnSpeed.WithX(
-                    DeathMouserSpawnSpeed.X * mouser.HorizontalValue
+                    DeathMouserSpawnSpeed.X * (horizontalFlipped ? -1 : 1)
                 );
                 mouser.RepositionOutsideWalls(null);
                 mouser.SetRank(Rank);
@@ -621,7 +621,7 @@ namespace Paris.Game.Actor
                         new ActorSpawnedExtraInfo(
                             mouser.Id,
                             mouser.Position,
-                            Vector3.UnitX * HorizontalValue
+                            Vector3.UnitX * mouser.HorizontalValue
                         ),
                         true
                     );
