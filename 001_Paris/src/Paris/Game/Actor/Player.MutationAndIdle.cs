@@ -169,7 +169,7 @@ namespace Paris.Game.Actor
             {
                 HowToPlayInvincibility = true;
             }
-            MessageSystem.Singleton.SendMessage(null, (int)GameMessageType.PlayerAction, new PlayerActionMessageExtraInfo("EscapeRoll"));
+            MessageSystem.Singleton.SendMessage(null, (int)GameMessageType.PlayerAction, new PlayerActionMessageExtraInfo(rollType));
             if (howToPlayFlag)
             {
                 _howToPlayDramaticPauseNextState = (byte)PlayerStates.Roll;
