@@ -405,6 +405,12 @@ namespace Paris.Game.Actor
             }
         }
 
+        /// <summary>
+        /// Set once the finished slam has turned the player, so a state held past the animation's
+        /// end turns only once.
+        /// </summary>
+        private bool _slamTurnedAround;
+
         public virtual void StateSlam(FSM.StateStep stateStep, float deltaTime)
         {
             switch (stateStep)
@@ -416,6 +422,7 @@ namespace Paris.Game.Actor
                 case FSM.StateStep.Constructor:
                     {
                         CurrentPlayerAttack = _flingSlamAttack;
+                        _slamTurnedAround = false;
 
                         // Do fling & slam animation
                         PlayAnimation(_flingSlamAttack.Anim, false);
@@ -431,8 +438,10 @@ namespace Paris.Game.Actor
 
                         if (Animator.Finished)
                         {
-                            // Rotate player in the opposite direction
-                            HorizontalFlipped = !HorizontalFlipped;
+                            // Rotate player in the opposite direction, once
+                            if (!_slamTurnedAround)
+                                HorizontalFlipped = !HorizontalFlipped;
+                            _slamTurnedAround = true;
 
                             if (HasAuthority && !CheckHeavyAttack(deltaTime) && !DoSprintCheck(moving))
                             {
@@ -593,7 +602,7 @@ namespace Paris.Game.Actor
                             var nextAttack = movingTowardsDirection ? CurrentPlayerAttack.NextMovingAttack : CurrentPlayerAttack.NextStationaryAttack;
 
                             // Update backkick attack option
-                            if (!SettingsSaveGame.StaticAutoBackAttack && CurrentPlayerAttack != _backKickAttack && directionSign > 0 && directionSign != HorizontalValue && OnGround && !IsMutationApplied)
+                            if (!SettingsSaveGame.StaticAutoBackAttack && CurrentPlayerAttack != _backKickAttack && directionSign != 0 && directionSign != HorizontalValue && OnGround && !IsMutationApplied)
                             {
                                 nextAttack = _backKickAttack;
                             }
