@@ -548,8 +548,8 @@ namespace Paris.Game.Actor
 				case FSM.StateStep.Constructor:
 					HasArmor = true;
 					PlayAnimation("Zapend");
-					// Relies on _zapRingFX having been spawned in StateZap.
-					_zapRingFX.PlayAnimation("Zapringend");
+					// _zapRingFX is null when StateZap spawned no ring.
+					_zapRingFX?.PlayAnimation("Zapringend");
 					break;
 				case FSM.StateStep.Tick:
 					if (Animator.Finished) {
@@ -559,14 +559,14 @@ namespace Paris.Game.Actor
 						// Wait for both the body animation and the ring's end animation before
 						// turning virtual. The grudge hit count is cleared so a new grudge has to
 						// build up from zero.
-						if ((Animator.Finished || Animator.CurrentAnimationName == "Idle") && _zapRingFX.Animator.Finished) {
+						if ((Animator.Finished || Animator.CurrentAnimationName == "Idle") && (_zapRingFX?.Animator.Finished ?? true)) {
 							_grudgeHitReceivedCount = 0;
 							_fsm.ChangeState((byte)TempestraState.TurnVirtual);
 						}
 					}
 					break;
 				case FSM.StateStep.Destructor:
-					_zapRingFX.Stop();
+					_zapRingFX?.Stop();
 					_zapRingFX = null;
 					HasArmor = false;
 					break;
