@@ -935,9 +935,8 @@ namespace Paris.Game.Actor
                         // Check transitions
                         if (IsOnGround)
                         {
-                            if (DoSprintCheck(hasMoved))
-                                _fsm.ChangeState((byte)PlayerStates.Fall);
-                            else
+                            // DoSprintCheck enters Sprint itself when it succeeds.
+                            if (!DoSprintCheck(hasMoved))
                                 SelectMovementState(true);
                         }
                     }
