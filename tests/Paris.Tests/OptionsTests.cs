@@ -99,6 +99,41 @@ namespace Paris.Tests
             }
         }
 
+        /// <summary>
+        /// A language picked in the pause menu's Options needs a new session: MainHUD flags the packs
+        /// to reload at the title (GameInfo.ReloadAssetPacksOnReturnToTitle), and the switch back to
+        /// the main menu (GameContextManager.SwitchToContext) enables that language's pack and clears
+        /// the flag.
+        /// </summary>
+        [Fact]
+        public void LanguagePickedInPauseTakesItsPackAtTheTitle()
+        {
+            MainMenu ReturnToTitle(int language) => _game.Run(() =>
+            {
+                LocManager.Singleton.CurrentLanguage = language;
+                GameInfo.Singleton.ReloadAssetPacksOnReturnToTitle = true;
+                var old = ContextManager.Singleton.CurrentContext as MainMenu;
+                ContextManager.Singleton.SwitchToContext(GameSettings.Singleton.GameContextMainMenu, 0f, Color.Black, false, true);
+                return old;
+            });
+
+            var title = ReturnToTitle((LocManager.Singleton.DefaultLanguage + 1) % LocManager.Singleton.LanguageList.Count);
+            string picked = _game.Run(() => LocManager.Singleton.LanguageCodeName);
+            try
+            {
+                Assert.True(_game.WaitUntil(() => ContextManager.Singleton.CurrentContext is MainMenu m && m != title && !ContextManager.Singleton.Loading),
+                    "The main menu did not open. Output:\n" + _game.Output);
+                Assert.False(_game.Run(() => GameInfo.Singleton.ReloadAssetPacksOnReturnToTitle), "The packs were not reloaded at the title.");
+                Assert.Equal(picked, ContentPackLanguage());
+            }
+            finally
+            {
+                // Back to the language the other tests started with.
+                title = ReturnToTitle(LocManager.Singleton.DefaultLanguage);
+                Assert.True(_game.WaitUntil(() => ContextManager.Singleton.CurrentContext is MainMenu m && m != title && !ContextManager.Singleton.Loading));
+            }
+        }
+
         string ContentPackLanguage() => _game.Run(() =>
             AssetPackManager.Singleton.EnabledPacks.Single(p => (p.Flags & AssetPackEnableFlags.Content) != 0).Pack.Language.ID);
     }

@@ -231,7 +231,7 @@ namespace Paris.Game
 
 			if (!EditorMode)
 			{
-				if (newContext.StartsWith("Paris.Game.System.Stage") || newContext.StartsWith("Paris.Game.System.Survival"))
+				if (newContext.StartsWith("Paris.Game.System.Stage") || newContext.StartsWith("Paris.Game.System.Survival") || GameInfo.Singleton.ReloadAssetPacksOnReturnToTitle)
 				{
 					Type contextType = Helpers.GetType(newContext);
 					if (GameInfo.Singleton.ReloadAssetPacksOnReturnToTitle && (contextType == typeof(LogoScreen) || contextType == typeof(MainMenu)))
