@@ -124,12 +124,14 @@ namespace CalteRia.Types
         {
             _parent = curve;
 
-            // if the Add function was called before the setting the parent
-            // curve, use the cached position and ensure the curve
-            // is sorted by position
+            // if the Position was set before the parent curve, rebuild the
+            // key at the cached position; the caller adds it to the curve,
+            // whose key list sorts it by position
             if(_cachedPosition != null)
             {
-                SetKeyPosition((float)_cachedPosition);
+                _key = new CurveKey((float)_cachedPosition, Value, TangentIn,
+                        TangentOut, Continuity);
+                _cachedPosition = null;
             }
         }
 
