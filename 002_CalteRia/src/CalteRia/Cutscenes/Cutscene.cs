@@ -245,10 +245,10 @@ namespace CalteRia.Cutscenes
             if( StepPlaying )
                 return;
 
-            // Unlike Start, this neither re-arms the ready wait nor resolves player casts. It also
-            // starts actions before locking.
+            // Unlike Start, this neither re-arms the ready wait nor resolves player casts. As in
+            // Start, the lock comes before the first actions, so a sequence that ends at once
+            // releases it in Stop.
             _actionEnumerator = ActionsStartingFrom(chapter, action).GetEnumerator();
-            startNextActions();
 
             if( sendMessage && CanSendCutsceneLock )
             {
@@ -262,6 +262,8 @@ namespace CalteRia.Cutscenes
 
                 MessageSystem.Singleton.SendMessage(sender, (int)MessageType.CutsceneStart);
             }
+
+            startNextActions();
         }
 
         public void Stop(bool sendMessage = true)
