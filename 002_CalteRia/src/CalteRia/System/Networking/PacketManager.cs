@@ -110,15 +110,15 @@ namespace CalteRia.System.Networking
 
         public void Reset()
         {
-            // Used streams go back to the free list before the used list is cleared, so their
-            // buffers are reused rather than reallocated.
-            foreach (MemoryStream packetStream in UsedPacketStreams)
-            {
-                FreePacketStreams.Add(packetStream);
-            }
-
             lock(InUseMutex)
             { 
+                // Used streams go back to the free list before the used list is cleared, so their
+                // buffers are reused rather than reallocated.
+                foreach (MemoryStream packetStream in UsedPacketStreams)
+                {
+                    FreePacketStreams.Add(packetStream);
+                }
+
                 UsedPacketStreams.Clear();
                 Writer.Seek(0, SeekOrigin.Begin);
                 var t = (MemoryStream)Writer.BaseStream;
