@@ -358,7 +358,7 @@ namespace CalteRia.System
 				{
 					ActiveButtons |= MenuButtons.Cancel;
 					if (this.Controller?.GetControllerType() == ParisInputType.Touch) _cancelTouch.Visible = true;
-					if (!popup.CustomButtonPrompts) ButtonDisplay.SetLocID(MenuButtons.Cancel, new LocID("mnuNetworkKick"));
+					if (!popup.CustomButtonPrompts) ButtonDisplay.SetLocID(MenuButtons.Cancel, new LocID("mnuBack"));
 				}
 
 				// Pauses the current context on behalf of the controller the reconnect popup was
