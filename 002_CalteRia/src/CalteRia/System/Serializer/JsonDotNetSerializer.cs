@@ -4,6 +4,7 @@ using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Serialization;
 using System.IO;
 using System.Diagnostics;
+using System.Reflection;
 using CalteRia.System.Serializer;
 using Microsoft.Xna.Framework;
 using CalteRia.GameObject;
@@ -20,7 +21,8 @@ namespace CalteRia.System.Serializer
         {
             var settings = new JsonSerializerSettings()
             {
-                TypeNameHandling = TypeNameHandling.All
+                TypeNameHandling = TypeNameHandling.All,
+                SerializationBinder = new GameTypesBinder()
 
             };
 
@@ -34,6 +36,47 @@ namespace CalteRia.System.Serializer
             mSerializer.Converters.Add(new MultiplayerVarConverter());
             mSerializer.Converters.Add(new ClassPropertyInfoConverter());
             mSerializer.Converters.Add(new StringEnumConverter() { CamelCaseText = false });
+        }
+
+        /// <summary>
+        /// A $type name binds only to the game's own types, MonoGame's, enums, primitives, strings
+        /// and the generic collections and arrays made of them, so a level or save file cannot
+        /// create any other type.
+        /// </summary>
+        private class GameTypesBinder : DefaultSerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = base.BindToType(assemblyName, typeName);
+                if (!IsGameDataType(type))
+                {
+                    throw new JsonSerializationException("Type not allowed in game data: " + type.FullName);
+                }
+                return type;
+            }
+
+            private static bool IsGameDataType(Type type)
+            {
+                if (type.IsArray)
+                {
+                    return IsGameDataType(type.GetElementType());
+                }
+                if (type.IsGenericType)
+                {
+                    foreach (Type argument in type.GetGenericArguments())
+                    {
+                        if (!IsGameDataType(argument))
+                        {
+                            return false;
+                        }
+                    }
+                    type = type.GetGenericTypeDefinition();
+                }
+                Assembly assembly = type.Assembly;
+                return assembly == typeof(JsonDotNetSerializer).Assembly || assembly == typeof(Vector2).Assembly
+                    || type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal)
+                    || type == typeof(Guid) || type == typeof(Nullable<>) || type.Namespace == "System.Collections.Generic";
+            }
         }
 
         public virtual bool Serialize(object obj, Stream stream)
