@@ -458,7 +458,7 @@ namespace Paris.Game.Actor
 			{
 				_standardAttack = (EnemyAttackStats)AttackList.Singleton.GetAttack("SuperShredderShadowCounter");
 				_burstAttack = (ProjectileAttackStats)AttackList.Singleton.GetAttack("SuperShredderBurstProjectile");
-				_fireTrailAttack = (ProjectileAttackStats)AttackList.Singleton.GetAttack("SuperShredderBurstProjectile");
+				_fireTrailAttack = (ProjectileAttackStats)AttackList.Singleton.GetAttack("SuperShredderFireTrailProjectile");
 				_mutagenAttack = (EnemyAttackStats)AttackList.Singleton.GetAttack("SuperShredderMutagen");
 				_grabAnticAttack = (EnemyAttackStats)AttackList.Singleton.GetAttack("SuperShredderGrab");
 
@@ -1241,8 +1241,7 @@ namespace Paris.Game.Actor
 		protected override void OnProjectileSpawnedFromNetwork(Projectile projectile)
 		{
 
-			// Projectiles of this attack are always handled here and never reach the burst check
-			// below. Outside FireTrail they get no extra setup.
+			// Outside FireTrail, fire trail projectiles get no extra setup.
 			if(projectile.CurrentAttack == _fireTrailAttack)
 			{
 				if(_fsm.IsInState((byte)SuperShredderState.FireTrail))
