@@ -315,6 +315,8 @@ namespace Paris.Game
 									// 20 px line, 2 lines and a 4 px line offset, the next entry
 									// moves down by that gap plus 44.
 									float yPos = _titleCardChallengeTemplate1.Position.Y;
+									// The entries of an earlier card go first.
+									_titleCardChallengeTitle.Children.RemoveAll(c => c is DialogControl);
 									for (int i = 0; i < challengeTitles.Count; ++i)
 									{
 										DialogControl dialogControl = new DialogControl();
@@ -385,7 +387,8 @@ namespace Paris.Game
 			if (_virtualButtonRender != null)
 				_virtualButtonRender.Tick(deltaTime);
 
-			_loadingOverlay.Tick(deltaTime);
+			if (_loadingOverlay != null)
+				_loadingOverlay.Tick(deltaTime);
 
 			// The title card only advances while loading.
 			if (Loading && _showTitleCardDuringLoading)
@@ -490,6 +493,10 @@ namespace Paris.Game
 				// The fade is drawn over the card across the full game resolution.
 				_titleCardFade.Render(Vector2.Zero, EngineSettings.Singleton.GameResolution);
 			}
+
+			// The editor has no loading overlay.
+			if (EditorMode)
+				return;
 
 			// Shows "waiting for players" only after the local load is done, while some player is
 			// not yet ready, and once the title card no longer holds sync.
