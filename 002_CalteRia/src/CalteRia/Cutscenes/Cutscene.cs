@@ -505,9 +505,13 @@ namespace CalteRia.Cutscenes
                     continue;
                 }
 
-                // End but make sure its been started
+                // End but make sure its been started; the enumerator moves along with it, so the
+                // next Tick goes on from the target
                 if( actionIndex > currentActionIndex )
+                {
+                    _actionEnumerator?.MoveNext();
                     action.Start(_castingMap.GetValueOrDefault(action.Cast), true);
+                }
 
                 action.End(true);
 
