@@ -1,4 +1,5 @@
 using CalteRia.Types;
+using Microsoft.Xna.Framework;
 using Xunit;
 
 namespace Paris.Tests
@@ -20,6 +21,24 @@ namespace Paris.Tests
 
             curve.KeyCollection.Remove(key);
             Assert.Equal(0f, curve.Evaluate(2));
+        }
+
+        /// <summary>
+        /// A key moved past its neighbour takes its new place in the key list as in the curve, so
+        /// removing by index takes the same key out of both.
+        /// </summary>
+        [Fact]
+        public void KeyMovedPastItsNeighbourIsRemovedByItsNewIndex()
+        {
+            var curve = new ParisCurve();
+            var first = new ParisCurveKey(0, 1, 0, 0, CurveContinuity.Smooth);
+            curve.KeyCollection.Add(first);
+            curve.KeyCollection.Add(new ParisCurveKey(1, 2, 0, 0, CurveContinuity.Smooth));
+
+            first.Position = 2;
+            curve.KeyCollection.RemoveAt(1);
+            Assert.Equal(2f, curve.KeyCollection[0].Value);
+            Assert.Equal(2f, curve.Evaluate(2));
         }
     }
 }

@@ -138,23 +138,23 @@ namespace CalteRia.Types
         /// <summary>
         /// CurveKey's position cannot be changed in place. Moving a key means removing it, building
         /// a new one with the same value, tangents and continuity, and adding that back, so the
-        /// curve's key collection stays ordered by position. A parent curve must be set first. The
-        /// same position is a no-op.
+        /// parent's key collection and its curve's keys stay ordered by position alike. A parent
+        /// curve must be set first. The same position is a no-op.
         /// </summary>
         internal void SetKeyPosition(float position)
         {
 
             if (_key.Position != position)
             {
-                // remove from the old positions curve's key list
-                _parent.Curve.Keys.Remove(_key);
+                // remove from the old positions key list and curve
+                _parent.KeyCollection.Remove(this);
 
                 // create a new key w/ updated position
                 _key = new CurveKey(position, Value, TangentIn,
                         TangentOut, Continuity);
 
                 // add the key back to this 
-                _parent.Curve.Keys.Add(_key);
+                _parent.KeyCollection.Add(this);
             }
         }
 
