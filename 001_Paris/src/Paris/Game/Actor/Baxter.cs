@@ -1046,6 +1046,8 @@ namespace Paris.Game.Actor
                     _stateToReturnToOnHurtEnd = (byte)BaxterState.ShootMove;
                     break;
                 case StateStep.Tick:
+                    if (SeekDestination == null)
+                        break;
                     Vector2 dir = ParisMath.NormalizedOrZero(SeekDestination.Value - Position2D);
                     MoveInDirection(dir, ShootMovementSpeed, ShootMovementAcceleration, TurnAnim.IsEmpty);
                     break;
