@@ -476,6 +476,7 @@ namespace Paris.Game.Actor
 						// -> also, we need to prevent collision for each other during the jump (which is to the other direction, so it wont look as bad)
 						else if (enemy is Boss && !enemy.IsInStateKnockdown && !enemy.CanBeHurt)
 						{
+							enemy.ResetKnockdownHit();
 							enemy.CanBeHurt = true;
 							enemy.CanAutoScrollOverride = null;
 							
